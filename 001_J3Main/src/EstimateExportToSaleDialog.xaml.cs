@@ -1,0 +1,108 @@
+using DevExpress.Xpf.Editors;
+using J3Main.DbObject;
+using J3Main.Modules;
+using MjLib;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace J3Main
+{
+	//------------------------------------------------------------------------------------
+	/// <summary>
+	/// EstimateExportToSaleDialog.xaml에 대한 상호 작용 논리
+	/// </summary>
+	//------------------------------------------------------------------------------------
+	public partial class EstimateExportToSaleDialog : Window
+	{
+		#region 멤버===========================================================
+		private IConfigManager m_cfgForm = null;
+		private System.Data.DataRow m_masterRow = null;
+		#endregion
+
+		/// <summary>
+		/// SaleDate and StorehouseCode are set only after validation passes; read them only when
+		/// ShowDialog returned true.
+		/// </summary>
+		public DateTime SaleDate { get; private set; }
+		public int StorehouseCode { get; private set; }
+
+		//--------------------------------------------------------------------------------
+		public EstimateExportToSaleDialog(System.Data.DataRow _mastRow)
+		{
+			InitializeComponent();
+
+			m_masterRow = _mastRow;
+
+			m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+		}
+
+		#region 이벤트--------------------------------------------------------------------
+		private void Window_Loaded(object sender, RoutedEventArgs e)
+		{
+			if(GMod.WindowLoadedCommon(this, m_cfgForm) == false)
+			{
+				Close();
+				return;
+			}
+			InitControls();
+		}
+
+		private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+		{
+			GMod.WindowClosingCommon(this, m_cfgForm);
+		}
+
+		private void btnOK_Click(object sender, RoutedEventArgs e)
+		{
+			if(!SaveSettings())
+			{
+				return;
+			}
+			DialogResult = true;
+		}
+
+
+		#endregion
+
+		#region 프라이빗 메서드-----------------------------------------------------------
+		private bool InitControls()
+		{
+			dtpDate.ToDay();
+
+			// Only storehouses of the estimate's office (ocode) are listed, and TopItemType.NONE
+			// adds no extra blank or all entry.
+			FillComboBoxUtil.Fill(cmbStoreHouses,
+					StoreHousesTable.GetFillComboBoxData((int)m_masterRow["ocode"], ""),
+					FillComboBoxUtil.TopItemType.NONE, null);
+
+			return true;
+		}
+
+		private bool IsValid()
+		{
+			// A date equal to the closing date is refused as well as any earlier one.
+			if(dtpDate.DateTime.CompareTo(GVar.ConfigDB.LastClosingDate) <= 0)
+			{
+				MsgBox.ShowInformation(String.Format("매출일자가 마감된 일자입니다.\n마감일자:{0}", DateTimeUtil.GetDate(GVar.ConfigDB.LastClosingDate)));
+				return false;
+			}
+
+			return true;
+		}
+
+		private bool SaveSettings()
+		{
+			if(!IsValid())
+			{
+				return false;
+			}
+			SaleDate = dtpDate.DateTime;
+			// SelectedValue holds the storehouse code and is cast to int.
+			StorehouseCode = (int)cmbStoreHouses.SelectedValue;
+
+			return true;
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+using DevExpress.Xpf.Core.Native;
+using DevExpress.Xpf.Core;
+
+namespace J3Main
+{
+    public class ImageContainer : ContentControlBase
+    {
+        protected override void OnMouseLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            string strFilePath = string.Empty;
+            string strBaceDir = "";
+            
+            Image view = e.MouseDevice.Target as Image;
+
+            if (view != null && view.Source != null)
+            {
+                strFilePath = view.Source.ToString();
+
+                if (strFilePath.Substring(0, 4) != "pack")
+                {
+                    System.Diagnostics.Process.Start(strBaceDir + strFilePath);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,1266 @@
+using DevExpress.Xpf.Docking;
+using J3Main.BaseClasses;
+using J3Main.DbObject;
+using J3Main.DebugUtil;
+using J3Main.Modules;
+using MjLib;
+using Microsoft.Win32;
+using MjWpfForms;
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Diagnostics;
+using System.Linq;
+using DevExpress.Xpf.Editors;
+using DevExpress.Xpf.Bars;
+using System.Data;
+using System.ComponentModel;
+using System.IO;
+
+namespace J3Main
+{
+	public partial class MainWindow : Window
+	{
+		private IConfigManager m_cfgForm;
+		/// <summary>
+		/// Set to true to close without the automatic database backup.
+		/// </summary>
+		public bool m_isForceExit = false;
+		private bool m_isFinishLoadedEvent = false;
+
+		/// <summary>
+		/// This is static, so there is one wait dialog shared by all MdiChildShow calls. Each call
+		/// closes the previous one first.
+		/// </summary>
+		public static WaitDialog LoadingDialog = null;
+
+		Dictionary<string, string> menuItemsALias = new Dictionary<string, string>();
+
+		public MainWindow()
+		{
+			InitializeComponent();
+			// This is a class handler for every UIElement in the application, not only this
+			// window, and OnAccessKeyPressed is static, so it stays active for as long as the
+			// process runs.
+			EventManager.RegisterClassHandler(
+				typeof(UIElement),
+				AccessKeyManager.AccessKeyPressedEvent,
+				new AccessKeyPressedEventHandler(OnAccessKeyPressed));
+			// Per-user settings for this window are keyed by the class name "MainWindow".
+			m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+		}
+
+		private static void OnAccessKeyPressed(object sender, AccessKeyPressedEventArgs e)
+		{
+			// An access key press with no scope, no target and no Alt held is marked handled, so
+			// typing a plain letter does not fire a menu mnemonic such as "_S". With Alt held,
+			// mnemonics work as usual.
+			if (!e.Handled && e.Scope == null && e.Target == null
+				&& (Keyboard.Modifiers & ModifierKeys.Alt) != ModifierKeys.Alt)
+			{
+				e.Target = null;
+				e.Handled = true;
+			}
+		}
+
+		private void Window_Loaded(object sender, RoutedEventArgs e)
+		{
+			App.Current.MainWindow = this;
+			DoWindowLoaded();
+
+			// This is set only after DoWindowLoaded, so expand and collapse events raised while
+			// the layout is restored are not written back to the config.
+			m_isFinishLoadedEvent = true;
+		}
+
+		private void Window_ContentRendered(object sender, EventArgs e)
+		{
+			DoWindowContentRendered();
+		}
+
+		private void Window_Closing(object sender, CancelEventArgs e)
+		{
+			if (!DoWindowClosing())
+			{
+				e.Cancel = true;
+			}
+		}
+
+		private void Window_Activated(object sender, EventArgs e)
+		{
+			// While the POS window owns open windows, activating the main window activates the POS
+			// window instead.
+			Window findWin = ControlsUtil.GetExistWindow(typeof(PosWindow));
+			if (findWin != null && findWin.OwnedWindows.Count > 0)
+			{
+				findWin.Activate();
+			}
+		}
+
+		private void treeViewItem_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+		{
+			var treeItem = sender as TreeViewItem;
+			if (treeItem == null)
+			{
+				return;
+			}
+			else if (treeItem.HasItems)
+			{
+				return;
+			}
+
+			// Tag must hold the x:Name of a MenuItem. A null Tag throws here. Items that have
+			// children only expand and never click.
+			var menuItem = this.FindName(treeItem.Tag.ToString()) as MenuItem;
+			if (menuItem == null)
+			{
+				return;
+			}
+
+			menuItem.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+		}
+
+		private void treeViewItem_Expanded(object sender, RoutedEventArgs e)
+		{
+			SaveTreeViewItemExpanded(sender as TreeViewItem);
+		}
+
+		private void treeViewItem_Collapsed(object sender, RoutedEventArgs e)
+		{
+			SaveTreeViewItemExpanded(sender as TreeViewItem);
+		}
+
+		private void SaveTreeViewItemExpanded(TreeViewItem item)
+		{
+			if (item == null)
+			{
+				return;
+			}
+
+			if (!m_isFinishLoadedEvent)
+			{
+				return;
+			}
+
+			// The value is stored under the item's name plus "_IsExpanded_" as "True" or "False".
+			m_cfgForm.SetValue(item.Name + "_IsExpanded_", item.IsExpanded.ToString());
+		}
+
+		private void DockPanel_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
+		{
+			// No modifier resets the logo and Ctrl opens registration. Any other modifier does
+			// nothing.
+			if (Keyboard.Modifiers == ModifierKeys.None)
+			{
+				// 아이콘 초기화
+				if (MsgBox.ShowYesNo("기본 아이콘으로 변경하시겠습니까?") == MessageBoxResult.No)
+				{
+					return;
+				}
+
+				// An empty path means the default logo is already in use.
+				if (m_cfgForm.GetValue("메인창_아이콘경로", string.Empty) == string.Empty)
+				{
+					MsgBox.ShowInformation("이미 기본 아이콘입니다.");
+					return;
+				}
+
+				m_cfgForm.SetValue("메인창_아이콘경로", string.Empty);
+
+				LoadUserLogoImage();
+			}
+			else if (Keyboard.Modifiers == ModifierKeys.Control)
+			{
+				// 정품등록
+				Window mainform = new AddonRegisterWindow() { Owner = this };
+				mainform.ShowDialog();
+			}
+		}
+
+		private void DockPanel_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+		{
+			if (MsgBox.ShowYesNo(
+				"아이콘을 변경하시겠습니까?" + "\n" + "\n" +
+				"- 권장 아이콘: 32 x 32 픽셀 png파일" + "\n" +
+				"- 마우스 우클릭 시 기본 아이콘으로 변경할 수 있습니다."
+				) == MessageBoxResult.No)
+			{
+				return;
+			}
+
+			OpenFileDialog dlg = new OpenFileDialog();
+			dlg.DefaultExt = ".png";
+			dlg.Filter = "Images |*.jpg; *.gif; *.bmp; *.png;" +
+				"|JPEG |*.jpg" +
+				"|GIF |*.gif" +
+				"|BMP |*.bmp" +
+				"|PNG |*.png" +
+				"|All files|*.*";
+
+			var result = dlg.ShowDialog(this);
+			// Cancelling the dialog leaves the stored path unchanged.
+			if (result.HasValue && result.Value == true)
+			{
+				m_cfgForm.SetValue("메인창_아이콘경로", dlg.FileName);
+
+				LoadUserLogoImage();
+			}
+		}
+
+		private void SaveWindowHandler(string _code, SaveMode _saveMode)
+		{
+			LoadToolbarMenu();
+			mainToolBar.Items.Refresh();
+		}
+
+		private void MainToolBarItem_Click(object sender, RoutedEventArgs e)
+		{
+			Button btn = sender as Button;
+			if (btn == null)
+			{
+				return;
+			}
+
+			// Toolbar button names are "btn" plus the menu item's name, so removing three
+			// characters gives the menu name back. For example, "btnmnuSaleSave" becomes
+			// "mnuSaleSave".
+			MenuItem menuItem = this.FindName(btn.Name.Remove(0, 3)) as MenuItem;
+			if (menuItem == null)
+			{
+				return;
+			}
+
+			menuItem.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+		}
+
+		private void mnuSaleManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SaleManageUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuSaleSave_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SaleSaveUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuPOSWindow_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = ControlsUtil.GetExistWindow(typeof(PosWindow));
+			if (window == null)
+			{
+				((MainWindow)Application.Current.MainWindow).WindowState = WindowState.Minimized;
+                PosWindow form = new PosWindow(-1);
+                form.Owner = this.Owner; // popup child form을 부르는 form의 owner 설정
+				form.Show();
+                form.Activate();
+			}
+			else
+			{
+				((MainWindow)Application.Current.MainWindow).WindowState = WindowState.Minimized;
+				window.Activate();
+			}
+		}
+
+		private void mnuCalculator_Click(object sender, RoutedEventArgs e)
+		{
+			string fileCalc = @"C:\Windows\System32\calc.exe";
+			if (File.Exists(fileCalc) == false)
+			{
+				MessageBox.Show(this, "계산기 파일을 찾을 수 없습니다.\n(" + fileCalc + ")", ApplicationDetails.ProductName);
+				return;
+			}
+
+			Process.Start(fileCalc);
+		}
+
+		private void mnuRemote_Click(object sender, RoutedEventArgs e)
+		{
+			ElvevanFunc.GoRemoteAS();
+		}
+
+		private void mnuClose_Click(object sender, RoutedEventArgs e)
+		{
+			Close();
+		}
+
+		private void CheckPosList()
+		{
+			bool isExistsPosButton = false;
+			string showItems = m_cfgForm.GetValue("ToolbarMenu_ShowItems", string.Empty);
+			foreach (string item in showItems.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				if (item.ToString() == ("btn" + this.mnuPOSWindow.Name))
+				{
+					isExistsPosButton = true;
+					break;
+				}
+			}
+			if (isExistsPosButton == false)
+			{
+				// The POS button and a separator are put at the front of the saved list. For
+				// example, "btnA;" becomes "btnmnuPOSWindow;separator;btnA;".
+				showItems = "btn" + this.mnuPOSWindow.Name + ";" + "separator;" + showItems;
+				m_cfgForm.SetValue("ToolbarMenu_ShowItems", showItems);
+			}
+		}
+
+		private void DoWindowContentRenderedDev()
+		{
+		}
+
+		private void DoWindowLoaded()
+		{
+			SetTitle();
+			RefreshStatus();
+
+			InitAppMenu();
+			RefreshRegistedDesign();
+			// SetAuthority must run before LoadToolbarMenu, because MakeToolbarButton skips menu
+			// items that are not Visible, so menus hidden by permission never get a toolbar
+			// button.
+			SetAuthority();
+			LoadToolbarMenu();
+			LoadUserLogoImage();
+			CustomDockLayoutManager();
+		}
+
+		private void InitAppMenu()
+		{
+		}
+
+		private void CustomDockLayoutManager()
+		{
+			dockManager.ContextMenuCustomizations.Add(new RemoveBarItemAndLinkAction() { ItemName = "MenuItemPinTab" });
+		}
+
+		private void LoadUserLogoImage()
+		{
+			string newPath = m_cfgForm.GetValue("메인창_아이콘경로", string.Empty);
+			// imgLogo.Tag holds the last configured path, not the fallback. An unchanged setting
+			// skips reloading, even if that file is missing.
+			string oldPath = imgLogo.Tag == null ? string.Empty : imgLogo.Tag.ToString();
+			if (newPath == oldPath)
+			{
+				return;
+			}
+			
+			imgLogo.Tag = newPath;
+			if (newPath == string.Empty || File.Exists(newPath) == false)
+			{
+				// An empty or missing file falls back to the built-in logo resource.
+				newPath = "/Images/galbelio_로고_32.png";
+			}
+			
+			BitmapImage bitmapImg = new BitmapImage();
+			bitmapImg.BeginInit();
+			bitmapImg.UriSource = new Uri(newPath, UriKind.RelativeOrAbsolute);
+			bitmapImg.EndInit();
+			imgLogo.Source = bitmapImg;
+		}
+
+		private void SetTitle()
+		{
+			String sAppVer = GVar.AppVer;
+			FileVersionInfo info = FileVersionInfo.GetVersionInfo(
+				System.Reflection.Assembly.GetEntryAssembly().Location);
+
+			String sProductName = info.ProductName;
+			String sLicNo = String.Empty;
+			// The PDA count is shown only when it is above zero. For example, 3 gives "[PDA3인]".
+			if (GVar.License.PdaLicenseNum > 0)
+			{
+				sLicNo += String.Format("[PDA{0}인]", GVar.License.PdaLicenseNum);
+			}
+
+			String sRegisterStatus = string.Empty;
+
+			string osname = MyPC.GetOSName(GVar.MyPC.OS);
+			if (GVar.MyPC.Is64bitOS == true)
+			{
+				osname += " - 64비트";
+			}
+
+			this.Title = String.Format("엠제이Soft {0}  Ver.{1}  {2}{3}[OS: {4}]   http://vendor-software.example"
+				, sProductName, sAppVer, sLicNo, sRegisterStatus, osname);
+		}
+
+		private void SetAuthority()
+		{
+			// Administrators keep every menu item visible.
+			if (GVar.LoginUser.IsAdminOrOfficeAdmin == true)
+			{
+				return;
+			}
+
+			this.SetMenuItemsAuth(this.mainMenu.Items, this.mainMenu);
+		}
+
+		private void LoadToolbarMenu()
+		{
+			string showItemList = string.Empty;
+			showItemList = MakeDefaultShowItemList();
+			// This removes one trailing ";" if there is one, so "a;b;" becomes "a;b". Empty
+			// entries are also dropped by the split.
+			showItemList = showItemList.Substring(0, showItemList.Length - 1) +
+				showItemList.Substring(showItemList.Length - 1, 1).Replace(";", "");
+
+			string[] showItems = showItemList.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+
+			// The toolbar is cleared before rebuilding, so repeated calls from SaveWindowHandler
+			// do not duplicate buttons.
+			if (this.mainToolBar.Items.Count > 0)
+			{
+				this.mainToolBar.Items.Clear();
+			}
+			// 0002168: 워드 '보기' 창의 메뉴와 같은 순서로 아이콘 배치했으면좋겠습니다.
+			for (int i = 0; i < showItems.Length; i++)
+			{
+				MakeToolbarButton(this.mainMenu.Items, showItems[i]);
+			}
+			ShowToolbarButton(showItems);
+		}
+
+        public string MakeDefaultShowItemList()
+        {
+            string showItemList = string.Empty;
+            showItemList += ("btn" + this.mnuPOSWindow.Name + ";btn" + this.mnuSaleSave.Name);
+            showItemList += ";" + "separator;btn" + this.mnuClose.Name;
+            return showItemList;
+        }
+
+		private void MakeToolbarButton(ItemCollection _items, string _btnName)
+		{
+			MenuItem menuItem = null;
+			// A "separator" entry draws a 1-pixel vertical line as tall as the toolbar.
+			if (_btnName == "separator")
+			{
+				// separator
+				Separator sep = new Separator();
+				sep.Background = new SolidColorBrush(Color.FromRgb(112, 112, 112));
+				sep.Width = 1;
+				sep.Height = this.mainToolBar.Height;
+				this.mainToolBar.Items.Add(sep);
+				return;
+			}
+
+			foreach (Control item in _items)
+			{
+				menuItem = item as MenuItem;
+				if (menuItem != null && item.Visibility == Visibility.Visible)
+				{
+					// recursive-loop
+					if (menuItem.HasItems)
+					{
+						MakeToolbarButton(menuItem.Items, _btnName);
+					}
+					else
+					{
+						// A leaf matches when "btn" plus its Name equals the entry. An entry
+						// listed twice produces two buttons.
+						if (("btn" + menuItem.Name) == _btnName)
+						{
+							// set toolbar button
+							Button tempBtn = CreateToolbarButton(menuItem);
+							this.mainToolBar.Items.Add(tempBtn);
+							tempBtn.Click += new RoutedEventHandler(MainToolBarItem_Click);
+						}
+					}
+				}
+			}
+		}
+
+		private Button CreateToolbarButton(MenuItem _item)
+		{
+			Button tempBtn = new Button();
+			tempBtn.Name = "btn" + _item.Name;
+			tempBtn.Tag = _item.Tag;
+			StackPanel sp = new StackPanel();
+			string imgSrc = string.Empty;
+			string[] arr;
+			if (_item.Icon != null)
+			{
+				// The icon must be an Image; any other Icon type throws on this cast. Only the
+				// file name of its source is kept.
+				arr = ((Image)_item.Icon).Source.ToString().Split(new char[] { '/' });
+				imgSrc = arr[arr.Length - 1];
+			}
+
+			if (imgSrc != string.Empty)
+			{
+				// Every "16" in the file name becomes "32" to pick the larger variant. For
+				// example, "sale16.png" becomes "sale32.png".
+				imgSrc = imgSrc.Replace("16", "32");                
+			}
+
+			Image tempImg = null;
+			Uri imgUri = null;
+			if (imgSrc != string.Empty)
+			{
+				imgUri = new Uri("/Images/" + imgSrc, UriKind.Relative);
+			}
+			tempImg = new Image();
+			if (imgUri != null)
+			{
+				tempImg.Source = new BitmapImage(imgUri);
+			}
+			else
+			{
+				tempImg.Source = new BitmapImage(new Uri("/Images/메뉴1_32.png", UriKind.Relative));
+			}
+			if (_item.Name == "mnuClose") tempImg.Source = new BitmapImage(new Uri("/Images/닫기_32.png", UriKind.Relative));            
+			tempImg.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+			tempImg.Width = 32;
+			tempImg.Height = 32;
+			TextBlock tempTxt = new TextBlock();
+			tempTxt.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
+
+			// A non-empty alias replaces the header text as the button caption.
+			if(menuItemsALias.ContainsKey(_item.Name) && menuItemsALias[_item.Name] != string.Empty)
+			{
+				tempTxt.Text = menuItemsALias[_item.Name];
+			}
+			else
+			{
+				tempTxt.Text = _item.Header.ToString();
+			}
+
+			sp.Children.Add(tempImg);
+			sp.Children.Add(tempTxt);
+
+			tempBtn.Content = sp;
+			return tempBtn;
+		}
+
+		private void ShowToolbarButton(string[] _showItemList)
+		{
+			foreach (Control item in this.mainToolBar.Items)
+			{
+				Button btn = item as Button;
+				if (btn != null)
+				{
+					// A button is hidden when a non-admin lacks VIEW_OR_USE permission for its
+					// Tag, or when its name is not in the show list.
+					if (btn.Tag != null &&
+						GVar.Auth.CheckAuth(btn.Tag.ToString(), AuthorityType.VIEW_OR_USE, false, true) == false &&
+						GVar.Auth.IsAdmin == false)
+					{
+						btn.Visibility = Visibility.Collapsed;
+					}
+					else if (_showItemList.Contains(btn.Name.ToString()) == false)
+					{
+						btn.Visibility = Visibility.Collapsed;
+					}
+				}
+			}
+		}
+
+		private void LoadToolbarMenuAlias(ItemCollection _items)
+		{
+			MenuItem menuItem = null;
+			foreach (Control item in _items)
+			{
+				menuItem = item as MenuItem;
+				// 숨김 처리된 메뉴는 제외한다. 
+				if (menuItem != null && item.Visibility == Visibility.Visible)
+				{
+					// recursive-loop
+					if (menuItem.HasItems)
+					{
+						LoadToolbarMenuAlias(menuItem.Items);
+					}
+					else
+					{
+						string alias = string.Empty;
+						switch (menuItem.Name)
+						{
+							case "mnuOfficeManage":
+								alias = "사업장";
+								break;
+							case "mnuEmployeeManage":
+								alias = "직원등록";
+								break;
+							case "mnuStoreHouseManage":
+								alias = "창고등록";
+								break;
+							case "mnuCustomerManage":
+								alias = "거래처";
+								break;
+							case "mnuProdManage":
+								alias = "상품등록";
+								break;
+							case "mnuCustomerXProdct":
+								alias = "거래처/상품 지정";
+								break;
+							case "mnuCustomerXProdctCategory":
+								alias = "거래처/상품소분류 지정";
+								break;
+							case "mnuStockBeginManage":
+								alias = "기초재고";
+								break;
+							case "mnuMultiPriceManage":
+								alias = "다중단가";
+								break;
+							case "mnuProductCategoryDcManage":
+								alias = "소분류별 할인";
+								break;
+							case "mnuAuthoritySetManage":
+								alias = "권한설정";
+								break;
+							case "mnuSpecialpriceBuyingManage":
+								alias = "특별단가(매입)";
+								break;
+							case "mnuSpecialpriceSellingManage":
+								alias = "특별단가(매출)";
+								break;
+							case "mnuSpecialpriceProductBuyingManage":
+								alias = "특별단가(상품별/매입)";
+								break;
+							case "mnuSpecialpriceProductSellingManage":
+								alias = "특별단가(상품별/매출)";
+								break;
+							case "mnuSpecialDcBuyingManage":
+								alias = "특별할인(매입)";
+								break;
+							case "mnuSpecialDcSellingManage":
+								alias = "특별할인(매출)";
+								break;
+							case "mnuSpecialDcProductBuyingManage":
+								alias = "특별할인(상품별/매입)";
+								break;
+							case "mnuSpecialDcProductSellingManage":
+								alias = "특별할인(상품별/매출)";
+								break;
+							case "mnuBankbookManage":
+								alias = "은행계좌";
+								break;
+							case "mnuCreditCardManage":
+								alias = "신용카드";
+								break;
+							case "mnuLoginPasswdChangeWindow":
+								alias = "비밀번호 변경";
+								break;
+							case "mnuBuyManage":
+								alias = "매입관리";
+								break;
+							case "mnuBuySave":
+								alias = "매입등록";
+								break;
+							case "mnuPaySave":
+								alias = "출금전표";
+								break;
+							case "mnuBuyOrderSave":
+								alias = "매입주문(발주)";
+								break;
+							case "mnuBuyTaxManage":
+								alias = "매입 세금계산서";
+								break;
+							case "mnuBuyImmdTaxManage":
+								alias = "매입 계산서 임의발행";
+								break;
+							case "mnuBuyTaxReport":
+								alias = "매입 계산서 내역";
+								break;
+							case "mnuTaxReportTotal_Buy":
+								alias = "계산서 합계표(매입)";
+								break;
+							case "mnuBuyCustomerLedgerReport":
+								alias = "매입원장";
+								break;
+							case "mnuBuyCustomerBalanceReport":
+								alias = "미불현황";
+								break;
+							case "mnuBuyCustomerLedgerInformality":
+								alias = "매입약식";
+								break;
+							case "mnuBuyAnalysisGraph":
+								alias = "그래프(매입)";
+								break;
+							case "mnuBuyBillnoteReport":
+								alias = "지급어음";
+								break;
+
+							case "mnuEstimateSave":
+								alias = "견적서";
+								break;
+							case "mnuSaleManage":
+								alias = "매출관리";
+								break;
+							case "mnuSaleSave":
+								alias = "매출등록";
+								break;
+							case "mnuRecvSave":
+								alias = "입금전표";
+								break;
+							case "mnuSaleOrderSave":
+								alias = "매출주문(수주)";
+								break;
+							case "mnuOrderBalance":
+								alias = "주문별 밸런스";
+								break;
+							case "mnuSaleOrderRemaining":
+								alias = "출고분 주문잔량";
+								break;
+							case "mnuReceiptPrint":
+								alias = "거래명세표";
+								break;
+							case "mnuBillPrint":
+								alias = "청구서";
+								break;
+							case "mnuSaleTaxManage":
+								alias = "매출 세금계산서";
+								break;
+							case "mnuSaleImmdTaxManage":
+								alias = "매출 계산서 임의발행";
+								break;
+							case "mnuSaleTaxReport":
+								alias = "매출 계산서 내역";
+								break;
+							case "mnuTaxReportTotal_Sale":
+								alias = "계산서 합계표(매출)";
+								break;
+							case "mnuPOSWindow":
+								alias = "POS";
+								break;
+							case "mnuSaleCustomerLedgerReport":
+								alias = "매출원장";
+								break;
+							case "mnuSaleCustomerBalanceReport":
+								alias = "미수현황";
+								break;
+							case "mnuSaleCustomerLedgerInformality":
+								alias = "매출약식";
+								break;
+							case "mnuSaleAnalysisGraph":
+								alias = "그래프(매출)";
+								break;
+							case "mnuSaleBillnoteReport":
+								alias = "받을어음";
+								break;
+							case "mnuPointReport":
+								alias = "포인트 내역";
+								break;
+							case "mnuStockMove":
+								alias = "재고이동";
+								break;
+							case "mnuStockMovePlan":
+								alias = "재고이동계획";
+								break;
+							case "mnuStockCheck":
+								alias = "재고실사";
+								break;
+							case "mnuStockDaily":
+								alias = "일별재고";
+								break;
+							case "mnuStockFinal":
+								alias = "최종재고";
+								break;
+							case "mnuProductIO":
+								alias = "수불현황";
+								break;
+							case "mnuStockSafe":
+								alias = "재고부족현황";
+								break;
+							case "mnuAcntBookSave":
+								alias = "회계등록";
+								break;
+							case "mnuAcntManage":
+								alias = "계정과목";
+								break;
+							case "mnuAcntYearlyBs":
+								alias = "재무상태표";
+								break;
+							case "mnuAcntYearlyIs":
+								alias = "손익계산서";
+								break;
+							case "mnuAcntYearlyCust":
+								alias = "거래처별잔액(회계)";
+								break;
+							case "mnuCashBookSave":
+								alias = "경비관리";
+								break;
+							case "mnuSendMessage":
+								alias = "문자전송";
+								break;
+							case "mnuSchedules":
+								alias = "스케줄";
+								break;
+							case "mnuDataRepair":
+								alias = "점검복구";
+								break;
+							case "mnuClose":
+								alias = "종료";
+								break;
+
+							case "mnuDailySumReport":
+								alias = "일계표(일반)";
+								break;
+							case "mnuOfficeXProdctCategory":
+								alias = "사업장별소분류지정";
+								break;
+							case "mnuSaleOrderImport":
+								alias = "수주엑셀가져오기";
+								break;
+						}
+						// Dictionary.Add throws if the name is already present, so a second walk
+						// needs an empty dictionary.
+						menuItemsALias.Add(menuItem.Name, alias);
+					}
+				}
+			}
+		}
+
+		private void SetMenuItemsAuth(ItemCollection _items, object _parentItem)
+		{
+			MenuItem menuItem;
+			string key;
+			foreach (Control item in _items)
+			{
+				menuItem = item as MenuItem;
+				if (menuItem != null)
+				{
+					// recursive-loop
+					if (menuItem.HasItems)
+					{
+						SetMenuItemsAuth(menuItem.Items, menuItem);
+					}
+					else
+					{
+						if (menuItem.Tag != null)
+						{
+							key = menuItem.Tag.ToString();
+							// The options entry stays visible if either the PC or the DB option
+							// permission is granted.
+							if (key == "OptionsWindow")
+							{
+								if (GVar.Auth.GetValue("OptionsWindow_PC", AuthorityType.VIEW_OR_USE, false, true) == false &&
+									GVar.Auth.GetValue("OptionsWindow_DB", AuthorityType.VIEW_OR_USE, false, true) == false)
+								{
+									menuItem.Visibility = Visibility.Collapsed;
+								}
+							}
+							else
+							{
+								// An empty Tag means no permission check, so the item stays
+								// visible.
+								if (key != string.Empty && GVar.Auth.GetValue(menuItem.Tag.ToString(), AuthorityType.VIEW_OR_USE, false, true) == false)
+								{
+									menuItem.Visibility = Visibility.Collapsed;
+								}
+							}
+						}
+					}
+				}
+			}
+			// 하부 메뉴가 모두 Visible = Collapsed 인 경우 부모 메뉴를 Visible = False 시켜준다.
+			{
+				// Second pass over the same level. A separator that follows another visible
+				// separator is collapsed. A hidden MenuItem does not update preItem, so two
+				// separators with only hidden items between them still count as adjacent. If no
+				// MenuItem at this level is visible, the parent is collapsed. This only happens
+				// when the parent is a MenuItem; top-level entries under mainMenu are never
+				// collapsed here.
+				if (_parentItem is MenuItem)
+				{
+					bool isItemVisible = false;
+					Control preItem = null;
+					foreach (Control item in _items)
+					{
+						if (item is Separator)
+						{
+							// adjacent separator
+							if (preItem != null && preItem is Separator && item is Separator)
+							{
+								item.Visibility = Visibility.Collapsed;
+							}
+							else
+							{
+								preItem = item;
+							}
+						}
+						else
+						{
+							menuItem = item as MenuItem;
+							if (menuItem != null && menuItem.Visibility == Visibility.Visible)
+							{
+								isItemVisible = true;
+								preItem = item;
+							}
+						}
+					}
+					if (isItemVisible == false)
+					{
+						((MenuItem)_parentItem).Visibility = Visibility.Collapsed;
+					}
+				}
+			}
+		}
+
+		private void RefreshStatus()
+		{
+			txtHost.Text = string.Format("DB v:{0}", 3);
+
+			string strDbName = string.Empty;
+			// With no member id, only the host is shown. Otherwise the result looks like "host
+			// [name]".
+			strDbName = GVar.ConfigDB.GetValue("mjmemberid", "").ToString();
+            if (strDbName == "")
+            {
+                txtDbUser.Text = GVar.Db.DbHost; // 0003570: DB연결 이름 변경.
+            }
+            else
+            {
+                txtDbUser.Text = GVar.Db.DbHost + " [" + strDbName + "]";
+            }
+
+			txtLoginID.Text = string.Format("[{0}] {1}", GVar.LoginUser.UserCode, GVar.LoginUser.UserID);
+			txtLoginName.Text = GVar.LoginUser.UserName;
+		}
+
+		public void RefreshRegistedDesign()
+		{
+			if (GVar.License.IsDemoUser == true)
+			{
+				this.txtCompanyName.Text = "[체험판]" + GVar.LoginUser.OfficeName;
+			}
+			else
+			{
+				this.txtCompanyName.Text = GVar.LoginUser.OfficeName;
+				if (this.txtCompanyName.Text == String.Empty)
+				{
+					this.txtCompanyName.Text = "정품";
+				}
+			}
+		}
+
+		private void ShowRegistrationWindow(int _appID)
+		{
+			if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "AppAssistNet.exe") == true)
+			{
+				// For an app ID of 5 and the exe "a.exe", the arguments are "/inst;p=5;e=a.exe".
+				string arguments = string.Format("/inst;p={0};e={1}", _appID,
+					System.IO.Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName));
+				Process.Start(AppDomain.CurrentDomain.BaseDirectory + "AppAssistNet.exe", arguments);
+			}
+			else
+			{
+				MessageBox.Show(
+				"AppAssistNet.exe 파일을 찾을 수 없습니다." + "\n" +
+				"\n" +
+				"정품등록을 위한 필수 파일입니다.", "확인"
+				);
+				return;
+			}
+
+			RegistrationWindow mainform = new RegistrationWindow()
+			{
+				m_iAppid = _appID,
+				Owner = this
+			};
+			mainform.ShowDialog();
+		}
+
+		#region << mdi child management >>
+
+		private void DoWindowContentRendered()
+		{
+			// The setting is compared as the string "True". If it is missing, the reminder
+			// defaults to on.
+			if (GVar.ConfigPC.GetValue("스케줄관리_시작시알림", true.ToString()) == true.ToString())
+			{
+				CheckSchedules();
+			}
+
+			// 0000508: 프로그램 시작 시 자동 화면이동 기능 추가
+			string startMenu = GVar.ConfigPC.GetValue("프로그램시작화면", "");
+             // A saved start screen of POS without a POS license is cleared from the config, so it
+             // is not tried again.
+             if (startMenu == "mnuPOSWindow" && GVar.License.IsPosLicensed ==false) // pos라이센스는 없는 사용자가 prg_start_wnd설정을 pos3으로 해 놓은경우 이를 체크해서 메인으로 설정해줘야 한다.
+             {
+                 startMenu = "";
+                 GVar.ConfigPC.SetValue("프로그램시작화면","");
+             }
+			if (string.Empty != startMenu)
+			{
+				MenuClickByName(startMenu);
+			}
+		}
+
+		public bool DoWindowClosing()
+		{
+			if (!m_isForceExit)
+			{
+				bool isHost = false;
+				int iRadio = 0;
+				string sHostPath = string.Empty;
+				iRadio = J3Main.Properties.Settings.Default.DB_NetworkSvType;
+				if (iRadio == 0)
+				{
+					sHostPath = System.AppDomain.CurrentDomain.BaseDirectory + "DBS" + @"\" + "dbMain.mdb";                    
+				}
+				else
+				{
+					sHostPath = modNetWork.GetServerDBPath(out isHost); // 호스트를 위해 정보 구하기
+				}
+
+				DBBackup dbb = new DBBackup();
+				// If the automatic backup fails, this returns false and Window_Closing cancels the
+				// close, so the window stays open. With m_isForceExit set, the backup is skipped.
+				if(dbb.ExecBackUpAuto("", AppDomain.CurrentDomain.BaseDirectory + "DBS", null) == false)
+				{
+					return false;
+				}
+
+			}
+
+			if (LoadingDialog != null)
+			{
+				LoadingDialog.Close();
+			}
+
+			// If any document panel refuses to close, the whole close is cancelled. Panels closed
+			// before it stay closed.
+			if (!CloseAllWindows()) return false;
+			return true;
+		}
+
+		private bool CloseAllWindows()
+		{
+			foreach (BaseLayoutItem item in dockManager.GetItems())
+			{
+				DocumentPanel panel = item as DocumentPanel;
+				if (panel != null)
+				{
+					if (!dockManager.DockController.Close(panel)) return false;
+				}
+			}
+
+			foreach (Window window in App.Current.Windows)
+			{
+				// Every other top-level window, such as the POS window, is closed along with the
+				// main window.
+				if (window.GetType() != this.GetType())
+				{
+					window.Close();
+				}
+			}
+			return true;
+		}
+
+		[Obsolete("사용 중단 되었으니, ControlsUtil.PerformClick()을 사용해주세요.")]
+		private void PerformClick(MenuItem _mnu)
+		{
+			_mnu.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+		}
+
+		public MdiChildCommon MdiChildShow(MdiChildCommon _control)
+		{
+			if (LoadingDialog != null)
+			{
+				LoadingDialog.Close();
+			}
+
+			LoadingDialog = new WaitDialog(App.Current.MainWindow, "로딩중...");
+			// The wait dialog opened here is closed in the three-argument overload only when an
+			// existing tab is reused.
+			return MdiChildShow(_control, false, false);
+		}
+
+		public MdiChildCommon MdiChildShow(MdiChildCommon _control, bool _allowMultiInstance)
+		{
+			if (LoadingDialog != null)
+			{
+				LoadingDialog.Close();
+			}
+
+			LoadingDialog = new WaitDialog(App.Current.MainWindow, "로딩중...");
+
+			return MdiChildShow(_control, _allowMultiInstance, false);
+		}
+
+		public MdiChildCommon MdiChildShow(MdiChildCommon _control, bool _allowMultiInstance, bool _isInsertTab)
+		{
+			DocumentGroup group = null;
+			// Tab identity is the type name plus the control's Name. With the default empty Name,
+			// SaleSaveUC gives "SaleSaveUC_", so every such instance shares one key and the
+			// single-instance check below finds the open tab.
+			string controlKeyName = string.Format("{0}_{1}", _control.GetType().Name, _control.Name);
+
+			if (dockManager.DecomposedItems.Count > 0)
+			{
+				dockManager.DecomposedItems.Clear();
+			}
+
+			if (dockManager.LayoutRoot.HasVisibleItems)
+			{
+				try
+				{
+					// The active item's parent is used as the target group. A null ActiveItem or a
+					// parent that is not a DocumentGroup throws, and the catch falls back to the
+					// group named "BaseDocumentGroup".
+					group = (DocumentGroup)dockManager.DockController.ActiveItem.Parent;
+				}
+				catch
+				{
+					group = dockManager.GetItem("BaseDocumentGroup") as DocumentGroup;
+				}
+			}
+
+			if (group == null)
+			{
+				group = new DocumentGroup();
+				group.Name = "BaseDocumentGroup";
+				// CacheAllTabs keeps each tab's content alive when the user switches tabs, so its
+				// state is kept.
+				group.TabContentCacheMode = DevExpress.Xpf.Core.TabContentCacheMode.CacheAllTabs;
+				dockManager.LayoutRoot.Add(group);
+			}
+
+			group.ClosePageButtonShowMode = DevExpress.Xpf.Docking.ClosePageButtonShowMode.InAllTabPagesAndTabControlHeader;
+
+			if (_allowMultiInstance == false)
+			{
+				DocumentPanel tmpUC = dockManager.GetItem(controlKeyName) as DocumentPanel;
+				if (tmpUC != null)
+				{
+					// When the tab is reused, the caller's _control is discarded and the existing
+					// instance is returned instead.
+					dockManager.DockController.Activate(tmpUC);
+					if (LoadingDialog != null)
+						LoadingDialog.Close();
+					return tmpUC.Content as MdiChildCommon;
+				}
+			}
+
+			DocumentPanel dp = new DocumentPanel();
+			dp.Content = _control;
+			dp.Name = controlKeyName;
+			dp.Caption = _control.Title;
+			if (_isInsertTab == false)
+			{
+				group.Add(dp);
+			}
+			else
+			{
+				// A new tab goes directly after the selected tab instead of at the end.
+				group.Insert(group.SelectedTabIndex + 1, dp);
+			}
+			_control.SetPanel(dp, this);
+
+			dockManager.DockController.Activate(dp);
+
+			return _control;
+		}
+
+		public void MenuClickByName(string _menuName)
+		{
+			MenuItem menu = this.FindName(_menuName) as MenuItem;
+			if (menu == null)
+			{
+				MsgBox.ShowInformation("해당 메뉴를 찾을 수 없습니다." + "\n" + _menuName);
+				return;
+			}
+			ControlsUtil.PerformClick(menu);
+		}
+
+		
+
+		public MdiChildCommon GetPanelByTagName(MdiChildCommon _newUC, bool _bAct = true)
+		{
+			return GetPanelByTagName(string.Format("{0}_{1}", _newUC.GetType().Name, _newUC.Name), _bAct);
+		}
+
+		/// <summary>
+		/// 하단 탭 컨트롤의 특정 탭(탭 이름)을 조회하여 사용자컨트롤을 반환
+		/// </summary>
+		/// <param name="_ucName">탭 이름</param>
+		/// <returns>
+		/// 탭을 찾았을 경우 : 해당 탭의 인스턴스
+		/// 탭을 찾지 못하였을 경우 : null
+		/// </returns>
+		public MdiChildCommon GetPanelByTagName(string _sControlKeyName, bool _bAct = true)
+		{
+			MdiChildCommon result = null;
+
+			DocumentPanel markPanel = dockManager.GetItem(_sControlKeyName) as DocumentPanel;
+			if (markPanel != null)
+			{
+				if (_bAct == true )
+				{
+					dockManager.DockController.Activate(markPanel);
+				}
+				// This cast throws if the panel's control is not an MdiChildCommon.
+				result = (MdiChildCommon)markPanel.Control;
+			}
+			else
+			{
+				result = null;
+			}
+			return result;
+		}
+
+		public void MdiChildClose(MdiChildCommon _newUC)
+		{
+			this.MdiChildClose(string.Format("{0}_{1}", _newUC.GetType().Name, _newUC.Name));
+		}
+
+		public void MdiChildClose(string _ucKeyName)
+		{
+			MdiChildCommon tmp = this.GetPanelByTagName(_ucKeyName, false);
+			if (tmp != null)
+				tmp.Close();
+		}
+
+		#endregion << mdi child management >>
+
+		private void CheckSchedules()
+		{
+			string sqlText = string.Empty;
+			DataTable dt = null;
+
+			sqlText = " SELECT * FROM schedules";
+			// The date is written as an Access literal, #yyyy-MM-dd#. Rows with cycle > 0 are
+			// included on any date.
+			sqlText += string.Format(" WHERE (start_date = #{0:yyyy-MM-dd}#", DateTime.Today);
+			sqlText += " OR cycle > 0)";
+			// Rows match the user's own charge_code. Unassigned rows (charge_code 0) match when
+			// their ocode is the user's office or 0.
+			sqlText += " AND (charge_code = " + GVar.LoginUser.UserCode + " OR ( charge_code = 0 AND (ocode = " + GVar.LoginUser.OfficeCode + " OR ocode = 0)))";
+			sqlText += " AND hidden = 0";
+			sqlText += " ORDER BY ocode, charge_code, start_date, start_time";
+			try
+			{
+				dt = GVar.Db.GetDataTable(sqlText);
+			}
+			catch(Exception ex)
+			{
+				// If the query fails, the error is reported and no reminder is shown. Startup
+				// continues.
+				GMod.ExceptionCommon(ex);
+				return;
+			}
+
+			if (dt.Rows.Count > 0)
+			{
+				TodaySchedulesWindow tsw = new TodaySchedulesWindow();
+				tsw.m_SchedulesTable = dt;
+
+				// The dialog is shown only when TodaySchedulesWindow reports that something needs
+				// showing.
+				bool isNeedShow = tsw.GetIsNeedShow();
+				if (isNeedShow == true)
+				{
+					tsw.Owner = Window.GetWindow(this);
+					tsw.ShowDialog();
+				}
+			}
+		}
+	}
+}

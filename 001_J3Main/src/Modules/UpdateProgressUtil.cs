@@ -1,0 +1,56 @@
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+
+namespace J3Main.Modules
+{
+    static class UpdateProgressUtil
+    {
+        private delegate void UpdateProgressDelegate(DependencyProperty dp, ProgressBar sender, int value);
+
+        static private UpdateProgressDelegate UpdateProgress = new UpdateProgressDelegate(UpdateProgressSafe);
+
+        private static void UpdateProgressSafe(DependencyProperty dp, ProgressBar bar, int value)
+        {
+            // Any property other than ValueProperty is treated as Maximum.
+            if (dp == ProgressBar.ValueProperty)
+            {
+                bar.Value = value;
+            }
+            else // Maximum
+            {
+                bar.Maximum = value;
+            }
+        }
+
+        /// <summary>
+        /// ProgressBar coerces Value into Minimum..Maximum, so set the maximum before reporting
+        /// values.
+        /// </summary>
+        public static void SetValue(object sender, int value)
+        {
+            if (sender == null) return;
+
+            ProgressBar list = sender as ProgressBar;
+            if (list == null) return;
+
+            // Blocks the caller until the UI thread applies the value. The sleep lets the bar
+            // repaint.
+            list.Dispatcher.Invoke(UpdateProgress, DispatcherPriority.Background, ProgressBar.ValueProperty, list, value);
+            Thread.Sleep(10);
+
+        }
+
+        public static void SetMaximum(object sender, int value)
+        {
+            if (sender == null) return;
+
+            ProgressBar list = sender as ProgressBar;
+            if (list == null) return;
+
+            list.Dispatcher.Invoke(UpdateProgress, DispatcherPriority.Background, ProgressBar.MaximumProperty, list, value);
+            Thread.Sleep(10);
+        }
+    }
+}
