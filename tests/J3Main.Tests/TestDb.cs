@@ -1,0 +1,15 @@
+using System;
+
+namespace J3Main.Tests
+{
+    /// <summary>
+    /// Where the tests find MariaDB: 127.0.0.1 with the test account that .ci/run creates,
+    /// unless J3_TEST_DB_HOST / J3_TEST_DB_USER / J3_TEST_DB_PASSWD say otherwise.
+    /// </summary>
+    static class TestDb
+    {
+        public static string Host => Environment.GetEnvironmentVariable("J3_TEST_DB_HOST") ?? "127.0.0.1";
+        public static string User => Environment.GetEnvironmentVariable("J3_TEST_DB_USER") ?? "j3test";
+        public static string Passwd => Environment.GetEnvironmentVariable("J3_TEST_DB_PASSWD") ?? "j3test";
+    }
+}
