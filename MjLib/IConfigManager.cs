@@ -1,0 +1,14 @@
+namespace MjLib
+{
+    /// <summary>A store of a form's or user's settings as key/value text (see UserConfig, XmlConfig).</summary>
+    public interface IConfigManager
+    {
+        /// <summary>Name the settings are kept under.</summary>
+        string GetID();
+        /// <summary>The stored value, or the default when the key is not stored.</summary>
+        string GetValue(string key, string defaultValue);
+        /// <summary>Stores the value; false when it could not be saved.</summary>
+        bool SetValue(string key, string value);
+        void DeleteKey(string key);
+    }
+}
