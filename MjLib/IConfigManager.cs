@@ -10,5 +10,11 @@ namespace MjLib
         /// <summary>Stores the value; false when it could not be saved.</summary>
         bool SetValue(string key, string value);
         void DeleteKey(string key);
+
+        /// <summary>Store numbers under the name some forms use (see ConfigIndexType).</summary>
+        public static class ConfigType
+        {
+            public const int Form = (int)ConfigIndexType.Window;
+        }
     }
 }

@@ -38,7 +38,37 @@ namespace MjLib
             return v.Major >= 10 ? OsKind.Win10 : OsKind.Unknown;
         }
 
+        public static string GetOSName(OsKind os)
+        {
+            switch (os)
+            {
+                case OsKind.WinXP: return "Windows XP";
+                case OsKind.WinVista: return "Windows Vista";
+                case OsKind.Win7: return "Windows 7";
+                case OsKind.Win8: return "Windows 8";
+                case OsKind.Win81: return "Windows 8.1";
+                case OsKind.Win10: return "Windows 10";
+                default: return "Unknown";
+            }
+        }
+
         public static bool Is64BitOperatingSystem() => Environment.Is64BitOperatingSystem;
+
+        [System.Runtime.InteropServices.DllImport("kernel32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+        static extern bool GetVolumeInformation(string root, System.Text.StringBuilder name, int nameSize, out uint serial,
+            out uint maxComponent, out uint flags, System.Text.StringBuilder fs, int fsSize);
+
+        /// <summary>Volume serial number (8 hex digits) of the drive (letter or root; the system drive when empty); "" when unknown.</summary>
+        public static string GetDriveSerialNumber(string drive = "")
+        {
+            try
+            {
+                string root = string.IsNullOrEmpty(drive) ? System.IO.Path.GetPathRoot(Environment.SystemDirectory) : drive.TrimEnd(':', '\\') + ":\\";
+                uint serial, max, flags;
+                return GetVolumeInformation(root, null, 0, out serial, out max, out flags, null, 0) ? serial.ToString("X8") : "";
+            }
+            catch { return ""; }   // not Windows
+        }
 
         public static string GetMyComputerName() => Environment.MachineName;
 
