@@ -231,9 +231,23 @@ namespace MjLib.DB
         /// <summary>
         /// The query's rows; null on failure (shown when <paramref name="MessageOn"/>). Tables are
         /// never written back through an adapter here, so <paramref name="useCommandBuilder"/> changes nothing.
+        /// <paramref name="isLog"/> records the query even when SELECTs are not recorded;
+        /// <paramref name="isRetry"/> reconnects and runs it once more after a failure.
         /// </summary>
-        public DataTable GetDataTable(string sql, bool useCommandBuilder = false, bool MessageOn = true)
+        public DataTable GetDataTable(string sql, bool useCommandBuilder = false, bool MessageOn = true, bool isLog = false, bool isRetry = false)
         {
+            if (isLog && m_logType == SqlLogWriteType.OnlyRecord && !m_logSelect) m_log?.Write(sql);
+            if (isRetry)
+            {
+                try
+                {
+                    using (DbCommand cmd = NewCommand(sql)) return Fill(cmd);
+                }
+                catch (Exception)
+                {
+                    m_conn?.Close();
+                }
+            }
             return Table(sql, MessageOn);
         }
 

@@ -16,7 +16,7 @@ namespace J3Main.Tests.MjLibTests
         public MjLibDbFixture() => Admin("DROP DATABASE IF EXISTS " + Name + "; CREATE DATABASE " + Name + " CHARACTER SET utf8mb4");
         public void Dispose() => Admin("DROP DATABASE IF EXISTS " + Name);
 
-        static void Admin(string sql)
+        public static void Admin(string sql)
         {
             using (var c = new MySqlConnection($"Server={TestDb.Host};User ID={TestDb.User};Password={TestDb.Passwd}"))
             {
@@ -99,6 +99,16 @@ namespace J3Main.Tests.MjLibTests
         }
 
         [Fact]
+        public void RetryReconnectsAfterTheServerDroppedTheConnection()
+        {
+            string id = m_db.ExecuteScalar("SELECT CONNECTION_ID()", false);
+            MjLibDbFixture.Admin("KILL " + id);
+            DataTable dt = m_db.GetDataTable("SELECT 5 AS n", MessageOn: false, isRetry: true);
+            Assert.Equal(5, Convert.ToInt32(dt.Rows[0]["n"]));
+            Assert.NotEqual(id, m_db.ExecuteScalar("SELECT CONNECTION_ID()", false));
+        }
+
+        [Fact]
         public void RecordLogKeepsSelectsOnlyWhenAsked()
         {
             Table("rec", "n INT");
@@ -107,10 +117,12 @@ namespace J3Main.Tests.MjLibTests
             long start = File.Exists(file) ? new FileInfo(file).Length : 0;
             m_db.ExecuteNonQuery("INSERT INTO rec (n) VALUES (7)");
             m_db.GetDataTable("SELECT n FROM rec WHERE n = 7", true, false);
+            m_db.GetDataTable("SELECT n FROM rec WHERE n = 8", isLog: true);
             m_db.MsgLogWrite("#[LOAD] Test");
             string added = File.ReadAllText(file).Substring((int)start);
             Assert.Contains("INSERT INTO rec (n) VALUES (7)", added);
-            Assert.DoesNotContain("SELECT n FROM rec", added);
+            Assert.DoesNotContain("n = 7", added);
+            Assert.Contains("SELECT n FROM rec WHERE n = 8", added);
             Assert.Contains("#[LOAD] Test", added);
         }
 
