@@ -14,8 +14,8 @@ namespace MjLib.DB
     /// One open connection to a database, with the helpers the programs run their SQL through.
     /// A failed statement is logged (see InitLogWriter) and, unless the caller asks for silence,
     /// shown with MsgBox; it then returns -1, null, false or "" as the member says.
-    /// Each kind (DbMySQL, DbMDB, or a subclass in another assembly) supplies the connection and
-    /// the literal syntax of its engine through the protected abstract members.
+    /// Each kind (DbMySQL, DbMDB) supplies the connection and the literal syntax of its engine
+    /// through the abstract members.
     /// </summary>
     public abstract class Database
     {
@@ -109,17 +109,10 @@ namespace MjLib.DB
             return cmd;
         }
 
-        /// <summary>Fills a table from the command: through the provider's adapter, or a reader where it has none.</summary>
-        protected virtual DataTable Fill(DbCommand cmd)
+        DataTable Fill(DbCommand cmd)
         {
             DataTable dt = new DataTable();
-            DbDataAdapter da = DbProviderFactories.GetFactory(m_conn)?.CreateDataAdapter();
-            if (da == null)
-            {
-                using (DbDataReader r = cmd.ExecuteReader()) dt.Load(r);
-                return dt;
-            }
-            using (da)
+            using (DbDataAdapter da = DbProviderFactories.GetFactory(m_conn).CreateDataAdapter())
             {
                 da.SelectCommand = cmd;
                 da.Fill(dt);
@@ -206,8 +199,8 @@ namespace MjLib.DB
             }
         }
 
-        /// <summary>First column of the first row as text; "" for no row, NULL or failure.</summary>
-        public string ExecuteScalar(string sql, bool showErrMsg = true) => Convert.ToString(Scalar(sql, showErrMsg), Inv) ?? "";
+        /// <summary>First column of the first row as text (current culture, as ToString gives it); "" for no row, NULL or failure.</summary>
+        public string ExecuteScalar(string sql, bool showErrMsg = true) => Convert.ToString(Scalar(sql, showErrMsg)) ?? "";
 
         /// <summary>First column of the first row; null for no row, NULL or failure (shown).</summary>
         public object ExecuteScalarObject(string sql) => Scalar(sql, true);
@@ -218,7 +211,7 @@ namespace MjLib.DB
             reader = null;
             try
             {
-                using (DbCommand cmd = NewCommand(sql)) reader = cmd.ExecuteReader();
+                reader = NewCommand(sql).ExecuteReader();   // the command lives on with its reader
                 return true;
             }
             catch (Exception ex)
@@ -425,7 +418,7 @@ namespace MjLib.DB
             if (IsNull(v)) return "NULL";
             if (v is bool) return (bool)v ? "1" : "0";
             if (v is DateTime) return DateLiteral((DateTime)v);
-            string s = Convert.ToString(v, Inv);
+            string s = v is double || v is float ? ((IFormattable)v).ToString("R", Inv) : Convert.ToString(v, Inv);
             return s.Trim().Length == 0 ? "NULL" : s;
         }
 

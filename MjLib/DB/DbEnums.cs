@@ -5,7 +5,6 @@ namespace MjLib.DB
     {
         MySQL = 0,
         MDB = 1,
-        SqlCe = 2,
     }
 
     /// <summary>What the SQL log of a Database records (see Database.InitLogWriter).</summary>
