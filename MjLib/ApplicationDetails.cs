@@ -7,7 +7,7 @@ namespace MjLib
     {
         static Assembly App => Assembly.GetEntryAssembly() ?? typeof(ApplicationDetails).Assembly;
 
-        public static string AssemblyName => App.GetName().Name;
+        internal static string AssemblyName => App.GetName().Name;
 
         public static string ProductName
             => App.GetCustomAttribute<AssemblyProductAttribute>()?.Product is string p && p.Length > 0 ? p : AssemblyName;
