@@ -1,4 +1,5 @@
 using System;
+using MySqlConnector;
 
 namespace J3Main.Tests
 {
@@ -11,5 +12,15 @@ namespace J3Main.Tests
         public static string Host => Environment.GetEnvironmentVariable("J3_TEST_DB_HOST") ?? "127.0.0.1";
         public static string User => Environment.GetEnvironmentVariable("J3_TEST_DB_USER") ?? "j3test";
         public static string Passwd => Environment.GetEnvironmentVariable("J3_TEST_DB_PASSWD") ?? "j3test";
+
+        /// <summary>Runs statements outside any test database (create/drop databases).</summary>
+        public static void Admin(string sql)
+        {
+            using (var c = new MySqlConnection($"Server={Host};User ID={User};Password={Passwd}"))
+            {
+                c.Open();
+                using (var cmd = new MySqlCommand(sql, c)) cmd.ExecuteNonQuery();
+            }
+        }
     }
 }

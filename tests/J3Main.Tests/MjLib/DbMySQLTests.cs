@@ -16,14 +16,7 @@ namespace J3Main.Tests.MjLibTests
         public MjLibDbFixture() => Admin("DROP DATABASE IF EXISTS " + Name + "; CREATE DATABASE " + Name + " CHARACTER SET utf8mb4");
         public void Dispose() => Admin("DROP DATABASE IF EXISTS " + Name);
 
-        public static void Admin(string sql)
-        {
-            using (var c = new MySqlConnection($"Server={TestDb.Host};User ID={TestDb.User};Password={TestDb.Passwd}"))
-            {
-                c.Open();
-                using (var cmd = new MySqlCommand(sql, c)) cmd.ExecuteNonQuery();
-            }
-        }
+        public static void Admin(string sql) => TestDb.Admin(sql);
     }
 
     public class DbMySQLTests : IClassFixture<MjLibDbFixture>, IDisposable
