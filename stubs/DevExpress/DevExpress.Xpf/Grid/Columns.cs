@@ -1,0 +1,108 @@
+// Stand-in for DevExpress WPF v15.2 (grid columns, bands and summary items), written from the client's callers.
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Windows;
+using System.Windows.Markup;
+using DevExpress.Data;
+using DevExpress.Utils;
+using DevExpress.Xpf.Editors.Settings;
+
+namespace DevExpress.Xpf.Grid
+{
+    public abstract class ColumnBase : FrameworkContentElement
+    {
+        public static readonly DependencyProperty AllowEditingProperty = DependencyProperty.Register("AllowEditing", typeof(DefaultBoolean), typeof(ColumnBase), new PropertyMetadata(DefaultBoolean.Default));
+        public DefaultBoolean AllowEditing { get => (DefaultBoolean)GetValue(AllowEditingProperty); set => SetValue(AllowEditingProperty, value); }
+        public string FieldName { get; set; }
+        public object Header { get; set; }
+        public object HeaderCaption => Header;
+        public bool Visible { get; set; } = true;
+        public int VisibleIndex { get; set; } = -1;
+        public bool ReadOnly { get; set; }
+        public double Width { get; set; } = double.NaN;
+        public double MinWidth { get; set; }
+        public double ActualWidth => double.IsNaN(Width) ? MinWidth : Width;
+        public bool ShowInColumnChooser { get; set; } = true;
+        public bool AllowPrinting { get; set; } = true;
+        public bool? AllowCellMerge { get; set; }
+        public HorizontalAlignment HorizontalHeaderContentAlignment { get; set; }
+        public HorizontalAlignment HorizontalContentAlignment { get; set; }
+        public Style CellStyle { get; set; }
+        public DataTemplate CellTemplate { get; set; }
+        public BaseEditSettings EditSettings { get; set; }
+        public UnboundColumnType UnboundType { get; set; }
+        public ColumnSortOrder SortOrder { get; set; }
+        public int SortIndex { get; set; } = -1;
+        public string Format { get; set; }
+        public bool IsSmart { get; set; }
+        public event GridCellValidationEventHandler Validate;
+
+        internal bool RaiseValidate(GridCellValidationEventArgs e) { Validate?.Invoke(this, e); return e.IsValid; }
+    }
+
+    public class GridColumn : ColumnBase
+    {
+        int groupIndex = -1;
+        internal GridControl Owner { get; set; }
+        public int GroupIndex { get => groupIndex; set { groupIndex = value; Owner?.OnGroupingChanged(); } }
+        // The grid's total summary items on this column; null while there are none.
+        public IList<GridSummaryItem> TotalSummaries => Owner?.TotalSummary.Where(s => s.FieldName == FieldName).ToList() is List<GridSummaryItem> l && l.Count > 0 ? l : null;
+    }
+
+    public class GridColumnCollection : ObservableCollection<GridColumn>
+    {
+        readonly GridControl owner;
+        internal GridColumnCollection(GridControl owner) { this.owner = owner; }
+
+        public GridColumn this[string fieldName] => GetColumnByFieldName(fieldName);
+        public GridColumn GetColumnByFieldName(string fieldName) => this.FirstOrDefault(c => c.FieldName == fieldName);
+        public void BeginUpdate() { }
+        public void EndUpdate() { }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            foreach (GridColumn c in e.OldItems ?? new GridColumn[0]) c.Owner = null;
+            foreach (GridColumn c in e.NewItems ?? new GridColumn[0]) c.Owner = owner;
+            owner.OnGroupingChanged();
+            base.OnCollectionChanged(e);
+        }
+
+        protected override void ClearItems() { foreach (var c in this) c.Owner = null; base.ClearItems(); }
+    }
+
+    // A header over several columns; its columns also belong to the grid's Columns while the band is in the grid.
+    [ContentProperty("Columns")]
+    public class GridControlBand : FrameworkContentElement
+    {
+        GridControl owner;
+        public GridControlBand() { Columns.CollectionChanged += (s, e) => Sync(e.OldItems, e.NewItems); }
+        public object Header { get; set; }
+        public int VisibleIndex { get; set; } = -1;
+        public bool Visible { get; set; } = true;
+        public HorizontalAlignment HorizontalHeaderContentAlignment { get; set; }
+        public ObservableCollection<GridColumn> Columns { get; } = new ObservableCollection<GridColumn>();
+
+        internal GridControl Owner
+        {
+            get => owner;
+            set { if (owner != null) Sync(Columns, null); owner = value; if (owner != null) Sync(null, Columns); }
+        }
+
+        void Sync(System.Collections.IList removed, System.Collections.IList added)
+        {
+            if (owner == null) return;
+            foreach (GridColumn c in removed ?? new GridColumn[0]) owner.Columns.Remove(c);
+            foreach (GridColumn c in added ?? new GridColumn[0]) if (!owner.Columns.Contains(c)) owner.Columns.Add(c);
+        }
+    }
+
+    public class GridSummaryItem : FrameworkContentElement
+    {
+        public string FieldName { get; set; }
+        public SummaryItemType SummaryType { get; set; }
+        public string DisplayFormat { get; set; }
+        public string ShowInColumn { get; set; }
+    }
+}

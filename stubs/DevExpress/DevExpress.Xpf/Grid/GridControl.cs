@@ -1,0 +1,319 @@
+// Stand-in for DevExpress WPF v15.2 (DevExpress.Xpf.Grid.GridControl), written from the client's callers.
+// It renders nothing; it keeps the rows of its ItemsSource, row handles (list indexes; group rows negative),
+// grouping by GroupIndex, FilterString (through DataView.RowFilter), focus and selection, and reads and
+// writes cell values in the rows themselves.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using DevExpress.Data;
+
+namespace DevExpress.Xpf.Grid
+{
+    public enum MultiSelectMode { None, Row, MultipleRow, Cell }
+    public enum AutoGenerateColumnsMode { None, AddNew, KeepOld, RemoveOld }
+
+    [ContentProperty("Columns")]
+    public class GridControl : Control
+    {
+        public const int InvalidRowHandle = int.MinValue;
+
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(object), typeof(GridControl),
+            new PropertyMetadata(null, (d, e) => ((GridControl)d).OnItemsSourceChanged(e.OldValue, e.NewValue)));
+        public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(DataViewBase), typeof(GridControl),
+            new PropertyMetadata(null, (d, e) => ((GridControl)d).OnViewChanged((DataViewBase)e.OldValue, (DataViewBase)e.NewValue)));
+        public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(MultiSelectMode), typeof(GridControl));
+        public static readonly DependencyProperty AutoGenerateColumnsProperty = DependencyProperty.Register("AutoGenerateColumns", typeof(AutoGenerateColumnsMode), typeof(GridControl));
+        public static readonly DependencyProperty FilterStringProperty = DependencyProperty.Register("FilterString", typeof(string), typeof(GridControl),
+            new PropertyMetadata(string.Empty, (d, e) => ((GridControl)d).RefreshData()));
+        public static readonly DependencyProperty CurrentItemProperty = DependencyProperty.Register("CurrentItem", typeof(object), typeof(GridControl),
+            new PropertyMetadata(null, (d, e) => ((GridControl)d).OnCurrentItemChanged(e.OldValue, e.NewValue)));
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(GridControl),
+            new PropertyMetadata(null, (d, e) => ((GridControl)d).RaiseEvent(new SelectedItemChangedEventArgs(SelectedItemChangedEvent, d, e.OldValue, e.NewValue))));
+        public static readonly DependencyProperty CurrentColumnProperty = DependencyProperty.Register("CurrentColumn", typeof(GridColumn), typeof(GridControl),
+            new PropertyMetadata(null, (d, e) => ((GridControl)d).RaiseEvent(new CurrentColumnChangedEventArgs(CurrentColumnChangedEvent, d, (GridColumn)e.OldValue, (GridColumn)e.NewValue))));
+
+        public static readonly RoutedEvent CurrentItemChangedEvent = EventManager.RegisterRoutedEvent("CurrentItemChanged", RoutingStrategy.Direct, typeof(CurrentItemChangedEventHandler), typeof(GridControl));
+        public static readonly RoutedEvent SelectedItemChangedEvent = EventManager.RegisterRoutedEvent("SelectedItemChanged", RoutingStrategy.Direct, typeof(SelectedItemChangedEventHandler), typeof(GridControl));
+        public static readonly RoutedEvent CurrentColumnChangedEvent = EventManager.RegisterRoutedEvent("CurrentColumnChanged", RoutingStrategy.Direct, typeof(CurrentColumnChangedEventHandler), typeof(GridControl));
+        public static readonly RoutedEvent SelectionChangedEvent = EventManager.RegisterRoutedEvent("SelectionChanged", RoutingStrategy.Direct, typeof(GridSelectionChangedEventHandler), typeof(GridControl));
+
+        public event CurrentItemChangedEventHandler CurrentItemChanged { add { AddHandler(CurrentItemChangedEvent, value); } remove { RemoveHandler(CurrentItemChangedEvent, value); } }
+        public event SelectedItemChangedEventHandler SelectedItemChanged { add { AddHandler(SelectedItemChangedEvent, value); } remove { RemoveHandler(SelectedItemChangedEvent, value); } }
+        public event CurrentColumnChangedEventHandler CurrentColumnChanged { add { AddHandler(CurrentColumnChangedEvent, value); } remove { RemoveHandler(CurrentColumnChangedEvent, value); } }
+        public event GridSelectionChangedEventHandler SelectionChanged { add { AddHandler(SelectionChangedEvent, value); } remove { RemoveHandler(SelectionChangedEvent, value); } }
+        public event GridColumnDataEventHandler CustomUnboundColumnData;
+        public event CustomColumnSortEventHandler CustomColumnSort;
+
+        sealed class GroupRow { public int Parent = InvalidRowHandle; public object Value; public GridColumn Column; public List<int> Children = new List<int>(); }
+
+        IList rows = new object[0];
+        List<int> visible;
+        Dictionary<int, GroupRow> groups = new Dictionary<int, GroupRow>();
+        Dictionary<int, int> parents = new Dictionary<int, int>();
+        int selectionLock;
+
+        public GridControl()
+        {
+            Columns = new GridColumnCollection(this);
+            Bands = new ObservableCollection<GridControlBand>();
+            Bands.CollectionChanged += (s, e) =>
+            {
+                foreach (GridControlBand b in e.OldItems ?? new GridControlBand[0]) b.Owner = null;
+                foreach (GridControlBand b in e.NewItems ?? new GridControlBand[0]) b.Owner = this;
+            };
+            SelectedItems = new ObservableCollection<object>();
+            SelectedItems.CollectionChanged += (s, e) => { if (selectionLock == 0) RaiseEvent(new GridSelectionChangedEventArgs(SelectionChangedEvent, this, InvalidRowHandle)); };
+            TotalSummary = new ObservableCollection<GridSummaryItem>();
+            GroupSummary = new ObservableCollection<GridSummaryItem>();
+        }
+
+        public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public DataViewBase View { get => (DataViewBase)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
+        public MultiSelectMode SelectionMode { get => (MultiSelectMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
+        public AutoGenerateColumnsMode AutoGenerateColumns { get => (AutoGenerateColumnsMode)GetValue(AutoGenerateColumnsProperty); set => SetValue(AutoGenerateColumnsProperty, value); }
+        public string FilterString { get => (string)GetValue(FilterStringProperty); set => SetValue(FilterStringProperty, value); }
+        public object CurrentItem { get => GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
+        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+        public GridColumn CurrentColumn { get => (GridColumn)GetValue(CurrentColumnProperty); set => SetValue(CurrentColumnProperty, value); }
+        public GridColumnCollection Columns { get; }
+        public ObservableCollection<GridControlBand> Bands { get; }
+        public ObservableCollection<object> SelectedItems { get; }
+        public ObservableCollection<GridSummaryItem> TotalSummary { get; }
+        public ObservableCollection<GridSummaryItem> GroupSummary { get; }
+
+        // ---- rows and handles ----
+        List<int> Visible => visible ?? (visible = BuildVisible());
+        public int VisibleRowCount => Visible.Count;
+        public bool IsValidRowHandle(int rowHandle) => groups.ContainsKey(rowHandle) || (rowHandle >= 0 && rowHandle < rows.Count && Visible.Contains(rowHandle));
+        public bool IsGroupRowHandle(int rowHandle) { var _ = Visible; return groups.ContainsKey(rowHandle); }
+        public int GetRowHandleByVisibleIndex(int visibleIndex) => visibleIndex >= 0 && visibleIndex < Visible.Count ? Visible[visibleIndex] : InvalidRowHandle;
+        public int GetRowVisibleIndexByHandle(int rowHandle) => Visible.IndexOf(rowHandle);
+        public int GetListIndexByRowHandle(int rowHandle) => rowHandle >= 0 && rowHandle < rows.Count ? rowHandle : -1;
+        public int GetRowHandleByListIndex(int listIndex) => listIndex >= 0 && listIndex < rows.Count ? listIndex : InvalidRowHandle;
+        public object GetRowByListIndex(int listIndex) => listIndex >= 0 && listIndex < rows.Count ? rows[listIndex] : null;
+        public object GetRow(int rowHandle) => GetRowByListIndex(GetListIndexByRowHandle(rowHandle));
+        public object GetFocusedRow() => View == null ? null : GetRow(View.FocusedRowHandle);
+        public int[] GetSelectedRowHandles() => SelectedItems.Select(r => rows.IndexOf(r)).Where(h => h >= 0).ToArray();
+
+        public int GetParentRowHandle(int rowHandle)
+        {
+            var _ = Visible;
+            if (groups.TryGetValue(rowHandle, out var g)) return g.Parent;
+            return parents.TryGetValue(rowHandle, out var p) ? p : InvalidRowHandle;
+        }
+        public int GetChildRowCount(int groupRowHandle) { var _ = Visible; return groups.TryGetValue(groupRowHandle, out var g) ? g.Children.Count : 0; }
+        public int GetChildRowHandle(int groupRowHandle, int childIndex)
+        {
+            var _ = Visible;
+            return groups.TryGetValue(groupRowHandle, out var g) && childIndex >= 0 && childIndex < g.Children.Count ? g.Children[childIndex] : InvalidRowHandle;
+        }
+        public int GetDataRowHandleByGroupRowHandle(int groupRowHandle)
+        {
+            int h = groupRowHandle;
+            while (IsGroupRowHandle(h)) h = GetChildRowHandle(h, 0);
+            return h;
+        }
+
+        public object GetCellValue(int rowHandle, string fieldName) => GetCellValue(rowHandle, Columns[fieldName], fieldName);
+        public object GetCellValue(int rowHandle, GridColumn column) => GetCellValue(rowHandle, column, column?.FieldName);
+        public object GetFocusedRowCellValue(string fieldName) => View == null ? null : GetCellValue(View.FocusedRowHandle, fieldName);
+        public object GetFocusedRowCellValue(GridColumn column) => View == null ? null : GetCellValue(View.FocusedRowHandle, column);
+
+        object GetCellValue(int rowHandle, GridColumn column, string fieldName)
+        {
+            var _ = Visible;
+            if (groups.TryGetValue(rowHandle, out var g)) return g.Column?.FieldName == fieldName ? g.Value : null;
+            int index = GetListIndexByRowHandle(rowHandle);
+            if (index < 0) return null;
+            if (column != null && column.UnboundType != UnboundColumnType.Bound)
+            {
+                var e = new GridColumnDataEventArgs(this, column, index, true, null);
+                CustomUnboundColumnData?.Invoke(this, e);
+                return e.Value;
+            }
+            return ReadField(rows[index], fieldName);
+        }
+
+        public void SetCellValue(int rowHandle, string fieldName, object value) => SetCellValue(rowHandle, Columns[fieldName], fieldName, value);
+        public void SetCellValue(int rowHandle, GridColumn column, object value) => SetCellValue(rowHandle, column, column?.FieldName, value);
+
+        void SetCellValue(int rowHandle, GridColumn column, string fieldName, object value)
+        {
+            int index = GetListIndexByRowHandle(rowHandle);
+            if (index < 0) return;
+            if (column != null && column.UnboundType != UnboundColumnType.Bound)
+                CustomUnboundColumnData?.Invoke(this, new GridColumnDataEventArgs(this, column, index, false, value));
+            else
+                WriteField(rows[index], fieldName, value);
+        }
+
+        internal object GetListSourceFieldValue(int listIndex, string fieldName) => listIndex >= 0 && listIndex < rows.Count ? ReadField(rows[listIndex], fieldName) : null;
+
+        static object ReadField(object row, string field)
+        {
+            if (row == null || string.IsNullOrEmpty(field)) return null;
+            if (row is DataRowView drv) return drv.Row.Table.Columns.Contains(field) ? drv[field] : null;
+            if (row is DataRow dr) return dr.Table.Columns.Contains(field) ? dr[field] : null;
+            return TypeDescriptor.GetProperties(row).Find(field, false)?.GetValue(row);
+        }
+
+        static void WriteField(object row, string field, object value)
+        {
+            if (row == null || string.IsNullOrEmpty(field)) return;
+            if (row is DataRowView drv) { if (drv.Row.Table.Columns.Contains(field)) drv[field] = value ?? DBNull.Value; return; }
+            if (row is DataRow dr) { if (dr.Table.Columns.Contains(field)) dr[field] = value ?? DBNull.Value; return; }
+            var p = TypeDescriptor.GetProperties(row).Find(field, false);
+            if (p != null && !p.IsReadOnly) p.SetValue(row, value == null || p.PropertyType.IsInstanceOfType(value) ? value : Convert.ChangeType(value, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType));
+        }
+
+        // ---- data source ----
+        void OnItemsSourceChanged(object oldValue, object newValue)
+        {
+            if (rows is IBindingList ob) ob.ListChanged -= OnListChanged;
+            if (rows is INotifyCollectionChanged oc) oc.CollectionChanged -= OnCollectionChanged;
+            rows = ToList(newValue);
+            if (rows is IBindingList nb) nb.ListChanged += OnListChanged;
+            else if (rows is INotifyCollectionChanged nc) nc.CollectionChanged += OnCollectionChanged;
+            if (AutoGenerateColumns == AutoGenerateColumnsMode.AddNew && rows is ITypedList tl)
+                foreach (PropertyDescriptor p in tl.GetItemProperties(null))
+                    if (Columns[p.Name] == null) Columns.Add(new GridColumn { FieldName = p.Name, Header = p.Name });
+            selectionLock++;
+            SelectedItems.Clear();
+            selectionLock--;
+            visible = null;
+            if (View != null) View.FocusedRowHandle = VisibleRowCount > 0 ? Visible[0] : InvalidRowHandle;
+        }
+
+        static IList ToList(object source)
+        {
+            switch (source)
+            {
+                case null: return new object[0];
+                case DataTable t: return t.DefaultView;
+                case DataSet s: return s.Tables.Count > 0 ? s.Tables[0].DefaultView : (IList)new object[0];
+                case IListSource ls: return ls.GetList();
+                case IList l: return l;
+                case IEnumerable e: return e.Cast<object>().ToList();
+                default: return new[] { source };
+            }
+        }
+
+        void OnListChanged(object sender, ListChangedEventArgs e) => OnRowsChanged();
+        void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => OnRowsChanged();
+
+        void OnRowsChanged()
+        {
+            visible = null;
+            selectionLock++;
+            foreach (var r in SelectedItems.Where(r => rows.IndexOf(r) < 0).ToList()) SelectedItems.Remove(r);
+            selectionLock--;
+            if (View == null) return;
+            int focused = View.FocusedRowHandle;
+            if (!IsValidRowHandle(focused))
+                View.FocusedRowHandle = VisibleRowCount == 0 ? InvalidRowHandle : focused >= 0 && rows.Count > 0 ? Math.Min(focused, rows.Count - 1) : Visible[0];
+            else
+                CurrentItem = GetRow(focused);
+        }
+
+        public void RefreshData() { visible = null; if (View != null && !IsValidRowHandle(View.FocusedRowHandle)) OnRowsChanged(); }
+        public void RefreshRow(int rowHandle) { }
+        public void BeginDataUpdate() { }
+        public void EndDataUpdate() => RefreshData();
+
+        List<int> BuildVisible()
+        {
+            groups.Clear();
+            parents.Clear();
+            var data = Enumerable.Range(0, rows.Count).Where(PassesFilter().Invoke).ToList();
+            var groupCols = Columns.Where(c => c.GroupIndex >= 0).OrderBy(c => c.GroupIndex).ToList();
+            var result = new List<int>();
+            AddGroups(result, data, groupCols, 0, InvalidRowHandle);
+            return result;
+        }
+
+        void AddGroups(List<int> result, List<int> data, List<GridColumn> groupCols, int level, int parent)
+        {
+            if (level >= groupCols.Count)
+            {
+                foreach (int h in data) { result.Add(h); if (parent != InvalidRowHandle) { parents[h] = parent; groups[parent].Children.Add(h); } }
+                return;
+            }
+            var col = groupCols[level];
+            foreach (var g in data.GroupBy(h => ReadField(rows[h], col.FieldName)).OrderBy(g => g.Key as IComparable, Comparer<IComparable>.Create(CompareKeys)))
+            {
+                int handle = -1 - groups.Count;
+                groups[handle] = new GroupRow { Parent = parent, Value = g.Key, Column = col };
+                if (parent != InvalidRowHandle) groups[parent].Children.Add(handle);
+                result.Add(handle);
+                AddGroups(result, g.ToList(), groupCols, level + 1, handle);
+            }
+        }
+
+        static int CompareKeys(IComparable a, IComparable b)
+        {
+            if (a == null || a is DBNull) return b == null || b is DBNull ? 0 : -1;
+            if (b == null || b is DBNull) return 1;
+            try { return a.CompareTo(b); } catch (ArgumentException) { return string.CompareOrdinal(a.ToString(), b.ToString()); }
+        }
+
+        Func<int, bool> PassesFilter()
+        {
+            string filter = FilterString;
+            if (string.IsNullOrWhiteSpace(filter) || !(rows is DataView dv)) return i => true;
+            // The criteria the client writes ([field] op value, #date#, Like '..', is null, And/Or) read the same
+            // as a DataView row filter once the brackets inside Like patterns are escaped.
+            filter = Regex.Replace(filter, @"(?i)(\blike\s+)'((?:[^']|'')*)'", m => m.Groups[1].Value + "'" + Regex.Replace(m.Groups[2].Value, @"[\[\]\*]", "[$0]") + "'");
+            var kept = new HashSet<DataRow>(new DataView(dv.Table, filter, null, DataViewRowState.CurrentRows).Cast<DataRowView>().Select(r => r.Row));
+            return i => kept.Contains(((DataRowView)rows[i]).Row);
+        }
+
+        // ---- grouping ----
+        public void GroupBy(string fieldName) => GroupBy(Columns[fieldName]);
+        public void GroupBy(GridColumn column) { if (column != null && column.GroupIndex < 0) column.GroupIndex = Columns.Count(c => c.GroupIndex >= 0); }
+        public void ClearGrouping() { foreach (var c in Columns) c.GroupIndex = -1; }
+        public void ExpandAllGroups() { }
+        public void CollapseAllGroups() { }
+        internal void OnGroupingChanged() { visible = null; }
+
+        // ---- focus ----
+        void OnViewChanged(DataViewBase oldView, DataViewBase newView)
+        {
+            if (oldView != null) oldView.Grid = null;
+            if (newView != null) { newView.Grid = this; newView.FocusedRowHandle = VisibleRowCount > 0 ? Visible[0] : InvalidRowHandle; }
+        }
+
+        internal void OnFocusedRowChanged(int rowHandle)
+        {
+            CurrentItem = GetRow(rowHandle);
+            if (selectionLock > 0 || GetRow(rowHandle) == null) return;
+            if (SelectionMode == MultiSelectMode.None) { SelectedItems.Clear(); SelectedItems.Add(GetRow(rowHandle)); }
+            else if (SelectedItems.Count == 0) SelectedItems.Add(GetRow(rowHandle));
+        }
+
+        void OnCurrentItemChanged(object oldItem, object newItem)
+        {
+            SelectedItem = newItem;
+            int index = newItem == null ? -1 : rows.IndexOf(newItem);
+            if (View != null && index >= 0 && View.FocusedRowHandle != index) View.FocusedRowHandle = index;
+            RaiseEvent(new CurrentItemChangedEventArgs(CurrentItemChangedEvent, this, oldItem, newItem, CurrentColumn?.FieldName));
+        }
+
+        // ---- selection ----
+        public void BeginSelection() => selectionLock++;
+        public void EndSelection() { if (selectionLock > 0 && --selectionLock == 0) RaiseEvent(new GridSelectionChangedEventArgs(SelectionChangedEvent, this, InvalidRowHandle)); }
+        public void SelectItem(int rowHandle) { var r = GetRow(rowHandle); if (r != null && !SelectedItems.Contains(r)) SelectedItems.Add(r); }
+        public void UnselectItem(int rowHandle) { var r = GetRow(rowHandle); if (r != null) SelectedItems.Remove(r); }
+        public void SelectAll() { BeginSelection(); foreach (int h in Visible) SelectItem(h); EndSelection(); }
+        public void UnselectAll() { BeginSelection(); SelectedItems.Clear(); EndSelection(); }
+        internal bool IsRowSelected(int rowHandle) { var r = GetRow(rowHandle); return r != null && SelectedItems.Contains(r); }
+    }
+}

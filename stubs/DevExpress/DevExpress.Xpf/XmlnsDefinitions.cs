@@ -1,0 +1,5 @@
+// Stand-in for DevExpress WPF v15.2: maps the XAML namespaces the client's views use to this assembly's namespaces.
+using System.Windows.Markup;
+
+[assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/grid", "DevExpress.Xpf.Grid")]
+[assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/grid/themekeys", "DevExpress.Xpf.Grid")]
