@@ -260,8 +260,8 @@ namespace DevExpress.Xpf.Grid
 
         static int CompareKeys(IComparable a, IComparable b)
         {
-            if (a == null || a is DBNull) return b == null || b is DBNull ? 0 : -1;
-            if (b == null || b is DBNull) return 1;
+            if (a == null) return b == null ? 0 : -1;
+            if (b == null) return 1;
             try { return a.CompareTo(b); } catch (ArgumentException) { return string.CompareOrdinal(a.ToString(), b.ToString()); }
         }
 

@@ -86,7 +86,8 @@ namespace DevExpress.Xpf.Grid
             var showing = new ShowingEditorEventArgs(ShowingEditorEvent, this, FocusedRowHandle, col, Grid.GetRow(FocusedRowHandle));
             RaiseEvent(showing);
             if (showing.Cancel) return;
-            ActiveEditor = new TextEdit { EditValue = Grid.GetCellValue(FocusedRowHandle, col) };
+            ActiveEditor = col.EditSettings?.CreateEditor() ?? new TextEdit();
+            ActiveEditor.EditValue = Grid.GetCellValue(FocusedRowHandle, col);
             RaiseEvent(new EditorEventArgs(ShownEditorEvent, this, FocusedRowHandle, col, ActiveEditor));
         }
 

@@ -1,0 +1,36 @@
+// Stand-in for DevExpress v15.2 localization (DevExpress.Utils.Localization and the controls' string ids), written from
+// the client's callers: App installs its own localizers through XtraLocalizer<T>.Active. The client names no
+// string id, so the id enumerations hold none.
+using System.Collections.Generic;
+
+namespace DevExpress.Utils.Localization
+{
+    public abstract class XtraLocalizer<T> where T : struct
+    {
+        readonly Dictionary<T, string> strings = new Dictionary<T, string>();
+        protected XtraLocalizer() { PopulateStringTable(); }
+
+        public static XtraLocalizer<T> Active { get; set; }
+        protected virtual void PopulateStringTable() { }
+        protected void AddString(T id, string text) => strings[id] = text;
+        public virtual string GetLocalizedString(T id) => strings.TryGetValue(id, out var s) ? s : id.ToString();
+    }
+}
+
+namespace DevExpress.Xpf.Grid
+{
+    public enum GridControlStringId { }
+    public class GridControlLocalizer : Utils.Localization.XtraLocalizer<GridControlStringId> { }
+}
+
+namespace DevExpress.Xpf.Docking.Base
+{
+    public enum DockingStringId { }
+    public class DockingLocalizer : Utils.Localization.XtraLocalizer<DockingStringId> { }
+}
+
+namespace DevExpress.Xpf.Printing
+{
+    public enum PrintingStringId { }
+    public class PrintingLocalizer : Utils.Localization.XtraLocalizer<PrintingStringId> { }
+}
