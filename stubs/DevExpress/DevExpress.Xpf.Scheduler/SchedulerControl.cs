@@ -40,13 +40,11 @@ namespace DevExpress.Xpf.Scheduler
     public abstract class SchedulerViewBase : FrameworkContentElement
     {
         public TimeInterval SelectedInterval { get; private set; } = new TimeInterval(DateTime.Today, TimeSpan.Zero);
-        public Resource SelectedResource { get; private set; }
         internal event EventHandler SelectionChanged;
 
         public void SetSelection(TimeInterval interval, Resource resource)
         {
             SelectedInterval = interval;
-            SelectedResource = resource;
             SelectionChanged?.Invoke(this, EventArgs.Empty);
         }
     }

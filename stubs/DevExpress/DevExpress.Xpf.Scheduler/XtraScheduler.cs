@@ -15,7 +15,6 @@ namespace DevExpress.XtraScheduler
         public TimeInterval(DateTime start, TimeSpan duration) : this(start, start + duration) { }
         public DateTime Start { get; set; }
         public DateTime End { get; set; }
-        public TimeSpan Duration => End - Start;
     }
 
     public class Resource

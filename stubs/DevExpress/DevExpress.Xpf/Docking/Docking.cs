@@ -84,7 +84,6 @@ namespace DevExpress.Xpf.Docking
                 ActiveItem = null;
                 if (group != null && group.Items.Count > 0) Activate(group.Items[System.Math.Max(group.SelectedTabIndex, 0)]);
             }
-            manager.RaiseEvent(new DockItemClosedEventArgs(DockLayoutManager.DockItemClosedEvent, manager, item));
             return true;
         }
     }
@@ -94,13 +93,11 @@ namespace DevExpress.Xpf.Docking
     {
         public static readonly RoutedEvent DockItemActivatedEvent = EventManager.RegisterRoutedEvent("DockItemActivated", RoutingStrategy.Direct, typeof(DockItemActivatedEventHandler), typeof(DockLayoutManager));
         public static readonly RoutedEvent DockItemClosingEvent = EventManager.RegisterRoutedEvent("DockItemClosing", RoutingStrategy.Direct, typeof(DockItemCancelEventHandler), typeof(DockLayoutManager));
-        public static readonly RoutedEvent DockItemClosedEvent = EventManager.RegisterRoutedEvent("DockItemClosed", RoutingStrategy.Direct, typeof(DockItemClosedEventHandler), typeof(DockLayoutManager));
 
         public DockLayoutManager() { DockController = new DockController(this); }
 
         public event DockItemActivatedEventHandler DockItemActivated { add { AddHandler(DockItemActivatedEvent, value); } remove { RemoveHandler(DockItemActivatedEvent, value); } }
         public event DockItemCancelEventHandler DockItemClosing { add { AddHandler(DockItemClosingEvent, value); } remove { RemoveHandler(DockItemClosingEvent, value); } }
-        public event DockItemClosedEventHandler DockItemClosed { add { AddHandler(DockItemClosedEvent, value); } remove { RemoveHandler(DockItemClosedEvent, value); } }
 
         public LayoutGroup LayoutRoot { get; set; } = new LayoutRoot();
         public DockController DockController { get; }
@@ -116,7 +113,6 @@ namespace DevExpress.Xpf.Docking.Base
 {
     public delegate void DockItemActivatedEventHandler(object sender, DockItemActivatedEventArgs e);
     public delegate void DockItemCancelEventHandler(object sender, ItemCancelEventArgs e);
-    public delegate void DockItemClosedEventHandler(object sender, DockItemClosedEventArgs e);
 
     public class DockItemActivatedEventArgs : RoutedEventArgs
     {
@@ -130,11 +126,5 @@ namespace DevExpress.Xpf.Docking.Base
         public ItemCancelEventArgs(RoutedEvent routedEvent, object source, BaseLayoutItem item) : base(routedEvent, source) { Item = item; }
         public BaseLayoutItem Item { get; }
         public bool Cancel { get; set; }
-    }
-
-    public class DockItemClosedEventArgs : RoutedEventArgs
-    {
-        public DockItemClosedEventArgs(RoutedEvent routedEvent, object source, BaseLayoutItem item) : base(routedEvent, source) { Item = item; }
-        public BaseLayoutItem Item { get; }
     }
 }

@@ -45,10 +45,7 @@ namespace DevExpress.Xpf.Editors
         public DateTime DateTime { get => EditValue is DateTime d ? d : DateTime.MinValue; set => EditValue = value; }
     }
 
-    public class CheckEdit : BaseEdit
-    {
-        public bool? IsChecked { get => EditValue as bool?; set => EditValue = value; }
-    }
+    public class CheckEdit : BaseEdit { }
 
     public class ComboBoxEdit : TextEdit
     {
@@ -62,8 +59,6 @@ namespace DevExpress.Xpf.Editors
             get { var items = Items(); for (int i = 0; i < items.Length; i++) if (Equals(ValueOf(items[i]), EditValue)) return i; return -1; }
             set { var items = Items(); EditValue = value >= 0 && value < items.Length ? ValueOf(items[value]) : null; }
         }
-
-        public object SelectedItem => SelectedIndex < 0 ? null : Items()[SelectedIndex];
 
         object[] Items() => ItemsSource?.Cast<object>().ToArray() ?? new object[0];
         object ValueOf(object item) => string.IsNullOrEmpty(ValueMember) || item == null ? item : TypeDescriptor.GetProperties(item).Find(ValueMember, false)?.GetValue(item);

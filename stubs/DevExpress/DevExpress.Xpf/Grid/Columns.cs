@@ -19,7 +19,15 @@ namespace DevExpress.Xpf.Grid
         public object Header { get; set; }
         public object HeaderCaption => Header;
         public bool Visible { get; set; } = true;
-        public int VisibleIndex { get; set; } = -1;
+        int pendingVisibleIndex = -1;
+        // The column's place among the visible columns of its grid, in display order; -1 when hidden.
+        public int VisibleIndex
+        {
+            get => Owner == null ? pendingVisibleIndex : Owner.Columns.VisibleIndexOf((GridColumn)this);
+            set { if (Owner == null) pendingVisibleIndex = value; else Owner.Columns.MoveToVisibleIndex((GridColumn)this, value); }
+        }
+        internal int PendingVisibleIndex => pendingVisibleIndex;
+        internal GridControl Owner { get; set; }
         public bool ReadOnly { get; set; }
         public double Width { get; set; } = double.NaN;
         public double MinWidth { get; set; }
@@ -45,7 +53,6 @@ namespace DevExpress.Xpf.Grid
     public class GridColumn : ColumnBase
     {
         int groupIndex = -1;
-        internal GridControl Owner { get; set; }
         public int GroupIndex { get => groupIndex; set { groupIndex = value; Owner?.OnGroupingChanged(); } }
         // The grid's total summary items on this column; null while there are none.
         public IList<GridSummaryItem> TotalSummaries => Owner?.TotalSummary.Where(s => s.FieldName == FieldName).ToList() is List<GridSummaryItem> l && l.Count > 0 ? l : null;
@@ -61,15 +68,33 @@ namespace DevExpress.Xpf.Grid
         public void BeginUpdate() { }
         public void EndUpdate() { }
 
+        // Display order of the columns, which VisibleIndex reads and moves; new columns go last unless they ask for a place.
+        readonly List<GridColumn> display = new List<GridColumn>();
+        internal IEnumerable<GridColumn> VisibleInDisplayOrder => display.Where(c => c.Visible);
+        internal int VisibleIndexOf(GridColumn column) => column.Visible ? VisibleInDisplayOrder.ToList().IndexOf(column) : -1;
+
+        internal void MoveToVisibleIndex(GridColumn column, int visibleIndex)
+        {
+            display.Remove(column);
+            var visible = VisibleInDisplayOrder.ToList();
+            display.Insert(visibleIndex < 0 || visibleIndex >= visible.Count ? display.Count : display.IndexOf(visible[visibleIndex]), column);
+        }
+
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            foreach (GridColumn c in e.OldItems ?? new GridColumn[0]) c.Owner = null;
-            foreach (GridColumn c in e.NewItems ?? new GridColumn[0]) c.Owner = owner;
+            foreach (GridColumn c in e.OldItems ?? new GridColumn[0]) { c.Owner = null; display.Remove(c); }
+            foreach (GridColumn c in e.NewItems ?? new GridColumn[0])
+            {
+                int wanted = c.PendingVisibleIndex;
+                c.Owner = owner;
+                display.Add(c);
+                if (wanted >= 0) MoveToVisibleIndex(c, wanted);
+            }
             owner.OnGroupingChanged();
             base.OnCollectionChanged(e);
         }
 
-        protected override void ClearItems() { foreach (var c in this) c.Owner = null; base.ClearItems(); }
+        protected override void ClearItems() { foreach (var c in this) c.Owner = null; display.Clear(); base.ClearItems(); }
     }
 
     // A header over several columns; its columns also belong to the grid's Columns while the band is in the grid.

@@ -38,8 +38,7 @@ namespace DevExpress.Xpf.Grid
 
     public class CurrentColumnChangedEventArgs : RoutedEventArgs
     {
-        public CurrentColumnChangedEventArgs(RoutedEvent routedEvent, object source, GridColumn oldColumn, GridColumn newColumn) : base(routedEvent, source) { OldColumn = oldColumn; NewColumn = newColumn; }
-        public GridColumn OldColumn { get; }
+        public CurrentColumnChangedEventArgs(RoutedEvent routedEvent, object source, GridColumn newColumn) : base(routedEvent, source) { NewColumn = newColumn; }
         public GridColumn NewColumn { get; }
     }
 
@@ -98,11 +97,7 @@ namespace DevExpress.Xpf.Grid
 
     public class CellMergeEventArgs : RoutedEventArgs
     {
-        public CellMergeEventArgs(RoutedEvent routedEvent, object source, GridColumn column, int rowHandle1, int rowHandle2) : base(routedEvent, source) { Column = column; RowHandle1 = rowHandle1; RowHandle2 = rowHandle2; }
-        public GridColumn Column { get; }
-        public int RowHandle1 { get; }
-        public int RowHandle2 { get; }
-        public bool Merge { get; set; }
+        public CellMergeEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source) { }
     }
 
     public class GridCellValidationEventArgs : EventArgs
@@ -124,7 +119,6 @@ namespace DevExpress.Xpf.Grid
         public GridColumn Column { get; }
         public int ListSourceRowIndex { get; }
         public bool IsGetData { get; }
-        public bool IsSetData => !IsGetData;
         public object Value { get; set; }
         public object GetListSourceFieldValue(string fieldName) => grid.GetListSourceFieldValue(ListSourceRowIndex, fieldName);
     }

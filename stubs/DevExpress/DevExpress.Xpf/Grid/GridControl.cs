@@ -21,8 +21,14 @@ namespace DevExpress.Xpf.Grid
     public enum MultiSelectMode { None, Row, MultipleRow, Cell }
     public enum AutoGenerateColumnsMode { None, AddNew, KeepOld, RemoveOld }
 
+    public abstract class DataControlBase : Control
+    {
+        public static readonly RoutedEvent CurrentItemChangedEvent = EventManager.RegisterRoutedEvent("CurrentItemChanged", RoutingStrategy.Direct, typeof(CurrentItemChangedEventHandler), typeof(DataControlBase));
+        public event CurrentItemChangedEventHandler CurrentItemChanged { add { AddHandler(CurrentItemChangedEvent, value); } remove { RemoveHandler(CurrentItemChangedEvent, value); } }
+    }
+
     [ContentProperty("Columns")]
-    public class GridControl : Control
+    public class GridControl : DataControlBase
     {
         public const int InvalidRowHandle = int.MinValue;
 
@@ -37,16 +43,14 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty CurrentItemProperty = DependencyProperty.Register("CurrentItem", typeof(object), typeof(GridControl),
             new PropertyMetadata(null, (d, e) => ((GridControl)d).OnCurrentItemChanged(e.OldValue, e.NewValue)));
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(GridControl),
-            new PropertyMetadata(null, (d, e) => ((GridControl)d).RaiseEvent(new SelectedItemChangedEventArgs(SelectedItemChangedEvent, d, e.OldValue, e.NewValue))));
+            new PropertyMetadata(null, (d, e) => ((GridControl)d).OnSelectedItemChanged(e.OldValue, e.NewValue)));
         public static readonly DependencyProperty CurrentColumnProperty = DependencyProperty.Register("CurrentColumn", typeof(GridColumn), typeof(GridControl),
-            new PropertyMetadata(null, (d, e) => ((GridControl)d).RaiseEvent(new CurrentColumnChangedEventArgs(CurrentColumnChangedEvent, d, (GridColumn)e.OldValue, (GridColumn)e.NewValue))));
+            new PropertyMetadata(null, (d, e) => ((GridControl)d).RaiseEvent(new CurrentColumnChangedEventArgs(CurrentColumnChangedEvent, d, (GridColumn)e.NewValue))));
 
-        public static readonly RoutedEvent CurrentItemChangedEvent = EventManager.RegisterRoutedEvent("CurrentItemChanged", RoutingStrategy.Direct, typeof(CurrentItemChangedEventHandler), typeof(GridControl));
         public static readonly RoutedEvent SelectedItemChangedEvent = EventManager.RegisterRoutedEvent("SelectedItemChanged", RoutingStrategy.Direct, typeof(SelectedItemChangedEventHandler), typeof(GridControl));
         public static readonly RoutedEvent CurrentColumnChangedEvent = EventManager.RegisterRoutedEvent("CurrentColumnChanged", RoutingStrategy.Direct, typeof(CurrentColumnChangedEventHandler), typeof(GridControl));
         public static readonly RoutedEvent SelectionChangedEvent = EventManager.RegisterRoutedEvent("SelectionChanged", RoutingStrategy.Direct, typeof(GridSelectionChangedEventHandler), typeof(GridControl));
 
-        public event CurrentItemChangedEventHandler CurrentItemChanged { add { AddHandler(CurrentItemChangedEvent, value); } remove { RemoveHandler(CurrentItemChangedEvent, value); } }
         public event SelectedItemChangedEventHandler SelectedItemChanged { add { AddHandler(SelectedItemChangedEvent, value); } remove { RemoveHandler(SelectedItemChangedEvent, value); } }
         public event CurrentColumnChangedEventHandler CurrentColumnChanged { add { AddHandler(CurrentColumnChangedEvent, value); } remove { RemoveHandler(CurrentColumnChangedEvent, value); } }
         public event GridSelectionChangedEventHandler SelectionChanged { add { AddHandler(SelectionChangedEvent, value); } remove { RemoveHandler(SelectionChangedEvent, value); } }
@@ -57,6 +61,7 @@ namespace DevExpress.Xpf.Grid
 
         IList rows = new object[0];
         List<int> visible;
+        HashSet<int> visibleSet;
         Dictionary<int, GroupRow> groups = new Dictionary<int, GroupRow>();
         Dictionary<int, int> parents = new Dictionary<int, int>();
         int selectionLock;
@@ -93,10 +98,11 @@ namespace DevExpress.Xpf.Grid
         // ---- rows and handles ----
         List<int> Visible => visible ?? (visible = BuildVisible());
         public int VisibleRowCount => Visible.Count;
-        public bool IsValidRowHandle(int rowHandle) => groups.ContainsKey(rowHandle) || (rowHandle >= 0 && rowHandle < rows.Count && Visible.Contains(rowHandle));
-        public bool IsGroupRowHandle(int rowHandle) { var _ = Visible; return groups.ContainsKey(rowHandle); }
+        Dictionary<int, GroupRow> Groups { get { var _ = Visible; return groups; } }
+        internal bool IsValidRowHandle(int rowHandle) { var _ = Visible; return visibleSet.Contains(rowHandle); }
+        public bool IsGroupRowHandle(int rowHandle) => Groups.ContainsKey(rowHandle);
         public int GetRowHandleByVisibleIndex(int visibleIndex) => visibleIndex >= 0 && visibleIndex < Visible.Count ? Visible[visibleIndex] : InvalidRowHandle;
-        public int GetRowVisibleIndexByHandle(int rowHandle) => Visible.IndexOf(rowHandle);
+        internal int GetRowVisibleIndexByHandle(int rowHandle) => Visible.IndexOf(rowHandle);
         public int GetListIndexByRowHandle(int rowHandle) => rowHandle >= 0 && rowHandle < rows.Count ? rowHandle : -1;
         public int GetRowHandleByListIndex(int listIndex) => listIndex >= 0 && listIndex < rows.Count ? listIndex : InvalidRowHandle;
         public object GetRowByListIndex(int listIndex) => listIndex >= 0 && listIndex < rows.Count ? rows[listIndex] : null;
@@ -106,16 +112,12 @@ namespace DevExpress.Xpf.Grid
 
         public int GetParentRowHandle(int rowHandle)
         {
-            var _ = Visible;
-            if (groups.TryGetValue(rowHandle, out var g)) return g.Parent;
+            if (Groups.TryGetValue(rowHandle, out var g)) return g.Parent;
             return parents.TryGetValue(rowHandle, out var p) ? p : InvalidRowHandle;
         }
-        public int GetChildRowCount(int groupRowHandle) { var _ = Visible; return groups.TryGetValue(groupRowHandle, out var g) ? g.Children.Count : 0; }
-        public int GetChildRowHandle(int groupRowHandle, int childIndex)
-        {
-            var _ = Visible;
-            return groups.TryGetValue(groupRowHandle, out var g) && childIndex >= 0 && childIndex < g.Children.Count ? g.Children[childIndex] : InvalidRowHandle;
-        }
+        public int GetChildRowCount(int groupRowHandle) => Groups.TryGetValue(groupRowHandle, out var g) ? g.Children.Count : 0;
+        public int GetChildRowHandle(int groupRowHandle, int childIndex) =>
+            Groups.TryGetValue(groupRowHandle, out var g) && childIndex >= 0 && childIndex < g.Children.Count ? g.Children[childIndex] : InvalidRowHandle;
         public int GetDataRowHandleByGroupRowHandle(int groupRowHandle)
         {
             int h = groupRowHandle;
@@ -125,13 +127,10 @@ namespace DevExpress.Xpf.Grid
 
         public object GetCellValue(int rowHandle, string fieldName) => GetCellValue(rowHandle, Columns[fieldName], fieldName);
         public object GetCellValue(int rowHandle, GridColumn column) => GetCellValue(rowHandle, column, column?.FieldName);
-        public object GetFocusedRowCellValue(string fieldName) => View == null ? null : GetCellValue(View.FocusedRowHandle, fieldName);
-        public object GetFocusedRowCellValue(GridColumn column) => View == null ? null : GetCellValue(View.FocusedRowHandle, column);
 
         object GetCellValue(int rowHandle, GridColumn column, string fieldName)
         {
-            var _ = Visible;
-            if (groups.TryGetValue(rowHandle, out var g)) return g.Column?.FieldName == fieldName ? g.Value : null;
+            if (Groups.TryGetValue(rowHandle, out var g)) return g.Column?.FieldName == fieldName ? g.Value : null;
             int index = GetListIndexByRowHandle(rowHandle);
             if (index < 0) return null;
             if (column != null && column.UnboundType != UnboundColumnType.Bound)
@@ -190,7 +189,10 @@ namespace DevExpress.Xpf.Grid
             SelectedItems.Clear();
             selectionLock--;
             visible = null;
-            if (View != null) View.FocusedRowHandle = VisibleRowCount > 0 ? Visible[0] : InvalidRowHandle;
+            // A reload leaves the old row first, then focuses the first row of the new source.
+            if (View == null) { CurrentItem = null; return; }
+            View.FocusedRowHandle = InvalidRowHandle;
+            View.FocusedRowHandle = VisibleRowCount > 0 ? Visible[0] : InvalidRowHandle;
         }
 
         static IList ToList(object source)
@@ -207,21 +209,33 @@ namespace DevExpress.Xpf.Grid
             }
         }
 
-        void OnListChanged(object sender, ListChangedEventArgs e) => OnRowsChanged();
+        // A changed value moves rows only when grouping or a filter depends on values.
+        void OnListChanged(object sender, ListChangedEventArgs e)
+        {
+            if (e.ListChangedType >= ListChangedType.ItemChanged)
+            { if (!string.IsNullOrWhiteSpace(FilterString) || Columns.Any(c => c.GroupIndex >= 0)) visible = null; }
+            else OnRowsChanged();
+        }
         void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => OnRowsChanged();
 
         void OnRowsChanged()
         {
             visible = null;
             selectionLock++;
-            foreach (var r in SelectedItems.Where(r => rows.IndexOf(r) < 0).ToList()) SelectedItems.Remove(r);
+            var kept = new HashSet<object>(rows.Cast<object>());
+            foreach (var r in SelectedItems.Where(r => !kept.Contains(r)).ToList()) SelectedItems.Remove(r);
             selectionLock--;
             if (View == null) return;
-            int focused = View.FocusedRowHandle;
+            // The focus stays on its row where the row is still there, else on the same place.
+            int focused = CurrentItem == null ? -1 : rows.IndexOf(CurrentItem);
+            if (focused < 0) focused = View.FocusedRowHandle;
             if (!IsValidRowHandle(focused))
-                View.FocusedRowHandle = VisibleRowCount == 0 ? InvalidRowHandle : focused >= 0 && rows.Count > 0 ? Math.Min(focused, rows.Count - 1) : Visible[0];
-            else
-                CurrentItem = GetRow(focused);
+            {
+                int near = Math.Min(Math.Max(focused, 0), rows.Count - 1);
+                focused = IsValidRowHandle(near) ? near : VisibleRowCount > 0 ? Visible[0] : InvalidRowHandle;
+            }
+            View.FocusedRowHandle = focused;
+            CurrentItem = GetRow(focused);
         }
 
         public void RefreshData() { visible = null; if (View != null && !IsValidRowHandle(View.FocusedRowHandle)) OnRowsChanged(); }
@@ -237,6 +251,7 @@ namespace DevExpress.Xpf.Grid
             var groupCols = Columns.Where(c => c.GroupIndex >= 0).OrderBy(c => c.GroupIndex).ToList();
             var result = new List<int>();
             AddGroups(result, data, groupCols, 0, InvalidRowHandle);
+            visibleSet = new HashSet<int>(result);
             return result;
         }
 
@@ -281,7 +296,6 @@ namespace DevExpress.Xpf.Grid
         public void GroupBy(GridColumn column) { if (column != null && column.GroupIndex < 0) column.GroupIndex = Columns.Count(c => c.GroupIndex >= 0); }
         public void ClearGrouping() { foreach (var c in Columns) c.GroupIndex = -1; }
         public void ExpandAllGroups() { }
-        public void CollapseAllGroups() { }
         internal void OnGroupingChanged() { visible = null; }
 
         // ---- focus ----
@@ -297,6 +311,13 @@ namespace DevExpress.Xpf.Grid
             if (selectionLock > 0 || GetRow(rowHandle) == null) return;
             if (SelectionMode == MultiSelectMode.None) { SelectedItems.Clear(); SelectedItems.Add(GetRow(rowHandle)); }
             else if (SelectedItems.Count == 0) SelectedItems.Add(GetRow(rowHandle));
+        }
+
+        // The selected item is the focused row: setting it moves the focus there.
+        void OnSelectedItemChanged(object oldItem, object newItem)
+        {
+            RaiseEvent(new SelectedItemChangedEventArgs(SelectedItemChangedEvent, this, oldItem, newItem));
+            if (newItem != null && rows.IndexOf(newItem) >= 0) CurrentItem = newItem;
         }
 
         void OnCurrentItemChanged(object oldItem, object newItem)

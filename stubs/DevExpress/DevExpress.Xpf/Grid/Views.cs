@@ -57,10 +57,9 @@ namespace DevExpress.Xpf.Grid
 
         // ---- navigation ----
         public void MoveFocusedRow(int rowHandle) { if (Grid != null && Grid.IsValidRowHandle(rowHandle)) FocusedRowHandle = rowHandle; }
-        public void MoveFirstRow() => MoveToVisibleIndex(0);
         public void MoveLastRow() => MoveToVisibleIndex(Grid == null ? -1 : Grid.VisibleRowCount - 1);
         public void MoveNextRow() => MoveToVisibleIndex(Grid == null ? -1 : Grid.GetRowVisibleIndexByHandle(FocusedRowHandle) + 1);
-        public void MovePrevRow() => MoveToVisibleIndex(Grid == null ? -1 : Grid.GetRowVisibleIndexByHandle(FocusedRowHandle) - 1);
+        internal void MovePrevRow() => MoveToVisibleIndex(Grid == null ? -1 : Grid.GetRowVisibleIndexByHandle(FocusedRowHandle) - 1);
         void MoveToVisibleIndex(int index) { if (Grid != null && index >= 0 && index < Grid.VisibleRowCount) FocusedRowHandle = Grid.GetRowHandleByVisibleIndex(index); }
 
         public void MoveNextCell() => MoveCell(1);
@@ -70,7 +69,7 @@ namespace DevExpress.Xpf.Grid
         void MoveCell(int step)
         {
             if (Grid == null) return;
-            var cols = Grid.Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex < 0 ? int.MaxValue : c.VisibleIndex).ThenBy(c => Grid.Columns.IndexOf(c)).ToList();
+            var cols = Grid.Columns.VisibleInDisplayOrder.ToList();
             if (cols.Count == 0) return;
             int i = cols.IndexOf(Grid.CurrentColumn) + step;
             if (i >= cols.Count) { i = 0; MoveNextRow(); }
@@ -155,8 +154,9 @@ namespace DevExpress.Xpf.Grid
         public void ExportToXls(string filePath, XlsExportOptions options = null) { }
     }
 
-    // The element a cell would be drawn with; the client styles it (Background) through CellStyle.
+    // The elements a cell would be drawn with; the client styles them (Background) through CellStyle.
     public class LightweightCellEditor : Control { }
+    public class CellContentPresenter : Control { }
 
     public class FormatCondition
     {

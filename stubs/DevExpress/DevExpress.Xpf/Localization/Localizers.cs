@@ -1,19 +1,13 @@
 // Stand-in for DevExpress v15.2 localization (DevExpress.Utils.Localization and the controls' string ids), written from
 // the client's callers: App installs its own localizers through XtraLocalizer<T>.Active. The client names no
 // string id, so the id enumerations hold none.
-using System.Collections.Generic;
 
 namespace DevExpress.Utils.Localization
 {
     public abstract class XtraLocalizer<T> where T : struct
     {
-        readonly Dictionary<T, string> strings = new Dictionary<T, string>();
-        protected XtraLocalizer() { PopulateStringTable(); }
-
         public static XtraLocalizer<T> Active { get; set; }
-        protected virtual void PopulateStringTable() { }
-        protected void AddString(T id, string text) => strings[id] = text;
-        public virtual string GetLocalizedString(T id) => strings.TryGetValue(id, out var s) ? s : id.ToString();
+        public virtual string GetLocalizedString(T id) => id.ToString();
     }
 }
 

@@ -1,6 +1,6 @@
 // Stand-in for DevExpress WPF v15.2 (DevExpress.Xpf.Printing and DevExpress.XtraReports.UI), written from the
-// client's callers. Documents are not rendered: creating one records that it was asked for, and the preview is an
-// empty window showing the model's settings.
+// client's callers. Documents are not rendered: creating one does nothing, and the preview is an empty window
+// holding the model.
 using System.Windows;
 using DevExpress.XtraReports.UI;
 
@@ -13,8 +13,7 @@ namespace DevExpress.Xpf.Printing
         public PrintableControlLink(UIElement printableControl) { PrintableControl = printableControl; }
         public UIElement PrintableControl { get; }
         public bool Landscape { get; set; }
-        public bool IsDocumentCreated { get; private set; }
-        public void CreateDocument(bool buildPagesInBackground) => IsDocumentCreated = true;
+        public void CreateDocument(bool buildPagesInBackground) { }
     }
 
     public class LinkPreviewModel
@@ -46,7 +45,6 @@ namespace DevExpress.XtraReports.UI
 {
     public class XtraReport : System.ComponentModel.Component
     {
-        public bool IsDocumentCreated { get; private set; }
-        public virtual void CreateDocument(bool buildPagesInBackground) => IsDocumentCreated = true;
+        public virtual void CreateDocument(bool buildPagesInBackground) { }
     }
 }
