@@ -19,15 +19,6 @@ namespace DevExpress.Xpf.Grid
         public object Header { get; set; }
         public object HeaderCaption => Header;
         public bool Visible { get; set; } = true;
-        int pendingVisibleIndex = -1;
-        // The column's place among the visible columns of its grid, in display order; -1 when hidden.
-        public int VisibleIndex
-        {
-            get => Owner == null ? pendingVisibleIndex : Owner.Columns.VisibleIndexOf((GridColumn)this);
-            set { if (Owner == null) pendingVisibleIndex = value; else Owner.Columns.MoveToVisibleIndex((GridColumn)this, value); }
-        }
-        internal int PendingVisibleIndex => pendingVisibleIndex;
-        internal GridControl Owner { get; set; }
         public bool ReadOnly { get; set; }
         public double Width { get; set; } = double.NaN;
         public double MinWidth { get; set; }
@@ -52,7 +43,16 @@ namespace DevExpress.Xpf.Grid
 
     public class GridColumn : ColumnBase
     {
-        int groupIndex = -1;
+        int groupIndex = -1, pendingVisibleIndex = -1;
+        internal GridControl Owner { get; set; }
+        internal int PendingVisibleIndex => pendingVisibleIndex;
+
+        // The column's place among the visible columns of its grid, in display order; -1 when hidden.
+        public int VisibleIndex
+        {
+            get => Owner == null ? pendingVisibleIndex : Owner.Columns.VisibleIndexOf(this);
+            set { if (Owner == null) pendingVisibleIndex = value; else Owner.Columns.MoveToVisibleIndex(this, value); }
+        }
         public int GroupIndex { get => groupIndex; set { groupIndex = value; Owner?.OnGroupingChanged(); } }
         // The grid's total summary items on this column; null while there are none.
         public IList<GridSummaryItem> TotalSummaries => Owner?.TotalSummary.Where(s => s.FieldName == FieldName).ToList() is List<GridSummaryItem> l && l.Count > 0 ? l : null;

@@ -76,7 +76,11 @@ namespace DevExpress.Xpf.Grid
                 foreach (GridControlBand b in e.NewItems ?? new GridControlBand[0]) b.Owner = this;
             };
             SelectedItems = new ObservableCollection<object>();
-            SelectedItems.CollectionChanged += (s, e) => { if (selectionLock == 0) RaiseEvent(new GridSelectionChangedEventArgs(SelectionChangedEvent, this, InvalidRowHandle)); };
+            SelectedItems.CollectionChanged += (s, e) =>
+            {
+                var changed = e.NewItems ?? e.OldItems;
+                if (selectionLock == 0) RaiseSelectionChanged(changed?.Count == 1 ? rows.IndexOf(changed[0]) : InvalidRowHandle);
+            };
             TotalSummary = new ObservableCollection<GridSummaryItem>();
             GroupSummary = new ObservableCollection<GridSummaryItem>();
         }
@@ -305,12 +309,19 @@ namespace DevExpress.Xpf.Grid
             if (newView != null) { newView.Grid = this; newView.FocusedRowHandle = VisibleRowCount > 0 ? Visible[0] : InvalidRowHandle; }
         }
 
+        // Without multi-selection the selection is the focused row; with it, a focused row is selected when none is.
         internal void OnFocusedRowChanged(int rowHandle)
         {
-            CurrentItem = GetRow(rowHandle);
-            if (selectionLock > 0 || GetRow(rowHandle) == null) return;
-            if (SelectionMode == MultiSelectMode.None) { SelectedItems.Clear(); SelectedItems.Add(GetRow(rowHandle)); }
-            else if (SelectedItems.Count == 0) SelectedItems.Add(GetRow(rowHandle));
+            var row = GetRow(rowHandle);
+            CurrentItem = row;
+            if (selectionLock > 0 || row == null) return;
+            if (SelectionMode != MultiSelectMode.None) { if (SelectedItems.Count == 0) SelectedItems.Add(row); return; }
+            if (SelectedItems.Count == 1 && SelectedItems[0] == row) return;
+            selectionLock++;
+            SelectedItems.Clear();
+            SelectedItems.Add(row);
+            selectionLock--;
+            RaiseSelectionChanged(rowHandle);
         }
 
         // The selected item is the focused row: setting it moves the focus there.
@@ -330,11 +341,18 @@ namespace DevExpress.Xpf.Grid
 
         // ---- selection ----
         public void BeginSelection() => selectionLock++;
-        public void EndSelection() { if (selectionLock > 0 && --selectionLock == 0) RaiseEvent(new GridSelectionChangedEventArgs(SelectionChangedEvent, this, InvalidRowHandle)); }
+        public void EndSelection() { if (selectionLock > 0 && --selectionLock == 0) RaiseSelectionChanged(InvalidRowHandle); }
         public void SelectItem(int rowHandle) { var r = GetRow(rowHandle); if (r != null && !SelectedItems.Contains(r)) SelectedItems.Add(r); }
         public void UnselectItem(int rowHandle) { var r = GetRow(rowHandle); if (r != null) SelectedItems.Remove(r); }
         public void SelectAll() { BeginSelection(); foreach (int h in Visible) SelectItem(h); EndSelection(); }
         public void UnselectAll() { BeginSelection(); SelectedItems.Clear(); EndSelection(); }
+        // The grid and its view both report a change of selection; controllerRow is the one row changed, if only one.
+        void RaiseSelectionChanged(int controllerRow)
+        {
+            RaiseEvent(new GridSelectionChangedEventArgs(SelectionChangedEvent, this, controllerRow));
+            View?.RaiseEvent(new GridSelectionChangedEventArgs(DataViewBase.SelectionChangedEvent, View, controllerRow));
+        }
+
         internal bool IsRowSelected(int rowHandle) { var r = GetRow(rowHandle); return r != null && SelectedItems.Contains(r); }
     }
 }

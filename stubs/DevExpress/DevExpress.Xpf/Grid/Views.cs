@@ -1,6 +1,7 @@
 // Stand-in for DevExpress WPF v15.2 (the grid's views: DataViewBase, GridViewBase, TableView), written from the
 // client's callers. It renders nothing; it keeps the focused row and column, an in-memory active editor whose
 // value is written back to the cell on CloseEditor, and raises the events the client hooks.
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
@@ -110,7 +111,7 @@ namespace DevExpress.Xpf.Grid
         public void ClearColumnsFilter() { if (Grid != null) Grid.FilterString = string.Empty; }
 
         // Cells are not drawn; each asked cell gets one element of its own, kept so that what code sets on it stays.
-        readonly System.Collections.Generic.Dictionary<(int, GridColumn), LightweightCellEditor> cells = new System.Collections.Generic.Dictionary<(int, GridColumn), LightweightCellEditor>();
+        readonly Dictionary<(int, GridColumn), LightweightCellEditor> cells = new Dictionary<(int, GridColumn), LightweightCellEditor>();
         public FrameworkElement GetCellElementByRowHandleAndColumn(int rowHandle, GridColumn column)
         {
             if (Grid == null || column == null || !Grid.IsValidRowHandle(rowHandle)) return null;
