@@ -1,7 +1,5 @@
 using System.Windows.Controls;
 
-using MjControls;
-using MjCommonClass.J3Main.Sales;
 using MjLib.util;
 using MjLib;
 using MjLib.J3Main.Sales;

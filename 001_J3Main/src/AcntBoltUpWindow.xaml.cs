@@ -10,8 +10,6 @@ using MjLib;
 using MjWpfForms;
 
 using J3Main.DbObject;
-using J3Main.DbObject.WpfUtil;
-using J3Main.Interfaces.UnitTestWork;
 using J3Main.Modules;
 
 namespace J3Main

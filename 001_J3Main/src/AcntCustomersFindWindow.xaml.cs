@@ -6,7 +6,6 @@ using System.Windows.Input;
 
 using MjWpfControls;    //sheet_grid
 using DevExpress.Xpf.Grid;
-using MjCommon;
 using MjLib;
 using MjWpfForms;
 using J3Main;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using MjCommon;
 using MjWpfControls;    //sheet_grid
 using J3Main.DbObject;
 using DevExpress.Xpf.Docking.Base;

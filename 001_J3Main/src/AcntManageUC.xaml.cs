@@ -15,7 +15,6 @@ using J3Main;
 using J3Main.DbObject;
 using J3Main.Properties;
 using MjLib.DataAccess;
-using J3Main.Forms;
 using J3Main.Modules;
 
 namespace J3Main

@@ -11,7 +11,6 @@ using System.ComponentModel;
 
 using MjLib.CommonLib;
 using MjLib.DB;
-using MJLib.UIUtil;
 
 using J3Main.Modules;
 using J3Main.DbObject;

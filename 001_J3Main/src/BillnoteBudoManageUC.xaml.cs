@@ -5,7 +5,6 @@ namespace J3Main
     using J3Main.DbObject;
     using J3Main.Modules;
     using J3Main.Properties;
-    using J3Main.Reports;
     using MjLib;
     using MjLib.ZipCodeResult;
     using MjWpfForms;

@@ -9,16 +9,12 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using DevExpress.Xpf.Grid;
 using J3Main.DbObject;
-using J3Main.MdiChild.Master;
 using J3Main.Modules;
-using J3Main.Modules.ReportModule;
-using J3Main.Modules.TemplateEditTools;
 using J3Main.UserControls;
 using MjLib;
 using Microsoft.Win32;
 using MjWpfForms.ZipCode;
 using PdfSharp.Pdf;
-using PdfSharp.Pdf.Printing;
 using ConfigManager = J3Main.Modules.ConfigManager;
 
 #endregion

@@ -14,8 +14,6 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Tobacco.Message;
-using Tobacco.UC_Components;
 
 namespace J3Main
 {

@@ -10,7 +10,6 @@ using J3Main;
 using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Modules;
-using J3Main.Reports;
 using J3Main.Properties;
 using MjWpfForms;
 using DevExpress.Xpf.Editors;

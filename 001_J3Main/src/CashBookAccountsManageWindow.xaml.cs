@@ -12,7 +12,6 @@ using MjWpfControls;
 using DevExpress.Xpf.Grid;
 
 using J3Main.DbObject;
-using J3Main.Form;
 using J3Main.Modules;
 
 namespace J3Main

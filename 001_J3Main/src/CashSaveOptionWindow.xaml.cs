@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using J3Main.Spread;
 using MjLib;
 using DevExpress.Xpf.Grid;
 using System.Data;

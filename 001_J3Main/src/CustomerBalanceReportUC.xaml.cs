@@ -13,7 +13,6 @@ using MjWpfForms;
 using J3Main.DbObject;
 using J3Main.Modules;
 using J3Main.Properties;
-using J3Main.Form;
 
 namespace J3Main
 {

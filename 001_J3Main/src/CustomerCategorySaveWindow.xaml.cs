@@ -11,7 +11,6 @@ using J3Main.Modules;
 using WD = DevExpress.Xpf.Core;
 using MjWpfForms;
 using J3Main.DbObject;
-using J3Main.ClassPrint;
 using J3Main.UserControls;
 using J3Main.Properties;
 using MjWpfControls; // 사용자 컨트롤의 화면 배열을 위해 선언함.

@@ -12,7 +12,6 @@ using J3Main.Modules;
 using WD = DevExpress.Xpf.Core;
 using MjWpfForms;
 using J3Main.DbObject;
-using J3Main.ClassPrint;
 using J3Main.UserControls;
 using J3Main.BaseClasses;
 using J3Main.Properties;

@@ -6,7 +6,6 @@ using System.Windows.Input;
 
 using MjLib;
 using MjLib.DB;
-using MjLibDB;
 
 namespace J3Main
 {

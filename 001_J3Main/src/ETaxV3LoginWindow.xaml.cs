@@ -13,7 +13,6 @@ using MjLib.DB;
 using MjWpfForms;
 using MjWpfControls;
 using J3Main.BaseClasses;
-using J3Main.Functions;
 
 namespace J3Main
 {

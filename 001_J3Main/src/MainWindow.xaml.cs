@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Docking;
 using J3Main.BaseClasses;
 using J3Main.DbObject;
-using J3Main.DebugUtil;
 using J3Main.Modules;
 using MjLib;
 using Microsoft.Win32;

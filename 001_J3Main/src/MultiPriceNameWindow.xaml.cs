@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using MjLib;
 using J3Main.DbObject;
-using J3Main.Form;
-using J3Main.CacheDb;
 using MjWpfControls;
 using J3Main.Modules;
 

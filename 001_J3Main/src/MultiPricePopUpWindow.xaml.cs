@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using J3Main.DbObject;
-using J3Main.CacheDb;
 using J3Main.Modules;
 using MjLib;
 

@@ -1,6 +1,5 @@
 using J3Main.DbObject;
 using J3Main.Modules;
-using J3Main.WindowUI;
 using MjLib;
 using MjWpfControls;
 using System;

@@ -11,7 +11,6 @@ using J3Main.DbObject;
 using MjLib;
 using MjWpfForms;
 using J3Main.UserControls;
-using J3Main.DialogForm;
 using MjWpfControls;
 
 namespace J3Main

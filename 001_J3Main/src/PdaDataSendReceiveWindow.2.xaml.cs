@@ -10,9 +10,7 @@ using System.Windows.Threading;
 using System.IO.Ports;
 using System.Net.Sockets;
 using System.Net.Security;
-using OpenNETCF.Activesync;
 using OpenNETCF.Desktop.Communication;
-using OpenNETCF.ComponentModel;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace J3Main

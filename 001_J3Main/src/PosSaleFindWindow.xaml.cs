@@ -17,7 +17,6 @@ using DevExpress.Xpf.Core;
 
 using J3Main.DbObject;
 using J3Main.Modules;
-using J3Main.SaveObject;
 using MjWpfForms;
 
 namespace J3Main

@@ -19,10 +19,8 @@ using J3Main.Properties;
 //{ 사용자변경 구간
 using _UserForm = J3Main.PosSaleHoldFindWindow;
 using _MainWindow_ = J3Main.MainWindow;
-using J3Main.EtcWindows;
 using DevExpress.Xpf.Grid;
 using System.Runtime.CompilerServices;
-using J3Main.Reports;
 using System.Drawing.Imaging;
 //폼체크
 
@@ -32,13 +30,9 @@ using System.Windows.Interop;
 using System.Runtime;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Animation;
-using J3Main.Modules.MessageFilter;
-using J3Main.EtcWindows.Dlg;
 using System.Data.SqlTypes;
 using System.Runtime.Remoting.Messaging;
 using DevExpress.Data.Filtering;
-using J3Main.EtcWindows.Pos;
-using J3Main.Modules.OtherCustomer;
 using System.CodeDom.Compiler;
 
 namespace J3Main

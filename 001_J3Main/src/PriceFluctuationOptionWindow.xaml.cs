@@ -11,7 +11,6 @@ namespace J3Main
     using MjWpfForms;
     using J3Main.BaseClasses;
     using J3Main.Modules;
-    using J3Main.PosDevices;
 
     using DM = MjLib.Debug.Manager;
     using DRS = J3Main.Properties.Resources;

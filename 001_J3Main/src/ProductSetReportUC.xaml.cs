@@ -16,7 +16,6 @@ using System.Data.SqlClient;
 
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Printing;
-using ExcelCreator;
 using DevExpress.XtraReports.UI;
 using MjWpfControls.MjExpresUtils;
 using MjWpfControls.MjDataGridPrint;

@@ -9,11 +9,9 @@ using System.Data;
 using DevExpress.Data;
 using DevExpress.Xpf.Grid;
 
-using MjForms;
 
 using J3Main.BaseClasses;
 using MjLib;
-using J3Main.MetaData;
 
 namespace J3Main {
     /// <summary>

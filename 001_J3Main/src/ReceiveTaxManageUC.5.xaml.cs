@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MjHaccp.DataLayer;
 using MjLib;
 using MjWpfForms;
 using Expression = DevExpress.Data.Filtering.Expression;

@@ -1,6 +1,5 @@
 using System.Windows.Media;
 using System.Windows.Controls;
-using MjCommon;
 using MjLib;
 using MjWpfForms;
 using MjWpfForms.ZipCode;

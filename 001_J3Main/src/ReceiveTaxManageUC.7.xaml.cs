@@ -18,10 +18,7 @@ using MjWpfControls.BaseControls;
 using MjWpfForms.BaseForms;
 using MjWpfForms.ZipCode;
 using J3Main.BaseClasses;
-using J3Main.BaseForms.Common_Function_Print;
-using J3Main.DataSetReports;
 using J3Main.DbObject;
-using J3Main.Forms;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace J3Main

@@ -13,19 +13,15 @@ using MjWpfForms.PhpBridge;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Grid;
 using J3Main.DbObject;
-using J3Main.Forms;
 using Microsoft.Win32;
 using MjWpfForms.ZipCode;
 using System.Globalization;
-using J3Main.Forms.J3Sale;
 using System.Windows.Controls.Primitives;
 using System.Linq.Expressions;
-using J3Main.DbObject.BaseClasses;
 using J3Main.BaseClasses;
 using System.Threading;
 using J3Main.Properties;
 using System.Net.NetworkInformation;
-using J3Main.Forms.Common;
 using System.Printing;
 
 using OpenNETCF.Desktop.Communication;		// http://opennetcf.org

@@ -1,13 +1,10 @@
 using J3Main.Modules;
-using MjBase;
-using MjDB;
 using MjWpfForms;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MjLib;
-using MjDBModel;
 
 namespace J3Main
 {

@@ -10,7 +10,6 @@ using MjLib;
 using MjWpfForms;
 using J3Main.DbObject;
 using J3Main.Modules;
-using J3Main.Modules.ZipCode;
 using J3Main.UserControls;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Docking.Base;

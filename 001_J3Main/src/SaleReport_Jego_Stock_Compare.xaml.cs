@@ -16,11 +16,6 @@ using MjLib.MessageBox;
 using MjLib.ComCtrl;
 using MjLib.Controls;
 using MjLib.PosPrint;
-using MjControls;
-using MjCommon.Barcode;
-using MjCommon.GM;
-using MjCommon.Card;
-using MjCommon.Pos;
 
 using J3Main;
 using J3Main.UserControls;

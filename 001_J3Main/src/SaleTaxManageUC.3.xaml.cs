@@ -12,8 +12,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using J3Common;
-using J3Main.Controller;
 using J3Main.Modules;
 
 namespace J3Main

@@ -1,5 +1,3 @@
-using Com.Models;
-using MJ.Utils;
 using MjLib;
 using MjLib.DB;
 using System.Windows;

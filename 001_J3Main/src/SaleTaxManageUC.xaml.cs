@@ -1,9 +1,6 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using J3Main.BaseClasses;
-using J3Main.BaseClasses.T_CLASS;
-using J3Main.DB;
-using J3Main.PopupWindows.ProductSearch;
 using MjLib;
 using MjLib.Common.EasyCompressor;
 using MjLib.Common.Exten_Attach.EtaxMailsend;
@@ -13,7 +10,6 @@ using MjLib.WPF.Class;
 using MjLib.WPF.Control.DataGrid;
 using MjLib.WPF.Control.MjDataGrid;
 using MjLib.WPF.WinFormEmbed.ListFileToPdf;
-using MjMails;
 using MjWpfControls;
 using Newtonsoft.Json;
 using OpenNETCF.Desktop.Communication;

@@ -6,8 +6,6 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using WPFToolkit.Extended.Controls;
-using J3Main.RJRJ;
 using System.ComponentModel;
 using J3Main.DbObject;
 

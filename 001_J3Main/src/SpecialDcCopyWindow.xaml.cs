@@ -6,7 +6,6 @@ using J3Main.DbObject;
 using MjWpfForms;
 using System.Windows.Input;
 using J3Main.Modules;
-using J3Main.ExcelExport;
 using System.Windows.Controls;
 
 namespace J3Main

@@ -15,7 +15,6 @@ using MjWpfForms.ZipCode;
 using System.Data;
 using System.Data.SqlClient;
 using J3Main.DbObject;
-using J3Main.Forms;
 using J3Main.Modules;
 using DevExpress.Xpf.LayoutControl;
 using J3Main.UserControls;

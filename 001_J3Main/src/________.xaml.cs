@@ -7,9 +7,6 @@ namespace J3Main
     using DevExpress.Xpf.Grid;
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
-    using Pos.Reoprt;
-    using Pos.Ems.Ems56;
-    using Jego3.Admin.Email;
     using MjWpfControls;
     using J3Main.UserControls;
 

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Grid;
-using J3Main.Forms;
 using J3Main.Modules;
 using J3Main.Properties;
 using MjLib;

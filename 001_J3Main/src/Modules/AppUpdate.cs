@@ -1,10 +1,7 @@
 using BzWpfComp;
 
-using GsCommon;
 
-using Gsms.Memb;
 
-using Gsms.Util;
 using MjWpfForms;
 using System.Windows;
 

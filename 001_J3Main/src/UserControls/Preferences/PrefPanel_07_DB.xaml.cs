@@ -6,8 +6,6 @@ using MjLib;
 using MjLib.DB;
 using J3Main.DbObject;
 using J3Main.Modules;
-using J3Main.Modules.OfflineDBMessage;
-using J3Main.Forms;
 
 namespace J3Main.UserControls.Preferences
 {
