@@ -20,26 +20,8 @@ namespace J3Main
     using System.Windows.Controls;
     using System.Windows.Markup;
 
-    public class PdaRegistWindow : Window, IComponentConnector
+    public partial class PdaRegistWindow : Window
     {
-        internal DockPanel backPanel;
-        internal TabControl tabMain;
-        internal Label lblsendCount;
-        internal Label lblregistCount;
-        internal MjTextBox txtPdaDeviceID;
-        internal Button btnQuery;
-        internal MjTextBox txtPdaName;
-        internal Button btnRegist;
-        internal Label lblWorkPath;
-        internal Label lblProcess;
-        internal Button btnCancel;
-        internal MjDataGrid dataGrid1;
-        internal GridColumn reg_name;
-        internal GridColumn device_id;
-        internal GridColumn reg_count;
-        internal GridColumn remainCount;
-        internal TableView dataview;
-        private bool _contentLoaded;
         private string appPath = global::System.Windows.Forms.Application.StartupPath;
         private IConfigManager m_cfgForm;
         private IConfigManager m_cfgGrid;
@@ -293,105 +275,6 @@ namespace J3Main
                 num = int.Parse(dataTable.Rows[0][0].ToString());
             }
             return num;
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0"), EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    ((PdaRegistWindow)target).Loaded += new RoutedEventHandler(this.Window_Loaded);
-                    ((PdaRegistWindow)target).Closing += new CancelEventHandler(this.Window_Closing);
-                    break;
-
-                case 2:
-                    this.backPanel = (DockPanel)target;
-                    break;
-
-                case 3:
-                    this.tabMain = (TabControl)target;
-                    break;
-
-                case 4:
-                    this.lblsendCount = (Label)target;
-                    break;
-
-                case 5:
-                    this.lblregistCount = (Label)target;
-                    break;
-
-                case 6:
-                    this.txtPdaDeviceID = (MjTextBox)target;
-                    break;
-
-                case 7:
-                    this.btnQuery = (Button)target;
-                    this.btnQuery.Click += new RoutedEventHandler(this.btnRef_Click);
-                    break;
-
-                case 8:
-                    this.txtPdaName = (MjTextBox)target;
-                    break;
-
-                case 9:
-                    this.btnRegist = (Button)target;
-                    this.btnRegist.Click += new RoutedEventHandler(this.btnRegist_Click);
-                    break;
-
-                case 10:
-                    this.lblWorkPath = (Label)target;
-                    break;
-
-                case 11:
-                    this.lblProcess = (Label)target;
-                    break;
-
-                case 12:
-                    this.btnCancel = (Button)target;
-                    this.btnCancel.Click += new RoutedEventHandler(this.btnCancel_Click);
-                    break;
-
-                case 13:
-                    this.dataGrid1 = (MjDataGrid)target;
-                    this.dataGrid1.SelectedItemChanged += new SelectedItemChangedEventHandler(this.dataGrid1_SelectedItemChanged);
-                    break;
-
-                case 14:
-                    this.reg_name = (GridColumn)target;
-                    break;
-
-                case 15:
-                    this.device_id = (GridColumn)target;
-                    break;
-
-                case 0x10:
-                    this.reg_count = (GridColumn)target;
-                    break;
-
-                case 0x11:
-                    this.remainCount = (GridColumn)target;
-                    break;
-
-                case 0x12:
-                    this.dataview = (TableView)target;
-                    break;
-
-                default:
-                    this._contentLoaded = true;
-                    break;
-            }
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (!this._contentLoaded)
-            {
-                this._contentLoaded = true;
-                Uri resourceLocator = new Uri("/OffLineJego3CS;component/form/pdaregistwindow.xaml", UriKind.Relative);
-                System.Windows.Application.LoadComponent(this, resourceLocator);
-            }
         }
 
         private bool InitControls()

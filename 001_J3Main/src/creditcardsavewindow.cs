@@ -1,33 +1,12 @@
 namespace J3Main
 {
-    public class CreditCardSaveWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector
+    public partial class CreditCardSaveWindow : System.Windows.Window
     {
         private const int CODE_MAX_LENGTH = 4;
         private J3Main.DbObject.CreditCardTable m_dbObject;
         private System.Data.DataTable m_dtTable;
         private MjLib.IConfigManager m_cfgForm;
         private SaveMode m_saveMode;
-        internal System.Windows.Controls.StackPanel backPanel;
-        internal MjWpfControls.MjTextBox txtNidx;
-        internal System.Windows.Controls.ComboBox cmbBizType;
-        internal MjWpfControls.MjTextBox txtName;
-        internal System.Windows.Controls.Image imgtype;
-        internal MjWpfControls.MjTextBox txtCardnumber;
-        internal MjWpfControls.MjNumericBox txtFee;
-        internal MjWpfControls.MjNumericBox txtSetday;
-        internal MjWpfControls.MjTextBox txtRemarks;
-        internal System.Windows.Controls.CheckBox chkContinueSave;
-        internal System.Windows.Controls.CheckBox chkHideData;
-        internal System.Windows.Controls.Button btnSave;
-        internal System.Windows.Controls.Button btnClose;
-        internal System.Windows.Controls.TextBlock txtDataCreated;
-        internal System.Windows.Controls.TextBlock txtDataCreatorName;
-        internal System.Windows.Controls.TextBlock txtDataCreator;
-        internal System.Windows.Controls.TextBlock txtDataUpdated;
-        internal System.Windows.Controls.TextBlock txtDataUpdaterName;
-        internal System.Windows.Controls.TextBlock txtDataUpdater;
-
-        private bool _contentLoaded;
 
         public string Code { get; set; }
         public BizMode BizType { get; set; }
@@ -350,111 +329,6 @@ namespace J3Main
         private void chkContinueSave_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             this.m_cfgForm.SetValue("chkContinueSave", this.chkContinueSave.IsChecked.ToString());
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/OffLineJego3CS;component/form/creditcardsavewindow.xaml", System.UriKind.Relative);
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    ((J3Main.CreditCardSaveWindow)(target)).Loaded += new System.Windows.RoutedEventHandler(this.Window_Loaded);
-                    ((J3Main.CreditCardSaveWindow)(target)).Closing += new System.ComponentModel.CancelEventHandler(this.Window_Closing);
-                    ((J3Main.CreditCardSaveWindow)(target)).PreviewKeyDown += new System.Windows.Input.KeyEventHandler(this.Window_PreviewKeyDown);
-                    ((J3Main.CreditCardSaveWindow)(target)).ContentRendered += new System.EventHandler(this.Window_ContentRendered);
-                    return;
-                case 2:
-                    this.backPanel = ((System.Windows.Controls.StackPanel)(target));
-                    return;
-                case 3:
-                    this.txtNidx = ((MjWpfControls.MjTextBox)(target));
-                    return;
-                case 4:
-                    this.cmbBizType = ((System.Windows.Controls.ComboBox)(target));
-                    
-                    #line 40 "..\..\..\form\CreditCardSaveWindow.xaml"
-                    this.cmbBizType.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(this.cmbBizType_SelectionChanged);
-                    
-                    #line default
-                    #line hidden
-                    return;
-                case 5:
-                    this.txtName = ((MjWpfControls.MjTextBox)(target));
-                    return;
-                case 6:
-                    this.imgtype = ((System.Windows.Controls.Image)(target));
-                    return;
-                case 7:
-                    this.txtCardnumber = ((MjWpfControls.MjTextBox)(target));
-                    return;
-                case 8:
-                    this.txtFee = ((MjWpfControls.MjNumericBox)(target));
-                    return;
-                case 9:
-                    this.txtSetday = ((MjWpfControls.MjNumericBox)(target));
-                    return;
-                case 10:
-                    this.txtRemarks = ((MjWpfControls.MjTextBox)(target));
-                    return;
-                case 11:
-                    this.chkContinueSave = ((System.Windows.Controls.CheckBox)(target));
-                    
-                    #line 174 "..\..\..\form\CreditCardSaveWindow.xaml"
-                    this.chkContinueSave.Click += new System.Windows.RoutedEventHandler(this.chkContinueSave_Click);
-                    
-                    #line default
-                    #line hidden
-                    return;
-                case 12:
-                    this.chkHideData = ((System.Windows.Controls.CheckBox)(target));
-                    return;
-                case 13:
-                    this.btnSave = ((System.Windows.Controls.Button)(target));
-                    
-                    #line 181 "..\..\..\form\CreditCardSaveWindow.xaml"
-                    this.btnSave.Click += new System.Windows.RoutedEventHandler(this.btnSave_Click);
-                    
-                    #line default
-                    #line hidden
-                    return;
-                case 14:
-                    this.btnClose = ((System.Windows.Controls.Button)(target));
-                    return;
-                case 15:
-                    this.txtDataCreated = ((System.Windows.Controls.TextBlock)(target));
-                    return;
-                case 16:
-                    this.txtDataCreatorName = ((System.Windows.Controls.TextBlock)(target));
-                    return;
-                case 17:
-                    this.txtDataCreator = ((System.Windows.Controls.TextBlock)(target));
-                    return;
-                case 18:
-                    this.txtDataUpdated = ((System.Windows.Controls.TextBlock)(target));
-                    return;
-                case 19:
-                    this.txtDataUpdaterName = ((System.Windows.Controls.TextBlock)(target));
-                    return;
-                case 20:
-                    this.txtDataUpdater = ((System.Windows.Controls.TextBlock)(target));
-                    return;
-            }
-            this._contentLoaded = true;
         }
     }
 }

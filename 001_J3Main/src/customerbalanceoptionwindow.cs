@@ -1,25 +1,11 @@
 namespace J3Main
 {
     [System.ComponentModel.DesignTimeVisible(false)]
-    public class CustomerBalanceOptionWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector
+    public partial class CustomerBalanceOptionWindow : System.Windows.Window
     {
         private MjLib.IConfigManager m_cfgForm;
         private bool isModified = false;
         private bool[] isChecked = new bool[7];
-
-        internal System.Windows.Controls.GroupBox temp;
-        internal System.Windows.Controls.CheckBox chk1;
-        internal MjWpfControls.MjComboBox cmbDelayType;
-        internal System.Windows.Controls.CheckBox chk2;
-        internal System.Windows.Controls.CheckBox chk3;
-        internal System.Windows.Controls.CheckBox chk4;
-        internal System.Windows.Controls.CheckBox chk5;
-        internal System.Windows.Controls.CheckBox chk6;
-        internal System.Windows.Controls.CheckBox chk7;
-        internal System.Windows.Controls.Button btnSave;
-        internal System.Windows.Controls.Button btnClose;
-
-        private bool _contentLoaded;
 
 
         public CustomerBalanceOptionWindow(MjLib.IConfigManager cfgForm)
@@ -97,122 +83,6 @@ namespace J3Main
         public bool[] GetCheckValue()
         {
             return this.isChecked;
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/OffLineJego3CS;component/form/customerbalanceoptionwindow.xaml", System.UriKind.Relative);
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    ((J3Main.CustomerBalanceOptionWindow)(target)).Loaded += new System.Windows.RoutedEventHandler(this.Window_Loaded);
-                    ((J3Main.CustomerBalanceOptionWindow)(target)).Closing += new System.ComponentModel.CancelEventHandler(this.Window_Closing);
-                    ((J3Main.CustomerBalanceOptionWindow)(target)).PreviewKeyDown += new System.Windows.Input.KeyEventHandler(this.Window_PreviewKeyDown);
-                    return;
-                case 2:
-                    this.temp = ((System.Windows.Controls.GroupBox)(target));
-                    return;
-                case 3:
-                    this.chk1 = ((System.Windows.Controls.CheckBox)(target));
-                    
-                    #line 25 "..\..\..\form\CustomerBalanceOptionWindow.xaml"
-                    this.chk1.Click += new System.Windows.RoutedEventHandler(this.CheckBox_Click);
-                    
-                    #line default
-                    #line hidden
-                    return;
-                case 4:
-                    this.cmbDelayType = ((MjWpfControls.MjComboBox)(target));
-                    return;
-                case 5:
-                    this.chk2 = ((System.Windows.Controls.CheckBox)(target));
-                    
-                    #line 33 "..\..\..\form\CustomerBalanceOptionWindow.xaml"
-                    this.chk2.Click += new System.Windows.RoutedEventHandler(this.CheckBox_Click);
-                    
-                    #line default
-                    #line hidden
-                    return;
-                case 6:
-                    this.chk3 = ((System.Windows.Controls.CheckBox)(target));
-                    
-                    #line 35 "..\..\..\form\CustomerBalanceOptionWindow.xaml"
-                    this.chk3.Click += new System.Windows.RoutedEventHandler(this.CheckBox_Click);
-                    
-                    #line default
-                    #line hidden
-                    return;
-                case 7:
-                    this.chk4 = ((System.Windows.Controls.CheckBox)(target));
-                    
-                    #line 38 "..\..\..\form\CustomerBalanceOptionWindow.xaml"
-                    this.chk4.Click += new System.Windows.RoutedEventHandler(this.CheckBox_Click);
-                    
-                    #line default
-                    #line hidden
-                    return;
-                case 8:
-                    this.chk5 = ((System.Windows.Controls.CheckBox)(target));
-                    
-                    #line 41 "..\..\..\form\CustomerBalanceOptionWindow.xaml"
-                    this.chk5.Click += new System.Windows.RoutedEventHandler(this.CheckBox_Click);
-                    
-                    #line default
-                    #line hidden
-                    return;
-                case 9:
-                    this.chk6 = ((System.Windows.Controls.CheckBox)(target));
-                    
-                    #line 44 "..\..\..\form\CustomerBalanceOptionWindow.xaml"
-                    this.chk6.Click += new System.Windows.RoutedEventHandler(this.CheckBox_Click);
-                    
-                    #line default
-                    #line hidden
-                    return;
-                case 10:
-                    this.chk7 = ((System.Windows.Controls.CheckBox)(target));
-                    
-                    #line 47 "..\..\..\form\CustomerBalanceOptionWindow.xaml"
-                    this.chk7.Click += new System.Windows.RoutedEventHandler(this.CheckBox_Click);
-                    
-                    #line default
-                    #line hidden
-                    return;
-                case 11:
-                    this.btnSave = ((System.Windows.Controls.Button)(target));
-                    
-                    #line 54 "..\..\..\form\CustomerBalanceOptionWindow.xaml"
-                    this.btnSave.Click += new System.Windows.RoutedEventHandler(this.btnSave_Click);
-                    
-                    #line default
-                    #line hidden
-                    return;
-                case 12:
-                    this.btnClose = ((System.Windows.Controls.Button)(target));
-                    
-                    #line 55 "..\..\..\form\CustomerBalanceOptionWindow.xaml"
-                    this.btnClose.Click += new System.Windows.RoutedEventHandler(this.btnClose_Click);
-                    
-                    #line default
-                    #line hidden
-                    return;
-            }
-            this._contentLoaded = true;
         }
     }
 }
