@@ -1,4 +1,3 @@
-using J3Main.BaseClasses.NumberingRuleMaker;
 using J3Main.Properties;
 using MjLib;
 using MjLib.DB;

@@ -1,4 +1,4 @@
-using J3Main.Modules.FillComboBoxUtil;
+using static J3Main.Modules.FillComboBoxUtil;
 using J3Main.Properties;
 using MjLib;
 using MjLib.DB;

@@ -6,7 +6,6 @@ using System.Data;
 using MjLib;
 using MjLib.Utils;
 using MjLib.DataFind;
-using J3Main.DataFind;
 using MjWpfForms;
 
 namespace J3Main.DbObject

@@ -3,7 +3,7 @@ using System.Data;
 using System.Data.Common;
 using System.Windows;
 using MjLib.DB;
-using J3Main.Modules.FillComboBoxUtil;
+using static J3Main.Modules.FillComboBoxUtil;
 using J3Main.BaseClasses;
 using System.IO;
 using System.Windows.Controls;

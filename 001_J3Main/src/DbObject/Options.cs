@@ -8,8 +8,6 @@ using WPFMessageBoxButton = System.Windows.MessageBoxButton;
 
 using MjLib.DB;
 using J3Main.DbObject;
-using J3Main.DbFinder;
-using J3Main.DevEx;
 using J3Main;
 
 namespace J3Main.DbObject

@@ -5,7 +5,6 @@ using MjLib;
 
 
 using J3Main.BaseClasses;
-using J3Main.CmnModule;
 
 
 

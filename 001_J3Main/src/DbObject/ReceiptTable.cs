@@ -6,10 +6,7 @@ using MjLib.DB;
 
 using J3Main;
 using J3Main.BaseClasses;
-using J3Main.CmnModule;
 using J3Main.Modules;
-using OpenNETCF.IO.Serial;
-using OpenNETCF.IO;
 
 
 

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 
 using MjLib;
 using MjLib.DB;
-using J3Main.Modules.FillComboBoxUtil;
+using static J3Main.Modules.FillComboBoxUtil;
 
 namespace J3Main.DbObject
 {

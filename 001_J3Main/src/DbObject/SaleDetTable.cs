@@ -697,7 +697,7 @@ namespace J3Main.DbObject
         }
 
         /// <summary>주어진 DataRow의 값이 입력 가능한 상태인지 검사한다.</summary>
-        public override bool IsValidInput(TableBase.SaveMode _saveMode, DataRow _dtRow)
+        public override bool IsValidInput(SaveMode _saveMode, DataRow _dtRow)
         {
             if (!base.IsValidInput(_saveMode, _dtRow)) { return false; }
 
@@ -728,8 +728,8 @@ namespace J3Main.DbObject
             }
 
             // 수량이나 상품을 변경할려고 하는데 반품/폐기에 연결된 자료임
-            if (_saveMode == TableBase.SaveMode.ADDNEW) { }
-            else if (_saveMode == TableBase.SaveMode.EDIT)
+            if (_saveMode == SaveMode.ADDNEW) { }
+            else if (_saveMode == SaveMode.EDIT)
             {
                 int pcodeOld = (int)_dtRow["pcode", DataRowVersion.Original];
                 double qtyOld = (double)_dtRow["qty", DataRowVersion.Original];

@@ -430,6 +430,89 @@ namespace J3Main.DbObject
         }
 
         /// <summary>
+        /// 입력(테이블마다 컬럼이 달라 자식에서 재정의, 기본은 저장하지 않음)
+        /// </summary>
+        /// <param name="_isCheckedValidity">true:호출측에서 IsValidInput을 이미 확인함</param>
+        public virtual bool InsertRow(DataRow _dtRow, bool _isCheckedValidity = false)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// 입력(상세 테이블용, _parm : 마스터 DataRow 등)
+        /// </summary>
+        public virtual bool InsertRow(DataRow _dtRow, object _parm, bool _isCheckedValidity = false)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// 수정(자식에서 재정의, 기본은 저장하지 않음)
+        /// </summary>
+        public virtual bool UpdateRow(DataRow _dtRow, bool _isCheckedValidity = false)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// 수정(상세 테이블용, _parm : 마스터 DataRow 등)
+        /// </summary>
+        public virtual bool UpdateRow(DataRow _dtRow, object _parm, bool _isCheckedValidity = false)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// 삭제(key field) : 삭제 유효성(참조 여부) 확인 후 삭제
+        /// </summary>
+        public virtual bool DeleteRow(string _code, bool _isCheckedValidity = false)
+        {
+            if (!_isCheckedValidity && !IsValidDelete(_code))
+                return false;
+
+            if ((IsNumericKey ? m_db.ExecuteDeleteN(TableName, KeyField, _code) : m_db.ExecuteDeleteA(TableName, KeyField, _code)) > 0)
+                return true;
+
+            ShowDeleteFail();
+            return false;
+        }
+
+        /// <summary>
+        /// 삭제(key field, key field2)
+        /// </summary>
+        public virtual bool DeleteRow(string _mastCode, string _detSeq, bool _isCheckedValidity = false)
+        {
+            if (!_isCheckedValidity && !IsValidDelete(_mastCode, _detSeq))
+                return false;
+
+            if (m_db.ExecuteDeleteN(TableName, KeyField, _mastCode, KeyField2, _detSeq) > 0)
+                return true;
+
+            ShowDeleteFail();
+            return false;
+        }
+
+        /// <summary>
+        /// 삭제(key field, key field2, key field3)
+        /// </summary>
+        public virtual bool DeleteRow(string _mastCode, string _detSeq, string _subDetSeq, bool _isCheckedValidity = false)
+        {
+            if (!_isCheckedValidity && !IsValidDelete(_mastCode, _detSeq, _subDetSeq))
+                return false;
+
+            if (m_db.ExecuteDeleteN(TableName, KeyField, _mastCode, KeyField2, _detSeq, KeyField3, _subDetSeq) > 0)
+                return true;
+
+            ShowDeleteFail();
+            return false;
+        }
+
+        protected static void ShowDeleteFail()
+        {
+            MessageBox.Show(Properties.Resources.MSG_DEL_FAIL);
+        }
+
+        /// <summary>
         /// DataRow가 DB에 저장하기 위한 유효성이 있는지를 판단함
         /// </summary>
         /// <param name="_saveMode">Insert or Edit</param>
