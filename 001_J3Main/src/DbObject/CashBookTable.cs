@@ -1,0 +1,62 @@
+using System;
+using System.Data;
+using System.Text;
+using MjLib.DB;
+
+namespace J3Main.DbObject
+{
+    /// <summary>
+    /// 경비관리(현금출납부, cashbook) : nidx 자동증가, 한 행은 입금(income) 또는 출금(outlay)
+    /// </summary>
+    class CashBookTable : TableBase
+    {
+        private const string TABLE_NAME = "cashbook";
+        private const string CODE_FIELD = "nidx";
+
+        public CashBookTable(Database _db)
+            : base(_db, TABLE_NAME, CODE_FIELD, true)
+        {
+        }
+
+        public override bool InsertRow(DataRow _dtRow, bool _isCheckedValidity = false)
+        {
+            if (!_isCheckedValidity && !IsValidInput(SaveMode.ADDNEW, _dtRow))
+                return false;
+
+            StringBuilder sb = new StringBuilder();
+            string sql = string.Format("INSERT INTO {0} (ocode, sdate, ctype, subcode, acntcode, detail, income, outlay, transfer, data_created, data_creator, data_updater) VALUES (", TABLE_NAME);
+            m_db.InsertAppendN(sb, _dtRow["ocode"]);
+            m_db.InsertAppendD(sb, _dtRow["sdate"]);
+            m_db.InsertAppendN(sb, _dtRow["ctype"]);
+            m_db.InsertAppendN(sb, _dtRow["subcode"]);
+            m_db.InsertAppendN(sb, _dtRow["acntcode"]);
+            m_db.InsertAppendA(sb, _dtRow["detail"]);
+            m_db.InsertAppendN(sb, _dtRow["income"]);
+            m_db.InsertAppendN(sb, _dtRow["outlay"]);
+            m_db.InsertAppendN(sb, _dtRow["transfer"]);
+            m_db.InsertAppendN(sb, "NOW()");
+            m_db.InsertAppendN(sb, _dtRow["data_creator"]);
+            m_db.InsertAppendN(sb, _dtRow["data_updater"]);
+            sb.Append(")");
+
+            if (m_db.ExecuteNonQuery(sql + sb.ToString()) <= 0)
+                return false;
+
+            _dtRow[KeyField] = m_db.GetLastInsertID();
+            _dtRow.AcceptChanges();
+
+            return true;
+        }
+
+        public override bool IsValidInput(SaveMode _saveMode, DataRow _dtRow)
+        {
+            if (!base.IsValidInput(_saveMode, _dtRow)) return false;
+            if (!IsValidCaseRequired("사업장", "ocode", _dtRow)) return false;
+            if (!IsValidCaseRequired("일자", "sdate", _dtRow)) return false;
+            if (!IsValidCaseRequired("계정", "acntcode", _dtRow)) return false;
+            if (!IsValidCaseMaxLength("적요", "detail", _dtRow, 100)) return false;
+
+            return true;
+        }
+    }
+}
