@@ -85,6 +85,17 @@ namespace J3Main.BaseClasses
 		}
 		#endregion
 
+		#region 공개 함수 - GetSqlSelect(object _parms)
+		/// <summary>
+		/// 상품조회 SELECT ... FROM 절 (WHERE 없음) : 상품검색창이 같은 컬럼으로 조회하도록
+		/// </summary>
+		public static string GetSqlSelect(object _parms)
+		{
+			SetEnvironment(_parms);
+			return GetSqlSelect();
+		}
+		#endregion
+
 		#region 개인 함수 -  SetEnvironment(object _parms)
 		/// <summary>
 		/// 환경설정

@@ -232,9 +232,9 @@ namespace J3Main.DbObject
         private static DataTable GetBalances(Database _db, DateTime _toDate, string _custWhere, int _gcode)
         {
             string beginMonth = Options.GetLastBeginMonth(_db, _toDate.AddDays(-1));
-            string range = string.Format("{{0}} < #{0:yyyy-MM-dd}#", _toDate);
+            string range = "{0} < " + SqlDate(_db, _toDate.Date);
             if (beginMonth != "0000-00")
-                range += string.Format(" AND {{0}} >= #{0}-01#", beginMonth);
+                range += " AND {0} >= " + SqlDate(_db, DateTime.Parse(beginMonth + "-01"));
             string project = (_gcode > 0) ? " AND {0}.gcode = " + _gcode : string.Empty;
 
             StringBuilder sb = new StringBuilder();

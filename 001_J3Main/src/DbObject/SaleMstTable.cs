@@ -39,7 +39,7 @@ namespace J3Main.DbObject
 
             DateTime dealdate = Convert.ToDateTime(_dtRow["dealdate"]);
             int dealseq = m_db.GetNextSeq(TABLE_NAME, "dealseq",
-                string.Format("dealdate = #{0:yyyy-MM-dd}# AND ocode = {1}", dealdate, Convert.ToInt32(_dtRow["ocode"])), -1);
+                string.Format("dealdate = {0} AND ocode = {1}", SqlDate(m_db, dealdate.Date), Convert.ToInt32(_dtRow["ocode"])), -1);
             if (dealseq <= 0)
                 return false;
 

@@ -422,6 +422,16 @@ namespace J3Main.DbObject
             return decimal.Parse(_value, NumberStyles.Float, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// 날짜를 DB 종류에 맞는 SQL 날짜 리터럴로 (MDB : #yyyy-MM-dd#, MySQL : 'yyyy-MM-dd')
+        /// </summary>
+        protected static string SqlDate(MjLib.DB.Database _db, DateTime _date)
+        {
+            StringBuilder sb = new StringBuilder();
+            _db.InsertAppendD(sb, _date);
+            return sb.ToString();
+        }
+
         private void ClearLastInvalidErr()
         {
             LastInvalidErrCode = InvalidErrorType.NONE;

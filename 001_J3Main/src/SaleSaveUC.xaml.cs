@@ -1,0 +1,362 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Windows;
+using System.Windows.Input;
+using DevExpress.Xpf.Grid;
+using MjLib;
+using MjWpfControls;
+using MjWpfForms;
+using J3Main.DbObject;
+using J3Main.Modules;
+
+namespace J3Main
+{
+    /// <summary>
+    /// 매입/매출 전표입력 : 한 전표(마스터 + 상세)를 불러와 상품을 추가/수정/삭제하고 저장한다.
+    /// 탭 이름은 "SaleSaveUC_" + BizMode 이다.
+    /// </summary>
+    [DesignTimeVisible(false)]
+    public partial class SaleSaveUC : MdiChildCommon
+    {
+        private readonly BizMode m_bizMode;
+        private readonly SaleMstTable m_dbMst;
+        private readonly SaleDetTable m_dbDet;
+        private IConfigManager m_cfgForm;
+        private IConfigManager m_cfgGrid;
+
+        private DataTable m_dtTableMst;
+        private DataRow m_dtRowMst;
+        private DataTable m_dtTableDet;
+
+        private int m_initSeq;
+        private Dictionary<string, object> m_args;
+
+        /// <summary>
+        /// 화면의 전표번호 (저장 전 신규전표는 -1)
+        /// </summary>
+        public int MasterIndex { get; private set; }
+
+        /// <summary>
+        /// 다른 화면에서 전표가 바뀌면 1 이상으로 설정되며, 이 탭이 활성화될 때 다시 불러온다.
+        /// </summary>
+        public int NeedRefreshState { get; set; }
+
+        public SaleSaveUC(BizMode _bizMode) : this(_bizMode, -1, -1)
+        {
+        }
+
+        public SaleSaveUC(BizMode _bizMode, int _masterIndex) : this(_bizMode, _masterIndex, -1)
+        {
+        }
+
+        /// <param name="_seq">처음 선택할 상세 순번 (-1 : 없음)</param>
+        public SaleSaveUC(BizMode _bizMode, int _masterIndex, int _seq)
+        {
+            InitializeComponent();
+
+            m_bizMode = _bizMode;
+            Name = _bizMode.ToString();
+            Title = (_bizMode == BizMode.BUY) ? "매입전표 입력" : "매출전표 입력";
+            MasterIndex = _masterIndex;
+            m_initSeq = _seq;
+
+            m_dbMst = new SaleMstTable(GVar.Db, _bizMode);
+            m_dbDet = new SaleDetTable(GVar.Db, _bizMode);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name + "_" + _bizMode, 1);
+            m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
+        }
+
+        /// <summary>
+        /// 새 탭으로 열릴때 신규전표의 일자(dealdate), 거래처(custcode, custname)를 넘긴다.
+        /// </summary>
+        public void SetArgs(Dictionary<string, object> _args)
+        {
+            m_args = _args;
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!LoadedCommon(m_cfgForm))
+            {
+                Close();
+                return;
+            }
+
+            dataGrid1.SetMjStyle(m_cfgGrid, this, MjDataGrid.MjDataGridStyle.EditView);
+
+            if (m_args != null)
+                DoNewSlip((DateTime)m_args["dealdate"], (int)m_args["custcode"], (string)m_args["custname"]);
+            else if (MasterIndex > 0)
+                RefreshDataTable(MasterIndex, m_initSeq);
+            else
+                DoNewSlip(DateTime.Today, 0, string.Empty);
+        }
+
+        private void Window_MdiTabActivated(object sender, DevExpress.Xpf.Docking.Base.DockItemActivatedEventArgs e)
+        {
+            if (NeedRefreshState > 0 && MasterIndex > 0)
+                RefreshDataTable(MasterIndex);
+            NeedRefreshState = 0;
+        }
+
+        private void Window_Closing(object sender, DevExpress.Xpf.Docking.Base.ItemCancelEventArgs e)
+        {
+            ClosingCommon(m_cfgForm);
+            dataGrid1.MjSaveLayout();
+        }
+
+        /// <summary>
+        /// 신규전표 : 일자와 거래처(코드 0이면 미지정)만 정해진 빈 전표
+        /// </summary>
+        public void DoNewSlip(DateTime _dealDate, int _custCode, string _custName)
+        {
+            MasterIndex = -1;
+            m_dtTableMst = GVar.Db.GetEmptyDataTable(m_dbMst.TableName);
+            m_dtRowMst = m_dbMst.GetNewRow(m_dtTableMst);
+            m_dtRowMst["dealdate"] = _dealDate;
+            m_dtRowMst["ccode"] = _custCode;
+            m_dtRowMst["ocode"] = GVar.LoginUser.OfficeCode;
+            m_dtRowMst.AcceptChanges();
+
+            m_dtTableDet = GVar.Db.GetEmptyDataTable(m_dbDet.TableName);
+            ShowSlip(_custCode > 0 ? _custName : string.Empty, -1);
+        }
+
+        /// <summary>
+        /// 전표를 다시 불러온다.
+        /// </summary>
+        /// <param name="_seq">선택할 상세 순번 (-1 : 없음)</param>
+        public void RefreshDataTable(int _masterIndex, int _seq = -1)
+        {
+            DataTable mst = m_dbMst.GetDataTable(_masterIndex.ToString());
+            if (mst == null || mst.Rows.Count == 0)
+            {
+                MsgBox.ShowInformation(string.Format("전표를 찾을 수 없습니다.\n전표번호:{0}", _masterIndex));
+                DoNewSlip(DateTime.Today, 0, string.Empty);
+                return;
+            }
+
+            MasterIndex = _masterIndex;
+            m_dtTableMst = mst;
+            m_dtRowMst = mst.Rows[0];
+            m_dtTableDet = GVar.Db.GetDataTable(string.Format("SELECT * FROM {0} WHERE midx = {1} ORDER BY seq", m_dbDet.TableName, _masterIndex), true, false);
+
+            ShowSlip(CustomersTable.GetName(m_dtRowMst["ccode"].ToString(), GVar.Db), _seq);
+        }
+
+        private void ShowSlip(string _custName, int _seq)
+        {
+            txtDealNum.Text = m_dtRowMst["dealnum"].ToString();
+            dtpDealDate.SelectedDate = (DateTime)m_dtRowMst["dealdate"];
+            fbCustomer.SetTextCode(m_dtRowMst["ccode"].ToString() == "0" ? string.Empty : m_dtRowMst["ccode"].ToString(), _custName);
+            txtRemarks.Text = m_dtRowMst["remarks"].ToString();
+
+            dataGrid1.ItemsSource = m_dtTableDet;
+            for (int i = 0; i < m_dtTableDet.Rows.Count; i++)
+            {
+                if ((int)m_dtTableDet.Rows[i]["seq"] == _seq)
+                    dataGrid1.View.FocusedRowHandle = dataGrid1.GetRowHandleByListIndex(i);
+            }
+            ShowTotal();
+        }
+
+        private void ShowTotal()
+        {
+            txtTotal.Text = ControlsUtil.GetNumComma(m_dtTableDet.Compute("SUM(tot_amt)", ""));
+        }
+
+        /// <summary>
+        /// 상품검색창에서 고른 상품들을 상세행으로 추가
+        /// </summary>
+        private void AddProducts()
+        {
+            ProductFindWindow.Params parms = new ProductFindWindow.Params("");
+            parms.IsAllowMultiSelect = true;
+            parms.BizMode = m_bizMode;
+            parms.Ocode = (int)m_dtRowMst["ocode"];
+            parms.Ccode = fbCustomer.GetCodeToInt(0);
+
+            DataTable products = TableBase.ShowMuitiFindWindow(new ProductTable.DataFind(), parms, Window.GetWindow(this));
+            if (products == null)
+                return;
+
+            foreach (DataRow product in products.Rows)
+            {
+                DataRow row = m_dbDet.GetNewRow(m_dtTableDet);
+                row["midx"] = MasterIndex;
+                row["pcode"] = product["code"];
+                row["pname"] = product["name"];
+                row["pnorm"] = product["norm"];
+                row["tax_type"] = product["tax_yn"];
+                row["scode"] = GVar.LoginUser.StoreHouseCode;
+                row["charge_code"] = GVar.LoginUser.UserCode;
+                row["qty"] = Convert.ToDouble(product["qty"]) == 0 ? 1d : Convert.ToDouble(product["qty"]);
+                row["price"] = product[m_bizMode == BizMode.BUY ? "buyprice" : "saleprice"];
+                row["cost_amt"] = product["buyprice"];
+                CalcAmount(row);
+            }
+            ShowTotal();
+        }
+
+        /// <summary>
+        /// 수량 × 단가로 공급가, 부가세, 합계 계산 (상품 과세구분과 거래처 부가세 방식)
+        /// </summary>
+        private void CalcAmount(DataRow _row)
+        {
+            object vattype = GVar.Db.ExecuteScalarObject(string.Format("SELECT vattype FROM customers WHERE code = {0}", fbCustomer.GetCodeToInt(0)));
+            double supl, vat, tot;
+            FnPrice.GetAmtVatTot(Convert.ToDouble(_row["qty"]) * Convert.ToDouble(_row["price"]), (TaxType)Convert.ToInt32(_row["tax_type"]),
+                (TaxCalculateType)(vattype == null ? 0 : Convert.ToInt32(vattype)), out supl, out vat, out tot, Convert.ToDouble(_row["dc"]));
+            _row["sup_amt"] = supl;
+            _row["vat"] = vat;
+            _row["tot_amt"] = tot;
+        }
+
+        private void dataview_CellValueChanged(object sender, CellValueChangedEventArgs e)
+        {
+            if (e.Column.FieldName == "qty" || e.Column.FieldName == "price" || e.Column.FieldName == "dc")
+            {
+                CalcAmount(m_dtTableDet.Rows[dataGrid1.GetListIndexByRowHandle(e.RowHandle)]);
+                ShowTotal();
+            }
+        }
+
+        /// <summary>
+        /// 저장 : 마스터를 입력(신규) 또는 수정한 뒤, 추가된 상세는 입력하고 바뀐 상세는 수정한다.
+        /// </summary>
+        private bool DataSave()
+        {
+            TableBase.ChangedAssign(m_dtRowMst, "dealdate", dtpDealDate.SelectedDate ?? DateTime.Today);
+            TableBase.ChangedAssign(m_dtRowMst, "ccode", fbCustomer.GetCodeToInt(0));
+            TableBase.ChangedAssign(m_dtRowMst, "remarks", txtRemarks.Text);
+            TableBase.ChangedAssign(m_dtRowMst, "data_updater", GVar.LoginUser.UserCode);
+
+            if (MasterIndex < 0)
+            {
+                m_dtRowMst["data_creator"] = GVar.LoginUser.UserCode;
+                if (!IsValidRow(m_dbMst, SaveMode.ADDNEW, m_dtRowMst) || !m_dbMst.InsertRow(m_dtRowMst, true))
+                    return false;
+                MasterIndex = (int)m_dtRowMst["midx"];
+            }
+            else if (m_dtRowMst.RowState == DataRowState.Modified)
+            {
+                if (!IsValidRow(m_dbMst, SaveMode.EDIT, m_dtRowMst))
+                    return false;
+                foreach (string field in new[] { "dealdate", "ccode", "remarks" })
+                {
+                    if (m_dbMst.IsModifiedRowItem(m_dtRowMst, field) && !m_dbMst.UpdateField(m_dtRowMst, field, true))
+                        return false;
+                }
+            }
+
+            foreach (DataRow row in m_dtTableDet.Select("", "", DataViewRowState.Added | DataViewRowState.ModifiedCurrent))
+            {
+                row["data_updater"] = GVar.LoginUser.UserCode;
+                if (row.RowState == DataRowState.Added)
+                {
+                    row["midx"] = MasterIndex;
+                    row["data_creator"] = GVar.LoginUser.UserCode;
+                    if (!IsValidRow(m_dbDet, SaveMode.ADDNEW, row) || !m_dbDet.InsertRow(row, m_dtRowMst, true))
+                        return false;
+                }
+                else if (!IsValidRow(m_dbDet, SaveMode.EDIT, row) || !m_dbDet.UpdateRow(row, m_dtRowMst, true))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        private static bool IsValidRow(TableBase _table, SaveMode _saveMode, DataRow _row)
+        {
+            if (_table.IsValidInput(_saveMode, _row))
+                return true;
+
+            MessageBox.Show(_table.LastInvalidErrMessage != string.Empty ? _table.LastInvalidErrMessage : "알 수 없는 오류 발생!");
+            return false;
+        }
+
+        /// <summary>
+        /// 선택한 상세행 삭제 (저장된 행은 DB에서 지우고, 상세가 모두 지워지면 마스터도 지운다)
+        /// </summary>
+        private void DeleteDetail()
+        {
+            int handle = dataGrid1.View.FocusedRowHandle;
+            if (handle < 0)
+            {
+                MessageBox.Show(Properties.Resources.MSG_DEL_SELECT);
+                return;
+            }
+
+            DataRow row = m_dtTableDet.Rows[dataGrid1.GetListIndexByRowHandle(handle)];
+            if (row.RowState != DataRowState.Added)
+            {
+                if (MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "삭제") != MessageBoxResult.Yes)
+                    return;
+                if (!m_dbDet.DeleteRow(MasterIndex.ToString(), row["seq", DataRowVersion.Original].ToString()))
+                    return;
+            }
+            m_dtTableDet.Rows.Remove(row);
+
+            if (m_dtTableDet.Rows.Count == 0 && MasterIndex > 0)
+            {
+                m_dbMst.DeleteEmptyMaster(MasterIndex);
+                DoNewSlip((DateTime)m_dtRowMst["dealdate"], 0, string.Empty);
+                return;
+            }
+            ShowTotal();
+        }
+
+        private void btnNew_Click(object sender, RoutedEventArgs e)
+        {
+            DoNewSlip(DateTime.Today, 0, string.Empty);
+        }
+
+        private void btnAddProduct_Click(object sender, RoutedEventArgs e)
+        {
+            AddProducts();
+        }
+
+        private void btnDelete_Click(object sender, RoutedEventArgs e)
+        {
+            DeleteDetail();
+        }
+
+        private void btnSave_Click(object sender, RoutedEventArgs e)
+        {
+            if (!DataSave())
+            {
+                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
+                return;
+            }
+
+            FloatMsg.Show(Properties.Resources.MSG_SAVE_SUCC, Window.GetWindow(this));
+            RefreshDataTable(MasterIndex);
+        }
+
+        private void btnClose_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyboardDevice.Modifiers != ModifierKeys.None)
+                return;
+
+            switch (e.Key)
+            {
+                case Key.F2: ControlsUtil.PerformClick(btnNew); break;
+                case Key.F3: ControlsUtil.PerformClick(btnAddProduct); break;
+                case Key.F4: ControlsUtil.PerformClick(btnDelete); break;
+                case Key.F9: ControlsUtil.PerformClick(btnSave); break;
+                case Key.Escape: ControlsUtil.PerformClick(btnClose); break;
+                default: return;
+            }
+            e.Handled = true;
+        }
+    }
+}
