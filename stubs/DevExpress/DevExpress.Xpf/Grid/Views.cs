@@ -1,6 +1,7 @@
 // Stand-in for DevExpress WPF v15.2 (the grid's views: DataViewBase, GridViewBase, TableView), written from the
 // client's callers. It renders nothing; it keeps the focused row and column, an in-memory active editor whose
 // value is written back to the cell on CloseEditor, and raises the events the client hooks.
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
@@ -57,10 +58,9 @@ namespace DevExpress.Xpf.Grid
 
         // ---- navigation ----
         public void MoveFocusedRow(int rowHandle) { if (Grid != null && Grid.IsValidRowHandle(rowHandle)) FocusedRowHandle = rowHandle; }
-        public void MoveFirstRow() => MoveToVisibleIndex(0);
         public void MoveLastRow() => MoveToVisibleIndex(Grid == null ? -1 : Grid.VisibleRowCount - 1);
         public void MoveNextRow() => MoveToVisibleIndex(Grid == null ? -1 : Grid.GetRowVisibleIndexByHandle(FocusedRowHandle) + 1);
-        public void MovePrevRow() => MoveToVisibleIndex(Grid == null ? -1 : Grid.GetRowVisibleIndexByHandle(FocusedRowHandle) - 1);
+        internal void MovePrevRow() => MoveToVisibleIndex(Grid == null ? -1 : Grid.GetRowVisibleIndexByHandle(FocusedRowHandle) - 1);
         void MoveToVisibleIndex(int index) { if (Grid != null && index >= 0 && index < Grid.VisibleRowCount) FocusedRowHandle = Grid.GetRowHandleByVisibleIndex(index); }
 
         public void MoveNextCell() => MoveCell(1);
@@ -70,7 +70,7 @@ namespace DevExpress.Xpf.Grid
         void MoveCell(int step)
         {
             if (Grid == null) return;
-            var cols = Grid.Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex < 0 ? int.MaxValue : c.VisibleIndex).ThenBy(c => Grid.Columns.IndexOf(c)).ToList();
+            var cols = Grid.Columns.VisibleInDisplayOrder.ToList();
             if (cols.Count == 0) return;
             int i = cols.IndexOf(Grid.CurrentColumn) + step;
             if (i >= cols.Count) { i = 0; MoveNextRow(); }
@@ -86,7 +86,8 @@ namespace DevExpress.Xpf.Grid
             var showing = new ShowingEditorEventArgs(ShowingEditorEvent, this, FocusedRowHandle, col, Grid.GetRow(FocusedRowHandle));
             RaiseEvent(showing);
             if (showing.Cancel) return;
-            ActiveEditor = new TextEdit { EditValue = Grid.GetCellValue(FocusedRowHandle, col) };
+            ActiveEditor = col.EditSettings?.CreateEditor() ?? new TextEdit();
+            ActiveEditor.EditValue = Grid.GetCellValue(FocusedRowHandle, col);
             RaiseEvent(new EditorEventArgs(ShownEditorEvent, this, FocusedRowHandle, col, ActiveEditor));
         }
 
@@ -110,7 +111,7 @@ namespace DevExpress.Xpf.Grid
         public void ClearColumnsFilter() { if (Grid != null) Grid.FilterString = string.Empty; }
 
         // Cells are not drawn; each asked cell gets one element of its own, kept so that what code sets on it stays.
-        readonly System.Collections.Generic.Dictionary<(int, GridColumn), LightweightCellEditor> cells = new System.Collections.Generic.Dictionary<(int, GridColumn), LightweightCellEditor>();
+        readonly Dictionary<(int, GridColumn), LightweightCellEditor> cells = new Dictionary<(int, GridColumn), LightweightCellEditor>();
         public FrameworkElement GetCellElementByRowHandleAndColumn(int rowHandle, GridColumn column)
         {
             if (Grid == null || column == null || !Grid.IsValidRowHandle(rowHandle)) return null;
@@ -154,8 +155,9 @@ namespace DevExpress.Xpf.Grid
         public void ExportToXls(string filePath, XlsExportOptions options = null) { }
     }
 
-    // The element a cell would be drawn with; the client styles it (Background) through CellStyle.
+    // The elements a cell would be drawn with; the client styles them (Background) through CellStyle.
     public class LightweightCellEditor : Control { }
+    public class CellContentPresenter : Control { }
 
     public class FormatCondition
     {
