@@ -135,22 +135,21 @@ namespace MjWpfControls
 
         // ---- columns ----
 
-        /// <summary>Shows the field's numbers with <paramref name="decimals"/> places, thousands separated when
-        /// <paramref name="useComma"/>, zero as blank when <paramref name="hideZero"/>, right aligned; read-only when asked.</summary>
-        public void SetColumnTypeNumber(string fieldName, int decimals, bool isReadOnly = false, bool hideZero = false, bool useComma = true)
-            => SetColumnFormat(fieldName, NumericText.FormatString(decimals, hideZero, useComma), isReadOnly);
+        /// <summary>Shows the field's numbers right aligned with up to <paramref name="decimals"/> places (always that many when
+        /// <paramref name="isFixedPoint"/>), zero as blank when <paramref name="isHideZero"/>, thousands separated when <paramref name="useComma"/>.</summary>
+        public void SetColumnTypeNumber(string fieldName, int decimals, bool isFixedPoint = false, bool isHideZero = false, bool useComma = true)
+            => SetColumnFormat(fieldName, NumericText.FormatString(decimals, isFixedPoint, isHideZero, useComma));
 
         /// <summary>Shows the field's rates (12.5 is 12.5%) with a percent sign.</summary>
         public void SetColumnTypePercent(string fieldName, int decimals = 2)
-            => SetColumnFormat(fieldName, NumericText.FormatString(decimals) + "'%'", false);
+            => SetColumnFormat(fieldName, NumericText.FormatString(decimals) + "'%'");
 
-        void SetColumnFormat(string fieldName, string format, bool isReadOnly)
+        void SetColumnFormat(string fieldName, string format)
         {
             var col = Columns[fieldName];
             if (col == null) return;
             col.EditSettings = new DevExpress.Xpf.Editors.Settings.TextEditSettings
             { DisplayFormat = format, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Right };
-            if (isReadOnly) col.ReadOnly = true;
         }
 
         public void SetColumnHidden(string fieldName, bool hidden)

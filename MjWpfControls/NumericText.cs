@@ -18,11 +18,12 @@ namespace MjWpfControls
         public static string Format(decimal value, int decimals)
             => Math.Round(value, Math.Max(0, decimals), MidpointRounding.AwayFromZero).ToString(FormatString(decimals), CultureInfo.InvariantCulture);
 
-        /// <summary>The .NET format of a number column: "#,##0.00", without the separator when not <paramref name="useComma"/>;
+        /// <summary>The .NET format of a number: up to <paramref name="decimals"/> places ("#,##0.##"), always that many
+        /// when <paramref name="fixedPoint"/> ("#,##0.00"); without the separator when not <paramref name="useComma"/>;
         /// <paramref name="hideZero"/> shows zero as blank.</summary>
-        public static string FormatString(int decimals, bool hideZero = false, bool useComma = true)
+        public static string FormatString(int decimals, bool fixedPoint = true, bool hideZero = false, bool useComma = true)
         {
-            string f = (useComma ? "#,##0" : "0") + (decimals > 0 ? "." + new string('0', decimals) : "");
+            string f = (useComma ? "#,##0" : "0") + (decimals > 0 ? "." + new string(fixedPoint ? '0' : '#', decimals) : "");
             return hideZero ? f + ";-" + f + ";''" : f;
         }
 

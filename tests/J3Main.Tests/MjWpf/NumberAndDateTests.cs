@@ -24,6 +24,7 @@ namespace J3Main.Tests.MjWpf
             Assert.Equal("", 0m.ToString(NumericText.FormatString(2, hideZero: true)));
             Assert.Equal("-3.00", (-3m).ToString(NumericText.FormatString(2, hideZero: true), System.Globalization.CultureInfo.InvariantCulture));
             Assert.Equal("1234", 1234m.ToString(NumericText.FormatString(0, useComma: false)));
+            Assert.Equal("1,234.5", 1234.5m.ToString(NumericText.FormatString(2, fixedPoint: false), System.Globalization.CultureInfo.InvariantCulture));
             Assert.Equal(10m, NumericText.Clamp(25m, 0m, 10m));
         }
 
