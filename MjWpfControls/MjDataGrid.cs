@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -56,6 +55,7 @@ namespace MjWpfControls
         /// <summary>Whether the column of a field is one that Enter stops on.</summary>
         public delegate bool IsTabStopColumnDelegate(string fieldName);
 
+        /// <summary>How the column headers are drawn (by the view).</summary>
         public enum HeaderShowMethods { Default, Dev }
 
         /// <summary>Formats the views name for quantity and price columns.</summary>
