@@ -11,6 +11,7 @@ using MjLib;
 using J3Main.Modules;
 using WD = DevExpress.Xpf.Core;
 using MjWpfForms;
+using MjWpfControls;
 using J3Main.DbObject;
 using J3Main.UserControls;
 using J3Main.BaseClasses;

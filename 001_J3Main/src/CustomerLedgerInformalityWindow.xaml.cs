@@ -8,6 +8,7 @@ using J3Main.Modules;
 using MjLib;
 using MjLib.DB;
 using MjWpfForms;
+using MjWpfControls;
 
 namespace J3Main {
     /// <summary>

@@ -292,7 +292,7 @@ namespace J3Main
                 return;
             }
 
-            MjWpfForms.SaveWindow window = new CustomersBeginPointMutilSaveWindow();
+            CustomersBeginPointMutilSaveWindow window = new CustomersBeginPointMutilSaveWindow();
             window.Owner = this.Owner;
             window.Code = code;
             window.CallerHandler = SaveWindowHandler;

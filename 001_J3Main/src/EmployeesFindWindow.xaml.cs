@@ -10,6 +10,7 @@ using J3Main.Modules;
 using J3Main.UserControls;
 using MjLib;
 using MjWpfForms;
+using MjWpfControls;
 
 namespace J3Main
 {

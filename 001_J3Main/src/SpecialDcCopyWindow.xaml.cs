@@ -4,6 +4,7 @@ using MjLib;
 using System.Data;
 using J3Main.DbObject;
 using MjWpfForms;
+using MjWpfControls;
 using System.Windows.Input;
 using J3Main.Modules;
 using System.Windows.Controls;

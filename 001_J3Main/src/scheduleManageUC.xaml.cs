@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using DevExpress.Xpf.Scheduler.UI;
 using DevExpress.Xpf.Scheduler;
 using MjLib;
+using MjWpfForms;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraScheduler.Native;
 using ColorConverter = System.Windows.Media.ColorConverter;

@@ -6,7 +6,7 @@ namespace J3Main.Modules
     /// <summary>
     /// Fills a ComboBox from a DataTable, with an optional top item at index 0 whose value is -1.
     /// </summary>
-    class FillComboBoxUtil
+    static class FillComboBoxUtil
     {
         public class FillComboBoxData // 아직은 Fill 의 매개변수로 사용만하지만 Collection 속성으로의 선언도 가능하게
         {
@@ -31,7 +31,7 @@ namespace J3Main.Modules
         }
 
 
-        public static void Fill(ComboBox _cmb,
+        public static void Fill(this ComboBox _cmb,
             FillComboBoxData _data, TopItemType _topType,
             object _selectedValue = null)
         {
@@ -43,7 +43,7 @@ namespace J3Main.Modules
         }
 
         // 상단 항목의 텍스트를 _topTex 로 직접 지정하는 버전
-        public static void Fill(ComboBox _cmb,
+        public static void Fill(this ComboBox _cmb,
                 FillComboBoxData _data, string _topTex,
                 object _selectedValue = null)
         { // Overloading 함수는 어쩔수 없이 모든 Overloading 항목에 대해 중복 구현해야됨
