@@ -52,7 +52,7 @@ namespace J3Main
 
             // The suffix starts with a space and is appended to each tab header. A second call
             // would append it again, so this method must run only once per screen.
-            string gubun = (m_bizMode== BizMode.Buy) ? " 매입" : " 매출";
+            string gubun = (m_bizMode== BizMode.BUY) ? " 매입" : " 매출";
 
             foreach (TabItem tabItem in myTabCtrl.Items)
             {

@@ -657,13 +657,13 @@ namespace J3Main {
                 // separately for buy and sale. A value outside the three cases leaves the base at
                 // 0.
                 switch (GVar.ConfigDB.BuyMultiPriceBaseType) {
-                    case EnumData.EMultiPriceBaseType.BuyPrice:
+                    case MultiPriceBaseType.BuyPrice:
                         dBasePrice = double.Parse(_nRow["buyprice"].ToString());
                         break;
-                    case EnumData.EMultiPriceBaseType.SalePrice:
+                    case MultiPriceBaseType.SalePrice:
                         dBasePrice = double.Parse(_nRow["saleprice"].ToString());
                         break;
-                    case EnumData.EMultiPriceBaseType.BasePrice:
+                    case MultiPriceBaseType.BasePrice:
                         dBasePrice = double.Parse(_nRow["baseprice"].ToString());
                         break;
                 }
@@ -674,13 +674,13 @@ namespace J3Main {
                 dPrice = double.Parse(_nRow["price_Sale"].ToString());
 
                 switch (GVar.ConfigDB.SaleMultiPriceBaseType) {
-                    case EnumData.EMultiPriceBaseType.BuyPrice:
+                    case MultiPriceBaseType.BuyPrice:
                         dBasePrice = double.Parse(_nRow["buyprice"].ToString());
                         break;
-                    case EnumData.EMultiPriceBaseType.SalePrice:
+                    case MultiPriceBaseType.SalePrice:
                         dBasePrice = double.Parse(_nRow["saleprice"].ToString());
                         break;
-                    case EnumData.EMultiPriceBaseType.BasePrice:
+                    case MultiPriceBaseType.BasePrice:
                         dBasePrice = double.Parse(_nRow["baseprice"].ToString());
                         break;
                 }

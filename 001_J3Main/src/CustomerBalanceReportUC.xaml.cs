@@ -292,7 +292,7 @@ namespace J3Main
                 if (isChecked[2])
                     sWhere += " AND c.biztype = " + (int)this.m_BizMode;
                 else
-                    sWhere += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                    sWhere += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                 if (isChecked[3])
                     sWhere += " AND c.hidden = 0";
             }
@@ -414,7 +414,7 @@ namespace J3Main
                 if (isChecked[2])
                     strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                 else
-                    strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                    strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                 if (isChecked[3])
                     strSQL += " AND c.hidden = 0";
             }
@@ -463,7 +463,7 @@ namespace J3Main
                 if (isChecked[2])
                     strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                 else
-                    strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                    strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                 if (isChecked[3])
                     strSQL += " AND c.hidden = 0";
             }
@@ -502,7 +502,7 @@ namespace J3Main
                     if (isChecked[2])
                         strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                     else
-                        strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                        strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                     if (isChecked[3])
                         strSQL += " AND c.hidden = 0";
                 }
@@ -541,7 +541,7 @@ namespace J3Main
                     if (isChecked[2])
                         strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                     else
-                        strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                        strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                     if (isChecked[3])
                         strSQL += " AND c.hidden = 0";
                 }
@@ -587,7 +587,7 @@ namespace J3Main
                 if (isChecked[2])
                     strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                 else
-                    strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                    strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                 if (isChecked[3])
                     strSQL += " AND c.hidden = 0";
             }
@@ -667,7 +667,7 @@ namespace J3Main
                     if (isChecked[2])
                         strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                     else
-                        strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                        strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                     if (isChecked[3])
                         strSQL += " AND c.hidden = 0";
                 }
@@ -746,7 +746,7 @@ namespace J3Main
                     if (isChecked[2])
                         strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                     else
-                        strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                        strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                     if (isChecked[3])
                         strSQL += " AND c.hidden = 0";
                 }

@@ -331,15 +331,15 @@ namespace J3Main
                 strAdditionalWhere += " AND a.hidden = 0";
             }
 
-            // Only the opposite one-way type is left out, so under PURCHASE a " AND a.biztype <>
+            // Only the opposite one-way type is left out, so under BUY a " AND a.biztype <>
             // (int)SALE" clause still returns both-way partners.
-            if (m_parms.BizMode == BizMode.PURCHASE)
+            if (m_parms.BizMode == BizMode.BUY)
             {
                 strAdditionalWhere += string.Format(" AND a.biztype <> {0}", (int)BizMode.SALE);
             }
             else if (m_parms.BizMode == BizMode.SALE)
             {
-                strAdditionalWhere += string.Format(" AND a.biztype <> {0}", (int)BizMode.PURCHASE);
+                strAdditionalWhere += string.Format(" AND a.biztype <> {0}", (int)BizMode.BUY);
             }
 
             // A zero or negative Ocode falls back to the login user's office, so every query is

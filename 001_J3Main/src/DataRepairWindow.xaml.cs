@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using J3Main.Modules;
 using J3Main.DbObject;
-using J3Main.Db;
 
 namespace J3Main
 {
@@ -639,7 +638,7 @@ namespace J3Main
 		        sql += " FROM receive";
                 // Looks only at set-off rows of the logged-in user's office. They are limited to
                 // the begin month onward when one exists.
-                sql += " WHERE dealtype = " + ((int)enPaymentType.PAY_DISCNTOFF).ToString(); // SETOFF(=상계반제)
+                sql += " WHERE dealtype = " + ((int)DealType.SETOFF).ToString(); // SETOFF(=상계반제)
 		        sql += " AND ocode = " + GVar.LoginUser.OfficeCode;
         		
 		        if ( _lastmon != "0000-00" )
@@ -986,7 +985,7 @@ namespace J3Main
 				sql += " WHERE d.qty <> 0";
 				sql += " AND d.pcode > 0";
                 // Estimates do not move stock.
-                sql += " AND d.slip_type <> " + (int)enSlipType.ESTIMATE; // 견적서는 재고처리에서 제외
+                sql += " AND d.slip_type <> " + (int)SlipType.ESTIMATE; // 견적서는 재고처리에서 제외
                 
                 if (bExcute_pCode)
                 {
@@ -1037,7 +1036,7 @@ namespace J3Main
                 sql += " WHERE t.qty <> 0";
                 if (_lastmon != "0000-00") sql += " AND s.dealdate >= '" + _sDateFrom + "'";
                 sql += " AND t.pcode > 0";
-                sql += " AND d.slip_type <> " + (int)enSlipType.ESTIMATE; // 견적서는 재고처리에서 제외
+                sql += " AND d.slip_type <> " + (int)SlipType.ESTIMATE; // 견적서는 재고처리에서 제외
 
                 if (bExcute_pCode)
                 {

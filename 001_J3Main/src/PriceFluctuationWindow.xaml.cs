@@ -276,7 +276,7 @@ namespace J3Main {
             string biz = string.Empty;
             // Picks the customer's buy or sale price number column by mode. Only comp_alias is
             // shown.
-            if ((this.m_BizMode == BizMode.Buy)) {
+            if ((this.m_BizMode == BizMode.BUY)) {
                 biz = "buy_price_no";
             }
             else {

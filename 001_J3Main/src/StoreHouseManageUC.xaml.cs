@@ -50,9 +50,9 @@ namespace J3Main
             InitializeComponent();
 
             this.m_dbObject = new StoreHousesTable(GVar.Db);
-            this.m_cfgForm = this.GMod.GetUserConfig(this.GetType().Name, 1);
-            this.m_cfgGrid = this.GMod.GetUserGridConfig(this.m_cfgForm.GetID());
-            this.m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, this.GMod.GetUserConfig(this.m_cfgForm.GetID() + "_FindSetup", 1));
+            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            this.m_cfgGrid = GMod.GetUserGridConfig(this.m_cfgForm.GetID());
+            this.m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(this.m_cfgForm.GetID() + "_FindSetup", 1));
         }
 
         #endregion
@@ -168,7 +168,7 @@ namespace J3Main
 
         void btnExcel_Click(object sender, RoutedEventArgs e)
         {
-            this.GMod.ExportToExcel(this.dataGrid1);
+            GMod.ExportToExcel(this.dataGrid1);
         }
 
         void btnClose_Click(object sender, RoutedEventArgs e)

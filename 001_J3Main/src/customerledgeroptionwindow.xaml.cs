@@ -52,7 +52,7 @@ namespace J3Main
             this.chk15.IsChecked = (isChecked[14] = bool.Parse(m_cfgForm.GetValue("매입_매출처원장_인쇄시거래처명포함", "False")));
             this.txtPrintTitle.Text = m_cfgForm.GetValue("매입_매출처원장_인쇄제목", "");
             // In Selling mode these stay disabled but still show and save their stored values.
-            if (m_BizMode == BizMode.Selling)
+            if (m_BizMode == BizMode.SALE)
             {
                 this.chk6.IsEnabled = false;
                 this.chk13.IsEnabled = false;

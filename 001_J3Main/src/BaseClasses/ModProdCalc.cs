@@ -358,7 +358,7 @@ namespace J3Main.BaseClasses
             sQry += " AND d.qty <> 0 ";
             sQry += " AND s.ocode = " + _iOcode;
             sQry += " AND d.pcode <> 1";                        // 운송히든은 공용코드.
-            sQry += " AND d.slip_type <> " + Convert.ToInt32(GVar.SlipType.SALE_CONSIGNMENT);            // 위탁은 수불부에영향 없음
+            sQry += " AND d.slip_type <> " + Convert.ToInt32(SlipType.SALE_CONSIGNMENT);            // 위탁은 수불부에영향 없음
 
             sQry += " UNION ALL";
 
@@ -411,7 +411,7 @@ namespace J3Main.BaseClasses
             sQry += " AND d.pcode = " + _sPcode;
             sQry += " and t.qty <> 0  ";
             sQry += " and s.ocode = " + _iOcode;
-            sQry += " and d.slip_type <> " + Convert.ToInt32(GVar.SlipType.SALE_CONSIGNMENT);     // 위탁은 제외
+            sQry += " and d.slip_type <> " + Convert.ToInt32(SlipType.SALE_CONSIGNMENT);     // 위탁은 제외
             
             // The "1" in this order is maintype, so on one day sales are taken before moves,
             // corrections and purchase returns.
@@ -553,7 +553,7 @@ namespace J3Main.BaseClasses
             sQry += " AND d.qty < 0 ";
             sQry += " AND s.ocode = " + _iOcode;
             sQry += " AND d.pcode <> 1 ";
-            sQry += " and d.slip_type <> " + Convert.ToInt32(GVar.SlipType.SALE_CONSIGNMENT);     // 위탁은 제외
+            sQry += " and d.slip_type <> " + Convert.ToInt32(SlipType.SALE_CONSIGNMENT);     // 위탁은 제외
             sQry += " UNION ALL";
 
             sQry += " SELECT ";
@@ -569,7 +569,7 @@ namespace J3Main.BaseClasses
             sQry += " AND t.qty < 0 ";
             sQry += " AND s.ocode = " + _iOcode;
             sQry += " AND d.pcode <> 1 ";
-            sQry += " AND d.slip_type <> " + Convert.ToInt32(GVar.SlipType.SALE_CONSIGNMENT);     // 위탁은 제외
+            sQry += " AND d.slip_type <> " + Convert.ToInt32(SlipType.SALE_CONSIGNMENT);     // 위탁은 제외
             sQry += " ) as m";
             // Rows whose product has no product_d entry for this branch are dropped by this join.
             sQry += " inner join product_d as pd on (m.pcode = pd.pcode and pd.ocode = " + _iOcode + ")";
@@ -623,7 +623,7 @@ namespace J3Main.BaseClasses
             sQry += " and d.qty > 0";
             sQry += " and s.ocode = " + _iOcode;
             sQry += " and d.pcode <> 1";                     // 운송히든 제외
-            sQry += " and d.slip_type <> " + Convert.ToInt32(GVar.SlipType.SALE_CONSIGNMENT);     // 위탁은 제외
+            sQry += " and d.slip_type <> " + Convert.ToInt32(SlipType.SALE_CONSIGNMENT);     // 위탁은 제외
             sQry += " group by d.pcode, d.scode";
             sQry += " UNION ALL";
 
@@ -683,7 +683,7 @@ namespace J3Main.BaseClasses
             sQry += " and t.qty > 0";
             sQry += " and s.ocode = " + _iOcode;
             sQry += " and d.pcode <> 1";                     // 운송히든 제외
-            sQry += " AND d.slip_type <> " + Convert.ToInt32(GVar.SlipType.SALE_CONSIGNMENT);     // 위탁은 제외
+            sQry += " AND d.slip_type <> " + Convert.ToInt32(SlipType.SALE_CONSIGNMENT);     // 위탁은 제외
             sQry += " group by t.pcode, d.scode";
             // The ordinals 3 and 1 are scode and part, so the caller consumes each storehouse's
             // outflow types one after another.

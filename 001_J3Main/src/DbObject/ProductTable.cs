@@ -1503,7 +1503,7 @@ namespace J3Main.DbObject
             // The office count is used only to decide whether to show the warning below.
             iOfficeCount = GVar.Db.GetRowCount(offices.TableName, "", false);
             sSql = "UPDATE product_d SET ";
-            if (_BizMode == BizMode.Buy)
+            if (_BizMode == BizMode.BUY)
             {
                 sSql += " buyprice = " + _Amount;
             }

@@ -4,19 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using J3Main.DbObject.OfficesTable;
-using J3Main.DbObject.StoreHousesTable;
-using J3Main.DbObject.EmployeesTable;
-using J3Main.DbObject.CustomersTable;
-using J3Main.DbObject.CreditCardTable;
-using J3Main.DbObject.BankbookTable;
-using J3Main.DbObject.BillnoteTable;
-using J3Main.DbObject.CashBookAccountsTable;
-using J3Main.DbObject.CustomerContactTable;
 using J3Main.DbObject;
 using J3Main.BaseClasses;
-using J3Main.DbObject.ProjectTable;
-using J3Main.DbObject.DepartTable;
 
 namespace J3Main.UserControls
 {
