@@ -121,7 +121,7 @@ namespace J3Main
 
 					// Automatic add still requires input rights for bank account management. The
 					// window closes whether the add succeeds or not.
-					if (!GVar.Auth.CheckAuth(FormId.BankbookManageUC, AuthorityType.INPUT, false, true))
+					if (!GVar.Auth.CheckAuth(nameof(BankbookManageUC), AuthorityType.INPUT, false, true))
 					{
 						Close();
 						return;

@@ -313,7 +313,7 @@ namespace J3Main
                 {
                     WHERE = " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
                     if (checkbox1.IsChecked == true)
-                        WHERE += " AND c.biztype = " + (int)ECustomerBuysaleType.DanPum;
+                        WHERE += " AND c.biztype = " + (int)BizMode.BOTH;
                     if (cmbCustomerCategory.SelectedIndex > 0)
                         WHERE += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
                     if (cmbCustomerCategory2.SelectedIndex > 0)

@@ -365,7 +365,7 @@ namespace J3Main
                 {
                     if (checkbox1.IsChecked == true)
                     {
-                        sWHERE += " AND c.biztype = " + (int)CustomerType.c고정거래처;
+                        sWHERE += " AND c.biztype = " + (int)BizMode.BOTH;
                     }
                     if (cmbCustomerCategory.SelectedIndex > 0)
                         sWHERE += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;

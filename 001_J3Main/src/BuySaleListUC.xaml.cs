@@ -314,7 +314,7 @@ namespace J3Main
             // 집계별이 현장-제품별인 경우 프로젝트 사용여부 체크
             if (cmbSumType1.SelectedIndex == 5)
             {
-                if (m_bizMode == BusinessMode.Simple ||
+                if (m_bizMode == BizMode.BUY ||
                     GVar.ConfigDB.AddonProjectManage == false)
                 {
                     MsgBox.ShowExclamation("업체/프로젝트별 집계는 [프로젝트사용]옵션 사용자에 한해 매출현황 조회시 지원됩니다.");

@@ -12,6 +12,7 @@ using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Modules;
 using J3Main.UserControls;
+using CallaVel;
 
 namespace J3Main
 {

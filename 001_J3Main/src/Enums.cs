@@ -79,6 +79,47 @@ namespace J3Main
     /// <summary>POS 판매조회 창에서 처리한 작업 (기본값은 영수증 재출력이 없는 RECV_CANCEL)</summary>
     public enum PosFindSlipReturnType { RECV_CANCEL, MINUS_ALL, RESALE }
 
+    /// <summary>전표 입력 경로 (sale_m/receive 등의 input_type, 기본값 0). POS(10, 11)는 정산에서 함께 집계된다.</summary>
+    public enum DataInputPath
+    {
+        BASIC = 0, BASIC_COPY = 1, BASIC_MOVE = 2, EXCEL = 3, ORDER_DETAIL_TO_SALE = 4, ACNT_AUTO_PC = 5, OFFLINE_BASIC = 6,
+        POS = 10, OFFLINE_POS = 11,
+    }
+
+    /// <summary>POS 입력 구분 (input_type in (10, 11))</summary>
+    public enum InputType { POS_SALE = DataInputPath.POS, POS_ORDER = DataInputPath.OFFLINE_POS }
+
+    /// <summary>계정 분류 (account_category.kind_code : 1~3 재무상태표, 4 손익)</summary>
+    public enum AccountKinds { ASSETS = 1, LIBILITIES = 2, SHAREHOLDERS_EQUITY = 3 }
+
+    /// <summary>장부 조회의 행 구분 (rowtype : 0 일반행)</summary>
+    public enum DetTotalRow { Normal = 0, DailyTot = 1, MonthlyTot = 2, Tot = 3 }
+
+    /// <summary>POS 시재 구분 (posmoney.itype : 0 기초금)</summary>
+    public enum PosMoneyType { POSMONEY_START = 0 }
+
+    /// <summary>취소 여부 (cancel_flag : 0 정상)</summary>
+    public enum CancelFlag { NORMAL = 0 }
+
+    /// <summary>PosReceiptPrint.PrintRcpt 의 인쇄 종류(_itype)</summary>
+    public static class ReceiptType
+    {
+        public const int WorkShift = 3;     // 정산서
+    }
+
+    /// <summary>PosReceiptPrint.PrintRcpt 의 영수증 종류(_iReceipType) : 3 은 매수 설정 없이 1장</summary>
+    public static class ReportType
+    {
+        public const int Preview = 3;
+    }
+
+    /// <summary>전표관리의 NeedRefreshState 값 (0: 갱신됨, 1: 합계까지 다시 조회, 2: 내역만 다시 조회)</summary>
+    public static class RefreshState
+    {
+        public const int ALREADY_REFRESHED = 0;
+        public const int JUST_NEED_REFRESH = 2;
+    }
+
     /// <summary>저장 창에서 저장 후 호출자에게 알림</summary>
     public delegate void SaveWindowDelegate(string _code, SaveMode _saveMode);
     /// <summary>조회 결과 테이블에 화면용 컬럼 추가</summary>

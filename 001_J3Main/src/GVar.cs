@@ -10,6 +10,10 @@ namespace J3Main {
         public const int APP_CODE = 53;
         public const AppKinds APP_KIND = AppKinds.CS;
         public static readonly string CRYPT_KEY = "CRYPT_KEY_PLACEHOLDER";
+        // SQL 로그 (Database.InitLogWriter : 기록 방식, 보관 일수, SELECT 포함 여부) - 동기화 프로그램과 같은 값
+        public const int LOG_WRITE_TYPE = (int)MjLib.DB.SqlLogWriteType.OnlyRecord;
+        public const int LOG_LEVEL_WRITE = 3;
+        public const bool LOG_INCLUDE_ROLL = true;
 
         public static class MyPC {
             public static MjLib.MyPC.OsKind OS { get; private set; }

@@ -87,6 +87,18 @@ namespace J3Main
             if (m_panel != null) m_mainWindow.dockManager.DockController.Close(m_panel);
         }
 
+        /// <summary>
+        /// 탭이 다시 활성화되면 그리드가 키보드 포커스를 잃으므로, 다른 컨트롤을 거쳐 그리드로 포커스를 되돌린다.
+        /// </summary>
+        protected void BugFixGridFocus(UIElement _grid, UIElement _otherControl)
+        {
+            Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() =>
+            {
+                _otherControl.Focus();
+                _grid.Focus();
+            }));
+        }
+
         // J3 내부에서 탭 화면 로딩 시의 호출 공통 함수 (GMod.WindowLoadedCommon 의 탭 화면용)
         protected bool LoadedCommon(IConfigManager _cfgFile = null)
         {

@@ -1179,7 +1179,7 @@ namespace J3Main
             sSql += " AND d.qty <> 0 ";
             sSql += " AND s.ocode = " + GVar.LoginUser.OfficeCode;
             sSql += " AND d.pcode <> 1"; // 임의상품제외 현재는 세트만 제외중.
-            sSql += " AND d.slip_type <> " + (int)Sale.SlipTypeEnum.제품반품;
+            sSql += " AND d.slip_type <> " + (int)SaleType.Discard;
 
             sSql += " UNION ALL";
             // 기초 데이타 제외함
@@ -1235,7 +1235,7 @@ namespace J3Main
             sSql = sSql + " s.dealdate between #" + this.dtpDate.Text1 + "# AND #" + this.dtpDate.Text2 + "#";
             sSql += " and t.qty <> 0  ";
             sSql += " AND s.ocode = " + GVar.LoginUser.OfficeCode;
-            sSql += " AND d.slip_type <> " + (int)Sale.SlipTypeEnum.제품반품;
+            sSql += " AND d.slip_type <> " + (int)SaleType.Discard;
             // 1 is a column position, here maintype.
             sSql += " order by pcode, scode, dealdate, 1, midx, seq";
 
@@ -1359,7 +1359,7 @@ namespace J3Main
             sSql += " AND d.qty < 0 ";
             sSql += " AND s.ocode = " + GVar.LoginUser.OfficeCode;
             sSql += " AND d.pcode <> 1 "; // 임의상품제외
-            sSql += " and d.slip_type <> " + (int)Sale.SlipTypeEnum.제품반품;
+            sSql += " and d.slip_type <> " + (int)SaleType.Discard;
 
 
 
@@ -1377,7 +1377,7 @@ namespace J3Main
             sSql += " AND t.qty < 0 ";
             sSql += " AND s.ocode = " + GVar.LoginUser.OfficeCode;
             sSql += " AND d.pcode <> 1 "; // 임의상품제외
-            sSql += " AND d.slip_type <> " + (int)Sale.SlipTypeEnum.제품반품;
+            sSql += " AND d.slip_type <> " + (int)SaleType.Discard;
             sSql += " ) as m";
             // The inner join drops any item that has no product_d row for the login office.
             sSql += " inner join product_d as pd on (m.pcode = pd.pcode and pd.ocode = " + GVar.LoginUser.OfficeCode + ")";
@@ -1439,7 +1439,7 @@ namespace J3Main
             sSql = sSql + " and d.qty <> 0";
             sSql = sSql + " and s.ocode = " + GVar.LoginUser.OfficeCode;
             sSql = sSql + " and d.pcode <> 1"; // 임의상품제외
-            sSql = sSql + " and d.slip_type <> " + (int)Sale.SlipTypeEnum.제품반품;
+            sSql = sSql + " and d.slip_type <> " + (int)SaleType.Discard;
             sSql = sSql + " group by d.pcode, d.scode";
             sSql = sSql + " UNION ALL";
 
@@ -1495,7 +1495,7 @@ namespace J3Main
             sSql = sSql + " and t.qty > 0";
             sSql = sSql + " and s.ocode = " + GVar.LoginUser.OfficeCode;
             sSql = sSql + " and d.pcode <> 1"; // 임의상품제외
-            sSql = sSql + " and d.slip_type <> " + (int)Sale.SlipTypeEnum.제품반품;
+            sSql = sSql + " and d.slip_type <> " + (int)SaleType.Discard;
             sSql = sSql + " group by t.pcode, d.scode";
 
             // 3 and 1 are column positions: scode, then part.
@@ -1544,7 +1544,7 @@ namespace J3Main
             sSql += " AND d.qty <> 0 ";
             sSql += " AND s.ocode = " + GVar.LoginUser.OfficeCode;
             sSql += " AND d.pcode <> 1"; // 임의상품제외 현재는 세트만 제외중.
-            sSql += " AND d.slip_type <> " + (int)Sale.SlipTypeEnum.제품반품;
+            sSql += " AND d.slip_type <> " + (int)SaleType.Discard;
             sSql += " UNION ALL";
 
             // 재고이동 = 출고 데이타
@@ -1594,7 +1594,7 @@ namespace J3Main
             sSql = sSql + " s.dealdate between #" + _sDataFrom + "# AND #" + _sDataTo + "#";
             sSql += " and t.qty <> 0  ";
             sSql += " AND s.ocode = " + GVar.LoginUser.OfficeCode;
-            sSql += " AND d.slip_type <> " + (int)Sale.SlipTypeEnum.제품반품;
+            sSql += " AND d.slip_type <> " + (int)SaleType.Discard;
             sSql += " order by pcode, scode, dealdate, 1, midx, seq";
 
             try
@@ -2289,7 +2289,7 @@ namespace J3Main
             sSql += " AND d.qty <> 0 ";
             sSql += " AND s.ocode = " + GVar.LoginUser.OfficeCode;
             sSql += " AND d.pcode <> 1"; // 임의상품제외 현재는 세트만 제외중.
-            sSql += " AND d.slip_type <> " + (int)Sale.SlipTypeEnum.제품반품;
+            sSql += " AND d.slip_type <> " + (int)SaleType.Discard;
             sSql += " UNION ALL";
 
             // 재고이동 = 출고 데이타
@@ -2339,7 +2339,7 @@ namespace J3Main
             sSql = sSql + " s.dealdate between #" + this.dtpDate.Text1 + "# AND #" + this.dtpDate.Text2 + "#";
             sSql += " and t.qty <> 0  ";
             sSql += " AND s.ocode = " + GVar.LoginUser.OfficeCode;
-            sSql += " AND d.slip_type <> " + (int)Sale.SlipTypeEnum.제품반품;
+            sSql += " AND d.slip_type <> " + (int)SaleType.Discard;
             sSql += " ) as a group by a.pcode order by a.pcode";
 
             try

@@ -62,7 +62,7 @@ namespace J3Main
             // Settings are keyed by window name and BizMode, so sales and purchases keep a
             // separate price type and percent.
             m_cfgForm = GMod.GetUserConfig(
-                this.GetType().Name + "_" + _bizMode.ToString(), BizConfigLocation.UserConfig);
+                this.GetType().Name + "_" + _bizMode.ToString(), 1);
         }
 
 

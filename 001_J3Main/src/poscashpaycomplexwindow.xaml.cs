@@ -387,7 +387,7 @@ namespace J3Main
         {
             double iUsepoint = 0;
 
-            m_dbObject.WriteLog(null, BizMode.SALE, BaseMode.DELETE, (int)_nRow["nidx"]);
+            m_dbObject.WriteLog(null, BizMode.SALE, 2, (int)_nRow["nidx"]); // 2: 삭제
 
             //기초거래처 최신화.
             if (!Before_Customers_Update((int)_nRow["ccode"], (double)_nRow["total"]))

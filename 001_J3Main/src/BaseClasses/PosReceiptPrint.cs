@@ -3281,7 +3281,7 @@ namespace J3Main.BaseClasses
 
             strSql = " select IIF(ISNULL(sum(amount)), 0, sum(amount)) as cashamount from receive ";
             strSql += " where ";
-            strSql += " dealtype = " + (int)PosDealType.CASH;
+            strSql += " dealtype = " + (int)DealType.CASH;
             strSql += " and input_type in (" + (int)InputType.POS_SALE + "," + (int)InputType.POS_ORDER + ")";
             strSql += " and pos_close_key = " + _iCode;
 
@@ -3434,7 +3434,7 @@ namespace J3Main.BaseClasses
             //입금
             strSql = " select IIF(ISNULL(sum(amount)), 0, sum(amount)) as cashamount from receive ";
             strSql += " where ";
-            strSql += " dealtype = " + (int)PosDealType.CASH;
+            strSql += " dealtype = " + (int)DealType.CASH;
             strSql += " and input_type in (" + (int)InputType.POS_SALE + "," + (int)InputType.POS_ORDER + ")";
             strSql += " and pos_close_key = " + _iBackCode;
 

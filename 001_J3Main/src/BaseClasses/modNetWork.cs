@@ -8,6 +8,14 @@ namespace J3Main.BaseClasses
     /// Maps the server share through mpr.dll and chooses between the network and local database
     /// file.
     /// </summary>
+    /// <summary>WNetUseConnection 의 NETRESOURCE 구조체</summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct NetworkResource
+    {
+        public uint Scope, Type, DisplayType, Usage;
+        public string LocalName, RemoteName, Comment, Provider;
+    }
+
     public class modNetWork
     {
         /// <summary>
