@@ -146,7 +146,7 @@ namespace J3Main
             if (this.m_dtTable.Rows.Count == 0)
             {
                 dialog.Close();
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO);
             }
             this.dataGrid6.ItemsSource = this.m_dtTable;
             if (this.m_dtTable.Rows.Count > 0)
@@ -158,7 +158,7 @@ namespace J3Main
                     this.dataGrid6.AddSubTotalRowSingleIndicate(this.m_dtTable, str, strArray, "[소계]", "prod_cate_name");
                 }
                 dialog.Close();
-                FloatMsg.Show(Resources.MSG_VIEW_SUCC);
+                FloatMsg.Show(Properties.Resources.MSG_VIEW_SUCC);
             }
         }
 
@@ -272,7 +272,7 @@ namespace J3Main
             if (this.m_dtTable.Rows.Count == 0)
             {
                 dialog.Close();
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO);
             }
             this.dataGrid7.ItemsSource = this.m_dtTable;
             if (this.m_dtTable.Rows.Count > 0)
@@ -281,7 +281,7 @@ namespace J3Main
                 strArray = new string[] { "qty", "sup_amt", "vat", "dc", "tot_amt" };
                 this.dataGrid7.AddSubTotalRowSingleIndicate(this.m_dtTable, str, strArray, "[상품계]", "prod_cate_name");
                 dialog.Close();
-                FloatMsg.Show(Resources.MSG_VIEW_SUCC);
+                FloatMsg.Show(Properties.Resources.MSG_VIEW_SUCC);
             }
         }
 
@@ -373,13 +373,13 @@ namespace J3Main
             if (this.m_dtTable.Rows.Count == 0)
             {
                 dialog.Close();
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO);
             }
             this.dataGrid8.ItemsSource = this.m_dtTable;
             if (this.m_dtTable.Rows.Count > 0)
             {
                 dialog.Close();
-                FloatMsg.Show(Resources.MSG_VIEW_SUCC);
+                FloatMsg.Show(Properties.Resources.MSG_VIEW_SUCC);
             }
         }
 

@@ -134,7 +134,7 @@ namespace J3Main
             // A period longer than a year is refused before any query runs.
             if (termDate.IsMoreThenOneYear())
             {
-                MsgBox.ShowInformation(Resources.MSG_VIEW_OVER_YEAR);
+                MsgBox.ShowInformation(Properties.Resources.MSG_VIEW_OVER_YEAR);
                 return;
             }
 
@@ -183,7 +183,7 @@ termDate.Text1, termDate.Text2, GVar.LoginUser.OfficeCode);
 
             #region 메시지 출력, 행 선택
             if (dtTable.Rows.Count == 0)
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO, this);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
 
             if (dtTable.Rows.Count > 0)
                 dataGrid1.View.Focus();

@@ -273,7 +273,7 @@ namespace J3Main
             // The no-rows message is shown only for searches, not for an empty category.
             if (m_dtTable.Rows.Count == 0 && txtFind.Text != string.Empty)
             {
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO, this);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
             }
 
             this.Cursor = Cursors.Arrow;
@@ -488,7 +488,7 @@ namespace J3Main
             DataRowView dataRowView = GetBriefRow(_gridIndex, _rowHandle);
             if (dataRowView == null)
             {
-                MessageBox.Show(Resources.MSG_DEL_SELECT);
+                MessageBox.Show(Properties.Resources.MSG_DEL_SELECT);
                 return false;
             }
             String strKey = dataRowView.Row[m_dbBriefObject.KeyField].ToString();
@@ -498,10 +498,10 @@ namespace J3Main
             // message.
             if (strKey == string.Empty)
             {
-                MsgBox.ShowInformation(Resources.MSG_DEL_LAST_ROW);
+                MsgBox.ShowInformation(Properties.Resources.MSG_DEL_LAST_ROW);
                 return false;
             }
-            if (MsgBox.ShowYesNo(Resources.MSG_DEL_YN, "적요 삭제", false) == MessageBoxResult.No)
+            if (MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "적요 삭제", false) == MessageBoxResult.No)
             {
                 return false;
             }
@@ -518,7 +518,7 @@ namespace J3Main
                 }
                 return false;
             }
-            FloatMsg.Show(Resources.MSG_DEL_SUCC, this);
+            FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, this);
 
             // After the database delete succeeds, the row is removed from the local table by seq,
             // so the grid updates without a new query.

@@ -154,7 +154,7 @@ namespace J3Main
             // never leaves the cursor busy.
             if (termDate.IsMoreThenOneYear())
             {
-                MsgBox.ShowInformation(Resources.MSG_VIEW_OVER_YEAR);
+                MsgBox.ShowInformation(Properties.Resources.MSG_VIEW_OVER_YEAR);
                 return;
             }
 
@@ -193,7 +193,7 @@ namespace J3Main
 
             if (dtTable.Rows.Count == 0)
             {
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO, this);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
             }
 
             if (dtTable.Rows.Count > 0)

@@ -209,7 +209,7 @@ namespace J3Main
 
             if (dtTable.Rows.Count == 0)
             {
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO, this);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
             }
 
             if (dtTable.Rows.Count > 0)

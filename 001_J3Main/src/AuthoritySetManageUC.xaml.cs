@@ -373,7 +373,7 @@ namespace J3Main
             m_dtUserGroupTable = GVar.Db.GetDataTable(sql);
             if (m_dtUserGroupTable.Rows.Count < 1)
             {
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO, this);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
                 return false;
             }
 
@@ -447,11 +447,11 @@ namespace J3Main
 
             if (m_dtSetTable.Rows.Count == 0 && txtFind.Text != string.Empty)
             {
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO, this);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
             }
             else
             {
-                FloatMsg.Show(Resources.MSG_VIEW_SUCC);
+                FloatMsg.Show(Properties.Resources.MSG_VIEW_SUCC);
             }
 
             this.dataGridSet.ItemsSource = m_dtSetTable;
@@ -617,7 +617,7 @@ namespace J3Main
             }
             #region 프로그래스바 close
             prog.Close();
-            FloatMsg.Show(Resources.MSG_SAVE_SUCC, this);
+            FloatMsg.Show(Properties.Resources.MSG_SAVE_SUCC, this);
             #endregion
         }
 

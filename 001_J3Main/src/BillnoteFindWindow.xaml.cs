@@ -114,7 +114,7 @@ namespace J3Main {
             // filled grid.
             switch (retval)
             {
-                case FindWindowHelper.FindResult.NOTHING:
+                case FindWindowHelper.FindResult.NONE:
                     break;
                 case FindWindowHelper.FindResult.CLOSE:
                     this.Close();

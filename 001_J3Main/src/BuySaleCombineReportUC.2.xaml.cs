@@ -10,7 +10,6 @@ using J3Main.UserControls;
 using J3Main.Modules;
 using J3Main.Properties;
 using J3Main.DbObject;
-using J3Main.Dev;
 
 
 namespace J3Main

@@ -16,7 +16,6 @@ using GVar = MjLib.GlobalVariable;
 using GMod = MjLib.GlobalModule;
 using GReport = MjLib.ReportObject;
 
-using BDO = J3Main.DbObject.BuySale;
 using ODO = J3Main.DbObject.Options;
 
 using System.Windows.Controls.Primitives;

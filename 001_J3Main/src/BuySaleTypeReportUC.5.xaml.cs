@@ -15,7 +15,6 @@ using MjLib;
 using Microsoft.Win32;
 using MjWpfForms.ZipCode;
 using PdfSharp.Pdf;
-using ConfigManager = J3Main.Modules.ConfigManager;
 
 #endregion
 

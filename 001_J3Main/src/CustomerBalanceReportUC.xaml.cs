@@ -715,7 +715,7 @@ namespace J3Main
             {
                 this.Cursor = Cursors.Arrow;
                 dlg.Close();
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO);
                 return;
             }
 

@@ -532,7 +532,7 @@ namespace J3Main
 
             // An empty result still gets bound below, which clears the previous points.
             if (m_dtTable.Rows.Count == 0)
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO);
 
             dataChart1.Diagram.Series[0].DataSource = m_dtTable;
         }

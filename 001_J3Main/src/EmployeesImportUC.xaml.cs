@@ -22,7 +22,7 @@ namespace J3Main
     /// <summary>
     /// EmployeesImportUC.xaml에 대한 상호 작용 논리
     /// </summary>
-    public partial class EmployeesImportUC : MjWpfForms.MdiChildCommon
+    public partial class EmployeesImportUC : MdiChildCommon
     {
         /// <summary>
         /// The properties are bound by name in the log GridView and used by ToString, so renaming

@@ -306,7 +306,7 @@ J3Main {
                 return;
             }
             if (m_dtTable.Rows.Count == 0) {
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO);
             }
 
             // 기본 키 설정

@@ -331,7 +331,7 @@ namespace J3Main
 
 			if (m_dtTable.Rows.Count == 0)
 			{
-				FloatMsg.Show(Resources.MSG_ROWS_ZERO);
+				FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO);
 			}
 
 			GVar.Db.CreateTablePrimaryKey(m_dtTable, "code");

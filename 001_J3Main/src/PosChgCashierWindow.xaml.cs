@@ -7,7 +7,6 @@ using J3Main.BaseClasses;
 using J3Main.Modules;
 using J3Main.Properties;
 using J3Main.DbObject;
-using J3Main.Config;
 
 using MjLib;
 

@@ -42,7 +42,7 @@ namespace J3Main
         /// Receipt is 4 and the value 3 is skipped. Any other value leaves the file prefix empty in
         /// CaptureCanvas.
         /// </summary>
-        public enum PrintType { BillPrint, CustomerLedger, Estimate, Receipt = 4 }
+        public enum PrintType { BillPrint, CustomerLedger, Estimate, PDF, Receipt = 4, FAXMAIL }
 
         public PrintPreviewWindow(bool _isShowPrintBtn = true)
         {

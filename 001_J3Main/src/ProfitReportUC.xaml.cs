@@ -9,7 +9,6 @@ using MjLib;
 using MjWpfForms;
 using DevExpress;
 using J3Main.Modules;
-using MjWpfControls.MjDataGrid;
 using System.Data;
 using J3Main.DbObject;
 using J3Main.UserControls;

@@ -378,11 +378,11 @@ namespace J3Main
             string code = GetRowKey(_rowHandle);
             if (code == null)
             {
-                MessageBox.Show(Resources.MSG_DEL_SELECT);
+                MessageBox.Show(Properties.Resources.MSG_DEL_SELECT);
                 return false;
             }
 
-            if (MsgBox.ShowYesNo(Resources.MSG_DEL_YN, "사업장 삭제") == MessageBoxResult.No)
+            if (MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "사업장 삭제") == MessageBoxResult.No)
             {
                 return false;
             }
@@ -392,7 +392,7 @@ namespace J3Main
                 return false;
             }
 
-            FloatMsg.Show(Resources.MSG_DEL_SUCC, this);
+            FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, this);
 
             // The row is removed locally rather than requeried, and the total is reduced by one to
             // match.
@@ -524,7 +524,7 @@ namespace J3Main
             string code = GetRowKey(dataGridProject.View.FocusedRowHandle);
             if (code == null)
             {
-                MessageBox.Show(Resources.MSG_EDIT_SELECT, ApplicationDetails.ProductName);
+                MessageBox.Show(Properties.Resources.MSG_EDIT_SELECT, ApplicationDetails.ProductName);
                 return;
             }
 

@@ -734,7 +734,7 @@ namespace J3Main
 
 			if (m_dtTable.Rows.Count == 0) // 조회 결과 없음.
 			{
-				FloatMsg.Show(Resources.MSG_ROWS_ZERO, this);
+				FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
 				return;
 			}
 

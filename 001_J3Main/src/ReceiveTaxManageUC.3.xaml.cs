@@ -167,7 +167,7 @@ namespace J3Main
 
             if (m_dtTable.Rows.Count == 0)
             {
-                MjWpfForms.FloatMsg.Show(Resources.MSG_ROWS_ZERO, this);
+                MjWpfForms.FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
             }
         }
 
@@ -193,7 +193,7 @@ namespace J3Main
 
             if (m_dtTable_Select.Rows.Count == 0)
             {
-                MjWpfForms.FloatMsg.Show(Resources.MSG_ROWS_ZERO, this);
+                MjWpfForms.FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
             }
 
             //합계
@@ -438,7 +438,7 @@ namespace J3Main
 
             if (m_dtTable_Select.Rows.Count == 0)
             {
-                MjWpfForms.FloatMsg.Show(Resources.MSG_ROWS_ZERO, this);
+                MjWpfForms.FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
             }
 
             //합계

@@ -280,7 +280,7 @@ namespace J3Main
             // 조회결과가 없으면, 메시지 출력
             if (m_dtTable.Rows.Count == 0)
             {
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO, this);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
             }
         }
 
@@ -327,7 +327,7 @@ namespace J3Main
             string nidx = GetRowKey(dataGrid1.View.FocusedRowHandle);
             if (nidx == null)
             {
-                MessageBox.Show(Resources.MSG_EDIT_SELECT);
+                MessageBox.Show(Properties.Resources.MSG_EDIT_SELECT);
                 return;
             }
 
@@ -431,7 +431,7 @@ namespace J3Main
             string nidx = GetRowKey(_rowHandle);
             if (nidx == null)
             {
-                MessageBox.Show(Resources.MSG_DEL_SELECT);
+                MessageBox.Show(Properties.Resources.MSG_DEL_SELECT);
                 return false;
             }
 
@@ -457,7 +457,7 @@ namespace J3Main
                 return false;
             }
 
-            if (MsgBox.ShowYesNo(Resources.MSG_DEL_YN, "상계 삭제") == MessageBoxResult.No)
+            if (MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "상계 삭제") == MessageBoxResult.No)
             {
                 return false;
             }
@@ -495,7 +495,7 @@ namespace J3Main
                 return false;
             }
 
-            FloatMsg.Show(Resources.MSG_DEL_SUCC, this);
+            FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, this);
 
             // 폼화면에 삭제하기
             GVar.Db.DataRowDelete(m_dtTable, nidx);

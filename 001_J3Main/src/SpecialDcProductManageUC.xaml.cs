@@ -396,7 +396,7 @@ namespace J3Main
             // The no-result message appears only when a search term was entered.
             if (m_dtTable_Product.Rows.Count == 0 && !this.searchManageBox.IsEmpty())
             {
-                FloatMsg.Show(Resources.MSG_ROWS_ZERO, this);
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
             }
 
             if (m_dtTable_Product.Rows.Count > 0)
@@ -633,7 +633,7 @@ namespace J3Main
 
                     if (!m_dbObject.UpdateRow(rDataRow))
                     {
-                        FloatMsg.Show(Resources.MSG_SAVE_FAIL, this);
+                        FloatMsg.Show(Properties.Resources.MSG_SAVE_FAIL, this);
                         dataGridSpecial.Focus();
                         return;
                     }
@@ -747,7 +747,7 @@ namespace J3Main
 
                     if (!m_dbObject.InsertRow(dtRow))
                     {
-                        FloatMsg.Show(Resources.MSG_SAVE_FAIL, this);
+                        FloatMsg.Show(Properties.Resources.MSG_SAVE_FAIL, this);
                         return;
                     }
                 }
@@ -769,7 +769,7 @@ namespace J3Main
 
                     if (!m_dbObject.UpdateRow(dtRow))
                     {
-                        FloatMsg.Show(Resources.MSG_SAVE_FAIL, this);
+                        FloatMsg.Show(Properties.Resources.MSG_SAVE_FAIL, this);
                         DataCheck.Row[e.Column.Name] = e.OldValue;//저장시 실패일 시 원상 복귀
                         return;
                     }
@@ -849,7 +849,7 @@ namespace J3Main
 
                 if (!m_dbObject.UpdateRow_Product(dtRow, false))
                 {
-                    FloatMsg.Show(Resources.MSG_SAVE_FAIL, this);
+                    FloatMsg.Show(Properties.Resources.MSG_SAVE_FAIL, this);
                     DataCheck.Row[e.Column.Name] = e.OldValue;//저장시 실패일 시 원상 복귀
                     return;
                 }
@@ -1021,7 +1021,7 @@ namespace J3Main
 
             if (dtRow["nidx"].ToString() != string.Empty || dtRow["nidx"].ToString() != "")
             {
-                if (MsgBox.ShowYesNo(Resources.MSG_DEL_YN, "특별 할인 삭제", false) == MessageBoxResult.No)
+                if (MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "특별 할인 삭제", false) == MessageBoxResult.No)
                     return false;
 
                 if (!m_dbObject.DeleteRow(dtRow["nidx"].ToString()))
@@ -1040,7 +1040,7 @@ namespace J3Main
                 dtRow["end_date"] = DBNull.Value;
                 dtRow["savecheck"] = "False";
                 DispRealPercentage(_rowHandle);
-                FloatMsg.Show(Resources.MSG_DEL_SUCC, this);
+                FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, this);
                 dataGridSpecial.View.Focus();
 
 

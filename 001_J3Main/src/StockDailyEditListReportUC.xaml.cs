@@ -207,7 +207,7 @@ namespace J3Main
 			if (m_dtTable.Rows.Count == 0)
 			{
 				// Empty results are still bound, so the grid clears old rows.
-				FloatMsg.Show(Resources.MSG_ROWS_ZERO);
+				FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO);
 			}
 
 			// Primarykey 추가
@@ -300,7 +300,7 @@ namespace J3Main
 			// 선택이 없다.
 			if (m_dtTable == null || dataGrid1.ItemsSource == null || dataGrid1.SelectedItems.Count == 0)
 			{
-				MessageBox.Show(Resources.MSG_DEL_SELECT, ApplicationDetails.ProductName);
+				MessageBox.Show(Properties.Resources.MSG_DEL_SELECT, ApplicationDetails.ProductName);
 				dataGrid1.Focus();
 				return;
 			}
@@ -315,7 +315,7 @@ namespace J3Main
 
 			//------------------------
 			// 삭제할 것인지 물어본다.
-			bool bYes = MsgBox.ShowYesNo(Resources.MSG_DEL_YN, ApplicationDetails.ProductName) == MessageBoxResult.Yes;
+			bool bYes = MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, ApplicationDetails.ProductName) == MessageBoxResult.Yes;
 			if (!bYes)
 			{
 				dataGrid1.Focus();
@@ -335,7 +335,7 @@ namespace J3Main
 
 				//------------------------
 				// 삭제되었다고 공지한다.
-				FloatMsg.Show(Resources.MSG_DEL_SUCC);
+				FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC);
 			}
 
 			//------------------------
@@ -351,7 +351,7 @@ namespace J3Main
 			// record 삭제
 			if (GVar.Db.ExecuteDeleteN("stock_edit", "nidx", stridx) == 0)
 			{
-				MessageBox.Show(Resources.MSG_DEL_FAIL, ApplicationDetails.ProductName);
+				MessageBox.Show(Properties.Resources.MSG_DEL_FAIL, ApplicationDetails.ProductName);
 				return false;
 			}
 

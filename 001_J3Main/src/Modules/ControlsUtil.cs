@@ -369,7 +369,7 @@ namespace J3Main.Modules
         /// <param name="e"></param>
         /// <param name="isMoveEnterKey"></param>
         /// <returns></returns>
-        public static bool MyMoveFocus(object sender, KeyEventArgs e, bool isMoveEnterKey)
+        public static bool MyMoveFocus(object sender, KeyEventArgs e, bool isMoveEnterKey = true)
         {
             int nextDir = 0;
             switch (e.Key)
