@@ -1,14 +1,10 @@
 using System.Windows.Controls;
 
-using MjLib.util;
 using MjLib;
-using MjLib.J3Main.Sales;
 using MjLib.DB;
-using MjLib.wpf;
 using DevExpress.Xpf.Grid;
 using System.Windows;
 using System.Windows.Controls.Primitives;
-using DevExpress.Xpf.PrintingViewLauncher;
 
 namespace J3Main
 {

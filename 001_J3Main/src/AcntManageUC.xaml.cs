@@ -10,11 +10,9 @@ using System.ComponentModel;
 using MjWpfControls;
 using MjLib;
 using MjWpfForms;
-using MjWpfControls.CtrlSubForms;
 using J3Main;
 using J3Main.DbObject;
 using J3Main.Properties;
-using MjLib.DataAccess;
 using J3Main.Modules;
 
 namespace J3Main

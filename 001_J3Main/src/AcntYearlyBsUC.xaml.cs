@@ -10,7 +10,6 @@ using DevExpress.Data;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Docking.Base;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Validation;
 using DevExpress.Xpf.Grid;
 using MjLib;
 using MjWpfControls;

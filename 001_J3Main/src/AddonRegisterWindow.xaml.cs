@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Printing;
-using DevExpress.Xpf.Grid.Printing;
 
 using MjLib;
 

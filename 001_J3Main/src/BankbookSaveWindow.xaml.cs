@@ -4,12 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Data;
-using MjWpfControls.DpiUtil;
 using MjWpfForms;
 using MjLib;
 using System.ComponentModel;
 
-using MjLib.CommonLib;
 using MjLib.DB;
 
 using J3Main.Modules;

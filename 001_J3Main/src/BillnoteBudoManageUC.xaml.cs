@@ -6,7 +6,6 @@ namespace J3Main
     using J3Main.Modules;
     using J3Main.Properties;
     using MjLib;
-    using MjLib.ZipCodeResult;
     using MjWpfForms;
     using MjWpfControls;
     using System;

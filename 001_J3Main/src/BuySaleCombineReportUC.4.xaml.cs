@@ -7,14 +7,9 @@ using System.Windows.Input;
 using System.Data;
 
 using MjLib;
-using MjLib.Report;
 using MjWpfControls;
 using MjLib.DB;
 
-using MjDac = MjLib.DataAccessObject;
-using GVar = MjLib.GlobalVariable;
-using GMod = MjLib.GlobalModule;
-using GReport = MjLib.ReportObject;
 
 using ODO = J3Main.DbObject.Options;
 
@@ -22,11 +17,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Grid.Printing;
 using DevExpress.Xpf.Printing;
 using DevExpress.Utils;
-using DevExpress.Xpf.Printing.XamlExport;
-using DevExpress.Xpf.Printing.PostscriptStream;
 #endregion
 
 

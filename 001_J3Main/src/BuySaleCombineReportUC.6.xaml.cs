@@ -8,7 +8,6 @@ using DevExpress.Xpf.Printing;
 using MjLib;
 using MjWpfControls;
 using MjWpfForms;
-using OfflineJego3Lib;
 
 namespace J3Main
 {

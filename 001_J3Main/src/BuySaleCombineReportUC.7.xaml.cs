@@ -5,11 +5,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.Serialization;
 using DevExpress.Xpf.Docking;
 using DevExpress.XtraScheduler;
 using DevExpress.Xpf.Scheduler;
-using DevExpress.XtraScheduler.Drawing;
 
 using MjLib;
 using MjWpfForms;

@@ -16,7 +16,6 @@ namespace J3Main
     /// <summary>
     /// BuySaleTypeReportUC 매출현황 - 판매일자(상세) 컨트롤
     /// </summary>
-    [DesignTimeVisible(false)] 
     public partial class BuySaleTypeReportUC : MdiChildCommon
     {
         #region 조회 Button Event Handler; void btnQuery_Click(object sender, RoutedEventArgs e)

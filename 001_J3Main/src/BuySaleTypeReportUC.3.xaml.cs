@@ -14,8 +14,6 @@ using J3Main.DbObject;
 using J3Main.Modules;
 using J3Main.UserControls;
 using MjLib;
-using MjLib.MjUtils;
-using MjLib.MjWpfFormsUtil;
 
 namespace J3Main
 {

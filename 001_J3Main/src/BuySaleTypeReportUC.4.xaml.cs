@@ -5,11 +5,9 @@ using MjWpfControls;
 using System.Data.Common;
 using DevExpress.Xpf.Grid;
 using System.ComponentModel.Design;
-using DevExpress.XtraPrinting.Native;
 using MjLib;
 using DevExpress.Data;
 using ICSharpCode.SharpZipLib.Zip;
-using DevExpress.Map.Native;
 using J3Main.Modules;
 using MjLib.DB;
 

@@ -1,12 +1,8 @@
-using DevExpress.Utils.Menu;
-using DevExpress.Xpf.Editors.Helpers;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Grid.TreeList;
 using J3Main.Modules;
 using J3Main.UserControls;
 using MjLib;
 using MjLib.DB;
-using MjLib.Extensions;
 using MjWpfControls;
 using MjWpfForms;
 using System.ComponentModel;

@@ -16,7 +16,6 @@ using J3Main.UserControls;
 using J3Main.DbObject;
 using J3Main.Modules;
 using J3Main.Properties;
-using DevExpress.Data.Filtering;
 using MjWpfForms;
 
 namespace J3Main

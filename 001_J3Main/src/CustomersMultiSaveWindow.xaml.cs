@@ -9,7 +9,6 @@ using System.Printing;
 using MjLib;
 using MjLib.Log;
 using MjLib.DB;
-using MjLib.OpenNETCFDesktopCommunication;
 using MjWpfForms;
 using MjWpfControls;
 

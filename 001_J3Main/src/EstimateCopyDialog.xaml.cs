@@ -2,7 +2,6 @@ using DevExpress.Xpf.Editors;
 using J3Main.DbObject;
 using J3Main.Modules;
 using MjLib;
-using MjLib.Db;
 using MjWpfControls;
 using MjWpfForms;
 using System;

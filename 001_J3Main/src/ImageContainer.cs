@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Core;
 
 namespace J3Main

@@ -8,7 +8,6 @@ using System.Data;
 
 using MjLib;
 using MjLib.DB;
-using MjLib.TypeEx;
 using J3Main.DbObject;
 using J3Main.Modules;
 using J3Main.Properties;

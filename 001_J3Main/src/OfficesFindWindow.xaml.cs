@@ -5,8 +5,6 @@ using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Modules;
 using J3Main.UserControls;
-using MjLib.DataAccess;
-using MjLib.Utility;
 using MjWpfControls;
 using MjWpfForms;
 using Properties = J3Main.Properties.Resources;

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MjWpfForms;
 using MjWpfForms.ZipCode;
-using MjLib.DbDelegate;
 using J3Main.DbObject;
 using J3Main.Modules;
 

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using MjLib;
 using OpenNETCF.Desktop.Communication;
 using MjLib.DB;
-using MjWpfForms.DBService;
 using System.Net.Sockets;
 
 namespace J3Main

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Data;
 using System.Linq;
 using System.Windows;
@@ -472,19 +472,5 @@ namespace J3Main
             #endregion
         }
         #endregion
-
-        /// <summary>
-        /// These values match the Win32 GetWindow command constants.
-        /// </summary>
-        public enum GetWindow_Cmd : uint
-        {
-            GW_HWNDFIRST = 0,
-            GW_HWNDLAST = 1,
-            GW_HWNDNEXT = 2,
-            GW_HWNDPREV = 3,
-            GW_OWNER = 4,
-            GW_CHILD = 5,
-            GW_ENABLEDPOPUP = 6
-        }
     }
 }

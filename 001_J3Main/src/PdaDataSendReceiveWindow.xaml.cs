@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using MjLib;
-using MjLib.ADO.Net;
 using MjLib.DB;
 using MjWpfControls;
 using MjWpfForms;
@@ -72,40 +71,8 @@ namespace J3Main
 
         int input_type = 20;
 
-        //주문 테이블
-        string MST_TABLE_NAME_SaleOrder;
-        string DET_TABLE_NAME_SaleOrder;
-
-        J3Main.DbObject.SaleOrderMstTable m_SaleOrderMstDt = new J3Main.DbObject.SaleOrderMstTable();
-        J3Main.DbObject.SaleOrderDetTable m_SaleOrderDetDt = new J3Main.DbObject.SaleOrderDetTable();
-
-        DataTable m_SaleOrderMstTable = null;
-        DataTable m_SaleOrderDetTable = null;
-
-        DataRow m_SaleOrderMstRow = null;
-
-        //매출 테이블
-        string MST_TABLE_NAME_Sale;
-        string DET_TABLE_NAME_Sale;
-
-        J3Main.DbObject.SaleMstTable m_SaleMstDt = new J3Main.DbObject.SaleMstTable();
-        J3Main.DbObject.SaleDetTable m_SaleDetDt = new J3Main.DbObject.SaleDetTable();
-
-        DataTable m_SaleMstTable = null;
-        DataTable m_SaleDetTable = null;
-
-        DataRow m_SaleMstRow = null;
-
-        //수납 테이블
-        J3Main.DbObject.RecvPayTable m_RecvPayDt = new J3Main.DbObject.RecvPayTable();
-        DataTable m_RecvPayTable = null;
-
-        //이동재고등록 테이블
-        J3Main.DbObject.StockMoveTable m_StockMoveDt = new J3Main.DbObject.StockMoveTable();
-        DataTable m_StockMoveTable = null;
-
         //재고실사 테이블
-        J3Main.DbObject.StockCheckTable m_StockCheckDt = new J3Main.DbObject.StockCheckTable();
+        J3Main.DbObject.StockCheckTable m_StockCheckDt;
         DataTable m_StockCheckTable = null;
 
         string result = string.Empty;

@@ -32,7 +32,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Media.Animation;
 using System.Data.SqlTypes;
 using System.Runtime.Remoting.Messaging;
-using DevExpress.Data.Filtering;
 using System.CodeDom.Compiler;
 
 namespace J3Main

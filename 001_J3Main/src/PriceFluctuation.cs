@@ -11,7 +11,6 @@ using System.ComponentModel;
 using System.Linq;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Scheduler;
-using DevExpress.Xpf.Scheduler.UI;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Printing;
 using DevExpress.Xpf.Editors;

@@ -7,12 +7,10 @@ namespace J3Main
     using System.Windows.Input;
 
     using MjLib;
-    using MjLib.Reflection;
     using MjWpfForms;
     using J3Main.BaseClasses;
     using J3Main.Modules;
 
-    using DM = MjLib.Debug.Manager;
     using DRS = J3Main.Properties.Resources;
 
     /// <summary>

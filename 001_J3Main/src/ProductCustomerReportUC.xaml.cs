@@ -14,8 +14,6 @@ using DevExpress.Xpf.Docking.Base;
 using MjWpfForms;
 using MjWpfControls;
 using DevExpress.Xpf.Printing;
-using DevExpress.Xpf.Printing.Native.Dialog;
-using DevExpress.Printing.ExportHelpers;
 using DevExpress.Xpf.Charts;
 
 using J3Main.DbObject;

@@ -272,12 +272,6 @@ namespace J3Main
             }
         }
 
-        private static string EscapeSqlText(string value)
-        {
-            if (value == null) return value;
-            return value.Replace("\\", "\\\\").Replace("'", "''");
-        }
-
         private void Refresh_Sheet_1_OLD(bool reloadData = true)
         {
             Cursor = Cursors.Wait;

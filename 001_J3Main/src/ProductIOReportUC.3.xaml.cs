@@ -9,7 +9,6 @@ using DevExpress.XtraPrinting;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Charts;
 using MjWpfControls;
-using MjWpfControls.Win32;
 using MjLib.DB;
 
 namespace J3Main
@@ -17,7 +16,6 @@ namespace J3Main
     /// <summary>
     /// ProductIOReportUC.xaml에 대한 상호 작용 논리
     /// </summary>
-    [System.ComponentModel.DesignTimeVisible(false)]
     public partial class ProductIOReportUC : MdiChildCommon
     {
         private string GetInOutQtySQL()
@@ -596,15 +594,6 @@ namespace J3Main
             }
             sql += " ) as a on (a.pcode = p.code)";
             return sql;
-        }
-
-        private static string EscapeSqlText(string value)
-        {
-            if (value == null)
-            {
-                return value;
-            }
-            return value.Replace("\\", "\\\\").Replace("'", "''");
         }
 
         /// <summary>

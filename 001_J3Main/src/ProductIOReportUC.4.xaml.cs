@@ -16,7 +16,6 @@ namespace J3Main
     using System.Windows.Controls;
     using System.Windows.Media.Effects;
 
-    [DesignTimeVisible(false)]
     public partial class ProductIOReportUC : MdiChildCommon
     {
         private DataTable GetInOutQtySQL_Datatable()

@@ -1,5 +1,4 @@
 using MjLib;
-using MjLib.Databases;
 using MjWpfControls;
 using MjWpfForms;
 using System;
@@ -7,7 +6,6 @@ using System.Windows;
 
 namespace J3Main
 {
-    [System.ComponentModel.DesignTimeVisible(false)]
     public partial class ProductIOReportUC : MdiChildCommon
     {
         private string GetPreQtySQL_Sub(string sWHERE, string sDateFrom, string sDateTo)

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using MjLib.DB;
-using MjLib.Lot;
 
 using System.Data;
 

@@ -18,7 +18,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Scheduler;
 using DevExpress.XtraScheduler;
 using DevExpress.XtraScheduler.Reporting;
-using DevExpress.XtraScheduler.Drawing;
 using System.Windows.Input;
 
 namespace J3Main

@@ -17,8 +17,6 @@ using System.Data.SqlClient;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Printing;
 using DevExpress.XtraReports.UI;
-using MjWpfControls.MjExpresUtils;
-using MjWpfControls.MjDataGridPrint;
 
 
 namespace J3Main

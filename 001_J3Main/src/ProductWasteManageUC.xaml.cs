@@ -9,7 +9,6 @@ using MjWpfForms;
 using MjWpfControls;
 using DevExpress.Xpf.Docking.Base;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Grid.Printing;
 
 using J3Main.Modules;
 using J3Main.DbObject;

@@ -16,7 +16,6 @@ using J3Main.BaseClasses;
 using J3Main.Modules;
 using J3Main.Properties;
 using MjLib;
-using MjLib.DB.Addon;
 using MjWpfControls;
 using MjWpfForms;
 using MjWpfForms.Email;

@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using DevExpress.Printing.Core;
 using J3Main.Modules;
 using MjLib.DB;
 using MjWpfForms.ZipCode;

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MjLib;
 using MjWpfForms;
-using Expression = DevExpress.Data.Filtering.Expression;
 
 namespace J3Main
 {

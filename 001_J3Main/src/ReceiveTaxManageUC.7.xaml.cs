@@ -6,16 +6,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-using DevExpress.Export;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 
 using MjLib;
-using MjLib.BaseClasses;
-using MjLib.BaseControls;
-using MjLib.BaseForms;
-using MjWpfControls.BaseControls;
-using MjWpfForms.BaseForms;
 using MjWpfForms.ZipCode;
 using J3Main.BaseClasses;
 using J3Main.DbObject;

@@ -10,7 +10,6 @@ using MjLib;
 using MjWpfControls;
 using MjWpfForms;
 using MjWpfForms.PhpBridge;
-using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Grid;
 using J3Main.DbObject;
 using Microsoft.Win32;

@@ -6,8 +6,6 @@ using System.ComponentModel;
 using MjLib;
 using MjWpfControls;
 
-using MjWpfControls.ZipCode.Common;
-using MjWpfControls.ZipCode.Controls;
 using MjWpfForms;
 
 using J3Main.BaseClasses;

@@ -11,11 +11,6 @@ using System.Data.SqlClient;
 
 using MjLib;
 using MjLib.DB;
-using MjLib.Print;
-using MjLib.MessageBox;
-using MjLib.ComCtrl;
-using MjLib.Controls;
-using MjLib.PosPrint;
 
 using J3Main;
 using J3Main.UserControls;

@@ -795,15 +795,5 @@ namespace J3Main
                 Cursor = Cursors.Arrow;
             }
         }
-
-        private static string EscapeSql(string value)
-        {
-            if (value == null)
-            {
-                return string.Empty;
-            }
-
-            return value.Replace("\\", "\\\\").Replace("'", "''");
-        }
     }
 }

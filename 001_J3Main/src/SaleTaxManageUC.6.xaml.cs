@@ -11,7 +11,6 @@ using J3Main.UserControls;
 
 using J3Main.Properties;
 
-using MjLib.IO;
 namespace J3Main
 {
     public partial class SaleTaxManageUC : MdiChildCommon

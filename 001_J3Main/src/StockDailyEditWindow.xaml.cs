@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Controls;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Grid.TreeList;
 
 using MjLib;
 using J3Main.Modules;
