@@ -226,7 +226,7 @@ namespace J3Main.DbObject
         }
 
         /// <summary>
-        /// _toDate 이전(미포함)의 거래처별 잔액 : 최종 기초년월의 기초잔액 + 기초년월 이후 매입/매출 전표 합계
+        /// _toDate 이전(미포함)의 거래처별 잔액 (조건에 맞는 모든 거래처) : 최종 기초년월의 기초잔액 + 기초년월 이후 매입/매출 전표 합계
         /// - 출금/입금(금액+할인+사용포인트). 포인트는 기초포인트 + 매출 적립 + 입금 적립 - 입금 사용.
         /// </summary>
         private static DataTable GetBalances(Database _db, DateTime _toDate, string _custWhere, int _gcode)
@@ -239,7 +239,9 @@ namespace J3Main.DbObject
 
             StringBuilder sb = new StringBuilder();
             sb.Append("SELECT a.ccode, SUM(a.arrear) AS arrear, SUM(a.recvbl) AS recvbl, SUM(a.pt) AS pt FROM (");
-            sb.AppendFormat(" SELECT b.ccode, b.begin_arrear AS arrear, b.begin_recvbl AS recvbl, b.begin_pt AS pt FROM customer_begin_balance AS b WHERE b.yyyymm = {0}", beginMonth.Replace("-", string.Empty));
+            // 거래가 없는 거래처도 0으로 나오도록 모든 거래처를 한 줄씩 넣는다.
+            sb.Append(" SELECT c.code AS ccode, 0 AS arrear, 0 AS recvbl, 0 AS pt FROM customers AS c");
+            sb.AppendFormat(" UNION ALL SELECT b.ccode, b.begin_arrear, b.begin_recvbl, b.begin_pt FROM customer_begin_balance AS b WHERE b.yyyymm = {0}", beginMonth.Replace("-", string.Empty));
             sb.Append(" UNION ALL SELECT m.ccode, d.tot_amt, 0, 0 FROM buy_m AS m INNER JOIN buy_d AS d ON m.midx = d.midx WHERE ")
                 .AppendFormat(range, "m.dealdate").AppendFormat(project, "d");
             sb.Append(" UNION ALL SELECT m.ccode, 0, d.tot_amt, d.savepoint FROM sale_m AS m INNER JOIN sale_d AS d ON m.midx = d.midx WHERE ")

@@ -1,0 +1,239 @@
+using System;
+using System.Data;
+using System.Linq;
+using J3Main.DbObject;
+using Xunit;
+
+namespace J3Main.Tests.DbObjectTests
+{
+    /// <summary>
+    /// The DbObject tables on MariaDB through DbMySQL. Only paths that show no WPF message are
+    /// taken (Mono has no WPF), so reference checks that report through a message box are left out.
+    /// </summary>
+    [Collection("GVar")]
+    public class DbObjectTablesTests : IClassFixture<DbObjectFixture>
+    {
+        static int Count(string table, string where) => GVar.Db.GetRowCount(table, where);
+
+        static double Scalar(string sql) => Convert.ToDouble(GVar.Db.ExecuteScalarObject(sql));
+
+        static DataRow NewRow(TableBase table)
+        {
+            return table.GetNewRow(GVar.Db.GetEmptyDataTable(table.TableName));
+        }
+
+        [Fact]
+        public void CustomerCategoryNeedsANameAndNumbersTheCodeInItsOwnTable()
+        {
+            var table = new CustomerCategoryTable(GVar.Db) { TableName = "customer_category2" };
+            DataRow row = NewRow(table);
+            row["data_creator"] = row["data_updater"] = 7;
+
+            Assert.False(table.InsertRow(row));
+            Assert.Equal("name", table.LastInvalidErrField);
+            Assert.Equal(0, Count("customer_category2", ""));
+
+            GVar.Db.ExecuteNonQuery("INSERT INTO customer_category2 (code, name) VALUES (4, 'old')");
+            row["name"] = "도매";
+            Assert.True(table.InsertRow(row, true));
+            Assert.Equal(5, row["code"]);
+            Assert.Equal(0, Count("customer_category", ""));
+
+            row["name"] = "소매";
+            Assert.True(table.UpdateRow(row, true));
+            Assert.Equal(1, Count("customer_category2", "code = 5 AND name = '소매'"));
+        }
+
+        [Fact]
+        public void CustomerBalancesMoveWithSlipsAndGiveThePreviousBalanceAtADate()
+        {
+            GVar.Db.ExecuteNonQuery("INSERT INTO customers (code, comp_name, comp_alias, cust_cate_code) VALUES (11, 'A상사', 'A', 3), (12, 'B상사', 'B', 0)");
+            Assert.True(CustomersTable.UpdateCurrentBalance(GVar.Db, 11, 1000, BizMode.SALE));
+            Assert.True(CustomersTable.UpdateCurrentBalance(GVar.Db, 11, 300, BizMode.BUY));
+            Assert.True(CustomersTable.UpdateCurnPoint(GVar.Db, 11, 25));
+            Assert.Equal(1000, CustomersTable.GetCurnBalance(11, BizMode.SALE));
+            Assert.Equal(300, CustomersTable.GetCurnBalance(11, BizMode.BUY));
+            Assert.Equal(700, CustomersTable.GetCurnBalance(11, BizMode.BOTH));
+            Assert.Equal(25, CustomersTable.GetCurnPoint(11));
+
+            // Opening balance, then a sale and a receipt before the base date and a sale after it.
+            Assert.True(CustomersTable.InsertBaseBaln(GVar.Db, "11", 50, 500, 10, "0"));
+            Assert.True(CustomersTable.InsertBaseBaln(GVar.Db, "11", 0, 400, 0, "0"));   // replaces
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_m (midx, dealdate, ccode, ocode) VALUES (101, '2024-03-02', 11, 1), (102, '2024-03-10', 11, 1)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_d (midx, seq, pcode, tot_amt, savepoint) VALUES (101, 1, 5, 200, 4), (101, 2, 6, 100, 0), (102, 1, 5, 999, 0)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO receive (dealdate, ccode, amount, dc, usepoint) VALUES ('2024-03-05', 11, 120, 10, 2)");
+
+            DataTable prev = CustomersTable.GetCustPrev(GVar.Db, new DateTime(2024, 3, 10), "", BizMode.BOTH, false, false, false, -1, 0, 0, "", 3);
+            DataRow a = Assert.Single(prev.Rows.Cast<DataRow>());
+            Assert.Equal(11, Convert.ToInt32(a["code"]));
+            Assert.Equal(400 + 300 - 132, Convert.ToDouble(a["begin_recvbl"]));
+            Assert.Equal(4 - 2, Convert.ToDouble(a["begin_pt"]));
+            // Through the 10th (inclusive) the later sale counts as well.
+            Assert.Equal(400 + 300 - 132 + 999, CustomersTable.GetCurnBalance(GVar.Db, 11, BizMode.SALE, new DateTime(2024, 3, 10), false, 0));
+            Assert.Equal(2, CustomersTable.GetCustAllPrev(GVar.Db, "2024-03-10", "11, 12").Rows.Count);
+
+            Assert.True(new CustomersTable(GVar.Db).LoadDataTable(out DataTable cust, "12"));
+            cust.Rows[0]["remarks"] = new string('x', 101);
+            Assert.False(new CustomersTable(GVar.Db).UpdateRow(cust.Rows[0]));
+            cust.Rows[0]["remarks"] = "단골";
+            cust.Rows[0]["limit_amt"] = 5000;
+            Assert.True(new CustomersTable(GVar.Db).UpdateRow(cust.Rows[0]));
+            Assert.Equal(5000, Scalar("SELECT limit_amt FROM customers WHERE code = 12"));
+            Assert.False(new CustomersTable(GVar.Db).LoadDataTable(out cust, "99"));
+        }
+
+        [Fact]
+        public void CreditLimitStopsOnlyAnEnforcedLimitThatTheAmountPasses()
+        {
+            GVar.Db.ExecuteNonQuery("INSERT INTO customers (code, comp_name, limit_amt, cur_recvbl, limit_amt_off_yn) VALUES (21, 'C', 1000, 800, 0), (22, 'D', 1000, 800, 1), (23, 'E', 0, 800, 0)");
+            Assert.False(CustomersTable.IsOverCreditLimit(GVar.Db, 21, 200, true));
+            Assert.True(CustomersTable.IsOverCreditLimit(GVar.Db, 21, 201, true));
+            Assert.False(CustomersTable.IsOverCreditLimit(GVar.Db, 22, 5000, true));
+            Assert.False(CustomersTable.IsOverCreditLimit(GVar.Db, 23, 5000, true));
+            Assert.False(CustomersTable.IsSaleStopYn(GVar.Db, 21));
+        }
+
+        [Fact]
+        public void CreditCardNeedsANameTakesTheLoginOfficeAndGetsItsKeyBack()
+        {
+            var table = new CreditCardTable(GVar.Db);
+            DataRow row = NewRow(table);
+            Assert.Equal(1, row["ocode"]);
+            Assert.False(table.InsertRow(row));
+            Assert.Equal(0, Count("credit_card", ""));
+
+            row["name"] = "비씨카드";
+            row["fee"] = 2;
+            Assert.True(table.InsertRow(row));
+            int nidx = (int)row["nidx"];
+            Assert.Equal("비씨카드", CreditCardTable.GetName(nidx.ToString(), GVar.Db));
+
+            row["fee"] = 2.5;
+            Assert.True(table.UpdateRow(row));
+            Assert.Equal(2.5, Scalar("SELECT fee FROM credit_card WHERE nidx = " + nidx));
+            Assert.True(table.DeleteRow(nidx.ToString(), true));
+            Assert.Equal(0, Count("credit_card", ""));
+        }
+
+        [Fact]
+        public void SaleMasterNumbersSlipsPerDayAndOfficeAndDropsOnlyEmptyMasters()
+        {
+            var table = new SaleMstTable(GVar.Db, BizMode.SALE);
+            DataRow row = NewRow(table);
+            row["ccode"] = 13;
+            row["ocode"] = 1;
+            row["data_creator"] = row["data_updater"] = 7;
+            Assert.False(table.InsertRow(row));   // no date
+
+            row["dealdate"] = new DateTime(2024, 5, 6);
+            Assert.True(table.InsertRow(row));
+            DataRow second = NewRow(table);
+            second.ItemArray = row.ItemArray;
+            second["midx"] = DBNull.Value;
+            Assert.True(table.InsertRow(second, true));
+            Assert.Equal(2, second["dealseq"]);
+            Assert.Equal("240506000207", second["dealnum"]);
+            Assert.Equal(0, Count("buy_m", ""));
+
+            int midx = (int)row["midx"];
+            GVar.Db.ExecuteNonQuery("INSERT INTO workshift (code, ocode, regucode) VALUES (3, 1, 7), (8, 1, 7), (9, 2, 7)");
+            table.PosCloseKeyUpdate(midx);
+            Assert.Equal(8, Scalar("SELECT pos_close_key FROM sale_m WHERE midx = " + midx));
+
+            row["remarks"] = "메모";
+            Assert.True(table.UpdateField(row, "remarks", true));
+            Assert.True(table.UpdateDataTimeOnly(midx, 9));
+            Assert.Equal(1, Count("sale_m", "remarks = '메모' AND data_updater = 9"));
+
+            GVar.Db.ExecuteNonQuery(string.Format("INSERT INTO sale_d (midx, seq, pcode) VALUES ({0}, 1, 5)", midx));
+            table.DeleteEmptyMaster(midx);
+            table.DeleteEmptyMaster((int)second["midx"]);
+            Assert.Equal(1, Count("sale_m", "ccode = 13"));
+            Assert.Equal(1, Count("sale_m", "midx = " + midx));
+        }
+
+        [Fact]
+        public void OrderDeliveryRecordsTheSubDetailAndBlocksDeletingTheLine()
+        {
+            TableBase table = new SaleOrderDetTable(GVar.Db, BizMode.SALE);
+            DataRow row = NewRow(table);
+            row["midx"] = 30;
+            row["seq"] = 0;
+            row["pcode"] = 5;
+            row["qty"] = 10;
+            row["data_creator"] = row["data_updater"] = 7;
+            Assert.True(table.InsertRow(row, null, true));
+            Assert.Equal(1, row["seq"]);
+
+            var det = (SaleOrderDetTable)table;
+            Assert.Equal(1, det.OrderDelivery(row, 4, OrderProceedType.DELIVERY, new DateTime(2024, 6, 1), "", 0, 0));
+            Assert.Equal(2, det.OrderDelivery(row, 6, OrderProceedType.CANCEL, new DateTime(2024, 6, 2), "", 0, 0));
+            DataRow stored = GVar.Db.GetDataRow("SELECT * FROM sale_ord_d WHERE midx = 30 AND seq = 1");
+            Assert.Equal(10d, stored["out_tot_qty"]);
+            Assert.Equal(4d, stored["delivery_qty"]);
+            Assert.Equal(6d, stored["cancel_qty"]);
+            Assert.Equal(1, Count("sale_ord_sd", "midx = 30 AND seq = 1 AND subseq = 2 AND dealtype = 1"));
+            DataRow missing = row.Table.NewRow();
+            missing["midx"] = 31;
+            missing["seq"] = 1;
+            Assert.Equal(-1, det.OrderDelivery(missing, 1, OrderProceedType.DELIVERY, DateTime.Today, "", 0, 0));
+
+            Assert.False(table.IsValidDelete("30", "1"));
+            Assert.NotEqual(string.Empty, table.LastInvalidErrMessage);
+            GVar.Db.ExecuteNonQuery("DELETE FROM sale_ord_sd");
+            Assert.True(table.IsValidDelete("30", "1"));
+            Assert.True(table.DeleteRow("30", "1", true));
+            Assert.Equal(0, Count("sale_ord_d", ""));
+        }
+
+        [Fact]
+        public void SaleHoldKeepsTheLinesOfAHoldUntilItIsTakenBack()
+        {
+            var table = new SaleHoldTable(GVar.Db);
+            DataTable dt = GVar.Db.GetEmptyDataTable("salehold");
+            for (int seq = 1; seq <= 2; seq++)
+            {
+                DataRow row = table.GetNewRow(dt);
+                row["holdno"] = "1405000107";
+                row["seq"] = seq;
+                row["holddatetime"] = DateTime.Now;
+                row["ccode"] = 11;
+                row["pcode"] = seq == 1 ? 5 : 0;
+                Assert.True(table.InsertRow(row));
+            }
+            DataRow other = table.GetNewRow(dt);
+            other["holddatetime"] = DateTime.Now;
+            other["ccode"] = 11;
+            other["pcode"] = 5;
+            Assert.False(table.InsertRow(other));   // no hold number
+
+            Assert.Equal(2, Count("salehold", "holdno = '1405000107'"));
+            Assert.Equal(2, SaleHoldTable.DeleteHold(GVar.Db, "1405000107"));
+            Assert.Equal(0, Count("salehold", ""));
+        }
+
+        [Fact]
+        public void CashBookEntryNeedsADateAndGetsItsKeyBack()
+        {
+            var table = new CashBookTable(GVar.Db);
+            DataRow row = NewRow(table);
+            row["ocode"] = 1;
+            row["acntcode"] = 4;
+            row["income"] = 10000;
+            row["transfer"] = true;
+            Assert.False(table.InsertRow(row));
+
+            row["sdate"] = new DateTime(2024, 7, 1);
+            Assert.True(table.InsertRow(row));
+            Assert.Equal(1, Count("cashbook", string.Format("nidx = {0} AND income = 10000 AND transfer = 1 AND sdate = '2024-07-01'", row["nidx"])));
+        }
+
+        [Fact]
+        public void CustomerContactNameIsFoundBySequence()
+        {
+            GVar.Db.ExecuteNonQuery("INSERT INTO customer_contact (ccode, seq, name) VALUES (11, 2, '김대리')");
+            Assert.Equal("김대리", CustomerContactTable.GetName("2", GVar.Db));
+            Assert.Equal("", CustomerContactTable.GetName("x", GVar.Db));
+        }
+    }
+}
