@@ -1,7 +1,6 @@
 using System.Data;
 using System.Windows;
 using MjLib.DB;
-using MjLib.DT.DataTable;
 using J3Main.Modules;
 using J3Main.BaseClasses;
 

@@ -3,7 +3,6 @@ using System.Data;
 using System.Text;
 using MjLib;
 using MjLib.DB;
-using MjLib.Sys;
 using J3Main.BaseClasses;
 using System.Windows;
 

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using MjLib;
-using MjLib.Utils;
-using MjLib.DataFind;
 using MjWpfForms;
 
 namespace J3Main.DbObject

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using MjLib;
-using MjLib.DataFind;
 using System.Data;
 
 namespace J3Main.DbObject

@@ -11,6 +11,11 @@ using static J3Main.Modules.FillComboBoxUtil;
 namespace J3Main.DbObject
 {
     /// <summary>
+    /// 입금/출금 구분 (receive.dealtype, payment.dealtype)
+    /// </summary>
+    enum DealType { CASH = 0, CARD = 1, BANK = 2, NOTE = 3, SETOFF = 4 }
+
+    /// <summary>
     /// 테이블 : received, payment
     /// </summary>
 	class RecvPayTable : TableBase
@@ -807,7 +812,7 @@ namespace J3Main.DbObject
                     if (!IsValidCaseRange("코드", KeyField, _dtRow, CODE_MIN, CODE_MAX))
                         return false;
 
-                    if (!IsValidCaseUniq("코드", KeyField, _dtRow, isExisted: false, isQuote: false, _saveMode: _saveMode))
+                    if (!IsValidCaseUniq("코드", KeyField, _dtRow, false, false, _saveMode))
                         return false;
                 }
 
