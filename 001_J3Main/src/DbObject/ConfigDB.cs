@@ -17,7 +17,12 @@ namespace J3Main.DbObject
     }
 
     /// <summary>
-    /// 거래처 업태구분 (customers.biztype : 0 매입처, 1 매출처, 2 매입/매출처)
+    /// 거래처 업태구분 (customers.biztype : 0 매입처, 1 매출처, 2 매입/매출처). SQL에 숫자로 이어 붙여 쓴다.
     /// </summary>
-    enum BizType { MAEIP = 0, MAECHUL = 1, MO_MAECHUL = 2 }
+    static class BizType
+    {
+        public const int MAECHUL = 1;
+        public const int MO_MAECHUL = 2;
+        public const int SALE_PURCHASE = MO_MAECHUL;
+    }
 }

@@ -217,6 +217,16 @@ namespace J3Main.DbObject
             return drowNew;
         }
 
+        /// <summary>
+        /// 상품그룹1(product_category2), 상품그룹2(product_category3)
+        /// </summary>
+        public enum TableGubunType { PRODUCT_CATEGORY2, PRODUCT_CATEGORY3 }
+
+        public static FillComboBoxUtil.FillComboBoxData GetFillComboBoxData(TableGubunType _type)
+        {
+            return GetFillComboBoxData(_type == TableGubunType.PRODUCT_CATEGORY2 ? TABLE_NAME : "product_category3");
+        }
+
         //콤보박스 테이블
         public static FillComboBoxUtil.FillComboBoxData GetFillComboBoxData(string _tableName)
         {
