@@ -291,7 +291,7 @@ namespace J3Main
                 if (isChecked[2])
                     sWhere += " AND c.biztype = " + (int)this.m_BizMode;
                 else
-                    sWhere += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                    sWhere += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                 if (isChecked[3])
                     sWhere += " AND c.hidden = 0";
             }
@@ -413,7 +413,7 @@ namespace J3Main
                 if (isChecked[2])
                     strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                 else
-                    strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                    strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                 if (isChecked[3])
                     strSQL += " AND c.hidden = 0";
             }
@@ -462,7 +462,7 @@ namespace J3Main
                 if (isChecked[2])
                     strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                 else
-                    strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                    strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                 if (isChecked[3])
                     strSQL += " AND c.hidden = 0";
             }
@@ -501,7 +501,7 @@ namespace J3Main
                     if (isChecked[2])
                         strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                     else
-                        strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                        strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                     if (isChecked[3])
                         strSQL += " AND c.hidden = 0";
                 }
@@ -540,7 +540,7 @@ namespace J3Main
                     if (isChecked[2])
                         strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                     else
-                        strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                        strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                     if (isChecked[3])
                         strSQL += " AND c.hidden = 0";
                 }
@@ -586,7 +586,7 @@ namespace J3Main
                 if (isChecked[2])
                     strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                 else
-                    strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                    strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                 if (isChecked[3])
                     strSQL += " AND c.hidden = 0";
             }
@@ -666,7 +666,7 @@ namespace J3Main
                     if (isChecked[2])
                         strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                     else
-                        strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                        strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                     if (isChecked[3])
                         strSQL += " AND c.hidden = 0";
                 }
@@ -745,7 +745,7 @@ namespace J3Main
                     if (isChecked[2])
                         strSQL += " AND c.biztype = " + (int)this.m_BizMode;
                     else
-                        strSQL += " AND (c.biztype = " + (int)BizMode.ALL + " OR c.biztype = " + (int)this.m_BizMode + ")";
+                        strSQL += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)this.m_BizMode + ")";
                     if (isChecked[3])
                         strSQL += " AND c.hidden = 0";
                 }
