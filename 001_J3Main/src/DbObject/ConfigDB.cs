@@ -15,14 +15,4 @@ namespace J3Main.DbObject
         /// </summary>
         public enum OptionTaxRoundType { DOWN = 0, ROUND = 1, UP = 2 }
     }
-
-    /// <summary>
-    /// 거래처 업태구분 (customers.biztype : 0 매입처, 1 매출처, 2 매입/매출처). SQL에 숫자로 이어 붙여 쓴다.
-    /// </summary>
-    static class BizType
-    {
-        public const int MAECHUL = 1;
-        public const int MO_MAECHUL = 2;
-        public const int SALE_PURCHASE = MO_MAECHUL;
-    }
 }

@@ -11,11 +11,6 @@ using static J3Main.Modules.FillComboBoxUtil;
 namespace J3Main.DbObject
 {
     /// <summary>
-    /// 입금/출금 구분 (receive.dealtype, payment.dealtype)
-    /// </summary>
-    enum DealType { CASH = 0, CARD = 1, BANK = 2, NOTE = 3, SETOFF = 4 }
-
-    /// <summary>
     /// 테이블 : received, payment
     /// </summary>
 	class RecvPayTable : TableBase
