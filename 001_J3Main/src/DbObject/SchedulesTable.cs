@@ -9,8 +9,6 @@ using J3Main.Modules;
 using System.Windows.Controls;
 
 using DevExpress.XtraScheduler;
-using DevExpress.XtraScheduler.Localization;
-using DevExpress.XtraScheduler.Commands;
 
 namespace J3Main.DbObject
 {
