@@ -167,7 +167,7 @@ namespace J3Main.DbObject
 		public override DataRow GetNewRow(DataTable _dtTable)
 		{
 			DataRow dtRow = base.GetNewRow(_dtTable);
-			dtRow["section"] = (int)BizMode.경비;
+			dtRow["section"] = 1; // 경비(지출) 계정, 0은 수입
 			return dtRow;
 		}
 
