@@ -8,11 +8,6 @@ using System.Windows;
 namespace J3Main.DbObject
 {
     /// <summary>
-    /// 원장에 끼워 넣는 합계행의 rowtype (0은 일반 전표행)
-    /// </summary>
-    enum DetTotalRow { DailyTot = 1, MonthlyTot = 2, Tot = 3 }
-
-    /// <summary>
     /// Voucher headers live in accountbook_m and their detail lines in accountbook_d; both tables
     /// share the midx key.
     /// </summary>
