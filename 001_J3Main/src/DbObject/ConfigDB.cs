@@ -15,9 +15,4 @@ namespace J3Main.DbObject
         /// </summary>
         public enum OptionTaxRoundType { DOWN = 0, ROUND = 1, UP = 2 }
     }
-
-    /// <summary>
-    /// 거래처 업태구분 (customers.biztype : 0 매입처, 1 매출처, 2 매입/매출처)
-    /// </summary>
-    enum BizType { MAEIP = 0, MAECHUL = 1, MO_MAECHUL = 2 }
 }

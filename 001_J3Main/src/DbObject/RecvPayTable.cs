@@ -807,7 +807,7 @@ namespace J3Main.DbObject
                     if (!IsValidCaseRange("코드", KeyField, _dtRow, CODE_MIN, CODE_MAX))
                         return false;
 
-                    if (!IsValidCaseUniq("코드", KeyField, _dtRow, isExisted: false, isQuote: false, _saveMode: _saveMode))
+                    if (!IsValidCaseUniq("코드", KeyField, _dtRow, false, false, _saveMode))
                         return false;
                 }
 
