@@ -16,5 +16,11 @@ namespace MjLib
         {
             public const int Form = (int)ConfigIndexType.Window;
         }
+
+        /// <summary>The kind of screen whose settings are kept: a WPF form keeps them per user.</summary>
+        public enum UIType
+        {
+            WPF_FORM = ConfigIndexType.Window,
+        }
     }
 }

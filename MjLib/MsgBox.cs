@@ -10,9 +10,10 @@ namespace MjLib
         static MessageBoxResult Show(Window owner, string msg, string caption, MessageBoxButton buttons, MessageBoxImage icon, MessageBoxResult def = MessageBoxResult.None)
             => owner == null ? MessageBox.Show(msg, Cap(caption), buttons, icon, def) : MessageBox.Show(owner, msg, Cap(caption), buttons, icon, def);
 
-        public static void ShowInformation(string msg, string caption = "") => Show(null, msg, caption, MessageBoxButton.OK, MessageBoxImage.Information);
+        public static void ShowInformation(this string msg, string caption = "") => Show(null, msg, caption, MessageBoxButton.OK, MessageBoxImage.Information);
         public static void ShowInformation(Window owner, string msg, string caption = "") => Show(owner, msg, caption, MessageBoxButton.OK, MessageBoxImage.Information);
         public static void ShowExclamation(string msg, string caption = "") => Show(null, msg, caption, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+        public static void ShowExclamation(Window owner, string msg, string caption = "") => Show(owner, msg, caption, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         public static void ShowError(string msg, string caption = "") => Show(null, msg, caption, MessageBoxButton.OK, MessageBoxImage.Error);
 
         /// <summary>Yes/No question; <paramref name="defaultYes"/> false puts the focus on No.</summary>

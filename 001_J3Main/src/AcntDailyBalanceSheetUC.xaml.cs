@@ -68,7 +68,7 @@ namespace J3Main
         private void Window_ContentRendered(object sender, EventArgs e)
         {
             // Without view rights the sheet closes with no message.
-            if (!GVar.Auth.CheckAuth(this.GetType().Name, AuthorityType.VIEW_OR_USE, isShowErrorMessage: false))
+            if (!GVar.Auth.CheckAuth(this.GetType().Name, AuthorityType.VIEW_OR_USE, _isShowMsg: false))
             {
                 this.Close();
                 return;

@@ -344,7 +344,7 @@ namespace J3Main
         {
             AcntFindWindow.Params para = new AcntFindWindow.Params(e.Value == null ? string.Empty : e.Value.ToString());
             // The finder offers only PL_Costs accounts. The typed text is its starting search.
-            para.AccountKinds = new sbyte[] { (sbyte)eAccount.Kind.PL_Costs };
+            para.AccountKinds = new sbyte[] { (sbyte)AccountKinds.PL_COSTS };
 
             var finder = new DbObject.AccountsTable.DataFind();
             DataRow dr = DbObject.TableBase.ShowFindWindow(finder, para, Window.GetWindow(this));

@@ -1,5 +1,6 @@
 using DevExpress.Xpf.Grid;
 using J3Main.Modules;
+using MjLib;
 using MjLib.DB;
 using MjWpfControls;
 using MjWpfForms;

@@ -47,7 +47,7 @@ namespace J3Main
             }
 
             sDateTo = dtpDate.SelectedDate1.ToString("yyyy-MM-dd");
-            sLastMonth = DbObject.Options.GetLastBeginMonth(MjLib.GVar.Db, (DateTime)this.dtpDate.SelectedDate1);
+            sLastMonth = DbObject.Options.GetLastBeginMonth(GVar.Db, (DateTime)this.dtpDate.SelectedDate1);
             // The carried amount (b) runs from the first day of the opening-balance month through
             // SelectedDate1. It bridges the stored balance to the report range.
             sDateFrom = sLastMonth + "-01";
@@ -100,7 +100,7 @@ namespace J3Main
 
             try
             {
-                m_dtTable = MjLib.GVar.Db.GetDataTable(sSQL, true, false);
+                m_dtTable = GVar.Db.GetDataTable(sSQL, true, false);
             }
             catch (Exception ex)
             {

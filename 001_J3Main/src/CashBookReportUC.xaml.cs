@@ -108,7 +108,7 @@ namespace J3Main
         {
             // The query runs only after the view check passes, so an unauthorized user never
             // triggers it.
-            if(!GVar.Auth.CheckAuth(this.GetType().Name, AuthorityType.VIEW_OR_USE, _showMsg: false, _checkViewAll: true))
+            if(!GVar.Auth.CheckAuth(this.GetType().Name, AuthorityType.VIEW_OR_USE, _isShowMsg: false))
             {
                 Close(); return;
             }

@@ -204,7 +204,7 @@ namespace J3Main {
 
             _dtRow["data_updater"] = GVar.LoginUser.UserCode;
             _dtRow["data_updater_name"] = GVar.LoginUser.UserName;
-            if(m_dbObject.UpdateRow(_dtRow, saveLogger: true) != true) { return false; }
+            if(m_dbObject.UpdateRow(_dtRow) != true) { return false; }
             // oldpoint mirrors the stored point and moves only after the write succeeds. A failed
             // save leaves it at the last stored value.
             _dtRow["oldpoint"] = _dtRow["point"];

@@ -220,7 +220,7 @@ namespace J3Main {
             m_dtTable.Rows[0]["data_creator_name"] = GVar.LoginUser.UserName;
             m_dtTable.Rows[0]["data_updater"] = GVar.LoginUser.UserCode;
             m_dtTable.Rows[0]["data_updater_name"] = GVar.LoginUser.UserName;
-            if(m_dbObject.InsertRow(m_dtTable.Rows[0], saveLogger : true) != true) { return false; }
+            if(m_dbObject.InsertRow(m_dtTable.Rows[0]) != true) { return false; }
             Code = m_dtTable.Rows[0]["code"].ToString();
             // The list window reads Nidx after the dialog closes, to fetch and show the new row.
             Nidx = m_dtTable.Rows[0]["nidx"].ToString();
@@ -231,7 +231,7 @@ namespace J3Main {
         private bool DbUpdate() {
             m_dtTable.Rows[0]["data_updater"] = GVar.LoginUser.UserCode;
             m_dtTable.Rows[0]["data_updater_name"] = GVar.LoginUser.UserName;
-            if(m_dbObject.UpdateRow(m_dtTable.Rows[0], saveLogger: true) != true) { return false; }
+            if(m_dbObject.UpdateRow(m_dtTable.Rows[0]) != true) { return false; }
             Code = m_dtTable.Rows[0]["nidx"].ToString();
             return true;
         }

@@ -88,7 +88,7 @@ namespace J3Main
         private void Window_ContentRendered(object sender, EventArgs e)
         {
             // Runs after rendering so the window exists when a refused check closes it.
-            if (!GVar.Auth.CheckAuth(this.GetType().Name, J3Main.DbObject.AuthorityType.VIEW_OR_USE, blnMsgYes: false, blnExit: true))
+            if (!GVar.Auth.CheckAuth(this.GetType().Name, J3Main.DbObject.AuthorityType.VIEW_OR_USE, _isShowMsg: false))
             {
                 // Closes when the user lacks use rights for this window.
                 this.Close();

@@ -90,7 +90,7 @@ namespace J3Main
     public enum InputType { POS_SALE = DataInputPath.POS, POS_ORDER = DataInputPath.OFFLINE_POS }
 
     /// <summary>계정 분류 (account_category.kind_code : 1~3 재무상태표, 4 손익)</summary>
-    public enum AccountKinds { ASSETS = 1, LIBILITIES = 2, SHAREHOLDERS_EQUITY = 3 }
+    public enum AccountKinds { ASSETS = 1, LIBILITIES = 2, SHAREHOLDERS_EQUITY = 3, PL_COSTS = 4 }
 
     /// <summary>장부 조회의 행 구분 (rowtype : 0 일반행)</summary>
     public enum DetTotalRow { Normal = 0, DailyTot = 1, MonthlyTot = 2, Tot = 3 }

@@ -337,7 +337,7 @@ namespace J3Main
             // A null key means no usable row is focused, so nothing is edited.
             if ((code =  m_helper.GetRowKey(_rowHandle)) == null)
             {
-                MessageBox.Show(Properties.MSG_EDIT_SELECT);
+                MessageBox.Show(Properties.Resources.MSG_EDIT_SELECT);
                 return false;
             }
 

@@ -459,7 +459,7 @@ namespace J3Main
             // ("YYYY-MM" becomes "YYYYMM"), and as the first day of that month for the date
             // ranges. "0000-00" is treated as no opening month: yyyymm becomes 0 and the range
             // starts at year zero.
-            sLastMon = GVar.Db.GetLastBeginMonth(this.dtpDate.SelectedDate1.Date);
+            sLastMon = Options.GetLastBeginMonth(GVar.Db, this.dtpDate.SelectedDate1.Date);
             sLastMonLong = string.Empty;
 
             if (sLastMon != "0000-00")
@@ -902,7 +902,7 @@ namespace J3Main
             dateTemp = this.dtpDate.SelectedDate1.AddDays(-1);
             sClcDate = dateTemp.Date.ToString("yyyy-MM-dd");
 
-            sLastMon = GVar.Db.GetLastBeginMonth(this.dtpDate.SelectedDate1.Date);
+            sLastMon = Options.GetLastBeginMonth(GVar.Db, this.dtpDate.SelectedDate1.Date);
             sLastMonLong = string.Empty;
 
             if (sLastMon != "0000-00")

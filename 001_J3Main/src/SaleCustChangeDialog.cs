@@ -348,8 +348,7 @@ namespace J3Main
             // 판매전표 테이블에 데이터 입력/수정
             if (_saveMode == SaveMode.ADDNEW)
             {
-                // Only a new master is inserted inside a transaction.
-                if (_dbMst.InsertRow(_dtRowMst, useTransaction: true) == false)
+                if (_dbMst.InsertRow(_dtRowMst) == false)
                 {
                     return -1;
                 }
@@ -357,7 +356,7 @@ namespace J3Main
             else
             {
                 // In EDIT mode only the ccode column is sent to the database.
-                if (_dbMst.UpdateField(_dtRowMst, "ccode", useTransaction: false) == false)
+                if (_dbMst.UpdateField(_dtRowMst, "ccode") == false)
                 {
                     return -1;
                 }

@@ -671,7 +671,7 @@ namespace J3Main
                     if (!AssignData(dtRow))
                         return;
 
-                    if (!m_dbObject.UpdateRow(dtRow, needCommit: true))
+                    if (!m_dbObject.UpdateRow(dtRow))
                     {
                         FloatMsg.Show(Properties.Resources.MSG_SAVE_FAIL, this);
                         dataGridSpecial.Focus();
@@ -798,7 +798,7 @@ namespace J3Main
                 if (!AssignData(dtRow))
                     return;
 
-                if (!m_dbObject.InsertRow(dtRow, needCommit: true))
+                if (!m_dbObject.InsertRow(dtRow))
                 {
                     FloatMsg.Show(Properties.Resources.MSG_SAVE_FAIL, this);
                     return;
@@ -818,7 +818,7 @@ namespace J3Main
 
                 if (!AssignData(dtRow))
                     return;
-                if (!m_dbObject.UpdateRow(dtRow, needCommit: true))
+                if (!m_dbObject.UpdateRow(dtRow))
                 {
                     FloatMsg.Show(Properties.Resources.MSG_SAVE_FAIL, this);
                     // On a failed update the cell is rolled back to its old value. On a failed
@@ -915,7 +915,7 @@ namespace J3Main
                 if (!AssignData_Product(dtRow))                 // 데이터입력 검사 수행
                     return;
 
-                if (!m_dbObject.UpdateRow_Product(dtRow, needCommit: false))
+                if (!m_dbObject.UpdateRow_Product(dtRow))
                 {
                     FloatMsg.Show(Properties.Resources.MSG_SAVE_FAIL, this);
                     dataView.Row[e.Column.Name] = e.OldValue;
@@ -1107,7 +1107,7 @@ namespace J3Main
                 if (MjLib.MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "특별 단가 삭제") == System.Windows.MessageBoxResult.No)
                     return false;
 
-                if (!m_dbObject.DeleteRow(dtRow["nidx"].ToString(), needCommit: true))
+                if (!m_dbObject.DeleteRow(dtRow["nidx"].ToString()))
                 {
                     dataGridSpecial.View.Focus();
                     return false;

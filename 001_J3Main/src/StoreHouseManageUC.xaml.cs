@@ -92,7 +92,7 @@ namespace J3Main
         {
             // The view right is checked before any count or query runs, and a failed check closes
             // the screen.
-            if (false == GVar.Auth.CheckAuth(this.GetType().Name, AuthorityType.VIEW_OR_USE, showMsg: false, isClose: true)) { Close(); return; }
+            if (false == GVar.Auth.CheckAuth(this.GetType().Name, AuthorityType.VIEW_OR_USE, _isShowMsg: false)) { Close(); return; }
             this.m_countAll = GVar.Db.GetRowCount(m_dbObject.TableName, "", false);
             // Runs the first query through the same path as the button.
             this.btnQuery.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
@@ -320,7 +320,7 @@ namespace J3Main
         void btnDel_Click(object sender, RoutedEventArgs e)
         {
             // Delete needs its own right on top of the view right.
-            if (false == GVar.Auth.CheckAuth(this.GetType().Name, AuthorityType.DEL, showMsg: false, isClose: true)) { return; }
+            if (false == GVar.Auth.CheckAuth(this.GetType().Name, AuthorityType.DEL, _isShowMsg: false)) { return; }
             this.DataDelete(this.dataGrid1.View.FocusedRowHandle);
         }
 

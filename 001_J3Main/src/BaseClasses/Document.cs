@@ -50,10 +50,9 @@ namespace J3Main.BaseClasses
   }
 
   /// <summary>
-  /// One page of the print preview (a fixed page, as PosReceiptPrint takes it): the lines, texts
-  /// and borders drawn on it.
+  /// One page of the print preview: the lines, texts and borders drawn on it.
   /// </summary>
-  public class Page : System.Windows.Documents.FixedPage
+  public class Page
   {
     public List<CanvasObjectLine> _CanvasLineList = new List<CanvasObjectLine>();
     public List<CanvasObjectText> _CanvasTextList = new List<CanvasObjectText>();

@@ -339,7 +339,7 @@ namespace J3Main.BaseClasses
 
                     m_wnd.pageCanvas.Children.Clear();
                     m_wnd.Document.CurrentPageIndex = iCopyCnt;
-                    FixedPage fPage = m_wnd.Document.CurrentPage;
+                    Page fPage = m_wnd.Document.CurrentPage;
 
                     // Header layout: a blank line, the title in a double-height box that takes two
                     // slots, then another blank line. The first layout row therefore lands at slot
@@ -1483,7 +1483,7 @@ namespace J3Main.BaseClasses
 
                     m_wnd.pageCanvas.Children.Clear();
                     m_wnd.Document.CurrentPageIndex = iCopyCnt;
-                    FixedPage fPage = m_wnd.Document.CurrentPage;
+                    Page fPage = m_wnd.Document.CurrentPage;
 
                     m_wnd.Document.AddBorder(m_wnd.Border(m_x, m_y + m_ih_base * m_ih, m_w, m_h, "", m_CMainColor, 11, TextAlignment.Left, false, false, false, true));
                     m_ih = m_ih + 1;
@@ -2409,7 +2409,7 @@ namespace J3Main.BaseClasses
 
                     m_wnd.pageCanvas.Children.Clear();
                     m_wnd.Document.CurrentPageIndex = iCopyCnt;
-                    FixedPage fPage = m_wnd.Document.CurrentPage;
+                    Page fPage = m_wnd.Document.CurrentPage;
 
                     m_wnd.Document.AddBorder(m_wnd.Border(m_x, m_y + m_ih_base * m_ih, m_w, m_h, "", m_CMainColor, 11, TextAlignment.Left, false, false, false, true));
                     m_ih = m_ih + 1;
@@ -2621,7 +2621,7 @@ namespace J3Main.BaseClasses
 
                     m_wnd.pageCanvas.Children.Clear();
                     m_wnd.Document.CurrentPageIndex = iCopyCnt;
-                    FixedPage fPage = m_wnd.Document.CurrentPage;
+                    Page fPage = m_wnd.Document.CurrentPage;
                 }
                 else
                 {

@@ -195,7 +195,7 @@ namespace J3Main.DbObject
         /// <param name="_anctName"></param>
         /// <param name="_fitLength"></param>
         /// <returns></returns>
-        public static string GetFitAccountName(string _anctName, int _fitLength)
+        public static string GetFitAccountName(string _anctName, int _fitLength = 20)
         {
             //공백을 없애고
             string strTemp = _anctName.Replace(" ", string.Empty);

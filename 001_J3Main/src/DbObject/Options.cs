@@ -300,7 +300,7 @@ namespace J3Main.DbObject
         /// An empty stored value counts as missing and yields _defaultValue. With _isRealTime true,
         /// the cache is skipped and the default is returned unchanged.
         /// </summary>
-        public string GetValue(string _key, string _defaultValue, bool _isRealTime = false)
+        public string GetValue(string _key, string _defaultValue = "", bool _isRealTime = false)
         {
             if (_isRealTime == true)
             {
@@ -388,7 +388,7 @@ namespace J3Main.DbObject
 		/// LoadAllOptions having set LastBeginMonth. Example: LastBeginMonth "202403" and a date in
 		/// 2024-05 give "2024-03" without a query.
 		/// </summary>
-		public static string GetLastBeginMonth(Database _db, DateTime _destDate)
+		public static string GetLastBeginMonth(Database _db, DateTime _destDate = default(DateTime))
 		{
             if (Options.LastBeginMonth == "000000")
             {

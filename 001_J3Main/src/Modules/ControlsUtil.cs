@@ -433,7 +433,7 @@ namespace J3Main.Modules
             }
         }
 
-        public static void SetDocumentPanelBackground(DependencyObject obj, BizMode _bizMode, bool _findChild = true)
+        public static void SetDocumentPanelBackground(this DependencyObject obj, BizMode _bizMode, bool _findChild = true)
         {
             if (obj == null) return;
 

@@ -32,7 +32,7 @@ namespace J3Main.Modules
 
 
         public static void Fill(this ComboBox _cmb,
-            FillComboBoxData _data, TopItemType _topType,
+            FillComboBoxData _data, TopItemType _topType = TopItemType.NONE,
             object _selectedValue = null)
         {
             // Empty top text is passed because only MANUAL reads it.

@@ -49,7 +49,8 @@ namespace DevExpress.Xpf.Editors
 
     public class ComboBoxEdit : TextEdit
     {
-        public IEnumerable ItemsSource { get; set; }
+        /// <summary>A list, or a DataTable (its rows, as DataRowViews).</summary>
+        public object ItemsSource { get; set; }
         public string DisplayMember { get; set; }
         public string ValueMember { get; set; }
         public bool IsTextEditable { get; set; } = true;
@@ -60,7 +61,7 @@ namespace DevExpress.Xpf.Editors
             set { var items = Items(); EditValue = value >= 0 && value < items.Length ? ValueOf(items[value]) : null; }
         }
 
-        object[] Items() => ItemsSource?.Cast<object>().ToArray() ?? new object[0];
+        object[] Items() => ((ItemsSource as IListSource)?.GetList() ?? ItemsSource as IEnumerable)?.Cast<object>().ToArray() ?? new object[0];
         object ValueOf(object item) => string.IsNullOrEmpty(ValueMember) || item == null ? item : TypeDescriptor.GetProperties(item).Find(ValueMember, false)?.GetValue(item);
     }
 

@@ -35,7 +35,7 @@ namespace DevExpress.Xpf.Editors.Settings
 
     public class ComboBoxEditSettings : TextEditSettings
     {
-        public IEnumerable ItemsSource { get; set; }
+        public object ItemsSource { get; set; }
         public string DisplayMember { get; set; }
         public string ValueMember { get; set; }
         public bool IsTextEditable { get; set; } = true;
