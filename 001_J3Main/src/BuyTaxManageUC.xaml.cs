@@ -1,0 +1,210 @@
+using System;
+using System.Data;
+using System.Windows;
+using System.Windows.Input;
+using J3Main.DbObject;
+using J3Main.Modules;
+using MjLib;
+using MjWpfControls;
+using MjWpfForms;
+
+namespace J3Main
+{
+    /// <summary>
+    /// 매입 세금계산서 (buy_tax_m / buy_tax_d). 매입 전표 관리와 임의발행 화면이 SetResult 로 계산서를 보이게 하거나,
+    /// 아직 계산서가 없는 매입 전표의 계산서를 발행(BuyTaxPrintWindow 에서 작성일자 등을 받음)하게 한다.
+    /// </summary>
+    public partial class BuyTaxManageUC : MdiChildCommon
+    {
+        private DataTable m_dtTable;
+        /// <summary>조회할 계산서 하나 (0 : 작성일자/거래처 조건으로 조회)</summary>
+        private int m_findTaxIndex;
+
+        private IConfigManager m_cfgForm;
+        private IConfigManager m_cfgGrid;
+
+        public BuyTaxManageUC()
+        {
+            InitializeComponent();
+
+            ControlsUtil.SetDocumentPanelBackground(backPanel, BizMode.BUY, true);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name);
+            m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!LoadedCommon(m_cfgForm))
+            {
+                Close();
+                return;
+            }
+
+            CustomersFindWindow.Params ccodeparam = new CustomersFindWindow.Params("");
+            ccodeparam.BizMode = BizMode.BUY;
+            fbCustomers.Parms = ccodeparam;
+            dtpDate.SelectedDate1 = DateTime.Today.AddDays(1 - DateTime.Today.Day);
+            dtpDate.SelectedDate2 = dtpDate.SelectedDate1.AddMonths(1).AddDays(-1);
+
+            dataGrid1.SetMjStyle(m_cfgGrid, this, MjDataGrid.MjDataGridStyle.READ_ONLY_NO_CHECKBOX);
+            dataGrid1.SetColumnTypeNumber("sup_amt", GVar.ConfigDB.OptAmtDecNum, false, false, true);
+            dataGrid1.SetColumnTypeNumber("vat", GVar.ConfigDB.OptAmtDecNum, false, false, true);
+            dataGrid1.SetColumnTypeNumber("total", GVar.ConfigDB.OptAmtDecNum, false, false, true);
+        }
+
+        private void Window_ContentRendered(object sender, EventArgs e)
+        {
+            if (!GVar.Auth.CheckAuth(this.GetType().Name, AuthorityType.VIEW_OR_USE, false))
+            {
+                Close();
+                return;
+            }
+
+            RefreshSheet();
+        }
+
+        private void Window_Closing(object sender, DevExpress.Xpf.Docking.Base.ItemCancelEventArgs e)
+        {
+            ClosingCommon(m_cfgForm);
+            dataGrid1.MjSaveLayout();
+        }
+
+        private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyboardDevice.Modifiers != ModifierKeys.None) return;
+            switch (e.Key)
+            {
+                case Key.F5: ControlsUtil.PerformClick(btnQuery); e.Handled = true; break;
+                case Key.Escape: ControlsUtil.PerformClick(btnClose); e.Handled = true; break;
+            }
+        }
+
+        /// <summary>
+        /// _isTaxIssued 이면 계산서 _taxIndex 를 보여 준다. 아니면 매입 전표 _transDealIndex 의 계산서를 발행하고
+        /// 발행한 계산서를 보여 준다.
+        /// </summary>
+        public void SetResult(int _transDealIndex, int _taxIndex, bool _isTaxIssued)
+        {
+            if (!_isTaxIssued)
+            {
+                _taxIndex = IssueFromSlip(_transDealIndex);
+                if (_taxIndex <= 0) return;
+            }
+
+            m_findTaxIndex = _taxIndex;
+            // 아직 그려지기 전이면 ContentRendered 에서 조회한다.
+            if (m_dtTable != null) RefreshSheet();
+        }
+
+        /// <summary>
+        /// 매입 전표에서 아직 계산서가 없는 줄들로 계산서 하나(한 줄 : "첫 품명 외 n건", 공급가액/부가세 합계)를 만들고,
+        /// 그 줄들에 계산서 번호(taxno)를 적는다. 발행한 계산서 번호, 발행하지 않았으면 0.
+        /// </summary>
+        private int IssueFromSlip(int _midx)
+        {
+            DataRow slip = GVar.Db.GetDataRow("buy_m", "midx", _midx.ToString(), true);
+            DataTable lines = GVar.Db.GetDataTable(string.Format("SELECT pname, sup_amt, vat FROM buy_d WHERE midx = {0} AND taxno IS NULL ORDER BY seq", _midx), true, false);
+            if (slip == null || lines == null || lines.Rows.Count == 0)
+            {
+                MsgBox.ShowInformation("계산서를 발행할 매입 자료가 없습니다.");
+                return 0;
+            }
+
+            BuyTaxPrintWindow wnd = new BuyTaxPrintWindow() { Owner = this.Owner };
+            wnd.ShowDialog();
+            if (wnd.M_iResult != 1) return 0;
+
+            double supAmt = 0, vat = 0;
+            foreach (DataRow line in lines.Rows)
+            {
+                supAmt += Convert.ToDouble(line["sup_amt"]);
+                vat += Convert.ToDouble(line["vat"]);
+            }
+
+            // 계산서 마스터 : 청구 0 / 영수 1, 카드 1 / 현금 2 / 그 외 0, 전자는 승인번호 자리표시 (임의발행과 같은 값)
+            SaleTaxMstTable mst = new SaleTaxMstTable(GVar.Db, BizMode.BUY);
+            DataRow rowM = mst.GetNewRow(GVar.Db.GetEmptyDataTable("buy_tax_m"));
+            rowM["ocode"] = slip["ocode"];
+            rowM["immd_yn"] = 0;
+            rowM["tax_type"] = (vat == 0) ? 0 : 1;
+            rowM["ccode"] = slip["ccode"];
+            rowM["writedate"] = wnd.dtpWriteDate.DateTime;
+            rowM["blank"] = 0;
+            rowM["remarks"] = wnd.txtRemarks.Text;
+            rowM["recved_yn"] = (wnd.rdoBillType_Receipt.IsChecked == true) ? 1 : 0;
+            rowM["card_yn"] = (wnd.rdoCard.IsChecked == true) ? 1 : (wnd.rdoCash.IsChecked == true) ? 2 : 0;
+            rowM["etax_appv_no"] = (wnd.rdoEtax.IsChecked == true) ? "0000000000" : "";
+            rowM["data_creator"] = GVar.LoginUser.UserCode;
+            rowM["data_updater"] = GVar.LoginUser.UserCode;
+            if (!mst.InsertRow(rowM)) return 0;
+            int taxIndex = Convert.ToInt32(rowM["midx"]);
+
+            SaleTaxDetTable det = new SaleTaxDetTable(GVar.Db, BizMode.BUY);
+            DataRow rowD = det.GetNewRow(GVar.Db.GetEmptyDataTable("buy_tax_d"));
+            rowD["midx"] = taxIndex;
+            rowD["dealdate"] = slip["dealdate"];
+            rowD["pname"] = lines.Rows[0]["pname"] + (lines.Rows.Count > 1 ? string.Format(" 외 {0}건", lines.Rows.Count - 1) : "");
+            rowD["sup_amt"] = supAmt;
+            rowD["vat"] = vat;
+            rowD["data_creator"] = GVar.LoginUser.UserCode;
+            rowD["data_updater"] = GVar.LoginUser.UserCode;
+            if (!det.InsertRow(rowD, null))
+            {
+                mst.DeleteEmptyMaster(taxIndex);
+                return 0;
+            }
+
+            GVar.Db.ExecuteNonQuery("UPDATE buy_d SET taxno = @taxno WHERE midx = @midx AND taxno IS NULL",
+                new[] { GVar.Db.CreateDbParameter("@taxno", taxIndex), GVar.Db.CreateDbParameter("@midx", _midx) });
+
+            FloatMsg.Show(Properties.Resources.MSG_SAVE_SUCC);
+            return taxIndex;
+        }
+
+        private void RefreshSheet()
+        {
+            string sql = "SELECT m.midx, m.writedate, m.ccode, c.comp_name, m.remarks"
+                + ", SUM(d.sup_amt) AS sup_amt, SUM(d.vat) AS vat, SUM(d.sup_amt + d.vat) AS total"
+                + " FROM (buy_tax_m m INNER JOIN customers c ON m.ccode = c.code)"
+                + " LEFT JOIN buy_tax_d d ON m.midx = d.midx";
+            if (m_findTaxIndex > 0)
+            {
+                sql += string.Format(" WHERE m.midx = {0}", m_findTaxIndex);
+            }
+            else
+            {
+                sql += string.Format(" WHERE m.ocode = {0}", GVar.LoginUser.OfficeCode);
+                sql += string.Format(" AND m.writedate BETWEEN #{0}# AND #{1}#", dtpDate.Text1, dtpDate.Text2);
+                if (fbCustomers.Code != "")
+                {
+                    sql += string.Format(" AND m.ccode = {0}", fbCustomers.GetCodeToInt());
+                }
+            }
+            sql += " GROUP BY m.midx, m.writedate, m.ccode, c.comp_name, m.remarks ORDER BY m.writedate, m.midx";
+
+            m_dtTable = GVar.Db.GetDataTable(sql, true, false);
+            dataGrid1.ItemsSource = m_dtTable;
+
+            if (m_dtTable != null && m_dtTable.Rows.Count == 0)
+            {
+                FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
+            }
+        }
+
+        private void btnQuery_Click(object sender, RoutedEventArgs e)
+        {
+            m_findTaxIndex = 0;
+            RefreshSheet();
+        }
+
+        private void btnClose_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void fbCustomers_AfterFind(object sender, bool succ)
+        {
+            ControlsUtil.PerformClick(btnQuery);
+        }
+    }
+}
