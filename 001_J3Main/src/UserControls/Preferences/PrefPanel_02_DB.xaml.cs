@@ -22,6 +22,11 @@ namespace J3Main.UserControls.Preferences
 
 		public bool IsValid()
 		{
+			// -1 : 저장된 값이 0~4 밖이라 고르지 못한 항목 (그대로 저장하면 "-1" 이 된다)
+			if (cmbQtyDecNum.SelectedIndex == -1 || cmbPriceDecNum.SelectedIndex == -1 || cmbAmtDecNum.SelectedIndex == -1) {
+				System.Windows.MessageBox.Show("[소수점 자리수] 설정이 잘못되었습니다.");
+				return false;
+			}
 			return true;
 		}
 

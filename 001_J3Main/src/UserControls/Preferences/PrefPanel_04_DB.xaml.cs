@@ -22,6 +22,10 @@ namespace J3Main.UserControls.Preferences
 
 		public bool IsValid()
 		{
+			if (cmbProfitFormula.SelectedIndex == -1) {
+				System.Windows.MessageBox.Show("[이익률 계산 방식] 설정이 잘못되었습니다.");
+				return false;
+			}
 			return true;
 		}
 
