@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Windows;
 using System.Windows.Input;
 using J3Main.DbObject;
@@ -103,7 +105,8 @@ namespace J3Main
         private int IssueFromSlip(int _midx)
         {
             DataRow slip = GVar.Db.GetDataRow("buy_m", "midx", _midx.ToString(), true);
-            DataTable lines = GVar.Db.GetDataTable(string.Format("SELECT pname, sup_amt, vat FROM buy_d WHERE midx = {0} AND taxno IS NULL ORDER BY seq", _midx), true, false);
+            DataTable lines = GVar.Db.GetDataTable("SELECT pname, sup_amt, vat FROM buy_d WHERE midx = @midx AND taxno IS NULL ORDER BY seq",
+                new[] { GVar.Db.CreateDbParameter("@midx", _midx) }, false);
             if (slip == null || lines == null || lines.Rows.Count == 0)
             {
                 MsgBox.ShowInformation("계산서를 발행할 매입 자료가 없습니다.");
@@ -167,22 +170,27 @@ namespace J3Main
                 + ", SUM(d.sup_amt) AS sup_amt, SUM(d.vat) AS vat, SUM(d.sup_amt + d.vat) AS total"
                 + " FROM (buy_tax_m m INNER JOIN customers c ON m.ccode = c.code)"
                 + " LEFT JOIN buy_tax_d d ON m.midx = d.midx";
+            var ps = new List<DbParameter>();
             if (m_findTaxIndex > 0)
             {
-                sql += string.Format(" WHERE m.midx = {0}", m_findTaxIndex);
+                sql += " WHERE m.midx = @midx";
+                ps.Add(GVar.Db.CreateDbParameter("@midx", m_findTaxIndex));
             }
             else
             {
-                sql += string.Format(" WHERE m.ocode = {0}", GVar.LoginUser.OfficeCode);
-                sql += string.Format(" AND m.writedate BETWEEN #{0}# AND #{1}#", dtpDate.Text1, dtpDate.Text2);
+                sql += " WHERE m.ocode = @ocode AND m.writedate BETWEEN @from AND @to";
+                ps.Add(GVar.Db.CreateDbParameter("@ocode", GVar.LoginUser.OfficeCode));
+                ps.Add(GVar.Db.CreateDbParameter("@from", dtpDate.SelectedDate1.Date));
+                ps.Add(GVar.Db.CreateDbParameter("@to", dtpDate.SelectedDate2.Date));
                 if (fbCustomers.Code != "")
                 {
-                    sql += string.Format(" AND m.ccode = {0}", fbCustomers.GetCodeToInt());
+                    sql += " AND m.ccode = @ccode";
+                    ps.Add(GVar.Db.CreateDbParameter("@ccode", fbCustomers.GetCodeToInt()));
                 }
             }
             sql += " GROUP BY m.midx, m.writedate, m.ccode, c.comp_name, m.remarks ORDER BY m.writedate, m.midx";
 
-            m_dtTable = GVar.Db.GetDataTable(sql, true, false);
+            m_dtTable = GVar.Db.GetDataTable(sql, ps.ToArray(), false);
             dataGrid1.ItemsSource = m_dtTable;
 
             if (m_dtTable != null && m_dtTable.Rows.Count == 0)

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Windows;
 using System.Windows.Input;
 using DevExpress.Xpf.Grid;
@@ -140,15 +142,19 @@ namespace J3Main
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             string sql = GetSqlSelect();
-            sql += string.Format(" WHERE m.ocode = {0} AND m.dealtype <> 4", GVar.LoginUser.OfficeCode);
-            sql += string.Format(" AND m.dealdate BETWEEN #{0}# AND #{1}#", dtpDate.Text1, dtpDate.Text2);
+            sql += " WHERE m.ocode = @ocode AND m.dealtype <> 4 AND m.dealdate BETWEEN @from AND @to";
+            var ps = new List<DbParameter> {
+                GVar.Db.CreateDbParameter("@ocode", GVar.LoginUser.OfficeCode),
+                GVar.Db.CreateDbParameter("@from", dtpDate.SelectedDate1.Date),
+                GVar.Db.CreateDbParameter("@to", dtpDate.SelectedDate2.Date) };
             if (fbCustomers.Code != "")
             {
-                sql += string.Format(" AND m.ccode = {0}", fbCustomers.GetCodeToInt());
+                sql += " AND m.ccode = @ccode";
+                ps.Add(GVar.Db.CreateDbParameter("@ccode", fbCustomers.GetCodeToInt()));
             }
             sql += " ORDER BY m.dealdate, m.nidx";
 
-            m_dtTable = GVar.Db.GetDataTable(sql, true, false);
+            m_dtTable = GVar.Db.GetDataTable(sql, ps.ToArray(), false);
             if (m_dtTable == null) return;
             GVar.Db.CreateTablePrimaryKey(m_dtTable, "nidx");
             dataGrid1.ItemsSource = m_dtTable;
@@ -170,7 +176,8 @@ namespace J3Main
 
         private void RefreshSheetRow(string _nidx, SaveMode _saveMode)
         {
-            DataRow drow = GVar.Db.GetDataRow(string.Format("{0} WHERE m.nidx = {1}", GetSqlSelect(), int.Parse(_nidx)));
+            DataTable dt = GVar.Db.GetDataTable(GetSqlSelect() + " WHERE m.nidx = @nidx", new[] { GVar.Db.CreateDbParameter("@nidx", int.Parse(_nidx)) }, false);
+            DataRow drow = dt != null && dt.Rows.Count > 0 ? dt.Rows[0] : null;
             if (drow == null || m_dtTable == null) return;
 
             if (_saveMode == SaveMode.ADDNEW)

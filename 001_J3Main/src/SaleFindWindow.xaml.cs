@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Linq;
 using System.Text;
 using System.Windows;
@@ -159,23 +161,28 @@ namespace J3Main
             sb.Append(", SUM(d.sup_amt) AS sup_amt, SUM(d.vat) AS vat, SUM(d.tot_amt) AS tot_amt");
             sb.AppendFormat(" FROM ({0} m INNER JOIN {1} d ON m.midx = d.midx)", MST_TABLE_NAME, DET_TABLE_NAME);
             sb.Append(" INNER JOIN customers c ON m.ccode = c.code");
-            sb.AppendFormat(" WHERE m.ocode = {0}", GVar.LoginUser.OfficeCode);
+            sb.Append(" WHERE m.ocode = @ocode");
+            var ps = new List<DbParameter> { GVar.Db.CreateDbParameter("@ocode", GVar.LoginUser.OfficeCode) };
             if (dealNum != string.Empty)
             {
-                sb.AppendFormat(" AND m.dealnum = '{0}'", dealNum);
+                sb.Append(" AND m.dealnum = @dealnum");
+                ps.Add(GVar.Db.CreateDbParameter("@dealnum", dealNum));
             }
             else
             {
-                sb.AppendFormat(" AND m.dealdate BETWEEN #{0}# AND #{1}#", termDate.Text1, termDate.Text2);
+                sb.Append(" AND m.dealdate BETWEEN @from AND @to");
+                ps.Add(GVar.Db.CreateDbParameter("@from", termDate.SelectedDate1.Date));
+                ps.Add(GVar.Db.CreateDbParameter("@to", termDate.SelectedDate2.Date));
             }
             if (fbCustomer.Code != string.Empty)
             {
-                sb.AppendFormat(" AND m.ccode = {0}", fbCustomer.GetCodeToInt());
+                sb.Append(" AND m.ccode = @ccode");
+                ps.Add(GVar.Db.CreateDbParameter("@ccode", fbCustomer.GetCodeToInt()));
             }
             sb.Append(" GROUP BY m.midx, m.dealdate, m.dealnum, c.comp_name, m.remarks");
             sb.Append(" ORDER BY m.dealdate, m.midx");
 
-            m_dtTableMain = GVar.Db.GetDataTable(sb.ToString(), true, false);
+            m_dtTableMain = GVar.Db.GetDataTable(sb.ToString(), ps.ToArray(), false);
             dataGrid1.ItemsSource = m_dtTableMain;
 
             if (m_dtTableMain == null || m_dtTableMain.Rows.Count == 0)

@@ -244,6 +244,9 @@ namespace MjLib.DB
             return Table(sql, MessageOn);
         }
 
+        /// <summary>The query's rows, its values passed as parameters; null on failure (shown when <paramref name="MessageOn"/>).</summary>
+        public DataTable GetDataTable(string sql, DbParameter[] ps, bool MessageOn = true) => Table(sql, MessageOn, ps);
+
         DataTable Table(string sql, bool showErrMsg, DbParameter[] ps = null)
         {
             try
