@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -295,10 +296,11 @@ namespace J3Main
             sSql += " data_created, data_creator, data_updater)";
             sSql += " SELECT a.ocode, " + int.Parse(m_sTaxSn) + ", " + int.Parse(m_sBookNo) + ", " + int.Parse(m_sIsueNo);
             sSql += " , 1, a.tax_type, a.ccode, a.writedate, a.issue_dttime, a.blank, a.remarks, a.recved_yn, a.card_yn";
-            sSql += ", '" + EscapeSql(dr["pubcode"].ToString()) + "', '" + EscapeSql(dr["sappvno"].ToString()) + "', '" + EscapeSql(dr["changereason"].ToString()) + "'";
+            sSql += ", @pubcode, @sappvno, @changereason";
             sSql += ", NOW(), " + GVar.LoginUser.UserCode + ", " + GVar.LoginUser.UserCode;
             sSql += " from sale_tax_m as a where a.midx = " + int.Parse(midx);
-            if (GVar.Db.ExecuteNonQuery(sSql) <= 0)
+            var ps = new[] { "pubcode", "sappvno", "changereason" }.Select(c => GVar.Db.CreateDbParameter("@" + c, dr[c].ToString())).ToArray();
+            if (GVar.Db.ExecuteNonQuery(sSql, ps) <= 0)
             {
                 MessageBox.Show("계산서 공통정보 저장중 오류가 발생했습니다.", "확인");
                 return false;
