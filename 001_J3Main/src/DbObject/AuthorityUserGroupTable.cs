@@ -3,6 +3,7 @@ using MjLib;
 using MjLib.DB;
 using System;
 using System.Data;
+using System.Data.Common;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -226,6 +227,26 @@ namespace J3Main.DbObject
             filler.SqlWhere = _where;
 
             return filler;
+        }
+
+        /// <summary>
+        /// 권한그룹의 권한설정(authority_set)을 다른 그룹으로 복사한다. 대상 그룹의 설정은 원본 그룹의 것으로 바뀐다.
+        /// </summary>
+        public static bool CopyAuthoritySet(Database _db, int _fromGroup, int _toGroup)
+        {
+            if (_fromGroup == _toGroup)
+                return false;
+
+            if (_db.ExecuteNonQuery("DELETE FROM authority_set WHERE auth_group_code = @to", new[] { _db.CreateDbParameter("@to", _toGroup) }) < 0)
+                return false;
+
+            string sql = "INSERT INTO authority_set (auth_group_code, auth_item_code, view_auth_allow, input_auth_allow, edit_auth_allow, del_auth_allow, data_created, data_creator, data_updater)"
+                + " SELECT @to, auth_item_code, view_auth_allow, input_auth_allow, edit_auth_allow, del_auth_allow, NOW(), @creator, @updater"
+                + " FROM authority_set WHERE auth_group_code = @from";
+            DbParameter[] sp = { _db.CreateDbParameter("@to", _toGroup), _db.CreateDbParameter("@creator", GVar.LoginUser.UserCode),
+                _db.CreateDbParameter("@updater", GVar.LoginUser.UserCode), _db.CreateDbParameter("@from", _fromGroup) };
+
+            return _db.ExecuteNonQuery(sql, sp) >= 0;
         }
 
         static string EscapeSqlValue(string _value)

@@ -87,6 +87,17 @@ namespace J3Main.DbObject
         }
 
         /// <summary>
+        /// 거래처가 쓰는 분류는 지울 수 없다 (분류1~3 : customers.cust_cate_code, cust_cate2_code, cust_cate3_code)
+        /// </summary>
+        public override bool IsValidDelete(string _code)
+        {
+            if (!base.IsValidDelete(_code)) return false;
+
+            string column = TableName.Replace(TABLE_NAME, "cust_cate") + "_code";
+            return IsOkForeignKeyChecks(_code, new[,] { { "customers", column, "거래처" } }, true);
+        }
+
+        /// <summary>
         /// 콤보박스 데이터 : "[code] name", code 순
         /// </summary>
         /// <param name="_tableName">customer_category, customer_category2, customer_category3</param>
