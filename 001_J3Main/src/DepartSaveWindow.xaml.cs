@@ -2,10 +2,10 @@ using System;
 using System.ComponentModel;
 using System.Data;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using MjLib;
 using MjWpfForms;
+using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Modules;
 
@@ -60,15 +60,11 @@ namespace J3Main
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            if (DialogResult != true && m_dtTable != null && m_dtTable.Rows.Count > 0)
+            if (m_dtTable != null && m_dtTable.Rows.Count > 0)
             {
                 AssignData();
-                if (m_dtTable.Rows[0].RowState == DataRowState.Modified
-                    && MsgBox.ShowYesNo(this, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인", false) == MessageBoxResult.No)
-                {
-                    e.Cancel = true;
-                    return;
-                }
+                SaveWindowHelper.ConfirmClosing(this, m_dtTable.Rows[0], e);
+                if (e.Cancel) return;
             }
 
             GMod.WindowClosingCommon(this, m_cfgForm);
@@ -128,13 +124,7 @@ namespace J3Main
 
             AssignData();
             DataRow row = m_dtTable.Rows[0];
-            if (!m_dbObject.IsValidInput(m_saveMode, row))
-            {
-                if (m_dbObject.LastInvalidErrMessage != string.Empty) MessageBox.Show(m_dbObject.LastInvalidErrMessage);
-                Control ctl = ControlsUtil.GetControlByFieldName(m_dbObject.LastInvalidErrField, this);
-                if (ctl != null && ctl.Focusable) ctl.Focus();
-                return;
-            }
+            if (!SaveWindowHelper.IsValid(this, m_dbObject, m_saveMode, row)) return;
 
             row["data_updater"] = GVar.LoginUser.UserCode;
             bool saved;

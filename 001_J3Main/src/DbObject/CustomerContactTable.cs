@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Windows;
 using MjLib.DB;
 using J3Main.BaseClasses;
@@ -17,6 +18,42 @@ namespace J3Main.DbObject
         public CustomerContactTable(Database _db)
             : base(_db, TABLE_NAME, CODE_FIELD, true, "ccode", true)
         {
+        }
+
+        // 저장하는 항목 (거래처 ccode 와 순번 seq 는 키)
+        private static readonly string[] FIELDS = { "name", "dept_nm", "title", "duty", "telno", "hpno", "faxno", "email", "tax_hpno", "tax_email" };
+
+        /// <summary>
+        /// 입력 : 순번은 그 거래처의 마지막 순번 + 1 로 행에 기록한다.
+        /// </summary>
+        public override bool InsertRow(DataRow _dtRow, bool _isCheckedValidity = false)
+        {
+            if (!_isCheckedValidity && !IsValidInput(SaveMode.ADDNEW, _dtRow))
+                return false;
+
+            int seq = m_db.GetNextSeq(TABLE_NAME, CODE_FIELD, "ccode = " + Convert.ToInt32(_dtRow["ccode"]), 0);
+            if (seq <= 0)
+                return false;
+
+            _dtRow[CODE_FIELD] = seq;
+            return ExecuteInsert(_dtRow, FIELDS.Concat(new[] { "ccode", CODE_FIELD, "data_creator", "data_updater" }).ToArray());
+        }
+
+        public override bool UpdateRow(DataRow _dtRow, bool _isCheckedValidity = false)
+        {
+            if (!_isCheckedValidity && !IsValidInput(SaveMode.EDIT, _dtRow))
+                return false;
+
+            return ExecuteUpdate(_dtRow, FIELDS.Concat(new[] { "data_updater" }).ToArray(), "ccode", CODE_FIELD);
+        }
+
+        public override bool IsValidInput(SaveMode _saveMode, DataRow _dtRow)
+        {
+            if (!base.IsValidInput(_saveMode, _dtRow)) return false;
+            if (!IsValidCaseRequired("성명", "name", _dtRow)) return false;
+            if (!IsValidCaseMaxLength("성명", "name", _dtRow, 30)) return false;
+
+            return true;
         }
 
         public static string GetName(string _code, Database _db)

@@ -432,6 +432,34 @@ namespace J3Main.DbObject
             return sb.ToString();
         }
 
+        /// <summary>
+        /// 행의 필드 값을 매개변수(@필드명)로 넘겨 INSERT 한다. data_created 는 DB 시각(NOW())
+        /// </summary>
+        protected bool ExecuteInsert(DataRow _dtRow, string[] _fields)
+        {
+            string sql = string.Format("INSERT INTO {0} ({1}, data_created) VALUES (@{2}, NOW())",
+                TableName, string.Join(", ", _fields), string.Join(", @", _fields));
+
+            return m_db.ExecuteNonQuery(sql, RowParameters(_dtRow, _fields)) > 0;
+        }
+
+        /// <summary>
+        /// 행의 필드 값을 매개변수(@필드명)로 넘겨 UPDATE 한다. _keys 필드의 값으로 행을 찾는다.
+        /// </summary>
+        protected bool ExecuteUpdate(DataRow _dtRow, string[] _fields, params string[] _keys)
+        {
+            string sql = string.Format("UPDATE {0} SET {1} WHERE {2}", TableName,
+                string.Join(", ", _fields.Select(f => f + " = @" + f)), string.Join(" AND ", _keys.Select(f => f + " = @" + f)));
+
+            return m_db.ExecuteNonQuery(sql, RowParameters(_dtRow, _fields.Concat(_keys))) > 0;
+        }
+
+        // OLE DB 는 이름이 아니라 순서로 매개변수를 잇기 때문에 SQL 에 나오는 순서대로 만든다.
+        private System.Data.Common.DbParameter[] RowParameters(DataRow _dtRow, IEnumerable<string> _fields)
+        {
+            return _fields.Select(f => m_db.CreateDbParameter("@" + f, _dtRow[f])).ToArray();
+        }
+
         private void ClearLastInvalidErr()
         {
             LastInvalidErrCode = InvalidErrorType.NONE;
