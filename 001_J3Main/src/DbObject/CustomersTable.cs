@@ -40,33 +40,52 @@ namespace J3Main.DbObject
             return _dtTable != null && _dtTable.Rows.Count > 0;
         }
 
+        // 거래처 등록창에서 입력하는 항목
+        private static readonly string[] INPUT_FIELDS = { "code1", "biztype", "ocode", "comp_name", "comp_alias", "ceo_name", "comp_sn",
+            "telno", "hpno", "faxno", "email", "zipcode", "addr_m", "addr_d", "vattype", "remarks", "hidden" };
+
+        // 거래처 일괄변경에서 바꾸는 항목
+        private static readonly string[] MULTI_FIELDS = { "charge_code", "charge_code2", "cust_cate_code", "cust_cate2_code", "cust_cate3_code",
+            "tradestop_yn", "sale_price_no", "sale_dcrate", "buy_price_no", "buy_dcrate", "limit_amt", "limit_amt_off_yn",
+            "print_recvbl", "settlement_day", "bankbook_code_sale", "bankbook_code_buy", "custshare", "memo" };
+
         /// <summary>
-        /// 수정 : 거래처 일괄변경에서 바꾸는 항목을 저장
+        /// 입력 : 등록창의 항목만 넣고 나머지는 DB 기본값. 새 코드는 행에 기록한다.
+        /// </summary>
+        public override bool InsertRow(DataRow _dtRow, bool _isCheckedValidity = false)
+        {
+            if (!_isCheckedValidity && !IsValidInput(SaveMode.ADDNEW, _dtRow))
+                return false;
+
+            if (GetNewCode(_dtRow, 0) <= 0)
+                return false;
+
+            return ExecuteInsert(_dtRow, new[] { CODE_FIELD }.Concat(INPUT_FIELDS).Concat(new[] { "data_creator", "data_updater" }).ToArray());
+        }
+
+        /// <summary>
+        /// 수정 : 등록창과 거래처 일괄변경의 항목을 저장
         /// </summary>
         public override bool UpdateRow(DataRow _dtRow, bool _isCheckedValidity = false)
         {
             if (!_isCheckedValidity && !IsValidInput(SaveMode.EDIT, _dtRow))
                 return false;
 
-            StringBuilder sb = new StringBuilder();
-            string sql = string.Format("UPDATE {0} SET ", TABLE_NAME);
-            foreach (string field in new[] { "ocode", "charge_code", "charge_code2", "cust_cate_code", "cust_cate2_code", "cust_cate3_code",
-                "hidden", "vattype", "tradestop_yn", "sale_price_no", "sale_dcrate", "buy_price_no", "buy_dcrate", "limit_amt", "limit_amt_off_yn",
-                "print_recvbl", "settlement_day", "bankbook_code_sale", "bankbook_code_buy", "custshare", "data_updater" })
-            {
-                m_db.UpdateAppendN(sb, _dtRow, field);
-            }
-            m_db.UpdateAppendA(sb, _dtRow, "remarks");
-            m_db.UpdateAppendA(sb, _dtRow, "memo");
-            sb.AppendFormat(" WHERE {0}={1}", KeyField, Convert.ToInt32(_dtRow[KeyField]));
-
-            if (m_db.ExecuteNonQuery(sql + sb.ToString()) <= 0)
+            if (!ExecuteUpdate(_dtRow, INPUT_FIELDS.Concat(MULTI_FIELDS).Concat(new[] { "data_updater" }).ToArray(), CODE_FIELD))
                 return false;
 
             _dtRow["data_updated"] = DateTime.Now;
             _dtRow.AcceptChanges();
 
             return true;
+        }
+
+        /// <summary>
+        /// 새 거래처코드(code1) : 6자리 숫자 코드 중 가장 큰 것 + 1
+        /// </summary>
+        public string GetNewCode1()
+        {
+            return m_db.GetNextCodeNum(TABLE_NAME, "code1", 6, "");
         }
 
         public override bool IsValidInput(SaveMode _saveMode, DataRow _dtRow)
