@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data;
@@ -337,6 +338,39 @@ namespace J3Main.DbObject
         }
 
 
+
+        /// <summary>
+        /// 새 분류의 code2 (아래 NewCode2). _parentCode 는 상위 분류의 코드 (lv 0 은 쓰지 않음)
+        /// </summary>
+        public string GetNewCode2(int _lv, int _parentCode)
+        {
+            DataTable dt = m_db.GetDataTable("SELECT code, code2 FROM product_category", true, false);
+            if (dt == null)
+                return null;
+
+            string prefix = string.Empty;
+            if (_lv > 0)
+            {
+                DataRow parent = dt.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToInt32(r["code"]) == _parentCode);
+                if (parent == null)
+                    return null;
+                prefix = parent["code2"].ToString().Substring(0, 3 * _lv);
+            }
+
+            return NewCode2(_lv, prefix, dt.Rows.Cast<DataRow>().Select(r => r["code2"].ToString()));
+        }
+
+        /// <summary>
+        /// code2 는 9자리로 단계(lv 0~2)마다 3자리씩이다. 새 분류는 상위 분류의 앞자리(3*lv) 뒤에 같은 상위 아래에서
+        /// 가장 큰 번호 + 1 을 붙이고 나머지를 0 으로 채운다. (예: 013000000 아래 첫 분류는 013001000)
+        /// </summary>
+        public static string NewCode2(int _lv, string _prefix, IEnumerable<string> _code2s)
+        {
+            int last = _code2s.Where(c => c.Length == 9 && c.StartsWith(_prefix))
+                .Select(c => int.Parse(c.Substring(3 * _lv, 3))).DefaultIfEmpty(0).Max();
+
+            return _prefix + (last + 1).ToString("000") + new string('0', 6 - 3 * _lv);
+        }
 
         /// <summary>
         /// 상품분류명을 반환
