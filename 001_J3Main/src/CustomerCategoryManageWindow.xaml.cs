@@ -144,7 +144,7 @@ namespace J3Main
             if (!m_dbObject.DeleteRow(code)) return;
 
             m_isDataModified = true;
-            GVar.Db.DataRowDelete(m_dtTable, code);
+            GVar.Db.DataRowDelete(m_dtTable, int.Parse(code));
             FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, this);
         }
 

@@ -174,7 +174,7 @@ namespace J3Main
             if (!m_dbObject.DeleteRow(code)) return;
 
             FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, this);
-            GVar.Db.DataRowDelete(m_dtTable, code);
+            GVar.Db.DataRowDelete(m_dtTable, int.Parse(code));
         }
 
         private void dataview_RowDoubleClick(object sender, RowDoubleClickEventArgs e)

@@ -714,7 +714,7 @@ namespace J3Main
         /// </summary>
         private void SendDataChangedMsg()
         {
-            string tagName = string.Format("{0}", "StockMoveManageUC");
+            string tagName = string.Format("{0}_", "StockMoveManageUC"); // MdiChildShow 의 탭 이름 : 형식명_Name
             StockMoveManageUC manageUC = ((MainWindow)Application.Current.MainWindow).GetPanelByTagName(tagName, false) as StockMoveManageUC;
             if (manageUC == null)   // 생성된 상태가 아니면 return
                 return;

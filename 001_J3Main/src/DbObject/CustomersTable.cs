@@ -97,6 +97,23 @@ namespace J3Main.DbObject
             return true;
         }
 
+        /// <summary>
+        /// 전표, 입/출금, 주문, 견적, 프로젝트에 쓰인 거래처는 지울 수 없다.
+        /// </summary>
+        public override bool IsValidDelete(string _code)
+        {
+            if (!base.IsValidDelete(_code)) return false;
+
+            string[,] checks =
+            {
+                { "sale_m", "ccode", "매출전표" }, { "buy_m", "ccode", "매입전표" },
+                { "receive", "ccode", "입금전표" }, { "payment", "ccode", "출금전표" },
+                { "sale_ord_m", "ccode", "수주" }, { "buy_ord_m", "ccode", "발주" },
+                { "estimate_m", "ccode", "견적서" }, { "customer_x_constrt", "ccode", "프로젝트" },
+            };
+            return IsOkForeignKeyChecks(_code, checks, true);
+        }
+
         #region 현재 잔액/포인트
 
         /// <summary>

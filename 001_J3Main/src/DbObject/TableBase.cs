@@ -425,7 +425,7 @@ namespace J3Main.DbObject
         /// <summary>
         /// 날짜를 DB 종류에 맞는 SQL 날짜 리터럴로 (MDB : #yyyy-MM-dd#, MySQL : 'yyyy-MM-dd')
         /// </summary>
-        protected static string SqlDate(MjLib.DB.Database _db, DateTime _date)
+        public static string SqlDate(MjLib.DB.Database _db, DateTime _date)
         {
             StringBuilder sb = new StringBuilder();
             _db.InsertAppendD(sb, _date);
