@@ -74,23 +74,15 @@ namespace J3Main
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            if (m_dtTable != null && m_dtTable.Rows.Count > 0)
-            {
-                AssignData();
-                SaveWindowHelper.ConfirmClosing(this, m_dtTable.Rows[0], e);
-                if (e.Cancel) return;
-            }
+            SaveWindowHelper.ConfirmClosing(this, m_dtTable, AssignData, e);
+            if (e.Cancel) return;
 
             GMod.WindowClosingCommon(this, m_cfgForm);
         }
 
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.F2 && e.KeyboardDevice.Modifiers == ModifierKeys.None)
-            {
-                ControlsUtil.PerformClick(btnSave);
-                e.Handled = true;
-            }
+            SaveWindowHelper.SaveKey(e, btnSave);
         }
 
         private void NewRow(string _compName)
@@ -154,28 +146,9 @@ namespace J3Main
 
             AssignData();
             DataRow row = m_dtTable.Rows[0];
-            if (!SaveWindowHelper.IsValid(this, m_dbObject, m_saveMode, row)) return;
-
-            row["data_updater"] = GVar.LoginUser.UserCode;
-            bool saved;
-            if (m_saveMode == SaveMode.ADDNEW)
-            {
-                row["data_creator"] = GVar.LoginUser.UserCode;
-                saved = m_dbObject.InsertRow(row, true);
-            }
-            else
-            {
-                saved = m_dbObject.UpdateRow(row, true);
-            }
-
-            if (!saved)
-            {
-                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
-                return;
-            }
+            if (!SaveWindowHelper.Save(this, m_dbObject, m_saveMode, row)) return;
 
             Code = row["code"].ToString();
-            row.AcceptChanges();
             FloatMsg.Show(Properties.Resources.MSG_SAVE_SUCC, Owner);
 
             if (chkContinueSave.Visibility == Visibility.Visible && chkContinueSave.IsChecked == true)

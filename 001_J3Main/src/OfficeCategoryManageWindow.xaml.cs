@@ -7,6 +7,7 @@ using DevExpress.Xpf.Grid;
 using MjLib;
 using MjWpfControls;
 using MjWpfForms;
+using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Modules;
 
@@ -102,25 +103,12 @@ namespace J3Main
 
             TableBase.ChangedAssign(row, "name", txtName.Text);
             TableBase.ChangedAssign(row, "remarks", txtRemarks.Text);
-            if (!m_dbObject.IsValidInput(saveMode, row))
+            if (!SaveWindowHelper.Save(this, m_dbObject, saveMode, row))
             {
-                if (m_dbObject.LastInvalidErrMessage != string.Empty) MessageBox.Show(m_dbObject.LastInvalidErrMessage);
                 row.RejectChanges();
                 return;
             }
 
-            row["data_updater"] = GVar.LoginUser.UserCode;
-            if (saveMode == SaveMode.ADDNEW) row["data_creator"] = GVar.LoginUser.UserCode;
-
-            bool saved = (saveMode == SaveMode.ADDNEW) ? m_dbObject.InsertRow(row, true) : m_dbObject.UpdateRow(row, true);
-            if (!saved)
-            {
-                row.RejectChanges();
-                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
-                return;
-            }
-
-            row.AcceptChanges();
             if (saveMode == SaveMode.ADDNEW)
             {
                 m_dtTable.ImportRow(row);

@@ -63,23 +63,15 @@ namespace J3Main
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            if (m_dtTable != null && m_dtTable.Rows.Count > 0)
-            {
-                AssignData();
-                SaveWindowHelper.ConfirmClosing(this, m_dtTable.Rows[0], e);
-                if (e.Cancel) return;
-            }
+            SaveWindowHelper.ConfirmClosing(this, m_dtTable, AssignData, e);
+            if (e.Cancel) return;
 
             GMod.WindowClosingCommon(this, m_cfgForm);
         }
 
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.F2 && e.KeyboardDevice.Modifiers == ModifierKeys.None)
-            {
-                ControlsUtil.PerformClick(btnSave);
-                e.Handled = true;
-            }
+            SaveWindowHelper.SaveKey(e, btnSave);
         }
 
         // 프로젝트와 그 거래처의 최초 기초잔액(yyyymm 0)

@@ -1,7 +1,9 @@
+using System;
 using System.ComponentModel;
 using System.Data;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using MjLib;
 using J3Main.DbObject;
 using J3Main.Modules;
@@ -9,7 +11,7 @@ using J3Main.Modules;
 namespace J3Main.BaseClasses
 {
     /// <summary>
-    /// 저장 창(*SaveWindow)의 공통 처리 : 테이블 검증 실패 안내, 저장하지 않은 변경이 있을 때 닫기 확인
+    /// 저장 창(*SaveWindow)의 공통 처리 : 테이블 검증과 저장, 저장하지 않은 변경이 있을 때 닫기 확인, F2 저장
     /// </summary>
     static class SaveWindowHelper
     {
@@ -32,15 +34,51 @@ namespace J3Main.BaseClasses
         }
 
         /// <summary>
-        /// 저장하지 않고 닫을 때 행이 수정되었으면 묻고, 닫지 않기로 하면 e.Cancel 을 켠다.
+        /// 검증한 뒤 등록자/수정자를 기록하고 테이블의 InsertRow(신규) 또는 UpdateRow(수정)로 저장한다. 실패하면 안내한다.
         /// </summary>
-        public static void ConfirmClosing(Window _wnd, DataRow _row, CancelEventArgs e)
+        public static bool Save(Window _wnd, TableBase _table, SaveMode _saveMode, DataRow _row)
         {
-            if (_wnd.DialogResult == true || _row == null || _row.RowState != DataRowState.Modified)
+            if (!IsValid(_wnd, _table, _saveMode, _row))
+                return false;
+
+            _row["data_updater"] = GVar.LoginUser.UserCode;
+            if (_saveMode == SaveMode.ADDNEW)
+                _row["data_creator"] = GVar.LoginUser.UserCode;
+
+            if (!((_saveMode == SaveMode.ADDNEW) ? _table.InsertRow(_row, true) : _table.UpdateRow(_row, true)))
+            {
+                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
+                return false;
+            }
+
+            _row.AcceptChanges();
+            return true;
+        }
+
+        /// <summary>
+        /// 저장하지 않고 닫을 때 : 화면 값을 행에 옮겨(_assignData) 수정된 것이 있으면 묻고, 닫지 않기로 하면 e.Cancel 을 켠다.
+        /// </summary>
+        public static void ConfirmClosing(Window _wnd, DataTable _dtTable, Action _assignData, CancelEventArgs e)
+        {
+            if (_wnd.DialogResult == true || _dtTable == null || _dtTable.Rows.Count == 0)
                 return;
 
-            if (MsgBox.ShowYesNo(_wnd, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인", false) == MessageBoxResult.No)
+            _assignData();
+            if (_dtTable.Rows[0].RowState == DataRowState.Modified
+                && MsgBox.ShowYesNo(_wnd, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인", false) == MessageBoxResult.No)
                 e.Cancel = true;
+        }
+
+        /// <summary>
+        /// F2(다른 키 없이)는 저장 버튼을 누른다.
+        /// </summary>
+        public static void SaveKey(KeyEventArgs e, Button _btnSave)
+        {
+            if (e.Key != Key.F2 || e.KeyboardDevice.Modifiers != ModifierKeys.None)
+                return;
+
+            ControlsUtil.PerformClick(_btnSave);
+            e.Handled = true;
         }
     }
 }
