@@ -51,7 +51,9 @@ namespace J3Main
                 chkContinueSave.Visibility = Visibility.Visible;
 
             RefreshData();
-            fbCustomer.FindNameByCode(CCode, GVar.Db);
+            int ccode;
+            if (int.TryParse(CCode, out ccode) && ccode > 0)
+                fbCustomer.FindNameByCode(CCode, GVar.Db);
             txtConstName.Focus();
         }
 
