@@ -2,12 +2,13 @@ extern alias sync;
 using System;
 using MjLib.DB;
 using Xunit;
-using GMod = sync::J3Main.GMod;
-using GVar = sync::J3Main.GVar;
-using AppOffDbPatch = sync::J3Main.AppOffDbPatch;
 
 namespace J3Main.Tests.Sync
 {
+    using GMod = sync::J3Main.GMod;
+    using GVar = sync::J3Main.GVar;
+    using AppOffDbPatch = sync::J3Main.AppOffDbPatch;
+
     /// <summary>
     /// The sync program's own code against DbMySQL on MariaDB, which stands in for the company's
     /// MySQL server (the login lookup) and for the database AppOffDbPatch checks.

@@ -2,10 +2,11 @@ extern alias sync;
 using System.Globalization;
 using System.Threading;
 using Xunit;
-using GMod = sync::J3Main.GMod;
 
 namespace J3Main.Tests.Sync
 {
+    using GMod = sync::J3Main.GMod;
+
     // The conversions OffLieSync applies to every value it copies into the offline file.
     public class SyncGModTests
     {
