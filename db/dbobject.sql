@@ -220,3 +220,17 @@ CREATE TABLE authority_set (
   data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
   PRIMARY KEY (auth_group_code, auth_item_code)
 );
+
+CREATE TABLE options (
+  optname VARCHAR(100) NOT NULL PRIMARY KEY,
+  optvalue TEXT
+);
+
+CREATE TABLE user_config (
+  user_code INT NOT NULL,
+  menu_name VARCHAR(100) NOT NULL,
+  config_key VARCHAR(100) NOT NULL,
+  config_val TEXT,
+  data_updated DATETIME NULL,
+  PRIMARY KEY (user_code, menu_name, config_key)
+);

@@ -1,5 +1,3 @@
-// Compiled once the test project references the client (OffLineJego3CS) and defines J3MAIN_CLIENT.
-#if J3MAIN_CLIENT
 using System.Data;
 using J3Main.BaseClasses;
 using Xunit;
@@ -66,4 +64,3 @@ namespace J3Main.Tests.Client
         }
     }
 }
-#endif

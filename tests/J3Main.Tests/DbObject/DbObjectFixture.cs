@@ -1,5 +1,3 @@
-// Compiled once the test project references the client (OffLineJego3CS) and defines J3MAIN_CLIENT.
-#if J3MAIN_CLIENT
 using System;
 using System.IO;
 using J3Main.DbObject;
@@ -52,4 +50,3 @@ namespace J3Main.Tests.DbObjectTests
         }
     }
 }
-#endif
