@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
+using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -115,9 +117,13 @@ namespace J3Main
 
         private void RefreshSheet()
         {
-            string sql = GetSqlSelect() + " WHERE a.ocode = " + GVar.LoginUser.OfficeCode;
+            string sql = GetSqlSelect() + " WHERE a.ocode = @ocode";
+            var ps = new List<DbParameter> { GVar.Db.CreateDbParameter("@ocode", GVar.LoginUser.OfficeCode) };
             if (cmbHideData.SelectedIndex > 0)
-                sql += string.Format(" AND a.hidden = {0}", Convert.ToBoolean(cmbHideData.SelectedIndex - 1));
+            {
+                sql += " AND a.hidden = @hidden";
+                ps.Add(GVar.Db.CreateDbParameter("@hidden", Convert.ToBoolean(cmbHideData.SelectedIndex - 1)));
+            }
             if (txtFind.Text != string.Empty && m_FindSetupWindow.SelCount() > 0)
                 sql += " AND (" + m_FindSetupWindow.GetSQL(txtFind.Text) + ")";
             sql += " ORDER BY a.code";
@@ -125,7 +131,7 @@ namespace J3Main
                 sql = GVar.Db.MakeSqlLimit(sql, searchLimitBox.GetIntValue());
 
             if (m_dtTable != null) m_dtTable.Dispose();
-            m_dtTable = GVar.Db.GetDataTable(sql, true, false);
+            m_dtTable = GVar.Db.GetDataTable(sql, ps.ToArray(), false);
             if (m_dtTable == null) return;
 
             AddLocalColumns(m_dtTable);
@@ -141,7 +147,8 @@ namespace J3Main
 
         private void RefreshSheetRow(string _code, SaveMode _saveMode)
         {
-            DataRow row = GVar.Db.GetDataRow(string.Format("{0} WHERE a.code = {1}", GetSqlSelect(), int.Parse(_code)));
+            DataTable dt = GVar.Db.GetDataTable(GetSqlSelect() + " WHERE a.code = @code", new[] { GVar.Db.CreateDbParameter("@code", int.Parse(_code)) }, false);
+            DataRow row = dt != null && dt.Rows.Count > 0 ? dt.Rows[0] : null;
             if (row == null) return;
 
             if (_saveMode == SaveMode.ADDNEW)

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Data;
+using System.Data.Common;
 using System.Text;
 using System.Windows;
 using System.Windows.Input;
@@ -92,12 +93,14 @@ namespace J3Main
             sql.Append(" FROM ((((stock_move AS s INNER JOIN product_m AS p ON s.pcode = p.code)");
             sql.Append(" INNER JOIN storehouses AS ho ON s.scode_o = ho.code) INNER JOIN storehouses AS hi ON s.scode_i = hi.code)");
             sql.Append(" INNER JOIN offices AS fo ON s.ocode_o = fo.code) INNER JOIN offices AS fi ON s.ocode_i = fi.code");
-            sql.AppendFormat(" WHERE (s.ocode_o = {0} OR s.ocode_i = {0}) AND s.dealdate BETWEEN {1} AND {2}", GVar.LoginUser.OfficeCode,
-                TableBase.SqlDate(GVar.Db, dtpFrom.DateTime.Date), TableBase.SqlDate(GVar.Db, dtpTo.DateTime.Date));
+            sql.Append(" WHERE (s.ocode_o = @ocode_o OR s.ocode_i = @ocode_i) AND s.dealdate BETWEEN @from AND @to");
             sql.Append(" ORDER BY s.dealdate, s.nidx");
+            DbParameter[] ps = {
+                GVar.Db.CreateDbParameter("@ocode_o", GVar.LoginUser.OfficeCode), GVar.Db.CreateDbParameter("@ocode_i", GVar.LoginUser.OfficeCode),
+                GVar.Db.CreateDbParameter("@from", dtpFrom.DateTime.Date), GVar.Db.CreateDbParameter("@to", dtpTo.DateTime.Date) };
 
             if (m_dtTable != null) m_dtTable.Dispose();
-            m_dtTable = GVar.Db.GetDataTable(sql.ToString(), true, false);
+            m_dtTable = GVar.Db.GetDataTable(sql.ToString(), ps, false);
             NeedRefreshState = 0;
             if (m_dtTable == null) return;
 
