@@ -84,7 +84,7 @@ namespace J3Main
 
         private void RefreshSheetRow(string _code, SaveMode _saveMode)
         {
-            DataRow row = GVar.Db.GetDataRow(string.Format("SELECT * FROM {0} WHERE code = {1}", m_dbObject.TableName, int.Parse(_code)));
+            DataRow row = GVar.Db.GetDataRow(m_dbObject.TableName, "code", int.Parse(_code).ToString(), true);
             if (row == null) return;
 
             m_isDataModified = true;

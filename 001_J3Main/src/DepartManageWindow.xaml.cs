@@ -96,7 +96,7 @@ namespace J3Main
         private void RefreshSheet()
         {
             if (m_dtTable != null) m_dtTable.Dispose();
-            m_dtTable = GVar.Db.GetDataTable(GetSqlSelect() + string.Format(" WHERE a.ocode = {0} OR a.code = 0 ORDER BY a.code", Ocode), true, false);
+            m_dtTable = GVar.Db.GetDataTable(GetSqlSelect() + " WHERE a.ocode = @ocode OR a.code = 0 ORDER BY a.code", new[] { GVar.Db.CreateDbParameter("@ocode", Ocode) }, false);
             if (m_dtTable == null) return;
 
             GVar.Db.CreateTablePrimaryKey(m_dtTable, "code");
@@ -105,7 +105,8 @@ namespace J3Main
 
         private void RefreshSheetRow(string _code, SaveMode _saveMode)
         {
-            DataRow row = GVar.Db.GetDataRow(string.Format("{0} WHERE a.code = {1}", GetSqlSelect(), int.Parse(_code)));
+            DataTable dt = GVar.Db.GetDataTable(GetSqlSelect() + " WHERE a.code = @code", new[] { GVar.Db.CreateDbParameter("@code", int.Parse(_code)) });
+            DataRow row = dt != null && dt.Rows.Count > 0 ? dt.Rows[0] : null;
             if (row == null) return;
 
             if (_saveMode == SaveMode.ADDNEW)

@@ -1,3 +1,5 @@
+using System.Data.Common;
+using System.Collections.Generic;
 using System;
 using System.ComponentModel;
 using System.Data;
@@ -86,11 +88,15 @@ namespace J3Main
             string sql = "SELECT g.*, f.begin_arrear, f.begin_recvbl"
                 + " FROM (constrt AS g INNER JOIN customer_x_constrt AS cg ON g.code = cg.gcode)"
                 + " INNER JOIN constrt_begin_balance AS f ON (cg.ccode = f.ccode AND g.code = f.gcode)"
-                + " WHERE f.yyyymm = 0 AND g.code = " + code;
+                + " WHERE f.yyyymm = 0 AND g.code = @code";
+            var ps = new List<DbParameter> { GVar.Db.CreateDbParameter("@code", code) };
             if (int.TryParse(CCode, out ccode))
-                sql += " AND cg.ccode = " + ccode;
+            {
+                sql += " AND cg.ccode = @ccode";
+                ps.Add(GVar.Db.CreateDbParameter("@ccode", ccode));
+            }
 
-            m_dtTable = GVar.Db.GetDataTable(sql, true, false);
+            m_dtTable = GVar.Db.GetDataTable(sql, ps.ToArray(), false);
             if (m_dtTable == null)
                 return false;
 

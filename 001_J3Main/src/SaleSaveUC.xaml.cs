@@ -141,7 +141,7 @@ namespace J3Main
             MasterIndex = _masterIndex;
             m_dtTableMst = mst;
             m_dtRowMst = mst.Rows[0];
-            m_dtTableDet = GVar.Db.GetDataTable(string.Format("SELECT * FROM {0} WHERE midx = {1} ORDER BY seq", m_dbDet.TableName, _masterIndex), true, false);
+            m_dtTableDet = GVar.Db.GetDataTable("SELECT * FROM " + m_dbDet.TableName + " WHERE midx = @midx ORDER BY seq", new[] { GVar.Db.CreateDbParameter("@midx", _masterIndex) }, false);
 
             ShowSlip(CustomersTable.GetName(m_dtRowMst["ccode"].ToString(), GVar.Db), _seq);
         }

@@ -335,7 +335,7 @@ namespace J3Main
             {
                 foreach (string sMidx in arrPrnno)
                 {
-                    DataTable dt = GVar.Db.GetDataTable(GetEtaxSql() + " WHERE m.midx = " + int.Parse(sMidx) + " ORDER BY m.midx, d.seq");
+                    DataTable dt = GVar.Db.GetDataTable(GetEtaxSql() + " WHERE m.midx = @midx ORDER BY m.midx, d.seq", new[] { GVar.Db.CreateDbParameter("@midx", int.Parse(sMidx)) });
                     if (dt == null || dt.Rows.Count == 0) return false;
                     if (dt.Rows.Count >= 99)
                     {
@@ -522,7 +522,7 @@ namespace J3Main
         /// <summary>Deletes an invoice and its voucher, and frees its sale lines.</summary>
         private bool DeleteTax(int _iMidx)
         {
-            string sLinkCode = GVar.Db.ExecuteScalar("select accountbook_code from sale_tax_m where midx = " + _iMidx);
+            string sLinkCode = GVar.Db.ExecuteScalar("select accountbook_code from sale_tax_m where midx = @midx", new[] { GVar.Db.CreateDbParameter("@midx", _iMidx) });
 
             if (GVar.Db.ExecuteDeleteN("sale_tax_d", "midx", _iMidx) <= 0) return false;
             if (GVar.Db.ExecuteDeleteN("sale_tax_m", "midx", _iMidx) <= 0) return false;

@@ -201,6 +201,8 @@ namespace MjLib.DB
 
         /// <summary>First column of the first row as text (current culture, as ToString gives it); "" for no row, NULL or failure.</summary>
         public string ExecuteScalar(string sql, bool showErrMsg = true) => Convert.ToString(Scalar(sql, showErrMsg)) ?? "";
+        /// <summary>The first value as text, its values passed as parameters; "" when there is none or on failure.</summary>
+        public string ExecuteScalar(string sql, DbParameter[] ps, bool showErrMsg = true) => Convert.ToString(Scalar(sql, showErrMsg, ps)) ?? "";
 
         /// <summary>First column of the first row; null for no row, NULL or failure (shown).</summary>
         public object ExecuteScalarObject(string sql) => Scalar(sql, true);

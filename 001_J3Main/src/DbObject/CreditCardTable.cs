@@ -115,7 +115,7 @@ namespace J3Main.DbObject
             int nidx;
             if (!int.TryParse(_code, out nidx)) return string.Empty;
 
-            return _db.ExecuteScalar(string.Format("SELECT name FROM {0} WHERE {1} = {2}", TABLE_NAME, CODE_FIELD, nidx), false);
+            return _db.ExecuteScalar("SELECT name FROM " + TABLE_NAME + " WHERE " + CODE_FIELD + " = @code", new[] { _db.CreateDbParameter("@code", nidx) }, false);
         }
 
         #region FindBox

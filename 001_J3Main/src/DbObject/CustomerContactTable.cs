@@ -61,7 +61,7 @@ namespace J3Main.DbObject
             int seq;
             if (!int.TryParse(_code, out seq)) return string.Empty;
 
-            return _db.ExecuteScalar(string.Format("SELECT name FROM {0} WHERE {1} = {2}", TABLE_NAME, CODE_FIELD, seq), false);
+            return _db.ExecuteScalar("SELECT name FROM " + TABLE_NAME + " WHERE " + CODE_FIELD + " = @code", new[] { _db.CreateDbParameter("@code", seq) }, false);
         }
 
         #region FindBox

@@ -35,7 +35,7 @@ namespace J3Main.DbObject
             if (!int.TryParse(_code, out code))
                 return false;
 
-            _dtTable = m_db.GetDataTable(string.Format("SELECT * FROM {0} WHERE {1} = {2}", TABLE_NAME, CODE_FIELD, code), true, false);
+            _dtTable = m_db.GetDataTable("SELECT * FROM " + TABLE_NAME + " WHERE " + CODE_FIELD + " = @code", new[] { m_db.CreateDbParameter("@code", code) }, false);
 
             return _dtTable != null && _dtTable.Rows.Count > 0;
         }
@@ -147,7 +147,7 @@ namespace J3Main.DbObject
         /// </summary>
         public static double GetCurnBalance(int _ccode, BizMode _bizMode)
         {
-            DataRow row = GVar.Db.GetDataRow(string.Format("SELECT cur_arrear, cur_recvbl FROM {0} WHERE {1} = {2}", TABLE_NAME, CODE_FIELD, _ccode));
+            DataRow row = GVar.Db.GetDataRow(TABLE_NAME, CODE_FIELD, _ccode.ToString(), true);
             if (row == null)
                 return 0;
 
@@ -310,7 +310,7 @@ namespace J3Main.DbObject
         /// <param name="_isNoMessage">true : 안내하지 않음</param>
         public static bool IsOverCreditLimit(Database _db, int _ccode, double _amount, bool _isNoMessage)
         {
-            DataRow row = _db.GetDataRow(string.Format("SELECT code, comp_alias, limit_amt, limit_amt_off_yn, cur_recvbl FROM {0} WHERE {1} = {2}", TABLE_NAME, CODE_FIELD, _ccode));
+            DataRow row = _db.GetDataRow(TABLE_NAME, CODE_FIELD, _ccode.ToString(), true);
             if (row == null)
                 return false;
 
@@ -371,7 +371,7 @@ namespace J3Main.DbObject
             int code;
             if (!int.TryParse(_code, out code)) return string.Empty;
 
-            return _db.ExecuteScalar(string.Format("SELECT comp_alias FROM {0} WHERE {1} = {2}", TABLE_NAME, CODE_FIELD, code), false);
+            return _db.ExecuteScalar("SELECT comp_alias FROM " + TABLE_NAME + " WHERE " + CODE_FIELD + " = @code", new[] { _db.CreateDbParameter("@code", code) }, false);
         }
 
         #region FindBox
