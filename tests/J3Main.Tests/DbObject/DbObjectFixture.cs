@@ -13,7 +13,7 @@ namespace J3Main.Tests.DbObjectTests
     /// </summary>
     public sealed class DbObjectFixture : IDisposable
     {
-        public const string Name = "j3test_dbobject";
+        public static readonly string Name = "j3test_dbobject" + TestDb.Suffix;
 
         public DbObjectFixture()
         {

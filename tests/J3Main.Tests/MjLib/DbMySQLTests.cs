@@ -11,7 +11,7 @@ namespace J3Main.Tests.MjLibTests
     /// <summary>Creates the database j3test_mjlib for the class and drops it afterwards.</summary>
     public sealed class MjLibDbFixture : IDisposable
     {
-        public const string Name = "j3test_mjlib";
+        public static readonly string Name = "j3test_mjlib" + TestDb.Suffix;
 
         public MjLibDbFixture() => Admin("DROP DATABASE IF EXISTS " + Name + "; CREATE DATABASE " + Name + " CHARACTER SET utf8mb4");
         public void Dispose() => Admin("DROP DATABASE IF EXISTS " + Name);

@@ -15,7 +15,7 @@ namespace J3Main.Tests.Sync
     /// </summary>
     public sealed class SyncDbTests : IDisposable
     {
-        const string Name = "j3test_sync";
+        static readonly string Name = "j3test_sync" + TestDb.Suffix;
         readonly DbMySQL m_db = new DbMySQL();
 
         public SyncDbTests()
