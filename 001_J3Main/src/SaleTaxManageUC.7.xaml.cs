@@ -37,6 +37,7 @@ namespace J3Main
         bool m_ChangeOcodeSearchYn = true;  // office changes query again
         int m_vattype = 1;                  // 1 전표대로, 2 포함, 3 별도
         string m_uuid = "";
+        Action m_pendingResult;             // a SetResult that came before Window_Loaded, run at its end
 
         // The issue: invoices made (",midx,midx"), their count, and the options from the print window.
         string m_sPrnno = "";
@@ -124,6 +125,14 @@ namespace J3Main
             // Their change handlers store the choice and query again.
             cmbCardType.SelectedIndex = int.Parse(m_cfgForm.GetValue("결제구분", "0"));
             cmbPublishType.SelectedIndex = int.Parse(m_cfgForm.GetValue("발행구분", "0"));
+
+            // Run last, so that the restored radios and the queries above don't replace the one-sale view.
+            if (m_pendingResult != null)
+            {
+                Action pending = m_pendingResult;
+                m_pendingResult = null;
+                pending();
+            }
         }
 
         /// <summary>Checks the radios and boxes whose stored value is "True" (their Click handlers store them).</summary>
@@ -146,6 +155,10 @@ namespace J3Main
         private void Window_Closing(object sender, DevExpress.Xpf.Docking.Base.ItemCancelEventArgs e)
         {
             ClosingCommon(m_cfgForm);
+            foreach (ComboBox cmb in new[] { cmbGroup1, cmbGroup2, cmbGroup3 })
+            {
+                if (cmb.SelectedValue != null) m_cfgForm.SetValue(cmb.Name, cmb.SelectedValue.ToString());
+            }
         }
 
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -163,6 +176,13 @@ namespace J3Main
         /// </summary>
         public void SetResult(int iMidx = -1, int iTaxNo = -1, bool bPrnResult = false, bool bPrint = false)
         {
+            // On a new tab this comes before Window_Loaded, which restores the stored view: wait for it.
+            if (!IsLoaded)
+            {
+                m_pendingResult = () => SetResult(iMidx, iTaxNo, bPrnResult, bPrint);
+                return;
+            }
+
             m_SaleMastUpdateNo = iMidx;
             m_key_code = bPrnResult ? iTaxNo : iMidx;
 
