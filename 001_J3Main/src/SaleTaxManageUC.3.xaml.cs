@@ -299,6 +299,11 @@ namespace J3Main
                 {
                     sTemp = rowv.Row["code"].ToString();
                 }
+                // 거래번호별: one invoice per sale.
+                if (rdoGrid_Dealnum.IsChecked == true)
+                {
+                    sTemp += "||" + rowv.Row["midx"].ToString();
+                }
                 
                 int iCate = int.Parse(rowv.Row["code"].ToString());
                 DateTime dDealdate = DateTime.Parse(rowv.Row["dealdate"].ToString());

@@ -407,18 +407,19 @@ namespace J3Main
             foreach (DataRow dr in _mDtTable.Rows)
             {
                 string sType = dr["tax_type"].ToString();
-                m_sOriginTaxtype = sType.Substring(0, 2);
+                m_sOriginTaxtype = sType;
 
                 dr["midx"] = m_midx_change;
                 dr["changereason"] = m_sTaxCngReason;
                 dr["changebillappv"] = m_sTaxCngAPPV;
                 dr["changebilldate"] = m_sTaxCngDate;
 
-                if (m_sOriginTaxtype == "01" || m_sOriginTaxtype == "02") dr["tax_type"] = "02" + sType.Substring(2, 2);
-                else if (m_sOriginTaxtype == "03" || m_sOriginTaxtype == "04") dr["tax_type"] = "04" + sType.Substring(2, 2);
+                string sKind = sType.Substring(0, 2);
+                if (sKind == "01" || sKind == "02") dr["tax_type"] = "02" + sType.Substring(2, 2);
+                else if (sKind == "03" || sKind == "04") dr["tax_type"] = "04" + sType.Substring(2, 2);
                 else
                 {
-                    MessageBox.Show("예기치 않은 코드가 발견되었습니다.\n\ntax_type = " + m_sOriginTaxtype, "확인");
+                    MessageBox.Show("예기치 않은 코드가 발견되었습니다.\n\ntax_type = " + sKind, "확인");
                     return null;
                 }
 
@@ -519,14 +520,16 @@ namespace J3Main
             return m_sPrnno.Split(',').Where(s => s != "").Distinct().ToList().All(s => DeleteTax(int.Parse(s)));
         }
 
-        /// <summary>Deletes an invoice and its voucher, and frees its sale lines.</summary>
+        /// <summary>Deletes an invoice and its voucher, and frees its sale lines (its receipts, for one issued from them).</summary>
         private bool DeleteTax(int _iMidx)
         {
             string sLinkCode = GVar.Db.ExecuteScalar("select accountbook_code from sale_tax_m where midx = @midx", new[] { GVar.Db.CreateDbParameter("@midx", _iMidx) });
+            // immd_yn 2: issued from receipts (ReceiveTaxManageUC), which hold its number in receive.taxno.
+            bool bFromReceive = GVar.Db.ExecuteScalar("select immd_yn from sale_tax_m where midx = @midx", new[] { GVar.Db.CreateDbParameter("@midx", _iMidx) }) == "2";
 
             if (GVar.Db.ExecuteDeleteN("sale_tax_d", "midx", _iMidx) <= 0) return false;
             if (GVar.Db.ExecuteDeleteN("sale_tax_m", "midx", _iMidx) <= 0) return false;
-            if (GVar.Db.ExecuteNonQuery("update sale_d set taxno = null where taxno = @taxno",
+            if (GVar.Db.ExecuteNonQuery("update " + (bFromReceive ? "receive" : "sale_d") + " set taxno = null where taxno = @taxno",
                     new[] { GVar.Db.CreateDbParameter("@taxno", _iMidx) }) < 0) return false;
 
             SendDataChangedMsg();
