@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using J3Main.DbObject;
@@ -99,13 +100,14 @@ namespace J3Main
         }
 
         /// <summary>
-        /// 매입 전표에서 아직 계산서가 없는 줄들로 계산서 하나(한 줄 : "첫 품명 외 n건", 공급가액/부가세 합계)를 만들고,
-        /// 그 줄들에 계산서 번호(taxno)를 적는다. 발행한 계산서 번호, 발행하지 않았으면 0.
+        /// 매입 전표에서 아직 계산서가 없는 줄들로 과세구분(tax_type : 0 면세, 1 과세, 2 영세)마다 계산서 하나(한 줄 :
+        /// "첫 품명 외 n건", 공급가액/부가세 합계)를 만들고, 그 줄들에 계산서 번호(taxno)를 적는다. 발행한 첫 계산서 번호,
+        /// 발행하지 않았으면 0.
         /// </summary>
         private int IssueFromSlip(int _midx)
         {
             DataRow slip = GVar.Db.GetDataRow("buy_m", "midx", _midx.ToString(), true);
-            DataTable lines = GVar.Db.GetDataTable("SELECT pname, sup_amt, vat FROM buy_d WHERE midx = @midx AND taxno IS NULL ORDER BY seq",
+            DataTable lines = GVar.Db.GetDataTable("SELECT pname, sup_amt, vat, tax_type FROM buy_d WHERE midx = @midx AND taxno IS NULL ORDER BY seq",
                 new[] { GVar.Db.CreateDbParameter("@midx", _midx) }, false);
             if (slip == null || lines == null || lines.Rows.Count == 0)
             {
@@ -117,51 +119,56 @@ namespace J3Main
             wnd.ShowDialog();
             if (wnd.M_iResult != 1) return 0;
 
-            double supAmt = 0, vat = 0;
-            foreach (DataRow line in lines.Rows)
+            int firstTaxIndex = 0;
+            foreach (var group in lines.Rows.Cast<DataRow>().GroupBy(line => Convert.ToInt32(line["tax_type"])))
             {
-                supAmt += Convert.ToDouble(line["sup_amt"]);
-                vat += Convert.ToDouble(line["vat"]);
+                // 계산서 마스터 : 청구 0 / 영수 1, 카드 1 / 현금 2 / 그 외 0, 전자는 승인번호 자리표시 (임의발행과 같은 값)
+                SaleTaxMstTable mst = new SaleTaxMstTable(GVar.Db, BizMode.BUY);
+                DataRow rowM = mst.GetNewRow(GVar.Db.GetEmptyDataTable("buy_tax_m"));
+                rowM["ocode"] = slip["ocode"];
+                rowM["immd_yn"] = 0;
+                rowM["tax_type"] = group.Key;
+                rowM["ccode"] = slip["ccode"];
+                rowM["writedate"] = wnd.dtpWriteDate.DateTime;
+                rowM["blank"] = 0;
+                rowM["remarks"] = wnd.txtRemarks.Text;
+                rowM["recved_yn"] = (wnd.rdoBillType_Receipt.IsChecked == true) ? 1 : 0;
+                rowM["card_yn"] = (wnd.rdoCard.IsChecked == true) ? 1 : (wnd.rdoCash.IsChecked == true) ? 2 : 0;
+                rowM["etax_appv_no"] = (wnd.rdoEtax.IsChecked == true) ? "0000000000" : "";
+                rowM["data_creator"] = GVar.LoginUser.UserCode;
+                rowM["data_updater"] = GVar.LoginUser.UserCode;
+                if (!mst.InsertRow(rowM)) return firstTaxIndex;
+                int taxIndex = Convert.ToInt32(rowM["midx"]);
+
+                SaleTaxDetTable det = new SaleTaxDetTable(GVar.Db, BizMode.BUY);
+                DataRow rowD = det.GetNewRow(GVar.Db.GetEmptyDataTable("buy_tax_d"));
+                rowD["midx"] = taxIndex;
+                rowD["dealdate"] = slip["dealdate"];
+                rowD["pname"] = group.First()["pname"] + (group.Count() > 1 ? string.Format(" 외 {0}건", group.Count() - 1) : "");
+                rowD["sup_amt"] = group.Sum(line => Convert.ToDouble(line["sup_amt"]));
+                rowD["vat"] = group.Sum(line => Convert.ToDouble(line["vat"]));
+                rowD["data_creator"] = GVar.LoginUser.UserCode;
+                rowD["data_updater"] = GVar.LoginUser.UserCode;
+                if (!det.InsertRow(rowD, null))
+                {
+                    mst.DeleteEmptyMaster(taxIndex);
+                    return firstTaxIndex;
+                }
+
+                // 줄들에 계산서 번호를 적지 못하면 다시 발행되지 않도록 계산서를 지운다.
+                if (GVar.Db.ExecuteNonQuery("UPDATE buy_d SET taxno = @taxno WHERE midx = @midx AND taxno IS NULL AND tax_type = @tax_type",
+                    new[] { GVar.Db.CreateDbParameter("@taxno", taxIndex), GVar.Db.CreateDbParameter("@midx", _midx), GVar.Db.CreateDbParameter("@tax_type", group.Key) }) <= 0)
+                {
+                    GVar.Db.ExecuteDeleteN("buy_tax_d", "midx", taxIndex);
+                    mst.DeleteEmptyMaster(taxIndex);
+                    MsgBox.ShowError("매입데이터 업데이트중 오류가 발생했습니다.");
+                    return firstTaxIndex;
+                }
+                if (firstTaxIndex == 0) firstTaxIndex = taxIndex;
             }
-
-            // 계산서 마스터 : 청구 0 / 영수 1, 카드 1 / 현금 2 / 그 외 0, 전자는 승인번호 자리표시 (임의발행과 같은 값)
-            SaleTaxMstTable mst = new SaleTaxMstTable(GVar.Db, BizMode.BUY);
-            DataRow rowM = mst.GetNewRow(GVar.Db.GetEmptyDataTable("buy_tax_m"));
-            rowM["ocode"] = slip["ocode"];
-            rowM["immd_yn"] = 0;
-            rowM["tax_type"] = (vat == 0) ? 0 : 1;
-            rowM["ccode"] = slip["ccode"];
-            rowM["writedate"] = wnd.dtpWriteDate.DateTime;
-            rowM["blank"] = 0;
-            rowM["remarks"] = wnd.txtRemarks.Text;
-            rowM["recved_yn"] = (wnd.rdoBillType_Receipt.IsChecked == true) ? 1 : 0;
-            rowM["card_yn"] = (wnd.rdoCard.IsChecked == true) ? 1 : (wnd.rdoCash.IsChecked == true) ? 2 : 0;
-            rowM["etax_appv_no"] = (wnd.rdoEtax.IsChecked == true) ? "0000000000" : "";
-            rowM["data_creator"] = GVar.LoginUser.UserCode;
-            rowM["data_updater"] = GVar.LoginUser.UserCode;
-            if (!mst.InsertRow(rowM)) return 0;
-            int taxIndex = Convert.ToInt32(rowM["midx"]);
-
-            SaleTaxDetTable det = new SaleTaxDetTable(GVar.Db, BizMode.BUY);
-            DataRow rowD = det.GetNewRow(GVar.Db.GetEmptyDataTable("buy_tax_d"));
-            rowD["midx"] = taxIndex;
-            rowD["dealdate"] = slip["dealdate"];
-            rowD["pname"] = lines.Rows[0]["pname"] + (lines.Rows.Count > 1 ? string.Format(" 외 {0}건", lines.Rows.Count - 1) : "");
-            rowD["sup_amt"] = supAmt;
-            rowD["vat"] = vat;
-            rowD["data_creator"] = GVar.LoginUser.UserCode;
-            rowD["data_updater"] = GVar.LoginUser.UserCode;
-            if (!det.InsertRow(rowD, null))
-            {
-                mst.DeleteEmptyMaster(taxIndex);
-                return 0;
-            }
-
-            GVar.Db.ExecuteNonQuery("UPDATE buy_d SET taxno = @taxno WHERE midx = @midx AND taxno IS NULL",
-                new[] { GVar.Db.CreateDbParameter("@taxno", taxIndex), GVar.Db.CreateDbParameter("@midx", _midx) });
 
             FloatMsg.Show(Properties.Resources.MSG_SAVE_SUCC);
-            return taxIndex;
+            return firstTaxIndex;
         }
 
         private void RefreshSheet()
