@@ -972,8 +972,8 @@ namespace J3Main
 				dr["changebilldate"] = m_sTaxCngDate;			//당초 계산서 작성일
 
 				// This field is overwritten on every row, so the tax_type of the last row is the
-				// one kept.
-				m_sOriginTaxtype = iMasterDr["tax_type"].ToString().Substring(0, 2);
+				// one kept, whole: GetTaxTypeCode keeps its sub-kind (0102 amended is 0202).
+				m_sOriginTaxtype = iMasterDr["tax_type"].ToString();
 
 				// The first two characters of tax_type are remapped and the rest is kept, for
 				// example "0101" becomes "0201" and "0301" becomes "0401". tax_type needs at least

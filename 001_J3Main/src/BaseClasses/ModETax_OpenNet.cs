@@ -141,10 +141,16 @@ namespace J3Main.BaseClasses
 
         /// <summary>
         /// The invoice kind code the service takes for a tax type: "00"/"03" tax-free (계산서 0301, amended 0401),
-        /// "02" zero-rated (0102, amended 0202), otherwise taxed (0101, amended 0201).
+        /// "02" zero-rated (0102, amended 0202), otherwise taxed (0101, amended 0201). An original's service kind
+        /// (four digits, amendment reasons 01/05) keeps its own sub-kind: 0102 amended is 0202, 0301 is 0401.
         /// </summary>
         public static string GetTaxTypeCode(string _sTaxType, bool _bChange)
         {
+            if (_sTaxType.Length == 4)
+            {
+                string sKind = _sTaxType.Substring(0, 2);
+                return !_bChange ? _sTaxType : (sKind == "03" || sKind == "04" ? "04" : "02") + _sTaxType.Substring(2, 2);
+            }
             switch (_sTaxType)
             {
                 case "00":

@@ -17,6 +17,8 @@ namespace J3Main.Tests.Client
         [InlineData("00", true, "0401")]    // amended kinds
         [InlineData("02", true, "0202")]
         [InlineData("01", true, "0201")]
+        [InlineData("0102", true, "0202")]  // an original's service kind (amendment 01/05) keeps its sub-kind
+        [InlineData("0301", true, "0401")]
         public void TaxTypeCode_ByTaxTypeAndAmendment(string taxType, bool change, string code)
         {
             Assert.Equal(code, ModETax_OpenNet.GetTaxTypeCode(taxType, change));
