@@ -93,6 +93,7 @@ namespace J3Main
             {
                 case Key.F2: ControlsUtil.PerformClick(btnAdd); e.Handled = true; break;
                 case Key.F3: ControlsUtil.PerformClick(btnEdit); e.Handled = true; break;
+                case Key.F4: ControlsUtil.PerformClick(btnDel); e.Handled = true; break;
                 case Key.F5: ControlsUtil.PerformClick(btnQuery); e.Handled = true; break;
                 case Key.Escape: ControlsUtil.PerformClick(btnClose); e.Handled = true; break;
             }
@@ -215,12 +216,50 @@ namespace J3Main
             {
                 Owner = this.Owner,
                 Nidx = nidx,
+                CallerHandler = RefreshBridgeSheetRow,
                 DeleteHandler = DeleteWindowHandler,
             }.ShowDialog();
 
             if (dresult == true)
             {
                 RefreshSheetRow(nidx, SaveMode.EDIT);
+            }
+        }
+
+        /// <summary>
+        /// 수정 중에 복합결제로 나누어 저장한 줄들도 그리드에 보인다.
+        /// </summary>
+        private void RefreshBridgeSheetRow(string _nidx, SaveMode _saveMode)
+        {
+            RefreshBridgeSheetRow(int.Parse(_nidx), true);
+        }
+
+        /// <summary>
+        /// 초점 줄을 지운다 (계산서가 발행된 줄은 지우지 않는다). 거래처 잔액, 어음, 포인트는 입출금 전표의 삭제와 같이 되돌린다.
+        /// </summary>
+        private void btnDel_Click(object sender, RoutedEventArgs e)
+        {
+            DataRowView drv = dataGrid1.GetRow(dataGrid1.View.FocusedRowHandle) as DataRowView;
+            if (drv == null)
+            {
+                MessageBox.Show(Properties.Resources.MSG_DEL_SELECT);
+                return;
+            }
+
+            string nidx = drv["nidx"].ToString();
+            DataRow row = GVar.Db.GetDataRow(MainTable, "nidx", nidx, true);
+            if (row == null) return;
+            if (row["taxno"].ToString() != "")
+            {
+                MsgBox.ShowInformation("(세금)계산서가 발행된 입금건은 삭제를 할 수 없습니다.", "");
+                return;
+            }
+            if (MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, Title) == MessageBoxResult.No) return;
+
+            if (RecvPaySaveWindow.DeleteEntry(row, nidx, m_bizMode))
+            {
+                FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, this);
+                DeleteWindowHandler(nidx, SaveMode.EDIT);
             }
         }
 

@@ -2687,7 +2687,6 @@ namespace J3Main
     {
       string key = GetRowKey(_rowHandle);
       string _strTitle;
-      double _dBefore = 0;
 
       if (key == null)
       {
@@ -2709,13 +2708,6 @@ namespace J3Main
       //==========================================================================================
 
 
-      int _ccode = int.Parse(_row["ccode"].ToString());
-      double _total = double.Parse(_row["total"].ToString());
-      int _dealtype = int.Parse(_row["dealtype"].ToString());
-      string _billnote = _row["billnote_code"].ToString();
-      double _savepint = double.Parse(_row["savepoint"].ToString());
-      double _usepoint = double.Parse(_row["usepoint"].ToString());
-
       _strTitle = "입출금전표 삭제";
       switch (m_BizMode)
       {
@@ -2732,41 +2724,9 @@ namespace J3Main
         return false;
       }
 
-      //변경사항을 기록
-      //2019-03-09 LOGMESSAGE 구분 코드 수정 및 MODETYPE 추가
-      m_dbObject.WriteLog(null, m_BizMode, 2, int.Parse(key));
-
-      //이전거래처입금건 금액에 대한 거래처 금액 처리
-      if (Before_Customers_Update_Complex(_ccode, _total) == false)
+      if (DeleteEntry(_row, key, m_BizMode) == false)
       {
         return false;
-      }
-
-      if (m_dbObject.DeleteRow_Biz(key, false, m_BizMode, true) == false)
-      {
-        return false;
-      }
-
-      //어음건일 경우엔 byu,recv 테이블에 업데이트 처리하여 해당 어음을 참조하는건이 없는경우, 어음건을 삭제 처리함
-      if (_dealtype == 3)
-      {
-        if (Before_BillNote_Update(_billnote) == false)
-        {
-          return false;
-        }
-      }
-
-      // The point delta usepoint - savepoint goes back to the customer. Example: 1,000 used and
-      // 300 saved returns +700.
-      _dBefore = _usepoint - _savepint;
-
-      //포인트 처리
-      if (_dBefore != 0)
-      {
-        if (Before_Customers_CurnPoint(_ccode, _dBefore) == false)
-        {
-          return false;
-        }
       }
 
       FloatMsg.Show(J3Main.Properties.Resources.MSG_DEL_SUCC, this);
@@ -2793,18 +2753,73 @@ namespace J3Main
       return true;
     }
 
-    private bool Before_Customers_Update_Complex(int _ccode, double _total)
+    /// <summary>
+    /// Deletes one entry (_row, its key) and takes back what it did: the customer's balance, its bill note
+    /// (a 어음 entry) and its points. DataDelete and RecvPayManageUC's delete go through it.
+    /// </summary>
+    internal static bool DeleteEntry(DataRow _row, string key, BizMode _bizMode)
+    {
+      RecvPayTable dbObject = new RecvPayTable(GVar.Db);
+      int _ccode = int.Parse(_row["ccode"].ToString());
+      double _total = double.Parse(_row["total"].ToString());
+      int _dealtype = int.Parse(_row["dealtype"].ToString());
+      string _billnote = _row["billnote_code"].ToString();
+      double _savepint = double.Parse(_row["savepoint"].ToString());
+      double _usepoint = double.Parse(_row["usepoint"].ToString());
+      double _dBefore = 0;
+
+      //변경사항을 기록
+      //2019-03-09 LOGMESSAGE 구분 코드 수정 및 MODETYPE 추가
+      dbObject.WriteLog(null, _bizMode, 2, int.Parse(key));
+
+      //이전거래처입금건 금액에 대한 거래처 금액 처리
+      if (Before_Customers_Update_Complex(_ccode, _total, _bizMode) == false)
+      {
+        return false;
+      }
+
+      if (dbObject.DeleteRow_Biz(key, false, _bizMode, true) == false)
+      {
+        return false;
+      }
+
+      //어음건일 경우엔 byu,recv 테이블에 업데이트 처리하여 해당 어음을 참조하는건이 없는경우, 어음건을 삭제 처리함
+      if (_dealtype == 3)
+      {
+        if (Before_BillNote_Update(_billnote, _bizMode) == false)
+        {
+          return false;
+        }
+      }
+
+      // The point delta usepoint - savepoint goes back to the customer. Example: 1,000 used and
+      // 300 saved returns +700.
+      _dBefore = _usepoint - _savepint;
+
+      //포인트 처리
+      if (_dBefore != 0)
+      {
+        if (Before_Customers_CurnPoint(_ccode, _dBefore) == false)
+        {
+          return false;
+        }
+      }
+
+      return true;
+    }
+
+    private static bool Before_Customers_Update_Complex(int _ccode, double _total, BizMode _bizMode)
     {
       string sql = string.Empty;
 
-      if (m_BizMode == BizMode.BUY)
+      if (_bizMode == BizMode.BUY)
       {
         sql = "UPDATE customers SET " +
         " cur_arrear = cur_arrear + " + _total +
         " where code = " + _ccode;
 
       }
-      else if (m_BizMode == BizMode.SALE)
+      else if (_bizMode == BizMode.SALE)
       {
         sql = "UPDATE customers SET " +
         " cur_recvbl = cur_recvbl + " + _total +
@@ -2822,7 +2837,7 @@ namespace J3Main
       return true;
     }
 
-    private bool Before_BillNote_Update(string _sBillNote)
+    private static bool Before_BillNote_Update(string _sBillNote, BizMode _bizMode)
     {
       string sql = string.Empty;
 
@@ -2874,14 +2889,14 @@ namespace J3Main
         }
 
         // On the sale side, the note record itself is deleted once no entry uses it.
-        if (m_BizMode == BizMode.SALE)
+        if (_bizMode == BizMode.SALE)
         {
           sql = string.Empty;
           sql = " delete from billnote";
           sql += " where  ";
           sql += " code = '" + SqlText(_sBillNote) + "'";
         }
-        else if (m_BizMode == BizMode.BUY)
+        else if (_bizMode == BizMode.BUY)
         {
           // On the purchase side, the note is returned to state 0 only if it is in state 2. When
           // it is in any other state, no row matches and the method returns false.
@@ -2903,7 +2918,7 @@ namespace J3Main
       return true;
     }
 
-    private bool Before_Customers_CurnPoint(int _ccode, double _dAddpt)
+    private static bool Before_Customers_CurnPoint(int _ccode, double _dAddpt)
     {
       string sql = string.Empty;
 
