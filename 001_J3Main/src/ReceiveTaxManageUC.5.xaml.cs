@@ -591,7 +591,7 @@ namespace J3Main
 			sQry += " FORMAT(a.writedate,'dd') AS writeyday, ";
 
 			sQry += " FORMAT(b.dealdate,'mm/dd') as dealdate, ";
-			sQry += " FORMAT(b.dealdate,'..') as dealmonth, ";
+			sQry += " FORMAT(b.dealdate,'mm') as dealmonth, ";
 
 			sQry += " b.pname, b.pnorm, b.unit, b.qty, b.price, b.sup_amt, b.vat, ";
 			

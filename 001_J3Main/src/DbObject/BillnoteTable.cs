@@ -14,7 +14,7 @@ namespace J3Main.DbObject
 	internal class BillnoteTable : TableBase
 	{
 		public BillnoteTable(Database _db)
-			: base(_db, BASE_TABLE, BASE_TABLE_PK, true)
+			: base(_db, BASE_TABLE, BASE_TABLE_PK, false)
 		{
 		}
 
@@ -418,11 +418,11 @@ namespace J3Main.DbObject
 
 		public override bool DeleteRow(string _code, bool _isCheckedValidity = false)
 		{
-			_code = "'" + (_code ?? string.Empty).Replace("\\", "\\\\").Replace("'", "''") + "'";
 			if (!_isCheckedValidity && !(IsValidDelete(_code)))
 			{
 				return false;
 			}
+			_code = "'" + (_code ?? string.Empty).Replace("\\", "\\\\").Replace("'", "''") + "'";
 
 			m_db.ExecuteDeleteN(BEGIN_TABLE_NAME, "code", _code);
 

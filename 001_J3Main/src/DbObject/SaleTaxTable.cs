@@ -196,12 +196,12 @@ namespace J3Main.DbObject
             return dr["maxnum"].ToString();
         }
 
-        // 코드 자동증가 - 코드최대값 구하기
+        // 코드최대값 구하기 (없으면 0)
         public string GetMaxCode(string _sSQL, string _sField, int _sCipher)
         {
             string sSql = string.Empty;
-            sSql = @" select string(" + _sCipher + "-len(IIF(ISNULL(max(" + _sField + ")), 0, max(" + _sField + ")) + 1),'0') ";
-            sSql += " & clng(IIF(ISNULL(max(" + _sField + ")), 0, max(" + _sField + ")) + 1) as maxnum";
+            sSql = @" select string(" + _sCipher + "-len(IIF(ISNULL(max(" + _sField + ")), 0, max(" + _sField + "))),'0') ";
+            sSql += " & clng(IIF(ISNULL(max(" + _sField + ")), 0, max(" + _sField + "))) as maxnum";
             sSql += " from " + MAST_TABLE_NAME + " where ";
             sSql += _sSQL;
 
