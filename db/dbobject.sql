@@ -34,6 +34,8 @@ CREATE TABLE customers (
   hidden TINYINT(1) NOT NULL DEFAULT 0,
   remarks VARCHAR(100) NOT NULL DEFAULT '',
   memo TEXT NULL,
+  biz_status VARCHAR(50) NOT NULL DEFAULT '', biz_item VARCHAR(50) NOT NULL DEFAULT '', sub_comp_sn VARCHAR(4) NOT NULL DEFAULT '',
+  tax_charge_name VARCHAR(30) NOT NULL DEFAULT '', tax_charge_hpno VARCHAR(20) NOT NULL DEFAULT '', tax_charge_email VARCHAR(50) NOT NULL DEFAULT '',
   tradestop_yn TINYINT(1) NOT NULL DEFAULT 0,
   custshare TINYINT(1) NOT NULL DEFAULT 1,
   vattype TINYINT NOT NULL DEFAULT 0,
@@ -60,6 +62,16 @@ CREATE TABLE customer_begin_balance (
   data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
   data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
   PRIMARY KEY (yyyymm, ccode)
+);
+
+CREATE TABLE account_cust (
+  code VARCHAR(10) NOT NULL PRIMARY KEY,
+  ocode INT NOT NULL DEFAULT 1,
+  co_name VARCHAR(70) NOT NULL DEFAULT '', comp_sn VARCHAR(30) NOT NULL DEFAULT '',
+  biztype TINYINT NOT NULL DEFAULT 2,
+  hidden TINYINT(1) NOT NULL DEFAULT 0,
+  ccode_type TINYINT NOT NULL DEFAULT 1,
+  ccode INT NULL, bankbook_code INT NULL, card_code INT NULL
 );
 
 CREATE TABLE customer_contact (

@@ -93,7 +93,7 @@ namespace J3Main
             row["comp_name"] = _compName ?? string.Empty;
             row["biztype"] = (BizType == BizMode.BUY || BizType == BizMode.SALE) ? (int)BizType : (int)BizMode.BOTH;
             row["ocode"] = (Ocode > 0) ? Ocode : GVar.LoginUser.OfficeCode;
-            row["vattype"] = int.Parse(GMod.GetUserConfig("CustomersManageUC", 1).GetValue("거래처관리설정_VAT구분", "1"));
+            row["vattype"] = VatTypeOfOption(GMod.GetUserConfig("CustomersManageUC", 1).GetValue("거래처관리설정_VAT구분", "1"));
             row.AcceptChanges();
         }
 
@@ -116,6 +116,26 @@ namespace J3Main
             cmbVattype.SelectedIndex = Convert.ToInt32(row["vattype"]);
             txtRemarks.Text = row["remarks"].ToString();
             chkHidden.IsChecked = Convert.ToBoolean(row["hidden"]);
+            txtBizStatus.Text = row["biz_status"].ToString();
+            txtBizItem.Text = row["biz_item"].ToString();
+            txtSubCompSn.Text = row["sub_comp_sn"].ToString();
+            txtTaxChargeName.Text = row["tax_charge_name"].ToString();
+            txtTaxChargeHpno.Text = row["tax_charge_hpno"].ToString();
+            txtTaxChargeEmail.Text = row["tax_charge_email"].ToString();
+        }
+
+        /// <summary>
+        /// 거래처관리 설정의 VAT 구분(1 별도, 2 포함, 3 면세, 4 영세)을 vattype 으로 (FnPrice : 0 계산안함, 1 포함, 2 별도, 3 영세)
+        /// </summary>
+        private static int VatTypeOfOption(string _optionTag)
+        {
+            switch (_optionTag)
+            {
+                case "1": return (int)TaxCalculateType.TAX_ADD;
+                case "2": return (int)TaxCalculateType.TAX_FREE;
+                case "4": return (int)TaxCalculateType.TAX_FREE_ZERO;
+                default: return (int)TaxCalculateType.NO_TAX;
+            }
         }
 
         private void AssignData()
@@ -138,6 +158,12 @@ namespace J3Main
             if (cmbVattype.SelectedIndex >= 0) TableBase.ChangedAssign(row, "vattype", cmbVattype.SelectedIndex);
             TableBase.ChangedAssign(row, "remarks", txtRemarks.Text);
             TableBase.ChangedAssign(row, "hidden", chkHidden.IsChecked == true);
+            TableBase.ChangedAssign(row, "biz_status", txtBizStatus.Text);
+            TableBase.ChangedAssign(row, "biz_item", txtBizItem.Text);
+            TableBase.ChangedAssign(row, "sub_comp_sn", txtSubCompSn.Text);
+            TableBase.ChangedAssign(row, "tax_charge_name", txtTaxChargeName.Text);
+            TableBase.ChangedAssign(row, "tax_charge_hpno", txtTaxChargeHpno.Text);
+            TableBase.ChangedAssign(row, "tax_charge_email", txtTaxChargeEmail.Text);
         }
 
         private void btnSave_Click(object sender, RoutedEventArgs e)

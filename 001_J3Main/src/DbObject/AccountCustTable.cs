@@ -108,6 +108,20 @@ namespace J3Main.DbObject
             return name;
         }
 
+        /// <summary>
+        /// The ledger account that a customer (ccode_type 1, its code1 as code, ccode) or a card (ccode_type 3,
+        /// "XC" + nidx, card_code) gets with it, as BankbookTable makes a bank book's; _column names the origin's column.
+        /// </summary>
+        public static bool InsertForOrigin(MjLib.DB.Database _db, string _code, int _ccodeType, string _column, object _originCode,
+            object _ocode, object _name, object _compSn, object _biztype, object _hidden)
+        {
+            string sql = "INSERT INTO " + TABLE_NAME + " (code, ocode, co_name, comp_sn, biztype, hidden, ccode_type, " + _column + ")"
+                + " VALUES (@code, @ocode, @co_name, @comp_sn, @biztype, @hidden, @ccode_type, @origin)";
+            return _db.ExecuteNonQuery(sql, new[] { _db.CreateDbParameter("@code", _code), _db.CreateDbParameter("@ocode", _ocode),
+                _db.CreateDbParameter("@co_name", _name), _db.CreateDbParameter("@comp_sn", _compSn), _db.CreateDbParameter("@biztype", _biztype),
+                _db.CreateDbParameter("@hidden", _hidden), _db.CreateDbParameter("@ccode_type", _ccodeType), _db.CreateDbParameter("@origin", _originCode) }) > 0;
+        }
+
         private static string EscapeText(string _text)
         {
             return _text == null ? null : _text.Replace("'", "''");

@@ -45,6 +45,11 @@ namespace J3Main.DbObject
 
             // 자동생성된 nidx를 행에 반영한다. (호출측이 nidx로 카드를 다시 찾음)
             _dtRow[KeyField] = m_db.GetLastInsertID();
+
+            // 카드의 회계 거래처 (XC + nidx 4자리, 입/출금의 회계전표가 card_code 로 찾는다)
+            if (!AccountCustTable.InsertForOrigin(m_db, string.Format("XC{0:D4}", Convert.ToInt32(_dtRow[KeyField])), 3, "card_code", _dtRow[KeyField],
+                    _dtRow["ocode"], _dtRow["name"], _dtRow["cardnumber"], _dtRow["biztype"], _dtRow["hidden"]))
+                return false;
             _dtRow["data_created"] = _dtRow["data_updated"] = DateTime.Now;
             _dtRow.AcceptChanges();
 
@@ -90,7 +95,20 @@ namespace J3Main.DbObject
         }
 
         /// <summary>
-        /// 입금/출금 전표에서 사용중인 카드는 삭제할 수 없다.
+        /// 삭제 : 카드의 회계 거래처도 지운다.
+        /// </summary>
+        public override bool DeleteRow(string _code, bool _isCheckedValidity = false)
+        {
+            if (!_isCheckedValidity && !IsValidDelete(_code))
+                return false;
+
+            m_db.ExecuteDeleteN("account_cust", "card_code", _code);
+
+            return base.DeleteRow(_code, true);
+        }
+
+        /// <summary>
+        /// 입금/출금 전표와 회계전표에서 사용중인 카드는 삭제할 수 없다.
         /// </summary>
         public override bool IsValidDelete(string _code)
         {
@@ -98,7 +116,8 @@ namespace J3Main.DbObject
 
             string[,] checks = { { "receive", "card_code", "입금전표" }, { "payment", "card_code", "출금전표" } };
 
-            return IsOkForeignKeyChecks(_code, checks);
+            return IsOkForeignKeyChecks(_code, checks)
+                && new AccountCustTable(m_db).IsValidDeleteByOriginCode(_code, AccountCustType.CreditCard);
         }
 
         public override DataRow GetNewRow(DataTable _dtTable)

@@ -42,7 +42,8 @@ namespace J3Main.DbObject
 
         // 거래처 등록창에서 입력하는 항목
         private static readonly string[] INPUT_FIELDS = { "code1", "biztype", "ocode", "comp_name", "comp_alias", "ceo_name", "comp_sn",
-            "telno", "hpno", "faxno", "email", "zipcode", "addr_m", "addr_d", "vattype", "remarks", "hidden" };
+            "telno", "hpno", "faxno", "email", "zipcode", "addr_m", "addr_d", "vattype", "remarks", "hidden",
+            "biz_status", "biz_item", "sub_comp_sn", "tax_charge_name", "tax_charge_hpno", "tax_charge_email" };
 
         // 거래처 일괄변경에서 바꾸는 항목
         private static readonly string[] MULTI_FIELDS = { "charge_code", "charge_code2", "cust_cate_code", "cust_cate2_code", "cust_cate3_code",
@@ -60,7 +61,27 @@ namespace J3Main.DbObject
             if (GetNewCode(_dtRow, 0) <= 0)
                 return false;
 
-            return ExecuteInsert(_dtRow, new[] { CODE_FIELD }.Concat(INPUT_FIELDS).Concat(new[] { "data_creator", "data_updater" }).ToArray());
+            if (!ExecuteInsert(_dtRow, new[] { CODE_FIELD }.Concat(INPUT_FIELDS).Concat(new[] { "data_creator", "data_updater" }).ToArray()))
+                return false;
+
+            // 최초 기초잔액(yyyymm 0)과 회계 거래처를 함께 만든다 (잔액 조회와 입/출금의 회계전표가 쓴다).
+            return InsertBaseBaln(m_db, _dtRow[CODE_FIELD].ToString(), 0, 0, 0, "0")
+                && AccountCustTable.InsertForOrigin(m_db, _dtRow["code1"].ToString(), 1, "ccode", _dtRow[CODE_FIELD],
+                    _dtRow["ocode"], _dtRow["comp_name"], _dtRow["comp_sn"], _dtRow["biztype"], _dtRow["hidden"]);
+        }
+
+        /// <summary>
+        /// 삭제 : 기초잔액과 회계 거래처도 지운다.
+        /// </summary>
+        public override bool DeleteRow(string _code, bool _isCheckedValidity = false)
+        {
+            if (!_isCheckedValidity && !IsValidDelete(_code))
+                return false;
+
+            m_db.ExecuteDeleteN("customer_begin_balance", "ccode", _code);
+            m_db.ExecuteDeleteN("account_cust", "ccode", _code);
+
+            return base.DeleteRow(_code, true);
         }
 
         /// <summary>
@@ -98,7 +119,7 @@ namespace J3Main.DbObject
         }
 
         /// <summary>
-        /// 전표, 입/출금, 주문, 견적, 프로젝트에 쓰인 거래처는 지울 수 없다.
+        /// 전표, 입/출금, 주문, 견적, 프로젝트, 계산서, 어음, 특별단가/할인, 포인트, 회계전표에 쓰인 거래처는 지울 수 없다.
         /// </summary>
         public override bool IsValidDelete(string _code)
         {
@@ -110,8 +131,11 @@ namespace J3Main.DbObject
                 { "receive", "ccode", "입금전표" }, { "payment", "ccode", "출금전표" },
                 { "sale_ord_m", "ccode", "수주" }, { "buy_ord_m", "ccode", "발주" },
                 { "estimate_m", "ccode", "견적서" }, { "customer_x_constrt", "ccode", "프로젝트" },
+                { "sale_tax_m", "ccode", "매출계산서" }, { "buy_tax_m", "ccode", "매입계산서" }, { "billnote", "ccode", "어음" },
+                { "special_price", "ccode", "특별단가" }, { "special_dc", "ccode", "특별할인" }, { "point_edit", "ccode", "포인트" },
             };
-            return IsOkForeignKeyChecks(_code, checks, true);
+            return IsOkForeignKeyChecks(_code, checks, true)
+                && new AccountCustTable(m_db).IsValidDeleteByOriginCode(_code, AccountCustType.Normal);
         }
 
         #region 현재 잔액/포인트

@@ -40,6 +40,9 @@ namespace J3Main.Tests.Client
             int ccode = (int)cust["code"];
             Assert.Equal(1, Count("customers", "code1 = '000001' AND comp_name = '한빛상사' AND custshare = 1"));
             Assert.Equal("000002", customers.GetNewCode1());
+            // Its opening balance (yyyymm 0) and its ledger account come with it.
+            Assert.Equal(1, Count("customer_begin_balance", "yyyymm = 0 AND ccode = " + ccode));
+            Assert.Equal(1, Count("account_cust", "code = '000001' AND ccode_type = 1 AND ccode = " + ccode));
 
             cust.AcceptChanges();
             cust["telno"] = "02-123-4567";
@@ -58,6 +61,9 @@ namespace J3Main.Tests.Client
             }
             Assert.Equal(2, dt.Rows[1]["seq"]);
             Assert.Equal(1, dt.Rows[2]["seq"]);
+
+            Assert.True(customers.DeleteRow(ccode.ToString(), true));
+            Assert.Equal(0, Count("customer_begin_balance", "ccode = " + ccode) + Count("account_cust", "ccode = " + ccode));
         }
 
         [Fact]

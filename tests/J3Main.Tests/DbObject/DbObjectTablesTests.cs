@@ -107,12 +107,13 @@ namespace J3Main.Tests.DbObjectTests
             Assert.True(table.InsertRow(row));
             int nidx = (int)row["nidx"];
             Assert.Equal("비씨카드", CreditCardTable.GetName(nidx.ToString(), GVar.Db));
+            Assert.Equal(1, Count("account_cust", string.Format("code = 'XC{0:D4}' AND ccode_type = 3 AND card_code = {0}", nidx)));
 
             row["fee"] = 2.5;
             Assert.True(table.UpdateRow(row));
             Assert.Equal(2.5, Scalar("SELECT fee FROM credit_card WHERE nidx = " + nidx));
             Assert.True(table.DeleteRow(nidx.ToString(), true));
-            Assert.Equal(0, Count("credit_card", ""));
+            Assert.Equal(0, Count("credit_card", "") + Count("account_cust", ""));
         }
 
         [Fact]
