@@ -237,7 +237,8 @@ namespace J3Main
                 return;
             }
 
-            CustomersMultiSaveWindow w = new CustomersMultiSaveWindow(dataGrid1);
+            // 매입처와 매출처를 함께 보이는 목록이라 매입/매출 항목을 모두 보인다.
+            CustomersMultiSaveWindow w = new CustomersMultiSaveWindow(dataGrid1) { BizType = BizMode.BOTH };
             w.Owner = Owner;
             if (w.ShowDialog() == true)
                 RefreshSheet();
