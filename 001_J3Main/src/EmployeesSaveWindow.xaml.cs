@@ -50,8 +50,12 @@ namespace J3Main
             if (m_saveMode == SaveMode.ADDNEW && IsShowContinue)
                 chkContinueSave.Visibility = Visibility.Visible;
 
-            FillComboBoxUtil.Fill(cmbOcode, OfficesTable.GetFillComboBoxData(), FillComboBoxUtil.TopItemType.NONE);
-            FillComboBoxUtil.Fill(cmbAuthGroupCode, AuthorityUserGroupTable.GetFillComboBoxData(), FillComboBoxUtil.TopItemType.NONE);
+            // 관리자가 아니면 사원관리 목록처럼 자기 사업장만, 관리자 그룹(1 총관리자, 지점관리자가 아니면 2 지점관리자도) 없이
+            FillComboBoxUtil.FillComboBoxData offices = OfficesTable.GetFillComboBoxData();
+            if (!GVar.LoginUser.IsAdmin) offices.SqlWhere += " AND code = " + GVar.LoginUser.OfficeCode;
+            FillComboBoxUtil.Fill(cmbOcode, offices, FillComboBoxUtil.TopItemType.NONE);
+            FillComboBoxUtil.Fill(cmbAuthGroupCode, AuthorityUserGroupTable.GetFillComboBoxData(
+                GVar.LoginUser.IsAdmin ? "" : GVar.LoginUser.IsOfficeAdmin ? "code <> 1" : "code > 2"), FillComboBoxUtil.TopItemType.NONE);
             RefreshData();
             txtName.Focus();
         }
@@ -118,6 +122,13 @@ namespace J3Main
             cmbAuthGroupCode.SelectedValue = row["auth_group_code"];
             txtRemarks.Text = row["remarks"].ToString();
             chkHidden.IsChecked = Convert.ToBoolean(row["hidden"]);
+            txtSsn.Text = row["ssn"].ToString();
+            dtpJoinDate.EditValue = row["joindate"] is DBNull ? null : row["joindate"];
+            dtpRejoinDate.EditValue = row["rejoindate"] is DBNull ? null : row["rejoindate"];
+            dtpLeaveDate.EditValue = row["leavedate"] is DBNull ? null : row["leavedate"];
+            txtZipcode.Text = row["zipcode"].ToString();
+            txtAddrM.Text = row["addr_m"].ToString();
+            txtAddrD.Text = row["addr_d"].ToString();
         }
 
         private void AssignData()
@@ -136,6 +147,13 @@ namespace J3Main
             TableBase.ChangedAssign(row, "auth_group_code", cmbAuthGroupCode.SelectedValue);
             TableBase.ChangedAssign(row, "remarks", txtRemarks.Text);
             TableBase.ChangedAssign(row, "hidden", chkHidden.IsChecked == true);
+            TableBase.ChangedAssign(row, "ssn", txtSsn.Text);
+            TableBase.ChangedAssign(row, "joindate", dtpJoinDate.GetSelectedDateDbNull());
+            TableBase.ChangedAssign(row, "rejoindate", dtpRejoinDate.GetSelectedDateDbNull());
+            TableBase.ChangedAssign(row, "leavedate", dtpLeaveDate.GetSelectedDateDbNull());
+            TableBase.ChangedAssign(row, "zipcode", txtZipcode.Text);
+            TableBase.ChangedAssign(row, "addr_m", txtAddrM.Text);
+            TableBase.ChangedAssign(row, "addr_d", txtAddrD.Text);
         }
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
