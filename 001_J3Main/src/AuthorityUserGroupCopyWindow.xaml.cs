@@ -30,8 +30,9 @@ namespace J3Main
                 return;
             }
 
-            FillComboBoxUtil.Fill(cmbFromGroup, AuthorityUserGroupTable.GetFillComboBoxData(), FillComboBoxUtil.TopItemType.NONE);
-            FillComboBoxUtil.Fill(cmbToGroup, AuthorityUserGroupTable.GetFillComboBoxData(), FillComboBoxUtil.TopItemType.NONE);
+            // 권한이 저장되는 그룹만 (권한설정처럼 일반사용자 이상 : 0~2 는 관리자 그룹)
+            FillComboBoxUtil.Fill(cmbFromGroup, AuthorityUserGroupTable.GetFillComboBoxData("code > 2"), FillComboBoxUtil.TopItemType.NONE);
+            FillComboBoxUtil.Fill(cmbToGroup, AuthorityUserGroupTable.GetFillComboBoxData("code > 2"), FillComboBoxUtil.TopItemType.NONE);
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)

@@ -48,6 +48,8 @@ namespace J3Main
             }
 
             Title += (m_saveMode == SaveMode.ADDNEW) ? " - 『신규등록』" : " - 『수정』";
+            // 숨김(종결)은 사용 중인지 창고 코드로 검사하므로 코드가 생긴 뒤(수정)에만
+            chkHidden.IsEnabled = m_saveMode == SaveMode.EDIT;
             if (m_saveMode == SaveMode.ADDNEW && IsShowContinue)
             {
                 chkContinueSave.Visibility = Visibility.Visible;

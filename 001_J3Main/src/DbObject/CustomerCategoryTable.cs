@@ -93,6 +93,13 @@ namespace J3Main.DbObject
         {
             if (!base.IsValidDelete(_code)) return false;
 
+            // 코드 0(미지정)은 기본 자료라 지우지 않는다 (사업장분류, 부서처럼)
+            if (_code == "0")
+            {
+                System.Windows.MessageBox.Show(Properties.Resources.MSG_DONT_DEL_DEF_DATA);
+                return false;
+            }
+
             string column = TableName.Replace(TABLE_NAME, "cust_cate") + "_code";
             return IsOkForeignKeyChecks(_code, new[,] { { "customers", column, "거래처" } }, true);
         }
