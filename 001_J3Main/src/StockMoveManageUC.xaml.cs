@@ -132,7 +132,8 @@ namespace J3Main
             DataRow row = drv.Row;
             ((MainWindow)Application.Current.MainWindow).MdiChildShow(new StockMoveReceiptUC(
                 Convert.ToDateTime(row["dealdate"]).ToString("yyyy-MM-dd"), row["ocode_o"].ToString(), row["ocode_i"].ToString(),
-                row["scode_o"].ToString(), row["scode_i"].ToString(), row["dealnum"].ToString()));
+                row["scode_o"].ToString(), row["scode_i"].ToString(), row["dealnum"].ToString(),
+                row["dealnum"].ToString() != ""));   // 명세표 번호가 있으면 발행된 것 : 발행 내역으로 연다
         }
 
         private void btnExcel_Click(object sender, RoutedEventArgs e)

@@ -17,7 +17,7 @@ namespace J3Main.UserControls
     {
         /// <summary>
         /// 검색항목 : Field는 쉼표로 여러 컬럼을 줄 수 있다(어느 하나라도 맞으면 검색).
-        /// IsCode이면 숫자 코드 컬럼으로 보고 같은 값을, 아니면 검색어를 포함하는 값을 찾는다.
+        /// IsCode이면 코드 컬럼(숫자 code, 또는 0을 채운 글자 code1)으로 보고 값이 같은 것을, 아니면 검색어를 포함하는 값을 찾는다.
         /// </summary>
         public class SearchItem
         {
@@ -76,7 +76,7 @@ namespace J3Main.UserControls
 
             return string.Join(" OR ", item.Field.Split(',').Select(f => f.Trim()).Select(f => !item.IsCode
                 ? string.Format("{0} LIKE '%{1}%'", f, GVar.Db.AddSlashes(word))
-                : long.TryParse(word, out code) ? string.Format("{0} = {1}", f, code) : "1 = 0"));
+                : long.TryParse(word, out code) ? string.Format("VAL({0} & '') = {1}", f, code) : "1 = 0"));
         }
 
         private void cmbItems_SelectionChanged(object sender, SelectionChangedEventArgs e)
