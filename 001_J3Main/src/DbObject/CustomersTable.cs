@@ -370,6 +370,9 @@ namespace J3Main.DbObject
             object value = _db.ExecuteScalarObject(string.Format("SELECT tradestop_yn FROM {0} WHERE {1} = {2}", TABLE_NAME, CODE_FIELD, _ccode));
             if (value == null || value == DBNull.Value || !Convert.ToBoolean(value))
                 return false;
+            // 기능제한_거래중지 : 거래중지 거래처와의 거래를 허용
+            if (GVar.ConfigDB.OptAllowTStop)
+                return false;
 
             MsgBox.ShowExclamation("거래중지된 거래처입니다.", "거래중지");
             return true;

@@ -24,6 +24,11 @@ namespace J3Main.UserControls.Preferences
 
 		public bool IsValid()
 		{
+			// -1 : 저장된 값이 0~2 밖이라 고르지 못한 항목 (그대로 저장하면 "-1" 이 된다)
+			if (ControlsUtil.GetRadioButtonCheckedIndex(m_radioButtons1) == -1) {
+				System.Windows.MessageBox.Show("[특별단가 적용방식] 설정이 잘못되었습니다.");
+				return false;
+			}
 			return true;
 		}
 

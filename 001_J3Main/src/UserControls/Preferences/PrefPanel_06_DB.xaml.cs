@@ -24,6 +24,10 @@ namespace J3Main.UserControls.Preferences
 
 		public bool IsValid()
 		{
+			if (ControlsUtil.GetRadioButtonCheckedIndex(m_radioButtons1) == -1) {
+				System.Windows.MessageBox.Show("[전표DC 입력방식] 설정이 잘못되었습니다.");
+				return false;
+			}
 			return true;
 		}
 

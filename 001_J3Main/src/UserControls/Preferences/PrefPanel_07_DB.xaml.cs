@@ -61,9 +61,9 @@ namespace J3Main.UserControls.Preferences
 		public void LoadSettings()
 		{
 			// 부가세 반올림
-			m_radioButtons1 = new RadioButton[] { radioButton11, radioButton12, radioButton13 };
-			// The array order fixes the stored index: 0 반올림, 1 올림, 2 버림. Reordering it changes
-			// what saved values mean.
+			// The array order fixes the stored index as the readers (FnPrice, PosCashPayWindow, ConfigDB) take it:
+			// 0 버림, 1 반올림, 2 올림. Reordering it changes what saved values mean.
+			m_radioButtons1 = new RadioButton[] { radioButton13, radioButton11, radioButton12 };
 			ControlsUtil.SetRadioButtonCheckedIndex(m_radioButtons1, m_configDB.OptTaxRoundType);
 		}
 
