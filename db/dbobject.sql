@@ -74,6 +74,31 @@ CREATE TABLE account_cust (
   ccode INT NULL, bankbook_code INT NULL, card_code INT NULL
 );
 
+CREATE TABLE bank (
+  code VARCHAR(10) NOT NULL PRIMARY KEY,
+  bankalias VARCHAR(30) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE bankbook (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ocode INT NOT NULL DEFAULT 1,
+  bankcode VARCHAR(10) NOT NULL DEFAULT '',
+  name VARCHAR(50) NOT NULL DEFAULT '', acntnumber VARCHAR(20) NOT NULL DEFAULT '', accountholder VARCHAR(30) NOT NULL DEFAULT '',
+  hidden TINYINT(1) NOT NULL DEFAULT 0,
+  remarks VARCHAR(100) NOT NULL DEFAULT '',
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE bankbook_begin (
+  yyyymm INT NOT NULL,
+  bankbook_code INT NOT NULL,
+  begin_amount DOUBLE NOT NULL DEFAULT 0,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
+  PRIMARY KEY (yyyymm, bankbook_code)
+);
+
 CREATE TABLE customer_contact (
   ccode INT NOT NULL,
   seq INT NOT NULL,
@@ -123,6 +148,7 @@ CREATE TABLE sale_m (
   ocode INT NOT NULL DEFAULT 0,
   input_type INT NOT NULL DEFAULT 0,
   receipt_yn TINYINT(1) NOT NULL DEFAULT 0,
+  receipt_date DATETIME NULL,
   remarks VARCHAR(100) NOT NULL DEFAULT '',
   pos_close_key INT NOT NULL DEFAULT 0,
   data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,

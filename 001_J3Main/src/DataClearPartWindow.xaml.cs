@@ -472,9 +472,9 @@ namespace J3Main
             string sStartDate = string.Empty;
             bool bRet = false;
             bool bNoBackUp = false;
-            // "000000" is the stored value when no carry-forward has been done. It maps to
+            // The last closing date that ClosingBooksWindow stores. "000000" (none stored) maps to
             // 1900-01-01 below, which disables the closing-date check.
-            string sLastYM = GVar.ConfigDB.GetValue("최종이월일자", "000000");
+            string sLastYM = GVar.ConfigDB.GetValue("최종마감일자", "000000");
 
             //관리자인지
             if (!GVar.LoginUser.IsAdmin)

@@ -659,7 +659,7 @@ namespace J3Main
 			        // deleted.
 			        if (RecvPayTable.GetSetOffCode(DateTime.Parse(dr["dealdate"].ToString()), GMod.ConvertToInt(dr["ccode"].ToString()), BizMode.BUY) == 0)
 			        {
-				        if ( GVar.Db.ExecuteNonQuery("DELETE FROM receive WHERE code = " + dr["code"]) > 0) 
+				        if ( GVar.Db.ExecuteNonQuery("DELETE FROM receive WHERE nidx = " + dr["nidx"]) > 0) 
 					        rtnval++;
 			        }
 			        UpdateProgressUtil.SetValue(m_curProgressBar, (int)m_curProgressBar.Value + 1);

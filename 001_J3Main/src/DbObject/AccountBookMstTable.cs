@@ -270,6 +270,7 @@ namespace J3Main.DbObject
             sbQuery.AppendFormat(" WHERE m.dealdate >= #{0:yyyy-01-01}#", _date);
             sbQuery.AppendFormat(" AND m.dealdate <= #{0:yyyy-MM-dd}#", _date);
             sbQuery.Append(" AND d.account_code = '10100'");                                                // 현금계정
+            sbQuery.AppendFormat(" AND m.ocode = {0}", _ocode);
 
             var dtTbl = _db.GetDataTable(sbQuery.ToString(), true, false);
 

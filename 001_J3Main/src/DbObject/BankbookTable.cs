@@ -220,14 +220,15 @@ namespace J3Main.DbObject
             sql
             = string.Format("UPDATE {0} SET ", BEGIN_TABLE_NAME);
 
-            // The opening-balance row is matched on both month and bankbook code. The method
-            // returns false if no row is affected.
+            // The opening-balance row is matched on its stored month (before this edit changes it)
+            // and the bankbook code. The method returns false if no row is affected.
             m_db.UpdateAppendN(sbValue, _dtRow, BEGIN_TABLE_PK1);
             m_db.UpdateAppendN(sbValue, _dtRow, "begin_amount");
             m_db.UpdateAppendN(sbValue, _dtRow, "data_updater");
 
+            object storedMonth = _dtRow.HasVersion(DataRowVersion.Original) ? _dtRow[BEGIN_TABLE_PK1, DataRowVersion.Original] : _dtRow[BEGIN_TABLE_PK1];
             // Both keys must be canonical integers before the WHERE clause is built.
-            if (TryGetKey(_dtRow[BEGIN_TABLE_PK1], out long yyyymm) == false || TryGetKey(_dtRow[BASE_TABLE_PK], out long key) == false)
+            if (TryGetKey(storedMonth, out long yyyymm) == false || TryGetKey(_dtRow[BASE_TABLE_PK], out long key) == false)
                 return false;
 
             sbValue.AppendFormat(CultureInfo.InvariantCulture, " WHERE {0}={1} and {2} = {3}", BEGIN_TABLE_PK1, yyyymm, BEGIN_TABLE_PK2, key);

@@ -47,13 +47,15 @@ namespace J3Main.DbObject
             _dtRow["dealnum"] = string.Format("{0:yyMMdd}{1:D4}{2:D2}", dealdate, dealseq, Convert.ToInt32(_dtRow["data_creator"]));
 
             StringBuilder sb = new StringBuilder();
-            string sql = string.Format("INSERT INTO {0} (dealdate, dealseq, dealnum, ccode, ocode, input_type, remarks, data_created, data_creator, data_updater) VALUES (", TABLE_NAME);
+            string sql = string.Format("INSERT INTO {0} (dealdate, dealseq, dealnum, ccode, ocode, input_type, receipt_yn, receipt_date, remarks, data_created, data_creator, data_updater) VALUES (", TABLE_NAME);
             m_db.InsertAppendD(sb, _dtRow["dealdate"]);
             m_db.InsertAppendN(sb, dealseq);
             m_db.InsertAppendA(sb, _dtRow["dealnum"]);
             m_db.InsertAppendN(sb, _dtRow["ccode"]);
             m_db.InsertAppendN(sb, _dtRow["ocode"]);
             m_db.InsertAppendN(sb, _dtRow["input_type"]);
+            m_db.InsertAppendN(sb, _dtRow["receipt_yn"]);
+            m_db.InsertAppendD(sb, _dtRow["receipt_date"]);
             m_db.InsertAppendA(sb, _dtRow["remarks"]);
             m_db.InsertAppendN(sb, "NOW()");
             m_db.InsertAppendN(sb, _dtRow["data_creator"]);

@@ -60,8 +60,9 @@ namespace J3Main.DbObject
             foreach (string field in new[] { "qty", "price", "sup_amt", "vat", "dc", "tot_amt", "tax_type", "box_qty", "pce_qty" })
                 m_db.InsertAppendN(sb, _dtRow[field]);
             m_db.InsertAppendA(sb, _dtRow["remarks"]);
+            // A PDA order line carries no delivery quantities: they start at 0.
             foreach (string field in new[] { "out_tot_qty", "delivery_qty", "cancel_qty", "keep_qty", "delay_qty", "input_type" })
-                m_db.InsertAppendN(sb, _dtRow[field]);
+                m_db.InsertAppendN(sb, _dtRow.Table.Columns.Contains(field) ? _dtRow[field] : 0);
             m_db.InsertAppendN(sb, "NOW()");
             m_db.InsertAppendN(sb, _dtRow["data_creator"]);
             m_db.InsertAppendN(sb, _dtRow["data_updater"]);
