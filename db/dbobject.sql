@@ -234,3 +234,43 @@ CREATE TABLE user_config (
   data_updated DATETIME NULL,
   PRIMARY KEY (user_code, menu_name, config_key)
 );
+
+-- Account book (accounting slips), cash-book accounts: the entry screens' tables (AcntBookSaveUC, CashBookSaveUC).
+CREATE TABLE accountbook_m (
+  midx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  dealdate DATE NOT NULL,
+  ocode INT NOT NULL DEFAULT 1,
+  input_type INT NOT NULL DEFAULT 0,
+  remarks VARCHAR(100) NOT NULL DEFAULT '',
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE accountbook_d (
+  midx INT NOT NULL,
+  seq INT NOT NULL,
+  slip_type TINYINT NOT NULL DEFAULT 1,
+  account_code VARCHAR(10) NOT NULL DEFAULT '',
+  ac_ccode VARCHAR(20) NULL,
+  brief_no TINYINT NULL,
+  brief_cont VARCHAR(100) NULL,
+  dr_amt DOUBLE NULL, cr_amt DOUBLE NULL,
+  input_type INT NOT NULL DEFAULT 0,
+  cash_amt DOUBLE NOT NULL DEFAULT 0,
+  charge_code INT NOT NULL DEFAULT 0, dept_code INT NOT NULL DEFAULT 0,
+  billnote_code VARCHAR(20) NULL,
+  is_cash_side TINYINT(1) NOT NULL DEFAULT 0,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
+  PRIMARY KEY (midx, seq)
+);
+
+CREATE TABLE cashbook_accounts (
+  code INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  name VARCHAR(50) NOT NULL DEFAULT '',
+  `section` TINYINT NOT NULL DEFAULT 1,
+  profits_yn TINYINT(1) NOT NULL DEFAULT 0,
+  hidden TINYINT(1) NOT NULL DEFAULT 0,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);

@@ -48,6 +48,36 @@ namespace J3Main.DbObject
             return true;
         }
 
+        public override bool UpdateRow(DataRow _dtRow, bool _isCheckedValidity = false)
+        {
+            if (!_isCheckedValidity && !IsValidInput(SaveMode.EDIT, _dtRow))
+                return false;
+
+            if (!ExecuteUpdate(_dtRow, new[] { "ocode", "sdate", "ctype", "subcode", "acntcode", "detail", "income", "outlay", "transfer", "data_updater" }, KeyField))
+                return false;
+
+            _dtRow.AcceptChanges();
+
+            return true;
+        }
+
+        /// <summary>
+        /// 기간의 경비 계정별 수입, 지출 합계 (acntname, income, outlay). _ocode 가 0 이하이면 모든 사업장.
+        /// </summary>
+        /// <param name="_isExceptTransfer">대체(transfer) 자료 제외</param>
+        public static DataTable GetAccountSums(Database _db, DateTime _from, DateTime _to, int _ocode, bool _isExceptTransfer)
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("SELECT b.name AS acntname, SUM(a.income) AS income, SUM(a.outlay) AS outlay");
+            sb.Append(" FROM cashbook a INNER JOIN cashbook_accounts b ON a.acntcode = b.code");
+            sb.Append(" WHERE a.sdate BETWEEN @from AND @to");
+            if (_ocode > 0) sb.Append(" AND a.ocode = @ocode");
+            if (_isExceptTransfer) sb.Append(" AND a.transfer = 0");
+            sb.Append(" GROUP BY b.name ORDER BY b.name");
+
+            return _db.GetDataTable(sb.ToString(), TermParams(_db, _from, _to, _ocode));
+        }
+
         public override bool IsValidInput(SaveMode _saveMode, DataRow _dtRow)
         {
             if (!base.IsValidInput(_saveMode, _dtRow)) return false;

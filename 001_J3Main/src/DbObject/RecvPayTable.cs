@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -896,6 +897,63 @@ namespace J3Main.DbObject
             sql += " AND dealtype = " + (int)DealType.SETOFF;
 
             return int.Parse(GVar.Db.ExecuteScalar(sql, false));
+        }
+
+        /// <summary>
+        /// 일계표(일반) : 기간의 거래처별 매출(매입) 합계와 수금(지급)을 결제수단별로 합한다.
+        /// 컬럼 : ccode, comp_alias, sumtot(전표합계), sumdc(할인), cash, credit, bank, bill, totrecv(상계를 뺀 수금합계), sangge(상계).
+        /// _ocode 가 0 이하이면 모든 사업장.
+        /// </summary>
+        public static DataTable GetDailySum(Database _db, BizMode _bizMode, DateTime _from, DateTime _to, int _ocode)
+        {
+            bool isBuy = (_bizMode == BizMode.BUY);
+            string where = " WHERE m.dealdate BETWEEN @from AND @to" + (_ocode > 0 ? " AND m.ocode = @ocode" : "");
+            string group = " GROUP BY m.ccode, c.comp_alias, c.comp_name";
+
+            DataTable slips = _db.GetDataTable("SELECT m.ccode, c.comp_alias, c.comp_name, SUM(d.tot_amt) AS amt"
+                + " FROM (" + (isBuy ? "buy_m" : "sale_m") + " m INNER JOIN " + (isBuy ? "buy_d" : "sale_d") + " d ON m.midx = d.midx)"
+                + " LEFT JOIN " + CUSTOMERS_TABLE_NAME + " c ON m.ccode = c.code" + where + group, TermParams(_db, _from, _to, _ocode));
+            DataTable recvs = _db.GetDataTable("SELECT m.ccode, c.comp_alias, c.comp_name, m.dealtype, SUM(m.amount) AS amt, SUM(m.dc) AS dc"
+                + " FROM " + (isBuy ? PAYMENT_TABLE_NAME : RECEIVE_TABLE_NAME) + " m"
+                + " LEFT JOIN " + CUSTOMERS_TABLE_NAME + " c ON m.ccode = c.code" + where + group + ", m.dealtype", TermParams(_db, _from, _to, _ocode));
+            if (slips == null || recvs == null)
+                return null;
+
+            DataTable sum = new DataTable();
+            sum.Columns.Add("ccode", typeof(int));
+            sum.Columns.Add("comp_alias", typeof(string));
+            string[] amtFields = { "sumtot", "sumdc", "cash", "credit", "bank", "bill", "totrecv", "sangge" };
+            foreach (string field in amtFields)
+                sum.Columns.Add(field, typeof(double)).DefaultValue = 0d;
+            sum.PrimaryKey = new[] { sum.Columns["ccode"] };
+
+            // dealtype 순서(DealType) : 현금, 카드, 통장, 어음, 상계
+            string[] dealFields = { "cash", "credit", "bank", "bill", "sangge" };
+            foreach (DataRow src in slips.Rows.Cast<DataRow>().Concat(recvs.Rows.Cast<DataRow>()))
+            {
+                int ccode = Convert.ToInt32(src["ccode"]);
+                DataRow row = sum.Rows.Find(ccode);
+                if (row == null)
+                {
+                    row = sum.Rows.Add(ccode, src["comp_alias"].ToString() != string.Empty ? src["comp_alias"] : src["comp_name"]);
+                }
+
+                double amt = Convert.ToDouble(src["amt"]);
+                if (src.Table == slips)
+                {
+                    row["sumtot"] = (double)row["sumtot"] + amt;
+                    continue;
+                }
+
+                int dealType = Convert.ToInt32(src["dealtype"]);
+                row[dealFields[dealType]] = (double)row[dealFields[dealType]] + amt;
+                row["sumdc"] = (double)row["sumdc"] + Convert.ToDouble(src["dc"]);
+                if (dealType != (int)DealType.SETOFF)
+                    row["totrecv"] = (double)row["totrecv"] + amt;
+            }
+            sum.AcceptChanges();
+
+            return sum;
         }
 
         /// <summary>

@@ -433,6 +433,16 @@ namespace J3Main.DbObject
         }
 
         /// <summary>
+        /// 기간(@from, @to)과 사업장(@ocode, 0 이하이면 넣지 않음)의 매개변수를 SQL 에 나오는 순서대로
+        /// </summary>
+        protected static System.Data.Common.DbParameter[] TermParams(MjLib.DB.Database _db, DateTime _from, DateTime _to, int _ocode)
+        {
+            if (_ocode > 0)
+                return new[] { _db.CreateDbParameter("@from", _from), _db.CreateDbParameter("@to", _to), _db.CreateDbParameter("@ocode", _ocode) };
+            return new[] { _db.CreateDbParameter("@from", _from), _db.CreateDbParameter("@to", _to) };
+        }
+
+        /// <summary>
         /// 행의 필드 값을 매개변수(@필드명)로 넘겨 INSERT 한다. data_created 는 DB 시각(NOW())
         /// </summary>
         protected bool ExecuteInsert(DataRow _dtRow, string[] _fields)

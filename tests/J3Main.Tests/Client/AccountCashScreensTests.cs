@@ -1,0 +1,138 @@
+using System;
+using System.Data;
+using System.Linq;
+using J3Main.DbObject;
+using J3Main.Tests.DbObjectTests;
+using Xunit;
+
+namespace J3Main.Tests.Client
+{
+    /// <summary>
+    /// The tables under the account book, cash book and daily sum screens (AcntBookSaveUC,
+    /// CashBookSaveUC, DailySumReportUC), taken the way the screens take them.
+    /// </summary>
+    [Collection("GVar")]
+    public class AccountCashScreensTests : IClassFixture<DbObjectFixture>
+    {
+        static int Count(string table, string where) => GVar.Db.GetRowCount(table, where);
+
+        static double Sum(DataRow[] rows, string field) => rows.Sum(r => r[field] == DBNull.Value ? 0 : (double)r[field]);
+
+        [Fact]
+        public void AccountingSlipSavesItsDebitAndCreditLinesAndReadsThemBack()
+        {
+            var mst = new AccountBookMstTable(GVar.Db);
+            var det = new AccountBookDetTable(GVar.Db);
+
+            DataRow slip = mst.GetNewRow(GVar.Db.GetEmptyDataTable("accountbook_m"));
+            slip["ocode"] = 1;
+            slip["input_type"] = (int)DataInputPath.BASIC;
+            slip["data_creator"] = slip["data_updater"] = 7;
+            Assert.False(mst.InsertRow(slip));
+            Assert.Equal("dealdate", mst.LastInvalidErrField);
+
+            slip["dealdate"] = new DateTime(2024, 7, 3);
+            slip["remarks"] = "7월 경비";
+            Assert.True(mst.InsertRow(slip));
+            int midx = (int)slip["midx"];
+
+            DataTable lines = GVar.Db.GetEmptyDataTable("accountbook_d");
+            DataRow Line(AccountBookType type, string account, double amount)
+            {
+                DataRow line = det.GetNewRow(lines);
+                line["midx"] = midx;
+                line["slip_type"] = type;
+                line["account_code"] = account;
+                line[GMod.GetAcntDrCr(type) == AccountDrCrType.Debit ? "dr_amt" : "cr_amt"] = amount;
+                line["data_creator"] = line["data_updater"] = 7;
+                return line;
+            }
+
+            // A receipt may not name the cash account itself: its cash line is made for it.
+            DataRow wrong = Line(AccountBookType.DepositSlip, "10100", 50000);
+            Assert.False(det.InsertRow(wrong, slip));
+            Assert.Equal("account_code", det.LastInvalidErrField);
+            lines.Rows.Remove(wrong);
+
+            DataRow deposit = Line(AccountBookType.DepositSlip, "40100", 50000);
+            Assert.True(det.InsertRow(deposit, slip));
+            Assert.True(det.InsertRow(Line(AccountBookType.Debit, "81100", 20000), slip));
+            Assert.True(det.InsertRow(Line(AccountBookType.Credit, "10300", 20000), slip));
+            Assert.Equal(1, deposit["seq"]);
+
+            DataRow[] saved = det.GetDataTable(midx.ToString()).Select("", "seq");
+            Assert.Equal(new[] { 1, 2, 3, 5 }, saved.Select(r => (int)r["seq"]));
+            DataRow[] shown = saved.Where(r => !(bool)r["is_cash_side"]).ToArray();
+            Assert.Equal(3, shown.Length);
+            Assert.Equal(20000, Sum(shown, "dr_amt"));
+            Assert.Equal(70000, Sum(shown, "cr_amt"));
+            Assert.Equal(Sum(saved, "dr_amt"), Sum(saved, "cr_amt"));
+
+            // Editing the receipt moves its cash line with it (deleting shows its failure in a WPF message box, out of reach here).
+            deposit["cr_amt"] = 60000d;
+            Assert.True(det.UpdateRow(deposit, slip));
+            Assert.Equal(1, Count("accountbook_d", "midx = " + midx + " AND seq = 2 AND account_code = '10100' AND dr_amt = 60000"));
+        }
+
+        [Fact]
+        public void CashBookEntryNeedsAnAccountAndIsEditedAndDeleted()
+        {
+            var table = new CashBookTable(GVar.Db);
+            DataRow row = table.GetNewRow(table.GetEmptyDataTable());
+            row["ocode"] = 1;
+            row["sdate"] = new DateTime(2024, 8, 1);
+            row["acntcode"] = DBNull.Value;
+            row["detail"] = "주차비";
+            row["outlay"] = 5000;
+            row["income"] = DBNull.Value;
+            row["data_creator"] = row["data_updater"] = 7;
+            Assert.False(table.InsertRow(row));
+            Assert.Equal("acntcode", table.LastInvalidErrField);
+
+            row["acntcode"] = 3;
+            Assert.True(table.InsertRow(row));
+            int nidx = Convert.ToInt32(row["nidx"]);
+
+            row["ctype"] = 2;
+            row["subcode"] = 4;
+            row["outlay"] = 6000;
+            Assert.True(table.UpdateRow(row));
+            Assert.Equal(1, Count("cashbook", "nidx = " + nidx + " AND ctype = 2 AND subcode = 4 AND outlay = 6000 AND income IS NULL"));
+
+            Assert.True(table.DeleteRow(nidx.ToString()));
+            Assert.Equal(0, Count("cashbook", "nidx = " + nidx));
+        }
+
+        [Fact]
+        public void DailySumAddsADaysSalesAndReceiptsPerCustomerAndTheCashBookPerAccount()
+        {
+            GVar.Db.ExecuteNonQuery("INSERT INTO customers (code, comp_name, comp_alias) VALUES (11, 'A상사', 'A'), (12, 'B상사', '')");
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_m (midx, dealdate, ccode, ocode) VALUES (201, '2024-07-03', 11, 1), (202, '2024-07-03', 11, 1), (203, '2024-07-03', 12, 2), (204, '2024-07-04', 11, 1)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_d (midx, seq, pcode, tot_amt) VALUES (201, 1, 5, 1000), (201, 2, 6, 500), (202, 1, 5, 300), (203, 1, 5, 700), (204, 1, 5, 999)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO receive (ocode, dealdate, ccode, dealtype, amount, dc) VALUES (1, '2024-07-03', 11, 0, 800, 20), (1, '2024-07-03', 11, 4, 100, 0), (2, '2024-07-03', 12, 1, 50, 0)");
+            DateTime day = new DateTime(2024, 7, 3);
+
+            DataRow a = Assert.Single(RecvPayTable.GetDailySum(GVar.Db, BizMode.SALE, day, day, 1).Rows.Cast<DataRow>());
+            Assert.Equal("A", a["comp_alias"]);
+            Assert.Equal(1800d, a["sumtot"]);
+            Assert.Equal(800d, a["cash"]);
+            Assert.Equal(20d, a["sumdc"]);
+            Assert.Equal(800d, a["totrecv"]);
+            Assert.Equal(100d, a["sangge"]);
+
+            // Every office's entries: the other office's customer is named by its company name.
+            DataRow b = RecvPayTable.GetDailySum(GVar.Db, BizMode.SALE, day, day, 0).Rows.Find(12);
+            Assert.Equal("B상사", b["comp_alias"]);
+            Assert.Equal(700d, b["sumtot"]);
+            Assert.Equal(50d, b["credit"]);
+            Assert.Empty(RecvPayTable.GetDailySum(GVar.Db, BizMode.BUY, day, day, 0).Rows);
+
+            GVar.Db.ExecuteNonQuery("INSERT INTO cashbook_accounts (code, name) VALUES (1, '주차비'), (2, '계좌이체')");
+            GVar.Db.ExecuteNonQuery("INSERT INTO cashbook (ocode, sdate, acntcode, outlay, income, transfer) VALUES (1, '2024-07-03', 1, 5000, NULL, 0), (1, '2024-07-03', 2, NULL, 10000, 1), (2, '2024-07-03', 1, 700, NULL, 0)");
+            DataRow parking = Assert.Single(CashBookTable.GetAccountSums(GVar.Db, day, day, 1, true).Rows.Cast<DataRow>());
+            Assert.Equal(5000d, parking["outlay"]);
+            Assert.Equal(2, CashBookTable.GetAccountSums(GVar.Db, day, day, 1, false).Rows.Count);
+            Assert.Equal(5700d, CashBookTable.GetAccountSums(GVar.Db, day, day, 0, true).Rows[0]["outlay"]);
+        }
+    }
+}
