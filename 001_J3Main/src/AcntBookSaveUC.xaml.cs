@@ -9,6 +9,7 @@ using DevExpress.Xpf.Grid;
 using MjLib;
 using MjWpfControls;
 using MjWpfForms;
+using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Modules;
 
@@ -278,47 +279,37 @@ namespace J3Main
             TableBase.ChangedAssign(m_dtRowMst, "dealdate", dtpDealDate.SelectedDate ?? DateTime.Today);
             TableBase.ChangedAssign(m_dtRowMst, "remarks", txtRemarks.Text);
 
+            Window wnd = Window.GetWindow(this);
             if (m_masterIndex < 0)
             {
-                m_dtRowMst["data_creator"] = GVar.LoginUser.UserCode;
-                m_dtRowMst["data_updater"] = GVar.LoginUser.UserCode;
-                if (!IsValidRow(m_dbMst, SaveMode.ADDNEW, m_dtRowMst) || !m_dbMst.InsertRow(m_dtRowMst, true))
+                if (!SaveWindowHelper.Save(wnd, m_dbMst, SaveMode.ADDNEW, m_dtRowMst))
                     return false;
                 m_masterIndex = (int)m_dtRowMst["midx"];
             }
-            else if (m_dtRowMst.RowState == DataRowState.Modified)
+            else if (m_dtRowMst.RowState == DataRowState.Modified && !SaveWindowHelper.Save(wnd, m_dbMst, SaveMode.EDIT, m_dtRowMst))
             {
-                m_dtRowMst["data_updater"] = GVar.LoginUser.UserCode;
-                if (!IsValidRow(m_dbMst, SaveMode.EDIT, m_dtRowMst) || !m_dbMst.UpdateRow(m_dtRowMst, true))
-                    return false;
+                return false;
             }
 
             foreach (DataRow row in m_dtTableDet.Select("", "", DataViewRowState.Added | DataViewRowState.ModifiedCurrent))
             {
+                SaveMode saveMode = (row.RowState == DataRowState.Added) ? SaveMode.ADDNEW : SaveMode.EDIT;
+                row["midx"] = m_masterIndex;
                 row["data_updater"] = GVar.LoginUser.UserCode;
-                if (row.RowState == DataRowState.Added)
-                {
-                    row["midx"] = m_masterIndex;
+                if (saveMode == SaveMode.ADDNEW)
                     row["data_creator"] = GVar.LoginUser.UserCode;
-                    if (!IsValidRow(m_dbDet, SaveMode.ADDNEW, row) || !m_dbDet.InsertRow(row, m_dtRowMst, true))
-                        return false;
-                }
-                else if (!IsValidRow(m_dbDet, SaveMode.EDIT, row) || !m_dbDet.UpdateRow(row, m_dtRowMst, true))
+
+                if (!SaveWindowHelper.IsValid(wnd, m_dbDet, saveMode, row))
+                    return false;
+
+                if (!((saveMode == SaveMode.ADDNEW) ? m_dbDet.InsertRow(row, m_dtRowMst, true) : m_dbDet.UpdateRow(row, m_dtRowMst, true)))
                 {
+                    MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
                     return false;
                 }
             }
 
             return true;
-        }
-
-        private static bool IsValidRow(TableBase _table, SaveMode _saveMode, DataRow _row)
-        {
-            if (_table.IsValidInput(_saveMode, _row))
-                return true;
-
-            MessageBox.Show(_table.LastInvalidErrMessage != string.Empty ? _table.LastInvalidErrMessage : "알 수 없는 오류 발생!");
-            return false;
         }
 
         /// <summary>
@@ -373,10 +364,7 @@ namespace J3Main
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
             if (!DataSave())
-            {
-                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
                 return;
-            }
 
             FloatMsg.Show(Properties.Resources.MSG_SAVE_SUCC, Window.GetWindow(this));
             LoadSlip(m_masterIndex);

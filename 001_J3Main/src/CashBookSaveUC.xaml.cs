@@ -10,6 +10,7 @@ using DevExpress.Xpf.Grid;
 using MjLib;
 using MjWpfControls;
 using MjWpfForms;
+using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Modules;
 
@@ -257,19 +258,8 @@ namespace J3Main
                 string[] sub = row["subkey"].ToString().Split('-');
                 row["ctype"] = sub[0];
                 row["subcode"] = sub[1];
-                row["data_updater"] = GVar.LoginUser.UserCode;
 
-                SaveMode saveMode = (row.RowState == DataRowState.Added) ? SaveMode.ADDNEW : SaveMode.EDIT;
-                if (saveMode == SaveMode.ADDNEW)
-                    row["data_creator"] = GVar.LoginUser.UserCode;
-
-                if (!m_dbObject.IsValidInput(saveMode, row))
-                {
-                    MessageBox.Show(m_dbObject.LastInvalidErrMessage != string.Empty ? m_dbObject.LastInvalidErrMessage : "알 수 없는 오류 발생!");
-                    return false;
-                }
-
-                if (!((saveMode == SaveMode.ADDNEW) ? m_dbObject.InsertRow(row, true) : m_dbObject.UpdateRow(row, true)))
+                if (!SaveWindowHelper.Save(Window.GetWindow(this), m_dbObject, (row.RowState == DataRowState.Added) ? SaveMode.ADDNEW : SaveMode.EDIT, row))
                     return false;
             }
 
@@ -323,10 +313,7 @@ namespace J3Main
             if (m_dtTable == null) return;
 
             if (!DataSave())
-            {
-                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
                 return;
-            }
 
             FloatMsg.Show(Properties.Resources.MSG_SAVE_SUCC, Window.GetWindow(this));
             RefreshSheet();
