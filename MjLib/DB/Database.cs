@@ -52,6 +52,8 @@ namespace MjLib.DB
         public abstract DbParameter CreateDbParameter(string name, object value);
         /// <summary>Sessions connected to this database (this one included), -1 when unknown.</summary>
         public abstract int GetConnectUsersCount(int idleSeconds);
+        /// <summary>The statement as the engine runs it (the callers write MySQL's form).</summary>
+        protected virtual string EngineSql(string sql) => sql;
         #endregion
 
         #region connection
@@ -103,7 +105,7 @@ namespace MjLib.DB
         {
             Ready();
             DbCommand cmd = m_conn.CreateCommand();
-            cmd.CommandText = sql;
+            cmd.CommandText = EngineSql(sql);
             if (ps != null) cmd.Parameters.AddRange(ps);
             Record(sql);
             return cmd;

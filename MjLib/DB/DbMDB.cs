@@ -9,7 +9,8 @@ namespace MjLib.DB
 {
     /// <summary>
     /// An Access .mdb file through OLE DB (ACE, else Jet 4.0): host is the file path, pwd the database
-    /// password. Doubled quotes, #yyyy-MM-dd HH:mm:ss# dates, SELECT TOP n. Windows only.
+    /// password. Doubled quotes, #yyyy-MM-dd HH:mm:ss# dates, SELECT TOP n; the statements, which the
+    /// callers write in MySQL's form, run in the Access engine's (AccessSql). Windows only.
     /// </summary>
     public class DbMDB : Database
     {
@@ -62,6 +63,8 @@ namespace MjLib.DB
             }
             m_connString = null;
         }
+
+        protected override string EngineSql(string sql) => AccessSql.FromMySql(sql);
 
         protected override string DateLiteral(DateTime value) => "#" + DateText(value) + "#";
 
