@@ -454,9 +454,19 @@ namespace MjLib.DB
         #region DataTable helpers
         public void CreateTablePrimaryKey(DataTable table, string column) => CreateTablePrimaryKey(table, new[] { column });
 
+        /// <summary>
+        /// Keys the table on the columns. A single key column whose values repeat (the screens select
+        /// 0 AS mkey for every row) is first numbered 1..n, so that each row has its own key.
+        /// </summary>
         public void CreateTablePrimaryKey(DataTable table, string[] columns)
         {
-            table.PrimaryKey = columns.Select(c => table.Columns[c]).ToArray();
+            DataColumn[] key = columns.Select(c => table.Columns[c]).ToArray();
+            if (key.Length == 1 && table.Rows.Cast<DataRow>().Select(r => r[key[0]]).Distinct().Count() < table.Rows.Count)
+            {
+                int n = 0;
+                foreach (DataRow r in table.Rows) r[key[0]] = ++n;
+            }
+            table.PrimaryKey = key;
         }
 
         /// <summary>Removes the row with the primary key; false when the table has no key or no such row.</summary>
