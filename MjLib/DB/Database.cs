@@ -285,19 +285,20 @@ namespace MjLib.DB
         /// <summary>The table's columns with no rows.</summary>
         public DataTable GetEmptyDataTable(string table) => Table("SELECT * FROM " + table + " WHERE 1=0", true);
 
-        /// <summary>Deletes the rows whose (numeric) key fields hold the values; rows deleted or -1.</summary>
+        /// <summary>
+        /// Deletes the rows whose key fields hold the values, each written into the statement as the
+        /// caller gives it (a number, or text the caller has quoted); rows deleted or -1.
+        /// </summary>
         public int ExecuteDeleteN(string table, string field, object value, string field2 = null, object value2 = null, string field3 = null, object value3 = null)
-            => Delete(table, field, Num(value), field2, Num(value2), field3, Num(value3));
+        {
+            object[] values = { value, value2, value3 };
+            var fields = new[] { field, field2, field3 }.TakeWhile(f => f != null);
+            return Execute("DELETE FROM " + table + " WHERE " + string.Join(" AND ", fields.Select((f, i) => f + " = " + Convert.ToString(values[i], Inv))), null, true);
+        }
 
         /// <summary>Deletes the rows whose text key field holds the value; rows deleted or -1.</summary>
-        public int ExecuteDeleteA(string table, string field, object value) => Delete(table, field, value, null, null, null, null);
-
-        int Delete(string table, string f1, object v1, string f2, object v2, string f3, object v3)
-        {
-            DbParameter[] ps;
-            string where = KeyWhere(out ps, f1, v1, f2, v2, f3, v3);
-            return Execute("DELETE FROM " + table + " WHERE " + where, ps, true);
-        }
+        public int ExecuteDeleteA(string table, string field, object value)
+            => Execute("DELETE FROM " + table + " WHERE " + field + " = @k0", new[] { CreateDbParameter("@k0", value) }, true);
 
         static object Key(string key, bool isNumeric) => isNumeric ? Num(key) : key;
 
