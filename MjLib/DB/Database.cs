@@ -302,12 +302,16 @@ namespace MjLib.DB
 
         static object Key(string key, bool isNumeric) => isNumeric ? Num(key) : key;
 
-        /// <summary>A numeric key given as text becomes a number, so that every engine compares it as one.</summary>
+        /// <summary>
+        /// A numeric key given as text becomes a number, so that every engine compares it as one:
+        /// an Int32 where it fits (the Access provider takes no Int64 for its Long columns).
+        /// </summary>
         static object Num(object value)
         {
             string s = value as string;
             if (s == null) return value;
-            long l; double d;
+            int n; long l; double d;
+            if (int.TryParse(s, NumberStyles.Integer, Inv, out n)) return n;
             if (long.TryParse(s, NumberStyles.Integer, Inv, out l)) return l;
             if (double.TryParse(s, NumberStyles.Float, Inv, out d)) return d;
             return s;
