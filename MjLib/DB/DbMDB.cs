@@ -26,11 +26,15 @@ namespace MjLib.DB
             {
                 var csb = new OleDbConnectionStringBuilder(extra.Trim(';', ' ')) { Provider = provider, DataSource = host };
                 csb["Jet OLEDB:Database Password"] = pwd;
+                string connString = csb.ConnectionString;
+                // No OLE DB session pooling: closing the connection lets the file go, so that
+                // compaction (CloseDB) can open it alone.
+                csb.OleDbServices = -4;
                 var conn = new OleDbConnection(csb.ConnectionString);
                 try
                 {
                     conn.Open();
-                    m_connString = csb.ConnectionString;
+                    m_connString = connString;
                     return conn;
                 }
                 catch (Exception ex) when (ex is InvalidOperationException)   // provider not registered
