@@ -19,6 +19,7 @@ namespace J3Main.Tests.MjLibTests
         public static void Admin(string sql) => TestDb.Admin(sql);
     }
 
+    [Collection("MjLib database")]
     public class DbMySQLTests : IClassFixture<MjLibDbFixture>, IDisposable
     {
         readonly DbMySQL m_db = new DbMySQL();
