@@ -52,6 +52,8 @@ namespace MjLib.DB
         public abstract DbParameter CreateDbParameter(string name, object value);
         /// <summary>Sessions connected to this database (this one included), -1 when unknown.</summary>
         public abstract int GetConnectUsersCount(int idleSeconds);
+        /// <summary>The statement as the engine runs it (the callers write MySQL's form).</summary>
+        protected virtual string EngineSql(string sql) => sql;
         #endregion
 
         #region connection
@@ -103,7 +105,7 @@ namespace MjLib.DB
         {
             Ready();
             DbCommand cmd = m_conn.CreateCommand();
-            cmd.CommandText = sql;
+            cmd.CommandText = EngineSql(sql);
             if (ps != null) cmd.Parameters.AddRange(ps);
             Record(sql);
             return cmd;
@@ -283,28 +285,33 @@ namespace MjLib.DB
         /// <summary>The table's columns with no rows.</summary>
         public DataTable GetEmptyDataTable(string table) => Table("SELECT * FROM " + table + " WHERE 1=0", true);
 
-        /// <summary>Deletes the rows whose (numeric) key fields hold the values; rows deleted or -1.</summary>
+        /// <summary>
+        /// Deletes the rows whose key fields hold the values, each written into the statement as the
+        /// caller gives it (a number, or text the caller has quoted); rows deleted or -1.
+        /// </summary>
         public int ExecuteDeleteN(string table, string field, object value, string field2 = null, object value2 = null, string field3 = null, object value3 = null)
-            => Delete(table, field, Num(value), field2, Num(value2), field3, Num(value3));
+        {
+            object[] values = { value, value2, value3 };
+            var fields = new[] { field, field2, field3 }.TakeWhile(f => f != null);
+            return Execute("DELETE FROM " + table + " WHERE " + string.Join(" AND ", fields.Select((f, i) => f + " = " + Convert.ToString(values[i], Inv))), null, true);
+        }
 
         /// <summary>Deletes the rows whose text key field holds the value; rows deleted or -1.</summary>
-        public int ExecuteDeleteA(string table, string field, object value) => Delete(table, field, value, null, null, null, null);
-
-        int Delete(string table, string f1, object v1, string f2, object v2, string f3, object v3)
-        {
-            DbParameter[] ps;
-            string where = KeyWhere(out ps, f1, v1, f2, v2, f3, v3);
-            return Execute("DELETE FROM " + table + " WHERE " + where, ps, true);
-        }
+        public int ExecuteDeleteA(string table, string field, object value)
+            => Execute("DELETE FROM " + table + " WHERE " + field + " = @k0", new[] { CreateDbParameter("@k0", value) }, true);
 
         static object Key(string key, bool isNumeric) => isNumeric ? Num(key) : key;
 
-        /// <summary>A numeric key given as text becomes a number, so that every engine compares it as one.</summary>
+        /// <summary>
+        /// A numeric key given as text becomes a number, so that every engine compares it as one:
+        /// an Int32 where it fits (the Access provider takes no Int64 for its Long columns).
+        /// </summary>
         static object Num(object value)
         {
             string s = value as string;
             if (s == null) return value;
-            long l; double d;
+            int n; long l; double d;
+            if (int.TryParse(s, NumberStyles.Integer, Inv, out n)) return n;
             if (long.TryParse(s, NumberStyles.Integer, Inv, out l)) return l;
             if (double.TryParse(s, NumberStyles.Float, Inv, out d)) return d;
             return s;
@@ -452,9 +459,19 @@ namespace MjLib.DB
         #region DataTable helpers
         public void CreateTablePrimaryKey(DataTable table, string column) => CreateTablePrimaryKey(table, new[] { column });
 
+        /// <summary>
+        /// Keys the table on the columns. A single key column whose values repeat (the screens select
+        /// 0 AS mkey for every row) is first numbered 1..n, so that each row has its own key.
+        /// </summary>
         public void CreateTablePrimaryKey(DataTable table, string[] columns)
         {
-            table.PrimaryKey = columns.Select(c => table.Columns[c]).ToArray();
+            DataColumn[] key = columns.Select(c => table.Columns[c]).ToArray();
+            if (key.Length == 1 && table.Rows.Cast<DataRow>().Select(r => r[key[0]]).Distinct().Count() < table.Rows.Count)
+            {
+                int n = 0;
+                foreach (DataRow r in table.Rows) r[key[0]] = ++n;
+            }
+            table.PrimaryKey = key;
         }
 
         /// <summary>Removes the row with the primary key; false when the table has no key or no such row.</summary>

@@ -9,7 +9,8 @@ namespace MjLib.DB
 {
     /// <summary>
     /// An Access .mdb file through OLE DB (ACE, else Jet 4.0): host is the file path, pwd the database
-    /// password. Doubled quotes, #yyyy-MM-dd HH:mm:ss# dates, SELECT TOP n. Windows only.
+    /// password. Doubled quotes, #yyyy-MM-dd HH:mm:ss# dates, SELECT TOP n; the statements, which the
+    /// callers write in MySQL's form, run in the Access engine's (AccessSql). Windows only.
     /// </summary>
     public class DbMDB : Database
     {
@@ -25,11 +26,15 @@ namespace MjLib.DB
             {
                 var csb = new OleDbConnectionStringBuilder(extra.Trim(';', ' ')) { Provider = provider, DataSource = host };
                 csb["Jet OLEDB:Database Password"] = pwd;
+                string connString = csb.ConnectionString;
+                // No OLE DB session pooling: closing the connection lets the file go, so that
+                // compaction (CloseDB) can open it alone.
+                csb.OleDbServices = -4;
                 var conn = new OleDbConnection(csb.ConnectionString);
                 try
                 {
                     conn.Open();
-                    m_connString = csb.ConnectionString;
+                    m_connString = connString;
                     return conn;
                 }
                 catch (Exception ex) when (ex is InvalidOperationException)   // provider not registered
@@ -62,6 +67,8 @@ namespace MjLib.DB
             }
             m_connString = null;
         }
+
+        protected override string EngineSql(string sql) => AccessSql.FromMySql(sql);
 
         protected override string DateLiteral(DateTime value) => "#" + DateText(value) + "#";
 
