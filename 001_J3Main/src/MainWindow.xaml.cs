@@ -1067,8 +1067,8 @@ namespace J3Main
 			}
 
 			LoadingDialog = new WaitDialog(App.Current.MainWindow, "로딩중...");
-			// The wait dialog opened here is closed in the three-argument overload only when an
-			// existing tab is reused.
+			// The wait dialog opened here is closed by the new tab once it has loaded
+			// (MdiChildCommon), or in the three-argument overload when an existing tab is reused.
 			return MdiChildShow(_control, false, false);
 		}
 

@@ -35,6 +35,12 @@ namespace J3Main
                 // 로딩 이벤트 처리 후 화면이 그려지고 나서 발생 (Loaded 에서 Close 된 화면은 제외)
                 Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(() =>
                 {
+                    // 탭 로딩이 끝났으니 MainWindow.MdiChildShow 가 띄운 "로딩중..." 창을 닫는다
+                    if (MainWindow.LoadingDialog != null)
+                    {
+                        MainWindow.LoadingDialog.Close();
+                        MainWindow.LoadingDialog = null;
+                    }
                     if (m_panel != null && ContentRendered != null) ContentRendered(this, EventArgs.Empty);
                 }));
             };
