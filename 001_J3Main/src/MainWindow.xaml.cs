@@ -250,6 +250,625 @@ namespace J3Main
 			MdiChildShow(uc);
 		}
 
+		private void mnuOfficeManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new OfficesManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuEmployeeManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new EmployeesManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuAuthoritySetManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new AuthoritySetManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuStoreHouseManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new StoreHouseManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuCustomerManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new CustomersManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuProductCategoryManage_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new ProductCategoryManageWindow() { Owner = this };
+			window.ShowDialog();
+		}
+
+		private void mnuCustomerXProdct_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new CustomerXProductUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuOfficeXProdctCategory_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new OfficeXProductCategoryUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuOfficeXProduct_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new OfficeXProductUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuMultiPriceManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new MultiPriceManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuProductCategoryDcManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ProductCategoryDcManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuCustPriceCondition_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new CustPriceConditionUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuEventPriceManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new EventPriceManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuSpecialpriceProductBuyingManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SpecialpriceProductManageUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuSpecialpriceProductSellingManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SpecialpriceProductManageUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuSpecialDcProductBuyingManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SpecialDcProductManageUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuSpecialDcProductSellingManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SpecialDcProductManageUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuCustomersBeginPointManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new CustomersBeginPointManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuBankbookManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new BankbookManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuCreditCardManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new CreditCardManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuProjectManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ProjectManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuOrderNoticeManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new OrderNoticeManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuBuySave_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SaleSaveUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuBuyManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SaleManageUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuPaySave_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new RecvPaySaveWindow(SaveMode.ADDNEW, BizMode.BUY) { Owner = this };
+			window.ShowDialog();
+		}
+
+		private void mnuOrderBuyReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new OrderBuyReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuBuyTaxManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new BuyTaxManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuBuyImmdTaxManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SaleImmdTaxManageUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuBuyCustomerLedgerReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new CustomerLedgerReportUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuBuyCustomerBalanceReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new CustomerBalanceReportUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuBuyCustomerLedgerInformality_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new CustomerLedgerInformalityWindow(BizMode.BUY, this) { Owner = this };
+			window.Show();
+		}
+
+		private void mnuBuyRecvPayReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new RecvPayReportUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuBuyBillnoteReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new BillnoteReportUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuBuyMonthTermReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new MonthTermReportUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuBuyProductSetReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ProductSetReportUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuBuyAnalysisGraph_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new DealAnalysisGraphUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuRecvSave_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new RecvPaySaveWindow(SaveMode.ADDNEW, BizMode.SALE) { Owner = this };
+			window.ShowDialog();
+		}
+
+		private void mnuRecvPaySlipManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new RecvPaySlipManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuSaleOrderImport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new OrderImportUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuOrderBalance_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new OrderBalanceReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuSaleOrderRemaining_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SaleOrderRemainingReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuReceiptPrint_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ReceiptManageUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuBillPrint_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new BillPrintReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuSaleTaxManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SaleTaxManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuSaleImmdTaxManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SaleImmdTaxManageUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuReceiveTaxManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ReceiveTaxManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuETaxV3Manage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ETaxV3ManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuSaleCustomerLedgerReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new CustomerLedgerReportUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuSaleCustomerBalanceReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new CustomerBalanceReportUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuSaleCustomerLedgerInformality_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new CustomerLedgerInformalityWindow(BizMode.SALE, this) { Owner = this };
+			window.Show();
+		}
+
+		private void mnuSaleRecvPayReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new RecvPayReportUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuSaleBillnoteReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new BillnoteReportUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuSaleMonthTermReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new MonthTermReportUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuSaleProductSetReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ProductSetReportUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuSaleAnalysisGraph_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new DealAnalysisGraphUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuPointReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new PointReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuStockBeginManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new StockBeginManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuStockMove_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new StockMoveManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuProductWasteManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ProductWasteManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuStockDaily_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new StockDailyReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuProductIO_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ProductIOReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuAcntManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new AcntManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuAcntCashTeller_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new AcntCashTellerUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuCashBookReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new CashBookReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuAcntDailyBalanceSheet_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new AcntDailyBalanceSheetUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuAcntMonthlyBalanceSheet_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new AcntMonthlyBalanceSheetUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuAcntTotalTrialBalance_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new AcntTotalTrialBalanceUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuAcntBalanceSheet_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new AcntBalanceSheetUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuAcntIncomeStatement_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new AcntIncomeStatementUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuAcntYearlyBs_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new AcntYearlyBsUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuAcntYearlyIs_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new AcntYearlyIsUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuAcntYearlyCust_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new AcntYearlyCustUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuAcntBoltUp_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new AcntBoltUpWindow() { Owner = this };
+			window.ShowDialog();
+		}
+
+		private void mnuBuySaleCombineReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new BuySaleCombineReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuProfitReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ProfitReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuProductCustomerReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ProductCustomerReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuProductReleaseReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ProductReleaseReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuNonDealCustomerReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new NonDealCustomerReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuNonDealProductReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new NonDealProductReportUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuOptions_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new OptionsWindow() { Owner = this };
+			window.ShowDialog();
+		}
+
+		private void mnuLoginPasswdChangeWindow_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new LoginPasswdChangeWindow() { Owner = this };
+			window.ShowDialog();
+		}
+
+		private void mnuLoginOtherId_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new LoginOtherIdWindow() { Owner = this };
+			if (window.ShowDialog() == true)
+			{
+				RefreshLogin();
+			}
+		}
+
+		private void mnuLoginFree_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new LoginFreeWindow() { Owner = this };
+			if (window.ShowDialog() == true)
+			{
+				RefreshLogin();
+			}
+		}
+
+		private void mnuSchedules_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ScheduleManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuPdaDataSendReceive_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new PdaDataSendReceiveWindow() { Owner = this };
+			window.ShowDialog();
+		}
+
+		private void mnuDataLCBackUp_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new DataLCBackUpWindow(AppDomain.CurrentDomain.BaseDirectory + "DBS", AppDomain.CurrentDomain.BaseDirectory + "BK_DB") { Owner = this };
+			window.ShowDialog();
+		}
+
+		private void mnuDataRepair_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new DataRepairWindow() { Owner = this };
+			window.ShowDialog();
+		}
+
+		private void mnuDataClearPart_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new DataClearPartWindow() { Owner = this };
+			window.ShowDialog();
+		}
+
+		private void mnuDataClear_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new DataClearWindow() { Owner = this };
+			window.ShowDialog();
+		}
+
+		private void mnuClosingBooks_Click(object sender, RoutedEventArgs e)
+		{
+			Window window = new ClosingBooksWindow() { Owner = this };
+			window.ShowDialog();
+		}
 		private void mnuPOSWindow_Click(object sender, RoutedEventArgs e)
 		{
 			Window window = ControlsUtil.GetExistWindow(typeof(PosWindow));
@@ -335,6 +954,35 @@ namespace J3Main
 		{
 		}
 
+		/// <summary>
+		/// After another ID has logged in: the status bar, the office name, and the menus, toolbar
+		/// as the new user's authority allows them (entries hidden for the previous user
+		/// are shown again first).
+		/// </summary>
+		private void RefreshLogin()
+		{
+			RefreshStatus();
+			ShowAllMenuItems(this.mainMenu.Items);
+			InitAppMenu();
+			RefreshRegistedDesign();
+			SetAuthority();
+			LoadToolbarMenu();
+		}
+
+		private void ShowAllMenuItems(ItemCollection _items)
+		{
+			foreach (Control item in _items)
+			{
+				item.Visibility = Visibility.Visible;
+				MenuItem menuItem = item as MenuItem;
+				if (menuItem != null && menuItem.HasItems)
+				{
+					ShowAllMenuItems(menuItem.Items);
+				}
+			}
+		}
+
+
 		private void CustomDockLayoutManager()
 		{
 			dockManager.ContextMenuCustomizations.Add(new RemoveBarItemAndLinkAction() { ItemName = "MenuItemPinTab" });
@@ -419,6 +1067,9 @@ namespace J3Main
 			{
 				this.mainToolBar.Items.Clear();
 			}
+			// The button captions (aliases) of the entries visible now.
+			menuItemsALias.Clear();
+			LoadToolbarMenuAlias(this.mainMenu.Items);
 			// 0002168: 워드 '보기' 창의 메뉴와 같은 순서로 아이콘 배치했으면좋겠습니다.
 			for (int i = 0; i < showItems.Length; i++)
 			{
