@@ -946,6 +946,7 @@ namespace J3Main
 			// button.
 			SetAuthority();
 			LoadToolbarMenu();
+			LoadTreeMenu();
 			LoadUserLogoImage();
 			CustomDockLayoutManager();
 		}
@@ -956,7 +957,7 @@ namespace J3Main
 
 		/// <summary>
 		/// After another ID has logged in: the status bar, the office name, and the menus, toolbar
-		/// as the new user's authority allows them (entries hidden for the previous user
+		/// and tree as the new user's authority allows them (entries hidden for the previous user
 		/// are shown again first).
 		/// </summary>
 		private void RefreshLogin()
@@ -967,6 +968,7 @@ namespace J3Main
 			RefreshRegistedDesign();
 			SetAuthority();
 			LoadToolbarMenu();
+			LoadTreeMenu();
 		}
 
 		private void ShowAllMenuItems(ItemCollection _items)
@@ -982,6 +984,32 @@ namespace J3Main
 			}
 		}
 
+		/// <summary>
+		/// Builds the left tree from the menu: a group per visible top-level menu, named "tv" plus
+		/// the menu's name so that its expanded state is kept under that name plus "_IsExpanded_",
+		/// and a leaf per visible entry whose Tag is the entry's name (treeViewItem_MouseLeftButtonUp
+		/// clicks it).
+		/// </summary>
+		private void LoadTreeMenu()
+		{
+			treeMenu.Items.Clear();
+			foreach (MenuItem rootItem in this.mainMenu.Items.OfType<MenuItem>().Where(m => m.Visibility == Visibility.Visible))
+			{
+				TreeViewItem group = new TreeViewItem() { Name = "tv" + rootItem.Name, Header = rootItem.Header.ToString().Replace("_", ""), Tag = rootItem.Name };
+				foreach (MenuItem menuItem in rootItem.Items.OfType<MenuItem>().Where(m => m.Visibility == Visibility.Visible))
+				{
+					TreeViewItem leaf = new TreeViewItem() { Header = menuItem.Header.ToString().Replace("_", ""), Tag = menuItem.Name };
+					leaf.MouseLeftButtonUp += treeViewItem_MouseLeftButtonUp;
+					group.Items.Add(leaf);
+				}
+				// The saved state is restored before the handlers are attached, so restoring it
+				// writes nothing back.
+				group.IsExpanded = m_cfgForm.GetValue(group.Name + "_IsExpanded_", false.ToString()) == true.ToString();
+				group.Expanded += treeViewItem_Expanded;
+				group.Collapsed += treeViewItem_Collapsed;
+				treeMenu.Items.Add(group);
+			}
+		}
 
 		private void CustomDockLayoutManager()
 		{
