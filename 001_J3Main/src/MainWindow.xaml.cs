@@ -953,6 +953,16 @@ namespace J3Main
 
 		private void InitAppMenu()
 		{
+			// The accounting menu needs the accounting licence, and PDA data exchange a PDA
+			// licence. A hidden entry also leaves the toolbar and the tree.
+			if (GVar.License.IsAcntLicensed == false)
+			{
+				mnuAcntRoot.Visibility = Visibility.Collapsed;
+			}
+			if (GVar.License.PdaLicenseNum == 0)
+			{
+				mnuPdaDataSendReceive.Visibility = Visibility.Collapsed;
+			}
 		}
 
 		/// <summary>
