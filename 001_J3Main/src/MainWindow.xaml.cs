@@ -1659,6 +1659,14 @@ namespace J3Main
 
 		private void DoWindowContentRendered()
 		{
+			// The introduction opens when the main window first shows, until its own check box
+			// sets AppIntroSkip.
+			if (J3Main.Properties.Settings.Default.AppIntroSkip == false)
+			{
+				Window window = new AppIntroWindow() { Owner = this };
+				window.ShowDialog();
+			}
+
 			// The setting is compared as the string "True". If it is missing, the reminder
 			// defaults to on.
 			if (GVar.ConfigPC.GetValue("스케줄관리_시작시알림", true.ToString()) == true.ToString())
