@@ -419,7 +419,8 @@ namespace J3Main
 
 		private void mnuPaySave_Click(object sender, RoutedEventArgs e)
 		{
-			Window window = new RecvPaySaveWindow(SaveMode.ADDNEW, BizMode.BUY) { Owner = this };
+			// A slip of its own, as RecvPayManageUC adds one: the window offers to go on with the next.
+			Window window = new RecvPaySaveWindow(SaveMode.ADDNEW, BizMode.BUY) { Owner = this, IsShowContinue = true };
 			window.ShowDialog();
 		}
 
@@ -501,7 +502,8 @@ namespace J3Main
 
 		private void mnuRecvSave_Click(object sender, RoutedEventArgs e)
 		{
-			Window window = new RecvPaySaveWindow(SaveMode.ADDNEW, BizMode.SALE) { Owner = this };
+			// A slip of its own, as RecvPayManageUC adds one: the window offers to go on with the next.
+			Window window = new RecvPaySaveWindow(SaveMode.ADDNEW, BizMode.SALE) { Owner = this, IsShowContinue = true };
 			window.ShowDialog();
 		}
 
