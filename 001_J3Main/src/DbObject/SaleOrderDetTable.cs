@@ -89,6 +89,23 @@ namespace J3Main.DbObject
         }
 
         /// <summary>
+        /// 수정 : 상품, 수량/금액, 비고 (처리수량과 입력구분은 납품 처리와 입력 때만 바뀐다)
+        /// </summary>
+        public override bool UpdateRow(DataRow _dtRow, object _parm, bool _isCheckedValidity = false)
+        {
+            if (!_isCheckedValidity && !IsValidInput(SaveMode.EDIT, _dtRow))
+                return false;
+
+            if (!ExecuteUpdate(_dtRow, new[] { "pcode", "pname", "pnorm", "qty", "price", "sup_amt", "vat", "dc", "tot_amt", "box_qty", "pce_qty", "remarks", "data_updater" }, MAST_CODE, DET_SEQ))
+                return false;
+
+            _dtRow["data_updated"] = DateTime.Now;
+            _dtRow.AcceptChanges();
+
+            return true;
+        }
+
+        /// <summary>
         /// 납품/종결 처리된 내역(하위상세)이 있는 주문상세는 삭제할 수 없다.
         /// </summary>
         public override bool IsValidDelete(string _mastCode, string _detCode)
