@@ -82,7 +82,7 @@ namespace J3Main
     /// <summary>전표 입력 경로 (sale_m/receive 등의 input_type, 기본값 0). POS(10, 11)는 정산에서 함께 집계된다.</summary>
     public enum DataInputPath
     {
-        BASIC = 0, BASIC_COPY = 1, BASIC_MOVE = 2, EXCEL = 3, ORDER_DETAIL_TO_SALE = 4, ACNT_AUTO_PC = 5, OFFLINE_BASIC = 6,
+        BASIC = 0, BASIC_COPY = 1, BASIC_MOVE = 2, EXCEL = 3, ORDER_DETAIL_TO_SALE = 45, ACNT_AUTO_PC = 5, OFFLINE_BASIC = 6,
         POS = 10, OFFLINE_POS = 11,
     }
 
