@@ -184,16 +184,23 @@ namespace J3Main.DbObject
                 // window opens.
                 if (alertMsg != string.Empty)
                 {
-                    StockAlertWindow _wndSAW = new StockAlertWindow();
-                    _wndSAW.alertMsg = alertMsg;
-                    // The int maps onto StockAlertWindow.AlertType: 2 for out of stock, 1 for out
-                    // of range.
-                    _wndSAW.alert = (StockAlertWindow.AlertType) alert;
-                    // ShowDialog blocks until the window closes, so the caller that changed stock
-                    // waits on the user.
-                    _wndSAW.ShowDialog();
+                    ShowStockAlert(alertMsg, alert);
                 }
             }
+        }
+
+        // Kept apart so that a stock change with no alert never loads WPF.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowStockAlert(string alertMsg, int alert)
+        {
+            StockAlertWindow _wndSAW = new StockAlertWindow();
+            _wndSAW.alertMsg = alertMsg;
+            // The int maps onto StockAlertWindow.AlertType: 2 for out of stock, 1 for out
+            // of range.
+            _wndSAW.alert = (StockAlertWindow.AlertType) alert;
+            // ShowDialog blocks until the window closes, so the caller that changed stock
+            // waits on the user.
+            _wndSAW.ShowDialog();
         }
 
         // 재고 현황을 받아온다
