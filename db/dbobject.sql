@@ -234,3 +234,84 @@ CREATE TABLE user_config (
   data_updated DATETIME NULL,
   PRIMARY KEY (user_code, menu_name, config_key)
 );
+
+-- Estimate and order entry (EstimateSaveUC, SaleOrderSaveUC): estimates, order masters, and what a
+-- sale line needs (its tax number column, the stock it moves and the stock check it reads back).
+CREATE TABLE estimate_m (
+  midx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  estidate DATE NOT NULL, deliverydate DATE NOT NULL,
+  ccode INT NULL,
+  comp_name VARCHAR(70) NOT NULL DEFAULT '',
+  telno VARCHAR(20) NOT NULL DEFAULT '', faxno VARCHAR(20) NOT NULL DEFAULT '', email VARCHAR(50) NOT NULL DEFAULT '',
+  ocode INT NOT NULL DEFAULT 1, charge_code INT NOT NULL DEFAULT 0,
+  refer VARCHAR(50) NOT NULL DEFAULT '', title VARCHAR(50) NOT NULL DEFAULT '',
+  amount DOUBLE NOT NULL DEFAULT 0,
+  validate VARCHAR(50) NOT NULL DEFAULT '', paytype VARCHAR(100) NOT NULL DEFAULT '',
+  vattype TINYINT NOT NULL DEFAULT 0, deal_state TINYINT NOT NULL DEFAULT 0,
+  input_type INT NOT NULL DEFAULT 0, gcode INT NOT NULL DEFAULT 0,
+  remarks VARCHAR(100) NOT NULL DEFAULT '', extra1 VARCHAR(100) NOT NULL DEFAULT '', extra2 VARCHAR(100) NOT NULL DEFAULT '',
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE estimate_d (
+  midx INT NOT NULL,
+  seq INT NOT NULL,
+  pcode INT NOT NULL,
+  pname VARCHAR(100) NOT NULL DEFAULT '', pnorm VARCHAR(100) NOT NULL DEFAULT '', unit VARCHAR(10) NOT NULL DEFAULT '',
+  qty DOUBLE NOT NULL DEFAULT 0, price DOUBLE NOT NULL DEFAULT 0,
+  sup_amt DOUBLE NOT NULL DEFAULT 0, vat DOUBLE NOT NULL DEFAULT 0, tot_amt DOUBLE NOT NULL DEFAULT 0,
+  tax_type TINYINT NOT NULL DEFAULT 1,
+  box_qty DOUBLE NOT NULL DEFAULT 0, pce_qty DOUBLE NOT NULL DEFAULT 0,
+  remarks VARCHAR(100) NOT NULL DEFAULT '',
+  input_type INT NOT NULL DEFAULT 0,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
+  PRIMARY KEY (midx, seq)
+);
+
+CREATE TABLE IF NOT EXISTS sale_ord_m (
+  midx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  orddate DATE NOT NULL, deliverydate DATE NOT NULL,
+  route TINYINT NOT NULL DEFAULT 0, ordstate TINYINT NOT NULL DEFAULT 0,
+  ccode INT NOT NULL, ocode INT NOT NULL DEFAULT 1, charge_code INT NOT NULL DEFAULT 0,
+  input_type INT NOT NULL DEFAULT 0,
+  remarks VARCHAR(100) NOT NULL DEFAULT '',
+  gcode INT NOT NULL DEFAULT 0,
+  consignee_name VARCHAR(30) NOT NULL DEFAULT '', consignee_zipcode VARCHAR(7) NOT NULL DEFAULT '',
+  consignee_addr_m VARCHAR(150) NOT NULL DEFAULT '', consignee_addr_d VARCHAR(100) NOT NULL DEFAULT '',
+  consignee_telno VARCHAR(20) NOT NULL DEFAULT '', consignee_hpno VARCHAR(20) NOT NULL DEFAULT '',
+  transport_msg VARCHAR(100) NOT NULL DEFAULT '',
+  freight_term TINYINT NOT NULL DEFAULT 0,
+  tracking_number VARCHAR(50) NOT NULL DEFAULT '',
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS buy_ord_m LIKE sale_ord_m;
+
+ALTER TABLE sale_d ADD COLUMN IF NOT EXISTS taxno INT NULL;
+ALTER TABLE buy_d ADD COLUMN IF NOT EXISTS taxno INT NULL;
+
+CREATE TABLE IF NOT EXISTS stock_current (
+  pcode INT NOT NULL, ocode INT NOT NULL, scode INT NOT NULL,
+  qty DOUBLE NOT NULL DEFAULT 0,
+  PRIMARY KEY (pcode, ocode, scode)
+);
+
+-- The stock check after a stock move reads these (Access SQL: IIF stands in as a function).
+CREATE TABLE IF NOT EXISTS product_m (
+  code INT NOT NULL PRIMARY KEY,
+  name VARCHAR(100) NOT NULL DEFAULT '',
+  stock_mng_yn TINYINT(1) NOT NULL DEFAULT 0,
+  set_yn TINYINT NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS product_d (
+  pcode INT NOT NULL, ocode INT NOT NULL,
+  PRIMARY KEY (pcode, ocode)
+);
+CREATE TABLE IF NOT EXISTS product_loadplace (
+  pcode INT NOT NULL, ocode INT NOT NULL, scode INT NOT NULL,
+  min_optimum_qty DOUBLE NULL, max_optimum_qty DOUBLE NULL,
+  PRIMARY KEY (pcode, ocode, scode)
+);
+CREATE FUNCTION IF NOT EXISTS IIF(c BOOLEAN, a DOUBLE, b DOUBLE) RETURNS DOUBLE DETERMINISTIC RETURN IF(c, a, b);
