@@ -347,24 +347,7 @@ namespace J3Main
                     return false;
             }
 
-            foreach (DataRow row in m_dtTableDet.Select("", "", DataViewRowState.Added | DataViewRowState.ModifiedCurrent))
-            {
-                row["data_updater"] = GVar.LoginUser.UserCode;
-                if (row.RowState == DataRowState.Added)
-                {
-                    row["midx"] = MasterIndex;
-                    row["input_type"] = DataInputPath.OFFLINE_BASIC;
-                    row["data_creator"] = GVar.LoginUser.UserCode;
-                    if (!SaveWindowHelper.IsValid(Owner, m_dbDet, SaveMode.ADDNEW, row) || !m_dbDet.InsertRow(row, m_dtRowMst, true))
-                        return false;
-                }
-                else if (!SaveWindowHelper.IsValid(Owner, m_dbDet, SaveMode.EDIT, row) || !m_dbDet.UpdateRow(row, m_dtRowMst, true))
-                {
-                    return false;
-                }
-            }
-
-            return true;
+            return SaveWindowHelper.SaveLines(Owner, m_dbDet, m_dtTableDet, m_dtRowMst, MasterIndex);
         }
 
         /// <summary>

@@ -80,5 +80,29 @@ namespace J3Main.BaseClasses
             ControlsUtil.PerformClick(_btnSave);
             e.Handled = true;
         }
+
+        /// <summary>
+        /// 전표 입력 화면의 상세 저장 : 추가된 행은 마스터 번호(_midx)를 붙여 입력하고, 바뀐 행은 수정한다. (_mstRow : 테이블에 넘기는 마스터 행)
+        /// </summary>
+        public static bool SaveLines(Window _wnd, TableBase _table, DataTable _lines, DataRow _mstRow, int _midx)
+        {
+            foreach (DataRow row in _lines.Select("", "", DataViewRowState.Added | DataViewRowState.ModifiedCurrent))
+            {
+                SaveMode saveMode = (row.RowState == DataRowState.Added) ? SaveMode.ADDNEW : SaveMode.EDIT;
+                row["data_updater"] = GVar.LoginUser.UserCode;
+                if (saveMode == SaveMode.ADDNEW)
+                {
+                    row["midx"] = _midx;
+                    row["input_type"] = DataInputPath.OFFLINE_BASIC;
+                    row["data_creator"] = GVar.LoginUser.UserCode;
+                }
+
+                if (!IsValid(_wnd, _table, saveMode, row)
+                    || !((saveMode == SaveMode.ADDNEW) ? _table.InsertRow(row, _mstRow, true) : _table.UpdateRow(row, _mstRow, true)))
+                    return false;
+            }
+
+            return true;
+        }
     }
 }
