@@ -243,6 +243,48 @@ namespace J3Main
 			MdiChildShow(uc);
 		}
 
+		private void mnuEstimateSave_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new EstimateSaveUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuSaleOrderSave_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SaleOrderSaveUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuBuyOrderSave_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SaleOrderSaveUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuAcntBookSave_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new AcntBookSaveUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuCashBookSave_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new CashBookSaveUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuDailySumReport_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new DailySumReportUC();
+			MdiChildShow(uc);
+		}
+
 		private void mnuSaleSave_Click(object sender, RoutedEventArgs e)
 		{
 			MdiChildCommon uc;
