@@ -60,15 +60,23 @@ namespace MjWpfControls
         }
 
         /// <summary>Exports the grid to an Excel file the user names (.xlsx, or .xls when <paramref name="asXls"/>) and
-        /// opens it when <paramref name="openAfterExport"/>; false when the user cancels.</summary>
+        /// opens it when <paramref name="openAfterExport"/>; false when the user cancels or the file was not written.</summary>
         public bool ExportToExcel(bool asXls = false, bool openAfterExport = true)
         {
             string ext = asXls ? "xls" : "xlsx";
             var dlg = new Microsoft.Win32.SaveFileDialog { Filter = $"Excel (*.{ext})|*.{ext}", DefaultExt = ext, FileName = Name };
             if (dlg.ShowDialog(Window.GetWindow(m_owner ?? this)) != true) return false;
             var view = View as TableView ?? new TableView();
-            if (asXls) view.ExportToXls(dlg.FileName); else view.ExportToXlsx(dlg.FileName);
-            if (openAfterExport && File.Exists(dlg.FileName)) Process.Start(dlg.FileName);
+            try
+            {
+                // A file left from before must not pass for this export.
+                File.Delete(dlg.FileName);
+                if (asXls) view.ExportToXls(dlg.FileName); else view.ExportToXlsx(dlg.FileName);
+            }
+            catch (System.Exception ex) when (ex is IOException || ex is System.UnauthorizedAccessException)
+            { MjLib.MsgBox.ShowError("엑셀 파일을 저장하지 못했습니다.\n" + ex.Message); }
+            if (!File.Exists(dlg.FileName)) return false;
+            if (openAfterExport) Process.Start(dlg.FileName);
             return true;
         }
 

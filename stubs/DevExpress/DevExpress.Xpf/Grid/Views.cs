@@ -1,7 +1,10 @@
 // Stand-in for DevExpress WPF v15.2 (the grid's views: DataViewBase, GridViewBase, TableView), written from the
 // client's callers. It renders nothing; it keeps the focused row and column, an in-memory active editor whose
-// value is written back to the cell on CloseEditor, and raises the events the client hooks.
+// value is written back to the cell on CloseEditor, and raises the events the client hooks. TableView's Excel
+// export writes the visible columns and rows to a workbook through NPOI.
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
@@ -150,9 +153,44 @@ namespace DevExpress.Xpf.Grid
         public bool ShowCheckBoxSelectorColumn { get; set; }
         public bool RetainSelectionOnClickOutsideCheckBoxSelector { get; set; }
 
-        // Export draws the grid into a workbook, which the stand-in does not do.
-        public void ExportToXlsx(string filePath, XlsxExportOptions options = null) { }
-        public void ExportToXls(string filePath, XlsExportOptions options = null) { }
+        public void ExportToXlsx(string filePath, XlsxExportOptions options = null) => Export(new NPOI.XSSF.UserModel.XSSFWorkbook(), filePath, options?.ShowGridLines ?? true);
+        public void ExportToXls(string filePath, XlsExportOptions options = null) => Export(new NPOI.HSSF.UserModel.HSSFWorkbook(), filePath, options?.ShowGridLines ?? true);
+
+        // One sheet: the visible columns' captions, then the data rows' values in the order the grid shows them
+        // (numbers as numbers, dates as dates, the rest as text).
+        void Export(NPOI.SS.UserModel.IWorkbook book, string filePath, bool showGridLines)
+        {
+            if (Grid == null) return;
+            var sheet = book.CreateSheet("Sheet1");
+            sheet.DisplayGridlines = showGridLines;
+            var dateStyle = book.CreateCellStyle();
+            dateStyle.DataFormat = book.CreateDataFormat().GetFormat("yyyy-mm-dd hh:mm:ss");
+            var cols = Grid.Columns.VisibleInDisplayOrder.ToList();
+            var header = sheet.CreateRow(0);
+            for (int c = 0; c < cols.Count; c++) header.CreateCell(c).SetCellValue(cols[c].Header?.ToString() ?? cols[c].FieldName);
+            int r = 1;
+            for (int i = 0; i < Grid.VisibleRowCount; i++)
+            {
+                int handle = Grid.GetRowHandleByVisibleIndex(i);
+                if (Grid.IsGroupRowHandle(handle)) continue;
+                var row = sheet.CreateRow(r++);
+                for (int c = 0; c < cols.Count; c++)
+                {
+                    object value = Grid.GetCellValue(handle, cols[c]);
+                    var cell = row.CreateCell(c);
+                    switch (value)
+                    {
+                        case null: case DBNull _: break;
+                        case DateTime d: cell.SetCellValue(d); cell.CellStyle = dateStyle; break;
+                        case bool b: cell.SetCellValue(b); break;
+                        case string text: cell.SetCellValue(text); break;
+                        case IConvertible n when n.GetTypeCode() >= TypeCode.SByte && n.GetTypeCode() <= TypeCode.Decimal: cell.SetCellValue(Convert.ToDouble(n)); break;
+                        default: cell.SetCellValue(value.ToString()); break;
+                    }
+                }
+            }
+            using (var file = new FileStream(filePath, FileMode.Create, FileAccess.Write)) book.Write(file);
+        }
     }
 
     // The elements a cell would be drawn with; the client styles them (Background) through CellStyle.
