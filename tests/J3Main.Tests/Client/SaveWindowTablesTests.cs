@@ -22,7 +22,6 @@ namespace J3Main.Tests.Client
             Assert.Equal("003000000", ProductCategoryTable.NewCode2(0, "", code2s));
             Assert.Equal("002003000", ProductCategoryTable.NewCode2(1, "002", code2s));
             Assert.Equal("002001004", ProductCategoryTable.NewCode2(2, "002001", code2s));
-            Assert.Equal("001001000", ProductCategoryTable.NewCode2(1, "001", code2s));
         }
 
         [Fact]

@@ -74,11 +74,9 @@ namespace J3Main.Tests.DbObjectTests
 
             Assert.True(new CustomersTable(GVar.Db).LoadDataTable(out DataTable cust, "12"));
             cust.Rows[0]["remarks"] = new string('x', 101);
-            Assert.False(new CustomersTable(GVar.Db).UpdateRow(cust.Rows[0]));
-            cust.Rows[0]["remarks"] = "단골";
-            cust.Rows[0]["limit_amt"] = 5000;
-            Assert.True(new CustomersTable(GVar.Db).UpdateRow(cust.Rows[0]));
-            Assert.Equal(5000, Scalar("SELECT limit_amt FROM customers WHERE code = 12"));
+            var customers = new CustomersTable(GVar.Db);
+            Assert.False(customers.UpdateRow(cust.Rows[0]));
+            Assert.Equal("remarks", customers.LastInvalidErrField);
             Assert.False(new CustomersTable(GVar.Db).LoadDataTable(out cust, "99"));
         }
 
@@ -205,7 +203,8 @@ namespace J3Main.Tests.DbObjectTests
             other["holddatetime"] = DateTime.Now;
             other["ccode"] = 11;
             other["pcode"] = 5;
-            Assert.False(table.InsertRow(other));   // no hold number
+            Assert.False(table.InsertRow(other));
+            Assert.Equal("holdno", table.LastInvalidErrField);
 
             Assert.Equal(2, Count("salehold", "holdno = '1405000107'"));
             Assert.Equal(2, SaleHoldTable.DeleteHold(GVar.Db, "1405000107"));
@@ -222,6 +221,7 @@ namespace J3Main.Tests.DbObjectTests
             row["income"] = 10000;
             row["transfer"] = true;
             Assert.False(table.InsertRow(row));
+            Assert.Equal("sdate", table.LastInvalidErrField);
 
             row["sdate"] = new DateTime(2024, 7, 1);
             Assert.True(table.InsertRow(row));

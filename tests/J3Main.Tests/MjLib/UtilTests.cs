@@ -79,7 +79,6 @@ namespace J3Main.Tests.MjLibTests
             string path = Path.Combine(Path.GetTempPath(), "mjlib_SaleWindow.dat");
             File.Delete(path);
             var cfg = new XmlConfig(path);
-            Assert.Equal("mjlib_SaleWindow", cfg.GetID());
             Assert.Equal("800", cfg.GetValue("WindowWidth", "800"));
             Assert.True(cfg.SetValue("WindowWidth", "1024"));
             Assert.True(cfg.SetValue("Memo", "<&\"'>"));

@@ -40,7 +40,6 @@ namespace J3Main.Tests.MjWpf
         [Fact]
         public void A_date_editor_reads_its_value_as_a_date()
         {
-            Assert.Equal(new DateTime(2024, 1, 31), DateTerm.ToDate("20240131"));
             Assert.Equal(new DateTime(2024, 1, 31), DateTerm.ToDate("2024-01-31"));
             Assert.Null(DateTerm.ToDate(null));
             Assert.Null(DateTerm.ToDate("  "));

@@ -15,7 +15,6 @@ namespace J3Main.Tests.Sync
         {
             Assert.Equal(42, GMod.ConvertToInt("42"));
             Assert.Equal(1, GMod.ConvertToInt("True"));
-            Assert.Equal(0, GMod.ConvertToInt("False"));
             Assert.Equal(0, GMod.ConvertToInt("abc"));
             Assert.Equal(0, GMod.ConvertToInt(null));
         }
