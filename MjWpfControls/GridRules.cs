@@ -60,15 +60,20 @@ namespace MjWpfControls
             foreach (DataRow row in table.Rows) if (row[MarkColumn] is DBNull) row[MarkColumn] = 0;
         }
 
+        /// <summary>One step of a Custom footer (MjDataGrid's CustomSummary): adds the row's value to the running total
+        /// unless the row is one of the total rows added here, so the footer totals the data rows once.</summary>
+        public static decimal AddToCustomFooter(decimal total, object row, object value)
+        {
+            DataRow r = row is DataRowView v ? v.Row : row as DataRow;
+            return r != null && r.Table.Columns.Contains(MarkColumn) && IsTotal(r) ? total : total + Number(value);
+        }
+
         static void Add(decimal[] sums, DataRow row, string[] fields)
         {
-            for (int j = 0; j < fields.Length; j++)
-            {
-                object v = row[fields[j]];
-                if (v is DBNull || v is string && string.IsNullOrWhiteSpace((string)v)) continue;
-                sums[j] += v is string ? NumericText.Parse((string)v) : Convert.ToDecimal(v, CultureInfo.InvariantCulture);
-            }
+            for (int j = 0; j < fields.Length; j++) sums[j] += Number(row[fields[j]]);
         }
+
+        static decimal Number(object v) => v is string s ? NumericText.Parse(s) : v == null || v is DBNull ? 0 : Convert.ToDecimal(v, CultureInfo.InvariantCulture);
 
         static DataRow NewTotalRow(DataTable table, string[] sumFields, decimal[] sums, string title, string[] titleFields, int mark)
         {

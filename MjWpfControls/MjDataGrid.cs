@@ -83,6 +83,8 @@ namespace MjWpfControls
         /// <summary>True while the Enter key is down in the grid.</summary>
         public bool IsEnterKeyPressed { get; private set; }
 
+        public MjDataGrid() { CustomSummary += OnCustomSummary; }
+
         // ---- style and layout ----
 
         /// <summary>Sets the grid up for a screen: the layout the user saved for this grid (its Name) in <paramref name="cfg"/>
@@ -175,6 +177,13 @@ namespace MjWpfControls
         /// <summary>A sum of the field in each group row.</summary>
         public void AddGroupSummary(string fieldName, int decimals, bool withCaption = true)
             => GroupSummary.Add(new GridSummaryItem { FieldName = fieldName, SummaryType = SummaryItemType.Sum, DisplayFormat = SummaryFormat(decimals, withCaption), ShowInColumn = fieldName });
+
+        // A Custom footer totals the field over the data rows shown, leaving out the subtotal rows added to the report.
+        void OnCustomSummary(object sender, CustomSummaryEventArgs e)
+        {
+            if (e.SummaryProcess == CustomSummaryProcess.Start) e.TotalValue = 0m;
+            else if (e.SummaryProcess == CustomSummaryProcess.Calculate) e.TotalValue = SubTotalRows.AddToCustomFooter((decimal)e.TotalValue, e.Row, e.FieldValue);
+        }
 
         static string SummaryFormat(int decimals, bool withCaption) => (withCaption ? "합계: " : "") + "{0:" + NumericText.FormatString(decimals) + "}";
 

@@ -137,3 +137,18 @@ namespace DevExpress.Xpf.Grid
         public bool Handled { get; set; }
     }
 }
+
+namespace DevExpress.Data
+{
+    public enum CustomSummaryProcess { Start, Calculate, Finalize }
+    public delegate void CustomSummaryEventHandler(object sender, CustomSummaryEventArgs e);
+
+    // Raised once to start, once per data row (its value and row) and once to finish; the handler keeps the value in TotalValue.
+    public class CustomSummaryEventArgs : EventArgs
+    {
+        public CustomSummaryProcess SummaryProcess { get; internal set; }
+        public object FieldValue { get; internal set; }
+        public object Row { get; internal set; }
+        public object TotalValue { get; set; }
+    }
+}

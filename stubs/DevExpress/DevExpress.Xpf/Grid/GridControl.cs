@@ -1,7 +1,7 @@
 // Stand-in for DevExpress WPF v15.2 (DevExpress.Xpf.Grid.GridControl), written from the client's callers.
 // It renders nothing; it keeps the rows of its ItemsSource, row handles (list indexes; group rows negative),
-// grouping by GroupIndex, FilterString (through DataView.RowFilter), focus and selection, and reads and
-// writes cell values in the rows themselves.
+// grouping by GroupIndex, FilterString (through DataView.RowFilter), focus and selection, reads and writes cell
+// values in the rows themselves, and computes the total and group summaries over the data rows shown.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -56,6 +56,7 @@ namespace DevExpress.Xpf.Grid
         public event GridSelectionChangedEventHandler SelectionChanged { add { AddHandler(SelectionChangedEvent, value); } remove { RemoveHandler(SelectionChangedEvent, value); } }
         public event GridColumnDataEventHandler CustomUnboundColumnData;
         public event CustomColumnSortEventHandler CustomColumnSort;
+        public event CustomSummaryEventHandler CustomSummary;
 
         sealed class GroupRow { public int Parent = InvalidRowHandle; public object Value; public GridColumn Column; public List<int> Children = new List<int>(); }
 
@@ -293,6 +294,41 @@ namespace DevExpress.Xpf.Grid
             filter = Regex.Replace(filter, @"(?i)(\blike\s+)'((?:[^']|'')*)'", m => m.Groups[1].Value + "'" + Regex.Replace(m.Groups[2].Value, @"[\[\]\*]", "[$0]") + "'");
             var kept = new HashSet<DataRow>(new DataView(dv.Table, filter, null, DataViewRowState.CurrentRows).Cast<DataRowView>().Select(r => r.Row));
             return i => kept.Contains(((DataRowView)rows[i]).Row);
+        }
+
+        // ---- summaries ----
+        /// <summary>The item's value over every data row shown (the filter applied).</summary>
+        public object GetTotalSummaryValue(GridSummaryItem item) => Summarize(item, Visible.Where(h => !IsGroupRowHandle(h)).ToList());
+
+        /// <summary>The item's value over the data rows under the group row.</summary>
+        public object GetGroupSummaryValue(int groupRowHandle, GridSummaryItem item) => IsGroupRowHandle(groupRowHandle) ? Summarize(item, DataRowsUnder(groupRowHandle).ToList()) : null;
+
+        IEnumerable<int> DataRowsUnder(int groupRowHandle) => Groups[groupRowHandle].Children.SelectMany(h => IsGroupRowHandle(h) ? DataRowsUnder(h) : new[] { h });
+
+        // Sum and Average read numbers (as decimal); Min and Max compare the values themselves; Custom asks CustomSummary.
+        object Summarize(GridSummaryItem item, List<int> handles)
+        {
+            var values = handles.Select(h => GetCellValue(h, item.FieldName)).Where(v => v != null && !(v is DBNull)).ToList();
+            var numbers = values.OfType<IConvertible>().Where(v => v.GetTypeCode() >= TypeCode.SByte && v.GetTypeCode() <= TypeCode.Decimal).Select(v => v.ToDecimal(null)).ToList();
+            switch (item.SummaryType)
+            {
+                case SummaryItemType.Count: return handles.Count;
+                case SummaryItemType.Sum: return numbers.Sum();
+                case SummaryItemType.Average: return numbers.Count == 0 ? null : (object)numbers.Average();
+                case SummaryItemType.Min: return values.OrderBy(v => v as IComparable, Comparer<IComparable>.Create(CompareKeys)).FirstOrDefault();
+                case SummaryItemType.Max: return values.OrderBy(v => v as IComparable, Comparer<IComparable>.Create(CompareKeys)).LastOrDefault();
+                case SummaryItemType.Custom:
+                    if (CustomSummary == null) return null;
+                    var e = new CustomSummaryEventArgs { SummaryProcess = CustomSummaryProcess.Start };
+                    CustomSummary(this, e);
+                    e.SummaryProcess = CustomSummaryProcess.Calculate;
+                    foreach (int h in handles) { e.Row = GetRow(h); e.FieldValue = GetCellValue(h, item.FieldName); CustomSummary(this, e); }
+                    e.SummaryProcess = CustomSummaryProcess.Finalize;
+                    e.Row = e.FieldValue = null;
+                    CustomSummary(this, e);
+                    return e.TotalValue;
+                default: return null;
+            }
         }
 
         // ---- grouping ----
