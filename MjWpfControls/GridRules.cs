@@ -132,6 +132,32 @@ namespace MjWpfControls
             return value is IFormattable f ? f.ToString(format, CultureInfo.InvariantCulture) : value.ToString();
         }
 
+        /// <summary>The scale a printed table takes on a page <paramref name="pageWidth"/> wide: 1, or less when its
+        /// columns overflow the page, so that they fill its width.</summary>
+        public static double PrintScale(IList<double> widths, double pageWidth)
+        {
+            double total = widths.Sum();
+            return total > pageWidth ? pageWidth / total : 1;
+        }
+
+        /// <summary>The data rows on each page of a printout whose first page holds <paramref name="firstPageRows"/> rows
+        /// and each further page <paramref name="pageRows"/> (under the column header each page repeats); the footer, when
+        /// there is one, takes the place of a row after the last, on a page of its own when the last is full.</summary>
+        public static List<int> PageRowCounts(int rowCount, int firstPageRows, int pageRows, bool footer)
+        {
+            var pages = new List<int>();
+            int left = rowCount + (footer ? 1 : 0), room = Math.Max(1, firstPageRows);
+            do
+            {
+                int n = Math.Min(left, room);
+                pages.Add(n);
+                left -= n;
+                room = Math.Max(1, pageRows);
+            } while (left > 0);
+            if (footer) pages[pages.Count - 1]--;
+            return pages;
+        }
+
         /// <summary>A printout as an HTML page: title, the left and centre header lines, and the table.</summary>
         public static string ToHtml(string title, string left, string center, IList<string> headers, IEnumerable<string[]> rows)
         {

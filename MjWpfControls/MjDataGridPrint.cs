@@ -30,25 +30,21 @@ namespace MjWpfControls
 
     public partial class MjDataGrid
     {
-        /// <summary>Prints the visible rows and printable columns under the content's header, after the print dialog;
-        /// <paramref name="fitToPage"/> shrinks the table to the page width.</summary>
+        /// <summary>Prints the visible rows and printable columns under the content's header, after the print dialog: the
+        /// column header on every page and the footer totals after the last row. A table wider than the page is scaled
+        /// down to its width; <paramref name="fitToPage"/> prints in a smaller font.</summary>
         public void PrintDialog(MjDataGridPrintContent content, bool fitToPage = true)
         {
             var dlg = new System.Windows.Controls.PrintDialog();
             if (content.IsLandscape || IsPrintLandscape) dlg.PrintTicket.PageOrientation = PageOrientation.Landscape;
             if (dlg.ShowDialog() != true) return;
-            var doc = new FlowDocument { PageWidth = dlg.PrintableAreaWidth, PageHeight = dlg.PrintableAreaHeight, ColumnWidth = dlg.PrintableAreaWidth, PagePadding = new Thickness(40), FontSize = fitToPage ? 9 : 11 };
-            doc.Blocks.Add(new Paragraph(new Run(content.Header.Title)) { FontSize = 18, FontWeight = FontWeights.Bold, TextAlignment = TextAlignment.Center });
-            doc.Blocks.Add(new Paragraph(new Run(content.Header.LeftText + "    " + content.Header.CenterText)));
-            var table = new Table { CellSpacing = 0, BorderBrush = Brushes.Black, BorderThickness = new Thickness(0.5) };
             var cols = PrintColumns();
-            foreach (var c in cols) table.Columns.Add(new TableColumn { Width = fitToPage ? GridLength.Auto : new GridLength(double.IsNaN(c.Width) ? 80 : c.Width) });
-            var group = new TableRowGroup();
-            group.Rows.Add(PrintRow(cols.Select(HeaderOf), true));
-            foreach (var r in PrintRows(cols)) group.Rows.Add(PrintRow(r, false));
-            table.RowGroups.Add(group);
-            doc.Blocks.Add(table);
-            dlg.PrintDocument(((IDocumentPaginatorSource)doc).DocumentPaginator, content.Header.Title);
+            var paginator = new GridPaginator(content.Header, new Size(dlg.PrintableAreaWidth, dlg.PrintableAreaHeight),
+                new Typeface(FontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal), fitToPage ? 9 : 11,
+                cols.Select(HeaderOf).ToArray(), cols.Select(c => c.ActualWidth > 0 ? c.ActualWidth : 80).ToArray(),
+                cols.Select(c => c.EditSettings?.HorizontalContentAlignment == EditSettingsHorizontalAlignment.Right).ToArray(),
+                PrintRows(cols).ToList(), FooterRow(cols));
+            dlg.PrintDocument(paginator, content.Header.Title);
         }
 
         /// <summary>Writes the printout as an HTML page to <paramref name="htmlFile"/>, to be sent by e-mail.</summary>
@@ -84,22 +80,115 @@ namespace MjWpfControls
 
         static string HeaderOf(GridColumn c) => c.Header?.ToString() ?? c.FieldName;
 
+        // Data rows as shown; a group row as its grouped column's caption and value, with its group summaries under their columns.
         IEnumerable<string[]> PrintRows(List<GridColumn> cols)
         {
+            var grouped = Columns.Where(c => c.GroupIndex >= 0).OrderBy(c => c.GroupIndex).ToList();
             for (int i = 0; i < VisibleRowCount; i++)
             {
                 int h = GetRowHandleByVisibleIndex(i);
                 if (!IsGroupRowHandle(h))
+                {
                     yield return cols.Select(c => GridText.FormatCell(GetCellValue(h, c), (c.EditSettings as TextEditSettings)?.DisplayFormat ?? c.Format)).ToArray();
+                    continue;
+                }
+                int level = 0;
+                for (int p = GetParentRowHandle(h); p != InvalidRowHandle; p = GetParentRowHandle(p)) level++;
+                var cells = SummaryRow(cols, GroupSummary, item => GetGroupSummaryValue(h, item));
+                if (level < grouped.Count && cells.Length > 0)
+                    cells[0] = (HeaderOf(grouped[level]) + ": " + GridText.FormatCell(GetCellValue(h, grouped[level]), null) + " " + cells[0]).TrimEnd();
+                yield return cells;
             }
         }
 
-        static TableRow PrintRow(IEnumerable<string> cells, bool header)
+        // The footer totals under their columns; none when the grid has no total summary.
+        string[] FooterRow(List<GridColumn> cols) => TotalSummary.Count == 0 ? null : SummaryRow(cols, TotalSummary, GetTotalSummaryValue);
+
+        static string[] SummaryRow(List<GridColumn> cols, IEnumerable<GridSummaryItem> items, System.Func<GridSummaryItem, object> value)
+            => cols.Select(c => string.Join(" ", items.Where(s => (s.ShowInColumn ?? s.FieldName) == c.FieldName).Select(s => GridText.FormatCell(value(s), s.DisplayFormat)))).ToArray();
+    }
+
+    /// <summary>The pages of a grid printout: the header lines on the first page, the column header on every page, the
+    /// rows, and the footer after the last row; the table is scaled as GridText.PrintScale says.</summary>
+    sealed class GridPaginator : DocumentPaginator
+    {
+        const double Margin = 40, Pad = 2, TitleSize = 18;
+        readonly MjDataGridPrintContent.HeaderText header;
+        readonly Typeface face;
+        readonly double fontSize, scale, rowHeight, titleHeight;
+        readonly string[] headers, footer;
+        readonly double[] widths;
+        readonly bool[] rightAligned;
+        readonly List<string[]> rows;
+        readonly List<int> pageRows;
+        readonly Pen pen = new Pen(Brushes.Black, 0.5);
+
+        public GridPaginator(MjDataGridPrintContent.HeaderText header, Size pageSize, Typeface face, double fontSize,
+            string[] headers, double[] widths, bool[] rightAligned, List<string[]> rows, string[] footer)
         {
-            var row = new TableRow();
-            foreach (var text in cells)
-                row.Cells.Add(new TableCell(new Paragraph(new Run(text))) { BorderBrush = Brushes.Black, BorderThickness = new Thickness(0.5), Padding = new Thickness(2), FontWeight = header ? FontWeights.Bold : FontWeights.Normal });
-            return row;
+            this.header = header; this.face = face; this.fontSize = fontSize;
+            this.headers = headers; this.widths = widths; this.rightAligned = rightAligned; this.rows = rows; this.footer = footer;
+            PageSize = pageSize;
+            double width = pageSize.Width - 2 * Margin, height = pageSize.Height - 2 * Margin;
+            scale = GridText.PrintScale(widths, width);
+            rowHeight = System.Math.Ceiling(fontSize * 1.4) + 2 * Pad;
+            titleHeight = TitleSize * 1.6 + fontSize * 2;
+            // Each page's rows fit under its column header; the first page's also under the header lines.
+            int first = (int)((height - titleHeight) / scale / rowHeight) - 1, other = (int)(height / scale / rowHeight) - 1;
+            pageRows = GridText.PageRowCounts(rows.Count, first, other, footer != null);
         }
+
+        public override bool IsPageCountValid => true;
+        public override int PageCount => pageRows.Count;
+        public override Size PageSize { get; set; }
+        public override IDocumentPaginatorSource Source => null;
+
+        public override DocumentPage GetPage(int pageNumber)
+        {
+            var visual = new DrawingVisual();
+            using (var dc = visual.RenderOpen())
+            {
+                double y = Margin;
+                if (pageNumber == 0)
+                {
+                    var title = Text(header.Title, true, TitleSize);
+                    dc.DrawText(title, new Point((PageSize.Width - title.Width) / 2, y));
+                    y += TitleSize * 1.6;
+                    dc.DrawText(Text(header.LeftText, false, fontSize), new Point(Margin, y));
+                    var center = Text(header.CenterText, false, fontSize);
+                    dc.DrawText(center, new Point((PageSize.Width - center.Width) / 2, y));
+                    y = Margin + titleHeight;
+                }
+                dc.PushTransform(new TranslateTransform(Margin, y));
+                dc.PushTransform(new ScaleTransform(scale, scale));
+                DrawRow(dc, headers, 0, true, true);
+                int start = pageRows.Take(pageNumber).Sum();
+                for (int i = 0; i < pageRows[pageNumber]; i++) DrawRow(dc, rows[start + i], (i + 1) * rowHeight, false, false);
+                if (footer != null && pageNumber == pageRows.Count - 1) DrawRow(dc, footer, (pageRows[pageNumber] + 1) * rowHeight, true, false);
+                dc.Pop();
+                dc.Pop();
+            }
+            return new DocumentPage(visual, PageSize, new Rect(PageSize), new Rect(PageSize));
+        }
+
+        void DrawRow(DrawingContext dc, string[] cells, double y, bool bold, bool centered)
+        {
+            double x = 0;
+            for (int c = 0; c < widths.Length; c++)
+            {
+                var cell = new Rect(x, y, widths[c], rowHeight);
+                dc.DrawRectangle(null, pen, cell);
+                var text = Text(cells[c], bold, fontSize);
+                double left = centered ? x + (widths[c] - text.Width) / 2 : rightAligned[c] ? cell.Right - Pad - text.Width : x + Pad;
+                dc.PushClip(new RectangleGeometry(cell));
+                dc.DrawText(text, new Point(System.Math.Max(left, x + Pad), y + (rowHeight - text.Height) / 2));
+                dc.Pop();
+                x += widths[c];
+            }
+        }
+
+        FormattedText Text(string text, bool bold, double size)
+            => new FormattedText(text ?? string.Empty, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
+                bold ? new Typeface(face.FontFamily, face.Style, FontWeights.Bold, face.Stretch) : face, size, Brushes.Black, 1.0);
     }
 }
