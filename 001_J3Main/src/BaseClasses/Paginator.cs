@@ -6,7 +6,8 @@ namespace J3Main.BaseClasses
 {
   /// <summary>
   /// Hands the print dialog the preview's pages in the chosen range (PageRange is 1-based). Each
-  /// page is drawn on the preview's canvas as it is asked for, and that canvas is the page.
+  /// page is drawn on the preview's canvas as it is asked for; the page is the group that holds
+  /// the canvas and the seal images laid beside it, as the preview and the PDF show them.
   /// </summary>
   public class Paginator : DocumentPaginator
   {
@@ -25,10 +26,10 @@ namespace J3Main.BaseClasses
     public override DocumentPage GetPage(int pageNumber)
     {
       _wnd.DrawPagein(_firstIndex + pageNumber);
-      Canvas canvas = _wnd.PageCanvas;
-      canvas.Measure(PageSize);
-      canvas.Arrange(new Rect(PageSize));
-      return new DocumentPage(canvas, PageSize, new Rect(PageSize), new Rect(PageSize));
+      Grid page = _wnd.gdPrintGroup;
+      page.Measure(PageSize);
+      page.Arrange(new Rect(PageSize));
+      return new DocumentPage(page, PageSize, new Rect(PageSize), new Rect(PageSize));
     }
 
     public override bool IsPageCountValid
