@@ -34,14 +34,17 @@ namespace MjWpfControls
             READ = Default, READONLY = Default, READY_STOCKOUT = Default, READ_MODE = Default,
             READ_MODE_FROZEN_WITH_COMMA = Default, READ_ONLY = Default, READ_ONLY_NO_CHECKBOX = Default,
             ROW_NUMBERS_ONLY = Default, ReadOnly = Default, ReadOnlyForm = Default, ReadOnlyStyle = Default,
-            ReadOnlyView = Default, Report = Default, Reporting = Default, SALE = Default,
+            ReadOnlyView = Default, Report = Default, Reporting = Default,
             SALE_SPREAD_EDITABLE_HIDE_COLUMN_STYLE = Default, SEARCH_FORM_COMMON = Default, SHOW_ROWNUM = Default,
             SINGLE_SELECT = Default, SQL_VIEW = Default, STANDARD_EDIT = Default, STYLE_DETAIL = Default, SUM = Default,
             SelectRow = Default, SelectRow_FixOff = Default, ShowAll = Default, SingleSelectWithNumber = Default,
             SmallHeadBand = Default, Static = Default, VIEW = Default, ViewOnly = Default, 예당라인 = Default,
             MULTIROWSELECT_NO_EDIT = MultiSelect, MjBasicWithCheckBox = MultiSelect, RowIndexWithCheckBox = MultiSelect,
             RowNumberCheckBox = MultiSelect, SINGLE_MULTI_SELECT = MultiSelect,
-            GROUP_CNT_VISIBLE = GroupPanel,
+            // A sales list whose checked rows are acted on together (ProductWasteManageUC's 폐기 and selected count).
+            SALE = MultiSelect,
+            // Grouped rows of which the selected ones are acted on together (StockMoveReceiptUC's publish and print).
+            GROUP_CNT_VISIBLE = GroupPanel | MultiSelect,
         }
 
         /// <summary>The footer summary SetMjStyle adds: a row count in the first column, or only the sums the screen adds.</summary>
