@@ -41,9 +41,8 @@ namespace J3Main
             dataGrid1.SetColumnTypeNumber("dc", GVar.ConfigDB.OptPriceDecNum);
             dataGrid1.SetColumnTypeNumber("tot_amt", GVar.ConfigDB.OptPriceDecNum);
 
-            // SummaryItemType.Custom means DevExpress does not compute this footer itself; its
-            // value has to be supplied by a CustomSummary handler on dataGrid1, as on dataGrid6
-            // and dataGrid7.
+            // SummaryItemType.Custom footers are totalled by MjDataGrid's CustomSummary handler
+            // over the data rows, leaving out subtotal rows (as on dataGrid6 and dataGrid7).
             dataGrid1.AddTotalSummary("qty", GVar.ConfigDB.OptQtyDecNum, DevExpress.Data.SummaryItemType.Custom);
             dataGrid1.AddTotalSummary("price", GVar.ConfigDB.OptPriceDecNum, DevExpress.Data.SummaryItemType.Custom);
             dataGrid1.AddTotalSummary("sup_amt", GVar.ConfigDB.OptPriceDecNum, DevExpress.Data.SummaryItemType.Custom);
