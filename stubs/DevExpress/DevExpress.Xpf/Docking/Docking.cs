@@ -4,6 +4,7 @@
 // as tabs (a header strip with captions and close buttons, every panel kept in the tree and the selected one shown).
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -42,7 +43,10 @@ namespace DevExpress.Xpf.Docking
             {
                 foreach (BaseLayoutItem i in e.OldItems ?? new BaseLayoutItem[0]) if (i.Parent == this) i.Parent = null;
                 foreach (BaseLayoutItem i in e.NewItems ?? new BaseLayoutItem[0]) i.Parent = this;
-                if (SelectedTabIndex >= Items.Count) SelectedTabIndex = Items.Count - 1;
+                // The selected tab stays on its item when others come or go before it.
+                if (e.Action == NotifyCollectionChangedAction.Remove && e.OldStartingIndex < selectedTabIndex) selectedTabIndex--;
+                else if (e.Action == NotifyCollectionChangedAction.Add && e.NewStartingIndex <= selectedTabIndex) selectedTabIndex++;
+                if (selectedTabIndex >= Items.Count) selectedTabIndex = Items.Count - 1;
                 OnItemsChanged();
             };
         }
