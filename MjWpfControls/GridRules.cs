@@ -60,15 +60,20 @@ namespace MjWpfControls
             foreach (DataRow row in table.Rows) if (row[MarkColumn] is DBNull) row[MarkColumn] = 0;
         }
 
+        /// <summary>One step of a Custom footer (MjDataGrid's CustomSummary): adds the row's value to the running total
+        /// unless the row is one of the total rows added here, so the footer totals the data rows once.</summary>
+        public static decimal AddToCustomFooter(decimal total, object row, object value)
+        {
+            DataRow r = row is DataRowView v ? v.Row : row as DataRow;
+            return r != null && r.Table.Columns.Contains(MarkColumn) && IsTotal(r) ? total : total + Number(value);
+        }
+
         static void Add(decimal[] sums, DataRow row, string[] fields)
         {
-            for (int j = 0; j < fields.Length; j++)
-            {
-                object v = row[fields[j]];
-                if (v is DBNull || v is string && string.IsNullOrWhiteSpace((string)v)) continue;
-                sums[j] += v is string ? NumericText.Parse((string)v) : Convert.ToDecimal(v, CultureInfo.InvariantCulture);
-            }
+            for (int j = 0; j < fields.Length; j++) sums[j] += Number(row[fields[j]]);
         }
+
+        static decimal Number(object v) => v is string s ? NumericText.Parse(s) : v == null || v is DBNull ? 0 : Convert.ToDecimal(v, CultureInfo.InvariantCulture);
 
         static DataRow NewTotalRow(DataTable table, string[] sumFields, decimal[] sums, string title, string[] titleFields, int mark)
         {
@@ -125,6 +130,32 @@ namespace MjWpfControls
             if (string.IsNullOrEmpty(format)) return value is DateTime d ? DateTerm.Text(d) : value.ToString();
             if (format.Contains("{0")) return string.Format(CultureInfo.InvariantCulture, format, value);
             return value is IFormattable f ? f.ToString(format, CultureInfo.InvariantCulture) : value.ToString();
+        }
+
+        /// <summary>The scale a printed table takes on a page <paramref name="pageWidth"/> wide: 1, or less when its
+        /// columns overflow the page, so that they fill its width.</summary>
+        public static double PrintScale(IList<double> widths, double pageWidth)
+        {
+            double total = widths.Sum();
+            return total > pageWidth ? pageWidth / total : 1;
+        }
+
+        /// <summary>The data rows on each page of a printout whose first page holds <paramref name="firstPageRows"/> rows
+        /// and each further page <paramref name="pageRows"/> (under the column header each page repeats); the footer, when
+        /// there is one, takes the place of a row after the last, on a page of its own when the last is full.</summary>
+        public static List<int> PageRowCounts(int rowCount, int firstPageRows, int pageRows, bool footer)
+        {
+            var pages = new List<int>();
+            int left = rowCount + (footer ? 1 : 0), room = Math.Max(1, firstPageRows);
+            do
+            {
+                int n = Math.Min(left, room);
+                pages.Add(n);
+                left -= n;
+                room = Math.Max(1, pageRows);
+            } while (left > 0);
+            if (footer) pages[pages.Count - 1]--;
+            return pages;
         }
 
         /// <summary>A printout as an HTML page: title, the left and centre header lines, and the table.</summary>
