@@ -76,6 +76,9 @@ namespace J3Main {
             m_parm_cust.BizMode = _bizmode;
 
             this.fbCustomersBuy.Parms = m_parm_cust;
+
+            // This modeless window closes with the window that opened it.
+            _parent.Closed += close_Event;
         }
 
         #region ====== 초기화 =========================================================================================
