@@ -79,15 +79,15 @@ namespace J3Main
     /// <summary>POS 판매조회 창에서 처리한 작업 (기본값은 영수증 재출력이 없는 RECV_CANCEL)</summary>
     public enum PosFindSlipReturnType { RECV_CANCEL, MINUS_ALL, RESALE }
 
-    /// <summary>전표 입력 경로 (sale_m/receive 등의 input_type, 기본값 0). POS(10, 11)는 정산에서 함께 집계된다.</summary>
+    /// <summary>전표 입력 경로 (sale_m/receive 등의 input_type, 기본값 0). 오프라인 POS 는 POS(10)와 같은 값으로 쓰고 찾는다 (POS 결제창, 조회창).</summary>
     public enum DataInputPath
     {
         BASIC = 0, BASIC_COPY = 1, BASIC_MOVE = 2, EXCEL = 3, ORDER_DETAIL_TO_SALE = 4, ACNT_AUTO_PC = 5, OFFLINE_BASIC = 6,
-        POS = 10, OFFLINE_POS = 11,
+        POS = 10, OFFLINE_POS = POS,
     }
 
     /// <summary>POS 입력 구분 (input_type in (10, 11))</summary>
-    public enum InputType { POS_SALE = DataInputPath.POS, POS_ORDER = DataInputPath.OFFLINE_POS }
+    public enum InputType { POS_SALE = DataInputPath.POS, POS_ORDER = 11 }
 
     /// <summary>계정 분류 (account_category.kind_code : 1~3 재무상태표, 4 손익)</summary>
     public enum AccountKinds { ASSETS = 1, LIBILITIES = 2, SHAREHOLDERS_EQUITY = 3, PL_COSTS = 4 }

@@ -3798,7 +3798,7 @@ namespace J3Main.BaseClasses
             String PrintName = q.FullName;
 
             //POS용 프린터 명이 있으면 해당 프린터를 그렇지 않으면 윈도우 기본프린터
-            string glPosPrinterName = GVar.Db.ExecuteScalar("SELECT optvalue FROM options WHERE optname = 'OFF,POSPRINTER'", false);
+            string glPosPrinterName = GVar.Db.ExecuteScalar("SELECT optvalue FROM options WHERE optname = 'OFF,Printer_PosReceipt'", false);
 
             // A non-empty options value names the printer to use. An empty value falls back to the
             // Windows default queue read above.

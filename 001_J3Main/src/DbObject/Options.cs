@@ -280,7 +280,7 @@ namespace J3Main.DbObject
             GVar.POS_KcpRate = GMod.ConvertToInt(GetValue("OFF,POS_KcpRate", "38400", false));
             GVar.POS_BoxPort = GetValue("OFF,POS_BoxPort", "COM1", false);
             GVar.POS_BoxRate = GMod.ConvertToInt(GetValue("OFF,POS_BoxRate", "9600", false));
-            GVar.POS_Van = GMod.ConvertToInt(GetValue("OFF,POS_BoxRate", "0", false));
+            GVar.POS_Van = GMod.ConvertToInt(GetValue("OFF,POS_Van", "0", false));
             GVar.POS_TerminalNo = GetValue("OFF,POS_TerminalNo", "", false);
             // bool.Parse accepts only "true" or "false", in any case. These reads sit outside the
             // try above, so any other stored text throws to the caller.
