@@ -2271,6 +2271,7 @@ namespace J3Main
             {
                 return false;
             }
+            m_dtRowMst.AcceptChanges();
             return true;
         }
 

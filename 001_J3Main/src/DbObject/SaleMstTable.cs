@@ -21,12 +21,14 @@ namespace J3Main.DbObject
 
         private readonly string TABLE_NAME;
         private readonly string TABLE_DET_NAME;
+        private readonly BizMode m_bizMode;
 
         public SaleMstTable(Database _db, BizMode _bizMode)
             : base(_db, TABLE_NAMES[(int)_bizMode], CODE_FIELD, true)
         {
             TABLE_NAME = TABLE_NAMES[(int)_bizMode];
             TABLE_DET_NAME = TABLE_DET_NAMES[(int)_bizMode];
+            m_bizMode = _bizMode;
         }
 
         /// <summary>
@@ -72,12 +74,18 @@ namespace J3Main.DbObject
         }
 
         /// <summary>
-        /// 한 항목만 수정 ("data_updated"이면 수정시각만 갱신)
+        /// 한 항목만 수정 ("data_updated"이면 수정시각만 갱신). 행은 수정된 채로 두므로 바뀐 항목마다 이어서 부를 수 있다.
+        /// 거래처가 바뀌면 전표 합계를 이전 거래처 잔액에서 새 거래처로 옮기고, 적립 포인트는 이전 거래처에서 빼고 전표에서 지운다 (POS 거래처 변경과 같다).
         /// </summary>
         public bool UpdateField(DataRow _dtRow, string _fieldName, bool _isCheckedValidity = false)
         {
             if (!_isCheckedValidity && !IsValidInput(SaveMode.EDIT, _dtRow))
                 return false;
+
+            int midx = Convert.ToInt32(_dtRow[KeyField]);
+            DataTable saved = _fieldName != "ccode" ? null : m_db.GetDataTable(string.Format(
+                "SELECT m.ccode, SUM(d.tot_amt) AS sum_total, {3} AS sum_point FROM {0} m LEFT JOIN {1} d ON m.{2} = d.{2} WHERE m.{2} = @midx GROUP BY m.ccode",
+                TABLE_NAME, TABLE_DET_NAME, CODE_FIELD, m_bizMode == BizMode.SALE ? "SUM(d.`savepoint`)" : "0"), new[] { m_db.CreateDbParameter("@midx", midx) });
 
             StringBuilder sb = new StringBuilder();
             string sql = string.Format("UPDATE {0} SET ", TABLE_NAME);
@@ -105,9 +113,22 @@ namespace J3Main.DbObject
             if (m_db.ExecuteNonQuery(sql + sb.ToString()) <= 0)
                 return false;
 
+            int oldCcode = saved == null || saved.Rows.Count == 0 ? 0 : Convert.ToInt32(saved.Rows[0]["ccode"]);
+            if (oldCcode != 0 && oldCcode != Convert.ToInt32(_dtRow["ccode"]))
+            {
+                double total = saved.Rows[0]["sum_total"] == DBNull.Value ? 0 : Convert.ToDouble(saved.Rows[0]["sum_total"]);
+                double point = saved.Rows[0]["sum_point"] == DBNull.Value ? 0 : Convert.ToDouble(saved.Rows[0]["sum_point"]);
+                CustomersTable.UpdateCurrentBalance(m_db, oldCcode, total * -1, m_bizMode);
+                CustomersTable.UpdateCurrentBalance(m_db, Convert.ToInt32(_dtRow["ccode"]), total, m_bizMode);
+                if (point != 0)
+                {
+                    m_db.ExecuteNonQuery(string.Format("UPDATE {0} SET `savepoint` = 0 WHERE {1} = @midx", TABLE_DET_NAME, CODE_FIELD), new[] { m_db.CreateDbParameter("@midx", midx) });
+                    CustomersTable.UpdateCurnPoint(m_db, oldCcode, point * -1);
+                }
+            }
+
             if (_fieldName != "data_updated")
                 _dtRow["data_updated"] = DateTime.Now;
-            _dtRow.AcceptChanges();
 
             return true;
         }
