@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using DevExpress.Xpf.Grid;
@@ -32,6 +33,8 @@ namespace J3Main
 
         private int m_initSeq;
         private Dictionary<string, object> m_args;
+        private string[] m_tabStopFields;
+        private CustomerMemoWindow m_memoWindow;
 
         /// <summary>
         /// 화면의 전표번호 (저장 전 신규전표는 -1)
@@ -85,6 +88,7 @@ namespace J3Main
             }
 
             dataGrid1.SetMjStyle(m_cfgGrid, this, MjDataGrid.MjDataGridStyle.EditView);
+            ApplyOptions();
 
             if (m_args != null)
                 DoNewSlip((DateTime)m_args["dealdate"], (int)m_args["custcode"], (string)m_args["custname"]);
@@ -105,6 +109,24 @@ namespace J3Main
         {
             ClosingCommon(m_cfgForm);
             dataGrid1.MjSaveLayout();
+            m_memoWindow?.Close();
+        }
+
+        /// <summary>
+        /// 환경설정(SaleSaveOptionWindow)의 Tab 이동(거래일자, 전표비고, 그리드 컬럼), 재고표시, 전표이익률표시(매출)를 화면에 적용
+        /// </summary>
+        private void ApplyOptions()
+        {
+            ControlsUtil.SetTabStop(dtpDealDate, m_cfgForm.GetValue("TabStop_거래일자", false.ToString()) == true.ToString());
+            ControlsUtil.SetTabStop(txtRemarks, m_cfgForm.GetValue("TabStop_전표비고", false.ToString()) == true.ToString());
+            m_tabStopFields = m_cfgForm.GetValue("MainGrid_TabStop", "pname;qty;price").Split(';');
+            dataGrid1.SetColumnHidden("stock_qty", !IsShowStock());
+            txtProfit.Visibility = m_bizMode == BizMode.SALE && m_cfgForm.GetValue("전표이익률표시", false.ToString()) == true.ToString() ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private bool IsShowStock()
+        {
+            return m_cfgForm.GetValue("재고표시", true.ToString()) == true.ToString();
         }
 
         /// <summary>
@@ -121,6 +143,7 @@ namespace J3Main
             m_dtRowMst.AcceptChanges();
 
             m_dtTableDet = GVar.Db.GetEmptyDataTable(m_dbDet.TableName);
+            m_dtTableDet.Columns.Add("stock_qty", typeof(double));
             ShowSlip(_custCode > 0 ? _custName : string.Empty, -1);
         }
 
@@ -141,7 +164,10 @@ namespace J3Main
             MasterIndex = _masterIndex;
             m_dtTableMst = mst;
             m_dtRowMst = mst.Rows[0];
-            m_dtTableDet = GVar.Db.GetDataTable("SELECT * FROM " + m_dbDet.TableName + " WHERE midx = @midx ORDER BY seq", new[] { GVar.Db.CreateDbParameter("@midx", _masterIndex) }, false);
+            // 재고(stock_qty) : 상세행 창고의 현재고
+            m_dtTableDet = GVar.Db.GetDataTable(string.Format("SELECT d.*, s.qty AS stock_qty FROM ({0} AS d INNER JOIN {1} AS m ON d.midx = m.midx)"
+                + " LEFT JOIN stock_current AS s ON (d.pcode = s.pcode AND d.scode = s.scode AND m.ocode = s.ocode) WHERE d.midx = @midx ORDER BY d.seq", m_dbDet.TableName, m_dbMst.TableName),
+                new[] { GVar.Db.CreateDbParameter("@midx", _masterIndex) }, false);
 
             ShowSlip(CustomersTable.GetName(m_dtRowMst["ccode"].ToString(), GVar.Db), _seq);
         }
@@ -152,6 +178,7 @@ namespace J3Main
             dtpDealDate.SelectedDate = (DateTime)m_dtRowMst["dealdate"];
             fbCustomer.SetTextCode(m_dtRowMst["ccode"].ToString() == "0" ? string.Empty : m_dtRowMst["ccode"].ToString(), _custName);
             txtRemarks.Text = m_dtRowMst["remarks"].ToString();
+            m_memoWindow?.ChangeCustomer(fbCustomer.GetCodeToInt(0), fbCustomer.Text);
 
             dataGrid1.ItemsSource = m_dtTableDet;
             for (int i = 0; i < m_dtTableDet.Rows.Count; i++)
@@ -165,26 +192,38 @@ namespace J3Main
         private void ShowTotal()
         {
             txtTotal.Text = ControlsUtil.GetNumComma(m_dtTableDet.Compute("SUM(tot_amt)", ""));
+
+            // 전표이익률 (이익률계산방식 : 매출가는 공급가액, 매입가는 원가 × 수량)
+            double sale = m_dtTableDet.Select().Sum(r => Convert.ToDouble(r["sup_amt"]));
+            double cost = m_dtTableDet.Select("cost_amt >= 0").Sum(r => Convert.ToDouble(r["cost_amt"]) * Convert.ToDouble(r["qty"]));
+            double[] rates = { (sale - cost) / (sale == 0 ? 1 : sale), (sale - cost) / (cost == 0 ? 1 : cost), sale / (cost == 0 ? 1 : cost), cost / (sale == 0 ? 1 : sale) };
+            txtProfit.Text = string.Format("이익률 : {0:#,##0.##}%", rates[GVar.ConfigDB.OptProfitFormulaType] * 100);
         }
 
         /// <summary>
-        /// 상품검색창에서 고른 상품들을 상세행으로 추가
+        /// 상품검색창에서 고른 상품들을 상세행으로 추가 : POS 와 같이 거래중지 거래처는 막고, 거래처 단가와 할인(FnPrice)을 적용하며, 매출은 외상한도를 넘으면 넣지 않는다.
         /// </summary>
         private void AddProducts()
         {
+            int ccode = fbCustomer.GetCodeToInt(0);
+            if (ccode > 0 && CustomersTable.IsSaleStopYn(GVar.Db, ccode))
+                return;
+
             ProductFindWindow.Params parms = new ProductFindWindow.Params("");
             parms.IsAllowMultiSelect = true;
             parms.BizMode = m_bizMode;
             parms.Ocode = (int)m_dtRowMst["ocode"];
-            parms.Ccode = fbCustomer.GetCodeToInt(0);
+            parms.Ccode = ccode;
+            parms.Scode = IsShowStock() ? GVar.LoginUser.StoreHouseCode : 0;
 
             DataTable products = TableBase.ShowMuitiFindWindow(new ProductTable.DataFind(), parms, Window.GetWindow(this));
             if (products == null)
                 return;
 
+            DataTable added = m_dtTableDet.Clone();
             foreach (DataRow product in products.Rows)
             {
-                DataRow row = m_dbDet.GetNewRow(m_dtTableDet);
+                DataRow row = m_dbDet.GetNewRow(added);
                 row["midx"] = MasterIndex;
                 row["pcode"] = product["code"];
                 row["pname"] = product["name"];
@@ -195,8 +234,21 @@ namespace J3Main
                 row["qty"] = Convert.ToDouble(product["qty"]) == 0 ? 1d : Convert.ToDouble(product["qty"]);
                 row["price"] = product[m_bizMode == BizMode.BUY ? "buyprice" : "saleprice"];
                 row["cost_amt"] = product["buyprice"];
+                row["stock_qty"] = product["jqty"];
                 CalcAmount(row);
             }
+
+            DataTable cust = ccode <= 0 ? null : GVar.Db.GetDataTable(string.Format("SELECT code, vattype, {0}_price_no AS price_no, {0}_dcrate AS dcrate FROM customers WHERE code = @code",
+                m_bizMode == BizMode.BUY ? "buy" : "sale"), new[] { GVar.Db.CreateDbParameter("@code", ccode) });
+            if (cust != null && cust.Rows.Count > 0)
+                FnPrice.SaleReCalcPrice(GVar.Db, added, cust.Rows[0], FnPrice.PriceReCalcKind.CUSTOMER, 100, m_bizMode, parms.Ocode, dtpDealDate.SelectedDate ?? DateTime.Today);
+
+            double unsaved = added.Select().Concat(m_dtTableDet.Select("", "", DataViewRowState.Added)).Sum(r => Convert.ToDouble(r["tot_amt"]));
+            if (m_bizMode == BizMode.SALE && ccode > 0 && CustomersTable.IsOverCreditLimit(GVar.Db, ccode, unsaved, false))
+                return;
+
+            foreach (DataRow row in added.Rows)
+                m_dtTableDet.ImportRow(row);
             ShowTotal();
         }
 
@@ -267,6 +319,7 @@ namespace J3Main
                 }
             }
 
+            m_dtRowMst.AcceptChanges();
             return true;
         }
 
@@ -340,6 +393,121 @@ namespace J3Main
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
             Close();
+        }
+
+        private void btnOption_Click(object sender, RoutedEventArgs e)
+        {
+            if (new SaleSaveOptionWindow(m_cfgForm, m_bizMode) { Owner = Owner }.ShowDialog() == true)
+                ApplyOptions();
+        }
+
+        /// <summary>
+        /// 일괄수정·거래처변경 창은 저장된 행을 고치므로, 화면에서 바뀐 내용을 먼저 저장한다.
+        /// </summary>
+        private bool SaveBeforeDialog()
+        {
+            if (m_dtTableDet.Rows.Count == 0)
+                MessageBox.Show(Properties.Resources.MSG_ROWS_ZERO);
+            else if (!DataSave())
+                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
+            else
+                return true;
+            return false;
+        }
+
+        /// <summary>
+        /// 전표 전체를 다른 거래처로 옮기고, 옮겨진 전표를 다시 불러온다.
+        /// </summary>
+        private void btnCustChange_Click(object sender, RoutedEventArgs e)
+        {
+            if (!SaveBeforeDialog())
+                return;
+
+            SaleCustChangeDialog dialog = new SaleCustChangeDialog(m_bizMode, m_dtRowMst, m_dtTableDet, true) { Owner = Owner };
+            RefreshDataTable(dialog.ShowDialog() == true ? dialog.NewMasterIndex : MasterIndex);
+        }
+
+        /// <summary>
+        /// 선택한 상세행들의 창고, 담당자, 비고를 한꺼번에 수정
+        /// </summary>
+        private void btnMultiEdit_Click(object sender, RoutedEventArgs e)
+        {
+            int[] handles = dataGrid1.GetSelectedRowHandles();
+            if (handles.Length == 0)
+            {
+                MessageBox.Show(Properties.Resources.MSG_EDIT_SELECT);
+                return;
+            }
+            DataRow[] rows = handles.Select(h => m_dtTableDet.Rows[dataGrid1.GetListIndexByRowHandle(h)]).ToArray();
+            if (!SaveBeforeDialog())
+                return;
+
+            DataTable selected = m_dtTableDet.Clone();
+            foreach (DataRow row in rows)
+                selected.ImportRow(row);
+            if (new SaleDetMutilSaveWindow(m_bizMode, m_dtRowMst, selected) { Owner = Owner }.ShowDialog() == true)
+                RefreshDataTable(MasterIndex);
+        }
+
+        /// <summary>
+        /// 반품 : 이 거래처의 이전 거래에서 고른 상세행을 원거래(origin_midx, origin_seq)와 연결한 음수 행으로 추가
+        /// </summary>
+        private void btnReturn_Click(object sender, RoutedEventArgs e)
+        {
+            TableBase.ChangedAssign(m_dtRowMst, "dealdate", dtpDealDate.SelectedDate ?? DateTime.Today);
+            TableBase.ChangedAssign(m_dtRowMst, "ccode", fbCustomer.GetCodeToInt(0));
+            if (fbCustomer.GetCodeToInt(0) <= 0)
+            {
+                MessageBox.Show("거래처를 먼저 입력하세요.");
+                return;
+            }
+
+            SaleFind2Window find = new SaleFind2Window(m_bizMode, m_dtRowMst, fbCustomer.Text, string.Empty) { Owner = Owner };
+            if (find.ShowDialog() != true)
+                return;
+
+            DataRow origin = find.ResultDataRow;
+            DataRow row = m_dbDet.GetNewRow(m_dtTableDet);
+            foreach (string field in new[] { "pcode", "pname", "pnorm", "price", "tax_type", "scode", "charge_code" })
+                row[field] = origin[field];
+            row["midx"] = MasterIndex;
+            row["slip_type"] = SaleType.Return;
+            row["qty"] = (double)origin["input_qty"] * -1;
+            row["dc"] = (double)origin["dc"] * (double)origin["input_qty"] / (double)origin["qty"] * -1;
+            row["cost_amt"] = origin["buyprice"];
+            row["origin_midx"] = find.ResultMasterIdx;
+            row["origin_seq"] = find.ResultDetailSeq;
+            CalcAmount(row);
+            ShowTotal();
+        }
+
+        /// <summary>
+        /// 전표 거래처의 메모 (모달리스 : 거래처가 바뀌면 따라간다)
+        /// </summary>
+        private void btnMemo_Click(object sender, RoutedEventArgs e)
+        {
+            if (m_memoWindow == null)
+            {
+                m_memoWindow = new CustomerMemoWindow(fbCustomer.GetCodeToInt(0), fbCustomer.Text) { Owner = Owner };
+                m_memoWindow.Closed += (s, a) => m_memoWindow = null;
+            }
+            m_memoWindow.Show();
+            m_memoWindow.Activate();
+        }
+
+        private void fbCustomer_AfterFind(object sender, bool succ)
+        {
+            if (succ)
+                m_memoWindow?.ChangeCustomer(fbCustomer.GetCodeToInt(0), fbCustomer.Text);
+        }
+
+        /// <summary>
+        /// Enter 로 옮길 때 설정(MainGrid_TabStop)에 없는 컬럼은 건너뛴다.
+        /// </summary>
+        private void dataGrid1_CurrentColumnChanged(object sender, CurrentColumnChangedEventArgs e)
+        {
+            if (m_tabStopFields != null && e.NewColumn != null && (Keyboard.IsKeyDown(Key.Return) || dataGrid1.IsEnterKeyPressed) && !m_tabStopFields.Contains(e.NewColumn.FieldName))
+                dataview.MoveNextCell();
         }
 
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
