@@ -104,10 +104,15 @@ namespace J3Main
                 case FindWindowHelper.FindResult.SELECTED:
                     DataSelect();
                     break;
-                case FindWindowHelper.FindResult.CLOSE:
                 case FindWindowHelper.FindResult.SHOW_ADDNEW:
+                    // 신규 등록하면 다시 검색하고, 등록하지 않으면 닫는다.
+                    if (new ProductSaveWindow(SaveMode.ADDNEW) { Owner = this }.ShowDialog() == true)
+                        Window_ContentRendered(sender, e);
+                    else
+                        Close();
+                    break;
+                case FindWindowHelper.FindResult.CLOSE:
                 case FindWindowHelper.FindResult.SHOW_PRODADDNEW:
-                    // 상품 기초등록창은 이 프로그램에 없으므로 닫는다.
                     Close();
                     break;
             }
