@@ -421,7 +421,8 @@ namespace J3Main
                 // Constant zero columns give the row slots for the autocode, autobacode and
                 // bacodedgt flags that GetNextCode1_Boru and GetNextBcode_Boru set to 1 before
                 // assignment.
-                strSql += " 0 as autocode, 0 as autobacode, 0 as bacodedgt";
+                strSql += " 0 as autocode, 0 as autobacode, 0 as bacodedgt,";
+                strSql += " a.data_creator, a.data_created";
 
                 strSql += " from (((((product_m as a";
                 strSql += " inner join product_d as b on a.code = b.pcode)";
@@ -478,8 +479,7 @@ namespace J3Main
                 strSql += " left join employees as d on a.data_creator=d.code)";
                 strSql += " left join employees as e on b.sale_charge_code = e.code)";
                 strSql += " left join customers as f on b.cust_buy_code_d = f.code)";
-                // Code is looked up through box_code here. Unlike the loose query, this one also
-                // returns data_creator and data_created.
+                // Code is looked up through box_code here.
                 strSql += " where a.code = (select box_code from product_m as box where code = " + lCode + ")";
                 strSql += " and b.ocode = " + GVar.LoginUser.OfficeCode + "";
 

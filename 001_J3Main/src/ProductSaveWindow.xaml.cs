@@ -21,6 +21,9 @@ namespace J3Main
         private DataTable m_dtTable;
         private IConfigManager m_cfgForm;
         private SaveMode m_saveMode;
+        private DataTable m_dtTableMultiBuy;
+        private DataTable m_dtTableMultiSale;
+        private ProductBoxSaveWindow m_boxWindow;
 
         public string Code { get; set; }
 
@@ -48,6 +51,7 @@ namespace J3Main
             FillComboBoxUtil.Fill(cmbProdCateCode2, ProductCategoryGroupTable.GetFillComboBoxData(ProductCategoryGroupTable.TableGubunType.PRODUCT_CATEGORY2), FillComboBoxUtil.TopItemType.NONE);
             FillComboBoxUtil.Fill(cmbProdCateCode3, ProductCategoryGroupTable.GetFillComboBoxData(ProductCategoryGroupTable.TableGubunType.PRODUCT_CATEGORY3), FillComboBoxUtil.TopItemType.NONE);
             chkAllOffice.IsChecked = m_cfgForm.GetValue("chkAllOffice", false.ToString()) != false.ToString();
+            btnBox.Visibility = GVar.ConfigDB.AddonBoxManage2 ? Visibility.Visible : Visibility.Collapsed;
 
             if (m_saveMode == SaveMode.ADDNEW)
             {
@@ -138,8 +142,14 @@ namespace J3Main
 
             AssignData();
             DataRow row = m_dtTable.Rows[0];
+            if (!SaveBoxProducts(row))
+            {
+                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
+                return;
+            }
             if (!SaveWindowHelper.Save(this, m_dbObject, m_saveMode, row)) return;
-            if (m_saveMode == SaveMode.EDIT && chkAllOffice.IsChecked == true && !m_dbObject.UpdateProductDetTable_TotalOffice(row, true))
+            if ((m_saveMode == SaveMode.EDIT && chkAllOffice.IsChecked == true && !m_dbObject.UpdateProductDetTable_TotalOffice(row, true))
+                || (m_saveMode == SaveMode.ADDNEW && !SaveMultiPrices((int)row["code"])))
             {
                 MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
                 return;
@@ -148,6 +158,75 @@ namespace J3Main
             Code = row["code"].ToString();
             FloatMsg.Show(Properties.Resources.MSG_SAVE_SUCC, Owner);
             DialogResult = true;
+        }
+
+        /// <summary>
+        /// 다중단가 : 등록된 상품은 바로 저장하는 창을, 새 상품은 입력한 단가를 기준으로 받아 두었다가 상품과 함께 저장하는 창을 연다.
+        /// </summary>
+        private void btnMultiPrice_Click(object sender, RoutedEventArgs e)
+        {
+            if (m_saveMode == SaveMode.EDIT)
+            {
+                MultiPriceSaveUpdateWindow update = new MultiPriceSaveUpdateWindow(BizMode.BUY) { Owner = this };
+                update.fbProduct.SetTextCode(Code, txtName.Text);
+                update.ShowDialog();
+                return;
+            }
+
+            MultiPriceSaveWindow window = new MultiPriceSaveWindow { Owner = this, m_dtTable_Buy = m_dtTableMultiBuy, m_dtTable_Sale = m_dtTableMultiSale,
+                m_bBuyPrice = (double)txtBuyprice.Value, m_bSalePrice = (double)txtSaleprice.Value, m_bBasePrice = (double)txtBaseprice.Value };
+            window.ShowDialog();
+            m_dtTableMultiBuy = window.m_dtTable_Buy;
+            m_dtTableMultiSale = window.m_dtTable_Sale;
+        }
+
+        /// <summary>
+        /// 새 상품의 다중단가 : 다중단가 창에서 입력한 행 (nidx -1 은 입력하지 않은 빈 단가)
+        /// </summary>
+        private bool SaveMultiPrices(int _pcode)
+        {
+            MultpriceTable table = new MultpriceTable(GVar.Db);
+            foreach (DataTable prices in new[] { m_dtTableMultiBuy, m_dtTableMultiSale })
+            {
+                foreach (DataRow price in prices == null ? new DataRow[0] : prices.Select("nidx <> -1"))
+                {
+                    price["pcode"] = _pcode;
+                    if (!table.InsertRow(price)) return false;
+                }
+            }
+            return true;
+        }
+
+        private void btnBox_Click(object sender, RoutedEventArgs e)
+        {
+            ProductBoxSaveWindow window = new ProductBoxSaveWindow { Owner = this, Code = Code, m_dBuyPrice = (double)txtBuyprice.Value, m_dSalePrice = (double)txtSaleprice.Value };
+            if (window.ShowDialog() == true)
+                m_boxWindow = window;
+        }
+
+        /// <summary>
+        /// 박스/볼 창에서 저장하기로 한 볼·박스 상품을 저장하고, 이 상품의 boru_code/box_code 와 수량으로 잇는다.
+        /// </summary>
+        private bool SaveBoxProducts(DataRow _row)
+        {
+            if (m_boxWindow == null) return true;
+            foreach (string part in new[] { "boru", "box" })
+            {
+                bool isBoru = part == "boru";
+                if ((isBoru ? m_boxWindow.chkSaveBoruYn : m_boxWindow.chkSaveBoxYn).IsChecked != true) continue;
+
+                DataRow box = (isBoru ? m_boxWindow.m_dtTable_ProductBoru : m_boxWindow.m_dtTable_ProductBox).Rows[0];
+                box["data_updater"] = GVar.LoginUser.UserCode;
+                if (box["code"] == DBNull.Value)
+                {
+                    box["data_creator"] = GVar.LoginUser.UserCode;
+                    if (!m_dbObject.InsertRow(box, true)) return false;
+                }
+                else if (!m_dbObject.UpdateRow(box, true)) return false;
+                TableBase.ChangedAssign(_row, part + "_code", box["code"]);
+                TableBase.ChangedAssign(_row, part + "_qty", box[part + "_qty"]);
+            }
+            return true;
         }
     }
 }
