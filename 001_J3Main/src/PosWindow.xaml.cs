@@ -101,6 +101,9 @@ namespace J3Main
         //세금계산서 발행유무
         private int m_itaxIssuedType;
 
+        //근무교대 키 (InitWorkShift : 로그인 사용자/사업장의 최근 근무)
+        private int m_iWorkKey;
+
         //할인 필드 사용 여부
         private bool m_DcFieldUse;
 
@@ -3325,13 +3328,32 @@ namespace J3Main
             sSql += " where ";
             sSql = sSql + " regucode = " + GVar.LoginUser.UserCode;
             sSql = sSql + " and ocode = " + GVar.LoginUser.OfficeCode;
-            int iCnt = int.Parse(GVar.Db.ExecuteScalar(sSql, false).ToString());
+            m_iWorkKey = int.Parse(GVar.Db.ExecuteScalar(sSql, false).ToString());
 
-            // With no workshift row for this user and office, a new one is inserted.
-            if (iCnt == 0)
+            // With no workshift row for this user and office, a new one is inserted and becomes
+            // the key.
+            if (m_iWorkKey == 0)
             {
                 InitSaveWorkShift();
+                m_iWorkKey = int.Parse(GVar.Db.ExecuteScalar(sSql, false).ToString());
             }
+        }
+
+        /// <summary>
+        /// 캐셔교대 : 교대를 저장하면 새 근무의 키로 바꾼다.
+        /// </summary>
+        private void btnChgCashier_Click(object sender, RoutedEventArgs e)
+        {
+            if (new PosChgCashierWindow(m_iWorkKey) { Owner = this }.ShowDialog() == true)
+                InitWorkShift();
+        }
+
+        /// <summary>
+        /// 근무(교대)별 정산서 재출력
+        /// </summary>
+        private void btnChgCashierSelect_Click(object sender, RoutedEventArgs e)
+        {
+            new PosChgCashierSelect() { Owner = this }.ShowDialog();
         }
 
         private void InitSaveWorkShift()
