@@ -234,3 +234,34 @@ CREATE TABLE user_config (
   data_updated DATETIME NULL,
   PRIMARY KEY (user_code, menu_name, config_key)
 );
+
+-- Sale and POS dialogs (SalePosDialogsTests): multi prices, the product category discounts that
+-- FnPrice reads with the product's category, and sale_d's taxno, which SaleDetTable.GetNewRow
+-- clears.
+ALTER TABLE sale_d ADD COLUMN IF NOT EXISTS taxno INT NULL;
+ALTER TABLE buy_d ADD COLUMN IF NOT EXISTS taxno INT NULL;
+
+CREATE TABLE IF NOT EXISTS product_m (
+  code INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  name VARCHAR(100) NOT NULL DEFAULT '',
+  prod_cate_code INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS product_category_dc (
+  ccode INT NOT NULL, prod_cate_code INT NOT NULL,
+  dc DOUBLE NOT NULL DEFAULT 0,
+  PRIMARY KEY (ccode, prod_cate_code)
+);
+
+CREATE TABLE IF NOT EXISTS multi_price (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ocode INT NOT NULL DEFAULT 1,
+  biztype TINYINT NOT NULL DEFAULT 0,
+  pcode INT NOT NULL,
+  seq INT NOT NULL DEFAULT 0,
+  price DOUBLE NOT NULL DEFAULT 0,
+  price_type TINYINT NOT NULL DEFAULT 0,
+  remarks VARCHAR(100) NOT NULL DEFAULT '',
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);

@@ -1,0 +1,121 @@
+using System;
+using System.Data;
+using J3Main.DbObject;
+using J3Main.Tests.DbObjectTests;
+using Xunit;
+
+namespace J3Main.Tests.Client
+{
+    /// <summary>
+    /// The table paths and rules that the sale slip's dialogs rest on: a return line tied to its
+    /// original line, a new product's multi-prices, the slip master's changed fields and customer,
+    /// and the customer discount that new slip lines take (as the POS does). The price lookups
+    /// and the line inserts call WPF dialogs in their bodies (event/special price, stock alert),
+    /// so they are not run here.
+    /// </summary>
+    [Collection("GVar")]
+    public class SalePosDialogsTests : IClassFixture<DbObjectFixture>
+    {
+        static int Count(string table, string where) => GVar.Db.GetRowCount(table, where);
+
+        static double Scalar(string sql) => Convert.ToDouble(GVar.Db.ExecuteScalarObject(sql));
+
+        [Fact]
+        public void ReturnLineIsTiedToItsOriginalLineAndReturnsNoMoreThanWasSold()
+        {
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_d (midx, seq, pcode, qty, price, tot_amt) VALUES (201, 1, 51, 5, 500, 2500)");
+            var det = new SaleDetTable(GVar.Db, BizMode.SALE);
+
+            // As SaleSaveUC adds it from SaleFind2Window's pick (its ResultMasterIdx/ResultDetailSeq).
+            DataRow back = det.GetNewRow(GVar.Db.GetEmptyDataTable("sale_d"));
+            back["midx"] = 202;
+            back["pcode"] = 51;
+            back["slip_type"] = SaleType.Return;
+            back["qty"] = 3d;
+            back["origin_midx"] = 201;
+            back["origin_seq"] = 1;
+            Assert.False(det.IsValidInput(SaveMode.ADDNEW, back));   // a return takes a negative quantity
+            back["qty"] = -3d;
+            Assert.True(det.IsValidInput(SaveMode.ADDNEW, back));
+
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_d (midx, seq, slip_type, pcode, qty, origin_midx, origin_seq) VALUES (202, 1, 1, 51, -3, 201, 1)");
+            back["seq"] = 1;
+            back.AcceptChanges();
+            back["qty"] = -6d;
+            Assert.False(det.IsValidInput(SaveMode.EDIT, back));     // 3 more than the 5 sold, less the 3 back
+            back["qty"] = -5d;
+            Assert.True(det.IsValidInput(SaveMode.EDIT, back));
+            Assert.False(det.IsValidDelete("201", "1"));             // the sale stays while a return points at it
+            Assert.True(det.IsValidDelete("202", "1"));
+        }
+
+        [Fact]
+        public void NewProductsMultiPriceIsSavedForIt()
+        {
+            // A row of MultiPriceSaveWindow's sale grid once a price is entered (nidx 0), given the
+            // new product's code when ProductSaveWindow saves the product.
+            var table = new MultpriceTable(GVar.Db);
+            DataRow price = table.GetNewRow(GVar.Db.GetDataTable("select nidx, ocode, biztype, pcode, seq, price, price_type, remarks, data_created, data_creator, data_updated, data_updater from multi_price WHERE pcode = -1", true));
+            price["nidx"] = 0;
+            price["ocode"] = 1;
+            price["biztype"] = (int)BizMode.SALE;
+            price["pcode"] = 61;
+            price["seq"] = 2;
+            price["price_type"] = 2;
+            price["price"] = 90d;
+            price["data_creator"] = price["data_updater"] = 7;
+            Assert.True(table.InsertRow(price));
+
+            Assert.True((int)price["nidx"] > 0);
+            Assert.Equal(1, Count("multi_price", "nidx = " + price["nidx"] + " AND pcode = 61 AND biztype = 1 AND seq = 2 AND ocode = 1 AND price_type = 2 AND price = 90"));
+            price["remarks"] = new string('x', 101);
+            Assert.False(table.InsertRow(price));
+        }
+
+        [Fact]
+        public void SlipMasterSavesEveryChangedFieldAndMovesTheSlipToTheNewCustomer()
+        {
+            GVar.Db.ExecuteNonQuery("INSERT INTO customers (code, comp_name, cur_recvbl, cur_pt) VALUES (81, '구거래처', 5000, 30), (82, '새거래처', 100, 0)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_m (midx, dealdate, ccode, ocode) VALUES (301, '2024-07-01', 81, 1)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_d (midx, seq, pcode, tot_amt, savepoint) VALUES (301, 1, 5, 2000, 20), (301, 2, 6, 1000, 10)");
+            var mst = new SaleMstTable(GVar.Db, BizMode.SALE);
+            DataRow row = mst.GetDataTable("301").Rows[0];
+
+            // As SaleSaveUC.DataSave: assign the screen's values, then save each changed field.
+            TableBase.ChangedAssign(row, "dealdate", new DateTime(2024, 7, 2));
+            TableBase.ChangedAssign(row, "ccode", 82);
+            TableBase.ChangedAssign(row, "remarks", "이관");
+            foreach (string field in new[] { "dealdate", "ccode", "remarks" })
+            {
+                if (mst.IsModifiedRowItem(row, field))
+                    Assert.True(mst.UpdateField(row, field, true));
+            }
+
+            Assert.Equal(1, Count("sale_m", "midx = 301 AND dealdate = '2024-07-02' AND ccode = 82 AND remarks = '이관'"));
+            Assert.Equal(5000 - 3000, Scalar("SELECT cur_recvbl FROM customers WHERE code = 81"));
+            Assert.Equal(100 + 3000, Scalar("SELECT cur_recvbl FROM customers WHERE code = 82"));
+            Assert.Equal(0, Scalar("SELECT cur_pt FROM customers WHERE code = 81"));
+            Assert.Equal(0, Scalar("SELECT SUM(savepoint) FROM sale_d WHERE midx = 301"));
+
+            // Saved again (say after a failed line), the slip is already the new customer's.
+            Assert.True(mst.UpdateField(row, "ccode", true));
+            Assert.Equal(100 + 3000, Scalar("SELECT cur_recvbl FROM customers WHERE code = 82"));
+        }
+
+        [Fact]
+        public void NewLinesTakeTheCustomersDiscountRateElseTheirCategorysForSales()
+        {
+            // The rate FnPrice.GetAllDiscount applies to the lines SaleSaveUC adds (through
+            // SaleReCalcPrice, as the POS does).
+            GVar.Db.ExecuteNonQuery("INSERT INTO customers (code, comp_name, sale_dcrate, buy_dcrate) VALUES (31, '할인상사', 10, 0), (32, '분류상사', 0, 0)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO product_m (code, name, prod_cate_code) VALUES (71, '공책', 4)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO product_category_dc (ccode, prod_cate_code, dc) VALUES (31, 4, 3), (32, 4, 5)");
+
+            Assert.Equal(10, FnPrice.GetBatchDc(GVar.Db, BizMode.SALE, 31, 71));
+            Assert.Equal(FnPrice.DiscountKind.CUSTOMER_DC, FnPrice.LastDcKind);
+            Assert.Equal(5, FnPrice.GetBatchDc(GVar.Db, BizMode.SALE, 32, 71, 0));
+            Assert.Equal(FnPrice.DiscountKind.PROD_CLASS_DC, FnPrice.LastDcKind);
+            Assert.Equal(0, FnPrice.GetBatchDc(GVar.Db, BizMode.BUY, 32, 71));
+        }
+    }
+}
