@@ -234,3 +234,85 @@ CREATE TABLE user_config (
   data_updated DATETIME NULL,
   PRIMARY KEY (user_code, menu_name, config_key)
 );
+
+-- Products, their office prices and the special prices / discounts per customer (product list,
+-- special price and discount screens; the price lookups that slips use read them).
+CREATE TABLE IF NOT EXISTS offices (
+  code INT NOT NULL PRIMARY KEY,
+  name VARCHAR(50) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE IF NOT EXISTS product_category (
+  code INT NOT NULL PRIMARY KEY,
+  code2 VARCHAR(9) NOT NULL DEFAULT '',
+  name VARCHAR(50) NOT NULL DEFAULT '',
+  lv TINYINT NOT NULL DEFAULT 2
+);
+
+CREATE TABLE IF NOT EXISTS product_m (
+  code INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  code1 VARCHAR(6) NULL, code2 VARCHAR(30) NULL,
+  prod_cate_code INT NOT NULL DEFAULT 0, prod_cate_code2 INT NOT NULL DEFAULT 0, prod_cate_code3 INT NOT NULL DEFAULT 0,
+  name VARCHAR(100) NOT NULL DEFAULT '', norm VARCHAR(100) NOT NULL DEFAULT '',
+  pce_bcode1 VARCHAR(50) NULL, pce_bcode2 VARCHAR(50) NULL, pce_bcode3 VARCHAR(50) NULL,
+  box_bcode1 VARCHAR(50) NULL, box_bcode2 VARCHAR(50) NULL, box_bcode3 VARCHAR(50) NULL,
+  tax_yn TINYINT(1) NOT NULL DEFAULT 1, packqty DOUBLE NOT NULL DEFAULT 0,
+  unit VARCHAR(10) NULL, stock_mng_yn TINYINT(1) NOT NULL DEFAULT 1, hidden TINYINT(1) NOT NULL DEFAULT 0,
+  remarks VARCHAR(100) NULL,
+  pic1 VARCHAR(250) NULL, pic2 VARCHAR(250) NULL, pic3 VARCHAR(250) NULL, pic4 VARCHAR(250) NULL, pic5 VARCHAR(250) NULL, pic6 VARCHAR(250) NULL,
+  color_code INT NULL, color_name VARCHAR(50) NULL, maker_name VARCHAR(70) NULL, maker_code INT NULL, prod_wt DOUBLE NULL,
+  eord_hidden TINYINT(1) NOT NULL DEFAULT 0, eord_stop_yn TINYINT(1) NOT NULL DEFAULT 0, eord_stop_reason VARCHAR(100) NULL,
+  user_define1 VARCHAR(100) NULL, user_define2 VARCHAR(100) NULL, user_define3 VARCHAR(100) NULL, user_define4 VARCHAR(100) NULL,
+  user_define5 VARCHAR(100) NULL, user_define6 VARCHAR(100) NULL, user_define7 VARCHAR(100) NULL, user_define8 VARCHAR(100) NULL,
+  set_yn TINYINT NOT NULL DEFAULT 0, pos_main_yn TINYINT(1) NOT NULL DEFAULT 0,
+  boru_code INT NULL, boru_qty DOUBLE NOT NULL DEFAULT 0, box_code INT NULL, box_qty DOUBLE NOT NULL DEFAULT 0,
+  boru_x_box_yn TINYINT(1) NOT NULL DEFAULT 0,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS product_d (
+  pcode INT NOT NULL,
+  ocode INT NOT NULL,
+  buyprice DOUBLE NOT NULL DEFAULT 0, saleprice DOUBLE NOT NULL DEFAULT 0, baseprice DOUBLE NOT NULL DEFAULT 0,
+  sale_charge_code INT NULL, pointrate DOUBLE NOT NULL DEFAULT 0, cust_buy_code_d INT NULL,
+  hidden TINYINT(1) NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
+  PRIMARY KEY (pcode, ocode)
+);
+
+CREATE TABLE IF NOT EXISTS special_price (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  pcode INT NOT NULL, ccode INT NOT NULL, biztype TINYINT NOT NULL DEFAULT 0,
+  price DOUBLE NOT NULL DEFAULT 0,
+  start_date DATE NULL, end_date DATE NULL,
+  remarks VARCHAR(100) NULL,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS special_dc (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  pcode INT NOT NULL, ccode INT NOT NULL, biztype TINYINT NOT NULL DEFAULT 0,
+  dc DOUBLE NOT NULL DEFAULT 0,
+  start_date DATE NULL, end_date DATE NULL,
+  remarks VARCHAR(100) NULL,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS multi_price (
+  pcode INT NOT NULL, ocode INT NOT NULL, biztype TINYINT NOT NULL, seq INT NOT NULL,
+  price DOUBLE NOT NULL DEFAULT 0, price_type TINYINT NOT NULL DEFAULT 0,
+  PRIMARY KEY (pcode, ocode, biztype, seq)
+);
+
+CREATE TABLE IF NOT EXISTS event_price (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ocode INT NOT NULL DEFAULT 1,
+  name VARCHAR(50) NOT NULL DEFAULT '',
+  start_date DATE NULL, end_date DATE NULL,
+  hidden TINYINT(1) NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS event_x_customer (nidx INT NOT NULL, ccode INT NOT NULL, PRIMARY KEY (nidx, ccode));
+CREATE TABLE IF NOT EXISTS event_x_product (nidx INT NOT NULL, pcode INT NOT NULL, price DOUBLE NOT NULL DEFAULT 0, PRIMARY KEY (nidx, pcode));

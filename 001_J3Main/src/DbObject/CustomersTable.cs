@@ -374,6 +374,19 @@ namespace J3Main.DbObject
             return _db.ExecuteScalar("SELECT comp_alias FROM " + TABLE_NAME + " WHERE " + CODE_FIELD + " = @code", new[] { _db.CreateDbParameter("@code", code) }, false);
         }
 
+        /// <summary>
+        /// 사업장의 숨기지 않은 매입처(BUY) 또는 매출처(SALE) 목록 (매입매출처 포함). _findWhere : 검색어 조건(없으면 "")
+        /// </summary>
+        public static DataTable GetListByBizMode(Database _db, int _ocode, BizMode _bizMode, string _findWhere)
+        {
+            string sql = "SELECT code, code1, comp_name, comp_alias, ceo_name, telno FROM " + TABLE_NAME
+                + " WHERE ocode = @ocode AND (biztype = @biztype OR biztype = 2) AND hidden = 0";
+            if (_findWhere != string.Empty)
+                sql += " AND (" + _findWhere + ")";
+
+            return _db.GetDataTable(sql + " ORDER BY code", new[] { _db.CreateDbParameter("@ocode", _ocode), _db.CreateDbParameter("@biztype", (int)_bizMode) }, false);
+        }
+
         #region FindBox
         internal class DataFind : IFindBox
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using MjLib.DB;
 
 namespace J3Main.DbObject
@@ -391,11 +392,7 @@ namespace J3Main.DbObject
                         if (_bSilentMode)
                             break;
 
-                        PriceFluctuationWindow priceWindow = new PriceFluctuationWindow(_bizMode, _pcode, _ccode, 1);//사용시에만, 실제 사용하는 경우에만
-                        if (priceWindow.ShowDialog() == true)
-                        {
-                            result = priceWindow.price;
-                        }
+                        result = SelectSpecialPrice(_bizMode, _pcode, _ccode);//사용시에만, 실제 사용하는 경우에만
                         break;
                     #endregion
                     #region 기간으로
@@ -442,13 +439,26 @@ namespace J3Main.DbObject
             t = "특별단가 관리 품목입니다.\n\n특별단가 [ " + string.Format("{0:#,0}", result) + " ] 을 적용하시겠습니까?"
                     + "\n\n※ 이 메시지를 숨기고 싶을 경우 [기초등록]-[환경설정]의\n[2-1.특별단가]탭에 있는 [특별단가 적용시 확인 메시지 생략]을 체크하세요.";
 
-            bool? messageboxresult = new MsgSkipWinodw(MsgSkipWinodw.SkipType.SPECIAL_PRICE) { m_SkipMsg = t }.ShowDialog();
-            if (messageboxresult == null || !(bool)messageboxresult)
+            if (!ConfirmSpecialPrice(t))
             {
                 return -1;
             }
 
             return result;
+        }
+
+        // The windows stand apart, so that a silent lookup never loads WPF.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static double SelectSpecialPrice(BizMode _bizMode, int _pcode, int _ccode)
+        {
+            PriceFluctuationWindow priceWindow = new PriceFluctuationWindow(_bizMode, _pcode, _ccode, 1);
+            return priceWindow.ShowDialog() == true ? priceWindow.price : -1;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool ConfirmSpecialPrice(string _msg)
+        {
+            return new MsgSkipWinodw(MsgSkipWinodw.SkipType.SPECIAL_PRICE) { m_SkipMsg = _msg }.ShowDialog() == true;
         }
         #endregion
 

@@ -7,6 +7,8 @@ using J3Main.Modules;
 using static J3Main.Modules.FillComboBoxUtil;
 using MjLib.DB;
 using System;
+using System.Collections.Generic;
+using System.Data.Common;
 using DataTable = System.Data.DataTable;
 using Database = MjLib.DB.Database;
 using DataRow = System.Data.DataRow;
@@ -1335,6 +1337,34 @@ namespace J3Main.DbObject
             sQry += string.Format(CultureInfo.InvariantCulture, " WHERE a.code = {0}", iCode);
 
             return sQry;
+        }
+
+        /// <summary>
+        /// 상품 목록(상품등록, 바코드 인쇄 화면) : 사업장(_ocode)의 단가와 분류명을 붙인 상품(기본상품 1 제외).
+        /// _hideData 0 전체, 1 사용, 2 숨김. _findWhere 검색어 조건(없으면 ""). _code 0 이하면 모든 상품. _limit 0 이면 제한 없음.
+        /// </summary>
+        public static DataTable GetManageList(Database _db, int _ocode, int _hideData, string _findWhere, int _code = 0, int _limit = 0)
+        {
+            string sql = "SELECT a.*, b.ocode, b.buyprice, b.saleprice, b.baseprice, c.name AS prod_cate_name"
+                + " FROM (product_m AS a INNER JOIN product_d AS b ON (a.code = b.pcode AND b.ocode = @ocode))"
+                + " LEFT JOIN product_category AS c ON a.prod_cate_code = c.code"
+                + " WHERE a.code <> 1";
+            var ps = new List<DbParameter> { _db.CreateDbParameter("@ocode", _ocode) };
+            if (_code > 0)
+            {
+                sql += " AND a.code = @code";
+                ps.Add(_db.CreateDbParameter("@code", _code));
+            }
+            if (_hideData > 0)
+            {
+                sql += " AND a.hidden = @hidden";
+                ps.Add(_db.CreateDbParameter("@hidden", _hideData == 2));
+            }
+            if (_findWhere != string.Empty)
+                sql += " AND (" + _findWhere + ")";
+            sql += " ORDER BY a.code";
+
+            return _db.GetDataTable(_db.MakeSqlLimit(sql, _limit), ps.ToArray(), false);
         }
 
         /// <summary>

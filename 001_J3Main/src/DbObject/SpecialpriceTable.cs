@@ -2,6 +2,7 @@ namespace J3Main.DbObject
 {
 	using System;
 	using System.Data;
+	using System.Data.Common;
 	using System.Text;
 
 	using MjLib;
@@ -372,6 +373,21 @@ namespace J3Main.DbObject
 			dr["data_updater"] = GVar.LoginUser.UserCode;
 
 			return gTable.UpdateRow(dr);
+		}
+
+		//-------------------------------------------------------------------------------
+		//	거래처별 특별단가 목록 : 상품코드, 상품명, 규격과 사업장(_ocode)의 매입가/매출가를 붙인다
+		//-------------------------------------------------------------------------------
+		public static DataTable GetListByCustomer(Database _db, int _ccode, BizMode _bizMode, int _ocode)
+		{
+			string sql = "SELECT b.nidx, b.pcode, b.ccode, b.biztype, b.price, b.start_date, b.end_date, b.data_creator, b.data_updater,"
+				+ " a.code1, a.name, a.norm, d.buyprice, d.saleprice"
+				+ " FROM (special_price AS b INNER JOIN product_m AS a ON b.pcode = a.code)"
+				+ " LEFT JOIN product_d AS d ON (b.pcode = d.pcode AND d.ocode = @ocode)"
+				+ " WHERE b.ccode = @ccode AND b.biztype = @biztype ORDER BY a.code";
+			DbParameter[] ps = { _db.CreateDbParameter("@ocode", _ocode), _db.CreateDbParameter("@ccode", _ccode), _db.CreateDbParameter("@biztype", (int)_bizMode) };
+
+			return _db.GetDataTable(sql, ps, false);
 		}
 	}
 }
