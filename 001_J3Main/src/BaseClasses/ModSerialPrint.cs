@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Text;
+using System.Globalization;
 using System.Windows;
 using System.IO.Ports;
 using System.Security.Cryptography;
@@ -302,6 +303,126 @@ namespace J3Main.BaseClasses
             sResult = char.ConvertFromUtf32(iCode);
 
             return sResult;
+        }
+
+        /// <summary>
+        /// 바코드 라벨 프린터 포트 열기 (바코드 인쇄 설정의 통신포트, 통신속도)
+        /// </summary>
+        public static bool OpenPortSerial(string _portName, int _baudRate)
+        {
+            m_SerialPort = new SerialPort(_portName, _baudRate);
+
+            try
+            {
+                m_SerialPort.Open();
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message, "SerialPort Open Error!");
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// 상품 라벨 _qty 장 (BarCodePrintSetupWindow 가 _pc 에 저장한 바코드인쇄_* 설정대로).
+        /// 프린터종류 1 은 라벨 명령(TSPL)으로 한 번에, 그 밖에는 영수증 명령으로 한 장씩 찍는다.
+        /// _row : code1, code2, name, norm, saleprice, pce_bcode1 (바코드가 없으면 code1)
+        /// </summary>
+        public static void PrintLabel(IConfigManager _pc, int _printType, DataRow _row, int _qty)
+        {
+            string sTxt;
+            byte[] buffer = null;
+
+            if (_printType == 1)
+            {
+                sTxt = GetLabelText(_pc, _row, _qty);
+                buffer = System.Text.Encoding.GetEncoding(51949).GetBytes(sTxt);
+                m_SerialPort.Write(buffer, 0, buffer.Length);
+                return;
+            }
+
+            int iHeight = (int)Math.Round(GetLabelValue(_pc, "바코드바높이", "6") * 8);
+            for (int i = 0; i < _qty; i++)
+            {
+                PrintInit();
+                foreach (string[] item in GetLabelItems(_row))
+                    if (IsLabelOn(_pc, item[0] + "인쇄여부")) PrintDrawText(item[1]);
+                PrintBarCode(GetLabelBarCode(_row), -1, (int)GetLabelValue(_pc, "바코드바넓이", "1"), iHeight, IsLabelOn(_pc, "숫자표시여부") ? 2 : 0);
+                PrintEnd();
+            }
+        }
+
+        /// <summary>
+        /// TSPL 라벨 명령 : 좌표, 크기는 mm (203dpi, 8 dot/mm). 다단이면 한 줄에 여러 장, 상하2부면 라벨 아래 절반에 한 번 더.
+        /// </summary>
+        public static string GetLabelText(IConfigManager _pc, DataRow _row, int _qty)
+        {
+            StringBuilder sb = new StringBuilder();
+            double dLength = GetLabelValue(_pc, "라벨길이", "22");
+            int iColumns = Math.Max(1, (int)GetLabelValue(_pc, "다단설정", "1"));
+            int iNarrow = (int)GetLabelValue(_pc, "바코드바넓이", "1");
+            string sFont = _pc.GetValue("바코드인쇄_폰트설정", "K");
+            int iFontSize = (int)GetLabelValue(_pc, "폰트크기", "1");
+
+            sb.AppendFormat(CultureInfo.InvariantCulture, "SIZE {0} mm,{1} mm\r\n", GetLabelValue(_pc, "라벨폭", "40"), dLength);
+            if (GetLabelValue(_pc, "블랙라인높이", "0") > 0)
+                sb.AppendFormat(CultureInfo.InvariantCulture, "BLINE {0} mm,{1} mm\r\n", GetLabelValue(_pc, "블랙라인높이", "0"), GetLabelValue(_pc, "블랙라인여백", "0"));
+            else
+                sb.AppendFormat(CultureInfo.InvariantCulture, "GAP {0} mm,0 mm\r\n", GetLabelValue(_pc, "라벨간격", "3"));
+            sb.AppendFormat("DENSITY {0}\r\n", Math.Min(15, (int)GetLabelValue(_pc, "폰트농도", "20")));
+            sb.AppendFormat("DIRECTION {0}\r\nCLS\r\n", IsLabelOn(_pc, "역방향인쇄여부") ? 1 : 0);
+
+            for (int iCol = 0; iCol < iColumns; iCol++)
+            {
+                for (int iHalf = 0; iHalf < (IsLabelOn(_pc, "상하2부") ? 2 : 1); iHalf++)
+                {
+                    double dx = iCol * GetLabelValue(_pc, "한단폭", "0");
+                    double dy = iHalf * dLength / 2;
+                    foreach (string[] item in GetLabelItems(_row))
+                    {
+                        if (!IsLabelOn(_pc, item[0] + "인쇄여부")) continue;
+                        sb.AppendFormat("TEXT {0},{1},\"{2}\",0,{3},{3},\"{4}\"\r\n", GetLabelDot(_pc, item[0] + "X좌표", "1", dx),
+                            GetLabelDot(_pc, item[0] + "Y좌표", "10", dy), sFont, iFontSize, item[1].Replace("\"", "'"));
+                    }
+                    sb.AppendFormat("BARCODE {0},{1},\"{2}\",{3},{4},0,{5},{6},\"{7}\"\r\n", GetLabelDot(_pc, "바코드X좌표", "1", dx),
+                        GetLabelDot(_pc, "바코드Y좌표", "15", dy), _pc.GetValue("바코드인쇄_바코드종류1", "128"), GetLabelDot(_pc, "바코드바높이", "6", 0),
+                        IsLabelOn(_pc, "숫자표시여부") ? 1 : 0, iNarrow, iNarrow * 2, GetLabelBarCode(_row));
+                }
+            }
+
+            sb.AppendFormat("PRINT {0}\r\n", (_qty + iColumns - 1) / iColumns);
+            return sb.ToString();
+        }
+
+        private static string[][] GetLabelItems(DataRow _row)
+        {
+            return new[] {
+                new[] { "관리코드", _row["code2"].ToString() },
+                new[] { "상품명", _row["name"].ToString() },
+                new[] { "규격", _row["norm"].ToString() },
+                new[] { "단가", Convert.ToDouble(_row["saleprice"]).ToString("#,##0") } };
+        }
+
+        private static string GetLabelBarCode(DataRow _row)
+        {
+            return (_row["pce_bcode1"].ToString() != string.Empty) ? _row["pce_bcode1"].ToString() : _row["code1"].ToString();
+        }
+
+        private static double GetLabelValue(IConfigManager _pc, string _key, string _default)
+        {
+            return double.Parse(_pc.GetValue("바코드인쇄_" + _key, _default), CultureInfo.InvariantCulture);
+        }
+
+        private static int GetLabelDot(IConfigManager _pc, string _key, string _default, double _offset)
+        {
+            return (int)Math.Round((GetLabelValue(_pc, _key, _default) + _offset) * 8);
+        }
+
+        private static bool IsLabelOn(IConfigManager _pc, string _key)
+        {
+            return _pc.GetValue("바코드인쇄_" + _key, false.ToString()) != false.ToString();
         }
 
         public static bool OpenPortCashSerial()

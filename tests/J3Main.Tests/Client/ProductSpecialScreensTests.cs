@@ -1,7 +1,10 @@
 using System;
 using System.Data;
+using System.IO;
+using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Tests.DbObjectTests;
+using MjLib;
 using Xunit;
 
 namespace J3Main.Tests.Client
@@ -118,6 +121,39 @@ namespace J3Main.Tests.Client
             Assert.False(dcs.DeleteRow("x"));
             Assert.True(dcs.DeleteRow(row["nidx"].ToString()));
             Assert.Empty(SpecialDcTable.GetListByCustomer(GVar.Db, 11, BizMode.SALE, 1).Rows);
+        }
+
+        [Fact]
+        public void LabelCommandsFollowTheBarcodeSetupAcrossColumns()
+        {
+            string cfgPath = Path.Combine(Path.GetTempPath(), "j3test_barcode" + TestDb.Suffix + ".xml");
+            var pc = new XmlConfig(cfgPath);
+            try
+            {
+                pc.SetValue("바코드인쇄_다단설정", "2");
+                pc.SetValue("바코드인쇄_한단폭", "42");
+                pc.SetValue("바코드인쇄_블랙라인높이", "3");
+                pc.SetValue("바코드인쇄_상품명인쇄여부", true.ToString());
+                pc.SetValue("바코드인쇄_상품명X좌표", "2");
+                pc.SetValue("바코드인쇄_상품명Y좌표", "3");
+                pc.SetValue("바코드인쇄_숫자표시여부", true.ToString());
+                var dt = new DataTable();
+                foreach (string col in new[] { "code1", "code2", "name", "norm", "pce_bcode1" }) dt.Columns.Add(col);
+                dt.Columns.Add("saleprice", typeof(double));
+                DataRow row = dt.Rows.Add("000005", "P-1", "볼펜", "0.5mm", "", 1000.0);
+
+                string text = ModSerialPrint.GetLabelText(pc, row, 3);
+
+                Assert.StartsWith("SIZE 40 mm,22 mm\r\nBLINE 3 mm,0 mm\r\nDENSITY 15\r\nDIRECTION 0\r\nCLS\r\n", text);
+                Assert.Contains("TEXT 16,24,\"K\",0,1,1,\"볼펜\"\r\nBARCODE 8,120,\"128\",48,1,0,1,2,\"000005\"\r\n", text);
+                Assert.Contains("TEXT 352,24,", text);
+                Assert.DoesNotContain("0.5mm", text);
+                Assert.EndsWith("PRINT 2\r\n", text);
+            }
+            finally
+            {
+                File.Delete(cfgPath);
+            }
         }
     }
 }
