@@ -9,6 +9,7 @@ using DevExpress.Xpf.Grid;
 using MjLib;
 using MjWpfControls;
 using MjWpfForms;
+using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Modules;
 using J3Main.UserControls;
@@ -20,25 +21,35 @@ namespace J3Main
     /// [상품추가]로 넣고 그리드에서 단가와 기간을 고치면 바로 저장하며, [삭제]로 지운다.
     /// 목록의 맨 아래 빈 줄은 다음에 추가할 상품의 자리이다 (복사창은 마지막 줄을 빈 줄로 보고 건너뛴다).
     /// [일괄등록]은 SpecialpriceBatchWindow, [복사]는 이 거래처의 특별단가를 다른 거래처로 옮기는 SpecialpriceCopyWindow.
+    /// 특별할인 관리(SpecialDcManageUC)가 이 화면을 그대로 쓰고 테이블, 값 컬럼(dc)과 창만 바꾼다.
     /// </summary>
     [DesignTimeVisible(false)]
     public partial class SpecialpriceManageUC : MdiChildCommon
     {
-        private SpecialpriceTable m_dbObject;
+        private TableBase m_dbObject;
         private DataTable m_dtCustomer;
-        private DataTable m_dtTable;
+        protected DataTable m_dtTable;
         private IConfigManager m_cfgForm;
         private IConfigManager m_cfgGrid;
-        private BizMode m_BizMode;
-        private string m_Title_Name = string.Empty;     // 권한 키 (SpecialpriceManageUC_BUY / _SALE)
-        private int m_Ccode = -1;
-        private string m_CustName = string.Empty;
+        protected BizMode m_BizMode;
+        private string m_Title_Name = string.Empty;     // 권한 키 (화면 이름_BUY / _SALE)
+        private string m_KindName;                      // 특별단가 / 특별할인
+        protected int m_Ccode = -1;
+        protected string m_CustName = string.Empty;
 
         public SpecialpriceManageUC(BizMode _bizMode = BizMode.BOTH)
+            : this(_bizMode, new SpecialpriceTable(GVar.Db), "특별단가", "price")
+        {
+        }
+
+        internal SpecialpriceManageUC(BizMode _bizMode, TableBase _dbObject, string _kindName, string _valueField)
         {
             InitializeComponent();
 
-            m_dbObject = new SpecialpriceTable(GVar.Db);
+            m_dbObject = _dbObject;
+            m_KindName = _kindName;
+            colValue.FieldName = _valueField;
+            colValue.Header = _kindName;
             m_cfgForm = GMod.GetUserConfig(GetType().Name + _bizMode.ToString());
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
             m_BizMode = _bizMode;
@@ -47,20 +58,20 @@ namespace J3Main
             {
                 case BizMode.BUY:
                     ControlsUtil.SetDocumentPanelBackground(backPanel, BizMode.BUY);
-                    Title = "특별단가 관리 - 매입";
+                    Title = m_KindName + " 관리 - 매입";
                     Name = BizMode.BUY.ToString();
                     m_Title_Name = GetType().Name + "_BUY";
                     break;
                 case BizMode.SALE:
                     ControlsUtil.SetDocumentPanelBackground(backPanel, BizMode.SALE);
-                    Title = "특별단가 관리 - 매출";
+                    Title = m_KindName + " 관리 - 매출";
                     Name = BizMode.SALE.ToString();
                     m_Title_Name = GetType().Name + "_SALE";
                     break;
             }
         }
 
-        private int OfficeCode
+        protected int OfficeCode
         {
             get { return Convert.ToInt32(cmbOfficeCategory.SelectedValue); }
         }
@@ -87,7 +98,7 @@ namespace J3Main
             dataGridSpecial.SetMjStyle(m_cfgGrid, this);
             dataGridSpecial.SetColumnTypeNumber("buyprice", GVar.ConfigDB.OptPriceDecNum);
             dataGridSpecial.SetColumnTypeNumber("saleprice", GVar.ConfigDB.OptPriceDecNum);
-            dataGridSpecial.SetColumnTypeNumber("price", GVar.ConfigDB.OptPriceDecNum);
+            dataGridSpecial.SetColumnTypeNumber(colValue.FieldName, GVar.ConfigDB.OptPriceDecNum);
             if (!GVar.Auth.IsShowBuyPrice)
                 dataGridSpecial.SetColumnHidden("buyprice", true);
         }
@@ -101,7 +112,7 @@ namespace J3Main
             }
             if (!GVar.Auth.CheckAuth(m_Title_Name, AuthorityType.INPUT, false, true, false))
             {
-                foreach (string field in new[] { "price", "start_date", "end_date" })
+                foreach (string field in new[] { colValue.FieldName, "start_date", "end_date" })
                     dataGridSpecial.Columns[field].AllowEditing = DevExpress.Utils.DefaultBoolean.False;
                 btnAdd.IsEnabled = btnBatch.IsEnabled = btnCopy.IsEnabled = false;
             }
@@ -166,7 +177,7 @@ namespace J3Main
         private void SearchSpecial()
         {
             if (m_dtTable != null) m_dtTable.Dispose();
-            m_dtTable = SpecialpriceTable.GetListByCustomer(GVar.Db, m_Ccode, m_BizMode, OfficeCode);
+            m_dtTable = GetList();
             if (m_dtTable == null) return;
 
             if (m_Ccode > 0) AddEmptyRow();
@@ -186,20 +197,36 @@ namespace J3Main
 
         private bool SaveRow(DataRow _row)
         {
-            _row["data_updater"] = GVar.LoginUser.UserCode;
-            bool isSaved;
-            if (_row["nidx"] == DBNull.Value)
-            {
-                _row["data_creator"] = GVar.LoginUser.UserCode;
-                isSaved = m_dbObject.InsertRow(_row);
-            }
-            else
-            {
-                isSaved = m_dbObject.UpdateRow(_row);
-            }
+            return SaveWindowHelper.Save(Owner, m_dbObject, (_row["nidx"] == DBNull.Value) ? SaveMode.ADDNEW : SaveMode.EDIT, _row);
+        }
 
-            if (!isSaved) FloatMsg.Show(Properties.Resources.MSG_SAVE_FAIL, this);
-            return isSaved;
+        protected virtual DataTable GetList()
+        {
+            return SpecialpriceTable.GetListByCustomer(GVar.Db, m_Ccode, m_BizMode, OfficeCode);
+        }
+
+        /// <summary>
+        /// 새로 넣는 상품의 특별단가 : 빈 줄에 입력하지 않았으면 현재 매입가/매출가
+        /// </summary>
+        protected virtual void SetNewValue(DataRow _row, DataRow _product)
+        {
+            if (Convert.ToDouble(_row["price"]) == 0)
+                _row["price"] = (m_BizMode == BizMode.BUY) ? _product["buyprice"] : _product["saleprice"];
+        }
+
+        protected virtual void ShowBatchWindow()
+        {
+            SpecialpriceBatchWindow w = new SpecialpriceBatchWindow();
+            w.Owner = Owner;
+            w.m_BizType = m_BizMode;
+            w.m_OfficeCode = OfficeCode;
+            w.m_SaveMode = SaveMode.ADDNEW;
+            w.ShowDialog();
+        }
+
+        protected virtual void ShowCopyWindow()
+        {
+            new SpecialpriceCopyWindow(m_BizMode, m_dtTable, m_CustName, m_Ccode, OfficeCode) { Owner = Owner }.ShowDialog();
         }
 
         private void btnQuery_Click(object sender, RoutedEventArgs e)
@@ -213,7 +240,7 @@ namespace J3Main
         }
 
         /// <summary>
-        /// 상품을 찾아 빈 줄에 넣고 저장한다 (특별단가를 입력하지 않았으면 현재 매입가/매출가로)
+        /// 상품을 찾아 빈 줄에 넣고 저장한다
         /// </summary>
         private void btnAdd_Click(object sender, RoutedEventArgs e)
         {
@@ -240,8 +267,7 @@ namespace J3Main
             foreach (string field in new[] { "code1", "name", "norm", "buyprice", "saleprice" })
                 row[field] = found[field];
             row["pcode"] = found["code"];
-            if (Convert.ToDouble(row["price"]) == 0)
-                row["price"] = (m_BizMode == BizMode.BUY) ? found["buyprice"] : found["saleprice"];
+            SetNewValue(row, found);
 
             if (!SaveRow(row))
             {
@@ -274,13 +300,7 @@ namespace J3Main
 
         private void btnBatch_Click(object sender, RoutedEventArgs e)
         {
-            SpecialpriceBatchWindow w = new SpecialpriceBatchWindow();
-            w.Owner = Owner;
-            w.m_BizType = m_BizMode;
-            w.m_OfficeCode = OfficeCode;
-            w.m_SaveMode = SaveMode.ADDNEW;
-            w.ShowDialog();
-
+            ShowBatchWindow();
             SearchSpecial();
         }
 
@@ -288,11 +308,11 @@ namespace J3Main
         {
             if (m_Ccode <= 0 || m_dtTable.Select("nidx IS NOT NULL").Length == 0)
             {
-                MsgBox.ShowInformation("복사할 특별단가가 한건도 없습니다.", "");
+                MsgBox.ShowInformation("복사할 " + m_KindName + " 자료가 없습니다.", "");
                 return;
             }
 
-            new SpecialpriceCopyWindow(m_BizMode, m_dtTable, m_CustName, m_Ccode, OfficeCode) { Owner = Owner }.ShowDialog();
+            ShowCopyWindow();
         }
 
         private void btnExcel_Click(object sender, RoutedEventArgs e)
