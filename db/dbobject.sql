@@ -174,6 +174,7 @@ CREATE TABLE sale_d (
   remarks VARCHAR(100) NOT NULL DEFAULT '',
   input_type INT NOT NULL DEFAULT 0,
   origin_midx INT NOT NULL DEFAULT 0, origin_seq INT NOT NULL DEFAULT 0,
+  taxno INT NULL,
   data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
   data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
   PRIMARY KEY (midx, seq)
@@ -314,7 +315,7 @@ CREATE TABLE cashbook_accounts (
 );
 
 -- Estimate and order entry (EstimateSaveUC, SaleOrderSaveUC): estimates, order masters, and what a
--- sale line needs (its tax number column, the stock it moves and the stock check it reads back).
+-- sale line needs (the stock it moves and the stock check it reads back).
 CREATE TABLE estimate_m (
   midx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   estidate DATE NOT NULL, deliverydate DATE NOT NULL,
@@ -367,24 +368,42 @@ CREATE TABLE IF NOT EXISTS sale_ord_m (
 );
 CREATE TABLE IF NOT EXISTS buy_ord_m LIKE sale_ord_m;
 
-ALTER TABLE sale_d ADD COLUMN IF NOT EXISTS taxno INT NULL;
-ALTER TABLE buy_d ADD COLUMN IF NOT EXISTS taxno INT NULL;
-
 CREATE TABLE IF NOT EXISTS stock_current (
   pcode INT NOT NULL, ocode INT NOT NULL, scode INT NOT NULL,
   qty DOUBLE NOT NULL DEFAULT 0,
   PRIMARY KEY (pcode, ocode, scode)
 );
 
--- The stock check after a stock move reads these (Access SQL: IIF stands in as a function).
+-- Products and their office prices (product list, price lookups), and what the stock check after a
+-- stock move reads (Access SQL: IIF stands in as a function).
 CREATE TABLE IF NOT EXISTS product_m (
-  code INT NOT NULL PRIMARY KEY,
-  name VARCHAR(100) NOT NULL DEFAULT '',
-  stock_mng_yn TINYINT(1) NOT NULL DEFAULT 0,
-  set_yn TINYINT NOT NULL DEFAULT 0
+  code INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  code1 VARCHAR(6) NULL, code2 VARCHAR(30) NULL,
+  prod_cate_code INT NOT NULL DEFAULT 0, prod_cate_code2 INT NOT NULL DEFAULT 0, prod_cate_code3 INT NOT NULL DEFAULT 0,
+  name VARCHAR(100) NOT NULL DEFAULT '', norm VARCHAR(100) NOT NULL DEFAULT '',
+  pce_bcode1 VARCHAR(50) NULL, pce_bcode2 VARCHAR(50) NULL, pce_bcode3 VARCHAR(50) NULL,
+  box_bcode1 VARCHAR(50) NULL, box_bcode2 VARCHAR(50) NULL, box_bcode3 VARCHAR(50) NULL,
+  tax_yn TINYINT(1) NOT NULL DEFAULT 1, packqty DOUBLE NOT NULL DEFAULT 0,
+  unit VARCHAR(10) NULL, stock_mng_yn TINYINT(1) NOT NULL DEFAULT 1, hidden TINYINT(1) NOT NULL DEFAULT 0,
+  remarks VARCHAR(100) NULL,
+  pic1 VARCHAR(250) NULL, pic2 VARCHAR(250) NULL, pic3 VARCHAR(250) NULL, pic4 VARCHAR(250) NULL, pic5 VARCHAR(250) NULL, pic6 VARCHAR(250) NULL,
+  color_code INT NULL, color_name VARCHAR(50) NULL, maker_name VARCHAR(70) NULL, maker_code INT NULL, prod_wt DOUBLE NULL,
+  eord_hidden TINYINT(1) NOT NULL DEFAULT 0, eord_stop_yn TINYINT(1) NOT NULL DEFAULT 0, eord_stop_reason VARCHAR(100) NULL,
+  user_define1 VARCHAR(100) NULL, user_define2 VARCHAR(100) NULL, user_define3 VARCHAR(100) NULL, user_define4 VARCHAR(100) NULL,
+  user_define5 VARCHAR(100) NULL, user_define6 VARCHAR(100) NULL, user_define7 VARCHAR(100) NULL, user_define8 VARCHAR(100) NULL,
+  set_yn TINYINT NOT NULL DEFAULT 0, pos_main_yn TINYINT(1) NOT NULL DEFAULT 0,
+  boru_code INT NULL, boru_qty DOUBLE NOT NULL DEFAULT 0, box_code INT NULL, box_qty DOUBLE NOT NULL DEFAULT 0,
+  boru_x_box_yn TINYINT(1) NOT NULL DEFAULT 0,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS product_d (
-  pcode INT NOT NULL, ocode INT NOT NULL,
+  pcode INT NOT NULL,
+  ocode INT NOT NULL,
+  buyprice DOUBLE NOT NULL DEFAULT 0, saleprice DOUBLE NOT NULL DEFAULT 0, baseprice DOUBLE NOT NULL DEFAULT 0,
+  sale_charge_code INT NULL, pointrate DOUBLE NOT NULL DEFAULT 0, cust_buy_code_d INT NULL,
+  hidden TINYINT(1) NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
   PRIMARY KEY (pcode, ocode)
 );
 CREATE TABLE IF NOT EXISTS product_loadplace (
@@ -394,17 +413,8 @@ CREATE TABLE IF NOT EXISTS product_loadplace (
 );
 CREATE FUNCTION IF NOT EXISTS IIF(c BOOLEAN, a DOUBLE, b DOUBLE) RETURNS DOUBLE DETERMINISTIC RETURN IF(c, a, b);
 
--- Sale and POS dialogs (SalePosDialogsTests): multi prices, the product category discounts that
--- FnPrice reads with the product's category, and sale_d's taxno, which SaleDetTable.GetNewRow
--- clears.
-ALTER TABLE sale_d ADD COLUMN IF NOT EXISTS taxno INT NULL;
-ALTER TABLE buy_d ADD COLUMN IF NOT EXISTS taxno INT NULL;
-
-CREATE TABLE IF NOT EXISTS product_m (
-  code INT NOT NULL PRIMARY KEY,
-  name VARCHAR(100) NOT NULL DEFAULT ''
-);
-ALTER TABLE product_m ADD COLUMN IF NOT EXISTS prod_cate_code INT NOT NULL DEFAULT 0;
+-- Sale and POS dialogs (SalePosDialogsTests): multi prices and the product category discounts that
+-- FnPrice reads with the product's category.
 
 CREATE TABLE IF NOT EXISTS product_category_dc (
   ccode INT NOT NULL, prod_cate_code INT NOT NULL,
@@ -424,3 +434,47 @@ CREATE TABLE IF NOT EXISTS multi_price (
   data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
   data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
 );
+
+-- Special prices / discounts per customer, offices, categories and events (product list, special price
+-- and discount screens; the price lookups that slips use read them).
+CREATE TABLE IF NOT EXISTS offices (
+  code INT NOT NULL PRIMARY KEY,
+  name VARCHAR(50) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE IF NOT EXISTS product_category (
+  code INT NOT NULL PRIMARY KEY,
+  code2 VARCHAR(9) NOT NULL DEFAULT '',
+  name VARCHAR(50) NOT NULL DEFAULT '',
+  lv TINYINT NOT NULL DEFAULT 2
+);
+
+CREATE TABLE IF NOT EXISTS special_price (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  pcode INT NOT NULL, ccode INT NOT NULL, biztype TINYINT NOT NULL DEFAULT 0,
+  price DOUBLE NOT NULL DEFAULT 0,
+  start_date DATE NULL, end_date DATE NULL,
+  remarks VARCHAR(100) NULL,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS special_dc (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  pcode INT NOT NULL, ccode INT NOT NULL, biztype TINYINT NOT NULL DEFAULT 0,
+  dc DOUBLE NOT NULL DEFAULT 0,
+  start_date DATE NULL, end_date DATE NULL,
+  remarks VARCHAR(100) NULL,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS event_price (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ocode INT NOT NULL DEFAULT 1,
+  name VARCHAR(50) NOT NULL DEFAULT '',
+  start_date DATE NULL, end_date DATE NULL,
+  hidden TINYINT(1) NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS event_x_customer (nidx INT NOT NULL, ccode INT NOT NULL, PRIMARY KEY (nidx, ccode));
+CREATE TABLE IF NOT EXISTS event_x_product (nidx INT NOT NULL, pcode INT NOT NULL, price DOUBLE NOT NULL DEFAULT 0, PRIMARY KEY (nidx, pcode));
