@@ -285,6 +285,48 @@ namespace J3Main
 			MdiChildShow(uc);
 		}
 
+		private void mnuProdManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new ProductManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuBarCodePrintManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new BarCodePrintManageUC();
+			MdiChildShow(uc);
+		}
+
+		private void mnuSpecialpriceBuyingManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SpecialpriceManageUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuSpecialpriceSellingManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SpecialpriceManageUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
+		private void mnuSpecialDcBuyingManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SpecialDcManageUC(BizMode.BUY);
+			MdiChildShow(uc);
+		}
+
+		private void mnuSpecialDcSellingManage_Click(object sender, RoutedEventArgs e)
+		{
+			MdiChildCommon uc;
+			uc = new SpecialDcManageUC(BizMode.SALE);
+			MdiChildShow(uc);
+		}
+
 		private void mnuSaleSave_Click(object sender, RoutedEventArgs e)
 		{
 			MdiChildCommon uc;
