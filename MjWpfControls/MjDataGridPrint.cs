@@ -70,7 +70,7 @@ namespace MjWpfControls
                 if (asXls) view.ExportToXls(dlg.FileName); else view.ExportToXlsx(dlg.FileName);
             }
             catch (System.Exception ex) when (ex is IOException || ex is System.UnauthorizedAccessException)
-            { MjLib.MsgBox.ShowError("엑셀 파일을 저장하지 못했습니다.\n" + ex.Message); }
+            { MjLib.MsgBox.ShowError("엑셀 파일을 저장하지 못했습니다.\n" + ex.Message); return false; }
             if (!File.Exists(dlg.FileName)) return false;
             if (openAfterExport) Process.Start(dlg.FileName);
             return true;
