@@ -240,7 +240,7 @@ namespace J3Main
         }
 
         /// <summary>
-        /// 상품검색창에서 고른 상품들을 품목으로 추가
+        /// 상품검색창에서 고른 상품들을 품목으로 추가 (설정 "기본창고_재고보기"이면 검색창이 로그인 창고의 재고를 보인다)
         /// </summary>
         private void AddProducts()
         {
@@ -249,6 +249,7 @@ namespace J3Main
             parms.BizMode = BizMode.SALE;
             parms.Ocode = (int)m_dtRowMst["ocode"];
             parms.Ccode = fbCustomer.GetCodeToInt(0);
+            parms.Scode = m_cfgForm.GetValue("기본창고_재고보기", false.ToString()) == true.ToString() ? GVar.LoginUser.StoreHouseCode : 0;
 
             DataTable products = TableBase.ShowMuitiFindWindow(new ProductTable.DataFind(), parms, Window.GetWindow(this));
             if (products == null)
