@@ -24,7 +24,6 @@ namespace J3Main
     {
         private AccountBookMstTable m_dbMst;
         private AccountBookDetTable m_dbDet;
-        private DataTable m_dtTableMst;
         private DataRow m_dtRowMst;
         private DataTable m_dtTableDet;
         private IConfigManager m_cfgForm;
@@ -134,8 +133,7 @@ namespace J3Main
         private void DoNewSlip(DateTime _dealDate)
         {
             m_masterIndex = -1;
-            m_dtTableMst = m_dbMst.GetEmptyDataTable();
-            m_dtRowMst = m_dbMst.GetNewRow(m_dtTableMst);
+            m_dtRowMst = m_dbMst.GetNewRow(m_dbMst.GetEmptyDataTable());
             m_dtRowMst["dealdate"] = _dealDate;
             m_dtRowMst["ocode"] = GVar.LoginUser.OfficeCode;
             m_dtRowMst["input_type"] = (int)DataInputPath.BASIC;
@@ -159,7 +157,6 @@ namespace J3Main
             }
 
             m_masterIndex = _masterIndex;
-            m_dtTableMst = mst;
             m_dtRowMst = mst.Rows[0];
             m_dtTableDet = GVar.Db.GetDataTable("SELECT * FROM accountbook_d WHERE midx = @midx AND is_cash_side = 0 ORDER BY seq",
                 new[] { GVar.Db.CreateDbParameter("@midx", _masterIndex) });
