@@ -262,13 +262,13 @@ namespace J3Main.BaseClasses
             return null;
         }
 
-        // A tax-free invoice: local type "00", or a service kind code 03xx/04xx.
+        // A tax-free invoice: local type "00", or a service kind code 03xx/04xx (tax_type_real holds the
+        // original's whole kind for amendment reasons 01/05).
         static bool IsTaxFree(DataRow _dr)
         {
             string sReal = _dr.Table.Columns.Contains("tax_type_real") ? _dr["tax_type_real"].ToString() : "";
-            if (sReal != "") return sReal == "00" || sReal == "03";
-            string sType = _dr["tax_type"].ToString();
-            return sType.StartsWith("03") || sType.StartsWith("04");
+            string sType = sReal != "" ? sReal : _dr["tax_type"].ToString();
+            return sType == "00" || sType.StartsWith("03") || sType.StartsWith("04");
         }
 
         static double ToNumber(object _value)

@@ -59,6 +59,8 @@ namespace J3Main.Tests.Client
             DataTable original = Bill("", "0101", 1000, 100);
             Assert.Null(ModETax_OpenNet.GetChangeDataError(Bill("02", "0202", 1000, 0), original));
             Assert.NotNull(ModETax_OpenNet.GetChangeDataError(Bill("00", "0401", 1000, 0), original));
+            // Amendment 01/05: tax_type_real holds the original's whole kind, a tax-free one stays tax-free.
+            Assert.Null(ModETax_OpenNet.GetChangeDataError(Bill("0301", "0401", 1000, 0), Bill("", "0301", 1000, 0)));
 
             DataTable otherSupplier = Bill("01", "0201", 1000, 100);
             otherSupplier.Rows[0]["o_comp_sn"] = "2208162517";
