@@ -523,9 +523,10 @@ namespace J3Main
         /// <summary>Deletes an invoice and its voucher, and frees its sale lines (its receipts, for one issued from them).</summary>
         private bool DeleteTax(int _iMidx)
         {
-            string sLinkCode = GVar.Db.ExecuteScalar("select accountbook_code from sale_tax_m where midx = @midx", new[] { GVar.Db.CreateDbParameter("@midx", _iMidx) });
+            DataRow drTax = GVar.Db.GetDataRow("sale_tax_m", "midx", _iMidx.ToString(), true);
+            string sLinkCode = drTax == null ? "" : drTax["accountbook_code"].ToString();
             // immd_yn 2: issued from receipts (ReceiveTaxManageUC), which hold its number in receive.taxno.
-            bool bFromReceive = GVar.Db.ExecuteScalar("select immd_yn from sale_tax_m where midx = @midx", new[] { GVar.Db.CreateDbParameter("@midx", _iMidx) }) == "2";
+            bool bFromReceive = drTax != null && drTax["immd_yn"].ToString() == "2";
 
             if (GVar.Db.ExecuteDeleteN("sale_tax_d", "midx", _iMidx) <= 0) return false;
             if (GVar.Db.ExecuteDeleteN("sale_tax_m", "midx", _iMidx) <= 0) return false;
