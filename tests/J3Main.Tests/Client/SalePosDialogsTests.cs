@@ -10,8 +10,7 @@ namespace J3Main.Tests.Client
     /// The table paths and rules that the sale slip's dialogs rest on: a return line tied to its
     /// original line, a new product's multi-prices, the slip master's changed fields and customer,
     /// and the customer discount that new slip lines take (as the POS does). The price lookups
-    /// and the line inserts call WPF dialogs in their bodies (event/special price, stock alert),
-    /// so they are not run here.
+    /// call WPF dialogs in their bodies (event/special price), so they are not run here.
     /// </summary>
     [Collection("GVar")]
     public class SalePosDialogsTests : IClassFixture<DbObjectFixture>
@@ -21,10 +20,14 @@ namespace J3Main.Tests.Client
         static double Scalar(string sql) => Convert.ToDouble(GVar.Db.ExecuteScalarObject(sql));
 
         [Fact]
-        public void ReturnLineIsTiedToItsOriginalLineAndReturnsNoMoreThanWasSold()
+        public void ReturnLineIsSavedWithItsOriginalLineAndReturnsNoMoreThanWasSold()
         {
             GVar.Db.ExecuteNonQuery("INSERT INTO sale_d (midx, seq, pcode, qty, price, tot_amt) VALUES (201, 1, 51, 5, 500, 2500)");
+            GVar.ConfigDB = new Options(GVar.Db);
             var det = new SaleDetTable(GVar.Db, BizMode.SALE);
+            DataRow slip = GVar.Db.GetEmptyDataTable("sale_m").NewRow();
+            slip["ccode"] = 0;
+            slip["ocode"] = 1;
 
             // As SaleSaveUC adds it from SaleFind2Window's pick (its ResultMasterIdx/ResultDetailSeq).
             DataRow back = det.GetNewRow(GVar.Db.GetEmptyDataTable("sale_d"));
@@ -32,15 +35,16 @@ namespace J3Main.Tests.Client
             back["pcode"] = 51;
             back["slip_type"] = SaleType.Return;
             back["qty"] = 3d;
+            back["tax_type"] = 1;
+            back["tot_amt"] = -1500d;
+            back["scode"] = 1;
             back["origin_midx"] = 201;
             back["origin_seq"] = 1;
             Assert.False(det.IsValidInput(SaveMode.ADDNEW, back));   // a return takes a negative quantity
             back["qty"] = -3d;
-            Assert.True(det.IsValidInput(SaveMode.ADDNEW, back));
+            Assert.True(det.InsertRow(back, slip));
+            Assert.Equal(1, Count("sale_d", "midx = 202 AND seq = 1 AND slip_type = 1 AND qty = -3 AND origin_midx = 201 AND origin_seq = 1"));
 
-            GVar.Db.ExecuteNonQuery("INSERT INTO sale_d (midx, seq, slip_type, pcode, qty, origin_midx, origin_seq) VALUES (202, 1, 1, 51, -3, 201, 1)");
-            back["seq"] = 1;
-            back.AcceptChanges();
             back["qty"] = -6d;
             Assert.False(det.IsValidInput(SaveMode.EDIT, back));     // 3 more than the 5 sold, less the 3 back
             back["qty"] = -5d;
