@@ -74,6 +74,7 @@ namespace J3Main.Tests.Client
             Assert.Equal(1, Count("multi_price", "nidx = " + price["nidx"] + " AND pcode = 61 AND biztype = 1 AND seq = 2 AND ocode = 1 AND price_type = 2 AND price = 90"));
             price["remarks"] = new string('x', 101);
             Assert.False(table.InsertRow(price));
+            Assert.Equal("remarks", table.LastInvalidErrField);
         }
 
         [Fact]
