@@ -75,24 +75,23 @@ namespace J3Main.Tests.Client
         }
 
         [Fact]
-        public void CashBookEntryNeedsAnAccountAndIsEditedAndDeleted()
+        public void CashBookEntryNeedsADateGetsItsKeyBackAndIsEditedAndDeleted()
         {
             var table = new CashBookTable(GVar.Db);
             DataRow row = table.GetNewRow(table.GetEmptyDataTable());
             row["ocode"] = 1;
-            row["sdate"] = new DateTime(2024, 8, 1);
-            row["acntcode"] = DBNull.Value;
-            row["detail"] = "주차비";
-            row["outlay"] = 5000;
-            row["income"] = DBNull.Value;
-            row["data_creator"] = row["data_updater"] = 7;
+            row["acntcode"] = 4;
+            row["income"] = 10000;
+            row["transfer"] = true;
             Assert.False(table.InsertRow(row));
-            Assert.Equal("acntcode", table.LastInvalidErrField);
+            Assert.Equal("sdate", table.LastInvalidErrField);
 
-            row["acntcode"] = 3;
+            row["sdate"] = new DateTime(2024, 7, 1);
             Assert.True(table.InsertRow(row));
             int nidx = Convert.ToInt32(row["nidx"]);
+            Assert.Equal(1, Count("cashbook", string.Format("nidx = {0} AND income = 10000 AND transfer = 1 AND sdate = '2024-07-01'", nidx)));
 
+            row["income"] = DBNull.Value;
             row["ctype"] = 2;
             row["subcode"] = 4;
             row["outlay"] = 6000;

@@ -213,23 +213,6 @@ namespace J3Main.Tests.DbObjectTests
         }
 
         [Fact]
-        public void CashBookEntryNeedsADateAndGetsItsKeyBack()
-        {
-            var table = new CashBookTable(GVar.Db);
-            DataRow row = NewRow(table);
-            row["ocode"] = 1;
-            row["acntcode"] = 4;
-            row["income"] = 10000;
-            row["transfer"] = true;
-            Assert.False(table.InsertRow(row));
-            Assert.Equal("sdate", table.LastInvalidErrField);
-
-            row["sdate"] = new DateTime(2024, 7, 1);
-            Assert.True(table.InsertRow(row));
-            Assert.Equal(1, Count("cashbook", string.Format("nidx = {0} AND income = 10000 AND transfer = 1 AND sdate = '2024-07-01'", row["nidx"])));
-        }
-
-        [Fact]
         public void CustomerContactNameIsFoundBySequence()
         {
             GVar.Db.ExecuteNonQuery("INSERT INTO customer_contact (ccode, seq, name) VALUES (11, 2, '김대리')");
