@@ -15,7 +15,7 @@ namespace J3Main.Tests.Client
         public void StartReadsTheStoredOptionsWithTheirFallbacks()
         {
             GVar.Db.ExecuteNonQuery("DELETE FROM options");
-            GVar.Db.ExecuteNonQuery("INSERT INTO options (optname, optvalue) VALUES ('최종기초년월', '202403'), ('최종마감일자', 'not a date'), ('이익률계산방식', '1')");
+            GVar.Db.ExecuteNonQuery("INSERT INTO options (optname, optvalue) VALUES ('최종기초년월', '202403'), ('최종마감일자', 'not a date'), ('이익률계산방식', '1'), ('OFF,POS_Van', '2')");
             var options = new Options(GVar.Db);
 
             Assert.True(options.LoadAllOptions());
@@ -23,6 +23,7 @@ namespace J3Main.Tests.Client
             Assert.Equal(new DateTime(1900, 1, 1), options.LastClosingDate);
             Assert.Equal(1, options.OptProfitFormulaType);
             Assert.Equal(3, options.OptStockAlert);                        // not stored: its default
+            Assert.Equal(2, GVar.POS_Van);                                  // the VAN the sync program stores
         }
     }
 }
