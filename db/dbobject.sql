@@ -435,7 +435,7 @@ CREATE TABLE IF NOT EXISTS multi_price (
   data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
 );
 
--- Special prices / discounts per customer, offices, categories and events (product list, special price
+-- Special prices / discounts per customer, offices and categories (product list, special price
 -- and discount screens; the price lookups that slips use read them).
 CREATE TABLE IF NOT EXISTS offices (
   code INT NOT NULL PRIMARY KEY,
@@ -468,13 +468,3 @@ CREATE TABLE IF NOT EXISTS special_dc (
   data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
   data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
 );
-
-CREATE TABLE IF NOT EXISTS event_price (
-  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  ocode INT NOT NULL DEFAULT 1,
-  name VARCHAR(50) NOT NULL DEFAULT '',
-  start_date DATE NULL, end_date DATE NULL,
-  hidden TINYINT(1) NOT NULL DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS event_x_customer (nidx INT NOT NULL, ccode INT NOT NULL, PRIMARY KEY (nidx, ccode));
-CREATE TABLE IF NOT EXISTS event_x_product (nidx INT NOT NULL, pcode INT NOT NULL, price DOUBLE NOT NULL DEFAULT 0, PRIMARY KEY (nidx, pcode));
