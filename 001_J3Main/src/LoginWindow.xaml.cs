@@ -103,6 +103,10 @@ namespace J3Main
             chkSavePwd.IsChecked = J3Main.Properties.Settings.Default.Login2PasswdSaved;
 
             cmbUserID.ItemsSource = RecentListUtil.LoadList(Settings.Default.Login2IdRecent);
+
+            // The registration check runs after the saved login is in the fields: when it fails it
+            // closes the window, and Window_Closing then saves those fields back unchanged.
+            GetRegistrationInfo();
         }
 
         private void Window_ContentRendered(object sender, EventArgs e)
