@@ -1039,12 +1039,8 @@ namespace J3Main
 
 		private void InitAppMenu()
 		{
-			// The accounting menu needs the accounting licence, and PDA data exchange a PDA
-			// licence. A hidden entry also leaves the toolbar and the tree.
-			if (GVar.License.IsAcntLicensed == false)
-			{
-				mnuAcntRoot.Visibility = Visibility.Collapsed;
-			}
+			// PDA data exchange needs a PDA licence (SetLicenseOptions_MDB reads its registration).
+			// A hidden entry also leaves the toolbar and the tree.
 			if (GVar.License.PdaLicenseNum == 0)
 			{
 				mnuPdaDataSendReceive.Visibility = Visibility.Collapsed;
@@ -1052,12 +1048,13 @@ namespace J3Main
 		}
 
 		/// <summary>
-		/// After another ID has logged in: the status bar, the office name, and the menus, toolbar
-		/// and tree as the new user's authority allows them (entries hidden for the previous user
-		/// are shown again first).
+		/// After another ID has logged in: the new user's settings of this window, the status bar,
+		/// the office name, the menus, toolbar and tree as the new user's authority allows them
+		/// (entries hidden for the previous user are shown again first), and the user's logo.
 		/// </summary>
 		private void RefreshLogin()
 		{
+			m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
 			RefreshStatus();
 			ShowAllMenuItems(this.mainMenu.Items);
 			InitAppMenu();
@@ -1065,6 +1062,7 @@ namespace J3Main
 			SetAuthority();
 			LoadToolbarMenu();
 			LoadTreeMenu();
+			LoadUserLogoImage();
 		}
 
 		private void ShowAllMenuItems(ItemCollection _items)
