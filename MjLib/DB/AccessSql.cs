@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -9,8 +10,9 @@ namespace MjLib.DB
     /// The MySQL forms the client's SQL uses, in the Access engine's (Jet/ACE) form: a chain of joins
     /// nested in parentheses, CONCAT(a, b) as (a &amp; b), IF( as IIF(, IFNULL(a, b) as
     /// IIF(ISNULL(a), b, a), SUBSTRING( as MID(, SHA2('text', 256) as the text's hash,
-    /// TRUNCATE t as DELETE FROM t and DELETE a FROM t AS a as DELETE a.* FROM t AS a.
-    /// Quoted text and names are never touched; SQL already in Access's form comes out unchanged.
+    /// TRUNCATE t as DELETE FROM t and DELETE a FROM t AS a as DELETE a.* FROM t AS a; in either form, a
+    /// field that its select item's alias repeats gets its table in front where the SELECT reads one table.
+    /// Quoted text and names are never touched; SQL already in Access's form comes out otherwise unchanged.
     /// </summary>
     internal static class AccessSql
     {
@@ -60,7 +62,7 @@ namespace MjLib.DB
                 sb.Remove(at, sb.Length - at).Append(call);
             }
             sb.Append(s, copied, s.Length - copied);
-            return NestJoins(sb.ToString());
+            return QualifyAliases(NestJoins(sb.ToString()));
         }
 
         /// <summary>The call of a MySQL function in Access's form (its arguments already are); null for any other.</summary>
@@ -126,6 +128,107 @@ namespace MjLib.DB
             var sb = new StringBuilder(s);
             foreach (var ins in inserts.OrderByDescending(p => p.Key)) sb.Insert(ins.Key, ins.Value);
             return sb.ToString();
+        }
+
+        /// <summary>
+        /// SELECT code, (name &amp; code) AS name FROM t → SELECT code, (t.name &amp; code) AS name FROM t: the Access
+        /// engine refuses an alias that repeats an unqualified field of its own expression (a circular
+        /// reference), so where a SELECT at this level reads one table, such a field gets that table's alias
+        /// (or name) in front.
+        /// </summary>
+        static string QualifyAliases(string s)
+        {
+            List<Token> ts = Tokens(s);
+            var inserts = new List<KeyValuePair<int, string>>();
+            for (int i = 0; i < ts.Count; i++)
+            {
+                if (!IsWord(s, ts[i], "SELECT")) continue;
+                int from = NextClause(s, ts, i + 1);
+                if (from == ts.Count || !IsWord(s, ts[from], "FROM")) continue;
+                int end = NextClause(s, ts, from + 1);
+                int item = i + 1;   // each select item ends at its comma or at FROM: expression AS alias
+                for (int k = i + 1; k <= from; k++)
+                {
+                    if (k < from && !(ts[k].Kind == Kind.Other && s[ts[k].Start] == ',')) continue;
+                    string alias = k - item >= 3 && IsWord(s, ts[k - 2], "AS") ? Name(s, ts[k - 1]) : null;
+                    List<int> fields = alias == null ? null : Fields(s, ts[item].Start, ts[k - 2].Start, alias);
+                    string table = fields == null || fields.Count == 0 ? null : OnlyTable(s, ts, from + 1, end, alias);
+                    if (table != null) inserts.AddRange(fields.Select(at => new KeyValuePair<int, string>(at, table + ".")));
+                    item = k + 1;
+                }
+            }
+            var sb = new StringBuilder(s);
+            foreach (var ins in inserts.OrderByDescending(p => p.Key)) sb.Insert(ins.Key, ins.Value);
+            return sb.ToString();
+        }
+
+        /// <summary>Where the unqualified field <paramref name="name"/> stands in s[start, end), in parentheses too but not in a subquery.</summary>
+        static List<int> Fields(string s, int start, int end, string name)
+        {
+            var found = new List<int>();
+            string part = s.Substring(start, end - start);
+            List<Token> ts = Tokens(part);
+            if (ts.Count > 0 && IsWord(part, ts[0], "SELECT")) return found;
+            for (int k = 0; k < ts.Count; k++)
+            {
+                Token t = ts[k];
+                if (t.Kind == Kind.Group) found.AddRange(Fields(s, start + t.Start + 1, start + t.End - 1, name));
+                else if (string.Equals(Name(part, t), name, StringComparison.OrdinalIgnoreCase)
+                    && !(k > 0 && IsDot(part, ts[k - 1])) && !(k + 1 < ts.Count && (IsDot(part, ts[k + 1]) || ts[k + 1].Kind == Kind.Group)))
+                    found.Add(start + t.Start);
+            }
+            return found;
+        }
+
+        /// <summary>
+        /// The alias (or else the name) of the one table in the FROM clause ts[from, end) that can hold
+        /// <paramref name="field"/>; null where the clause names more tables or nests joins, or where a
+        /// derived table there may hold the field too (its text names the field, or *).
+        /// </summary>
+        static string OnlyTable(string s, List<Token> ts, int from, int end, string field)
+        {
+            string table = null;
+            bool source = true;
+            for (int k = from; k < end; k++)
+            {
+                Token t = ts[k];
+                if (IsWord(s, t, "JOIN") || (t.Kind == Kind.Other && s[t.Start] == ',')) { source = true; continue; }
+                if (!source) continue;
+                source = false;
+                if (t.Kind == Kind.Group)
+                {
+                    string inner = s.Substring(t.Start + 1, t.End - t.Start - 2);
+                    List<Token> its = Tokens(inner);
+                    if (its.Count == 0 || !IsWord(inner, its[0], "SELECT") || inner.Contains("*")
+                        || Regex.IsMatch(inner, @"(?<![\w@$])" + Regex.Escape(field) + @"(?![\w@$])", RegexOptions.IgnoreCase)) return null;
+                    continue;
+                }
+                if (table != null || Name(s, t) == null) return null;
+                int a = k + 1 < end && IsWord(s, ts[k + 1], "AS") ? k + 2 : k + 1;
+                bool aliased = a < end && Name(s, ts[a]) != null && !IsWord(s, ts[a], "JOIN") && !IsWord(s, ts[a], "ON")
+                    && !JoinKinds.Contains(ts[a].Text(s).ToUpperInvariant());
+                table = (aliased ? ts[a] : t).Text(s);
+            }
+            return table;
+        }
+
+        /// <summary>The index of the first clause word (FROM, WHERE, UNION ...) at or after <paramref name="i"/>; ts.Count when none follows.</summary>
+        static int NextClause(string s, List<Token> ts, int i)
+        {
+            while (i < ts.Count && !(ts[i].Kind == Kind.Word && ClauseEnds.Contains(ts[i].Text(s).ToUpperInvariant()))) i++;
+            return i;
+        }
+
+        static bool IsWord(string s, Token t, string word) => t.Kind == Kind.Word && string.Equals(t.Text(s), word, StringComparison.OrdinalIgnoreCase);
+
+        static bool IsDot(string s, Token t) => t.Kind == Kind.Other && s[t.Start] == '.';
+
+        /// <summary>A word, or the name in `...` or [...]; null for anything else.</summary>
+        static string Name(string s, Token t)
+        {
+            if (t.Kind == Kind.Word) return t.Text(s);
+            char c = s[t.Start];
+            return t.Kind == Kind.Quoted && (c == '`' || c == '[') ? s.Substring(t.Start + 1, t.End - t.Start - 2) : null;
         }
 
         /// <summary>The tokens of one level: words, quoted text or names, parenthesized groups, other characters.</summary>

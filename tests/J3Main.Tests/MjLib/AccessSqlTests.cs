@@ -49,6 +49,15 @@ namespace J3Main.Tests.MjLibTests
         [InlineData(" SELECT a.fee, a.setday, CONCAT('(',a.fee,'%)') as fee_name, concat('(',a.setday,'일후)') as setday_name, "
             + " cdate(NOW() + a.setday) as paydate FROM credit_card as a" + " WHERE a.nidx = 3",
             " SELECT a.fee, a.setday, ('(' & a.fee & '%)') as fee_name, ('(' & a.setday & '일후)') as setday_name,  cdate(NOW() + a.setday) as paydate FROM credit_card as a WHERE a.nidx = 3")]
+        // OfficesTable's combo list as FillComboBoxUtil puts it together: the alias repeats comp_name, which gets its table
+        [InlineData("SELECT code, CONCAT('[', code, '] ', comp_name) AS comp_name FROM offices WHERE hidden = 0 ORDER BY code",
+            "SELECT code, ('[' & code & '] ' & offices.comp_name) AS comp_name FROM offices WHERE hidden = 0 ORDER BY code")]
+        // EmployeesTable's combo items
+        [InlineData("SELECT code, CONCAT(name, ' (', code, ')') AS name FROM employees" + " ORDER BY code",
+            "SELECT code, (employees.name & ' (' & code & ')') AS name FROM employees ORDER BY code")]
+        // StoreHousesTable's combo list (office 1): its field is already qualified and stays
+        [InlineData("SELECT s.code, CONCAT('[', s.code, '] ', s.name) as name FROM storehouses s" + " INNER JOIN office_x_storehouse os ON (os.scode = s.code AND os.ocode = 1)" + " WHERE s.hidden = 0" + " ORDER BY s.name",
+            "SELECT s.code, ('[' & s.code & '] ' & s.name) as name FROM storehouses s INNER JOIN office_x_storehouse os ON (os.scode = s.code AND os.ocode = 1) WHERE s.hidden = 0 ORDER BY s.name")]
         public void FirstCommitStatementsComeOutInAccessForm(string mysql, string access)
             => Assert.Equal(access, AccessSql.FromMySql(mysql));
 
@@ -72,6 +81,11 @@ namespace J3Main.Tests.MjLibTests
             "DELETE a.* FROM sale_tax_m AS a WHERE a.midx = 5 AND NOT EXISTS (SELECT 1 FROM sale_tax_d AS b WHERE a.midx = b.midx)")]
         // SHA2 of a literal (LoginPasswdChangeWindow): the hash the logins compare with
         [InlineData("code = 1 AND login_passwd = SHA2('it''s',256)", "code = 1 AND login_passwd = '24ceef1cb6b0cbc0b3321021318245760500d1b1e9411a091929268ad1491c9e'")]
+        // an alias that repeats a field, in Access's form, the table joined to a derived table that lacks the field (ProductCategoryTable's list)
+        [InlineData("SELECT SWITCH(a.lv = 0, LEFT(a.code2,3) & ' ' & name, a.lv = 2, RIGHT(a.code2,3) & ' ' & name) as name FROM product_category as a"
+            + " INNER JOIN (select prod_cate_code as code from office_x_product_category where ocode = 1) AS b on a.code = b.code ORDER BY 1",
+            "SELECT SWITCH(a.lv = 0, LEFT(a.code2,3) & ' ' & a.name, a.lv = 2, RIGHT(a.code2,3) & ' ' & a.name) as name FROM product_category as a"
+            + " INNER JOIN (select prod_cate_code as code from office_x_product_category where ocode = 1) AS b on a.code = b.code ORDER BY 1")]
         public void MySqlFormsBecomeAccessForms(string mysql, string access) => Assert.Equal(access, AccessSql.FromMySql(mysql));
 
         [Theory]
@@ -82,6 +96,8 @@ namespace J3Main.Tests.MjLibTests
         [InlineData("SELECT TOP 1 IIF(ISNULL(`c`.`zipcode`), '', '(' & c.zipcode & ')') AS zip, (SELECT 0 AS nidx FROM dual) AS n FROM customers c")]
         // the sync program's own SQL, its text holding what looks like MySQL
         [InlineData("INSERT INTO customers (code, comp_name, remarks) VALUES (3, 'a INNER JOIN b INNER JOIN c', 'IF(x, CONCAT(y, z), IFNULL(w, 0))')")]
+        // an alias that repeats a field that a derived table joined to the one table may hold: which one holds it is not known
+        [InlineData("SELECT IIF(ISNULL(qty), 0, qty) AS qty FROM product_m AS p INNER JOIN (SELECT pcode, qty FROM stock_current) AS s ON p.code = s.pcode")]
         public void AccessFormPassesUnchanged(string sql) => Assert.Equal(sql, AccessSql.FromMySql(sql));
     }
 
