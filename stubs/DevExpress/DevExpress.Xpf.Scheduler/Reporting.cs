@@ -1,8 +1,10 @@
 // Stand-in for DevExpress WPF v15.2 (scheduler printing: DevExpress.Xpf.Scheduler.Reporting and
-// DevExpress.XtraScheduler.Reporting), written from the client's callers. Nothing is rendered: the adapter keeps the
-// scheduler and interval to print, and the configurator hands them to the report.
+// DevExpress.XtraScheduler.Reporting), written from the client's callers. The adapter keeps the scheduler and interval
+// to print, the configurator hands them to the report, and the report's document is now one landscape page with what
+// the scheduler's active view shows for that interval.
 using System;
 using System.Windows;
+using DevExpress.Xpf.Printing;
 using DevExpress.Xpf.Scheduler.Reporting;
 using DevExpress.XtraScheduler;
 using DevExpress.XtraScheduler.Reporting;
@@ -36,5 +38,13 @@ namespace DevExpress.XtraScheduler.Reporting
     public class XtraSchedulerReport : XtraReports.UI.XtraReport
     {
         public DXSchedulerControlPrintAdapter SchedulerAdapter { get; set; }
+
+        // Before an adapter with its scheduler is given, the report has no document.
+        public override void CreateDocument(bool buildPagesInBackground)
+        {
+            var adapter = SchedulerAdapter;
+            Document = adapter?.SchedulerControl == null ? null
+                : PrintPages.OnePage(true, area => adapter.SchedulerControl.PrintView(adapter.TimeInterval, area));
+        }
     }
 }
