@@ -1,8 +1,9 @@
 // Stand-in for DevExpress WPF v15.2 (DevExpress.Xpf.Printing and DevExpress.XtraReports.UI), written from the
-// client's callers. Documents are now laid out: a link's CreateDocument lays out the control it was given on one A4
-// page (landscape when asked) in the print area inside a half-inch margin, sized as the control's print options say
-// (a chart); a report is laid out by its kind (the scheduler report draws its scheduler's view). The preview window
-// shows the document's page in WPF's document viewer, whose print button prints it through WPF's PrintDialog.
+// client's callers. Documents are now laid out: a link's CreateDocument lays out the control it was given (the client
+// links a chart) on one A4 page, landscape when asked, in the print area inside a half-inch margin, sized as the
+// control's print options say; a report is laid out by its kind (the scheduler report draws its scheduler's view).
+// The preview window shows the document's page in WPF's document viewer, whose print button prints it through WPF's
+// PrintDialog.
 using System;
 using System.Printing;
 using System.Windows;
@@ -10,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Shapes;
 using DevExpress.Xpf.Charts;
 using DevExpress.XtraReports.UI;
 
@@ -47,8 +47,7 @@ namespace DevExpress.Xpf.Printing
 
         public void CreateDocument(bool buildPagesInBackground)
         {
-            Document = PrintPages.OnePage(Landscape, area => PrintableControl is ChartControl chart ? chart.PrintView(area)
-                : new Rectangle { Width = PrintableControl.RenderSize.Width, Height = PrintableControl.RenderSize.Height, Fill = new VisualBrush(PrintableControl) });
+            Document = PrintPages.OnePage(Landscape, area => ((ChartControl)PrintableControl).PrintView(area));
         }
     }
 
