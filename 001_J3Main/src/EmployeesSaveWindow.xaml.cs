@@ -14,6 +14,7 @@ namespace J3Main
 {
     /// <summary>
     /// 사원 등록/수정 (employees). 창고와 부서는 고른 사업장의 것을 보인다. 비밀번호는 입력했을 때만 바뀐다.
+    /// 주민번호(ssn)는 암호화되어 저장된다 : 사원관리 목록처럼 풀어서 보이고, 입력한 번호로 검증한 뒤 사원 가져오기처럼 암호화하여 저장한다.
     /// 연속입력으로 저장할 때만 CallerHandler 로 알리고, 닫으며 저장하면 DialogResult 로 알린다.
     /// </summary>
     public partial class EmployeesSaveWindow : Window
@@ -85,7 +86,14 @@ namespace J3Main
                 return false;
 
             if (m_saveMode == SaveMode.EDIT)
-                return m_dtTable.Rows.Count > 0;
+            {
+                if (m_dtTable.Rows.Count == 0)
+                    return false;
+
+                m_dtTable.Rows[0]["ssn"] = Crypto.DecryptAES128(m_dtTable.Rows[0]["ssn"].ToString(), GVar.CRYPT_KEY);
+                m_dtTable.Rows[0].AcceptChanges();
+                return true;
+            }
 
             NewRow();
             return true;
@@ -162,7 +170,11 @@ namespace J3Main
 
             AssignData();
             DataRow row = m_dtTable.Rows[0];
-            if (!SaveWindowHelper.Save(this, m_dbObject, m_saveMode, row)) return;
+            if (!SaveWindowHelper.Save(this, m_dbObject, m_saveMode, row, () =>
+                {
+                    if (row["ssn"].ToString() != string.Empty)
+                        row["ssn"] = Crypto.EncryptAES128(row["ssn"].ToString(), GVar.CRYPT_KEY);
+                })) return;
 
             Code = row["code"].ToString();
             FloatMsg.Show(Properties.Resources.MSG_SAVE_SUCC, Owner);

@@ -35,11 +35,15 @@ namespace J3Main.BaseClasses
 
         /// <summary>
         /// 검증한 뒤 등록자/수정자를 기록하고 테이블의 InsertRow(신규) 또는 UpdateRow(수정)로 저장한다. 실패하면 안내한다.
+        /// _beforeWrite : 검증한 뒤, 쓰기 전에 행을 저장할 형태로 바꾼다 (사원의 주민번호 암호화).
         /// </summary>
-        public static bool Save(Window _wnd, TableBase _table, SaveMode _saveMode, DataRow _row)
+        public static bool Save(Window _wnd, TableBase _table, SaveMode _saveMode, DataRow _row, Action _beforeWrite = null)
         {
             if (!IsValid(_wnd, _table, _saveMode, _row))
                 return false;
+
+            if (_beforeWrite != null)
+                _beforeWrite();
 
             _row["data_updater"] = GVar.LoginUser.UserCode;
             if (_saveMode == SaveMode.ADDNEW)
