@@ -13,6 +13,7 @@ namespace J3Main
 {
     /// <summary>
     /// 상품 등록/수정 (product_m, 단가 product_d). 새 상품의 단가는 모든 사업장에 들어간다.
+    /// 단가는 상품관리 목록처럼 로그인 사업장의 것을 읽고 고친다.
     /// 수정한 단가는 [모든 사업장에 적용](설정 chkAllOffice, 단가 변경에도 쓰임)이면 모든 사업장에 저장한다.
     /// </summary>
     public partial class ProductSaveWindow : Window
@@ -57,7 +58,7 @@ namespace J3Main
             {
                 DataRow row = m_dbObject.GetNewRow(m_dtTable);
                 row["code1"] = m_dbObject.GetNewCode();
-                row["ocode"] = 1;
+                row["ocode"] = GVar.LoginUser.OfficeCode;
                 row["prod_cate_code"] = cmbProdCateCode.SelectedValue ?? DBNull.Value;
                 row["prod_cate_code2"] = cmbProdCateCode2.SelectedValue ?? DBNull.Value;
                 row["prod_cate_code3"] = cmbProdCateCode3.SelectedValue ?? DBNull.Value;

@@ -1310,7 +1310,7 @@ namespace J3Main.DbObject
         {
             // Uses GVar.Db, not this instance's m_db. The default code -1 is below CODE_MIN, so it
             // normally returns an empty table that still has the full column layout.
-            dataTable = GVar.Db.GetDataTable(GetSelectQuery(_code), true, false);
+            dataTable = GVar.Db.GetDataTable(GetSelectQuery(_code), new[] { GVar.Db.CreateDbParameter("@ocode", GVar.LoginUser.OfficeCode) }, false);
             if (dataTable == null)
             {
                 return false;
@@ -1328,8 +1328,8 @@ namespace J3Main.DbObject
             // fields that product_m and product_d lack.
             sQry += " '' as loadplace_d, cint(0) as min_optimum_qty_d, cint(0) as max_optimum_qty_d from ";
             sQry += "product_m as a ";
-            // Prices are always joined from office 1, whatever office the user is in.
-            sQry += "inner join product_d as b on (a.code = b.pcode and b.ocode = 1) ";
+            // Prices are joined from the login office (@ocode), as ProductManageUC lists them.
+            sQry += "inner join product_d as b on (a.code = b.pcode and b.ocode = @ocode) ";
             int iCode;
             // A code that is not an integer becomes -1, so the query matches nothing rather than
             // failing.
