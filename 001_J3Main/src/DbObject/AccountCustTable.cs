@@ -122,6 +122,21 @@ namespace J3Main.DbObject
                 _db.CreateDbParameter("@hidden", _hidden), _db.CreateDbParameter("@ccode_type", _ccodeType), _db.CreateDbParameter("@origin", _originCode) }) > 0;
         }
 
+        /// <summary>
+        /// The customer's or card's ledger account (_column holding _originCode) follows its edit, as BankbookTable
+        /// updates a bank book's: office, name, business (card) number, kind and hidden flag. The parameters go in
+        /// the order the SQL names them (the Access provider binds by position).
+        /// </summary>
+        public static bool UpdateForOrigin(MjLib.DB.Database _db, string _column, object _originCode,
+            object _ocode, object _name, object _compSn, object _biztype, object _hidden)
+        {
+            string sql = "UPDATE " + TABLE_NAME + " SET ocode = @ocode, co_name = @co_name, comp_sn = @comp_sn, biztype = @biztype, hidden = @hidden"
+                + " WHERE " + _column + " = @origin";
+            return _db.ExecuteNonQuery(sql, new[] { _db.CreateDbParameter("@ocode", _ocode), _db.CreateDbParameter("@co_name", _name),
+                _db.CreateDbParameter("@comp_sn", _compSn), _db.CreateDbParameter("@biztype", _biztype), _db.CreateDbParameter("@hidden", _hidden),
+                _db.CreateDbParameter("@origin", _originCode) }) > 0;
+        }
+
         private static string EscapeText(string _text)
         {
             return _text == null ? null : _text.Replace("'", "''");

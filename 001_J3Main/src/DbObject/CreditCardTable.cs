@@ -77,6 +77,10 @@ namespace J3Main.DbObject
             if (m_db.ExecuteNonQuery(sql + sb.ToString()) <= 0)
                 return false;
 
+            // 카드의 회계 거래처도 고친 이름, 카드번호, 구분, 숨김을 따른다. 결과는 보지 않는다 (회계 거래처가 없는 카드도 저장된다).
+            AccountCustTable.UpdateForOrigin(m_db, "card_code", _dtRow[KeyField], _dtRow["ocode"], _dtRow["name"], _dtRow["cardnumber"],
+                _dtRow["biztype"], _dtRow["hidden"]);
+
             _dtRow["data_updated"] = DateTime.Now;
             _dtRow.AcceptChanges();
 

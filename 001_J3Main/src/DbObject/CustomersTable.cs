@@ -85,7 +85,7 @@ namespace J3Main.DbObject
         }
 
         /// <summary>
-        /// 수정 : 등록창과 거래처 일괄변경의 항목을 저장
+        /// 수정 : 등록창과 거래처 일괄변경의 항목을 저장하고, 회계 거래처를 따라 고친다.
         /// </summary>
         public override bool UpdateRow(DataRow _dtRow, bool _isCheckedValidity = false)
         {
@@ -94,6 +94,10 @@ namespace J3Main.DbObject
 
             if (!ExecuteUpdate(_dtRow, INPUT_FIELDS.Concat(MULTI_FIELDS).Concat(new[] { "data_updater" }).ToArray(), CODE_FIELD))
                 return false;
+
+            // 회계 거래처도 고친 이름, 사업자번호, 구분, 숨김을 따른다. 결과는 보지 않는다 (회계 거래처가 없는 거래처도 저장된다).
+            AccountCustTable.UpdateForOrigin(m_db, "ccode", _dtRow[CODE_FIELD], _dtRow["ocode"], _dtRow["comp_name"], _dtRow["comp_sn"],
+                _dtRow["biztype"], _dtRow["hidden"]);
 
             _dtRow["data_updated"] = DateTime.Now;
             _dtRow.AcceptChanges();

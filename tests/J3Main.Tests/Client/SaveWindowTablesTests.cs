@@ -45,8 +45,14 @@ namespace J3Main.Tests.Client
 
             cust.AcceptChanges();
             cust["telno"] = "02-123-4567";
+            cust["comp_name"] = "한빛유통";
+            cust["comp_sn"] = "123-45-67890";
+            cust["biztype"] = 0;
+            cust["hidden"] = true;
             Assert.True(customers.UpdateRow(cust));
             Assert.Equal(1, Count("customers", "code = " + ccode + " AND telno = '02-123-4567'"));
+            // Its ledger account takes the new name, business number, kind and hidden flag.
+            Assert.Equal(1, Count("account_cust", "code = '000001' AND co_name = '한빛유통' AND comp_sn = '123-45-67890' AND biztype = 0 AND hidden = 1"));
 
             var contacts = new CustomerContactTable(GVar.Db);
             DataTable dt = GVar.Db.GetEmptyDataTable("customer_contact");

@@ -108,8 +108,13 @@ namespace J3Main.Tests.DbObjectTests
             Assert.Equal(1, Count("account_cust", string.Format("code = 'XC{0:D4}' AND ccode_type = 3 AND card_code = {0}", nidx)));
 
             row["fee"] = 2.5;
+            row["name"] = "BC카드";
+            row["cardnumber"] = "9410-1234";
+            row["hidden"] = true;
             Assert.True(table.UpdateRow(row));
             Assert.Equal(2.5, Scalar("SELECT fee FROM credit_card WHERE nidx = " + nidx));
+            // Its ledger account follows the new name, number and hidden flag.
+            Assert.Equal(1, Count("account_cust", string.Format("card_code = {0} AND co_name = 'BC카드' AND comp_sn = '9410-1234' AND hidden = 1", nidx)));
             Assert.True(table.DeleteRow(nidx.ToString(), true));
             Assert.Equal(0, Count("credit_card", "") + Count("account_cust", ""));
         }
