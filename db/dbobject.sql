@@ -111,6 +111,14 @@ CREATE TABLE customer_contact (
   PRIMARY KEY (ccode, seq)
 );
 
+CREATE TABLE customer_x_product (
+  ccode INT NOT NULL,
+  pcode INT NOT NULL,
+  biztype TINYINT NOT NULL DEFAULT 0,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  PRIMARY KEY (ccode, pcode, biztype)
+);
+
 CREATE TABLE credit_card (
   nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   ocode INT NOT NULL DEFAULT 1,

@@ -71,7 +71,8 @@ namespace J3Main.DbObject
         }
 
         /// <summary>
-        /// 삭제 : 기초잔액과 회계 거래처도 지운다.
+        /// 삭제 : 기초잔액과 회계 거래처, 담당자(customer_contact)와 거래처별 상품 지정(customer_x_product)도 지운다.
+        /// (새 거래처는 가장 큰 코드의 다음 코드를 받으므로, 남겨 두면 다음 새 거래처가 물려받는다.)
         /// </summary>
         public override bool DeleteRow(string _code, bool _isCheckedValidity = false)
         {
@@ -80,6 +81,8 @@ namespace J3Main.DbObject
 
             m_db.ExecuteDeleteN("customer_begin_balance", "ccode", _code);
             m_db.ExecuteDeleteN("account_cust", "ccode", _code);
+            foreach (string table in new[] { "customer_contact", "customer_x_product" })
+                m_db.ExecuteNonQuery("DELETE FROM " + table + " WHERE ccode = @ccode", new[] { m_db.CreateDbParameter("@ccode", Convert.ToInt32(_code)) });
 
             return base.DeleteRow(_code, true);
         }

@@ -6,7 +6,7 @@ using Xunit;
 namespace J3Main.Tests.Client
 {
     /// <summary>
-    /// The rules under the save and copy windows: new customers and their contacts, copying a
+    /// The rules under the save and copy windows: new customers, their ledger account and contacts (edited and deleted with them), copying a
     /// group's rights, and the numbering of a new product category's code2.
     /// </summary>
     [Collection("GVar")]
@@ -67,8 +67,13 @@ namespace J3Main.Tests.Client
             Assert.Equal(2, dt.Rows[1]["seq"]);
             Assert.Equal(1, dt.Rows[2]["seq"]);
 
+            GVar.Db.ExecuteNonQuery(string.Format("INSERT INTO customer_x_product (ccode, pcode, biztype) VALUES ({0}, 5, 1), ({0}, 6, 1), ({1}, 5, 1)", ccode, ccode + 1));
+
+            // The deleted customer's contacts and products go with it; the next customer's stay.
             Assert.True(customers.DeleteRow(ccode.ToString(), true));
-            Assert.Equal(0, Count("customer_begin_balance", "ccode = " + ccode) + Count("account_cust", "ccode = " + ccode));
+            Assert.Equal(0, Count("customer_begin_balance", "ccode = " + ccode) + Count("account_cust", "ccode = " + ccode)
+                + Count("customer_contact", "ccode = " + ccode) + Count("customer_x_product", "ccode = " + ccode));
+            Assert.Equal(2, Count("customer_contact", "ccode = " + (ccode + 1)) + Count("customer_x_product", "ccode = " + (ccode + 1)));
         }
 
         [Fact]
