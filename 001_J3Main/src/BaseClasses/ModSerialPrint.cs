@@ -343,7 +343,11 @@ namespace J3Main.BaseClasses
                 return;
             }
 
-            int iHeight = (int)Math.Round(GetLabelValue(_pc, "바코드바높이", "6") * 8);
+            // PrintBarCode sends Hsize through GetHexString, which reads its digits as hex: the bar's dots go as their
+            // hex digits (6 mm = 48 dots = 0x30, handed as 30). Digits alone reach 0x99 (153 dots, 19 mm): a higher bar
+            // goes at that, and a hex letter in the last digit goes as 9 (the next lower height they can write).
+            int iDots = Math.Min(153, (int)Math.Round(GetLabelValue(_pc, "바코드바높이", "6") * 8));
+            int iHeight = iDots / 16 * 10 + Math.Min(9, iDots % 16);
             for (int i = 0; i < _qty; i++)
             {
                 PrintInit();
