@@ -62,6 +62,25 @@ namespace J3Main
 			Close();
 		}
 
+		// 정렬 : 일자순 0, 입출순 1, 시간순 2 (시간순의 등록시간 3, 수정시간 4). 조회한 뒤에 바꾸면 그 순서로 다시 조회한다.
+		private void radioOrd_Checked(object sender, System.Windows.RoutedEventArgs e)
+		{
+			// 등록/수정시간은 시간순에 딸린다 : 시간순을 고르면 그 Checked 가 순서를 정한다.
+			if ((sender == rbtnCreateTime || sender == rbtnEditTime) && radioOrdTime.IsChecked != true)
+			{
+				radioOrdTime.IsChecked = true;
+				return;
+			}
+
+			if (radioOrdDate.IsChecked == true) buttonIndex = 0;
+			else if (radioOrdIO.IsChecked == true) buttonIndex = 1;
+			else if (rbtnCreateTime.IsChecked == true) buttonIndex = 3;
+			else if (rbtnEditTime.IsChecked == true) buttonIndex = 4;
+			else buttonIndex = 2;
+
+			if (dataGrid1.ItemsSource != null) RefreshSheet();
+		}
+
 		private void MdiChildCommon_Loaded(object sender, System.Windows.RoutedEventArgs e)
 		{
 			// This runs before the saved order is read, because InitControls checks date order and
