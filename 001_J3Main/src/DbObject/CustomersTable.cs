@@ -71,7 +71,8 @@ namespace J3Main.DbObject
         }
 
         /// <summary>
-        /// 삭제 : 기초잔액과 회계 거래처도 지운다.
+        /// 삭제 : 기초잔액과 회계 거래처, 담당자(customer_contact)와 거래처별 상품 지정(customer_x_product)도 지운다.
+        /// (새 거래처는 가장 큰 코드의 다음 코드를 받으므로, 남겨 두면 다음 새 거래처가 물려받는다.)
         /// </summary>
         public override bool DeleteRow(string _code, bool _isCheckedValidity = false)
         {
@@ -80,12 +81,14 @@ namespace J3Main.DbObject
 
             m_db.ExecuteDeleteN("customer_begin_balance", "ccode", _code);
             m_db.ExecuteDeleteN("account_cust", "ccode", _code);
+            foreach (string table in new[] { "customer_contact", "customer_x_product" })
+                m_db.ExecuteNonQuery("DELETE FROM " + table + " WHERE ccode = @ccode", new[] { m_db.CreateDbParameter("@ccode", Convert.ToInt32(_code)) });
 
             return base.DeleteRow(_code, true);
         }
 
         /// <summary>
-        /// 수정 : 등록창과 거래처 일괄변경의 항목을 저장
+        /// 수정 : 등록창과 거래처 일괄변경의 항목을 저장하고, 회계 거래처를 따라 고친다.
         /// </summary>
         public override bool UpdateRow(DataRow _dtRow, bool _isCheckedValidity = false)
         {
@@ -94,6 +97,10 @@ namespace J3Main.DbObject
 
             if (!ExecuteUpdate(_dtRow, INPUT_FIELDS.Concat(MULTI_FIELDS).Concat(new[] { "data_updater" }).ToArray(), CODE_FIELD))
                 return false;
+
+            // 회계 거래처도 고친 이름, 사업자번호, 구분, 숨김을 따른다. 결과는 보지 않는다 (회계 거래처가 없는 거래처도 저장된다).
+            AccountCustTable.UpdateForOrigin(m_db, "ccode", _dtRow[CODE_FIELD], _dtRow["ocode"], _dtRow["comp_name"], _dtRow["comp_sn"],
+                _dtRow["biztype"], _dtRow["hidden"]);
 
             _dtRow["data_updated"] = DateTime.Now;
             _dtRow.AcceptChanges();

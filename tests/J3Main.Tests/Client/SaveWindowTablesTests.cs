@@ -6,7 +6,7 @@ using Xunit;
 namespace J3Main.Tests.Client
 {
     /// <summary>
-    /// The rules under the save and copy windows: new customers and their contacts, copying a
+    /// The rules under the save and copy windows: new customers, their ledger account and contacts (edited and deleted with them), copying a
     /// group's rights, and the numbering of a new product category's code2.
     /// </summary>
     [Collection("GVar")]
@@ -45,8 +45,14 @@ namespace J3Main.Tests.Client
 
             cust.AcceptChanges();
             cust["telno"] = "02-123-4567";
+            cust["comp_name"] = "한빛유통";
+            cust["comp_sn"] = "123-45-67890";
+            cust["biztype"] = 0;
+            cust["hidden"] = true;
             Assert.True(customers.UpdateRow(cust));
             Assert.Equal(1, Count("customers", "code = " + ccode + " AND telno = '02-123-4567'"));
+            // Its ledger account takes the new name, business number, kind and hidden flag.
+            Assert.Equal(1, Count("account_cust", "code = '000001' AND co_name = '한빛유통' AND comp_sn = '123-45-67890' AND biztype = 0 AND hidden = 1"));
 
             var contacts = new CustomerContactTable(GVar.Db);
             DataTable dt = GVar.Db.GetEmptyDataTable("customer_contact");
@@ -61,8 +67,13 @@ namespace J3Main.Tests.Client
             Assert.Equal(2, dt.Rows[1]["seq"]);
             Assert.Equal(1, dt.Rows[2]["seq"]);
 
+            GVar.Db.ExecuteNonQuery(string.Format("INSERT INTO customer_x_product (ccode, pcode, biztype) VALUES ({0}, 5, 1), ({0}, 6, 1), ({1}, 5, 1)", ccode, ccode + 1));
+
+            // The deleted customer's contacts and products go with it; the next customer's stay.
             Assert.True(customers.DeleteRow(ccode.ToString(), true));
-            Assert.Equal(0, Count("customer_begin_balance", "ccode = " + ccode) + Count("account_cust", "ccode = " + ccode));
+            Assert.Equal(0, Count("customer_begin_balance", "ccode = " + ccode) + Count("account_cust", "ccode = " + ccode)
+                + Count("customer_contact", "ccode = " + ccode) + Count("customer_x_product", "ccode = " + ccode));
+            Assert.Equal(2, Count("customer_contact", "ccode = " + (ccode + 1)) + Count("customer_x_product", "ccode = " + (ccode + 1)));
         }
 
         [Fact]
