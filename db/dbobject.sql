@@ -468,3 +468,18 @@ CREATE TABLE IF NOT EXISTS special_dc (
   data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
   data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
 );
+
+-- Chart of accounts (AcntManageUC and its save window; the balance sheet's net income reads its categories).
+CREATE TABLE IF NOT EXISTS accounts (
+  code VARCHAR(10) NOT NULL PRIMARY KEY,
+  name VARCHAR(50) NOT NULL DEFAULT '',
+  cate_code VARCHAR(3) NOT NULL DEFAULT '',
+  remarks VARCHAR(100) NOT NULL DEFAULT '',
+  is_extra TINYINT(1) NOT NULL DEFAULT 0,
+  sum_code VARCHAR(10) NOT NULL DEFAULT '',
+  rel_code VARCHAR(10) NULL,
+  balance_side TINYINT NOT NULL DEFAULT 0,
+  hidden TINYINT(1) NOT NULL DEFAULT 0,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);

@@ -292,14 +292,52 @@ namespace J3Main
         }
         private void btnEdit_Click(object sender, RoutedEventArgs e)
         {
+            string strCode = GetRowKey(dataGrid1.View.FocusedRowHandle);
+            if (strCode == null)
+            {
+                MessageBox.Show(Properties.Resources.MSG_EDIT_SELECT);
+                return;
+            }
+            bool? result = new AcntSaveWindow(SaveMode.EDIT) { Owner = Owner, Code = strCode }.ShowDialog();
+            // The row is reloaded only when the edit dialog returns true.
+            if (result == true)
+            {
+                RefreshSheetRow(strCode, SaveMode.EDIT);
+            }
         }
 
         private void RefreshSheetRow(string _code, SaveMode _savemode)
         {
+            // The row is read back by code alone, without the current query's filters.
+            DataTable dt = GVar.Db.GetDataTable(GetSqlSelect() + " WHERE a.code = @code", new[] { GVar.Db.CreateDbParameter("@code", _code) }, false);
+            if (dt == null || dt.Rows.Count == 0) return;
+
+            switch (_savemode)
+            {
+                case SaveMode.ADDNEW:
+                    // ImportRow appends at the end, so the last list index is the new row.
+                    m_dtTable.ImportRow(dt.Rows[0]);
+                    dataGrid1.SelectedItem = dataGrid1.GetRowByListIndex(m_dtTable.Rows.Count - 1);
+                    break;
+                case SaveMode.EDIT:
+                    GVar.Db.DataRowOverwrite(dt.Rows[0], m_dtTable);
+                    break;
+            }
         }
 
         private void btnAdd_Click(object sender, RoutedEventArgs e)
         {
+            // A new account starts in the category chosen in the tree; each save calls
+            // SaveWindowHandler, so the dialog result is not needed.
+            TreeViewItem tvItem = treeCategory.SelectedItem as TreeViewItem;
+            DataRow drCate = (tvItem == null) ? null : tvItem.Tag as DataRow;
+            new AcntSaveWindow(SaveMode.ADDNEW)
+            {
+                Owner = Owner,
+                CateCode = (drCate == null) ? null : drCate["code"].ToString(),
+                IsShowContinue = true,
+                CallerHandler = SaveWindowHandler
+            }.ShowDialog();
         }
 
 
@@ -309,9 +347,36 @@ namespace J3Main
         }
         private void btnDel_Click(object sender, RoutedEventArgs e)
         {
+            if (!GVar.Auth.CheckAuth(this.GetType().Name, AuthorityType.DEL)) return;
+            MainDataDelete(dataGrid1.View.FocusedRowHandle);
         }
         private bool MainDataDelete(int _rowHandle)
         {
+            string strCode = GetRowKey(_rowHandle);
+            if (strCode == null)
+            {
+                MessageBox.Show(Properties.Resources.MSG_DEL_SELECT);
+                return false;
+            }
+            if (MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "계정과목 삭제", false) == MessageBoxResult.No)
+            {
+                return false;
+            }
+
+            // The table refuses default accounts and accounts that slip lines use.
+            if (!m_dbObject.DeleteRow(strCode, false))
+            {
+                if (m_dbObject.LastInvalidErrMessage != string.Empty)
+                {
+                    MessageBox.Show(m_dbObject.LastInvalidErrMessage);
+                }
+                return false;
+            }
+            FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, this);
+
+            // The grid row goes only after the database delete succeeds.
+            GVar.Db.DataRowDelete(m_dtTable, strCode);
+            dataGrid1.View.Focus();
             return true;
         }
 

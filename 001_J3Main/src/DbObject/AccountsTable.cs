@@ -109,7 +109,7 @@ namespace J3Main.DbObject
             // On failure the user is shown a message here, as well as getting the false return.
             if (m_db.ExecuteDeleteA(TableName, KeyField, _code) <= 0)
             {
-                MessageBox.Show(Properties.Resources.MSG_DEL_FAIL);
+                ShowDeleteFail();
                 return false;
             }
 
@@ -165,9 +165,21 @@ namespace J3Main.DbObject
                 "select is_extra from {0} where code = '{1}'"
                 , TABLE_NAME, (_code ?? string.Empty).Replace("'", "''"));
             bool isExtra = Convert.ToBoolean(m_db.ExecuteScalar(strQuery, false));
-            if (isExtra)
+            // A default account (is_extra false) stays, as IsValidInput keeps it from edits.
+            if (!isExtra)
             {
-                MessageBox.Show(Properties.Resources.MSG_DONT_DEL_DEF_DATA);
+                LastInvalidErrCode = InvalidErrorType.SYSTEM_DATA;
+                LastInvalidErrMessage = Properties.Resources.MSG_DONT_DEL_DEF_DATA;
+                LastInvalidErrField = KeyField;
+                return false;
+            }
+
+            // An account that slip lines use stays.
+            if (m_db.ExecuteScalar("SELECT COUNT(*) FROM accountbook_d WHERE account_code = @code", new[] { m_db.CreateDbParameter("@code", _code) }, false) != "0")
+            {
+                LastInvalidErrCode = InvalidErrorType.BUSINESS_RULE_ERR;
+                LastInvalidErrMessage = "해당 데이터가 「회계전표」에서 사용중이기 때문에 삭제할 수 없습니다.";
+                LastInvalidErrField = KeyField;
                 return false;
             }
 

@@ -8,8 +8,8 @@ using Xunit;
 namespace J3Main.Tests.Client
 {
     /// <summary>
-    /// The tables under the account book, cash book and daily sum screens (AcntBookSaveUC,
-    /// CashBookSaveUC, DailySumReportUC), taken the way the screens take them.
+    /// The tables under the accounts, account book, cash book and daily sum screens (AcntManageUC,
+    /// AcntBookSaveUC, CashBookSaveUC, DailySumReportUC), taken the way the screens take them.
     /// </summary>
     [Collection("GVar")]
     public class AccountCashScreensTests : IClassFixture<DbObjectFixture>
@@ -72,6 +72,39 @@ namespace J3Main.Tests.Client
             deposit["cr_amt"] = 60000d;
             Assert.True(det.UpdateRow(deposit, slip));
             Assert.Equal(1, Count("accountbook_d", "midx = " + midx + " AND seq = 2 AND account_code = '10100' AND dr_amt = 60000"));
+        }
+
+        [Fact]
+        public void AnAddedAccountIsSavedAndEditedAndKeptWhileASlipLineUsesIt()
+        {
+            var table = new AccountsTable(GVar.Db);
+            DataRow row = table.GetNewRow(table.GetEmptyDataTable());
+            row["code"] = "81150";
+            row["name"] = "차량유지비";
+            row["cate_code"] = "810";
+            row["is_extra"] = true;
+            row["sum_code"] = DBNull.Value;
+            row["data_creator"] = row["data_updater"] = 7;
+            Assert.True(table.InsertRow(row));
+            Assert.Equal(1, Count("accounts", "code = '81150' AND sum_code = '81150' AND is_extra = 1 AND cate_code = '810'"));
+
+            // The save window edits the row as it reads it back.
+            DataRow saved = GVar.Db.GetDataRow("accounts", "code", "81150", false);
+            saved["name"] = "차량유지비(업무용)";
+            Assert.True(table.UpdateRow(saved));
+            Assert.Equal("차량유지비(업무용)", AccountsTable.GetName("81150", GVar.Db));
+
+            // A default account stays (its edit is refused too), and so does one that a slip line uses.
+            GVar.Db.ExecuteNonQuery("INSERT INTO accounts (code, name, cate_code) VALUES ('81100', '복리후생비', '810')");
+            Assert.False(table.DeleteRow("81100"));
+            Assert.Equal(TableBase.InvalidErrorType.SYSTEM_DATA, table.LastInvalidErrCode);
+            GVar.Db.ExecuteNonQuery("INSERT INTO accountbook_d (midx, seq, account_code, dr_amt) VALUES (901, 1, '81150', 5000)");
+            Assert.False(table.DeleteRow("81150"));
+            Assert.Contains("회계전표", table.LastInvalidErrMessage);
+
+            GVar.Db.ExecuteNonQuery("DELETE FROM accountbook_d WHERE midx = 901");
+            Assert.True(table.DeleteRow("81150"));
+            Assert.Equal(0, Count("accounts", "code = '81150'"));
         }
 
         [Fact]
