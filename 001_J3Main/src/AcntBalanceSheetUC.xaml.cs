@@ -255,8 +255,30 @@ namespace J3Main
             return sb.ToString();
         }
 
+        /// <summary>
+        /// 당기순이익(손익계산서와 같은 기간과 사업장)을 미처분이익잉여금 행의 당기 대변에 더한다. 그 계정의 전표가 없으면
+        /// 행을 만든다. 분류 합계보다 먼저 더해야 자본과 부채및자본총계에 들어간다.
+        /// </summary>
         private void AddUREarnings(DataTable _dtTable)
         {
+            double netIncome = AccountBookMstTable.GetNetIncome(GVar.Db, new DateTime(dtpDate.DateTime.Year, 1, 1), dtpDate.DateTime.Date, GVar.LoginUser.OfficeCode);
+            if (netIncome == 0) return;
+
+            DataRow acnt = GVar.Db.GetDataRow("accounts", "name", "미처분이익잉여금", false);
+            if (acnt == null) return;
+
+            DataRow row = _dtTable.Rows.Cast<DataRow>().FirstOrDefault(r => r["account_code"].ToString() == acnt["code"].ToString());
+            if (row == null)
+            {
+                row = _dtTable.NewRow();
+                row["cate_code"] = acnt["cate_code"];
+                row["account_code"] = acnt["code"];
+                row["account_name"] = acnt["name"];
+                row["balance_side"] = acnt["balance_side"];
+                row["lv"] = 9;
+                _dtTable.Rows.Add(row);
+            }
+            row["cur_credit"] = ((row["cur_credit"] == DBNull.Value) ? 0 : (double)row["cur_credit"]) + netIncome;
         }
 
         private void AddCategorySum(DataTable _dtTable)

@@ -240,6 +240,22 @@ namespace J3Main.DbObject
 
         #region Static Methods
         /// <summary>
+        /// 기간(_from ~ _to)의 당기순이익 : 사업장 회계전표의 손익계정(분류 4xx, 손익계산서가 읽는 계정) 대변 합계 - 차변 합계.
+        /// 수익 분류는 대변, 비용 분류는 차변 잔액이므로 손익계산서의 당기순이익과 같다.
+        /// </summary>
+        public static double GetNetIncome(MjLib.DB.Database _db, DateTime _from, DateTime _to, int _ocode)
+        {
+            DataTable dtTbl = _db.GetDataTable("SELECT SUM(d.dr_amt) AS debit, SUM(d.cr_amt) AS credit"
+                + " FROM accountbook_m m INNER JOIN accountbook_d d ON m.midx = d.midx INNER JOIN accounts a ON d.account_code = a.code"
+                + " WHERE m.dealdate BETWEEN @from AND @to AND m.ocode = @ocode AND a.cate_code LIKE '4%'", TermParams(_db, _from, _to, _ocode), false);
+            if (dtTbl == null || dtTbl.Rows.Count == 0)
+                return 0;
+
+            DataRow row = dtTbl.Rows[0];
+            return ((row["credit"] == DBNull.Value) ? 0 : Convert.ToDouble(row["credit"])) - ((row["debit"] == DBNull.Value) ? 0 : Convert.ToDouble(row["debit"]));
+        }
+
+        /// <summary>
         /// 특정 시점의 현금 잔액을 조회한다.
         /// </summary>
         /// <param name="_date"></param>

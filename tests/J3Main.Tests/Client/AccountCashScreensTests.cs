@@ -81,12 +81,12 @@ namespace J3Main.Tests.Client
             DataRow row = table.GetNewRow(table.GetEmptyDataTable());
             row["code"] = "81150";
             row["name"] = "차량유지비";
-            row["cate_code"] = "810";
+            row["cate_code"] = "430";
             row["is_extra"] = true;
             row["sum_code"] = DBNull.Value;
             row["data_creator"] = row["data_updater"] = 7;
             Assert.True(table.InsertRow(row));
-            Assert.Equal(1, Count("accounts", "code = '81150' AND sum_code = '81150' AND is_extra = 1 AND cate_code = '810'"));
+            Assert.Equal(1, Count("accounts", "code = '81150' AND sum_code = '81150' AND is_extra = 1 AND cate_code = '430'"));
 
             // The save window edits the row as it reads it back.
             DataRow saved = GVar.Db.GetDataRow("accounts", "code", "81150", false);
@@ -95,7 +95,7 @@ namespace J3Main.Tests.Client
             Assert.Equal("차량유지비(업무용)", AccountsTable.GetName("81150", GVar.Db));
 
             // A default account stays (its edit is refused too), and so does one that a slip line uses.
-            GVar.Db.ExecuteNonQuery("INSERT INTO accounts (code, name, cate_code) VALUES ('81100', '복리후생비', '810')");
+            GVar.Db.ExecuteNonQuery("INSERT INTO accounts (code, name, cate_code) VALUES ('81100', '복리후생비', '430')");
             Assert.False(table.DeleteRow("81100"));
             Assert.Equal(TableBase.InvalidErrorType.SYSTEM_DATA, table.LastInvalidErrCode);
             GVar.Db.ExecuteNonQuery("INSERT INTO accountbook_d (midx, seq, account_code, dr_amt) VALUES (901, 1, '81150', 5000)");
@@ -105,6 +105,20 @@ namespace J3Main.Tests.Client
             GVar.Db.ExecuteNonQuery("DELETE FROM accountbook_d WHERE midx = 901");
             Assert.True(table.DeleteRow("81150"));
             Assert.Equal(0, Count("accounts", "code = '81150'"));
+        }
+
+        [Fact]
+        public void TheBalanceSheetsRetainedEarningsTakeTheOfficesNetIncomeUpToTheDate()
+        {
+            GVar.Db.ExecuteNonQuery("INSERT INTO accounts (code, name, cate_code, balance_side) VALUES ('40110', '상품매출', '410', 1), ('83010', '소모품비', '430', 0), ('10310', '보통예금', '111', 0)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO accountbook_m (midx, dealdate, ocode) VALUES (801, '2023-03-02', 1), (802, '2023-12-31', 1), (803, '2023-05-01', 2), (804, '2024-01-02', 1)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO accountbook_d (midx, seq, account_code, dr_amt, cr_amt) VALUES"
+                + " (801, 1, '40110', NULL, 80000), (801, 2, '10310', 80000, NULL), (801, 3, '83010', 15000, NULL), (801, 4, '10310', NULL, 15000),"
+                + " (802, 1, '40110', 5000, NULL), (802, 2, '10310', NULL, 5000), (803, 1, '40110', NULL, 99999), (804, 1, '40110', NULL, 77777)");
+
+            // Sales less costs and a return, of office 1 from 1 January to the date; the bank lines are the balance sheet's own.
+            Assert.Equal(60000d, AccountBookMstTable.GetNetIncome(GVar.Db, new DateTime(2023, 1, 1), new DateTime(2023, 12, 31), 1));
+            Assert.Equal(65000d, AccountBookMstTable.GetNetIncome(GVar.Db, new DateTime(2023, 1, 1), new DateTime(2023, 6, 30), 1));
         }
 
         [Fact]
