@@ -235,10 +235,12 @@ namespace J3Main
         }
 
         /// <summary>
-        /// 초점 줄을 지운다 (계산서가 발행된 줄은 지우지 않는다). 거래처 잔액, 어음, 포인트는 입출금 전표의 삭제와 같이 되돌린다.
+        /// 초점 줄을 지운다 (삭제 권한이 있을 때, 마감일 이후이고 계산서가 발행되지 않은 줄만). 거래처 잔액, 어음, 포인트는 입출금 전표의 삭제와 같이 되돌린다.
         /// </summary>
         private void btnDel_Click(object sender, RoutedEventArgs e)
         {
+            if (!GVar.Auth.CheckAuth(this.GetType().Name + "_" + m_bizMode, AuthorityType.DEL, false)) return;
+
             DataRowView drv = dataGrid1.GetRow(dataGrid1.View.FocusedRowHandle) as DataRowView;
             if (drv == null)
             {
@@ -249,6 +251,13 @@ namespace J3Main
             string nidx = drv["nidx"].ToString();
             DataRow row = GVar.Db.GetDataRow(MainTable, "nidx", nidx, true);
             if (row == null) return;
+            // 마감체크 (상계 관리의 삭제와 같이)
+            if (DateTime.Compare((DateTime)row["dealdate"], GVar.ConfigDB.LastClosingDate) <= 0)
+            {
+                MessageBox.Show(string.Format("마감일({0:yyyy-MM-dd}) 이전의 데이터기 때문에 변경, 등록 및 삭제할 수 없습니다.\n\n[마감해제] 후 처리가 가능합니다.",
+                    GVar.ConfigDB.LastClosingDate), "확인");
+                return;
+            }
             if (row["taxno"].ToString() != "")
             {
                 MsgBox.ShowInformation("(세금)계산서가 발행된 입금건은 삭제를 할 수 없습니다.", "");
