@@ -18,6 +18,7 @@ namespace J3Main
     /// <summary>
     /// 회계등록 : 한 전표(accountbook_m)와 그 내역(accountbook_d)을 입력, 수정, 삭제한다.
     /// 입금/출금 내역의 현금(10100) 상대행은 AccountBookDetTable 이 만들고 지우며, 화면에는 보이지 않는다.
+    /// 마감일자 이전(같은 날 포함)의 전표는 저장, 삭제하지 않는다.
     /// </summary>
     [DesignTimeVisible(false)]
     public partial class AcntBookSaveUC : MdiChildCommon
@@ -276,6 +277,10 @@ namespace J3Main
             TableBase.ChangedAssign(m_dtRowMst, "dealdate", dtpDealDate.SelectedDate ?? DateTime.Today);
             TableBase.ChangedAssign(m_dtRowMst, "remarks", txtRemarks.Text);
 
+            // 마감된 일자로 저장하지 않고, 마감된 전표는 고치지 않는다.
+            if (IsClosedDate((DateTime)m_dtRowMst["dealdate"]) || (m_masterIndex > 0 && IsClosedDate(GetSavedDealDate())))
+                return false;
+
             Window wnd = Window.GetWindow(this);
             if (m_masterIndex < 0)
             {
@@ -288,25 +293,26 @@ namespace J3Main
                 return false;
             }
 
-            foreach (DataRow row in m_dtTableDet.Select("", "", DataViewRowState.Added | DataViewRowState.ModifiedCurrent))
-            {
-                SaveMode saveMode = (row.RowState == DataRowState.Added) ? SaveMode.ADDNEW : SaveMode.EDIT;
-                row["midx"] = m_masterIndex;
-                row["data_updater"] = GVar.LoginUser.UserCode;
-                if (saveMode == SaveMode.ADDNEW)
-                    row["data_creator"] = GVar.LoginUser.UserCode;
+            return SaveWindowHelper.SaveLines(wnd, m_dbDet, m_dtTableDet, m_dtRowMst, m_masterIndex);
+        }
 
-                if (!SaveWindowHelper.IsValid(wnd, m_dbDet, saveMode, row))
-                    return false;
+        /// <summary>
+        /// 마감일자 이전(같은 날 포함)의 일자이면 알리고 true (CashBookBankMoveDialog 와 같이)
+        /// </summary>
+        private static bool IsClosedDate(DateTime _date)
+        {
+            string message = TableBase.GetClosedDateMessage(_date);
+            if (message != null)
+                MsgBox.ShowInformation(message, "");
+            return message != null;
+        }
 
-                if (!((saveMode == SaveMode.ADDNEW) ? m_dbDet.InsertRow(row, m_dtRowMst, true) : m_dbDet.UpdateRow(row, m_dtRowMst, true)))
-                {
-                    MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
-                    return false;
-                }
-            }
-
-            return true;
+        /// <summary>
+        /// 저장된 전표의 일자 (화면에서 바꾸기 전)
+        /// </summary>
+        private DateTime GetSavedDealDate()
+        {
+            return (DateTime)m_dtRowMst["dealdate", DataRowVersion.Original];
         }
 
         /// <summary>
@@ -324,6 +330,7 @@ namespace J3Main
             if (row.RowState != DataRowState.Added)
             {
                 if (!GVar.Auth.CheckAuth(GetType().Name, AuthorityType.DEL)) return;
+                if (IsClosedDate(GetSavedDealDate())) return;
                 if (MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "삭제") != MessageBoxResult.Yes) return;
                 if (!m_dbDet.DeleteRow(m_masterIndex.ToString(), row["seq", DataRowVersion.Original].ToString())) return;
             }
@@ -376,6 +383,7 @@ namespace J3Main
             }
 
             if (!GVar.Auth.CheckAuth(GetType().Name, AuthorityType.DEL)) return;
+            if (IsClosedDate(GetSavedDealDate())) return;
             if (MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "전표삭제") != MessageBoxResult.Yes) return;
 
             if (m_dbMst.DeleteRow(m_masterIndex.ToString()))

@@ -284,8 +284,14 @@ namespace J3Main
             if (row.RowState != DataRowState.Added)
             {
                 if (!GVar.Auth.CheckAuth(GetType().Name, AuthorityType.DEL)) return;
+                // 마감된 일자의 경비는 지우지 않는다.
+                if (!m_dbObject.IsValidDelete(row["nidx"].ToString()))
+                {
+                    MsgBox.ShowInformation(m_dbObject.LastInvalidErrMessage, "");
+                    return;
+                }
                 if (MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "삭제") != MessageBoxResult.Yes) return;
-                if (!m_dbObject.DeleteRow(row["nidx"].ToString())) return;
+                if (!m_dbObject.DeleteRow(row["nidx"].ToString(), true)) return;
                 FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, Window.GetWindow(this));
             }
             m_dtTable.Rows.Remove(row);

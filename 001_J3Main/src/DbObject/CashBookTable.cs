@@ -6,7 +6,7 @@ using MjLib.DB;
 namespace J3Main.DbObject
 {
     /// <summary>
-    /// 경비관리(현금출납부, cashbook) : nidx 자동증가, 한 행은 입금(income) 또는 출금(outlay)
+    /// 경비관리(현금출납부, cashbook) : nidx 자동증가, 한 행은 입금(income) 또는 출금(outlay). 마감된 일자의 경비는 등록, 수정, 삭제하지 않는다.
     /// </summary>
     class CashBookTable : TableBase
     {
@@ -83,10 +83,22 @@ namespace J3Main.DbObject
             if (!base.IsValidInput(_saveMode, _dtRow)) return false;
             if (!IsValidCaseRequired("사업장", "ocode", _dtRow)) return false;
             if (!IsValidCaseRequired("일자", "sdate", _dtRow)) return false;
+            if (!IsValidCaseNotClosed("sdate", _dtRow)) return false;
             if (!IsValidCaseRequired("계정", "acntcode", _dtRow)) return false;
             if (!IsValidCaseMaxLength("적요", "detail", _dtRow, 100)) return false;
 
             return true;
+        }
+
+        /// <summary>
+        /// 마감된 일자의 경비는 지우지 않는다.
+        /// </summary>
+        public override bool IsValidDelete(string _code)
+        {
+            if (!base.IsValidDelete(_code)) return false;
+
+            DataRow row = m_db.GetDataRow(TABLE_NAME, CODE_FIELD, _code, true);
+            return row == null || IsValidCaseNotClosed("sdate", row);
         }
     }
 }

@@ -1045,6 +1045,37 @@ namespace J3Main.DbObject
             return true;
         }
 
+        /// <summary>
+        /// 마감일자(옵션 최종마감일자) 이전, 같은 날도 포함하면 그 안내문(CashBookBankMoveDialog 의 것), 아니면 null
+        /// </summary>
+        public static string GetClosedDateMessage(DateTime _date)
+        {
+            if (_date.CompareTo(GVar.ConfigDB.LastClosingDate) > 0)
+                return null;
+
+            return string.Format("처리일자가 마감된 일자입니다.\n마감일자:{0}", Modules.DateTimeUtil.GetDate(GVar.ConfigDB.LastClosingDate));
+        }
+
+        /// <summary>
+        /// 항목의 일자가 마감된 일자가 아닌지를 검토함. 수정하는 행은 바꾸기 전의 일자도 검토한다.
+        /// </summary>
+        protected bool IsValidCaseNotClosed(string _field, DataRow _dtRow)
+        {
+            foreach (DataRowVersion version in new[] { DataRowVersion.Current, DataRowVersion.Original })
+            {
+                string message = (_dtRow.HasVersion(version) && _dtRow[_field, version] is DateTime) ? GetClosedDateMessage((DateTime)_dtRow[_field, version]) : null;
+                if (message != null)
+                {
+                    LastInvalidErrCode = InvalidErrorType.BUSINESS_RULE_ERR;
+                    LastInvalidErrMessage = message;
+                    LastInvalidErrField = _field;
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
         #endregion // Valid강제
 
         /// <summary>

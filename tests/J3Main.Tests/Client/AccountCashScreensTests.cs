@@ -18,6 +18,9 @@ namespace J3Main.Tests.Client
 
         static double Sum(DataRow[] rows, string field) => rows.Sum(r => r[field] == DBNull.Value ? 0 : (double)r[field]);
 
+        // No closing date unless a test sets one.
+        public AccountCashScreensTests() => GVar.ConfigDB = new Options(GVar.Db);
+
         [Fact]
         public void AccountingSlipSavesItsDebitAndCreditLinesAndReadsThemBack()
         {
@@ -147,6 +150,36 @@ namespace J3Main.Tests.Client
 
             Assert.True(table.DeleteRow(nidx.ToString()));
             Assert.Equal(0, Count("cashbook", "nidx = " + nidx));
+        }
+
+        [Fact]
+        public void CashBookEntriesOnOrBeforeTheClosingDateAreNeitherSavedNorChangedNorDeleted()
+        {
+            var table = new CashBookTable(GVar.Db);
+            DataRow row = table.GetNewRow(table.GetEmptyDataTable());
+            row["ocode"] = 1;
+            row["acntcode"] = 4;
+            row["outlay"] = 3000;
+            row["sdate"] = new DateTime(2024, 6, 30);
+            Assert.True(table.InsertRow(row));
+            string nidx = row["nidx"].ToString();
+
+            GVar.ConfigDB.LastClosingDate = new DateTime(2024, 6, 30);
+            DataRow closed = table.GetNewRow(row.Table);
+            closed["ocode"] = 1;
+            closed["acntcode"] = 4;
+            closed["sdate"] = new DateTime(2024, 6, 30);
+            Assert.False(table.InsertRow(closed));
+            Assert.Equal("sdate", table.LastInvalidErrField);
+
+            // Nor is a closed entry moved out of the closed days, or deleted.
+            row["sdate"] = new DateTime(2024, 7, 1);
+            Assert.False(table.UpdateRow(row));
+            Assert.False(table.DeleteRow(nidx));
+            Assert.Equal(1, Count("cashbook", "nidx = " + nidx + " AND sdate = '2024-06-30'"));
+
+            closed["sdate"] = new DateTime(2024, 7, 1);
+            Assert.True(table.InsertRow(closed));
         }
 
         [Fact]
