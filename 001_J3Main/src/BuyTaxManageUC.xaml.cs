@@ -15,7 +15,7 @@ namespace J3Main
 {
     /// <summary>
     /// 매입 세금계산서 (buy_tax_m / buy_tax_d). 매입 전표 관리와 임의발행 화면이 SetResult 로 계산서를 보이게 하거나,
-    /// 아직 계산서가 없는 매입 전표의 계산서를 발행(BuyTaxPrintWindow 에서 작성일자 등을 받음)하게 한다.
+    /// 아직 계산서가 없는 매입 전표의 계산서를 발행(BuyTaxPrintWindow 에서 작성일자 등을 받음)하게 한다. 삭제는 발행을 되돌린다.
     /// </summary>
     public partial class BuyTaxManageUC : MdiChildCommon
     {
@@ -77,6 +77,7 @@ namespace J3Main
             if (e.KeyboardDevice.Modifiers != ModifierKeys.None) return;
             switch (e.Key)
             {
+                case Key.F4: ControlsUtil.PerformClick(btnDel); e.Handled = true; break;
                 case Key.F5: ControlsUtil.PerformClick(btnQuery); e.Handled = true; break;
                 case Key.Escape: ControlsUtil.PerformClick(btnClose); e.Handled = true; break;
             }
@@ -198,6 +199,7 @@ namespace J3Main
             sql += " GROUP BY m.midx, m.writedate, m.ccode, c.comp_name, m.remarks ORDER BY m.writedate, m.midx";
 
             m_dtTable = GVar.Db.GetDataTable(sql, ps.ToArray(), false);
+            if (m_dtTable != null) GVar.Db.CreateTablePrimaryKey(m_dtTable, "midx");
             dataGrid1.ItemsSource = m_dtTable;
 
             if (m_dtTable != null && m_dtTable.Rows.Count == 0)
@@ -210,6 +212,38 @@ namespace J3Main
         {
             m_findTaxIndex = 0;
             RefreshSheet();
+        }
+
+        /// <summary>
+        /// 초점 계산서를 지운다 (매출 세금계산서의 발행취소와 같이) : 매입 줄의 계산서 번호를 풀고 계산서와 회계전표를 지운다.
+        /// </summary>
+        private void btnDel_Click(object sender, RoutedEventArgs e)
+        {
+            if (!GVar.Auth.CheckAuth(this.GetType().Name, AuthorityType.DEL)) return;
+
+            DataRowView drv = dataGrid1.GetRow(dataGrid1.View.FocusedRowHandle) as DataRowView;
+            if (drv == null)
+            {
+                MessageBox.Show(Properties.Resources.MSG_DEL_SELECT);
+                return;
+            }
+            if (MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, Title) == MessageBoxResult.No) return;
+
+            int midx = Convert.ToInt32(drv["midx"]);
+            bool isVoucherLeft;
+            if (!new SaleTaxMstTable(GVar.Db, BizMode.BUY).DeleteTax(midx, out isVoucherLeft))
+            {
+                FloatMsg.Show("발행취소중 오류가 발생하였습니다!", this);
+                return;
+            }
+            if (isVoucherLeft) MessageBox.Show("회계전표 삭제시 오류가 발생하였습니다.");
+            FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, this);
+            GVar.Db.DataRowDelete(m_dtTable, midx);
+
+            // 열린 매입 전표 관리는 다시 읽어야 풀린 줄을 지울 수 있다.
+            SaleManageUC ucPanel = ((MainWindow)Application.Current.MainWindow).GetPanelByTagName("SaleManageUC_" + BizMode.BUY, false) as SaleManageUC;
+            if (ucPanel != null && ucPanel.NeedRefreshState == RefreshState.ALREADY_REFRESHED)
+                ucPanel.NeedRefreshState = RefreshState.JUST_NEED_REFRESH;
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e)

@@ -523,19 +523,12 @@ namespace J3Main
         /// <summary>Deletes an invoice and its voucher, and frees its sale lines (its receipts, for one issued from them).</summary>
         private bool DeleteTax(int _iMidx)
         {
-            DataRow drTax = GVar.Db.GetDataRow("sale_tax_m", "midx", _iMidx.ToString(), true);
-            string sLinkCode = drTax == null ? "" : drTax["accountbook_code"].ToString();
-            // immd_yn 2: issued from receipts (ReceiveTaxManageUC), which hold its number in receive.taxno.
-            bool bFromReceive = drTax != null && drTax["immd_yn"].ToString() == "2";
-
-            if (GVar.Db.ExecuteDeleteN("sale_tax_d", "midx", _iMidx) <= 0) return false;
-            if (GVar.Db.ExecuteDeleteN("sale_tax_m", "midx", _iMidx) <= 0) return false;
-            if (GVar.Db.ExecuteNonQuery("update " + (bFromReceive ? "receive" : "sale_d") + " set taxno = null where taxno = @taxno",
-                    new[] { GVar.Db.CreateDbParameter("@taxno", _iMidx) }) < 0) return false;
+            bool bVoucherLeft;
+            if (!new SaleTaxMstTable(GVar.Db, BizMode.SALE).DeleteTax(_iMidx, out bVoucherLeft)) return false;
 
             SendDataChangedMsg();
 
-            if (sLinkCode != "" && !DeleteAccountbook(int.Parse(sLinkCode)))
+            if (bVoucherLeft)
             {
                 MessageBox.Show("회계전표 삭제시 오류가 발생하였습니다.");
             }

@@ -175,7 +175,7 @@ namespace J3Main.DbObject
             //자신을 말소한다.
             if (m_db.ExecuteDeleteN(TableName, KeyField, _code) <= 0)
             {
-                MessageBox.Show(Properties.Resources.MSG_DEL_FAIL);
+                ShowDeleteFail();
                 return false;
             }
 

@@ -172,6 +172,26 @@ namespace J3Main.DbObject
             return drNew;
         }
 
+        /// <summary>
+        /// 계산서 삭제(발행취소) : 내역과 계산서를 지우고, 계산서 번호(taxno)가 적힌 줄을 푼다 (매입 buy_d, 매출 sale_d, 수금에서
+        /// 발행한 계산서(immd_yn 2)는 receive). 계산서의 회계전표도 지우며, 그것을 지우지 못하면 _isVoucherLeft.
+        /// </summary>
+        public bool DeleteTax(int _midx, out bool _isVoucherLeft)
+        {
+            _isVoucherLeft = false;
+            DataRow tax = GetDataRow(_midx.ToString());
+            if (tax == null) return false;
+
+            string lines = (m_bizMode == BizMode.BUY) ? "buy_d" : (tax["immd_yn"].ToString() == "2") ? "receive" : "sale_d";
+            if (m_db.ExecuteDeleteN(TABLE_DET_NAME, KeyField, _midx) <= 0) return false;
+            if (m_db.ExecuteDeleteN(TABLE_NAME, KeyField, _midx) <= 0) return false;
+            if (m_db.ExecuteNonQuery("UPDATE " + lines + " SET taxno = NULL WHERE taxno = @taxno", new[] { m_db.CreateDbParameter("@taxno", _midx) }) < 0) return false;
+
+            string voucher = tax["accountbook_code"].ToString();
+            _isVoucherLeft = (voucher != "") && !new AccountBookCreate(m_db).DeleteMaster(int.Parse(voucher));
+            return true;
+        }
+
         // 재발행 하면서 세금계산서 상세가 없어지면 빈 마스터 삭제
         public void DeleteEmptyMaster(int _midx)
         {

@@ -8,8 +8,9 @@ using Xunit;
 namespace J3Main.Tests.Client
 {
     /// <summary>
-    /// The tables under the accounts, account book, cash book and daily sum screens (AcntManageUC,
-    /// AcntBookSaveUC, CashBookSaveUC, DailySumReportUC), taken the way the screens take them.
+    /// The tables under the accounts, balance sheet, account book, cash book, purchase tax invoice and
+    /// daily sum screens (AcntManageUC, AcntBalanceSheetUC, AcntBookSaveUC, CashBookSaveUC,
+    /// BuyTaxManageUC, DailySumReportUC), taken the way the screens take them.
     /// </summary>
     [Collection("GVar")]
     public class AccountCashScreensTests : IClassFixture<DbObjectFixture>
@@ -180,6 +181,26 @@ namespace J3Main.Tests.Client
 
             closed["sdate"] = new DateTime(2024, 7, 1);
             Assert.True(table.InsertRow(closed));
+        }
+
+        [Fact]
+        public void DeletingAPurchaseInvoiceFreesItsLinesAndRemovesItsVoucher()
+        {
+            GVar.Db.ExecuteNonQuery("INSERT INTO accountbook_m (midx, dealdate, ocode, input_type) VALUES (811, '2024-07-05', 1, 5)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO accountbook_d (midx, seq, account_code, dr_amt, cr_amt) VALUES (811, 1, '14600', 10000, NULL), (811, 2, '25100', NULL, 10000)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO buy_tax_m (midx, ccode, writedate, accountbook_code) VALUES (31, 11, '2024-07-05', 811), (32, 11, '2024-07-05', NULL)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO buy_tax_d (midx, seq, pname, sup_amt, vat) VALUES (31, 1, '볼펜 외 1건', 10000, 1000), (32, 1, '종이', 500, 50)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO buy_d (midx, seq, pcode, sup_amt, vat, taxno) VALUES (301, 1, 5, 6000, 600, 31), (301, 2, 6, 4000, 400, 31), (302, 1, 7, 500, 50, 32)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_d (midx, seq, pcode, taxno) VALUES (311, 1, 5, 31)");
+
+            bool isVoucherLeft;
+            Assert.True(new SaleTaxMstTable(GVar.Db, BizMode.BUY).DeleteTax(31, out isVoucherLeft));
+            Assert.False(isVoucherLeft);
+            Assert.Equal(2, Count("buy_d", "midx = 301 AND taxno IS NULL"));
+            Assert.Equal(1, Count("buy_d", "midx = 302 AND taxno = 32"));
+            Assert.Equal(1, Count("sale_d", "midx = 311 AND taxno = 31"));
+            Assert.Equal(0, Count("buy_tax_m", "midx = 31") + Count("buy_tax_d", "midx = 31"));
+            Assert.Equal(0, Count("accountbook_m", "midx = 811") + Count("accountbook_d", "midx = 811"));
         }
 
         [Fact]
