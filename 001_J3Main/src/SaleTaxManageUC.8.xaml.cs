@@ -287,6 +287,18 @@ namespace J3Main
             }
         }
 
+        /// <summary>
+        /// The rows whose customers ETax_Validate checks: the selected open lines (미발행), or on reissue from 발행내역 the
+        /// rows of the selected invoices being sent (m_sPrnno).
+        /// </summary>
+        private IEnumerable<DataRowView> GetETaxRows()
+        {
+            if (rdoRePrn_Take.IsChecked != true) return dataGrid1_Select.SelectedItems.Cast<DataRowView>();
+
+            string[] arrPrnno = m_sPrnno.Split(',');
+            return dataGrid1.SelectedItems.Cast<DataRowView>().Where(r => arrPrnno.Contains(r.Row["prnsn"].ToString()));
+        }
+
         /// <summary>Normal or amended (수정) issue, with the amendment's reason and original invoice.</summary>
         private bool AskETaxKind()
         {

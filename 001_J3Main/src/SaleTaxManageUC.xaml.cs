@@ -486,7 +486,7 @@ namespace J3Main
                 // 공급받는자의 정보가 변경될 수 있음
                 // 1. 고객정보를 선택했을 경우 1명의 고객인지 체크
                 int iCcodeRowCnt = 0;
-                foreach (DataRowView rowView in dataGrid1_Select.SelectedItems)
+                foreach (DataRowView rowView in GetETaxRows())
                 {
                     var Ccode = Int32.Parse(rowView.Row["code"].ToString());
                     if (Ccode != prvCcode)
@@ -530,7 +530,7 @@ namespace J3Main
             // A customer is checked each time the code differs from the previous row. If the same
             // customer shows up again after another one, it is checked again, and its prompts and
             // contact popup are shown again.
-            foreach (DataRowView rowView in dataGrid1_Select.SelectedItems)
+            foreach (DataRowView rowView in GetETaxRows())
             {
                 CurCcode = Int32.Parse(rowView.Row["code"].ToString());
                 if (CurCcode != prvCcode)
