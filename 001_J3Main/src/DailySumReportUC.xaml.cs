@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Data;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using MjLib;
 using MjWpfControls;
@@ -13,7 +12,7 @@ using J3Main.Modules;
 namespace J3Main
 {
     /// <summary>
-    /// 일계표(일반) : 기간의 거래처별 매출(매입)과 수금(지급), 경비 계정별 수입/지출 합계.
+    /// 일계표(일반) : 기간의 거래처별 매출과 수금, 경비 계정별 수입/지출 합계.
     /// 설정창(DailySumOptionWindow)의 "일계표(일반)_대체자료제외"는 경비의 대체 자료를 빼고,
     /// "일계표(일반)_타사업장내역보기"는 다른 사업장의 내역도 더한다. 인쇄는 printGrid 로 한다.
     /// </summary>
@@ -113,9 +112,8 @@ namespace J3Main
         private void RefreshSheet()
         {
             m_ocode = IsOptionChecked("타사업장내역보기") ? 0 : GVar.LoginUser.OfficeCode;
-            BizMode bizMode = (cmbBizMode.SelectedIndex == 1) ? BizMode.BUY : BizMode.SALE;
 
-            DataTable dt = RecvPayTable.GetDailySum(GVar.Db, bizMode, termDate1.SelectedDate1, termDate1.SelectedDate2, m_ocode);
+            DataTable dt = RecvPayTable.GetDailySum(GVar.Db, termDate1.SelectedDate1, termDate1.SelectedDate2, m_ocode);
             if (dt == null) return;
 
             dataGrid1.ItemsSource = dt;
@@ -144,7 +142,7 @@ namespace J3Main
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
             MjDataGridPrintContent prtCont = new MjDataGridPrintContent();
-            prtCont.Header.Title = string.Format("{0} ({1})", Title, cmbBizMode.Text);
+            prtCont.Header.Title = Title;
             prtCont.Header.LeftText = (m_ocode > 0) ? GVar.LoginUser.OfficeName : "전체 사업장";
             prtCont.Header.CenterText = string.Format("( 기간: {0} ~ {1} )", termDate1.Text1, termDate1.Text2);
             // 칼럼 너비는 설정창에서 정한 대로
@@ -159,14 +157,6 @@ namespace J3Main
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
             Close();
-        }
-
-        private void cmbBizMode_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            // XAML 의 처음 선택(지운 항목 없음)은 조회하지 않는다.
-            if (e.RemovedItems.Count == 0) return;
-
-            ControlsUtil.PerformClick(btnQuery);
         }
     }
 }

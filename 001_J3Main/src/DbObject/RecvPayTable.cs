@@ -900,21 +900,20 @@ namespace J3Main.DbObject
         }
 
         /// <summary>
-        /// 일계표(일반) : 기간의 거래처별 매출(매입) 합계와 수금(지급)을 결제수단별로 합한다.
+        /// 일계표(일반) : 기간의 거래처별 매출 합계와 수금을 결제수단별로 합한다.
         /// 컬럼 : ccode, comp_alias, sumtot(전표합계), sumdc(할인), cash, credit, bank, bill, totrecv(상계를 뺀 수금합계), sangge(상계).
         /// _ocode 가 0 이하이면 모든 사업장.
         /// </summary>
-        public static DataTable GetDailySum(Database _db, BizMode _bizMode, DateTime _from, DateTime _to, int _ocode)
+        public static DataTable GetDailySum(Database _db, DateTime _from, DateTime _to, int _ocode)
         {
-            bool isBuy = (_bizMode == BizMode.BUY);
             string where = " WHERE m.dealdate BETWEEN @from AND @to" + (_ocode > 0 ? " AND m.ocode = @ocode" : "");
             string group = " GROUP BY m.ccode, c.comp_alias, c.comp_name";
 
             DataTable slips = _db.GetDataTable("SELECT m.ccode, c.comp_alias, c.comp_name, SUM(d.tot_amt) AS amt"
-                + " FROM (" + (isBuy ? "buy_m" : "sale_m") + " m INNER JOIN " + (isBuy ? "buy_d" : "sale_d") + " d ON m.midx = d.midx)"
+                + " FROM (sale_m m INNER JOIN sale_d d ON m.midx = d.midx)"
                 + " LEFT JOIN " + CUSTOMERS_TABLE_NAME + " c ON m.ccode = c.code" + where + group, TermParams(_db, _from, _to, _ocode));
             DataTable recvs = _db.GetDataTable("SELECT m.ccode, c.comp_alias, c.comp_name, m.dealtype, SUM(m.amount) AS amt, SUM(m.dc) AS dc"
-                + " FROM " + (isBuy ? PAYMENT_TABLE_NAME : RECEIVE_TABLE_NAME) + " m"
+                + " FROM " + RECEIVE_TABLE_NAME + " m"
                 + " LEFT JOIN " + CUSTOMERS_TABLE_NAME + " c ON m.ccode = c.code" + where + group + ", m.dealtype", TermParams(_db, _from, _to, _ocode));
             if (slips == null || recvs == null)
                 return null;

@@ -212,7 +212,7 @@ namespace J3Main.Tests.Client
             GVar.Db.ExecuteNonQuery("INSERT INTO receive (ocode, dealdate, ccode, dealtype, amount, dc) VALUES (1, '2024-07-03', 11, 0, 800, 20), (1, '2024-07-03', 11, 4, 100, 0), (2, '2024-07-03', 12, 1, 50, 0)");
             DateTime day = new DateTime(2024, 7, 3);
 
-            DataRow a = Assert.Single(RecvPayTable.GetDailySum(GVar.Db, BizMode.SALE, day, day, 1).Rows.Cast<DataRow>());
+            DataRow a = Assert.Single(RecvPayTable.GetDailySum(GVar.Db, day, day, 1).Rows.Cast<DataRow>());
             Assert.Equal("A", a["comp_alias"]);
             Assert.Equal(1800d, a["sumtot"]);
             Assert.Equal(800d, a["cash"]);
@@ -221,11 +221,10 @@ namespace J3Main.Tests.Client
             Assert.Equal(100d, a["sangge"]);
 
             // Every office's entries: the other office's customer is named by its company name.
-            DataRow b = RecvPayTable.GetDailySum(GVar.Db, BizMode.SALE, day, day, 0).Rows.Find(12);
+            DataRow b = RecvPayTable.GetDailySum(GVar.Db, day, day, 0).Rows.Find(12);
             Assert.Equal("B상사", b["comp_alias"]);
             Assert.Equal(700d, b["sumtot"]);
             Assert.Equal(50d, b["credit"]);
-            Assert.Empty(RecvPayTable.GetDailySum(GVar.Db, BizMode.BUY, day, day, 0).Rows);
 
             GVar.Db.ExecuteNonQuery("INSERT INTO cashbook_accounts (code, name) VALUES (1, '주차비'), (2, '계좌이체')");
             GVar.Db.ExecuteNonQuery("INSERT INTO cashbook (ocode, sdate, acntcode, outlay, income, transfer) VALUES (1, '2024-07-03', 1, 5000, NULL, 0), (1, '2024-07-03', 2, NULL, 10000, 1), (2, '2024-07-03', 1, 700, NULL, 0)");
