@@ -266,6 +266,9 @@ namespace J3Main
 
             DataRow acnt = GVar.Db.GetDataRow("accounts", "name", "미처분이익잉여금", false);
             if (acnt == null) return;
+            // The sheet's lines are the summary accounts (sum_code) that GetSQL groups by.
+            if (acnt["sum_code"].ToString() != "" && acnt["sum_code"].ToString() != acnt["code"].ToString())
+                acnt = GVar.Db.GetDataRow("accounts", "code", acnt["sum_code"].ToString(), false) ?? acnt;
 
             DataRow row = _dtTable.Rows.Cast<DataRow>().FirstOrDefault(r => r["account_code"].ToString() == acnt["code"].ToString());
             if (row == null)
