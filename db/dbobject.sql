@@ -476,3 +476,47 @@ CREATE TABLE IF NOT EXISTS special_dc (
   data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
   data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
 );
+
+-- Chart of accounts (AcntManageUC and its save window; the balance sheet's net income reads its categories).
+CREATE TABLE IF NOT EXISTS accounts (
+  code VARCHAR(10) NOT NULL PRIMARY KEY,
+  name VARCHAR(50) NOT NULL DEFAULT '',
+  cate_code VARCHAR(3) NOT NULL DEFAULT '',
+  remarks VARCHAR(100) NOT NULL DEFAULT '',
+  is_extra TINYINT(1) NOT NULL DEFAULT 0,
+  sum_code VARCHAR(10) NOT NULL DEFAULT '',
+  rel_code VARCHAR(10) NULL,
+  balance_side TINYINT NOT NULL DEFAULT 0,
+  hidden TINYINT(1) NOT NULL DEFAULT 0,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
+-- Purchase tax invoices (BuyTaxManageUC: issued from purchase lines, whose buy_d.taxno holds the number; deleted with their voucher).
+CREATE TABLE IF NOT EXISTS buy_tax_m (
+  midx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ocode INT NOT NULL DEFAULT 1,
+  immd_yn TINYINT NOT NULL DEFAULT 0,
+  tax_type TINYINT NOT NULL DEFAULT 1,
+  ccode INT NOT NULL DEFAULT 0,
+  writedate DATE NOT NULL,
+  blank INT NOT NULL DEFAULT 0,
+  remarks VARCHAR(100) NOT NULL DEFAULT '',
+  recved_yn TINYINT NOT NULL DEFAULT 0, card_yn TINYINT NOT NULL DEFAULT 0,
+  etax_appv_no VARCHAR(30) NOT NULL DEFAULT '', cng_reason VARCHAR(100) NOT NULL DEFAULT '',
+  accountbook_code INT NULL,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS buy_tax_d (
+  midx INT NOT NULL,
+  seq INT NOT NULL,
+  dealdate DATE NULL,
+  pname VARCHAR(100) NOT NULL DEFAULT '', pnorm VARCHAR(100) NOT NULL DEFAULT '', unit VARCHAR(10) NOT NULL DEFAULT '',
+  qty DOUBLE NOT NULL DEFAULT 0, price DOUBLE NOT NULL DEFAULT 0, sup_amt DOUBLE NOT NULL DEFAULT 0, vat DOUBLE NOT NULL DEFAULT 0,
+  remarks VARCHAR(100) NOT NULL DEFAULT '',
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
+  PRIMARY KEY (midx, seq)
+);

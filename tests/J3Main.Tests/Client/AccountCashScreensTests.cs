@@ -8,8 +8,9 @@ using Xunit;
 namespace J3Main.Tests.Client
 {
     /// <summary>
-    /// The tables under the account book, cash book and daily sum screens (AcntBookSaveUC,
-    /// CashBookSaveUC, DailySumReportUC), taken the way the screens take them.
+    /// The tables under the accounts, balance sheet, account book, cash book, purchase tax invoice and
+    /// daily sum screens (AcntManageUC, AcntBalanceSheetUC, AcntBookSaveUC, CashBookSaveUC,
+    /// BuyTaxManageUC, DailySumReportUC), taken the way the screens take them.
     /// </summary>
     [Collection("GVar")]
     public class AccountCashScreensTests : IClassFixture<DbObjectFixture>
@@ -17,6 +18,9 @@ namespace J3Main.Tests.Client
         static int Count(string table, string where) => GVar.Db.GetRowCount(table, where);
 
         static double Sum(DataRow[] rows, string field) => rows.Sum(r => r[field] == DBNull.Value ? 0 : (double)r[field]);
+
+        // No closing date unless a test sets one.
+        public AccountCashScreensTests() => GVar.ConfigDB = new Options(GVar.Db);
 
         [Fact]
         public void AccountingSlipSavesItsDebitAndCreditLinesAndReadsThemBack()
@@ -75,6 +79,53 @@ namespace J3Main.Tests.Client
         }
 
         [Fact]
+        public void AnAddedAccountIsSavedAndEditedAndKeptWhileASlipLineUsesIt()
+        {
+            var table = new AccountsTable(GVar.Db);
+            DataRow row = table.GetNewRow(table.GetEmptyDataTable());
+            row["code"] = "81150";
+            row["name"] = "차량유지비";
+            row["cate_code"] = "430";
+            row["is_extra"] = true;
+            row["sum_code"] = DBNull.Value;
+            row["data_creator"] = row["data_updater"] = 7;
+            Assert.True(table.InsertRow(row));
+            Assert.Equal(1, Count("accounts", "code = '81150' AND sum_code = '81150' AND is_extra = 1 AND cate_code = '430'"));
+
+            // The save window edits the row as it reads it back.
+            DataRow saved = GVar.Db.GetDataRow("accounts", "code", "81150", false);
+            saved["name"] = "차량유지비(업무용)";
+            Assert.True(table.UpdateRow(saved));
+            Assert.Equal("차량유지비(업무용)", AccountsTable.GetName("81150", GVar.Db));
+
+            // A default account stays (its edit is refused too), and so does one that a slip line uses.
+            GVar.Db.ExecuteNonQuery("INSERT INTO accounts (code, name, cate_code) VALUES ('81100', '복리후생비', '430')");
+            Assert.False(table.DeleteRow("81100"));
+            Assert.Equal(TableBase.InvalidErrorType.SYSTEM_DATA, table.LastInvalidErrCode);
+            GVar.Db.ExecuteNonQuery("INSERT INTO accountbook_d (midx, seq, account_code, dr_amt) VALUES (901, 1, '81150', 5000)");
+            Assert.False(table.DeleteRow("81150"));
+            Assert.Contains("회계전표", table.LastInvalidErrMessage);
+
+            GVar.Db.ExecuteNonQuery("DELETE FROM accountbook_d WHERE midx = 901");
+            Assert.True(table.DeleteRow("81150"));
+            Assert.Equal(0, Count("accounts", "code = '81150'"));
+        }
+
+        [Fact]
+        public void TheBalanceSheetsRetainedEarningsTakeTheOfficesNetIncomeUpToTheDate()
+        {
+            GVar.Db.ExecuteNonQuery("INSERT INTO accounts (code, name, cate_code, balance_side) VALUES ('40110', '상품매출', '410', 1), ('83010', '소모품비', '430', 0), ('10310', '보통예금', '111', 0)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO accountbook_m (midx, dealdate, ocode) VALUES (801, '2023-03-02', 1), (802, '2023-12-31', 1), (803, '2023-05-01', 2), (804, '2024-01-02', 1)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO accountbook_d (midx, seq, account_code, dr_amt, cr_amt) VALUES"
+                + " (801, 1, '40110', NULL, 80000), (801, 2, '10310', 80000, NULL), (801, 3, '83010', 15000, NULL), (801, 4, '10310', NULL, 15000),"
+                + " (802, 1, '40110', 5000, NULL), (802, 2, '10310', NULL, 5000), (803, 1, '40110', NULL, 99999), (804, 1, '40110', NULL, 77777)");
+
+            // Sales less costs and a return, of office 1 from 1 January to the date; the bank lines are the balance sheet's own.
+            Assert.Equal(60000d, AccountBookMstTable.GetNetIncome(GVar.Db, new DateTime(2023, 1, 1), new DateTime(2023, 12, 31), 1));
+            Assert.Equal(65000d, AccountBookMstTable.GetNetIncome(GVar.Db, new DateTime(2023, 1, 1), new DateTime(2023, 6, 30), 1));
+        }
+
+        [Fact]
         public void CashBookEntryNeedsADateGetsItsKeyBackAndIsEditedAndDeleted()
         {
             var table = new CashBookTable(GVar.Db);
@@ -103,6 +154,56 @@ namespace J3Main.Tests.Client
         }
 
         [Fact]
+        public void CashBookEntriesOnOrBeforeTheClosingDateAreNeitherSavedNorChangedNorDeleted()
+        {
+            var table = new CashBookTable(GVar.Db);
+            DataRow row = table.GetNewRow(table.GetEmptyDataTable());
+            row["ocode"] = 1;
+            row["acntcode"] = 4;
+            row["outlay"] = 3000;
+            row["sdate"] = new DateTime(2024, 6, 30);
+            Assert.True(table.InsertRow(row));
+            string nidx = row["nidx"].ToString();
+
+            GVar.ConfigDB.LastClosingDate = new DateTime(2024, 6, 30);
+            DataRow closed = table.GetNewRow(row.Table);
+            closed["ocode"] = 1;
+            closed["acntcode"] = 4;
+            closed["sdate"] = new DateTime(2024, 6, 30);
+            Assert.False(table.InsertRow(closed));
+            Assert.Equal("sdate", table.LastInvalidErrField);
+
+            // Nor is a closed entry moved out of the closed days, or deleted.
+            row["sdate"] = new DateTime(2024, 7, 1);
+            Assert.False(table.UpdateRow(row));
+            Assert.False(table.DeleteRow(nidx));
+            Assert.Equal(1, Count("cashbook", "nidx = " + nidx + " AND sdate = '2024-06-30'"));
+
+            closed["sdate"] = new DateTime(2024, 7, 1);
+            Assert.True(table.InsertRow(closed));
+        }
+
+        [Fact]
+        public void DeletingAPurchaseInvoiceFreesItsLinesAndRemovesItsVoucher()
+        {
+            GVar.Db.ExecuteNonQuery("INSERT INTO accountbook_m (midx, dealdate, ocode, input_type) VALUES (811, '2024-07-05', 1, 5)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO accountbook_d (midx, seq, account_code, dr_amt, cr_amt) VALUES (811, 1, '14600', 10000, NULL), (811, 2, '25100', NULL, 10000)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO buy_tax_m (midx, ccode, writedate, accountbook_code) VALUES (31, 11, '2024-07-05', 811), (32, 11, '2024-07-05', NULL)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO buy_tax_d (midx, seq, pname, sup_amt, vat) VALUES (31, 1, '볼펜 외 1건', 10000, 1000), (32, 1, '종이', 500, 50)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO buy_d (midx, seq, pcode, sup_amt, vat, taxno) VALUES (301, 1, 5, 6000, 600, 31), (301, 2, 6, 4000, 400, 31), (302, 1, 7, 500, 50, 32)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_d (midx, seq, pcode, taxno) VALUES (311, 1, 5, 31)");
+
+            bool isVoucherLeft;
+            Assert.True(new SaleTaxMstTable(GVar.Db, BizMode.BUY).DeleteTax(31, out isVoucherLeft));
+            Assert.False(isVoucherLeft);
+            Assert.Equal(2, Count("buy_d", "midx = 301 AND taxno IS NULL"));
+            Assert.Equal(1, Count("buy_d", "midx = 302 AND taxno = 32"));
+            Assert.Equal(1, Count("sale_d", "midx = 311 AND taxno = 31"));
+            Assert.Equal(0, Count("buy_tax_m", "midx = 31") + Count("buy_tax_d", "midx = 31"));
+            Assert.Equal(0, Count("accountbook_m", "midx = 811") + Count("accountbook_d", "midx = 811"));
+        }
+
+        [Fact]
         public void DailySumAddsADaysSalesAndReceiptsPerCustomerAndTheCashBookPerAccount()
         {
             GVar.Db.ExecuteNonQuery("INSERT INTO customers (code, comp_name, comp_alias) VALUES (11, 'A상사', 'A'), (12, 'B상사', '')");
@@ -111,7 +212,7 @@ namespace J3Main.Tests.Client
             GVar.Db.ExecuteNonQuery("INSERT INTO receive (ocode, dealdate, ccode, dealtype, amount, dc) VALUES (1, '2024-07-03', 11, 0, 800, 20), (1, '2024-07-03', 11, 4, 100, 0), (2, '2024-07-03', 12, 1, 50, 0)");
             DateTime day = new DateTime(2024, 7, 3);
 
-            DataRow a = Assert.Single(RecvPayTable.GetDailySum(GVar.Db, BizMode.SALE, day, day, 1).Rows.Cast<DataRow>());
+            DataRow a = Assert.Single(RecvPayTable.GetDailySum(GVar.Db, day, day, 1).Rows.Cast<DataRow>());
             Assert.Equal("A", a["comp_alias"]);
             Assert.Equal(1800d, a["sumtot"]);
             Assert.Equal(800d, a["cash"]);
@@ -120,11 +221,10 @@ namespace J3Main.Tests.Client
             Assert.Equal(100d, a["sangge"]);
 
             // Every office's entries: the other office's customer is named by its company name.
-            DataRow b = RecvPayTable.GetDailySum(GVar.Db, BizMode.SALE, day, day, 0).Rows.Find(12);
+            DataRow b = RecvPayTable.GetDailySum(GVar.Db, day, day, 0).Rows.Find(12);
             Assert.Equal("B상사", b["comp_alias"]);
             Assert.Equal(700d, b["sumtot"]);
             Assert.Equal(50d, b["credit"]);
-            Assert.Empty(RecvPayTable.GetDailySum(GVar.Db, BizMode.BUY, day, day, 0).Rows);
 
             GVar.Db.ExecuteNonQuery("INSERT INTO cashbook_accounts (code, name) VALUES (1, '주차비'), (2, '계좌이체')");
             GVar.Db.ExecuteNonQuery("INSERT INTO cashbook (ocode, sdate, acntcode, outlay, income, transfer) VALUES (1, '2024-07-03', 1, 5000, NULL, 0), (1, '2024-07-03', 2, NULL, 10000, 1), (2, '2024-07-03', 1, 700, NULL, 0)");
