@@ -1,4 +1,5 @@
 // Stand-in for DevExpress WPF v15.2 (grid columns, bands and summary items), written from the client's callers.
+// A change to what a column shows (header, visibility, width, editor settings, editing, sort order) redraws its grid.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -13,16 +14,25 @@ namespace DevExpress.Xpf.Grid
 {
     public abstract class ColumnBase : FrameworkContentElement
     {
-        public static readonly DependencyProperty AllowEditingProperty = DependencyProperty.Register("AllowEditing", typeof(DefaultBoolean), typeof(ColumnBase), new PropertyMetadata(DefaultBoolean.Default));
+        public static readonly DependencyProperty AllowEditingProperty = DependencyProperty.Register("AllowEditing", typeof(DefaultBoolean), typeof(ColumnBase),
+            new PropertyMetadata(DefaultBoolean.Default, (d, e) => ((ColumnBase)d).OnLayoutChanged()));
+        object header;
+        bool visible = true, readOnly;
+        double width = double.NaN, minWidth;
+        BaseEditSettings editSettings;
+        ColumnSortOrder sortOrder;
+
         public DefaultBoolean AllowEditing { get => (DefaultBoolean)GetValue(AllowEditingProperty); set => SetValue(AllowEditingProperty, value); }
         public string FieldName { get; set; }
-        public object Header { get; set; }
+        public object Header { get => header; set { header = value; OnLayoutChanged(); } }
         public object HeaderCaption => Header;
-        public bool Visible { get; set; } = true;
-        public bool ReadOnly { get; set; }
-        public double Width { get; set; } = double.NaN;
-        public double MinWidth { get; set; }
-        public double ActualWidth => double.IsNaN(Width) ? MinWidth : Width;
+        public bool Visible { get => visible; set { visible = value; OnLayoutChanged(); } }
+        public bool ReadOnly { get => readOnly; set { readOnly = value; OnLayoutChanged(); } }
+        public double Width { get => width; set { width = value; OnLayoutChanged(); } }
+        public double MinWidth { get => minWidth; set { minWidth = value; OnLayoutChanged(); } }
+        // The width the grid draws the column at; before it is drawn, its Width (or MinWidth).
+        public double ActualWidth => DrawnWidth?.Invoke() > 0 ? DrawnWidth() : double.IsNaN(Width) ? MinWidth : Width;
+        internal System.Func<double> DrawnWidth { get; set; }
         public bool ShowInColumnChooser { get; set; } = true;
         public bool AllowPrinting { get; set; } = true;
         public bool? AllowCellMerge { get; set; }
@@ -30,15 +40,17 @@ namespace DevExpress.Xpf.Grid
         public HorizontalAlignment HorizontalContentAlignment { get; set; }
         public Style CellStyle { get; set; }
         public DataTemplate CellTemplate { get; set; }
-        public BaseEditSettings EditSettings { get; set; }
+        public BaseEditSettings EditSettings { get => editSettings; set { editSettings = value; OnLayoutChanged(); } }
         public UnboundColumnType UnboundType { get; set; }
-        public ColumnSortOrder SortOrder { get; set; }
+        public ColumnSortOrder SortOrder { get => sortOrder; set { sortOrder = value; OnSortChanged(); } }
         public int SortIndex { get; set; } = -1;
         public string Format { get; set; }
         public bool IsSmart { get; set; }
         public event GridCellValidationEventHandler Validate;
 
         internal bool RaiseValidate(GridCellValidationEventArgs e) { Validate?.Invoke(this, e); return e.IsValid; }
+        internal virtual void OnLayoutChanged() { }
+        internal virtual void OnSortChanged() { }
     }
 
     public class GridColumn : ColumnBase
@@ -51,9 +63,11 @@ namespace DevExpress.Xpf.Grid
         public int VisibleIndex
         {
             get => Owner == null ? pendingVisibleIndex : Owner.Columns.VisibleIndexOf(this);
-            set { if (Owner == null) pendingVisibleIndex = value; else Owner.Columns.MoveToVisibleIndex(this, value); }
+            set { if (Owner == null) pendingVisibleIndex = value; else { Owner.Columns.MoveToVisibleIndex(this, value); OnLayoutChanged(); } }
         }
         public int GroupIndex { get => groupIndex; set { groupIndex = value; Owner?.OnGroupingChanged(); } }
+        internal override void OnLayoutChanged() => Owner?.OnColumnsChanged();
+        internal override void OnSortChanged() => Owner?.OnGroupingChanged();
         // The grid's total summary items on this column; null while there are none.
         public IList<GridSummaryItem> TotalSummaries => Owner?.TotalSummary.Where(s => s.FieldName == FieldName).ToList() is List<GridSummaryItem> l && l.Count > 0 ? l : null;
     }

@@ -147,6 +147,8 @@ namespace DevExpress.Data
     public class CustomSummaryEventArgs : EventArgs
     {
         public CustomSummaryProcess SummaryProcess { get; internal set; }
+        /// <summary>The summary item being computed.</summary>
+        public object Item { get; internal set; }
         public object FieldValue { get; internal set; }
         public object Row { get; internal set; }
         public object TotalValue { get; set; }

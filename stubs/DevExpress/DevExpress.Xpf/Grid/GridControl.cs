@@ -1,7 +1,9 @@
 // Stand-in for DevExpress WPF v15.2 (DevExpress.Xpf.Grid.GridControl), written from the client's callers.
-// It renders nothing; it keeps the rows of its ItemsSource, row handles (list indexes; group rows negative),
-// grouping by GroupIndex, FilterString (through DataView.RowFilter), focus and selection, reads and writes cell
-// values in the rows themselves, and computes the total and group summaries over the data rows shown.
+// It keeps the rows of its ItemsSource, row handles (list indexes; group rows negative), sorting by the columns'
+// SortOrder (through CustomColumnSort where the grid hooks it), grouping by GroupIndex, FilterString (through
+// DataView.RowFilter), focus and selection, reads and writes cell values in the rows themselves, and computes the total
+// and group summaries over the data rows shown. It now draws: its template (set in code) shows its View, which draws
+// the rows, cells, editors and footer with WPF's own DataGrid (see GridPresenter).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,7 +38,8 @@ namespace DevExpress.Xpf.Grid
             new PropertyMetadata(null, (d, e) => ((GridControl)d).OnItemsSourceChanged(e.OldValue, e.NewValue)));
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(DataViewBase), typeof(GridControl),
             new PropertyMetadata(null, (d, e) => ((GridControl)d).OnViewChanged((DataViewBase)e.OldValue, (DataViewBase)e.NewValue)));
-        public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(MultiSelectMode), typeof(GridControl));
+        public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(MultiSelectMode), typeof(GridControl),
+            new PropertyMetadata(MultiSelectMode.None, (d, e) => ((GridControl)d).OnColumnsChanged()));
         public static readonly DependencyProperty AutoGenerateColumnsProperty = DependencyProperty.Register("AutoGenerateColumns", typeof(AutoGenerateColumnsMode), typeof(GridControl));
         public static readonly DependencyProperty FilterStringProperty = DependencyProperty.Register("FilterString", typeof(string), typeof(GridControl),
             new PropertyMetadata(string.Empty, (d, e) => ((GridControl)d).RefreshData()));
@@ -45,7 +48,7 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(GridControl),
             new PropertyMetadata(null, (d, e) => ((GridControl)d).OnSelectedItemChanged(e.OldValue, e.NewValue)));
         public static readonly DependencyProperty CurrentColumnProperty = DependencyProperty.Register("CurrentColumn", typeof(GridColumn), typeof(GridControl),
-            new PropertyMetadata(null, (d, e) => ((GridControl)d).RaiseEvent(new CurrentColumnChangedEventArgs(CurrentColumnChangedEvent, d, (GridColumn)e.NewValue))));
+            new PropertyMetadata(null, (d, e) => ((GridControl)d).OnCurrentColumnChanged((GridColumn)e.NewValue)));
 
         public static readonly RoutedEvent SelectedItemChangedEvent = EventManager.RegisterRoutedEvent("SelectedItemChanged", RoutingStrategy.Direct, typeof(SelectedItemChangedEventHandler), typeof(GridControl));
         public static readonly RoutedEvent CurrentColumnChangedEvent = EventManager.RegisterRoutedEvent("CurrentColumnChanged", RoutingStrategy.Direct, typeof(CurrentColumnChangedEventHandler), typeof(GridControl));
@@ -67,6 +70,22 @@ namespace DevExpress.Xpf.Grid
         Dictionary<int, int> parents = new Dictionary<int, int>();
         int selectionLock;
 
+        // The grid shows its View (which draws the rows) inside a border.
+        static GridControl()
+        {
+            var border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BorderBrushProperty, new TemplateBindingExtension(BorderBrushProperty));
+            border.SetValue(Border.BorderThicknessProperty, new TemplateBindingExtension(BorderThicknessProperty));
+            border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+            var view = new FrameworkElementFactory(typeof(ContentPresenter));
+            view.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(ViewProperty));
+            border.AppendChild(view);
+            var template = new ControlTemplate(typeof(GridControl)) { VisualTree = border };
+            template.Seal();
+            TemplateProperty.OverrideMetadata(typeof(GridControl), new FrameworkPropertyMetadata(template));
+            IsTabStopProperty.OverrideMetadata(typeof(GridControl), new FrameworkPropertyMetadata(false));
+        }
+
         public GridControl()
         {
             Columns = new GridColumnCollection(this);
@@ -79,11 +98,20 @@ namespace DevExpress.Xpf.Grid
             SelectedItems = new ObservableCollection<object>();
             SelectedItems.CollectionChanged += (s, e) =>
             {
+                View?.Presenter?.Schedule();
                 var changed = e.NewItems ?? e.OldItems;
                 if (selectionLock == 0) RaiseSelectionChanged(changed?.Count == 1 ? rows.IndexOf(changed[0]) : InvalidRowHandle);
             };
             TotalSummary = new ObservableCollection<GridSummaryItem>();
+            TotalSummary.CollectionChanged += (s, e) => View?.Presenter?.Invalidate(false);
             GroupSummary = new ObservableCollection<GridSummaryItem>();
+        }
+
+        // Focus given to the grid goes to its focused cell.
+        protected override void OnGotKeyboardFocus(System.Windows.Input.KeyboardFocusChangedEventArgs e)
+        {
+            base.OnGotKeyboardFocus(e);
+            if (e.NewFocus == this) View?.Presenter?.FocusCell();
         }
 
         public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
@@ -162,6 +190,28 @@ namespace DevExpress.Xpf.Grid
 
         internal object GetListSourceFieldValue(int listIndex, string fieldName) => listIndex >= 0 && listIndex < rows.Count ? ReadField(rows[listIndex], fieldName) : null;
 
+        // The type a cell of the column holds: the row's field type, an unbound column's type, else its value's.
+        internal Type GetFieldType(int rowHandle, GridColumn column)
+        {
+            var row = GetRow(rowHandle);
+            switch (column.UnboundType)
+            {
+                case UnboundColumnType.Integer: return typeof(int);
+                case UnboundColumnType.Decimal: return typeof(decimal);
+                case UnboundColumnType.DateTime: return typeof(DateTime);
+                case UnboundColumnType.String: return typeof(string);
+                case UnboundColumnType.Boolean: return typeof(bool);
+                case UnboundColumnType.Bound:
+                    var table = (row as DataRowView)?.Row.Table ?? (row as DataRow)?.Table;
+                    if (table != null) return table.Columns.Contains(column.FieldName) ? table.Columns[column.FieldName].DataType : null;
+                    var p = row == null || row is DataRowView ? null : TypeDescriptor.GetProperties(row).Find(column.FieldName, false);
+                    if (p != null) return p.PropertyType;
+                    break;
+            }
+            var value = GetCellValue(rowHandle, column);
+            return value == null || value is DBNull ? null : value.GetType();
+        }
+
         static object ReadField(object row, string field)
         {
             if (row == null || string.IsNullOrEmpty(field)) return null;
@@ -193,7 +243,7 @@ namespace DevExpress.Xpf.Grid
             selectionLock++;
             SelectedItems.Clear();
             selectionLock--;
-            visible = null;
+            Invalidate();
             // A reload leaves the old row first, then focuses the first row of the new source.
             if (View == null) { CurrentItem = null; return; }
             View.FocusedRowHandle = InvalidRowHandle;
@@ -214,18 +264,21 @@ namespace DevExpress.Xpf.Grid
             }
         }
 
-        // A changed value moves rows only when grouping or a filter depends on values.
+        // A changed value moves rows only when sorting, grouping or a filter depends on values; else only its row is redrawn.
         void OnListChanged(object sender, ListChangedEventArgs e)
         {
             if (e.ListChangedType >= ListChangedType.ItemChanged)
-            { if (!string.IsNullOrWhiteSpace(FilterString) || Columns.Any(c => c.GroupIndex >= 0)) visible = null; }
+            {
+                if (!string.IsNullOrWhiteSpace(FilterString) || Columns.Any(c => c.GroupIndex >= 0 || c.SortOrder != ColumnSortOrder.None)) Invalidate();
+                else View?.Presenter?.RowChanged(e.NewIndex);
+            }
             else OnRowsChanged();
         }
         void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => OnRowsChanged();
 
         void OnRowsChanged()
         {
-            visible = null;
+            Invalidate();
             selectionLock++;
             var kept = new HashSet<object>(rows.Cast<object>());
             foreach (var r in SelectedItems.Where(r => !kept.Contains(r)).ToList()) SelectedItems.Remove(r);
@@ -243,8 +296,12 @@ namespace DevExpress.Xpf.Grid
             CurrentItem = GetRow(focused);
         }
 
-        public void RefreshData() { visible = null; if (View != null && !IsValidRowHandle(View.FocusedRowHandle)) OnRowsChanged(); }
-        public void RefreshRow(int rowHandle) { }
+        public void RefreshData() { Invalidate(); if (View != null && !IsValidRowHandle(View.FocusedRowHandle)) OnRowsChanged(); }
+        public void RefreshRow(int rowHandle) => View?.Presenter?.RowChanged(rowHandle);
+
+        // The rows shown are worked out again when next asked, and the view redraws them.
+        void Invalidate() { visible = null; View?.Presenter?.Invalidate(true); }
+        internal void OnColumnsChanged() => View?.Presenter?.Invalidate(false);
         public void BeginDataUpdate() { }
         public void EndDataUpdate() => RefreshData();
 
@@ -252,7 +309,7 @@ namespace DevExpress.Xpf.Grid
         {
             groups.Clear();
             parents.Clear();
-            var data = Enumerable.Range(0, rows.Count).Where(PassesFilter().Invoke).ToList();
+            var data = Sort(Enumerable.Range(0, rows.Count).Where(PassesFilter().Invoke)).ToList();
             var groupCols = Columns.Where(c => c.GroupIndex >= 0).OrderBy(c => c.GroupIndex).ToList();
             var result = new List<int>();
             AddGroups(result, data, groupCols, 0, InvalidRowHandle);
@@ -276,6 +333,28 @@ namespace DevExpress.Xpf.Grid
                 result.Add(handle);
                 AddGroups(result, g.ToList(), groupCols, level + 1, handle);
             }
+        }
+
+        // The data rows in the order of the sorted columns (by SortIndex, then column order); rows that compare equal keep
+        // their list order. Where the grid hooks CustomColumnSort it is asked first for each pair (the client sets no
+        // SortMode: its handlers pin a total row and leave the other pairs to the values); the grid reverses a
+        // descending column's result.
+        IEnumerable<int> Sort(IEnumerable<int> data)
+        {
+            var sorted = Columns.Where(c => c.SortOrder != ColumnSortOrder.None).OrderBy(c => c.SortIndex < 0 ? int.MaxValue : c.SortIndex).ToList();
+            if (sorted.Count == 0) return data;
+            return data.OrderBy(h => h, Comparer<int>.Create((a, b) =>
+            {
+                foreach (var col in sorted)
+                {
+                    object v1 = GetCellValue(a, col), v2 = GetCellValue(b, col);
+                    var e = new CustomColumnSortEventArgs(col, a, b, v1, v2, col.SortOrder);
+                    CustomColumnSort?.Invoke(this, e);
+                    int r = e.Handled ? e.Result : CompareKeys(v1 as IComparable, v2 as IComparable);
+                    if (r != 0) return col.SortOrder == ColumnSortOrder.Descending ? -r : r;
+                }
+                return 0;
+            }));
         }
 
         static int CompareKeys(IComparable a, IComparable b)
@@ -319,7 +398,7 @@ namespace DevExpress.Xpf.Grid
                 case SummaryItemType.Max: return values.OrderBy(v => v as IComparable, Comparer<IComparable>.Create(CompareKeys)).LastOrDefault();
                 case SummaryItemType.Custom:
                     if (CustomSummary == null) return null;
-                    var e = new CustomSummaryEventArgs { SummaryProcess = CustomSummaryProcess.Start };
+                    var e = new CustomSummaryEventArgs { SummaryProcess = CustomSummaryProcess.Start, Item = item };
                     CustomSummary(this, e);
                     e.SummaryProcess = CustomSummaryProcess.Calculate;
                     foreach (int h in handles) { e.Row = GetRow(h); e.FieldValue = GetCellValue(h, item.FieldName); CustomSummary(this, e); }
@@ -336,7 +415,8 @@ namespace DevExpress.Xpf.Grid
         public void GroupBy(GridColumn column) { if (column != null && column.GroupIndex < 0) column.GroupIndex = Columns.Count(c => c.GroupIndex >= 0); }
         public void ClearGrouping() { foreach (var c in Columns) c.GroupIndex = -1; }
         public void ExpandAllGroups() { }
-        internal void OnGroupingChanged() { visible = null; }
+        internal void OnGroupingChanged() => Invalidate();
+        internal GridColumn GetGroupColumn(int groupRowHandle) => Groups.TryGetValue(groupRowHandle, out var g) ? g.Column : null;
 
         // ---- focus ----
         void OnViewChanged(DataViewBase oldView, DataViewBase newView)
@@ -365,6 +445,12 @@ namespace DevExpress.Xpf.Grid
         {
             RaiseEvent(new SelectedItemChangedEventArgs(SelectedItemChangedEvent, this, oldItem, newItem));
             if (newItem != null && rows.IndexOf(newItem) >= 0) CurrentItem = newItem;
+        }
+
+        void OnCurrentColumnChanged(GridColumn column)
+        {
+            RaiseEvent(new CurrentColumnChangedEventArgs(CurrentColumnChangedEvent, this, column));
+            View?.Presenter?.Schedule();
         }
 
         void OnCurrentItemChanged(object oldItem, object newItem)

@@ -1,7 +1,8 @@
 // Stand-in for DevExpress WPF v15.2 (the grid's views: DataViewBase, GridViewBase, TableView), written from the
-// client's callers. It renders nothing; it keeps the focused row and column, an in-memory active editor whose
-// value is written back to the cell on CloseEditor, and raises the events the client hooks. TableView's Excel
-// export writes the visible columns and rows to a workbook through NPOI.
+// client's callers. It keeps the focused row and column, the active editor whose value is written back to the cell on
+// CloseEditor, and raises the events the client hooks. It now draws: its template (set in code) is a GridPresenter,
+// which shows the grid's rows in a WPF DataGrid and hands the user's clicks, keys and edits to the members here.
+// TableView's Excel export writes the visible columns and rows to a workbook through NPOI.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,8 +23,9 @@ namespace DevExpress.Xpf.Grid
     public abstract class DataViewBase : Control
     {
         public static readonly DependencyProperty FocusedRowHandleProperty = DependencyProperty.Register("FocusedRowHandle", typeof(int), typeof(DataViewBase),
-            new PropertyMetadata(GridControl.InvalidRowHandle, (d, e) => ((DataViewBase)d).Grid?.OnFocusedRowChanged((int)e.NewValue)));
-        public static readonly DependencyProperty AllowEditingProperty = DependencyProperty.Register("AllowEditing", typeof(bool), typeof(DataViewBase), new PropertyMetadata(true));
+            new PropertyMetadata(GridControl.InvalidRowHandle, (d, e) => ((DataViewBase)d).OnFocusedRowHandleChanged((int)e.NewValue)));
+        public static readonly DependencyProperty AllowEditingProperty = DependencyProperty.Register("AllowEditing", typeof(bool), typeof(DataViewBase),
+            new PropertyMetadata(true, (d, e) => ((DataViewBase)d).Grid?.OnColumnsChanged()));
         public static readonly DependencyProperty AllowColumnMovingProperty = DependencyProperty.Register("AllowColumnMoving", typeof(bool), typeof(DataViewBase), new PropertyMetadata(true));
         public static readonly DependencyProperty ShowFilterPanelModeProperty = DependencyProperty.Register("ShowFilterPanelMode", typeof(ShowFilterPanelMode), typeof(DataViewBase));
 
@@ -44,14 +46,42 @@ namespace DevExpress.Xpf.Grid
         public event GridMenuEventHandler ShowGridMenu { add { AddHandler(ShowGridMenuEvent, value); } remove { RemoveHandler(ShowGridMenuEvent, value); } }
         public event GridSelectionChangedEventHandler SelectionChanged { add { AddHandler(SelectionChangedEvent, value); } remove { RemoveHandler(SelectionChangedEvent, value); } }
 
+        static DataViewBase()
+        {
+            var template = new ControlTemplate(typeof(DataViewBase)) { VisualTree = new FrameworkElementFactory(typeof(GridPresenter)) };
+            template.Seal();
+            TemplateProperty.OverrideMetadata(typeof(DataViewBase), new FrameworkPropertyMetadata(template));
+            IsTabStopProperty.OverrideMetadata(typeof(DataViewBase), new FrameworkPropertyMetadata(false));
+        }
+
+        bool showTotalSummary;
         public GridControl Grid { get; internal set; }
+        // What draws the grid: the root of the view's template.
+        internal GridPresenter Presenter { get; private set; }
+
+        void OnFocusedRowHandleChanged(int rowHandle) { Grid?.OnFocusedRowChanged(rowHandle); Presenter?.Schedule(); }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            Presenter = VisualChildrenCount > 0 ? GetVisualChild(0) as GridPresenter : null;
+            Presenter?.Attach(this);
+        }
+
+        // Focus given to the view goes to its focused cell.
+        protected override void OnGotKeyboardFocus(System.Windows.Input.KeyboardFocusChangedEventArgs e)
+        {
+            base.OnGotKeyboardFocus(e);
+            if (e.NewFocus == this) Presenter?.FocusCell();
+        }
+
         public int FocusedRowHandle { get => (int)GetValue(FocusedRowHandleProperty); set => SetValue(FocusedRowHandleProperty, value); }
         public bool AllowEditing { get => (bool)GetValue(AllowEditingProperty); set => SetValue(AllowEditingProperty, value); }
         public bool ShowSelectionRectangle { get; set; }
         public bool AllowSorting { get; set; } = true;
         public bool AllowColumnFiltering { get; set; } = true;
         public bool AllowColumnMoving { get => (bool)GetValue(AllowColumnMovingProperty); set => SetValue(AllowColumnMovingProperty, value); }
-        public bool ShowTotalSummary { get; set; }
+        public bool ShowTotalSummary { get => showTotalSummary; set { showTotalSummary = value; Presenter?.Invalidate(false); } }
         public ShowFilterPanelMode ShowFilterPanelMode { get => (ShowFilterPanelMode)GetValue(ShowFilterPanelModeProperty); set => SetValue(ShowFilterPanelModeProperty, value); }
         public string SearchString { get; set; }
         public BaseEdit ActiveEditor { get; private set; }
@@ -82,30 +112,38 @@ namespace DevExpress.Xpf.Grid
         }
 
         // ---- editing ----
+        internal bool CanEdit(GridColumn col) => AllowEditing && !col.ReadOnly && col.AllowEditing != DefaultBoolean.False;
+
         public void ShowEditor()
         {
             var col = Grid?.CurrentColumn;
-            if (col == null || !AllowEditing || col.ReadOnly || col.AllowEditing == DefaultBoolean.False || !Grid.IsValidRowHandle(FocusedRowHandle) || Grid.IsGroupRowHandle(FocusedRowHandle)) return;
+            if (ActiveEditor != null || col == null || !CanEdit(col) || !Grid.IsValidRowHandle(FocusedRowHandle) || Grid.IsGroupRowHandle(FocusedRowHandle)) return;
             var showing = new ShowingEditorEventArgs(ShowingEditorEvent, this, FocusedRowHandle, col, Grid.GetRow(FocusedRowHandle));
             RaiseEvent(showing);
             if (showing.Cancel) return;
             ActiveEditor = col.EditSettings?.CreateEditor() ?? new TextEdit();
             ActiveEditor.EditValue = Grid.GetCellValue(FocusedRowHandle, col);
             RaiseEvent(new EditorEventArgs(ShownEditorEvent, this, FocusedRowHandle, col, ActiveEditor));
+            Presenter?.OnEditorShown();
         }
 
-        public void HideEditor() => ActiveEditor = null;
+        public void HideEditor() { ActiveEditor = null; Presenter?.OnEditorHidden(); }
 
-        public void PostEditor()
+        public void PostEditor() => Post();
+
+        // Writes the editor's value to the cell; false when the column's Validate refuses it (its error shown on the editor).
+        internal bool Post()
         {
             var col = Grid?.CurrentColumn;
-            if (ActiveEditor == null || col == null) return;
+            if (ActiveEditor == null || col == null) return true;
             object old = Grid.GetCellValue(FocusedRowHandle, col), value = ActiveEditor.EditValue;
-            if (Equals(old, value)) return;
-            if (!col.RaiseValidate(new GridCellValidationEventArgs(FocusedRowHandle, col, value, Grid.GetRow(FocusedRowHandle)))) return;
+            if (Equals(old, value)) return true;
+            var validation = new GridCellValidationEventArgs(FocusedRowHandle, col, value, Grid.GetRow(FocusedRowHandle));
+            if (!col.RaiseValidate(validation)) { ActiveEditor.ToolTip = validation.ErrorContent; return false; }
             RaiseEvent(new CellValueChangedEventArgs(CellValueChangingEvent, this, FocusedRowHandle, col, value, old, Grid.GetRow(FocusedRowHandle)));
             Grid.SetCellValue(FocusedRowHandle, col, value);
             RaiseEvent(new CellValueChangedEventArgs(CellValueChangedEvent, this, FocusedRowHandle, col, value, old, Grid.GetRow(FocusedRowHandle)));
+            return true;
         }
 
         public void CloseEditor() { PostEditor(); HideEditor(); }
