@@ -47,12 +47,14 @@ namespace MjWpfControls
             GROUP_CNT_VISIBLE = GroupPanel | MultiSelect,
         }
 
-        /// <summary>The footer summary SetMjStyle adds: a row count in the first column, or only the sums the screen adds.</summary>
+        /// <summary>The footer summary SetMjStyle adds: a row count in the first column; or, while the screen adds no
+        /// footer item itself, a sum (an average) under each column the screen formats as a number.</summary>
         public enum CustomSummaryType
         {
             None = 0, NONE = None, 없음 = None,
             Count = 1, OnlyCount = Count, RECORD_COUNT = Count, DataCount = Count, COUNT_RECORD = Count, CLICKED_AMOUNT_COUNT = Count,
-            Sum = 2, SUM = Sum, SumOnly = Sum, SALE = Sum, SELECTED_SUM = Sum, MANUAL = Sum, Average = Sum, AVG = Sum,
+            Sum = 2, SUM = Sum, SumOnly = Sum, SALE = Sum, SELECTED_SUM = Sum, MANUAL = Sum,
+            Average = 3, AVG = Average,
         }
 
         /// <summary>Whether the column of a field is one that Enter stops on.</summary>
@@ -74,6 +76,10 @@ namespace MjWpfControls
         string m_defaultLayout;
         string m_searchText = string.Empty;
         int m_lastTyped;
+        CustomSummaryType m_numberFooter;
+        readonly System.Collections.Generic.List<GridSummaryItem> m_numberFooterItems = new System.Collections.Generic.List<GridSummaryItem>();
+        readonly System.Collections.Generic.Dictionary<string, string> m_numberFormats = new System.Collections.Generic.Dictionary<string, string>();
+        int m_footerDataRows;
 
         /// <summary>Typing in the grid moves to the row whose current-column text starts with what was typed.</summary>
         public bool IsTextSearchEnabled { get => (bool)GetValue(IsTextSearchEnabledProperty); set => SetValue(IsTextSearchEnabledProperty, value); }
@@ -105,6 +111,9 @@ namespace MjWpfControls
             if (summaryType == CustomSummaryType.Count && first != null)
                 TotalSummary.Add(new GridSummaryItem { FieldName = first.FieldName, SummaryType = SummaryItemType.Count, DisplayFormat = "{0:N0}건" });
             if (showCustomSummary || summaryType != CustomSummaryType.None) View.ShowTotalSummary = true;
+            bool screenFooter = TotalSummary.Except(m_numberFooterItems).Any();
+            m_numberFooter = !screenFooter && (summaryType == CustomSummaryType.Sum || summaryType == CustomSummaryType.Average) ? summaryType : CustomSummaryType.None;
+            foreach (var number in m_numberFormats) AddNumberFooter(number.Key, number.Value);
             m_defaultLayout = LayoutXml();
             if (cfg != null) RestoreLayout(cfg.GetValue(LayoutKey, string.Empty));
         }
@@ -141,9 +150,24 @@ namespace MjWpfControls
         // ---- columns ----
 
         /// <summary>Shows the field's numbers right aligned with up to <paramref name="decimals"/> places (always that many when
-        /// <paramref name="isFixedPoint"/>), zero as blank when <paramref name="isHideZero"/>, thousands separated when <paramref name="useComma"/>.</summary>
+        /// <paramref name="isFixedPoint"/>), zero as blank when <paramref name="isHideZero"/>, thousands separated when <paramref name="useComma"/>.
+        /// Under a Sum or Average summary type of SetMjStyle the footer totals (averages) the field the same way, while the
+        /// screen adds no footer item itself.</summary>
         public void SetColumnTypeNumber(string fieldName, int decimals, bool isFixedPoint = false, bool isHideZero = false, bool useComma = true)
-            => SetColumnFormat(fieldName, NumericText.FormatString(decimals, isFixedPoint, isHideZero, useComma));
+        {
+            string format = NumericText.FormatString(decimals, isFixedPoint, isHideZero, useComma);
+            SetColumnFormat(fieldName, format);
+            m_numberFormats[fieldName] = format;
+            AddNumberFooter(fieldName, format);
+        }
+
+        void AddNumberFooter(string fieldName, string format)
+        {
+            if (m_numberFooter == CustomSummaryType.None || Columns[fieldName] == null || m_numberFooterItems.Any(s => s.FieldName == fieldName)) return;
+            var item = new GridSummaryItem { FieldName = fieldName, SummaryType = SummaryItemType.Custom, DisplayFormat = "{0:" + format + "}", ShowInColumn = fieldName };
+            m_numberFooterItems.Add(item);
+            TotalSummary.Add(item);
+        }
 
         /// <summary>Shows the field's rates (12.5 is 12.5%) with a percent sign.</summary>
         public void SetColumnTypePercent(string fieldName, int decimals = 2)
@@ -173,6 +197,10 @@ namespace MjWpfControls
         /// when <paramref name="withCaption"/>) under its own column or <paramref name="showInColumn"/>.</summary>
         public void AddTotalSummary(string fieldName, int decimals, SummaryItemType type = SummaryItemType.Sum, bool withCaption = true, string showInColumn = null)
         {
+            // The screen's own footer takes the place of the one SetMjStyle's summary type puts under the number columns.
+            m_numberFooter = CustomSummaryType.None;
+            foreach (var own in m_numberFooterItems) TotalSummary.Remove(own);
+            m_numberFooterItems.Clear();
             TotalSummary.Add(new GridSummaryItem { FieldName = fieldName, SummaryType = type, DisplayFormat = SummaryFormat(decimals, withCaption), ShowInColumn = showInColumn ?? fieldName });
             if (View != null) View.ShowTotalSummary = true;
         }
@@ -181,11 +209,18 @@ namespace MjWpfControls
         public void AddGroupSummary(string fieldName, int decimals, bool withCaption = true)
             => GroupSummary.Add(new GridSummaryItem { FieldName = fieldName, SummaryType = SummaryItemType.Sum, DisplayFormat = SummaryFormat(decimals, withCaption), ShowInColumn = fieldName });
 
-        // A Custom footer totals the field over the data rows shown, leaving out the subtotal rows added to the report.
+        // A Custom footer totals the field over the data rows shown, leaving out the subtotal rows added to the report;
+        // the Average footer of the number columns divides that by the data rows.
         void OnCustomSummary(object sender, CustomSummaryEventArgs e)
         {
-            if (e.SummaryProcess == CustomSummaryProcess.Start) e.TotalValue = 0m;
-            else if (e.SummaryProcess == CustomSummaryProcess.Calculate) e.TotalValue = SubTotalRows.AddToCustomFooter((decimal)e.TotalValue, e.Row, e.FieldValue);
+            if (e.SummaryProcess == CustomSummaryProcess.Start) { e.TotalValue = 0m; m_footerDataRows = 0; }
+            else if (e.SummaryProcess == CustomSummaryProcess.Calculate)
+            {
+                e.TotalValue = SubTotalRows.AddToCustomFooter((decimal)e.TotalValue, e.Row, e.FieldValue);
+                m_footerDataRows += (int)SubTotalRows.AddToCustomFooter(0m, e.Row, 1);   // one for a data row, none for a total row
+            }
+            else if (m_numberFooter == CustomSummaryType.Average && e.Item is GridSummaryItem item && m_numberFooterItems.Contains(item))
+                e.TotalValue = m_footerDataRows == 0 ? null : (object)((decimal)e.TotalValue / m_footerDataRows);
         }
 
         static string SummaryFormat(int decimals, bool withCaption) => (withCaption ? "합계: " : "") + "{0:" + NumericText.FormatString(decimals) + "}";

@@ -39,6 +39,7 @@ namespace MjWpfControls
             if (content.IsLandscape || IsPrintLandscape) dlg.PrintTicket.PageOrientation = PageOrientation.Landscape;
             if (dlg.ShowDialog() != true) return;
             var cols = PrintColumns();
+            // Each column prints at the width the grid draws it at (ActualWidth); 80 for one never drawn.
             var paginator = new GridPaginator(content.Header, new Size(dlg.PrintableAreaWidth, dlg.PrintableAreaHeight),
                 new Typeface(FontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal), fitToPage ? 9 : 11,
                 cols.Select(HeaderOf).ToArray(), cols.Select(c => c.ActualWidth > 0 ? c.ActualWidth : 80).ToArray(),
