@@ -82,12 +82,13 @@ namespace DevExpress.Xpf.Editors
         public string Text { get => EditValue?.ToString() ?? string.Empty; set => EditValue = value; }
         public override void SelectAll() => (Inner as TextBox)?.SelectAll();
 
-        // A key typed on the cell becomes the text; else all the text is selected.
+        // A key typed on the cell becomes the text (after what the ShownEditor handlers queued, such as SelectAll);
+        // else all the text is selected.
         internal override void StartEdit(RoutedEventArgs e)
         {
             base.StartEdit(e);
             if (!(Inner is TextBox box)) return;
-            if (e is TextCompositionEventArgs typed) { box.Text = typed.Text; box.Select(box.Text.Length, 0); }
+            if (e is TextCompositionEventArgs typed) Dispatcher.BeginInvoke(new Action(() => { box.Text = typed.Text; box.Select(box.Text.Length, 0); }));
             else box.SelectAll();
         }
     }
