@@ -378,7 +378,8 @@ namespace DevExpress.Xpf.Grid
         {
             var hit = dataGrid.InputHitTest(e.GetPosition(dataGrid)) as DependencyObject;
             if (!(Ancestor<DataGridRow>(hit)?.Item is GridRowItem item) || View == null) return;
-            var column = (Ancestor<DataGridCell>(hit)?.Column as GridCellColumn)?.Column;
+            // The cell's column; past the last cell, the focused one (screens read HitInfo.Column's field).
+            var column = (Ancestor<DataGridCell>(hit)?.Column as GridCellColumn)?.Column ?? Grid?.CurrentColumn;
             View.RaiseEvent(new RowDoubleClickEventArgs(DataViewBase.RowDoubleClickEvent, View, e.ChangedButton, new GridViewHitInfo(item.Handle, column)));
         }
 
