@@ -339,7 +339,8 @@ namespace DevExpress.Xpf.Grid
             Schedule();
         }
 
-        // What the user typed, read as the field's type: empty text is no value; false when it does not read.
+        // What the user typed, read as the field's type: empty text is no value, a date for a text field is written as
+        // the grid shows it; false when it does not read.
         static bool ToFieldType(object value, Type type, out object result)
         {
             result = value;
@@ -347,7 +348,7 @@ namespace DevExpress.Xpf.Grid
             type = Nullable.GetUnderlyingType(type) ?? type;
             try
             {
-                if (type == typeof(string)) result = value.ToString();
+                if (type == typeof(string)) result = value is DateTime ? Format(value, null) : value.ToString();
                 else if (value is string text && text.Trim().Length == 0) result = null;
                 else if (value is string number && Type.GetTypeCode(type) >= TypeCode.SByte && Type.GetTypeCode(type) <= TypeCode.Decimal)
                     result = Convert.ChangeType(decimal.Parse(number, NumberStyles.Any, CultureInfo.CurrentCulture), type, CultureInfo.CurrentCulture);
