@@ -1,4 +1,5 @@
 // Stand-in for DevExpress WPF v15.2 (the grid's event arguments and handlers), written from the client's callers.
+// The drawn grid raises them now for what the user does, as the stand-in raised them for code.
 using System;
 using System.Windows;
 using System.Windows.Input;
