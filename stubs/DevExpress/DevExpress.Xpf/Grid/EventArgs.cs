@@ -1,4 +1,5 @@
 // Stand-in for DevExpress WPF v15.2 (the grid's event arguments and handlers), written from the client's callers.
+// The drawn grid raises them now for what the user does, as the stand-in raised them for code.
 using System;
 using System.Windows;
 using System.Windows.Input;
@@ -147,6 +148,8 @@ namespace DevExpress.Data
     public class CustomSummaryEventArgs : EventArgs
     {
         public CustomSummaryProcess SummaryProcess { get; internal set; }
+        /// <summary>The summary item being computed.</summary>
+        public object Item { get; internal set; }
         public object FieldValue { get; internal set; }
         public object Row { get; internal set; }
         public object TotalValue { get; set; }
