@@ -15,6 +15,9 @@ namespace J3Main
         SELECT = 3,     // 미지정(화면에서 선택)
     }
 
+    /// <summary>설정이 저장되는 곳 (GMod.GetUserConfig 의 설정 유형)</summary>
+    public enum BizConfigLocation { UserConfig = 1 }
+
     /// <summary>저장 창/테이블의 저장 모드</summary>
     public enum SaveMode { ADDNEW, EDIT, COPY, NONE }
 

@@ -116,6 +116,13 @@ namespace J3Main {
         }
 
         /// <summary>
+        /// 설정이 저장되는 곳(_location)으로 GetUserConfig(_formName, 설정 유형)
+        /// </summary>
+        public static IConfigManager GetUserConfig(string _formName, BizConfigLocation _location) {
+            return GetUserConfig(_formName, (int)_location);
+        }
+
+        /// <summary>
         /// 사용자별 그리드 설정을 저장하는 파일 인터페이스를 리턴한다.
         /// </summary>
         /// <param name="_formName">그리드 설정 식별 이름(폼 이름)</param>

@@ -2274,7 +2274,6 @@ namespace J3Main
             {
                 return false;
             }
-            m_dtRowMst.AcceptChanges();
             return true;
         }
 

@@ -62,7 +62,7 @@ namespace J3Main
             // Settings are keyed by window name and BizMode, so sales and purchases keep a
             // separate price type and percent.
             m_cfgForm = GMod.GetUserConfig(
-                this.GetType().Name + "_" + _bizMode.ToString(), 1);
+                this.GetType().Name + "_" + _bizMode.ToString(), BizConfigLocation.UserConfig);
         }
 
 
@@ -348,7 +348,8 @@ namespace J3Main
             // 판매전표 테이블에 데이터 입력/수정
             if (_saveMode == SaveMode.ADDNEW)
             {
-                if (_dbMst.InsertRow(_dtRowMst) == false)
+                // Only a new master is inserted inside a transaction.
+                if (_dbMst.InsertRow(_dtRowMst, useTransaction: true) == false)
                 {
                     return -1;
                 }
@@ -356,7 +357,7 @@ namespace J3Main
             else
             {
                 // In EDIT mode only the ccode column is sent to the database.
-                if (_dbMst.UpdateField(_dtRowMst, "ccode") == false)
+                if (_dbMst.UpdateField(_dtRowMst, "ccode", useTransaction: false) == false)
                 {
                     return -1;
                 }

@@ -319,16 +319,9 @@ namespace J3Main
             }
             else if (m_dtRowMst.RowState == DataRowState.Modified)
             {
-                if (!SaveWindowHelper.IsValid(Owner, m_dbMst, SaveMode.EDIT, m_dtRowMst))
+                if (!SaveWindowHelper.IsValid(Owner, m_dbMst, SaveMode.EDIT, m_dtRowMst)
+                    || !SaveWindowHelper.UpdateChangedFields(m_dbMst, m_dtRowMst, field => m_dbMst.UpdateField(m_dtRowMst, field, true)))
                     return false;
-                // UpdateField 가 행의 변경을 확정하므로 바뀐 항목을 먼저 모은다.
-                string[] fields = m_dtRowMst.Table.Columns.Cast<DataColumn>().Select(col => col.ColumnName)
-                    .Where(field => field != "data_updater" && m_dbMst.IsModifiedRowItem(m_dtRowMst, field)).ToArray();
-                foreach (string field in fields)
-                {
-                    if (!m_dbMst.UpdateField(m_dtRowMst, field, true))
-                        return false;
-                }
             }
 
             return SaveWindowHelper.SaveLines(Owner, m_dbDet, m_dtTableDet, m_dtRowMst, MasterIndex);

@@ -9,6 +9,7 @@ using DevExpress.Xpf.Grid;
 using MjLib;
 using MjWpfControls;
 using MjWpfForms;
+using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Modules;
 
@@ -294,13 +295,9 @@ namespace J3Main
             }
             else if (m_dtRowMst.RowState == DataRowState.Modified)
             {
-                if (!IsValidRow(m_dbMst, SaveMode.EDIT, m_dtRowMst))
+                if (!IsValidRow(m_dbMst, SaveMode.EDIT, m_dtRowMst)
+                    || !SaveWindowHelper.UpdateChangedFields(m_dbMst, m_dtRowMst, field => m_dbMst.UpdateField(m_dtRowMst, field, true)))
                     return false;
-                foreach (string field in new[] { "dealdate", "ccode", "remarks" })
-                {
-                    if (m_dbMst.IsModifiedRowItem(m_dtRowMst, field) && !m_dbMst.UpdateField(m_dtRowMst, field, true))
-                        return false;
-                }
             }
 
             foreach (DataRow row in m_dtTableDet.Select("", "", DataViewRowState.Added | DataViewRowState.ModifiedCurrent))

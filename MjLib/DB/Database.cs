@@ -22,6 +22,7 @@ namespace MjLib.DB
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
         DbConnection m_conn;
+        DbTransaction m_tx;
         LogWriter m_log;
         SqlLogWriteType m_logType = SqlLogWriteType.None;
         bool m_logSelect;
@@ -105,6 +106,7 @@ namespace MjLib.DB
         {
             Ready();
             DbCommand cmd = m_conn.CreateCommand();
+            cmd.Transaction = m_tx;
             cmd.CommandText = EngineSql(sql);
             if (ps != null) cmd.Parameters.AddRange(ps);
             Record(sql);
@@ -120,6 +122,31 @@ namespace MjLib.DB
                 da.Fill(dt);
             }
             return dt;
+        }
+
+        /// <summary>
+        /// Runs <paramref name="work"/> in one transaction: its statements are committed when it returns
+        /// true and rolled back when it returns false or throws (the exception goes on). Run inside
+        /// another call, it is part of that one's transaction.
+        /// </summary>
+        public bool RunInTransaction(Func<bool> work)
+        {
+            if (m_tx != null) return work();
+            Ready();
+            m_tx = m_conn.BeginTransaction();
+            bool done = false;
+            try
+            {
+                done = work();
+            }
+            finally
+            {
+                DbTransaction tx = m_tx;
+                m_tx = null;
+                if (done) tx.Commit(); else tx.Rollback();
+                tx.Dispose();
+            }
+            return done;
         }
         #endregion
 

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Data;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -79,6 +80,17 @@ namespace J3Main.BaseClasses
 
             ControlsUtil.PerformClick(_btnSave);
             e.Handled = true;
+        }
+
+        /// <summary>
+        /// 전표 마스터의 바뀐 항목(수정자 제외)을 테이블의 한 항목 수정(_updateField)으로 하나씩 고친다.
+        /// 한 항목 수정이 행의 변경을 확정하므로 바뀐 항목을 먼저 모은다.
+        /// </summary>
+        public static bool UpdateChangedFields(TableBase _table, DataRow _row, Func<string, bool> _updateField)
+        {
+            string[] fields = _row.Table.Columns.Cast<DataColumn>().Select(col => col.ColumnName)
+                .Where(field => field != "data_updater" && _table.IsModifiedRowItem(_row, field)).ToArray();
+            return fields.All(_updateField);
         }
 
         /// <summary>

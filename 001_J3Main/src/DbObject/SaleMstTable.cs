@@ -31,14 +31,25 @@ namespace J3Main.DbObject
             m_bizMode = _bizMode;
         }
 
+        public override bool InsertRow(DataRow _dtRow, bool _isCheckedValidity = false)
+        {
+            return InsertRow(_dtRow, _isCheckedValidity, false);
+        }
+
         /// <summary>
         /// 입력 : 거래일자/사업장별 순번(dealseq)과 거래번호(dealnum = yyMMdd + 순번4 + 입력자2)를 매긴다.
         /// </summary>
-        public override bool InsertRow(DataRow _dtRow, bool _isCheckedValidity = false)
+        /// <param name="useTransaction">순번을 매기고 입력하는 것을 한 트랜잭션으로</param>
+        public bool InsertRow(DataRow _dtRow, bool _isCheckedValidity = false, bool useTransaction = false)
         {
             if (!_isCheckedValidity && !IsValidInput(SaveMode.ADDNEW, _dtRow))
                 return false;
 
+            return useTransaction ? m_db.RunInTransaction(() => Insert(_dtRow)) : Insert(_dtRow);
+        }
+
+        private bool Insert(DataRow _dtRow)
+        {
             DateTime dealdate = Convert.ToDateTime(_dtRow["dealdate"]);
             int dealseq = m_db.GetNextSeq(TABLE_NAME, "dealseq",
                 string.Format("dealdate = {0} AND ocode = {1}", SqlDate(m_db, dealdate.Date), Convert.ToInt32(_dtRow["ocode"])), -1);
@@ -76,14 +87,20 @@ namespace J3Main.DbObject
         }
 
         /// <summary>
-        /// 한 항목만 수정 ("data_updated"이면 수정시각만 갱신). 행은 수정된 채로 두므로 바뀐 항목마다 이어서 부를 수 있다.
-        /// 거래처가 바뀌면 전표 합계를 이전 거래처 잔액에서 새 거래처로 옮기고, 적립 포인트는 이전 거래처에서 빼고 전표에서 지운다 (POS 거래처 변경과 같다).
+        /// 한 항목만 수정 ("data_updated"이면 수정시각만 갱신). 수정한 행은 변경을 확정한다.
+        /// 거래처가 바뀌면 전표의 합계 잔액과 상세의 적립 포인트를 이전 거래처에서 새 거래처로 옮긴다. (상세를 이어서 수정하면 SaleDetTable.UpdateRow 가 차액만 더한다)
         /// </summary>
-        public bool UpdateField(DataRow _dtRow, string _fieldName, bool _isCheckedValidity = false)
+        /// <param name="useTransaction">수정과 잔액/포인트 이동을 한 트랜잭션으로</param>
+        public bool UpdateField(DataRow _dtRow, string _fieldName, bool _isCheckedValidity = false, bool useTransaction = false)
         {
             if (!_isCheckedValidity && !IsValidInput(SaveMode.EDIT, _dtRow))
                 return false;
 
+            return useTransaction ? m_db.RunInTransaction(() => Update(_dtRow, _fieldName)) : Update(_dtRow, _fieldName);
+        }
+
+        private bool Update(DataRow _dtRow, string _fieldName)
+        {
             int midx = Convert.ToInt32(_dtRow[KeyField]);
             DataTable saved = _fieldName != "ccode" ? null : m_db.GetDataTable(string.Format(
                 "SELECT m.ccode, SUM(d.tot_amt) AS sum_total, {3} AS sum_point FROM {0} m LEFT JOIN {1} d ON m.{2} = d.{2} WHERE m.{2} = @midx GROUP BY m.ccode",
@@ -124,13 +141,14 @@ namespace J3Main.DbObject
                 CustomersTable.UpdateCurrentBalance(m_db, Convert.ToInt32(_dtRow["ccode"]), total, m_bizMode);
                 if (point != 0)
                 {
-                    m_db.ExecuteNonQuery(string.Format("UPDATE {0} SET `savepoint` = 0 WHERE {1} = @midx", TABLE_DET_NAME, CODE_FIELD), new[] { m_db.CreateDbParameter("@midx", midx) });
                     CustomersTable.UpdateCurnPoint(m_db, oldCcode, point * -1);
+                    CustomersTable.UpdateCurnPoint(m_db, Convert.ToInt32(_dtRow["ccode"]), point);
                 }
             }
 
             if (_fieldName != "data_updated")
                 _dtRow["data_updated"] = DateTime.Now;
+            _dtRow.AcceptChanges();
 
             return true;
         }

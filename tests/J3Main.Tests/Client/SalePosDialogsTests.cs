@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Tests.DbObjectTests;
 using Xunit;
@@ -90,17 +91,16 @@ namespace J3Main.Tests.Client
             TableBase.ChangedAssign(row, "dealdate", new DateTime(2024, 7, 2));
             TableBase.ChangedAssign(row, "ccode", 82);
             TableBase.ChangedAssign(row, "remarks", "이관");
-            foreach (string field in new[] { "dealdate", "ccode", "remarks" })
-            {
-                if (mst.IsModifiedRowItem(row, field))
-                    Assert.True(mst.UpdateField(row, field, true));
-            }
+            Assert.True(SaveWindowHelper.UpdateChangedFields(mst, row, field => mst.UpdateField(row, field, true)));
 
+            Assert.Equal(DataRowState.Unchanged, row.RowState);
             Assert.Equal(1, Count("sale_m", "midx = 301 AND dealdate = '2024-07-02' AND ccode = 82 AND remarks = '이관'"));
             Assert.Equal(5000 - 3000, Scalar("SELECT cur_recvbl FROM customers WHERE code = 81"));
             Assert.Equal(100 + 3000, Scalar("SELECT cur_recvbl FROM customers WHERE code = 82"));
+            // The lines keep their points, which go to the new customer (a later delete takes them off it).
             Assert.Equal(0, Scalar("SELECT cur_pt FROM customers WHERE code = 81"));
-            Assert.Equal(0, Scalar("SELECT SUM(savepoint) FROM sale_d WHERE midx = 301"));
+            Assert.Equal(30, Scalar("SELECT SUM(savepoint) FROM sale_d WHERE midx = 301"));
+            Assert.Equal(30, Scalar("SELECT cur_pt FROM customers WHERE code = 82"));
 
             // Saved again (say after a failed line), the slip is already the new customer's.
             Assert.True(mst.UpdateField(row, "ccode", true));
