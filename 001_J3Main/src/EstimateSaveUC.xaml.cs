@@ -328,27 +328,15 @@ namespace J3Main
         }
 
         /// <summary>
-        /// 저장 : 마스터를 입력(신규) 또는 수정한 뒤, 추가된 품목은 입력하고 바뀐 품목은 수정한다.
+        /// 저장 : 품목이 있으면 마스터를 입력(신규) 또는 수정한 뒤, 추가된 품목은 입력하고 바뀐 품목은 수정한다.
         /// </summary>
         private bool DataSave()
         {
             AssignMaster();
-            TableBase.ChangedAssign(m_dtRowMst, "data_updater", GVar.LoginUser.UserCode);
-
-            if (MasterIndex < 0)
-            {
-                m_dtRowMst["data_creator"] = GVar.LoginUser.UserCode;
-                if (!SaveWindowHelper.IsValid(Owner, m_dbMst, SaveMode.ADDNEW, m_dtRowMst) || !m_dbMst.InsertRow(m_dtRowMst, true))
-                    return false;
-                MasterIndex = (int)m_dtRowMst["midx"];
-            }
-            else if (m_dtRowMst.RowState == DataRowState.Modified)
-            {
-                if (!SaveWindowHelper.IsValid(Owner, m_dbMst, SaveMode.EDIT, m_dtRowMst) || !m_dbMst.UpdateRow(m_dtRowMst, true))
-                    return false;
-            }
-
-            return SaveWindowHelper.SaveLines(Owner, m_dbDet, m_dtTableDet, m_dtRowMst, MasterIndex);
+            int midx = MasterIndex;
+            bool saved = SaveWindowHelper.SaveSlip(SaveWindowHelper.Validator(Owner), m_dbMst, m_dtRowMst, ref midx, () => m_dbMst.UpdateRow(m_dtRowMst, true), m_dbDet, m_dtTableDet);
+            MasterIndex = midx;
+            return saved;
         }
 
         /// <summary>
@@ -554,7 +542,7 @@ namespace J3Main
 
             if (!DataSave())
             {
-                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
+                MessageBox.Show(m_dtTableDet.Rows.Count == 0 ? Properties.Resources.MSG_ROWS_ZERO : Properties.Resources.MSG_SAVE_FAIL);
                 return;
             }
 

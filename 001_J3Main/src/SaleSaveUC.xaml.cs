@@ -141,6 +141,7 @@ namespace J3Main
             m_dtRowMst["dealdate"] = _dealDate;
             m_dtRowMst["ccode"] = _custCode;
             m_dtRowMst["ocode"] = GVar.LoginUser.OfficeCode;
+            m_dtRowMst["input_type"] = DataInputPath.OFFLINE_BASIC;
             m_dtRowMst.AcceptChanges();
 
             m_dtTableDet = GVar.Db.GetEmptyDataTable(m_dbDet.TableName);
@@ -277,56 +278,19 @@ namespace J3Main
         }
 
         /// <summary>
-        /// 저장 : 마스터를 입력(신규) 또는 수정한 뒤, 추가된 상세는 입력하고 바뀐 상세는 수정한다.
+        /// 저장 : 상세가 있으면 마스터를 입력(신규)하거나 바뀐 항목을 수정한 뒤, 추가된 상세는 입력하고 바뀐 상세는 수정한다.
         /// </summary>
         private bool DataSave()
         {
             TableBase.ChangedAssign(m_dtRowMst, "dealdate", dtpDealDate.SelectedDate ?? DateTime.Today);
             TableBase.ChangedAssign(m_dtRowMst, "ccode", fbCustomer.GetCodeToInt(0));
             TableBase.ChangedAssign(m_dtRowMst, "remarks", txtRemarks.Text);
-            TableBase.ChangedAssign(m_dtRowMst, "data_updater", GVar.LoginUser.UserCode);
 
-            if (MasterIndex < 0)
-            {
-                m_dtRowMst["data_creator"] = GVar.LoginUser.UserCode;
-                if (!IsValidRow(m_dbMst, SaveMode.ADDNEW, m_dtRowMst) || !m_dbMst.InsertRow(m_dtRowMst, true))
-                    return false;
-                MasterIndex = (int)m_dtRowMst["midx"];
-            }
-            else if (m_dtRowMst.RowState == DataRowState.Modified)
-            {
-                if (!IsValidRow(m_dbMst, SaveMode.EDIT, m_dtRowMst)
-                    || !SaveWindowHelper.UpdateChangedFields(m_dbMst, m_dtRowMst, field => m_dbMst.UpdateField(m_dtRowMst, field, true)))
-                    return false;
-            }
-
-            foreach (DataRow row in m_dtTableDet.Select("", "", DataViewRowState.Added | DataViewRowState.ModifiedCurrent))
-            {
-                row["data_updater"] = GVar.LoginUser.UserCode;
-                if (row.RowState == DataRowState.Added)
-                {
-                    row["midx"] = MasterIndex;
-                    row["data_creator"] = GVar.LoginUser.UserCode;
-                    if (!IsValidRow(m_dbDet, SaveMode.ADDNEW, row) || !m_dbDet.InsertRow(row, m_dtRowMst, true))
-                        return false;
-                }
-                else if (!IsValidRow(m_dbDet, SaveMode.EDIT, row) || !m_dbDet.UpdateRow(row, m_dtRowMst, true))
-                {
-                    return false;
-                }
-            }
-
-            m_dtRowMst.AcceptChanges();
-            return true;
-        }
-
-        private static bool IsValidRow(TableBase _table, SaveMode _saveMode, DataRow _row)
-        {
-            if (_table.IsValidInput(_saveMode, _row))
-                return true;
-
-            MessageBox.Show(_table.LastInvalidErrMessage != string.Empty ? _table.LastInvalidErrMessage : "알 수 없는 오류 발생!");
-            return false;
+            int midx = MasterIndex;
+            bool saved = SaveWindowHelper.SaveSlip(SaveWindowHelper.Validator(Owner), m_dbMst, m_dtRowMst, ref midx,
+                () => SaveWindowHelper.UpdateChangedFields(m_dbMst, m_dtRowMst, field => m_dbMst.UpdateField(m_dtRowMst, field, true)), m_dbDet, m_dtTableDet);
+            MasterIndex = midx;
+            return saved;
         }
 
         /// <summary>
@@ -377,11 +341,8 @@ namespace J3Main
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            if (!DataSave())
-            {
-                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
+            if (!SaveSlip())
                 return;
-            }
 
             FloatMsg.Show(Properties.Resources.MSG_SAVE_SUCC, Window.GetWindow(this));
             RefreshDataTable(MasterIndex);
@@ -399,9 +360,9 @@ namespace J3Main
         }
 
         /// <summary>
-        /// 일괄수정·거래처변경 창은 저장된 행을 고치므로, 화면에서 바뀐 내용을 먼저 저장한다.
+        /// 화면의 전표를 저장한다. (일괄수정·거래처변경 창은 저장된 행을 고치므로 그 전에도) 상세가 없거나 저장하지 못하면 안내한다.
         /// </summary>
-        private bool SaveBeforeDialog()
+        private bool SaveSlip()
         {
             if (m_dtTableDet.Rows.Count == 0)
                 MessageBox.Show(Properties.Resources.MSG_ROWS_ZERO);
@@ -417,7 +378,7 @@ namespace J3Main
         /// </summary>
         private void btnCustChange_Click(object sender, RoutedEventArgs e)
         {
-            if (!SaveBeforeDialog())
+            if (!SaveSlip())
                 return;
 
             SaleCustChangeDialog dialog = new SaleCustChangeDialog(m_bizMode, m_dtRowMst, m_dtTableDet, true) { Owner = Owner };
@@ -436,7 +397,7 @@ namespace J3Main
                 return;
             }
             DataRow[] rows = handles.Select(h => m_dtTableDet.Rows[dataGrid1.GetListIndexByRowHandle(h)]).ToArray();
-            if (!SaveBeforeDialog())
+            if (!SaveSlip())
                 return;
 
             DataTable selected = m_dtTableDet.Clone();

@@ -94,9 +94,45 @@ namespace J3Main.BaseClasses
         }
 
         /// <summary>
+        /// 화면의 테이블 검증(IsValid) : 전표 저장(SaveSlip, ExportSlip)에 넘긴다.
+        /// </summary>
+        public static Func<TableBase, SaveMode, DataRow, bool> Validator(Window _wnd)
+        {
+            return (table, saveMode, row) => IsValid(_wnd, table, saveMode, row);
+        }
+
+        /// <summary>
+        /// 전표 입력 화면의 저장 : 품목이 없으면 아무것도 저장하지 않는다. 새 전표(_midx &lt; 0)는 마스터를 입력하고 그 번호를 _midx 에 돌려주며,
+        /// 저장된 전표는 바뀐 마스터를 _updateMaster 로 고친 뒤, 품목을 저장한다. (_isValid : 테이블 검증)
+        /// </summary>
+        public static bool SaveSlip(Func<TableBase, SaveMode, DataRow, bool> _isValid, TableBase _dbMst, DataRow _mstRow, ref int _midx, Func<bool> _updateMaster, TableBase _dbDet, DataTable _lines)
+        {
+            if (_lines.Rows.Count == 0)
+                return false;
+
+            TableBase.ChangedAssign(_mstRow, "data_updater", GVar.LoginUser.UserCode);
+            if (_midx < 0)
+            {
+                _mstRow["data_creator"] = GVar.LoginUser.UserCode;
+                if (!_isValid(_dbMst, SaveMode.ADDNEW, _mstRow) || !_dbMst.InsertRow(_mstRow, true))
+                    return false;
+                _midx = (int)_mstRow["midx"];
+            }
+            else if (_mstRow.RowState == DataRowState.Modified && (!_isValid(_dbMst, SaveMode.EDIT, _mstRow) || !_updateMaster()))
+            {
+                return false;
+            }
+
+            if (!SaveLines(_isValid, _dbDet, _lines, _mstRow, _midx))
+                return false;
+            _mstRow.AcceptChanges();
+            return true;
+        }
+
+        /// <summary>
         /// 전표 입력 화면의 상세 저장 : 추가된 행은 마스터 번호(_midx)를 붙여 입력하고, 바뀐 행은 수정한다. (_mstRow : 테이블에 넘기는 마스터 행)
         /// </summary>
-        public static bool SaveLines(Window _wnd, TableBase _table, DataTable _lines, DataRow _mstRow, int _midx)
+        private static bool SaveLines(Func<TableBase, SaveMode, DataRow, bool> _isValid, TableBase _table, DataTable _lines, DataRow _mstRow, int _midx)
         {
             foreach (DataRow row in _lines.Select("", "", DataViewRowState.Added | DataViewRowState.ModifiedCurrent))
             {
@@ -109,7 +145,7 @@ namespace J3Main.BaseClasses
                     row["data_creator"] = GVar.LoginUser.UserCode;
                 }
 
-                if (!IsValid(_wnd, _table, saveMode, row)
+                if (!_isValid(_table, saveMode, row)
                     || !((saveMode == SaveMode.ADDNEW) ? _table.InsertRow(row, _mstRow, true) : _table.UpdateRow(row, _mstRow, true)))
                     return false;
             }

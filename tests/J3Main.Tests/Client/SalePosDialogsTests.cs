@@ -108,6 +108,38 @@ namespace J3Main.Tests.Client
         }
 
         [Fact]
+        public void SlipIsSavedOnlyWithLines()
+        {
+            GVar.ConfigDB = new Options(GVar.Db);
+            GVar.Db.ExecuteNonQuery("INSERT INTO customers (code, comp_name) VALUES (91, '전표상사')");
+            var mst = new SaleMstTable(GVar.Db, BizMode.SALE);
+            var det = new SaleDetTable(GVar.Db, BizMode.SALE);
+            DataRow row = mst.GetNewRow(GVar.Db.GetEmptyDataTable("sale_m"));
+            row["dealdate"] = new DateTime(2024, 8, 1);
+            row["ccode"] = 91;
+            row["ocode"] = 1;
+            DataTable lines = GVar.Db.GetEmptyDataTable("sale_d");
+            // The screens' SaveWindowHelper.Validator, without its message.
+            Func<TableBase, SaveMode, DataRow, bool> isValid = (table, saveMode, r) => table.IsValidInput(saveMode, r);
+
+            // As SaleSaveUC, EstimateSaveUC and SaleOrderSaveUC save: a slip with no line saves nothing.
+            int midx = -1;
+            Assert.False(SaveWindowHelper.SaveSlip(isValid, mst, row, ref midx, null, det, lines));
+            Assert.Equal(0, Count("sale_m", "ccode = 91"));
+
+            DataRow line = det.GetNewRow(lines);
+            line["pcode"] = 5;
+            line["qty"] = 2d;
+            line["price"] = 500d;
+            line["tot_amt"] = 1100d;
+            line["tax_type"] = 1;
+            line["scode"] = 1;
+            Assert.True(SaveWindowHelper.SaveSlip(isValid, mst, row, ref midx, null, det, lines));
+            Assert.Equal(1, Count("sale_m", "ccode = 91 AND midx = " + midx));
+            Assert.Equal(1, Count("sale_d", "seq = 1 AND input_type = 6 AND midx = " + midx));
+        }
+
+        [Fact]
         public void NewLinesTakeTheCustomersDiscountRateElseTheirCategorysForSales()
         {
             // The rate FnPrice.GetAllDiscount applies to the lines SaleSaveUC adds (through
