@@ -28,7 +28,6 @@ namespace J3Main
         private IConfigManager m_cfgForm;
         private IConfigManager m_cfgGrid;
 
-        private DataTable m_dtTableMst;
         private DataRow m_dtRowMst;
         private DataTable m_dtTableDet;
 
@@ -82,13 +81,14 @@ namespace J3Main
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            if (!LoadedCommon(m_cfgForm))
+            if (!GVar.Auth.CheckAuth(GetType().Name, m_bizMode.ToString(), AuthorityType.VIEW_OR_USE) || !LoadedCommon(m_cfgForm))
             {
                 Close();
                 return;
             }
 
             dataGrid1.SetMjStyle(m_cfgGrid, this, MjDataGrid.MjDataGridStyle.EditView);
+            fbCustomer.Parms = new CustomersFindWindow.Params(string.Empty) { BizMode = m_bizMode, IsAllowAddNew = true };
             ApplyOptions();
 
             if (m_args != null)
@@ -136,8 +136,7 @@ namespace J3Main
         public void DoNewSlip(DateTime _dealDate, int _custCode, string _custName)
         {
             MasterIndex = -1;
-            m_dtTableMst = GVar.Db.GetEmptyDataTable(m_dbMst.TableName);
-            m_dtRowMst = m_dbMst.GetNewRow(m_dtTableMst);
+            m_dtRowMst = m_dbMst.GetNewRow(GVar.Db.GetEmptyDataTable(m_dbMst.TableName));
             m_dtRowMst["dealdate"] = _dealDate;
             m_dtRowMst["ccode"] = _custCode;
             m_dtRowMst["ocode"] = GVar.LoginUser.OfficeCode;
@@ -164,7 +163,6 @@ namespace J3Main
             }
 
             MasterIndex = _masterIndex;
-            m_dtTableMst = mst;
             m_dtRowMst = mst.Rows[0];
             // 재고(stock_qty) : 상세행 창고의 현재고
             m_dtTableDet = GVar.Db.GetDataTable(string.Format("SELECT d.*, s.qty AS stock_qty FROM ({0} AS d INNER JOIN {1} AS m ON d.midx = m.midx)"
@@ -240,10 +238,9 @@ namespace J3Main
                 CalcAmount(row);
             }
 
-            DataTable cust = ccode <= 0 ? null : GVar.Db.GetDataTable(string.Format("SELECT code, vattype, {0}_price_no AS price_no, {0}_dcrate AS dcrate FROM customers WHERE code = @code",
-                m_bizMode == BizMode.BUY ? "buy" : "sale"), new[] { GVar.Db.CreateDbParameter("@code", ccode) });
-            if (cust != null && cust.Rows.Count > 0)
-                FnPrice.SaleReCalcPrice(GVar.Db, added, cust.Rows[0], FnPrice.PriceReCalcKind.CUSTOMER, 100, m_bizMode, parms.Ocode, dtpDealDate.SelectedDate ?? DateTime.Today);
+            DataRow cust = GetCustomerRow();
+            if (cust != null)
+                FnPrice.SaleReCalcPrice(GVar.Db, added, cust, FnPrice.PriceReCalcKind.CUSTOMER, 100, m_bizMode, parms.Ocode, dtpDealDate.SelectedDate ?? DateTime.Today);
 
             double unsaved = added.Select().Concat(m_dtTableDet.Select("", "", DataViewRowState.Added)).Sum(r => Convert.ToDouble(r["tot_amt"]));
             if (m_bizMode == BizMode.SALE && ccode > 0 && CustomersTable.IsOverCreditLimit(GVar.Db, ccode, unsaved, false))
@@ -252,6 +249,37 @@ namespace J3Main
             foreach (DataRow row in added.Rows)
                 m_dtTableDet.ImportRow(row);
             ShowTotal();
+        }
+
+        /// <summary>
+        /// 전표 거래처의 단가/할인 정보 (code, vattype, price_no, dcrate : 매입/매출), 거래처가 없으면 null
+        /// </summary>
+        private DataRow GetCustomerRow()
+        {
+            DataTable cust = fbCustomer.GetCodeToInt(0) <= 0 ? null : GVar.Db.GetDataTable(string.Format("SELECT code, vattype, {0}_price_no AS price_no, {0}_dcrate AS dcrate FROM customers WHERE code = @code",
+                m_bizMode == BizMode.BUY ? "buy" : "sale"), new[] { GVar.Db.CreateDbParameter("@code", fbCustomer.GetCodeToInt(0)) });
+            return cust != null && cust.Rows.Count > 0 ? cust.Rows[0] : null;
+        }
+
+        /// <summary>
+        /// 수량이나 단가가 바뀐 상세의 할인을 다시 구한다 (특별할인, 거래처/상품분류 할인율 : PosWindow 의 CellValueChanged_QtyOrPrice 와 같다).
+        /// 할인을 단가에 넣는 설정이면 상품을 넣을 때 단가에 들어갔으므로 할인은 0 이다.
+        /// </summary>
+        private void CalcDiscount(DataRow _row)
+        {
+            DataRow cust = GetCustomerRow();
+            int ccode = fbCustomer.GetCodeToInt(0);
+            int pcode = (int)_row["pcode"];
+            double qty = Convert.ToDouble(_row["qty"]);
+            double price = Convert.ToDouble(_row["price"]);
+            DateTime dealdate = dtpDealDate.SelectedDate ?? DateTime.Today;
+
+            double supl, vat, tot;
+            FnPrice.GetAmtVatTot(qty * price, (TaxType)Convert.ToInt32(_row["tax_type"]), (TaxCalculateType)(cust == null ? 0 : Convert.ToInt32(cust["vattype"])), out supl, out vat, out tot);
+            bool isSpecial = price == FnPrice.GetSpecialPrice(GVar.Db, pcode, ccode, m_bizMode, dealdate, true);
+            bool isApplyDcToPrice;
+            double dc = FnPrice.GetAllDiscount(GVar.Db, m_bizMode, dealdate, ccode, pcode, cust == null ? 0 : Convert.ToDouble(cust["dcrate"]), qty, price, isSpecial, tot, out isApplyDcToPrice);
+            _row["dc"] = isApplyDcToPrice ? 0 : dc;
         }
 
         /// <summary>
@@ -272,29 +300,85 @@ namespace J3Main
         {
             if (e.Column.FieldName == "qty" || e.Column.FieldName == "price" || e.Column.FieldName == "dc")
             {
-                CalcAmount(m_dtTableDet.Rows[dataGrid1.GetListIndexByRowHandle(e.RowHandle)]);
+                DataRow row = m_dtTableDet.Rows[dataGrid1.GetListIndexByRowHandle(e.RowHandle)];
+                if (e.Column.FieldName != "dc")
+                    CalcDiscount(row);
+                CalcAmount(row);
                 ShowTotal();
             }
         }
 
         /// <summary>
         /// 저장 : 상세가 있으면 마스터를 입력(신규)하거나 바뀐 항목을 수정한 뒤, 추가된 상세는 입력하고 바뀐 상세는 수정한다.
+        /// 입력(신규)/수정 권한, 마감일과 (세금)계산서 발행(마스터가 바뀌면 모든 상세, 아니면 바뀐 상세)을 확인하고, 거래처가 없으면 저장하지 않는다.
         /// </summary>
         private bool DataSave()
         {
+            if (m_dtTableDet.Rows.Count == 0)
+            {
+                MessageBox.Show(Properties.Resources.MSG_ROWS_ZERO);
+                return false;
+            }
+
+            int ccode = fbCustomer.GetCodeToInt(0);
             TableBase.ChangedAssign(m_dtRowMst, "dealdate", dtpDealDate.SelectedDate ?? DateTime.Today);
-            TableBase.ChangedAssign(m_dtRowMst, "ccode", fbCustomer.GetCodeToInt(0));
+            TableBase.ChangedAssign(m_dtRowMst, "ccode", ccode > 0 ? ccode : (object)DBNull.Value);
             TableBase.ChangedAssign(m_dtRowMst, "remarks", txtRemarks.Text);
+            DataRow[] rows = m_dtTableDet.Select("", "", m_dtRowMst.RowState == DataRowState.Modified ? DataViewRowState.CurrentRows : DataViewRowState.ModifiedCurrent);
+            if (!GVar.Auth.CheckAuth(GetType().Name, m_bizMode.ToString(), MasterIndex < 0 ? AuthorityType.INPUT : AuthorityType.EDIT) || !IsEditable(rows, "수정을"))
+                return false;
 
             int midx = MasterIndex;
             bool saved = SaveWindowHelper.SaveSlip(SaveWindowHelper.Validator(Owner), m_dbMst, m_dtRowMst, ref midx,
                 () => SaveWindowHelper.UpdateChangedFields(m_dbMst, m_dtRowMst, field => m_dbMst.UpdateField(m_dtRowMst, field, true)), m_dbDet, m_dtTableDet);
             MasterIndex = midx;
-            return saved;
+            if (!saved)
+            {
+                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
+                return false;
+            }
+
+            SendDataChangedMsg();
+            return true;
         }
 
         /// <summary>
-        /// 선택한 상세행 삭제 (저장된 행은 DB에서 지우고, 상세가 모두 지워지면 마스터도 지운다)
+        /// 마감일(LastClosingDate) 이전 전표와 (세금)계산서가 발행된 상세는 고치거나 지울 수 없다. (SaleManageUC 의 삭제, PosWindow 의 마감 전표와 같다)
+        /// </summary>
+        /// <param name="_rows">고치거나 지울 상세</param>
+        /// <param name="_action">안내할 작업 ("수정을", "삭제를")</param>
+        private bool IsEditable(IEnumerable<DataRow> _rows, string _action)
+        {
+            DateTime dealdate = dtpDealDate.SelectedDate ?? DateTime.Today;
+            if (MasterIndex > 0 && (DateTime)m_dtRowMst["dealdate", DataRowVersion.Original] < dealdate)
+                dealdate = (DateTime)m_dtRowMst["dealdate", DataRowVersion.Original];
+            if (dealdate <= GVar.ConfigDB.LastClosingDate)
+            {
+                MsgBox.ShowInformation(Properties.Resources.MSG_DATA_CLOSED);
+                return false;
+            }
+
+            if (_rows.Any(row => row["taxno"] != DBNull.Value))
+            {
+                MsgBox.ShowInformation(string.Format("(세금)계산서가 발행된 전표는 {0} 할 수 없습니다.", _action));
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// 매입/매출 관리 화면이 열려 있으면 탭이 활성화될 때 다시 조회하게 한다. (ReceiptManageUC 와 같다)
+        /// </summary>
+        private void SendDataChangedMsg()
+        {
+            SaleManageUC uc = ((MainWindow)Application.Current.MainWindow).GetPanelByTagName(typeof(SaleManageUC).Name + "_" + m_bizMode, false) as SaleManageUC;
+            if (uc != null)
+                uc.NeedRefreshState = 1;
+        }
+
+        /// <summary>
+        /// 선택한 상세행 삭제 : 저장된 행은 삭제 권한, 마감일과 (세금)계산서 발행을 확인하고 DB에서 지운 뒤 삭제 로그를 남기고 마스터의 수정시각을 갱신한다.
+        /// (SaleManageUC 의 삭제와 같다) 상세가 모두 지워지면 마스터도 지운다.
         /// </summary>
         private void DeleteDetail()
         {
@@ -306,12 +390,17 @@ namespace J3Main
             }
 
             DataRow row = m_dtTableDet.Rows[dataGrid1.GetListIndexByRowHandle(handle)];
-            if (row.RowState != DataRowState.Added)
+            bool isSaved = row.RowState != DataRowState.Added;
+            if (isSaved)
             {
-                if (MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "삭제") != MessageBoxResult.Yes)
+                if (!GVar.Auth.CheckAuth(GetType().Name, m_bizMode.ToString(), AuthorityType.DEL) || !IsEditable(new[] { row }, "삭제를")
+                    || MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "삭제") != MessageBoxResult.Yes)
                     return;
-                if (!m_dbDet.DeleteRow(MasterIndex.ToString(), row["seq", DataRowVersion.Original].ToString()))
+                row.RejectChanges();
+                if (!m_dbDet.DeleteRow(MasterIndex.ToString(), row["seq"].ToString()))
                     return;
+                m_dbDet.WriteDeletedLog(m_dtRowMst, row);
+                SendDataChangedMsg();
             }
             m_dtTableDet.Rows.Remove(row);
 
@@ -321,6 +410,8 @@ namespace J3Main
                 DoNewSlip((DateTime)m_dtRowMst["dealdate"], 0, string.Empty);
                 return;
             }
+            if (isSaved)
+                m_dbMst.UpdateDataTimeOnly(MasterIndex, GVar.LoginUser.UserCode);
             ShowTotal();
         }
 
@@ -341,7 +432,7 @@ namespace J3Main
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            if (!SaveSlip())
+            if (!DataSave())
                 return;
 
             FloatMsg.Show(Properties.Resources.MSG_SAVE_SUCC, Window.GetWindow(this));
@@ -360,33 +451,22 @@ namespace J3Main
         }
 
         /// <summary>
-        /// 화면의 전표를 저장한다. (일괄수정·거래처변경 창은 저장된 행을 고치므로 그 전에도) 상세가 없거나 저장하지 못하면 안내한다.
-        /// </summary>
-        private bool SaveSlip()
-        {
-            if (m_dtTableDet.Rows.Count == 0)
-                MessageBox.Show(Properties.Resources.MSG_ROWS_ZERO);
-            else if (!DataSave())
-                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
-            else
-                return true;
-            return false;
-        }
-
-        /// <summary>
-        /// 전표 전체를 다른 거래처로 옮기고, 옮겨진 전표를 다시 불러온다.
+        /// 전표 전체를 다른 거래처로 옮기고, 옮겨진 전표를 다시 불러온다. (창은 저장된 상세를 고치므로 화면에서 바뀐 내용을 먼저 저장한다)
         /// </summary>
         private void btnCustChange_Click(object sender, RoutedEventArgs e)
         {
-            if (!SaveSlip())
+            if (!DataSave() || !IsEditable(m_dtTableDet.Select(), "수정을"))
                 return;
 
             SaleCustChangeDialog dialog = new SaleCustChangeDialog(m_bizMode, m_dtRowMst, m_dtTableDet, true) { Owner = Owner };
-            RefreshDataTable(dialog.ShowDialog() == true ? dialog.NewMasterIndex : MasterIndex);
+            bool isMoved = dialog.ShowDialog() == true;
+            if (isMoved)
+                SendDataChangedMsg();
+            RefreshDataTable(isMoved ? dialog.NewMasterIndex : MasterIndex);
         }
 
         /// <summary>
-        /// 선택한 상세행들의 창고, 담당자, 비고를 한꺼번에 수정
+        /// 선택한 상세행들의 창고, 담당자, 비고를 한꺼번에 수정 (창은 저장된 상세를 고치므로 화면에서 바뀐 내용을 먼저 저장한다)
         /// </summary>
         private void btnMultiEdit_Click(object sender, RoutedEventArgs e)
         {
@@ -397,14 +477,16 @@ namespace J3Main
                 return;
             }
             DataRow[] rows = handles.Select(h => m_dtTableDet.Rows[dataGrid1.GetListIndexByRowHandle(h)]).ToArray();
-            if (!SaveSlip())
+            if (!DataSave() || !IsEditable(rows, "수정을"))
                 return;
 
             DataTable selected = m_dtTableDet.Clone();
             foreach (DataRow row in rows)
                 selected.ImportRow(row);
-            if (new SaleDetMutilSaveWindow(m_bizMode, m_dtRowMst, selected) { Owner = Owner }.ShowDialog() == true)
-                RefreshDataTable(MasterIndex);
+            if (new SaleDetMutilSaveWindow(m_bizMode, m_dtRowMst, selected) { Owner = Owner }.ShowDialog() != true)
+                return;
+            SendDataChangedMsg();
+            RefreshDataTable(MasterIndex);
         }
 
         /// <summary>

@@ -108,7 +108,7 @@ namespace J3Main.Tests.Client
         }
 
         [Fact]
-        public void SlipIsSavedOnlyWithLines()
+        public void SlipIsSavedOnlyWithLinesAndACustomer()
         {
             GVar.ConfigDB = new Options(GVar.Db);
             GVar.Db.ExecuteNonQuery("INSERT INTO customers (code, comp_name) VALUES (91, '전표상사')");
@@ -134,6 +134,13 @@ namespace J3Main.Tests.Client
             line["tot_amt"] = 1100d;
             line["tax_type"] = 1;
             line["scode"] = 1;
+            // An empty customer box is assigned as no customer (SaleSaveUC, as SaleOrderSaveUC), which the master refuses.
+            row["ccode"] = DBNull.Value;
+            Assert.False(SaveWindowHelper.SaveSlip(isValid, mst, row, ref midx, null, det, lines));
+            Assert.Equal("ccode", mst.LastInvalidErrField);
+            Assert.Equal(0, Count("sale_m", "dealdate = '2024-08-01'"));
+
+            row["ccode"] = 91;
             Assert.True(SaveWindowHelper.SaveSlip(isValid, mst, row, ref midx, null, det, lines));
             Assert.Equal(1, Count("sale_m", "ccode = 91 AND midx = " + midx));
             Assert.Equal(1, Count("sale_d", "seq = 1 AND input_type = 6 AND midx = " + midx));
