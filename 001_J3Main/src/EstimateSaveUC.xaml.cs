@@ -403,7 +403,7 @@ namespace J3Main
         }
 
         /// <summary>
-        /// 견적 품목을 새 주문(수주) 또는 매출전표의 품목으로 옮겨 적는다.
+        /// 견적 품목을 새 주문(수주) 또는 매출전표의 품목으로 한 트랜잭션에 옮겨 적는다. (하나라도 실패하면 아무것도 남기지 않는다)
         /// </summary>
         /// <returns>만든 마스터 번호, 실패시 -1</returns>
         private int ExportLines(TableBase _dbMst, DataRow _mstRow, TableBase _dbDet, Action<DataRow> _setLine)
@@ -411,26 +411,8 @@ namespace J3Main
             _mstRow["ccode"] = m_dtRowMst["ccode"];
             _mstRow["ocode"] = m_dtRowMst["ocode"];
             _mstRow["remarks"] = m_dtRowMst["remarks"];
-            _mstRow["input_type"] = DataInputPath.BASIC_COPY;
-            _mstRow["data_creator"] = _mstRow["data_updater"] = GVar.LoginUser.UserCode;
-            if (!SaveWindowHelper.IsValid(Owner, _dbMst, SaveMode.ADDNEW, _mstRow) || !_dbMst.InsertRow(_mstRow, true))
-                return -1;
-
-            DataTable detTable = GVar.Db.GetEmptyDataTable(_dbDet.TableName);
-            foreach (DataRow line in m_dtTableDet.Rows)
-            {
-                DataRow row = _dbDet.GetNewRow(detTable);
-                foreach (string field in new[] { "pcode", "pname", "pnorm", "qty", "price", "sup_amt", "vat", "tot_amt", "tax_type", "box_qty", "pce_qty", "remarks" })
-                    row[field] = line[field];
-                row["midx"] = _mstRow["midx"];
-                row["input_type"] = DataInputPath.BASIC_COPY;
-                row["data_creator"] = row["data_updater"] = GVar.LoginUser.UserCode;
-                _setLine(row);
-                if (!SaveWindowHelper.IsValid(Owner, _dbDet, SaveMode.ADDNEW, row) || !_dbDet.InsertRow(row, _mstRow, true))
-                    return -1;
-            }
-
-            return (int)_mstRow["midx"];
+            return SaveWindowHelper.ExportSlip(SaveWindowHelper.Validator(Owner), _dbMst, _mstRow, _dbDet, m_dtTableDet,
+                new[] { "pcode", "pname", "pnorm", "qty", "price", "sup_amt", "vat", "tot_amt", "tax_type", "box_qty", "pce_qty", "remarks" }, _setLine);
         }
 
         private void ExportToOrder()

@@ -214,7 +214,7 @@ namespace J3Main
             if (!succ || code <= 0)
                 return;
 
-            if (MasterIndex > 0 && code != Convert.ToInt32(m_dtRowMst["ccode"]) && m_cfgForm.GetValue("거래처변경시_새전표", true.ToString()) == true.ToString())
+            if (MasterIndex > 0 && !code.ToString().Equals(Convert.ToString(m_dtRowMst["ccode"])) && m_cfgForm.GetValue("거래처변경시_새전표", true.ToString()) == true.ToString())
                 DoNew(code, fbCustomer.Text);
             SetCustVatType(code);
         }
@@ -366,32 +366,39 @@ namespace J3Main
         }
 
         /// <summary>
-        /// 주문의 저장된 품목과 마스터를 지운다. (납품/종결 처리된 품목이 있으면 지우지 않음)
+        /// 주문(_midx)의 저장된 품목(_rows)을 한 트랜잭션으로 지우고, 품목이 남지 않은 마스터도 지운다. (납품/종결 처리된 품목이 있으면 지우지 않음)
         /// </summary>
-        private bool DeleteSlipRows()
+        private bool DeleteSlipRows(int _midx, DataRow[] _rows)
         {
-            DataRow[] rows = m_dtTableDet.Select("", "", DataViewRowState.Unchanged | DataViewRowState.ModifiedCurrent);
-            foreach (DataRow row in rows)
+            foreach (DataRow row in _rows)
             {
-                if (!m_dbDet.IsValidDelete(MasterIndex.ToString(), row["seq", DataRowVersion.Original].ToString()))
+                if (!m_dbDet.IsValidDelete(_midx.ToString(), row["seq", DataRowVersion.Original].ToString()))
                 {
                     MessageBox.Show(m_dbDet.LastInvalidErrMessage);
                     return false;
                 }
             }
-            foreach (DataRow row in rows)
+            return GVar.Db.RunInTransaction(() =>
             {
-                if (!m_dbDet.DeleteRow(MasterIndex.ToString(), row["seq", DataRowVersion.Original].ToString(), true))
+                if (_rows.Any(row => !m_dbDet.DeleteRow(_midx.ToString(), row["seq", DataRowVersion.Original].ToString(), true)))
                     return false;
-            }
-            m_dbMst.DeleteEmptyMaster(MasterIndex);
-            return true;
+                m_dbMst.DeleteEmptyMaster(_midx);
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// 화면의 품목 중 저장된 것
+        /// </summary>
+        private DataRow[] SavedRows()
+        {
+            return m_dtTableDet.Select("", "", DataViewRowState.Unchanged | DataViewRowState.ModifiedCurrent);
         }
 
         private void DeleteSlip()
         {
             if (MasterIndex < 0 || !GVar.Auth.CheckAuth(AuthName, AuthorityType.DEL)
-                || MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "주문 삭제") != MessageBoxResult.Yes || !DeleteSlipRows())
+                || MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "주문 삭제") != MessageBoxResult.Yes || !DeleteSlipRows(MasterIndex, SavedRows()))
                 return;
 
             FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, Window.GetWindow(this));
@@ -424,6 +431,7 @@ namespace J3Main
 
         /// <summary>
         /// 일괄납품 : 품목마다 남은 수량을 납품 처리하고, 대화상자에서 고르면 그 수량으로 매출(매입)전표 하나를 만든다.
+        /// 한 트랜잭션으로 처리하여, 어느 품목이라도 실패하면 전표도 납품도 남기지 않는다.
         /// </summary>
         private void DeliveryAll()
         {
@@ -438,51 +446,56 @@ namespace J3Main
             if (dlg.ShowDialog() != true)
                 return;
 
+            if (dlg.ResultIsExportSale && m_bizMode == BizMode.SALE && CustomersTable.IsOverCreditLimit(GVar.Db, (int)m_dtRowMst["ccode"], rows.Sum(row => RemainAmount(row)), false))
+                return;
+
             SaleMstTable dbSaleMst = new SaleMstTable(GVar.Db, m_bizMode);
             SaleDetTable dbSaleDet = new SaleDetTable(GVar.Db, m_bizMode);
             DataRow saleMst = null;
-            DataTable saleDetTable = null;
-            if (dlg.ResultIsExportSale)
+            DataTable saleDetTable = GVar.Db.GetEmptyDataTable(dbSaleDet.TableName);
+            bool isDone = GVar.Db.RunInTransaction(() =>
             {
-                if (m_bizMode == BizMode.SALE && CustomersTable.IsOverCreditLimit(GVar.Db, (int)m_dtRowMst["ccode"], rows.Sum(row => RemainAmount(row)), false))
-                    return;
-
-                saleMst = dbSaleMst.GetNewRow(GVar.Db.GetEmptyDataTable(dbSaleMst.TableName));
-                saleMst["dealdate"] = dlg.ResultDate;
-                saleMst["ccode"] = m_dtRowMst["ccode"];
-                saleMst["ocode"] = m_dtRowMst["ocode"];
-                saleMst["input_type"] = DataInputPath.ORDER_DETAIL_TO_SALE;
-                saleMst["data_creator"] = saleMst["data_updater"] = GVar.LoginUser.UserCode;
-                if (!SaveWindowHelper.IsValid(Owner, dbSaleMst, SaveMode.ADDNEW, saleMst) || !dbSaleMst.InsertRow(saleMst, true))
-                    return;
-                saleDetTable = GVar.Db.GetEmptyDataTable(dbSaleDet.TableName);
-            }
-
-            foreach (DataRow row in rows)
-            {
-                double remain = Convert.ToDouble(row["qty"]) - Convert.ToDouble(row["out_tot_qty"]);
-                int saleMidx = 0, saleSeq = 0;
-                if (saleMst != null)
+                if (dlg.ResultIsExportSale)
                 {
-                    DataRow saleRow = dbSaleDet.GetNewRow(saleDetTable);
-                    SetDeliveryLine(saleRow, row, remain);
-                    saleRow["midx"] = saleMst["midx"];
-                    saleRow["scode"] = dlg.ResultStorehouseCode;
-                    saleRow["charge_code"] = m_dtRowMst["charge_code"];
-                    saleRow["input_type"] = DataInputPath.ORDER_DETAIL_TO_SALE;
-                    saleRow["data_creator"] = saleRow["data_updater"] = GVar.LoginUser.UserCode;
-                    if (!SaveWindowHelper.IsValid(Owner, dbSaleDet, SaveMode.ADDNEW, saleRow) || !dbSaleDet.InsertRow(saleRow, saleMst, true))
-                        break;
-                    saleMidx = (int)saleMst["midx"];
-                    saleSeq = (int)saleRow["seq"];
+                    saleMst = dbSaleMst.GetNewRow(GVar.Db.GetEmptyDataTable(dbSaleMst.TableName));
+                    saleMst["dealdate"] = dlg.ResultDate;
+                    saleMst["ccode"] = m_dtRowMst["ccode"];
+                    saleMst["ocode"] = m_dtRowMst["ocode"];
+                    saleMst["input_type"] = DataInputPath.ORDER_DETAIL_TO_SALE;
+                    saleMst["data_creator"] = saleMst["data_updater"] = GVar.LoginUser.UserCode;
+                    if (!SaveWindowHelper.IsValid(Owner, dbSaleMst, SaveMode.ADDNEW, saleMst) || !dbSaleMst.InsertRow(saleMst, true))
+                        return false;
                 }
 
-                if (m_dbDet.OrderDelivery(row, remain, OrderProceedType.DELIVERY, dlg.ResultDate, string.Empty, saleMidx, saleSeq) <= 0)
-                    break;
-            }
+                foreach (DataRow row in rows)
+                {
+                    double remain = Convert.ToDouble(row["qty"]) - Convert.ToDouble(row["out_tot_qty"]);
+                    int saleMidx = 0, saleSeq = 0;
+                    if (saleMst != null)
+                    {
+                        DataRow saleRow = dbSaleDet.GetNewRow(saleDetTable);
+                        SetDeliveryLine(saleRow, row, remain);
+                        saleRow["midx"] = saleMst["midx"];
+                        saleRow["scode"] = dlg.ResultStorehouseCode;
+                        saleRow["charge_code"] = m_dtRowMst["charge_code"];
+                        saleRow["input_type"] = DataInputPath.ORDER_DETAIL_TO_SALE;
+                        saleRow["data_creator"] = saleRow["data_updater"] = GVar.LoginUser.UserCode;
+                        if (!SaveWindowHelper.IsValid(Owner, dbSaleDet, SaveMode.ADDNEW, saleRow) || !dbSaleDet.InsertRow(saleRow, saleMst, true))
+                            return false;
+                        saleMidx = (int)saleMst["midx"];
+                        saleSeq = (int)saleRow["seq"];
+                    }
+
+                    if (m_dbDet.OrderDelivery(row, remain, OrderProceedType.DELIVERY, dlg.ResultDate, string.Empty, saleMidx, saleSeq) <= 0)
+                        return false;
+                }
+                return true;
+            });
 
             RefreshDataTable(MasterIndex);
-            if (saleMst != null)
+            if (!isDone)
+                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
+            else if (saleMst != null)
                 MsgBox.ShowInformation(string.Format("{0}전표를 만들었습니다.\n거래번호:{1}", m_bizMode == BizMode.BUY ? "매입" : "매출", saleMst["dealnum"]));
             else
                 FloatMsg.Show("처리가 완료되었습니다.", Window.GetWindow(this));
@@ -514,6 +527,7 @@ namespace J3Main
 
         /// <summary>
         /// 일자변경 : 대화상자가 새 납품예정일의 주문으로 품목을 옮겨 적으면 이 주문은 지우고 새 주문을 불러온다.
+        /// 이 주문을 지우지 못하면 옮겨 적은 품목(새 주문의 끝 품목들)을 다시 지워, 품목이 두 주문에 남지 않게 한다.
         /// </summary>
         private void MoveOrder()
         {
@@ -527,8 +541,16 @@ namespace J3Main
             if (dlg.ShowDialog() != true)
                 return;
 
-            DeleteSlipRows();
-            RefreshDataTable(dlg.NewMasterIndex);
+            if (DeleteSlipRows(MasterIndex, SavedRows()))
+            {
+                RefreshDataTable(dlg.NewMasterIndex);
+                return;
+            }
+            DataTable moved = GVar.Db.GetDataTable("SELECT seq FROM " + m_dbDet.TableName + " WHERE midx = @midx ORDER BY seq DESC",
+                new[] { GVar.Db.CreateDbParameter("@midx", dlg.NewMasterIndex) }, false);
+            if (moved != null)
+                DeleteSlipRows(dlg.NewMasterIndex, moved.Select().Take(m_dtTableDet.Rows.Count).ToArray());
+            RefreshDataTable(MasterIndex);
         }
 
         /// <summary>

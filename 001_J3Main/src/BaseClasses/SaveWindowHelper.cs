@@ -130,6 +130,39 @@ namespace J3Main.BaseClasses
         }
 
         /// <summary>
+        /// 전표를 다른 전표로 옮겨 적는다 (견적 → 주문, 매출전표) : 새 마스터(_mstRow)와, _lines 의 품목마다 _fields 를 옮기고 _setLine 으로 채운 품목을
+        /// 한 트랜잭션으로 입력한다. 어느 하나라도 실패하면 아무것도 남기지 않는다. (_isValid : 테이블 검증)
+        /// </summary>
+        /// <returns>만든 마스터 번호, 실패시 -1</returns>
+        public static int ExportSlip(Func<TableBase, SaveMode, DataRow, bool> _isValid, TableBase _dbMst, DataRow _mstRow, TableBase _dbDet, DataTable _lines, string[] _fields, Action<DataRow> _setLine)
+        {
+            _mstRow["input_type"] = DataInputPath.BASIC_COPY;
+            _mstRow["data_creator"] = _mstRow["data_updater"] = GVar.LoginUser.UserCode;
+            DataTable detTable = GVar.Db.GetEmptyDataTable(_dbDet.TableName);
+            bool isSaved = GVar.Db.RunInTransaction(() =>
+            {
+                if (!_isValid(_dbMst, SaveMode.ADDNEW, _mstRow) || !_dbMst.InsertRow(_mstRow, true))
+                    return false;
+
+                foreach (DataRow line in _lines.Rows)
+                {
+                    DataRow row = _dbDet.GetNewRow(detTable);
+                    foreach (string field in _fields)
+                        row[field] = line[field];
+                    row["midx"] = _mstRow["midx"];
+                    row["input_type"] = DataInputPath.BASIC_COPY;
+                    row["data_creator"] = row["data_updater"] = GVar.LoginUser.UserCode;
+                    _setLine(row);
+                    if (!_isValid(_dbDet, SaveMode.ADDNEW, row) || !_dbDet.InsertRow(row, _mstRow, true))
+                        return false;
+                }
+                return true;
+            });
+
+            return isSaved ? (int)_mstRow["midx"] : -1;
+        }
+
+        /// <summary>
         /// 전표 입력 화면의 상세 저장 : 추가된 행은 마스터 번호(_midx)를 붙여 입력하고, 바뀐 행은 수정한다. (_mstRow : 테이블에 넘기는 마스터 행)
         /// </summary>
         private static bool SaveLines(Func<TableBase, SaveMode, DataRow, bool> _isValid, TableBase _table, DataTable _lines, DataRow _mstRow, int _midx)

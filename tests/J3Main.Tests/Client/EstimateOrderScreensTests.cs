@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Tests.DbObjectTests;
 using Xunit;
@@ -133,6 +134,36 @@ namespace J3Main.Tests.Client
             Assert.Equal(1, Count("sale_ord_m", "midx = " + midx + " AND remarks = '오전 배송'"));
             Assert.Equal(8 * 1100 + 3 * 110, Convert.ToDouble(GVar.Db.ExecuteScalarObject("SELECT cur_recvbl FROM customers WHERE code = 41")), 6);
             Assert.Equal(-3d, GVar.Db.ExecuteScalarObject("SELECT qty FROM stock_current WHERE pcode = 6 AND ocode = 1 AND scode = 1"));
+        }
+
+        [Fact]
+        public void EstimateExportedToASaleSlipIsWrittenWholeOrNotAtAll()
+        {
+            GVar.ConfigDB = new Options(GVar.Db);
+            GVar.Db.ExecuteNonQuery("INSERT INTO customers (code, comp_name) VALUES (42, '견적상사')");
+            var estimateLines = new EstimateDetTable(GVar.Db);
+            DataTable lines = GVar.Db.GetEmptyDataTable(estimateLines.TableName);
+            NewLine(estimateLines, lines, 1, 75, 2, 1000);
+            NewLine(estimateLines, lines, 1, 76, 2e9, 1);   // more than a sale line takes
+            var saleMst = new SaleMstTable(GVar.Db, BizMode.SALE);
+            DataRow mst = NewRow(saleMst);
+            mst["dealdate"] = new DateTime(2024, 6, 10);
+            mst["ccode"] = 42;
+            mst["ocode"] = 1;
+            Func<TableBase, SaveMode, DataRow, bool> isValid = (table, saveMode, row) => table.IsValidInput(saveMode, row);
+            string[] fields = { "pcode", "pname", "pnorm", "qty", "price", "sup_amt", "vat", "tot_amt", "tax_type", "box_qty", "pce_qty", "remarks" };
+
+            // As EstimateSaveUC's 매출전환: the second line fails after the master and the first line are in.
+            Assert.Equal(-1, SaveWindowHelper.ExportSlip(isValid, saleMst, mst, new SaleDetTable(GVar.Db, BizMode.SALE), lines, fields, row => row["scode"] = 1));
+            Assert.Equal(0, Count("sale_m", "ccode = 42"));
+            Assert.Equal(0, Count("sale_d", "pcode = 75"));
+            Assert.Equal(0, Count("stock_current", "pcode = 75"));
+            Assert.Equal(0d, Convert.ToDouble(GVar.Db.ExecuteScalarObject("SELECT cur_recvbl FROM customers WHERE code = 42")));
+
+            lines.Rows[1]["qty"] = 3d;
+            int midx = SaveWindowHelper.ExportSlip(isValid, saleMst, mst, new SaleDetTable(GVar.Db, BizMode.SALE), lines, fields, row => row["scode"] = 1);
+            Assert.Equal(1, Count("sale_m", "ccode = 42 AND input_type = 1 AND midx = " + midx));
+            Assert.Equal(2, Count("sale_d", "input_type = 1 AND midx = " + midx));
         }
 
         [Fact]
