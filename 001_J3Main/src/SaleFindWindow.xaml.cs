@@ -16,10 +16,17 @@ namespace J3Main
 {
     /// <summary>
     /// 매출(매입) 전표 찾기 : 기간/거래처 또는 거래번호로 전표를 찾아, 고른 전표의 번호(ResultMasterIdx)를 돌려준다.
+    /// 견적, 주문도 그 테이블로 찾는다.
     /// </summary>
     public partial class SaleFindWindow : Window
     {
         readonly string MST_TABLE_NAME, DET_TABLE_NAME;
+
+        /// <summary>마스터의 일자, 번호 칼럼 (전표 : dealdate, dealnum)</summary>
+        readonly string DATE_FIELD, NUM_FIELD;
+
+        /// <summary>거래처 코드 없이 상호(comp_name)만 적기도 하는 마스터 (견적)</summary>
+        private bool m_isTypedCustomer;
 
         private BizMode m_bizMode;
         private DataTable m_dtTableMain;
@@ -28,17 +35,40 @@ namespace J3Main
         /// <summary>고른 전표의 midx (고르지 않으면 -1)</summary>
         public int ResultMasterIdx { get; private set; }
 
+        // BUY 가 아니면 매출 전표
         public SaleFindWindow(BizMode _bizMode)
+            : this(_bizMode, _bizMode.ToString(), (_bizMode == BizMode.BUY) ? "buy_m" : "sale_m", (_bizMode == BizMode.BUY) ? "buy_d" : "sale_d", "dealdate", "dealnum")
+        {
+        }
+
+        /// <summary>
+        /// 견적, 주문 찾기 : 그 마스터/상세 테이블에서 일자(_dateField) 기간, 거래처로 찾는다. 번호는 마스터 번호(midx)이다.
+        /// </summary>
+        /// <param name="_name">찾는 것 (견적, 주문) : 창 제목과 일자, 번호 칼럼의 제목</param>
+        /// <param name="_isTypedCustomer">거래처 코드 없이 상호만 적기도 하는 마스터 (견적)</param>
+        public SaleFindWindow(BizMode _bizMode, string _name, string _mstTableName, string _detTableName, string _dateField, bool _isTypedCustomer)
+            : this(_bizMode, _mstTableName, _mstTableName, _detTableName, _dateField, "midx")
+        {
+            m_isTypedCustomer = _isTypedCustomer;
+            Title = _name + " 찾기";
+            col_dealdate.Header = _name + "일자";
+            col_dealnum.Header = _name + "번호";
+            lblDealListNum.Visibility = txtDealListNum.Visibility = Visibility.Collapsed;
+        }
+
+        /// <param name="_configName">설정 이름 (SaleFindWindow_ 뒤)</param>
+        private SaleFindWindow(BizMode _bizMode, string _configName, string _mstTableName, string _detTableName, string _dateField, string _numField)
         {
             InitializeComponent();
 
             ResultMasterIdx = -1;
             m_bizMode = _bizMode;
-            // BUY 가 아니면 매출 전표
-            MST_TABLE_NAME = (m_bizMode == BizMode.BUY) ? "buy_m" : "sale_m";
-            DET_TABLE_NAME = (m_bizMode == BizMode.BUY) ? "buy_d" : "sale_d";
+            MST_TABLE_NAME = _mstTableName;
+            DET_TABLE_NAME = _detTableName;
+            DATE_FIELD = _dateField;
+            NUM_FIELD = _numField;
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _configName, 1);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 
@@ -144,7 +174,7 @@ namespace J3Main
 
         /// <summary>
         /// 로그인 사업장의 전표를 찾는다. 거래번호(숫자 12자리 이상, '-' 무시)가 있으면 그 전표만, 없으면 기간으로 찾고,
-        /// 거래처가 있으면 그 거래처의 것만 찾는다.
+        /// 거래처가 있으면 그 거래처의 것만 찾는다. (견적은 상호만 적은 것도 찾는다)
         /// </summary>
         private void RefreshSheet()
         {
@@ -157,10 +187,12 @@ namespace J3Main
             }
 
             StringBuilder sb = new StringBuilder();
-            sb.Append("SELECT m.midx, m.dealdate, m.dealnum, c.comp_name, m.remarks");
+            string custName = m_isTypedCustomer ? "m.comp_name" : "c.comp_name";
+            sb.AppendFormat("SELECT m.midx, m.{0} AS dealdate, m.{1} AS dealnum, {2} AS comp_name, m.remarks", DATE_FIELD, NUM_FIELD, custName);
             sb.Append(", SUM(d.sup_amt) AS sup_amt, SUM(d.vat) AS vat, SUM(d.tot_amt) AS tot_amt");
             sb.AppendFormat(" FROM ({0} m INNER JOIN {1} d ON m.midx = d.midx)", MST_TABLE_NAME, DET_TABLE_NAME);
-            sb.Append(" INNER JOIN customers c ON m.ccode = c.code");
+            if (!m_isTypedCustomer)
+                sb.Append(" INNER JOIN customers c ON m.ccode = c.code");
             sb.Append(" WHERE m.ocode = @ocode");
             var ps = new List<DbParameter> { GVar.Db.CreateDbParameter("@ocode", GVar.LoginUser.OfficeCode) };
             if (dealNum != string.Empty)
@@ -170,7 +202,7 @@ namespace J3Main
             }
             else
             {
-                sb.Append(" AND m.dealdate BETWEEN @from AND @to");
+                sb.AppendFormat(" AND m.{0} BETWEEN @from AND @to", DATE_FIELD);
                 ps.Add(GVar.Db.CreateDbParameter("@from", termDate.SelectedDate1.Date));
                 ps.Add(GVar.Db.CreateDbParameter("@to", termDate.SelectedDate2.Date));
             }
@@ -179,8 +211,8 @@ namespace J3Main
                 sb.Append(" AND m.ccode = @ccode");
                 ps.Add(GVar.Db.CreateDbParameter("@ccode", fbCustomer.GetCodeToInt()));
             }
-            sb.Append(" GROUP BY m.midx, m.dealdate, m.dealnum, c.comp_name, m.remarks");
-            sb.Append(" ORDER BY m.dealdate, m.midx");
+            sb.AppendFormat(" GROUP BY m.midx, m.{0}, m.{1}, {2}, m.remarks", DATE_FIELD, NUM_FIELD, custName);
+            sb.AppendFormat(" ORDER BY m.{0}, m.midx", DATE_FIELD);
 
             m_dtTableMain = GVar.Db.GetDataTable(sb.ToString(), ps.ToArray(), false);
             dataGrid1.ItemsSource = m_dtTableMain;

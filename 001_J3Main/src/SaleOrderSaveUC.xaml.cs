@@ -584,6 +584,16 @@ namespace J3Main
             DoNew();
         }
 
+        /// <summary>
+        /// 찾기 : 기간/거래처로 저장된 주문을 찾아 불러온다. (AcntBookSaveUC 의 찾기와 같다)
+        /// </summary>
+        private void btnFind_Click(object sender, RoutedEventArgs e)
+        {
+            SaleFindWindow wnd = new SaleFindWindow(m_bizMode, "주문", m_dbMst.TableName, m_dbDet.TableName, "orddate", false) { Owner = Owner };
+            if (wnd.ShowDialog() == true && wnd.ResultMasterIdx > 0)
+                RefreshDataTable(wnd.ResultMasterIdx);
+        }
+
         private void btnAddProduct_Click(object sender, RoutedEventArgs e)
         {
             AddProducts();
@@ -664,6 +674,7 @@ namespace J3Main
                 case Key.F3: ControlsUtil.PerformClick(btnAddProduct); break;
                 case Key.F4: ControlsUtil.PerformClick(btnDelete); break;
                 case Key.F5: ControlsUtil.PerformClick(btnSubDetail); break;
+                case Key.F6: ControlsUtil.PerformClick(btnFind); break;
                 case Key.F7: ControlsUtil.PerformClick(btnPrint); break;
                 case Key.F9: ControlsUtil.PerformClick(btnSave); break;
                 case Key.Escape: ControlsUtil.PerformClick(btnClose); break;
