@@ -11,7 +11,7 @@ using MjLib;
 namespace J3Main.BaseClasses
 {
 	/// <summary>
-	/// 견적서/발주서 인쇄 : 설정창(EstimateSaveOptionWindow, SaleOrderSaveOptionWindow)이 저장한 "{종류}인쇄_*" 설정대로
+	/// 견적서/발주서 인쇄 : 설정창(EstimateSaveOptionWindow, SaleOrderSaveOptionWindow)이 저장한 "{종류}인쇄_*", "{종류}_칼럼길이N" 설정대로
 	/// A4 한 장에 LINES_PER_PAGE 품목씩 PrintPreviewWindow 에 그린다. (좌표는 mm)
 	/// </summary>
 	class EstimatePrint
@@ -20,9 +20,19 @@ namespace J3Main.BaseClasses
 		private const double LINE_HEIGHT = 6.5;
 		private const double LEFT = 15, WIDTH = 180;
 
+		/// <summary>
+		/// 설정창 인쇄 그리드의 칼럼 순서 : 그 폭이 "{종류}_칼럼길이" + 순서(1부터)에 저장된다.
+		/// </summary>
+		private static readonly string[] PRINT_FIELDS = { "pname", "pnorm", "unit", "qty", "price", "sup_amt", "vat", "tot_amt", "remarks" };
+
 		private readonly IConfigManager m_cfgForm;
 		private readonly string m_kind;            // 견적서, 발주서 : 설정 키의 앞부분이며 기본 제목
 		private readonly Color m_color = Colors.Black;
+
+		/// <summary>
+		/// 품목마다 인쇄할 상품의 코드 (pcode : 바코드 또는 관리코드), 코드를 인쇄하지 않으면 null
+		/// </summary>
+		private Dictionary<int, string> m_codes;
 
 		public EstimatePrint(IConfigManager _cfgForm, string _kind)
 		{
@@ -45,7 +55,7 @@ namespace J3Main.BaseClasses
 		/// 문서를 그린다.
 		/// </summary>
 		/// <param name="_infos">받는 쪽에 적을 항목 (제목, 값) : 값이 빈 항목은 적지 않는다</param>
-		/// <param name="_lines">품목 (pname, pnorm, qty, price, sup_amt, vat, tot_amt, remarks, 있으면 unit)</param>
+		/// <param name="_lines">품목 (pcode, pname, pnorm, qty, box_qty, pce_qty, price, sup_amt, vat, tot_amt, remarks, 있으면 unit)</param>
 		/// <param name="_footers">품목 아래에 적을 항목 (제목, 값)</param>
 		/// <returns>페이지 수</returns>
 		public int Print(PrintPreviewWindow _win, string _custName, DateTime _date, string _number, DateTime _deliveryDate,
@@ -55,6 +65,10 @@ namespace J3Main.BaseClasses
 			_win.m_bPrintBack = true;
 			_win.m_PageCount = pageCount;
 			_win.InitializeDocument();
+
+			string codeField = CodeField();
+			m_codes = codeField == null ? null : _lines.Rows.Cast<DataRow>().Select(row => Convert.ToInt32(row["pcode"])).Distinct()
+				.ToDictionary(pcode => pcode, pcode => Convert.ToString(GVar.Db.GetDataRow("product_m", "code", pcode.ToString(), true)?[codeField]));
 
 			string vatType = Option("부가세설정", "부가세포함");
 			double fontSize = int.Parse(Option("폰트크기", "8")) + 4;
@@ -80,6 +94,24 @@ namespace J3Main.BaseClasses
 
 			_win.DrawPage();
 			return pageCount;
+		}
+
+		/// <summary>
+		/// 인쇄할 상품 코드의 칼럼 (product_m) : 견적서는 "바코드인쇄"이면 바코드, 발주서는 "코드인쇄"이면 "코드설정"(0 바코드, 1 관리코드). 없으면 null
+		/// </summary>
+		private string CodeField()
+		{
+			if (!IsOn(m_kind == "견적서" ? "바코드인쇄" : "코드인쇄", true))
+				return null;
+			return m_kind != "견적서" && Option("코드설정", "0") == "1" ? "code2" : "pce_bcode1";
+		}
+
+		/// <summary>
+		/// 수량을 박스/낱개로 인쇄 (설정 "수량을박스낱개로", 박스 관리를 쓸 때) : 박스/낱개(수량)
+		/// </summary>
+		private bool IsBoxQty()
+		{
+			return IsOn("수량을박스낱개로", false) && GVar.IsBoxUse;
 		}
 
 		private void Text(PrintPreviewWindow _win, double _x, double _y, double _w, string _text, double _size, TextAlignment _align = TextAlignment.Left, bool _bold = false)
@@ -149,34 +181,37 @@ namespace J3Main.BaseClasses
 		}
 
 		/// <summary>
-		/// 인쇄할 칼럼 : (필드, 제목, 폭, 숫자여부). 품명이 남는 폭을 갖는다.
+		/// 인쇄할 칼럼 : (필드, 제목, 폭, 숫자여부). No 와 상품 코드 뒤의 칼럼은 설정창 인쇄 그리드의 칼럼 폭("{종류}_칼럼길이N")의 비율로 남는 폭을 나눈다.
 		/// </summary>
 		private List<Tuple<string, string, double, bool>> GetColumns(DataTable _lines, string _vatType)
 		{
 			bool isPrice = IsOn("단가금액인쇄", true);
-			var columns = new List<Tuple<string, string, double, bool>>();
-			columns.Add(Tuple.Create("no", "No", 8d, true));
-			columns.Add(Tuple.Create("pname", "품명", 0d, false));
-			if (IsOn("규격인쇄", true))
-				columns.Add(Tuple.Create("pnorm", "규격", 22d, false));
-			if (_lines.Columns.Contains("unit"))
-				columns.Add(Tuple.Create("unit", "단위", 10d, false));
-			columns.Add(Tuple.Create("qty", "수량", 16d, true));
-			if (isPrice)
+			bool isVat = _vatType == "부가세포함";
+			var titles = new Dictionary<string, string>
 			{
-				columns.Add(Tuple.Create("price", "단가", 20d, true));
-				columns.Add(Tuple.Create("sup_amt", _vatType == "부가세포함" ? "공급가액" : "금액", 24d, true));
-				if (_vatType == "부가세포함")
-				{
-					columns.Add(Tuple.Create("vat", "세액", 18d, true));
-					columns.Add(Tuple.Create("tot_amt", "합계", 24d, true));
-				}
-			}
-			columns.Add(Tuple.Create("remarks", "비고", 20d, false));
+				{ "pname", "품명" }, { "pnorm", "규격" }, { "unit", "단위" }, { "qty", IsBoxQty() ? "수량(박스/낱개)" : "수량" }, { "price", "단가" },
+				{ "sup_amt", isVat ? "공급가액" : "금액" }, { "vat", "세액" }, { "tot_amt", "합계" }, { "remarks", "비고" },
+			};
+			var shown = new Dictionary<string, bool>
+			{
+				{ "pnorm", IsOn("규격인쇄", true) }, { "unit", _lines.Columns.Contains("unit") }, { "price", isPrice }, { "sup_amt", isPrice },
+				{ "vat", isPrice && isVat }, { "tot_amt", isPrice && isVat },
+			};
 
-			double rest = WIDTH - columns.Sum(col => col.Item3);
-			columns[1] = Tuple.Create("pname", "품명", rest, false);
-			return columns;
+			var columns = new List<Tuple<string, string, double, bool>>();
+			for (int i = 0; i < PRINT_FIELDS.Length; i++)
+			{
+				string field = PRINT_FIELDS[i];
+				double width;
+				if ((!shown.ContainsKey(field) || shown[field]) && double.TryParse(m_cfgForm.GetValue(m_kind + "_칼럼길이" + (i + 1), "100"), out width))
+					columns.Add(Tuple.Create(field, titles[field], Math.Max(width, 1d), field != "pname" && field != "pnorm" && field != "unit" && field != "remarks"));
+			}
+
+			var fixedColumns = new List<Tuple<string, string, double, bool>> { Tuple.Create("no", "No", 8d, true) };
+			if (m_codes != null)
+				fixedColumns.Add(Tuple.Create("code", CodeField() == "code2" ? "관리코드" : "바코드", 26d, false));
+			double rate = (WIDTH - fixedColumns.Sum(col => col.Item3)) / columns.Sum(col => col.Item3);
+			return fixedColumns.Concat(columns.Select(col => Tuple.Create(col.Item1, col.Item2, col.Item3 * rate, col.Item4))).ToList();
 		}
 
 		/// <summary>
@@ -203,7 +238,15 @@ namespace J3Main.BaseClasses
 				x = LEFT;
 				foreach (var col in columns)
 				{
-					string text = col.Item1 == "no" ? (i + 1).ToString() : (col.Item4 ? ControlsUtil.GetNumComma(row[col.Item1]) : row[col.Item1].ToString());
+					string text;
+					if (col.Item1 == "no")
+						text = (i + 1).ToString();
+					else if (col.Item1 == "code")
+						text = m_codes[Convert.ToInt32(row["pcode"])];
+					else if (col.Item1 == "qty" && IsBoxQty())
+						text = string.Format("{0}/{1}({2})", ControlsUtil.GetNumComma(row["box_qty"]), ControlsUtil.GetNumComma(row["pce_qty"]), ControlsUtil.GetNumComma(row["qty"]));
+					else
+						text = col.Item4 ? ControlsUtil.GetNumComma(row[col.Item1]) : row[col.Item1].ToString();
 					Text(_win, x, y, col.Item3, text, _fontSize, col.Item4 ? TextAlignment.Right : TextAlignment.Left);
 					x += col.Item3;
 				}
