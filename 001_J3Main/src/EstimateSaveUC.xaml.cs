@@ -84,6 +84,9 @@ namespace J3Main
             parms.BizMode = BizMode.SALE;
             parms.IsAllowAddNew = true;
             fbCustomer.Parms = parms;
+            // 프로젝트는 프로젝트 관리(AddonProjectManage)를 쓸 때만 보인다.
+            lblProject.Visibility = fbProject.Visibility = GVar.ConfigDB.AddonProjectManage ? Visibility.Visible : Visibility.Collapsed;
+            fbProject.Parms = new ProjectFindWindow.Params(string.Empty) { Ocode = GVar.LoginUser.OfficeCode, CCode = -1 };
 
             ApplySettings();
 
@@ -120,6 +123,7 @@ namespace J3Main
                 Tuple.Create<Control, string, bool>(txtTelNo, "TabStop_전화번호", false),
                 Tuple.Create<Control, string, bool>(txtFaxNo, "TabStop_팩스번호", false),
                 Tuple.Create<Control, string, bool>(txtEmail, "TabStop_이메일", false),
+                Tuple.Create<Control, string, bool>(fbProject, "TabStop_프로젝트", false),
             };
             foreach (var tabStop in tabStops)
                 ControlsUtil.SetTabStop(tabStop.Item1, m_cfgForm.GetValue(tabStop.Item2, tabStop.Item3.ToString()) == true.ToString());
@@ -189,6 +193,7 @@ namespace J3Main
             txtRemarks.Text = m_dtRowMst["remarks"].ToString();
             txtExtra1.Text = m_dtRowMst["extra1"].ToString();
             txtExtra2.Text = m_dtRowMst["extra2"].ToString();
+            fbProject.SetTextCode(Convert.ToInt32(m_dtRowMst["gcode"]) > 0 ? m_dtRowMst["gcode"].ToString() : string.Empty, ProjectTable.GetName(m_dtRowMst["gcode"].ToString(), GVar.Db));
             m_isShowing = false;
 
             dataGrid1.ItemsSource = m_dtTableDet;
@@ -324,6 +329,7 @@ namespace J3Main
             TableBase.ChangedAssign(m_dtRowMst, "remarks", txtRemarks.Text);
             TableBase.ChangedAssign(m_dtRowMst, "extra1", txtExtra1.Text);
             TableBase.ChangedAssign(m_dtRowMst, "extra2", txtExtra2.Text);
+            TableBase.ChangedAssign(m_dtRowMst, "gcode", fbProject.GetCodeToInt(0));
             TableBase.ChangedAssign(m_dtRowMst, "amount", m_dtTableDet.Rows.Cast<DataRow>().Sum(row => Convert.ToDouble(row["tot_amt"])));
         }
 

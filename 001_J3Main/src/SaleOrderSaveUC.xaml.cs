@@ -91,6 +91,9 @@ namespace J3Main
             CustomersFindWindow.Params parms = new CustomersFindWindow.Params("");
             parms.BizMode = m_bizMode;
             fbCustomer.Parms = parms;
+            // 프로젝트는 프로젝트 관리(AddonProjectManage)를 쓸 때만 보인다.
+            lblProject.Visibility = fbProject.Visibility = GVar.ConfigDB.AddonProjectManage ? Visibility.Visible : Visibility.Collapsed;
+            fbProject.Parms = new ProjectFindWindow.Params(string.Empty) { Ocode = GVar.LoginUser.OfficeCode, CCode = -1 };
 
             // 발주서 인쇄 설정은 매입주문에만 있다.
             if (m_bizMode == BizMode.SALE)
@@ -121,6 +124,7 @@ namespace J3Main
                 { txtRemarks, "TabStop_주문비고" }, { txtConsigneeName, "TabStop_받는사람" }, { txtTrackingNumber, "TabStop_운송장번호" },
                 { txtConsigneeTelno, "TabStop_전화번호" }, { txtConsigneeHpno, "TabStop_휴대전화" }, { txtConsigneeZipcode, "TabStop_우편번호" },
                 { txtConsigneeAddrM, "TabStop_배송지주소" }, { txtConsigneeAddrD, "TabStop_배송지주소" }, { txtTransportMsg, "TabStop_배송메모" },
+                { fbProject, "TabStop_프로젝트" },
             };
             foreach (var tabStop in tabStops)
                 ControlsUtil.SetTabStop(tabStop.Key, m_cfgForm.GetValue(tabStop.Value, false.ToString()) == true.ToString());
@@ -184,6 +188,7 @@ namespace J3Main
             txtConsigneeAddrM.Text = m_dtRowMst["consignee_addr_m"].ToString();
             txtConsigneeAddrD.Text = m_dtRowMst["consignee_addr_d"].ToString();
             txtTransportMsg.Text = m_dtRowMst["transport_msg"].ToString();
+            fbProject.SetTextCode(Convert.ToInt32(m_dtRowMst["gcode"]) > 0 ? m_dtRowMst["gcode"].ToString() : string.Empty, ProjectTable.GetName(m_dtRowMst["gcode"].ToString(), GVar.Db));
 
             dataGrid1.ItemsSource = m_dtTableDet;
             for (int i = 0; i < m_dtTableDet.Rows.Count; i++)
@@ -300,6 +305,7 @@ namespace J3Main
             TableBase.ChangedAssign(m_dtRowMst, "consignee_addr_m", txtConsigneeAddrM.Text);
             TableBase.ChangedAssign(m_dtRowMst, "consignee_addr_d", txtConsigneeAddrD.Text);
             TableBase.ChangedAssign(m_dtRowMst, "transport_msg", txtTransportMsg.Text);
+            TableBase.ChangedAssign(m_dtRowMst, "gcode", fbProject.GetCodeToInt(0));
         }
 
         /// <summary>
