@@ -396,9 +396,11 @@ namespace J3Main
                 if (!GVar.Auth.CheckAuth(GetType().Name, m_bizMode.ToString(), AuthorityType.DEL) || !IsEditable(new[] { row }, "삭제를")
                     || MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "삭제") != MessageBoxResult.Yes)
                     return;
-                row.RejectChanges();
-                if (!m_dbDet.DeleteRow(MasterIndex.ToString(), row["seq"].ToString()))
+                if (!m_dbDet.DeleteRow(MasterIndex.ToString(), row["seq", DataRowVersion.Original].ToString()))
                     return;
+                // 로그에는 저장되어 있던 값을 남긴다. (화면의 마스터 값은 저장할 때 다시 옮긴다)
+                row.RejectChanges();
+                m_dtRowMst.RejectChanges();
                 m_dbDet.WriteDeletedLog(m_dtRowMst, row);
                 SendDataChangedMsg();
             }
