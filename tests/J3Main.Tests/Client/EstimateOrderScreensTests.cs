@@ -9,7 +9,8 @@ namespace J3Main.Tests.Client
 {
     /// <summary>
     /// The save paths of the estimate and order entry screens (EstimateSaveUC, SaleOrderSaveUC) through
-    /// their tables, in the order the screens call them, and the required fields each table checks.
+    /// their tables, in the order the screens call them, an estimate's export written whole or not at
+    /// all, and the required fields each table checks.
     /// </summary>
     [Collection("GVar")]
     public class EstimateOrderScreensTests : IClassFixture<DbObjectFixture>

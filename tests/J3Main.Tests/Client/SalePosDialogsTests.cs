@@ -10,7 +10,8 @@ namespace J3Main.Tests.Client
     /// <summary>
     /// The table paths and rules that the sale slip's dialogs rest on: a return line tied to its
     /// original line, a new product's multi-prices, the slip master's changed fields and customer,
-    /// and the customer discount that new slip lines take (as the POS does). The price lookups
+    /// a slip saved only with lines and a customer, and the customer discount that new slip lines
+    /// take (as the POS does). The price lookups
     /// call WPF dialogs in their bodies (event/special price), so they are not run here.
     /// </summary>
     [Collection("GVar")]
