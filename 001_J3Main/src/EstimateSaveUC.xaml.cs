@@ -84,6 +84,9 @@ namespace J3Main
             parms.BizMode = BizMode.SALE;
             parms.IsAllowAddNew = true;
             fbCustomer.Parms = parms;
+            // 프로젝트는 프로젝트 관리(AddonProjectManage)를 쓸 때만 보인다.
+            lblProject.Visibility = fbProject.Visibility = GVar.ConfigDB.AddonProjectManage ? Visibility.Visible : Visibility.Collapsed;
+            fbProject.Parms = new ProjectFindWindow.Params(string.Empty) { Ocode = GVar.LoginUser.OfficeCode, CCode = -1 };
 
             ApplySettings();
 
@@ -120,6 +123,7 @@ namespace J3Main
                 Tuple.Create<Control, string, bool>(txtTelNo, "TabStop_전화번호", false),
                 Tuple.Create<Control, string, bool>(txtFaxNo, "TabStop_팩스번호", false),
                 Tuple.Create<Control, string, bool>(txtEmail, "TabStop_이메일", false),
+                Tuple.Create<Control, string, bool>(fbProject, "TabStop_프로젝트", false),
             };
             foreach (var tabStop in tabStops)
                 ControlsUtil.SetTabStop(tabStop.Item1, m_cfgForm.GetValue(tabStop.Item2, tabStop.Item3.ToString()) == true.ToString());
@@ -189,6 +193,7 @@ namespace J3Main
             txtRemarks.Text = m_dtRowMst["remarks"].ToString();
             txtExtra1.Text = m_dtRowMst["extra1"].ToString();
             txtExtra2.Text = m_dtRowMst["extra2"].ToString();
+            fbProject.SetTextCode(Convert.ToInt32(m_dtRowMst["gcode"]) > 0 ? m_dtRowMst["gcode"].ToString() : string.Empty, ProjectTable.GetName(m_dtRowMst["gcode"].ToString(), GVar.Db));
             m_isShowing = false;
 
             dataGrid1.ItemsSource = m_dtTableDet;
@@ -324,31 +329,20 @@ namespace J3Main
             TableBase.ChangedAssign(m_dtRowMst, "remarks", txtRemarks.Text);
             TableBase.ChangedAssign(m_dtRowMst, "extra1", txtExtra1.Text);
             TableBase.ChangedAssign(m_dtRowMst, "extra2", txtExtra2.Text);
+            TableBase.ChangedAssign(m_dtRowMst, "gcode", fbProject.GetCodeToInt(0));
             TableBase.ChangedAssign(m_dtRowMst, "amount", m_dtTableDet.Rows.Cast<DataRow>().Sum(row => Convert.ToDouble(row["tot_amt"])));
         }
 
         /// <summary>
-        /// 저장 : 마스터를 입력(신규) 또는 수정한 뒤, 추가된 품목은 입력하고 바뀐 품목은 수정한다.
+        /// 저장 : 품목이 있으면 마스터를 입력(신규) 또는 수정한 뒤, 추가된 품목은 입력하고 바뀐 품목은 수정한다.
         /// </summary>
         private bool DataSave()
         {
             AssignMaster();
-            TableBase.ChangedAssign(m_dtRowMst, "data_updater", GVar.LoginUser.UserCode);
-
-            if (MasterIndex < 0)
-            {
-                m_dtRowMst["data_creator"] = GVar.LoginUser.UserCode;
-                if (!SaveWindowHelper.IsValid(Owner, m_dbMst, SaveMode.ADDNEW, m_dtRowMst) || !m_dbMst.InsertRow(m_dtRowMst, true))
-                    return false;
-                MasterIndex = (int)m_dtRowMst["midx"];
-            }
-            else if (m_dtRowMst.RowState == DataRowState.Modified)
-            {
-                if (!SaveWindowHelper.IsValid(Owner, m_dbMst, SaveMode.EDIT, m_dtRowMst) || !m_dbMst.UpdateRow(m_dtRowMst, true))
-                    return false;
-            }
-
-            return SaveWindowHelper.SaveLines(Owner, m_dbDet, m_dtTableDet, m_dtRowMst, MasterIndex);
+            int midx = MasterIndex;
+            bool saved = SaveWindowHelper.SaveSlip(SaveWindowHelper.Validator(Owner), m_dbMst, m_dtRowMst, ref midx, () => m_dbMst.UpdateRow(m_dtRowMst, true), m_dbDet, m_dtTableDet);
+            MasterIndex = midx;
+            return saved;
         }
 
         /// <summary>
@@ -415,7 +409,7 @@ namespace J3Main
         }
 
         /// <summary>
-        /// 견적 품목을 새 주문(수주) 또는 매출전표의 품목으로 옮겨 적는다.
+        /// 견적 품목을 새 주문(수주) 또는 매출전표의 품목으로 한 트랜잭션에 옮겨 적는다. (하나라도 실패하면 아무것도 남기지 않는다)
         /// </summary>
         /// <returns>만든 마스터 번호, 실패시 -1</returns>
         private int ExportLines(TableBase _dbMst, DataRow _mstRow, TableBase _dbDet, Action<DataRow> _setLine)
@@ -423,26 +417,8 @@ namespace J3Main
             _mstRow["ccode"] = m_dtRowMst["ccode"];
             _mstRow["ocode"] = m_dtRowMst["ocode"];
             _mstRow["remarks"] = m_dtRowMst["remarks"];
-            _mstRow["input_type"] = DataInputPath.BASIC_COPY;
-            _mstRow["data_creator"] = _mstRow["data_updater"] = GVar.LoginUser.UserCode;
-            if (!SaveWindowHelper.IsValid(Owner, _dbMst, SaveMode.ADDNEW, _mstRow) || !_dbMst.InsertRow(_mstRow, true))
-                return -1;
-
-            DataTable detTable = GVar.Db.GetEmptyDataTable(_dbDet.TableName);
-            foreach (DataRow line in m_dtTableDet.Rows)
-            {
-                DataRow row = _dbDet.GetNewRow(detTable);
-                foreach (string field in new[] { "pcode", "pname", "pnorm", "qty", "price", "sup_amt", "vat", "tot_amt", "tax_type", "box_qty", "pce_qty", "remarks" })
-                    row[field] = line[field];
-                row["midx"] = _mstRow["midx"];
-                row["input_type"] = DataInputPath.BASIC_COPY;
-                row["data_creator"] = row["data_updater"] = GVar.LoginUser.UserCode;
-                _setLine(row);
-                if (!SaveWindowHelper.IsValid(Owner, _dbDet, SaveMode.ADDNEW, row) || !_dbDet.InsertRow(row, _mstRow, true))
-                    return -1;
-            }
-
-            return (int)_mstRow["midx"];
+            return SaveWindowHelper.ExportSlip(SaveWindowHelper.Validator(Owner), _dbMst, _mstRow, _dbDet, m_dtTableDet,
+                new[] { "pcode", "pname", "pnorm", "qty", "price", "sup_amt", "vat", "tot_amt", "tax_type", "box_qty", "pce_qty", "remarks" }, _setLine);
         }
 
         private void ExportToOrder()
@@ -537,6 +513,16 @@ namespace J3Main
             DoNew();
         }
 
+        /// <summary>
+        /// 찾기 : 기간/거래처로 저장된 견적을 찾아 불러온다. (AcntBookSaveUC 의 찾기와 같다)
+        /// </summary>
+        private void btnFind_Click(object sender, RoutedEventArgs e)
+        {
+            SaleFindWindow wnd = new SaleFindWindow(BizMode.SALE, "견적", m_dbMst.TableName, m_dbDet.TableName, "estidate", true) { Owner = Owner };
+            if (wnd.ShowDialog() == true && wnd.ResultMasterIdx > 0)
+                RefreshDataTable(wnd.ResultMasterIdx);
+        }
+
         private void btnAddProduct_Click(object sender, RoutedEventArgs e)
         {
             AddProducts();
@@ -554,7 +540,7 @@ namespace J3Main
 
             if (!DataSave())
             {
-                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
+                MessageBox.Show(m_dtTableDet.Rows.Count == 0 ? Properties.Resources.MSG_ROWS_ZERO : Properties.Resources.MSG_SAVE_FAIL);
                 return;
             }
 
@@ -622,6 +608,7 @@ namespace J3Main
                 case Key.F2: ControlsUtil.PerformClick(btnNew); break;
                 case Key.F3: ControlsUtil.PerformClick(btnAddProduct); break;
                 case Key.F4: ControlsUtil.PerformClick(btnDelete); break;
+                case Key.F6: ControlsUtil.PerformClick(btnFind); break;
                 case Key.F7: ControlsUtil.PerformClick(btnPrint); break;
                 case Key.F9: ControlsUtil.PerformClick(btnSave); break;
                 case Key.Escape: ControlsUtil.PerformClick(btnClose); break;

@@ -91,6 +91,9 @@ namespace J3Main
             CustomersFindWindow.Params parms = new CustomersFindWindow.Params("");
             parms.BizMode = m_bizMode;
             fbCustomer.Parms = parms;
+            // 프로젝트는 프로젝트 관리(AddonProjectManage)를 쓸 때만 보인다.
+            lblProject.Visibility = fbProject.Visibility = GVar.ConfigDB.AddonProjectManage ? Visibility.Visible : Visibility.Collapsed;
+            fbProject.Parms = new ProjectFindWindow.Params(string.Empty) { Ocode = GVar.LoginUser.OfficeCode, CCode = -1 };
 
             // 발주서 인쇄 설정은 매입주문에만 있다.
             if (m_bizMode == BizMode.SALE)
@@ -121,6 +124,7 @@ namespace J3Main
                 { txtRemarks, "TabStop_주문비고" }, { txtConsigneeName, "TabStop_받는사람" }, { txtTrackingNumber, "TabStop_운송장번호" },
                 { txtConsigneeTelno, "TabStop_전화번호" }, { txtConsigneeHpno, "TabStop_휴대전화" }, { txtConsigneeZipcode, "TabStop_우편번호" },
                 { txtConsigneeAddrM, "TabStop_배송지주소" }, { txtConsigneeAddrD, "TabStop_배송지주소" }, { txtTransportMsg, "TabStop_배송메모" },
+                { fbProject, "TabStop_프로젝트" },
             };
             foreach (var tabStop in tabStops)
                 ControlsUtil.SetTabStop(tabStop.Key, m_cfgForm.GetValue(tabStop.Value, false.ToString()) == true.ToString());
@@ -184,6 +188,7 @@ namespace J3Main
             txtConsigneeAddrM.Text = m_dtRowMst["consignee_addr_m"].ToString();
             txtConsigneeAddrD.Text = m_dtRowMst["consignee_addr_d"].ToString();
             txtTransportMsg.Text = m_dtRowMst["transport_msg"].ToString();
+            fbProject.SetTextCode(Convert.ToInt32(m_dtRowMst["gcode"]) > 0 ? m_dtRowMst["gcode"].ToString() : string.Empty, ProjectTable.GetName(m_dtRowMst["gcode"].ToString(), GVar.Db));
 
             dataGrid1.ItemsSource = m_dtTableDet;
             for (int i = 0; i < m_dtTableDet.Rows.Count; i++)
@@ -214,7 +219,7 @@ namespace J3Main
             if (!succ || code <= 0)
                 return;
 
-            if (MasterIndex > 0 && code != Convert.ToInt32(m_dtRowMst["ccode"]) && m_cfgForm.GetValue("거래처변경시_새전표", true.ToString()) == true.ToString())
+            if (MasterIndex > 0 && !code.ToString().Equals(Convert.ToString(m_dtRowMst["ccode"])) && m_cfgForm.GetValue("거래처변경시_새전표", true.ToString()) == true.ToString())
                 DoNew(code, fbCustomer.Text);
             SetCustVatType(code);
         }
@@ -300,38 +305,20 @@ namespace J3Main
             TableBase.ChangedAssign(m_dtRowMst, "consignee_addr_m", txtConsigneeAddrM.Text);
             TableBase.ChangedAssign(m_dtRowMst, "consignee_addr_d", txtConsigneeAddrD.Text);
             TableBase.ChangedAssign(m_dtRowMst, "transport_msg", txtTransportMsg.Text);
+            TableBase.ChangedAssign(m_dtRowMst, "gcode", fbProject.GetCodeToInt(0));
         }
 
         /// <summary>
-        /// 저장 : 마스터를 입력(신규)하거나 바뀐 항목을 수정한 뒤, 추가된 품목은 입력하고 바뀐 품목은 수정한다.
+        /// 저장 : 품목이 있으면 마스터를 입력(신규)하거나 바뀐 항목을 수정한 뒤, 추가된 품목은 입력하고 바뀐 품목은 수정한다.
         /// </summary>
         private bool DataSave()
         {
             AssignMaster();
-            TableBase.ChangedAssign(m_dtRowMst, "data_updater", GVar.LoginUser.UserCode);
-
-            if (MasterIndex < 0)
-            {
-                m_dtRowMst["data_creator"] = GVar.LoginUser.UserCode;
-                if (!SaveWindowHelper.IsValid(Owner, m_dbMst, SaveMode.ADDNEW, m_dtRowMst) || !m_dbMst.InsertRow(m_dtRowMst, true))
-                    return false;
-                MasterIndex = (int)m_dtRowMst["midx"];
-            }
-            else if (m_dtRowMst.RowState == DataRowState.Modified)
-            {
-                if (!SaveWindowHelper.IsValid(Owner, m_dbMst, SaveMode.EDIT, m_dtRowMst))
-                    return false;
-                // UpdateField 가 행의 변경을 확정하므로 바뀐 항목을 먼저 모은다.
-                string[] fields = m_dtRowMst.Table.Columns.Cast<DataColumn>().Select(col => col.ColumnName)
-                    .Where(field => field != "data_updater" && m_dbMst.IsModifiedRowItem(m_dtRowMst, field)).ToArray();
-                foreach (string field in fields)
-                {
-                    if (!m_dbMst.UpdateField(m_dtRowMst, field, true))
-                        return false;
-                }
-            }
-
-            return SaveWindowHelper.SaveLines(Owner, m_dbDet, m_dtTableDet, m_dtRowMst, MasterIndex);
+            int midx = MasterIndex;
+            bool saved = SaveWindowHelper.SaveSlip(SaveWindowHelper.Validator(Owner), m_dbMst, m_dtRowMst, ref midx,
+                () => SaveWindowHelper.UpdateChangedFields(m_dbMst, m_dtRowMst, field => m_dbMst.UpdateField(m_dtRowMst, field, true)), m_dbDet, m_dtTableDet);
+            MasterIndex = midx;
+            return saved;
         }
 
         /// <summary>
@@ -385,32 +372,39 @@ namespace J3Main
         }
 
         /// <summary>
-        /// 주문의 저장된 품목과 마스터를 지운다. (납품/종결 처리된 품목이 있으면 지우지 않음)
+        /// 주문(_midx)의 저장된 품목(_rows)을 한 트랜잭션으로 지우고, 품목이 남지 않은 마스터도 지운다. (납품/종결 처리된 품목이 있으면 지우지 않음)
         /// </summary>
-        private bool DeleteSlipRows()
+        private bool DeleteSlipRows(int _midx, DataRow[] _rows)
         {
-            DataRow[] rows = m_dtTableDet.Select("", "", DataViewRowState.Unchanged | DataViewRowState.ModifiedCurrent);
-            foreach (DataRow row in rows)
+            foreach (DataRow row in _rows)
             {
-                if (!m_dbDet.IsValidDelete(MasterIndex.ToString(), row["seq", DataRowVersion.Original].ToString()))
+                if (!m_dbDet.IsValidDelete(_midx.ToString(), row["seq", DataRowVersion.Original].ToString()))
                 {
                     MessageBox.Show(m_dbDet.LastInvalidErrMessage);
                     return false;
                 }
             }
-            foreach (DataRow row in rows)
+            return GVar.Db.RunInTransaction(() =>
             {
-                if (!m_dbDet.DeleteRow(MasterIndex.ToString(), row["seq", DataRowVersion.Original].ToString(), true))
+                if (_rows.Any(row => !m_dbDet.DeleteRow(_midx.ToString(), row["seq", DataRowVersion.Original].ToString(), true)))
                     return false;
-            }
-            m_dbMst.DeleteEmptyMaster(MasterIndex);
-            return true;
+                m_dbMst.DeleteEmptyMaster(_midx);
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// 화면의 품목 중 저장된 것
+        /// </summary>
+        private DataRow[] SavedRows()
+        {
+            return m_dtTableDet.Select("", "", DataViewRowState.Unchanged | DataViewRowState.ModifiedCurrent);
         }
 
         private void DeleteSlip()
         {
             if (MasterIndex < 0 || !GVar.Auth.CheckAuth(AuthName, AuthorityType.DEL)
-                || MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "주문 삭제") != MessageBoxResult.Yes || !DeleteSlipRows())
+                || MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "주문 삭제") != MessageBoxResult.Yes || !DeleteSlipRows(MasterIndex, SavedRows()))
                 return;
 
             FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, Window.GetWindow(this));
@@ -443,6 +437,7 @@ namespace J3Main
 
         /// <summary>
         /// 일괄납품 : 품목마다 남은 수량을 납품 처리하고, 대화상자에서 고르면 그 수량으로 매출(매입)전표 하나를 만든다.
+        /// 한 트랜잭션으로 처리하여, 어느 품목이라도 실패하면 전표도 납품도 남기지 않는다.
         /// </summary>
         private void DeliveryAll()
         {
@@ -457,51 +452,56 @@ namespace J3Main
             if (dlg.ShowDialog() != true)
                 return;
 
+            if (dlg.ResultIsExportSale && m_bizMode == BizMode.SALE && CustomersTable.IsOverCreditLimit(GVar.Db, (int)m_dtRowMst["ccode"], rows.Sum(row => RemainAmount(row)), false))
+                return;
+
             SaleMstTable dbSaleMst = new SaleMstTable(GVar.Db, m_bizMode);
             SaleDetTable dbSaleDet = new SaleDetTable(GVar.Db, m_bizMode);
             DataRow saleMst = null;
-            DataTable saleDetTable = null;
-            if (dlg.ResultIsExportSale)
+            DataTable saleDetTable = GVar.Db.GetEmptyDataTable(dbSaleDet.TableName);
+            bool isDone = GVar.Db.RunInTransaction(() =>
             {
-                if (m_bizMode == BizMode.SALE && CustomersTable.IsOverCreditLimit(GVar.Db, (int)m_dtRowMst["ccode"], rows.Sum(row => RemainAmount(row)), false))
-                    return;
-
-                saleMst = dbSaleMst.GetNewRow(GVar.Db.GetEmptyDataTable(dbSaleMst.TableName));
-                saleMst["dealdate"] = dlg.ResultDate;
-                saleMst["ccode"] = m_dtRowMst["ccode"];
-                saleMst["ocode"] = m_dtRowMst["ocode"];
-                saleMst["input_type"] = DataInputPath.ORDER_DETAIL_TO_SALE;
-                saleMst["data_creator"] = saleMst["data_updater"] = GVar.LoginUser.UserCode;
-                if (!SaveWindowHelper.IsValid(Owner, dbSaleMst, SaveMode.ADDNEW, saleMst) || !dbSaleMst.InsertRow(saleMst, true))
-                    return;
-                saleDetTable = GVar.Db.GetEmptyDataTable(dbSaleDet.TableName);
-            }
-
-            foreach (DataRow row in rows)
-            {
-                double remain = Convert.ToDouble(row["qty"]) - Convert.ToDouble(row["out_tot_qty"]);
-                int saleMidx = 0, saleSeq = 0;
-                if (saleMst != null)
+                if (dlg.ResultIsExportSale)
                 {
-                    DataRow saleRow = dbSaleDet.GetNewRow(saleDetTable);
-                    SetDeliveryLine(saleRow, row, remain);
-                    saleRow["midx"] = saleMst["midx"];
-                    saleRow["scode"] = dlg.ResultStorehouseCode;
-                    saleRow["charge_code"] = m_dtRowMst["charge_code"];
-                    saleRow["input_type"] = DataInputPath.ORDER_DETAIL_TO_SALE;
-                    saleRow["data_creator"] = saleRow["data_updater"] = GVar.LoginUser.UserCode;
-                    if (!SaveWindowHelper.IsValid(Owner, dbSaleDet, SaveMode.ADDNEW, saleRow) || !dbSaleDet.InsertRow(saleRow, saleMst, true))
-                        break;
-                    saleMidx = (int)saleMst["midx"];
-                    saleSeq = (int)saleRow["seq"];
+                    saleMst = dbSaleMst.GetNewRow(GVar.Db.GetEmptyDataTable(dbSaleMst.TableName));
+                    saleMst["dealdate"] = dlg.ResultDate;
+                    saleMst["ccode"] = m_dtRowMst["ccode"];
+                    saleMst["ocode"] = m_dtRowMst["ocode"];
+                    saleMst["input_type"] = DataInputPath.ORDER_DETAIL_TO_SALE;
+                    saleMst["data_creator"] = saleMst["data_updater"] = GVar.LoginUser.UserCode;
+                    if (!SaveWindowHelper.IsValid(Owner, dbSaleMst, SaveMode.ADDNEW, saleMst) || !dbSaleMst.InsertRow(saleMst, true))
+                        return false;
                 }
 
-                if (m_dbDet.OrderDelivery(row, remain, OrderProceedType.DELIVERY, dlg.ResultDate, string.Empty, saleMidx, saleSeq) <= 0)
-                    break;
-            }
+                foreach (DataRow row in rows)
+                {
+                    double remain = Convert.ToDouble(row["qty"]) - Convert.ToDouble(row["out_tot_qty"]);
+                    int saleMidx = 0, saleSeq = 0;
+                    if (saleMst != null)
+                    {
+                        DataRow saleRow = dbSaleDet.GetNewRow(saleDetTable);
+                        SetDeliveryLine(saleRow, row, remain);
+                        saleRow["midx"] = saleMst["midx"];
+                        saleRow["scode"] = dlg.ResultStorehouseCode;
+                        saleRow["charge_code"] = m_dtRowMst["charge_code"];
+                        saleRow["input_type"] = DataInputPath.ORDER_DETAIL_TO_SALE;
+                        saleRow["data_creator"] = saleRow["data_updater"] = GVar.LoginUser.UserCode;
+                        if (!SaveWindowHelper.IsValid(Owner, dbSaleDet, SaveMode.ADDNEW, saleRow) || !dbSaleDet.InsertRow(saleRow, saleMst, true))
+                            return false;
+                        saleMidx = (int)saleMst["midx"];
+                        saleSeq = (int)saleRow["seq"];
+                    }
+
+                    if (m_dbDet.OrderDelivery(row, remain, OrderProceedType.DELIVERY, dlg.ResultDate, string.Empty, saleMidx, saleSeq) <= 0)
+                        return false;
+                }
+                return true;
+            });
 
             RefreshDataTable(MasterIndex);
-            if (saleMst != null)
+            if (!isDone)
+                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
+            else if (saleMst != null)
                 MsgBox.ShowInformation(string.Format("{0}전표를 만들었습니다.\n거래번호:{1}", m_bizMode == BizMode.BUY ? "매입" : "매출", saleMst["dealnum"]));
             else
                 FloatMsg.Show("처리가 완료되었습니다.", Window.GetWindow(this));
@@ -533,6 +533,7 @@ namespace J3Main
 
         /// <summary>
         /// 일자변경 : 대화상자가 새 납품예정일의 주문으로 품목을 옮겨 적으면 이 주문은 지우고 새 주문을 불러온다.
+        /// 이 주문을 지우지 못하면 옮겨 적은 품목(새 주문의 끝 품목들)을 다시 지워, 품목이 두 주문에 남지 않게 한다.
         /// </summary>
         private void MoveOrder()
         {
@@ -546,8 +547,16 @@ namespace J3Main
             if (dlg.ShowDialog() != true)
                 return;
 
-            DeleteSlipRows();
-            RefreshDataTable(dlg.NewMasterIndex);
+            if (DeleteSlipRows(MasterIndex, SavedRows()))
+            {
+                RefreshDataTable(dlg.NewMasterIndex);
+                return;
+            }
+            DataTable moved = GVar.Db.GetDataTable("SELECT seq FROM " + m_dbDet.TableName + " WHERE midx = @midx ORDER BY seq DESC",
+                new[] { GVar.Db.CreateDbParameter("@midx", dlg.NewMasterIndex) }, false);
+            if (moved != null)
+                DeleteSlipRows(dlg.NewMasterIndex, moved.Select().Take(m_dtTableDet.Rows.Count).ToArray());
+            RefreshDataTable(MasterIndex);
         }
 
         /// <summary>
@@ -581,6 +590,16 @@ namespace J3Main
             DoNew();
         }
 
+        /// <summary>
+        /// 찾기 : 기간/거래처로 저장된 주문을 찾아 불러온다. (AcntBookSaveUC 의 찾기와 같다)
+        /// </summary>
+        private void btnFind_Click(object sender, RoutedEventArgs e)
+        {
+            SaleFindWindow wnd = new SaleFindWindow(m_bizMode, "주문", m_dbMst.TableName, m_dbDet.TableName, "orddate", false) { Owner = Owner };
+            if (wnd.ShowDialog() == true && wnd.ResultMasterIdx > 0)
+                RefreshDataTable(wnd.ResultMasterIdx);
+        }
+
         private void btnAddProduct_Click(object sender, RoutedEventArgs e)
         {
             AddProducts();
@@ -598,7 +617,7 @@ namespace J3Main
 
             if (!DataSave())
             {
-                MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
+                MessageBox.Show(m_dtTableDet.Rows.Count == 0 ? Properties.Resources.MSG_ROWS_ZERO : Properties.Resources.MSG_SAVE_FAIL);
                 return;
             }
 
@@ -661,6 +680,7 @@ namespace J3Main
                 case Key.F3: ControlsUtil.PerformClick(btnAddProduct); break;
                 case Key.F4: ControlsUtil.PerformClick(btnDelete); break;
                 case Key.F5: ControlsUtil.PerformClick(btnSubDetail); break;
+                case Key.F6: ControlsUtil.PerformClick(btnFind); break;
                 case Key.F7: ControlsUtil.PerformClick(btnPrint); break;
                 case Key.F9: ControlsUtil.PerformClick(btnSave); break;
                 case Key.Escape: ControlsUtil.PerformClick(btnClose); break;

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Data;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -86,9 +87,89 @@ namespace J3Main.BaseClasses
         }
 
         /// <summary>
+        /// 전표 마스터의 바뀐 항목(수정자 제외)을 테이블의 한 항목 수정(_updateField)으로 하나씩 고친다.
+        /// 한 항목 수정이 행의 변경을 확정하므로 바뀐 항목을 먼저 모은다.
+        /// </summary>
+        public static bool UpdateChangedFields(TableBase _table, DataRow _row, Func<string, bool> _updateField)
+        {
+            string[] fields = _row.Table.Columns.Cast<DataColumn>().Select(col => col.ColumnName)
+                .Where(field => field != "data_updater" && _table.IsModifiedRowItem(_row, field)).ToArray();
+            return fields.All(_updateField);
+        }
+
+        /// <summary>
+        /// 화면의 테이블 검증(IsValid) : 전표 저장(SaveSlip, ExportSlip)에 넘긴다.
+        /// </summary>
+        public static Func<TableBase, SaveMode, DataRow, bool> Validator(Window _wnd)
+        {
+            return (table, saveMode, row) => IsValid(_wnd, table, saveMode, row);
+        }
+
+        /// <summary>
+        /// 전표 입력 화면의 저장 : 품목이 없으면 아무것도 저장하지 않는다. 새 전표(_midx &lt; 0)는 마스터를 입력하고 그 번호를 _midx 에 돌려주며,
+        /// 저장된 전표는 바뀐 마스터를 _updateMaster 로 고친 뒤, 품목을 저장한다. (_isValid : 테이블 검증)
+        /// </summary>
+        public static bool SaveSlip(Func<TableBase, SaveMode, DataRow, bool> _isValid, TableBase _dbMst, DataRow _mstRow, ref int _midx, Func<bool> _updateMaster, TableBase _dbDet, DataTable _lines)
+        {
+            if (_lines.Rows.Count == 0)
+                return false;
+
+            TableBase.ChangedAssign(_mstRow, "data_updater", GVar.LoginUser.UserCode);
+            if (_midx < 0)
+            {
+                _mstRow["data_creator"] = GVar.LoginUser.UserCode;
+                if (!_isValid(_dbMst, SaveMode.ADDNEW, _mstRow) || !_dbMst.InsertRow(_mstRow, true))
+                    return false;
+                _midx = (int)_mstRow["midx"];
+            }
+            else if (_mstRow.RowState == DataRowState.Modified && (!_isValid(_dbMst, SaveMode.EDIT, _mstRow) || !_updateMaster()))
+            {
+                return false;
+            }
+
+            if (!SaveLines(_isValid, _dbDet, _lines, _mstRow, _midx))
+                return false;
+            _mstRow.AcceptChanges();
+            return true;
+        }
+
+        /// <summary>
+        /// 전표를 다른 전표로 옮겨 적는다 (견적 → 주문, 매출전표) : 새 마스터(_mstRow)와, _lines 의 품목마다 _fields 를 옮기고 _setLine 으로 채운 품목을
+        /// 한 트랜잭션으로 입력한다. 어느 하나라도 실패하면 아무것도 남기지 않는다. (_isValid : 테이블 검증)
+        /// </summary>
+        /// <returns>만든 마스터 번호, 실패시 -1</returns>
+        public static int ExportSlip(Func<TableBase, SaveMode, DataRow, bool> _isValid, TableBase _dbMst, DataRow _mstRow, TableBase _dbDet, DataTable _lines, string[] _fields, Action<DataRow> _setLine)
+        {
+            _mstRow["input_type"] = DataInputPath.BASIC_COPY;
+            _mstRow["data_creator"] = _mstRow["data_updater"] = GVar.LoginUser.UserCode;
+            DataTable detTable = GVar.Db.GetEmptyDataTable(_dbDet.TableName);
+            bool isSaved = GVar.Db.RunInTransaction(() =>
+            {
+                if (!_isValid(_dbMst, SaveMode.ADDNEW, _mstRow) || !_dbMst.InsertRow(_mstRow, true))
+                    return false;
+
+                foreach (DataRow line in _lines.Rows)
+                {
+                    DataRow row = _dbDet.GetNewRow(detTable);
+                    foreach (string field in _fields)
+                        row[field] = line[field];
+                    row["midx"] = _mstRow["midx"];
+                    row["input_type"] = DataInputPath.BASIC_COPY;
+                    row["data_creator"] = row["data_updater"] = GVar.LoginUser.UserCode;
+                    _setLine(row);
+                    if (!_isValid(_dbDet, SaveMode.ADDNEW, row) || !_dbDet.InsertRow(row, _mstRow, true))
+                        return false;
+                }
+                return true;
+            });
+
+            return isSaved ? (int)_mstRow["midx"] : -1;
+        }
+
+        /// <summary>
         /// 전표 입력 화면의 상세 저장 : 추가된 행은 마스터 번호(_midx)를 붙여 입력하고, 바뀐 행은 수정한다. (_mstRow : 테이블에 넘기는 마스터 행)
         /// </summary>
-        public static bool SaveLines(Window _wnd, TableBase _table, DataTable _lines, DataRow _mstRow, int _midx)
+        private static bool SaveLines(Func<TableBase, SaveMode, DataRow, bool> _isValid, TableBase _table, DataTable _lines, DataRow _mstRow, int _midx)
         {
             foreach (DataRow row in _lines.Select("", "", DataViewRowState.Added | DataViewRowState.ModifiedCurrent))
             {
@@ -101,7 +182,7 @@ namespace J3Main.BaseClasses
                     row["data_creator"] = GVar.LoginUser.UserCode;
                 }
 
-                if (!IsValid(_wnd, _table, saveMode, row)
+                if (!_isValid(_table, saveMode, row)
                     || !((saveMode == SaveMode.ADDNEW) ? _table.InsertRow(row, _mstRow, true) : _table.UpdateRow(row, _mstRow, true)))
                     return false;
             }

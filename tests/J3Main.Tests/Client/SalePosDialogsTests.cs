@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Tests.DbObjectTests;
 using Xunit;
@@ -9,7 +10,8 @@ namespace J3Main.Tests.Client
     /// <summary>
     /// The table paths and rules that the sale slip's dialogs rest on: a return line tied to its
     /// original line, a new product's multi-prices, the slip master's changed fields and customer,
-    /// and the customer discount that new slip lines take (as the POS does). The price lookups
+    /// a slip saved only with lines and a customer, and the customer discount that new slip lines
+    /// take (as the POS does). The price lookups
     /// call WPF dialogs in their bodies (event/special price), so they are not run here.
     /// </summary>
     [Collection("GVar")]
@@ -90,21 +92,59 @@ namespace J3Main.Tests.Client
             TableBase.ChangedAssign(row, "dealdate", new DateTime(2024, 7, 2));
             TableBase.ChangedAssign(row, "ccode", 82);
             TableBase.ChangedAssign(row, "remarks", "이관");
-            foreach (string field in new[] { "dealdate", "ccode", "remarks" })
-            {
-                if (mst.IsModifiedRowItem(row, field))
-                    Assert.True(mst.UpdateField(row, field, true));
-            }
+            Assert.True(SaveWindowHelper.UpdateChangedFields(mst, row, field => mst.UpdateField(row, field, true)));
 
+            Assert.Equal(DataRowState.Unchanged, row.RowState);
             Assert.Equal(1, Count("sale_m", "midx = 301 AND dealdate = '2024-07-02' AND ccode = 82 AND remarks = '이관'"));
             Assert.Equal(5000 - 3000, Scalar("SELECT cur_recvbl FROM customers WHERE code = 81"));
             Assert.Equal(100 + 3000, Scalar("SELECT cur_recvbl FROM customers WHERE code = 82"));
+            // The lines keep their points, which go to the new customer (a later delete takes them off it).
             Assert.Equal(0, Scalar("SELECT cur_pt FROM customers WHERE code = 81"));
-            Assert.Equal(0, Scalar("SELECT SUM(savepoint) FROM sale_d WHERE midx = 301"));
+            Assert.Equal(30, Scalar("SELECT SUM(savepoint) FROM sale_d WHERE midx = 301"));
+            Assert.Equal(30, Scalar("SELECT cur_pt FROM customers WHERE code = 82"));
 
             // Saved again (say after a failed line), the slip is already the new customer's.
             Assert.True(mst.UpdateField(row, "ccode", true));
             Assert.Equal(100 + 3000, Scalar("SELECT cur_recvbl FROM customers WHERE code = 82"));
+        }
+
+        [Fact]
+        public void SlipIsSavedOnlyWithLinesAndACustomer()
+        {
+            GVar.ConfigDB = new Options(GVar.Db);
+            GVar.Db.ExecuteNonQuery("INSERT INTO customers (code, comp_name) VALUES (91, '전표상사')");
+            var mst = new SaleMstTable(GVar.Db, BizMode.SALE);
+            var det = new SaleDetTable(GVar.Db, BizMode.SALE);
+            DataRow row = mst.GetNewRow(GVar.Db.GetEmptyDataTable("sale_m"));
+            row["dealdate"] = new DateTime(2024, 8, 1);
+            row["ccode"] = 91;
+            row["ocode"] = 1;
+            DataTable lines = GVar.Db.GetEmptyDataTable("sale_d");
+            // The screens' SaveWindowHelper.Validator, without its message.
+            Func<TableBase, SaveMode, DataRow, bool> isValid = (table, saveMode, r) => table.IsValidInput(saveMode, r);
+
+            // As SaleSaveUC, EstimateSaveUC and SaleOrderSaveUC save: a slip with no line saves nothing.
+            int midx = -1;
+            Assert.False(SaveWindowHelper.SaveSlip(isValid, mst, row, ref midx, null, det, lines));
+            Assert.Equal(0, Count("sale_m", "ccode = 91"));
+
+            DataRow line = det.GetNewRow(lines);
+            line["pcode"] = 5;
+            line["qty"] = 2d;
+            line["price"] = 500d;
+            line["tot_amt"] = 1100d;
+            line["tax_type"] = 1;
+            line["scode"] = 1;
+            // An empty customer box is assigned as no customer (SaleSaveUC, as SaleOrderSaveUC), which the master refuses.
+            row["ccode"] = DBNull.Value;
+            Assert.False(SaveWindowHelper.SaveSlip(isValid, mst, row, ref midx, null, det, lines));
+            Assert.Equal("ccode", mst.LastInvalidErrField);
+            Assert.Equal(0, Count("sale_m", "dealdate = '2024-08-01'"));
+
+            row["ccode"] = 91;
+            Assert.True(SaveWindowHelper.SaveSlip(isValid, mst, row, ref midx, null, det, lines));
+            Assert.Equal(1, Count("sale_m", "ccode = 91 AND midx = " + midx));
+            Assert.Equal(1, Count("sale_d", "seq = 1 AND input_type = 6 AND midx = " + midx));
         }
 
         [Fact]
