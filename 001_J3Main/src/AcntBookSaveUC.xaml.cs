@@ -293,7 +293,7 @@ namespace J3Main
                 return false;
             }
 
-            return SaveWindowHelper.SaveLines(wnd, m_dbDet, m_dtTableDet, m_dtRowMst, m_masterIndex);
+            return SaveWindowHelper.SaveLines(SaveWindowHelper.Validator(wnd), m_dbDet, m_dtTableDet, m_dtRowMst, m_masterIndex);
         }
 
         /// <summary>

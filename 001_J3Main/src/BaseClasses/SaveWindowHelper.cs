@@ -98,7 +98,7 @@ namespace J3Main.BaseClasses
         }
 
         /// <summary>
-        /// 화면의 테이블 검증(IsValid) : 전표 저장(SaveSlip, ExportSlip)에 넘긴다.
+        /// 화면의 테이블 검증(IsValid) : 전표 저장(SaveSlip, SaveLines, ExportSlip)에 넘긴다.
         /// </summary>
         public static Func<TableBase, SaveMode, DataRow, bool> Validator(Window _wnd)
         {
@@ -169,7 +169,7 @@ namespace J3Main.BaseClasses
         /// <summary>
         /// 전표 입력 화면의 상세 저장 : 추가된 행은 마스터 번호(_midx)를 붙여 입력하고, 바뀐 행은 수정한다. (_mstRow : 테이블에 넘기는 마스터 행)
         /// </summary>
-        private static bool SaveLines(Func<TableBase, SaveMode, DataRow, bool> _isValid, TableBase _table, DataTable _lines, DataRow _mstRow, int _midx)
+        public static bool SaveLines(Func<TableBase, SaveMode, DataRow, bool> _isValid, TableBase _table, DataTable _lines, DataRow _mstRow, int _midx)
         {
             foreach (DataRow row in _lines.Select("", "", DataViewRowState.Added | DataViewRowState.ModifiedCurrent))
             {
