@@ -133,7 +133,7 @@ namespace J3Main
             TableBase.ChangedAssign(row, "cate_code", cmbCateCode.SelectedValue);
             TableBase.ChangedAssign(row, "name", txtName.Text);
             TableBase.ChangedAssign(row, "sum_code", cmbSumCode.SelectedValue ?? DBNull.Value);
-            TableBase.ChangedAssign(row, "rel_code", cmbRelCode.SelectedValue ?? "");
+            TableBase.ChangedAssign(row, "rel_code", cmbRelCode.SelectedValue ?? DBNull.Value);
             TableBase.ChangedAssign(row, "remarks", txtRemarks.Text);
             TableBase.ChangedAssign(row, "hidden", chkHidden.IsChecked == true);
         }

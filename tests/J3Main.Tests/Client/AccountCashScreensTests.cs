@@ -13,14 +13,18 @@ namespace J3Main.Tests.Client
     /// BuyTaxManageUC, DailySumReportUC), taken the way the screens take them.
     /// </summary>
     [Collection("GVar")]
-    public class AccountCashScreensTests : IClassFixture<DbObjectFixture>
+    public class AccountCashScreensTests : IClassFixture<DbObjectFixture>, IDisposable
     {
         static int Count(string table, string where) => GVar.Db.GetRowCount(table, where);
 
         static double Sum(DataRow[] rows, string field) => rows.Sum(r => r[field] == DBNull.Value ? 0 : (double)r[field]);
 
-        // No closing date unless a test sets one.
+        readonly Options m_savedOptions = GVar.ConfigDB;
+
+        // No closing date unless a test sets one; the options of the tests after are given back.
         public AccountCashScreensTests() => GVar.ConfigDB = new Options(GVar.Db);
+
+        public void Dispose() => GVar.ConfigDB = m_savedOptions;
 
         [Fact]
         public void AccountingSlipSavesItsDebitAndCreditLinesAndReadsThemBack()
@@ -98,7 +102,7 @@ namespace J3Main.Tests.Client
             Assert.True(table.UpdateRow(saved));
             Assert.Equal("차량유지비(업무용)", AccountsTable.GetName("81150", GVar.Db));
 
-            // A default account stays (its edit is refused too), and so does one that a slip line uses.
+            // A default account stays, and so does one that a slip line uses.
             GVar.Db.ExecuteNonQuery("INSERT INTO accounts (code, name, cate_code) VALUES ('81100', '복리후생비', '430')");
             Assert.False(table.DeleteRow("81100"));
             Assert.Equal(TableBase.InvalidErrorType.SYSTEM_DATA, table.LastInvalidErrCode);
