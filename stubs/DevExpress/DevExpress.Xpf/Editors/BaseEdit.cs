@@ -88,7 +88,7 @@ namespace DevExpress.Xpf.Editors
         {
             base.StartEdit(e);
             if (!(Inner is TextBox box)) return;
-            if (e is TextCompositionEventArgs typed) Dispatcher.BeginInvoke(new Action(() => { box.Text = typed.Text; box.Select(box.Text.Length, 0); }));
+            if (e is TextCompositionEventArgs typed && typed.Text is string text) Dispatcher.BeginInvoke(new Action(() => { box.Text = text; box.Select(text.Length, 0); }));
             else box.SelectAll();
         }
     }

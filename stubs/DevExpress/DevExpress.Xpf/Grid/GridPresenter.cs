@@ -63,6 +63,7 @@ namespace DevExpress.Xpf.Grid
             dataGrid.ColumnReordered += (s, e) => ((GridCellColumn)e.Column).Column.VisibleIndex = e.Column.DisplayIndex;
             dataGrid.MouseDoubleClick += OnMouseDoubleClick;
             dataGrid.PreviewKeyDown += OnPreviewKeyDown;
+            dataGrid.TextInput += OnTextInput;
             // An edit ends as the focus leaves the grid (for a button of the screen, say).
             dataGrid.IsKeyboardFocusWithinChanged += (s, e) => { if (!(bool)e.NewValue && editing && !ending) dataGrid.CommitEdit(DataGridEditingUnit.Cell, true); };
             // The footer follows the rows' horizontal scrolling.
@@ -384,6 +385,13 @@ namespace DevExpress.Xpf.Grid
             View.RaiseEvent(new RowDoubleClickEventArgs(DataViewBase.RowDoubleClickEvent, View, e.ChangedButton, new GridViewHitInfo(item.Handle, column)));
         }
 
+        // A character typed on a cell starts its edit and becomes the editor's text (a template column does not start
+        // one itself). Where no edit starts (a read-only grid or cell), the key goes on to the grid's own text search.
+        void OnTextInput(object sender, TextCompositionEventArgs e)
+        {
+            if (!editing && View != null && !string.IsNullOrEmpty(e.Text) && !e.Text.All(char.IsControl) && dataGrid.BeginEdit(e)) e.Handled = true;
+        }
+
         // In an editable view Enter ends the edit and moves to the next cell (the screens' CurrentColumnChanged
         // handlers skip the cells Enter should not stop on). A key the IME takes (Hangul) starts the edit and goes on to
         // the editor.
@@ -465,7 +473,7 @@ namespace DevExpress.Xpf.Grid
     }
 
     // A drawn column: its cells show the GridColumn's texts, and edit through the view's active editor (a template
-    // column, as a key typed on its cell starts the edit).
+    // column, whose editing element is that editor; the presenter starts the edit on a key typed on the cell).
     sealed class GridCellColumn : DataGridTemplateColumn
     {
         readonly GridPresenter presenter;
