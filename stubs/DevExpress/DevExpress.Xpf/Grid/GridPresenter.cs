@@ -39,6 +39,7 @@ namespace DevExpress.Xpf.Grid
         readonly List<GridCellColumn> columnsByKey = new List<GridCellColumn>();
         Dictionary<int, GridRowItem> items = new Dictionary<int, GridRowItem>();
         bool scheduled, columnsDirty, rowsDirty, footerDirty, applying, beginning, editing, ending;
+        DataGridCellInfo editedCell;
         int shownHandle = GridControl.InvalidRowHandle;
         GridColumn shownColumn;
 
@@ -56,7 +57,7 @@ namespace DevExpress.Xpf.Grid
             groupRow.Setters.Add(new Setter(Control.BackgroundProperty, SystemColors.ControlBrush));
             dataGrid.RowStyle = new Style(typeof(DataGridRow)) { Triggers = { groupRow } };
 
-            dataGrid.CurrentCellChanged += (s, e) => { if (!applying && dataGrid.CurrentCell.IsValid) FocusFromUser(dataGrid.CurrentCell.Item as GridRowItem, dataGrid.CurrentCell.Column as GridCellColumn); };
+            dataGrid.CurrentCellChanged += OnCurrentCellChanged;
             dataGrid.SelectionChanged += OnSelectionChanged;
             dataGrid.BeginningEdit += OnBeginningEdit;
             dataGrid.Sorting += OnSorting;
@@ -249,6 +250,19 @@ namespace DevExpress.Xpf.Grid
             shownColumn = column?.Column;
         }
 
+        // A click or an arrow key that leaves a cell whose edit could not end (a value that does not read or that
+        // Validate refused) goes back to that cell and its editor.
+        void OnCurrentCellChanged(object sender, EventArgs e)
+        {
+            if (applying || !dataGrid.CurrentCell.IsValid) return;
+            if (!editing) { FocusFromUser(dataGrid.CurrentCell.Item as GridRowItem, dataGrid.CurrentCell.Column as GridCellColumn); return; }
+            applying = true;
+            dataGrid.CurrentCell = editedCell;
+            applying = false;
+            Schedule();
+            Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => { if (editing) View?.ActiveEditor?.Inner?.Focus(); }));
+        }
+
         void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // The rows' and editors' selection stays inside the grid, which raises its own SelectionChanged.
@@ -263,9 +277,11 @@ namespace DevExpress.Xpf.Grid
             grid.EndSelection();
         }
 
-        // The edit starts on the cell the view focuses, through ShowEditor (which ShowingEditor may refuse).
+        // The edit starts on the cell the view focuses, through ShowEditor (which ShowingEditor may refuse); none starts
+        // while another cell's edit is open.
         void OnBeginningEdit(object sender, DataGridBeginningEditEventArgs e)
         {
+            if (editing) { e.Cancel = true; return; }
             var item = e.Row.Item as GridRowItem;
             var column = e.Column as GridCellColumn;
             var view = View;
@@ -276,6 +292,7 @@ namespace DevExpress.Xpf.Grid
             beginning = false;
             e.Cancel = view.ActiveEditor == null;
             editing = !e.Cancel;
+            editedCell = new DataGridCellInfo(item, column);
         }
 
         /// <summary>An editor that code opened is shown in its cell.</summary>
