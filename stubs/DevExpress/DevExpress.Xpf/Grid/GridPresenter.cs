@@ -36,7 +36,8 @@ namespace DevExpress.Xpf.Grid
         };
         readonly StackPanel footer = new StackPanel { Orientation = Orientation.Horizontal };
         readonly Dictionary<GridColumn, GridCellColumn> drawnColumns = new Dictionary<GridColumn, GridCellColumn>();
-        readonly List<GridCellColumn> columnsByKey = new List<GridCellColumn>();
+        readonly Dictionary<int, GridCellColumn> columnsByKey = new Dictionary<int, GridCellColumn>();
+        int nextKey;
         Dictionary<int, GridRowItem> items = new Dictionary<int, GridRowItem>();
         bool scheduled, columnsDirty, rowsDirty, footerDirty, applying, beginning, editing, ending;
         DataGridCellInfo editedCell;
@@ -123,8 +124,8 @@ namespace DevExpress.Xpf.Grid
         GridCellColumn DrawnColumn(GridColumn column)
         {
             if (drawnColumns.TryGetValue(column, out var drawn)) return drawn;
-            drawnColumns[column] = drawn = new GridCellColumn(this, column, columnsByKey.Count);
-            columnsByKey.Add(drawn);
+            drawnColumns[column] = drawn = new GridCellColumn(this, column, nextKey++);
+            columnsByKey[drawn.Key] = drawn;
             column.DrawnWidth = () => drawn.ActualWidth;
             return drawn;
         }
@@ -140,6 +141,14 @@ namespace DevExpress.Xpf.Grid
             {
                 dataGrid.Columns.Clear();
                 foreach (var c in drawn) dataGrid.Columns.Add(c);
+            }
+            // A column taken out of the grid and no longer drawn is let go (screens that take their columns out and add
+            // new ones on each query).
+            foreach (var gone in drawnColumns.Where(c => !grid.Columns.Contains(c.Key) && !dataGrid.Columns.Contains(c.Value)).ToList())
+            {
+                drawnColumns.Remove(gone.Key);
+                columnsByKey.Remove(gone.Value.Key);
+                gone.Key.DrawnWidth = null;
             }
             foreach (var c in drawn) c.Sync(view, grid);
             applying = false;
@@ -439,9 +448,8 @@ namespace DevExpress.Xpf.Grid
         internal object CellContent(GridRowItem item, int key)
         {
             var grid = Grid;
-            var drawn = columnsByKey[key];
+            if (grid == null || !columnsByKey.TryGetValue(key, out var drawn)) return null;
             var column = drawn.Column;
-            if (grid == null) return null;
             if (!item.IsGroup)
             {
                 object value = grid.GetCellValue(item.Handle, column);
