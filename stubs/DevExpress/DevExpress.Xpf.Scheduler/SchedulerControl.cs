@@ -156,7 +156,10 @@ namespace DevExpress.Xpf.Scheduler
             {
                 if (view == null) return;
                 var shown = BuildView(ShownDay(), true);
-                view.Child = ActiveViewType == SchedulerViewType.Month ? shown : new ScrollViewer { Content = shown, Focusable = false };
+                // The day view keeps its scroller, so that it stays at the hours the user scrolled to.
+                if (ActiveViewType == SchedulerViewType.Month) view.Child = shown;
+                else if (view.Child is ScrollViewer day) day.Content = shown;
+                else view.Child = new ScrollViewer { Content = shown, Focusable = false };
             });
             Template = new ControlTemplate(typeof(SchedulerControl)) { VisualTree = new FrameworkElementFactory(typeof(Border), "view") };
             DayView = new DayView();
