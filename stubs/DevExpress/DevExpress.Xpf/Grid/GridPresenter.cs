@@ -429,6 +429,10 @@ namespace DevExpress.Xpf.Grid
             var inner = View.ActiveEditor?.Inner;
             if ((inner as ComboBox)?.IsDropDownOpen == true || (inner as DatePicker)?.IsDropDownOpen == true) return;
             e.Handled = true;
+            // A date typed into the picker is read first, as the picker's own Enter (which the grid takes) would: empty
+            // text is no date, text that does not read keeps the date.
+            if (editing && inner is DatePicker picker)
+                picker.SetCurrentValue(DatePicker.SelectedDateProperty, string.IsNullOrWhiteSpace(picker.Text) ? null : DateTime.TryParse(picker.Text, out var typed) ? typed : picker.SelectedDate);
             if (editing && !dataGrid.CommitEdit(DataGridEditingUnit.Cell, true)) return;
             View.MoveNextCell();
         }
