@@ -5,6 +5,7 @@
 // edits through the same editors.
 using System;
 using System.Collections;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
@@ -185,11 +186,14 @@ namespace DevExpress.Xpf.Editors
 
     public class PopupColorEdit : BaseEdit
     {
-        // The named colours, each shown as a swatch and its name.
+        // The named colours, and those shown that are none of them.
+        static readonly ObservableCollection<object> Choices = new ObservableCollection<object>(typeof(Colors).GetProperties().Select(p => new { Name = p.Name, Color = (Color)p.GetValue(null) }));
+
+        // The colours, each shown as a swatch and its name.
         static PopupColorEdit()
         {
             var box = new FrameworkElementFactory(typeof(ComboBox));
-            box.SetValue(ItemsControl.ItemsSourceProperty, typeof(Colors).GetProperties().Select(p => new { Name = p.Name, Color = (Color)p.GetValue(null) }).ToList());
+            box.SetValue(ItemsControl.ItemsSourceProperty, Choices);
             box.SetValue(Selector.SelectedValuePathProperty, "Color");
             var item = new FrameworkElementFactory(typeof(StackPanel));
             item.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
@@ -205,7 +209,15 @@ namespace DevExpress.Xpf.Editors
             var template = new DataTemplate { VisualTree = item };
             template.Seal();
             box.SetValue(ItemsControl.ItemTemplateProperty, template);
-            SetTemplate(typeof(PopupColorEdit), box, Selector.SelectedValueProperty, v => v, v => v);
+            SetTemplate(typeof(PopupColorEdit), box, Selector.SelectedValueProperty, Listed, v => v);
+        }
+
+        // A colour that is none of the named ones joins the list as it is shown, so that it stays the value (a value
+        // the list lacks would be shown and written back as none).
+        static object Listed(object value)
+        {
+            if (value is Color c && !Choices.Any(i => Equals(ComboBoxEdit.MemberOf(i, "Color"), c))) Choices.Add(new { Name = c.ToString(), Color = c });
+            return value;
         }
 
         public Color Color { get => EditValue is Color c ? c : Colors.Transparent; set => EditValue = value; }
