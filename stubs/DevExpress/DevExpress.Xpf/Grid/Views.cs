@@ -151,7 +151,9 @@ namespace DevExpress.Xpf.Grid
         public void ClearSorting() { if (Grid != null) foreach (var c in Grid.Columns) c.SortOrder = Data.ColumnSortOrder.None; }
         public void ClearColumnsFilter() { if (Grid != null) Grid.FilterString = string.Empty; }
 
-        // Cells are not drawn; each asked cell gets one element of its own, kept so that what code sets on it stays.
+        // The cells are drawn by the presenter's DataGrid, not through these elements: each asked cell gets a
+        // LightweightCellEditor of its own, outside the drawing, kept so that what code sets on it stays (a Foreground set
+        // on it is not shown on the drawn cell).
         readonly Dictionary<(int, GridColumn), LightweightCellEditor> cells = new Dictionary<(int, GridColumn), LightweightCellEditor>();
         public FrameworkElement GetCellElementByRowHandleAndColumn(int rowHandle, GridColumn column)
         {
