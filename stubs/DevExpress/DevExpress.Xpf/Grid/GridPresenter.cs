@@ -202,6 +202,10 @@ namespace DevExpress.Xpf.Grid
             items.TryGetValue(view.FocusedRowHandle, out var item);
             var column = grid.CurrentColumn != null && drawnColumns.TryGetValue(grid.CurrentColumn, out var current) && dataGrid.Columns.Contains(current)
                 ? current : dataGrid.Columns.OrderBy(c => c.DisplayIndex).FirstOrDefault() as GridCellColumn;
+            // The first column, drawn as current where the grid has none, becomes the grid's current column (Enter moves on
+            // from it, a double click past the last cell reports it); a CurrentColumnChanged handler that moves on from it
+            // is drawn in the next pass.
+            if (grid.CurrentColumn == null && item != null && column != null) grid.CurrentColumn = column.Column;
             applying = true;
             if (item != null && column != null)
             {
