@@ -281,7 +281,8 @@ namespace DevExpress.Xpf.Grid
             // The rows' and editors' selection stays inside the grid, which raises its own SelectionChanged.
             e.Handled = true;
             var grid = Grid;
-            if (applying || e.OriginalSource != dataGrid || grid == null || grid.SelectionMode == MultiSelectMode.None) return;
+            // A click that goes back to a cell whose edit could not end leaves the selection as it was.
+            if (applying || editing || e.OriginalSource != dataGrid || grid == null || grid.SelectionMode == MultiSelectMode.None) return;
             var rows = dataGrid.SelectedItems.OfType<GridRowItem>().Where(i => !i.IsGroup).Select(i => grid.GetRow(i.Handle)).ToList();
             if (rows.Count == grid.SelectedItems.Count && rows.All(grid.SelectedItems.Contains)) return;
             grid.BeginSelection();
