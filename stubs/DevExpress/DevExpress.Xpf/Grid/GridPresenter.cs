@@ -36,9 +36,11 @@ namespace DevExpress.Xpf.Grid
         };
         readonly StackPanel footer = new StackPanel { Orientation = Orientation.Horizontal };
         readonly Dictionary<GridColumn, GridCellColumn> drawnColumns = new Dictionary<GridColumn, GridCellColumn>();
-        readonly List<GridCellColumn> columnsByKey = new List<GridCellColumn>();
+        readonly Dictionary<int, GridCellColumn> columnsByKey = new Dictionary<int, GridCellColumn>();
+        int nextKey;
         Dictionary<int, GridRowItem> items = new Dictionary<int, GridRowItem>();
         bool scheduled, columnsDirty, rowsDirty, footerDirty, applying, beginning, editing, ending;
+        DataGridCellInfo editedCell;
         int shownHandle = GridControl.InvalidRowHandle;
         GridColumn shownColumn;
 
@@ -56,13 +58,14 @@ namespace DevExpress.Xpf.Grid
             groupRow.Setters.Add(new Setter(Control.BackgroundProperty, SystemColors.ControlBrush));
             dataGrid.RowStyle = new Style(typeof(DataGridRow)) { Triggers = { groupRow } };
 
-            dataGrid.CurrentCellChanged += (s, e) => { if (!applying && dataGrid.CurrentCell.IsValid) FocusFromUser(dataGrid.CurrentCell.Item as GridRowItem, dataGrid.CurrentCell.Column as GridCellColumn); };
+            dataGrid.CurrentCellChanged += OnCurrentCellChanged;
             dataGrid.SelectionChanged += OnSelectionChanged;
             dataGrid.BeginningEdit += OnBeginningEdit;
             dataGrid.Sorting += OnSorting;
             dataGrid.ColumnReordered += (s, e) => ((GridCellColumn)e.Column).Column.VisibleIndex = e.Column.DisplayIndex;
             dataGrid.MouseDoubleClick += OnMouseDoubleClick;
             dataGrid.PreviewKeyDown += OnPreviewKeyDown;
+            dataGrid.TextInput += OnTextInput;
             // An edit ends as the focus leaves the grid (for a button of the screen, say).
             dataGrid.IsKeyboardFocusWithinChanged += (s, e) => { if (!(bool)e.NewValue && editing && !ending) dataGrid.CommitEdit(DataGridEditingUnit.Cell, true); };
             // The footer follows the rows' horizontal scrolling.
@@ -121,8 +124,8 @@ namespace DevExpress.Xpf.Grid
         GridCellColumn DrawnColumn(GridColumn column)
         {
             if (drawnColumns.TryGetValue(column, out var drawn)) return drawn;
-            drawnColumns[column] = drawn = new GridCellColumn(this, column, columnsByKey.Count);
-            columnsByKey.Add(drawn);
+            drawnColumns[column] = drawn = new GridCellColumn(this, column, nextKey++);
+            columnsByKey[drawn.Key] = drawn;
             column.DrawnWidth = () => drawn.ActualWidth;
             return drawn;
         }
@@ -138,6 +141,14 @@ namespace DevExpress.Xpf.Grid
             {
                 dataGrid.Columns.Clear();
                 foreach (var c in drawn) dataGrid.Columns.Add(c);
+            }
+            // A column taken out of the grid and no longer drawn is let go (screens that take their columns out and add
+            // new ones on each query).
+            foreach (var gone in drawnColumns.Where(c => !grid.Columns.Contains(c.Key) && !dataGrid.Columns.Contains(c.Value)).ToList())
+            {
+                drawnColumns.Remove(gone.Key);
+                columnsByKey.Remove(gone.Value.Key);
+                gone.Key.DrawnWidth = null;
             }
             foreach (var c in drawn) c.Sync(view, grid);
             applying = false;
@@ -191,6 +202,10 @@ namespace DevExpress.Xpf.Grid
             items.TryGetValue(view.FocusedRowHandle, out var item);
             var column = grid.CurrentColumn != null && drawnColumns.TryGetValue(grid.CurrentColumn, out var current) && dataGrid.Columns.Contains(current)
                 ? current : dataGrid.Columns.OrderBy(c => c.DisplayIndex).FirstOrDefault() as GridCellColumn;
+            // The first column, drawn as current where the grid has none, becomes the grid's current column (Enter moves on
+            // from it, a double click past the last cell reports it); a CurrentColumnChanged handler that moves on from it
+            // is drawn in the next pass.
+            if (grid.CurrentColumn == null && item != null && column != null) grid.CurrentColumn = column.Column;
             applying = true;
             if (item != null && column != null)
             {
@@ -248,12 +263,26 @@ namespace DevExpress.Xpf.Grid
             shownColumn = column?.Column;
         }
 
+        // A click or an arrow key that leaves a cell whose edit could not end (a value that does not read or that
+        // Validate refused) goes back to that cell and its editor.
+        void OnCurrentCellChanged(object sender, EventArgs e)
+        {
+            if (applying || !dataGrid.CurrentCell.IsValid) return;
+            if (!editing) { FocusFromUser(dataGrid.CurrentCell.Item as GridRowItem, dataGrid.CurrentCell.Column as GridCellColumn); return; }
+            applying = true;
+            dataGrid.CurrentCell = editedCell;
+            applying = false;
+            Schedule();
+            Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => { if (editing) View?.ActiveEditor?.Inner?.Focus(); }));
+        }
+
         void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // The rows' and editors' selection stays inside the grid, which raises its own SelectionChanged.
             e.Handled = true;
             var grid = Grid;
-            if (applying || e.OriginalSource != dataGrid || grid == null || grid.SelectionMode == MultiSelectMode.None) return;
+            // A click that goes back to a cell whose edit could not end leaves the selection as it was.
+            if (applying || editing || e.OriginalSource != dataGrid || grid == null || grid.SelectionMode == MultiSelectMode.None) return;
             var rows = dataGrid.SelectedItems.OfType<GridRowItem>().Where(i => !i.IsGroup).Select(i => grid.GetRow(i.Handle)).ToList();
             if (rows.Count == grid.SelectedItems.Count && rows.All(grid.SelectedItems.Contains)) return;
             grid.BeginSelection();
@@ -262,9 +291,11 @@ namespace DevExpress.Xpf.Grid
             grid.EndSelection();
         }
 
-        // The edit starts on the cell the view focuses, through ShowEditor (which ShowingEditor may refuse).
+        // The edit starts on the cell the view focuses, through ShowEditor (which ShowingEditor may refuse); none starts
+        // while another cell's edit is open.
         void OnBeginningEdit(object sender, DataGridBeginningEditEventArgs e)
         {
+            if (editing) { e.Cancel = true; return; }
             var item = e.Row.Item as GridRowItem;
             var column = e.Column as GridCellColumn;
             var view = View;
@@ -275,6 +306,7 @@ namespace DevExpress.Xpf.Grid
             beginning = false;
             e.Cancel = view.ActiveEditor == null;
             editing = !e.Cancel;
+            editedCell = new DataGridCellInfo(item, column);
         }
 
         /// <summary>An editor that code opened is shown in its cell.</summary>
@@ -384,6 +416,13 @@ namespace DevExpress.Xpf.Grid
             View.RaiseEvent(new RowDoubleClickEventArgs(DataViewBase.RowDoubleClickEvent, View, e.ChangedButton, new GridViewHitInfo(item.Handle, column)));
         }
 
+        // A character typed on a cell starts its edit and becomes the editor's text (a template column does not start
+        // one itself). Where no edit starts (a read-only grid or cell), the key goes on to the grid's own text search.
+        void OnTextInput(object sender, TextCompositionEventArgs e)
+        {
+            if (!editing && View != null && !string.IsNullOrEmpty(e.Text) && !e.Text.All(char.IsControl) && dataGrid.BeginEdit(e)) e.Handled = true;
+        }
+
         // In an editable view Enter ends the edit and moves to the next cell (the screens' CurrentColumnChanged
         // handlers skip the cells Enter should not stop on). A key the IME takes (Hangul) starts the edit and goes on to
         // the editor.
@@ -395,6 +434,10 @@ namespace DevExpress.Xpf.Grid
             var inner = View.ActiveEditor?.Inner;
             if ((inner as ComboBox)?.IsDropDownOpen == true || (inner as DatePicker)?.IsDropDownOpen == true) return;
             e.Handled = true;
+            // A date typed into the picker is read first, as the picker's own Enter (which the grid takes) would: empty
+            // text is no date, text that does not read keeps the date.
+            if (editing && inner is DatePicker picker)
+                picker.SetCurrentValue(DatePicker.SelectedDateProperty, string.IsNullOrWhiteSpace(picker.Text) ? null : DateTime.TryParse(picker.Text, out var typed) ? typed : picker.SelectedDate);
             if (editing && !dataGrid.CommitEdit(DataGridEditingUnit.Cell, true)) return;
             View.MoveNextCell();
         }
@@ -414,9 +457,8 @@ namespace DevExpress.Xpf.Grid
         internal object CellContent(GridRowItem item, int key)
         {
             var grid = Grid;
-            var drawn = columnsByKey[key];
+            if (grid == null || !columnsByKey.TryGetValue(key, out var drawn)) return null;
             var column = drawn.Column;
-            if (grid == null) return null;
             if (!item.IsGroup)
             {
                 object value = grid.GetCellValue(item.Handle, column);
@@ -465,7 +507,7 @@ namespace DevExpress.Xpf.Grid
     }
 
     // A drawn column: its cells show the GridColumn's texts, and edit through the view's active editor (a template
-    // column, as a key typed on its cell starts the edit).
+    // column, whose editing element is that editor; the presenter starts the edit on a key typed on the cell).
     sealed class GridCellColumn : DataGridTemplateColumn
     {
         readonly GridPresenter presenter;
