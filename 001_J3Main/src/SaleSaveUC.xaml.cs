@@ -377,7 +377,7 @@ namespace J3Main
         }
 
         /// <summary>
-        /// 선택한 상세행 삭제 : 저장된 행은 삭제 권한, 마감일과 (세금)계산서 발행을 확인하고 DB에서 지운 뒤 삭제 로그를 남기고 마스터의 수정시각을 갱신한다.
+        /// 선택한 상세행 삭제 : 저장된 행은 삭제 권한, 마감일과 (세금)계산서 발행, 테이블의 삭제 검증(반품된 매출 등)을 묻기 전에 확인하고 DB에서 지운 뒤 삭제 로그를 남기고 마스터의 수정시각을 갱신한다.
         /// (SaleManageUC 의 삭제와 같다) 상세가 모두 지워지면 마스터도 지운다.
         /// </summary>
         private void DeleteDetail()
@@ -393,10 +393,15 @@ namespace J3Main
             bool isSaved = row.RowState != DataRowState.Added;
             if (isSaved)
             {
-                if (!GVar.Auth.CheckAuth(GetType().Name, m_bizMode.ToString(), AuthorityType.DEL) || !IsEditable(new[] { row }, "삭제를")
-                    || MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "삭제") != MessageBoxResult.Yes)
+                string seq = row["seq", DataRowVersion.Original].ToString();
+                if (!GVar.Auth.CheckAuth(GetType().Name, m_bizMode.ToString(), AuthorityType.DEL) || !IsEditable(new[] { row }, "삭제를"))
                     return;
-                if (!m_dbDet.DeleteRow(MasterIndex.ToString(), row["seq", DataRowVersion.Original].ToString()))
+                if (!m_dbDet.IsValidDelete(MasterIndex.ToString(), seq))
+                {
+                    MessageBox.Show(m_dbDet.LastInvalidErrMessage);
+                    return;
+                }
+                if (MsgBox.ShowYesNo(Properties.Resources.MSG_DEL_YN, "삭제") != MessageBoxResult.Yes || !m_dbDet.DeleteRow(MasterIndex.ToString(), seq, true))
                     return;
                 // 로그에는 저장되어 있던 값을 남긴다. (화면의 마스터 값은 저장할 때 다시 옮긴다)
                 row.RejectChanges();
