@@ -126,27 +126,49 @@ namespace MjLib.DB
 
         /// <summary>
         /// Runs <paramref name="work"/> in one transaction: its statements are committed when it returns
-        /// true and rolled back when it returns false or throws (the exception goes on). Run inside
+        /// true and rolled back when it returns false or throws (the exception goes on). A failed
+        /// commit is shown as a failed statement is, rolled back, and returns false. Run inside
         /// another call, it is part of that one's transaction.
         /// </summary>
         public bool RunInTransaction(Func<bool> work)
         {
             if (m_tx != null) return work();
             Ready();
-            m_tx = m_conn.BeginTransaction();
+            DbTransaction tx = m_tx = m_conn.BeginTransaction();
             bool done = false;
             try
             {
-                done = work();
+                done = work() && Commit(tx);
             }
             finally
             {
-                DbTransaction tx = m_tx;
                 m_tx = null;
-                if (done) tx.Commit(); else tx.Rollback();
+                if (!done) Rollback(tx);
                 tx.Dispose();
             }
             return done;
+        }
+
+        bool Commit(DbTransaction tx)
+        {
+            try
+            {
+                tx.Commit();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Fail(ex, "COMMIT", true);
+                return false;
+            }
+        }
+
+        // Best effort: a failed rollback is only logged, so the error that led to it (thrown by the
+        // work, or a failed commit) is the one that goes on.
+        void Rollback(DbTransaction tx)
+        {
+            try { tx.Rollback(); }
+            catch (Exception ex) { m_log?.Write("[ERROR] " + ex.Message + Environment.NewLine + "    ROLLBACK"); }
         }
         #endregion
 
