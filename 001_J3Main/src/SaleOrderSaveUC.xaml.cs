@@ -244,6 +244,7 @@ namespace J3Main
             {
                 DataRow row = m_dbDet.GetNewRow(m_dtTableDet);
                 row["midx"] = MasterIndex;
+                row["input_type"] = DataInputPath.OFFLINE_BASIC;
                 row["pcode"] = product["code"];
                 row["pname"] = product["name"];
                 row["pnorm"] = product["norm"];

@@ -140,7 +140,6 @@ namespace J3Main
             m_dtRowMst["dealdate"] = _dealDate;
             m_dtRowMst["ccode"] = _custCode;
             m_dtRowMst["ocode"] = GVar.LoginUser.OfficeCode;
-            m_dtRowMst["input_type"] = DataInputPath.OFFLINE_BASIC;
             m_dtRowMst.AcceptChanges();
 
             m_dtTableDet = GVar.Db.GetEmptyDataTable(m_dbDet.TableName);

@@ -178,7 +178,6 @@ namespace J3Main.BaseClasses
                 if (saveMode == SaveMode.ADDNEW)
                 {
                     row["midx"] = _midx;
-                    row["input_type"] = DataInputPath.OFFLINE_BASIC;
                     row["data_creator"] = GVar.LoginUser.UserCode;
                 }
 

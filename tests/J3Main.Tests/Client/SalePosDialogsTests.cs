@@ -144,7 +144,8 @@ namespace J3Main.Tests.Client
             row["ccode"] = 91;
             Assert.True(SaveWindowHelper.SaveSlip(isValid, mst, row, ref midx, null, det, lines));
             Assert.Equal(1, Count("sale_m", "ccode = 91 AND midx = " + midx));
-            Assert.Equal(1, Count("sale_d", "seq = 1 AND input_type = 6 AND midx = " + midx));
+            // SaleSaveUC marks no input path on its lines (0); the estimate and order screens mark theirs as they build them.
+            Assert.Equal(1, Count("sale_d", "seq = 1 AND input_type = 0 AND midx = " + midx));
         }
 
         [Fact]
