@@ -106,7 +106,8 @@ namespace J3Main.BaseClasses
         }
 
         /// <summary>
-        /// 전표 입력 화면의 저장 : 품목이 없으면 아무것도 저장하지 않는다. 새 전표(_midx &lt; 0)는 마스터를 입력하고 그 번호를 _midx 에 돌려주며,
+        /// 전표 입력 화면의 저장 : 품목이 없으면 아무것도 저장하지 않는다. 새 전표(_midx &lt; 0)는 마스터와 품목을 한 트랜잭션으로 입력하고
+        /// 그 번호를 _midx 에 돌려준다 (품목 하나라도 실패하면 마스터도 남기지 않고, 행들은 저장 전의 값과 상태로 돌아간다).
         /// 저장된 전표는 바뀐 마스터를 _updateMaster 로 고친 뒤, 품목을 저장한다. (_isValid : 테이블 검증)
         /// </summary>
         public static bool SaveSlip(Func<TableBase, SaveMode, DataRow, bool> _isValid, TableBase _dbMst, DataRow _mstRow, ref int _midx, Func<bool> _updateMaster, TableBase _dbDet, DataTable _lines)
@@ -118,11 +119,27 @@ namespace J3Main.BaseClasses
             if (_midx < 0)
             {
                 _mstRow["data_creator"] = GVar.LoginUser.UserCode;
-                if (!_isValid(_dbMst, SaveMode.ADDNEW, _mstRow) || !_dbMst.InsertRow(_mstRow, true))
+                object[] mstValues = _mstRow.ItemArray;
+                DataRow[] lines = _lines.Select();
+                object[][] lineValues = lines.Select(line => line.ItemArray).ToArray();
+                if (!GVar.Db.RunInTransaction(() => _isValid(_dbMst, SaveMode.ADDNEW, _mstRow) && _dbMst.InsertRow(_mstRow, true)
+                    && SaveLines(_isValid, _dbDet, _lines, _mstRow, (int)_mstRow["midx"])))
+                {
+                    // 입력하면서 확정된 행들을 되돌린다 : 새 전표의 품목은 모두 추가된 행이다.
+                    _mstRow.ItemArray = mstValues;
+                    for (int i = 0; i < lines.Length; i++)
+                    {
+                        if (lines[i].RowState == DataRowState.Unchanged)
+                            lines[i].SetAdded();
+                        lines[i].ItemArray = lineValues[i];
+                    }
                     return false;
+                }
                 _midx = (int)_mstRow["midx"];
+                return true;
             }
-            else if (_mstRow.RowState == DataRowState.Modified && (!_isValid(_dbMst, SaveMode.EDIT, _mstRow) || !_updateMaster()))
+
+            if (_mstRow.RowState == DataRowState.Modified && (!_isValid(_dbMst, SaveMode.EDIT, _mstRow) || !_updateMaster()))
             {
                 return false;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using J3Main.BaseClasses;
 using J3Main.DbObject;
@@ -120,8 +121,15 @@ namespace J3Main.Tests.Client
             row["ccode"] = 91;
             row["ocode"] = 1;
             DataTable lines = GVar.Db.GetEmptyDataTable("sale_d");
-            // The screens' SaveWindowHelper.Validator, without its message.
-            Func<TableBase, SaveMode, DataRow, bool> isValid = (table, saveMode, r) => table.IsValidInput(saveMode, r);
+            // The screens' SaveWindowHelper.Validator: each field it refuses is one message shown.
+            var refused = new List<string>();
+            Func<TableBase, SaveMode, DataRow, bool> isValid = (table, saveMode, r) =>
+            {
+                if (table.IsValidInput(saveMode, r))
+                    return true;
+                refused.Add(table.LastInvalidErrField);
+                return false;
+            };
 
             // As SaleSaveUC, EstimateSaveUC and SaleOrderSaveUC save: a slip with no line saves nothing.
             int midx = -1;
@@ -138,10 +146,23 @@ namespace J3Main.Tests.Client
             // An empty customer box is assigned as no customer (SaleSaveUC, as SaleOrderSaveUC), which the master refuses.
             row["ccode"] = DBNull.Value;
             Assert.False(SaveWindowHelper.SaveSlip(isValid, mst, row, ref midx, null, det, lines));
-            Assert.Equal("ccode", mst.LastInvalidErrField);
             Assert.Equal(0, Count("sale_m", "dealdate = '2024-08-01'"));
 
+            // A new slip whose second line the table refuses leaves neither the master nor the first line,
+            // and the lines stay unsaved (added) to be saved again.
             row["ccode"] = 91;
+            int savedLines = Count("sale_d", "");
+            DataRow tooLong = det.GetNewRow(lines);
+            tooLong.ItemArray = line.ItemArray;
+            tooLong["pname"] = new string('x', 101);
+            Assert.False(SaveWindowHelper.SaveSlip(isValid, mst, row, ref midx, null, det, lines));
+            Assert.Equal(-1, midx);
+            Assert.Equal(0, Count("sale_m", "dealdate = '2024-08-01'"));
+            Assert.Equal(savedLines, Count("sale_d", ""));
+            Assert.Equal(DataRowState.Added, line.RowState);
+            Assert.Equal(new[] { "ccode", "pname" }, refused);
+
+            lines.Rows.Remove(tooLong);
             Assert.True(SaveWindowHelper.SaveSlip(isValid, mst, row, ref midx, null, det, lines));
             Assert.Equal(1, Count("sale_m", "ccode = 91 AND midx = " + midx));
             // SaleSaveUC marks no input path on its lines (0); the estimate and order screens mark theirs as they build them.
