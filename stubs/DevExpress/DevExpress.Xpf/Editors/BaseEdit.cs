@@ -83,12 +83,12 @@ namespace DevExpress.Xpf.Editors
         public string Text { get => EditValue?.ToString() ?? string.Empty; set => EditValue = value; }
         public override void SelectAll() => (Inner as TextBox)?.SelectAll();
 
-        // A key typed on the cell becomes the text (after what the ShownEditor handlers queued, such as SelectAll);
-        // else all the text is selected.
+        // A key typed on the cell becomes the text (a date picker's, in its text box) after what the ShownEditor handlers
+        // queued, such as SelectAll; else all the text is selected.
         internal override void StartEdit(RoutedEventArgs e)
         {
             base.StartEdit(e);
-            if (!(Inner is TextBox box)) return;
+            if (!((Inner as TextBox ?? Inner?.Template?.FindName("PART_TextBox", Inner)) is TextBox box)) return;
             if (e is TextCompositionEventArgs typed && typed.Text is string text) Dispatcher.BeginInvoke(new Action(() => { box.Text = text; box.Select(text.Length, 0); }));
             else box.SelectAll();
         }

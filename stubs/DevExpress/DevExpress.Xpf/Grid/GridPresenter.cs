@@ -209,8 +209,8 @@ namespace DevExpress.Xpf.Grid
             applying = true;
             if (item != null && column != null)
             {
-                var cell = new DataGridCellInfo(item, column);
-                if (dataGrid.CurrentCell != cell) dataGrid.CurrentCell = cell;
+                // Compared by item and column (the grid's carries its owner): setting it again would end an edit under way.
+                if (dataGrid.CurrentCell.Item != item || dataGrid.CurrentCell.Column != column) dataGrid.CurrentCell = new DataGridCellInfo(item, column);
                 if (item.Handle != shownHandle || column.Column != shownColumn)
                 {
                     dataGrid.ScrollIntoView(item, column);
@@ -342,6 +342,11 @@ namespace DevExpress.Xpf.Grid
             var editor = view?.ActiveEditor;
             var column = view?.Grid?.CurrentColumn;
             if (editor == null || column == null) { editing = false; return true; }
+            // A date typed into the picker is read first, as the picker's own Enter or lost focus would (the grid takes its
+            // Enter, and the edit ends before the picker loses the focus): empty text is no date, text that does not read
+            // keeps the date.
+            if (editor.Inner is DatePicker picker)
+                picker.SetCurrentValue(DatePicker.SelectedDateProperty, string.IsNullOrWhiteSpace(picker.Text) ? null : DateTime.TryParse(picker.Text, out var typed) ? typed : picker.SelectedDate);
             if (!ToFieldType(editor.EditValue, view.Grid.GetFieldType(view.FocusedRowHandle, column), out var value))
             {
                 editor.ToolTip = string.Format(CultureInfo.CurrentCulture, "{0}: ?", editor.EditValue);
@@ -434,10 +439,6 @@ namespace DevExpress.Xpf.Grid
             var inner = View.ActiveEditor?.Inner;
             if ((inner as ComboBox)?.IsDropDownOpen == true || (inner as DatePicker)?.IsDropDownOpen == true) return;
             e.Handled = true;
-            // A date typed into the picker is read first, as the picker's own Enter (which the grid takes) would: empty
-            // text is no date, text that does not read keeps the date.
-            if (editing && inner is DatePicker picker)
-                picker.SetCurrentValue(DatePicker.SelectedDateProperty, string.IsNullOrWhiteSpace(picker.Text) ? null : DateTime.TryParse(picker.Text, out var typed) ? typed : picker.SelectedDate);
             if (editing && !dataGrid.CommitEdit(DataGridEditingUnit.Cell, true)) return;
             View.MoveNextCell();
         }
