@@ -90,17 +90,21 @@ namespace MjWpfControls
                 int h = GetRowHandleByVisibleIndex(i);
                 if (!IsGroupRowHandle(h))
                 {
-                    yield return cols.Select(c => GridText.FormatCell(GetCellValue(h, c), (c.EditSettings as TextEditSettings)?.DisplayFormat ?? c.Format)).ToArray();
+                    yield return cols.Select(c => GridText.FormatCell(ShownValue(h, c), (c.EditSettings as TextEditSettings)?.DisplayFormat ?? c.Format)).ToArray();
                     continue;
                 }
                 int level = 0;
                 for (int p = GetParentRowHandle(h); p != InvalidRowHandle; p = GetParentRowHandle(p)) level++;
                 var cells = SummaryRow(cols, GroupSummary, item => GetGroupSummaryValue(h, item));
                 if (level < grouped.Count && cells.Length > 0)
-                    cells[0] = (HeaderOf(grouped[level]) + ": " + GridText.FormatCell(GetCellValue(h, grouped[level]), null) + " " + cells[0]).TrimEnd();
+                    cells[0] = (HeaderOf(grouped[level]) + ": " + GridText.FormatCell(ShownValue(h, grouped[level]), null) + " " + cells[0]).TrimEnd();
                 yield return cells;
             }
         }
+
+        // A cell's value as the grid shows it: a combo column's the text of its list's item (현금, not 0).
+        object ShownValue(int rowHandle, GridColumn c)
+            => c.EditSettings is ComboBoxEditSettings combo ? combo.GetDisplayText(GetCellValue(rowHandle, c), false) : GetCellValue(rowHandle, c);
 
         // The footer totals under their columns; none when the grid has no total summary.
         string[] FooterRow(List<GridColumn> cols) => TotalSummary.Count == 0 ? null : SummaryRow(cols, TotalSummary, GetTotalSummaryValue);

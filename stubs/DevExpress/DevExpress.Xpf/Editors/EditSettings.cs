@@ -1,6 +1,7 @@
 // Stand-in for DevExpress WPF v15.2 (DevExpress.Xpf.Editors.Settings: the editor settings of grid columns), written
 // from the client's callers. The grid now draws by them: a cell's display format and alignment, a combo column's
-// DisplayMember text, a check box; and a cell edits with the drawn editor CreateEditor gives.
+// DisplayMember text (GetDisplayText gives it to a printout), a check box; and a cell edits with the drawn editor
+// CreateEditor gives.
 using System.Collections;
 using System.Windows;
 
@@ -46,5 +47,13 @@ namespace DevExpress.Xpf.Editors.Settings
         public FilterCondition FilterCondition { get; set; }
 
         internal override BaseEdit CreateEditor() => new ComboBoxEdit { ItemsSource = ItemsSource, DisplayMember = DisplayMember, ValueMember = ValueMember, IsTextEditable = IsTextEditable };
+
+        /// <summary>The text a value is shown as: its item's DisplayMember (the value itself where the list holds none),
+        /// in the DisplayFormat ("{0}건" or "N0") when <paramref name="applyFormatting"/>.</summary>
+        public string GetDisplayText(object editValue, bool applyFormatting)
+        {
+            object shown = ComboBoxEdit.FindItem(ItemsSource, ValueMember, editValue) is object item ? ComboBoxEdit.MemberOf(item, DisplayMember) : editValue;
+            return applyFormatting && !string.IsNullOrEmpty(DisplayFormat) ? string.Format(DisplayFormat.Contains("{0") ? DisplayFormat : "{0:" + DisplayFormat + "}", shown) : System.Convert.ToString(shown);
+        }
     }
 }
