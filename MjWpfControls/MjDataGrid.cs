@@ -20,27 +20,33 @@ namespace MjWpfControls
             MultiSelect = 1,
             /// <summary>The group panel is shown.</summary>
             GroupPanel = 2,
+            /// <summary>A list to read or pick from: the view is not editable, so a typed key searches the list (a column
+            /// that its screen edits says AllowEditing True).</summary>
+            ReadOnly = 4,
             // The names the screens use: the grid's own look unless they name one of the above.
             ALL_EXCEPT_HIERARCHY_ROW = Default, ALL_IM = Default, AutoAll = Default, BASIC4 = Default, COPY = Default,
-            CUSTOM_FOOTER_FIXED_TOTAL = Default, ClickableSort = Default, Common2 = Default, CustomColumnChooser = Default,
+            CUSTOM_FOOTER_FIXED_TOTAL = Default, ClickableSort = Default, CustomColumnChooser = Default,
             DEFAULT = Default, DEFAULT_EDIT = Default, DELETE_IF = Default, DETAIL = Default, DETAIL_EDIT = Default,
             EDIT = Default, ENABLE_READONLY = Default, EditView = Default, Editable = Default,
             EditableProtectRowStatus = Default, FixedTotalSummary = Default, GRID_DEFAULT = Default,
             GRID_UPDATE_GRID_SUMMARY = Default, HeaderInFixedTwoBand = Default, INDICATOR_USE = Default,
-            JG_Subject_List = Default, ListSearch = Default, MAIN_ADD_COLUMN_STYLE_ADD_MODIFY = Default,
-            MAIN_SUB = Default, MODE4 = Default, MS_SEARCH = Default, MasterDetail = Default, NO4 = Default,
+            JG_Subject_List = Default, MAIN_ADD_COLUMN_STYLE_ADD_MODIFY = Default,
+            MAIN_SUB = Default, MODE4 = Default, MasterDetail = Default, NO4 = Default,
             NORMAL = Default, NO_CHECKBOX = Default, Normal = Default, NormalWithDetails = Default, NotDelete = Default,
-            Nothing = Default, Original = Default, Popup = Default, PriceFind = Default, Print = Default, QUERY = Default,
-            READ = Default, READONLY = Default, READY_STOCKOUT = Default, READ_MODE = Default,
-            READ_MODE_FROZEN_WITH_COMMA = Default, READ_ONLY = Default, READ_ONLY_NO_CHECKBOX = Default,
-            ROW_NUMBERS_ONLY = Default, ReadOnly = Default, ReadOnlyForm = Default, ReadOnlyStyle = Default,
-            ReadOnlyView = Default, Report = Default, Reporting = Default,
-            SALE_SPREAD_EDITABLE_HIDE_COLUMN_STYLE = Default, SEARCH_FORM_COMMON = Default, SHOW_ROWNUM = Default,
-            SINGLE_SELECT = Default, SQL_VIEW = Default, STANDARD_EDIT = Default, STYLE_DETAIL = Default, SUM = Default,
-            SelectRow = Default, SelectRow_FixOff = Default, ShowAll = Default, SingleSelectWithNumber = Default,
-            SmallHeadBand = Default, Static = Default, VIEW = Default, ViewOnly = Default, 예당라인 = Default,
-            MULTIROWSELECT_NO_EDIT = MultiSelect, MjBasicWithCheckBox = MultiSelect, RowIndexWithCheckBox = MultiSelect,
-            RowNumberCheckBox = MultiSelect, SINGLE_MULTI_SELECT = MultiSelect,
+            Nothing = Default, Original = Default, Print = Default, QUERY = Default, READY_STOCKOUT = Default,
+            ROW_NUMBERS_ONLY = Default, Report = Default, Reporting = Default,
+            SALE_SPREAD_EDITABLE_HIDE_COLUMN_STYLE = Default, SHOW_ROWNUM = Default,
+            STANDARD_EDIT = Default, STYLE_DETAIL = Default, SUM = Default,
+            ShowAll = Default, SmallHeadBand = Default, Static = Default, 예당라인 = Default,
+            MjBasicWithCheckBox = MultiSelect, RowIndexWithCheckBox = MultiSelect, RowNumberCheckBox = MultiSelect,
+            // The read-only lists and the find windows' lists (ProductFindWindow, CustomersFindWindow, AcntFindWindow...).
+            READ = ReadOnly, READONLY = ReadOnly, READ_MODE = ReadOnly, READ_MODE_FROZEN_WITH_COMMA = ReadOnly,
+            READ_ONLY = ReadOnly, READ_ONLY_NO_CHECKBOX = ReadOnly, ReadOnlyForm = ReadOnly, ReadOnlyStyle = ReadOnly,
+            ReadOnlyView = ReadOnly, VIEW = ReadOnly, ViewOnly = ReadOnly, SQL_VIEW = ReadOnly,
+            Common2 = ReadOnly, ListSearch = ReadOnly, MS_SEARCH = ReadOnly, Popup = ReadOnly, PriceFind = ReadOnly,
+            SEARCH_FORM_COMMON = ReadOnly, SINGLE_SELECT = ReadOnly, SelectRow = ReadOnly, SelectRow_FixOff = ReadOnly,
+            SingleSelectWithNumber = ReadOnly,
+            MULTIROWSELECT_NO_EDIT = MultiSelect | ReadOnly, SINGLE_MULTI_SELECT = MultiSelect | ReadOnly,
             // A sales list whose checked rows are acted on together (ProductWasteManageUC's 폐기 and selected count).
             SALE = MultiSelect,
             // Grouped rows of which the selected ones are acted on together (StockMoveReceiptUC's publish and print).
@@ -106,6 +112,7 @@ namespace MjWpfControls
             if (View == null) View = new TableView();
             if ((style & MjDataGridStyle.MultiSelect) != 0 && SelectionMode == MultiSelectMode.None) SelectionMode = MultiSelectMode.MultipleRow;
             if ((style & MjDataGridStyle.GroupPanel) != 0 && View is GridViewBase gv) gv.ShowGroupPanel = true;
+            if ((style & MjDataGridStyle.ReadOnly) != 0) { View.AllowEditing = false; IsTextSearchEnabled = true; }
             if (builder != null && builder.DefaultFontSzie > 0) FontSize = builder.DefaultFontSzie;
             var first = VisibleColumns().FirstOrDefault();
             if (summaryType == CustomSummaryType.Count && first != null)

@@ -112,7 +112,8 @@ namespace DevExpress.Xpf.Grid
         }
 
         // ---- editing ----
-        internal bool CanEdit(GridColumn col) => AllowEditing && !col.ReadOnly && col.AllowEditing != DefaultBoolean.False;
+        // A column's AllowEditing True or False overrides the view's AllowEditing.
+        internal bool CanEdit(GridColumn col) => !col.ReadOnly && (col.AllowEditing == DefaultBoolean.True || AllowEditing && col.AllowEditing != DefaultBoolean.False);
 
         public void ShowEditor()
         {
