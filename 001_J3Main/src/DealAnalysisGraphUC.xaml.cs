@@ -730,7 +730,8 @@ namespace J3Main
 
             if ((res == true))
             {
-                dataChart1.Diagram.Series.Clear();
+                cmbProductCategory.SelectedValue = win.Code2_Sub_Result;
+                dataChart1.Diagram.Series[0].DataSource = null;
             }
         }
     }

@@ -367,6 +367,7 @@ namespace J3Main
             if (frm.ShowDialog()==true)
             {
                 
+                cmbProductCategory.SelectedValue = frm.Code2_Sub_Result;
                  dataGrid1.ItemsSource = null;
             }
             

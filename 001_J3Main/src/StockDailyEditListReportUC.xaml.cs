@@ -227,6 +227,7 @@ namespace J3Main
 
             if (res == true && res != null)
             {
+                cmbProductCategory.SelectedValue = window.Code2_Sub_Result;
                 dataGrid1.ItemsSource = null;
             }
         }
