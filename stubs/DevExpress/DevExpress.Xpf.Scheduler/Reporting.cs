@@ -1,7 +1,7 @@
 // Stand-in for DevExpress WPF v15.2 (scheduler printing: DevExpress.Xpf.Scheduler.Reporting and
 // DevExpress.XtraScheduler.Reporting), written from the client's callers. The adapter keeps the scheduler and interval
 // to print, the configurator hands them to the report, and the report's document is now one landscape page with what
-// the scheduler's active view shows for that interval.
+// the scheduler's active view shows for that interval, between the labels of the report's bands.
 using System;
 using System.Windows;
 using DevExpress.Xpf.Printing;
@@ -44,7 +44,7 @@ namespace DevExpress.XtraScheduler.Reporting
         {
             var adapter = SchedulerAdapter;
             Document = adapter?.SchedulerControl == null ? null
-                : PrintPages.OnePage(true, area => adapter.SchedulerControl.PrintView(adapter.TimeInterval, area));
+                : PrintPages.OnePage(true, area => adapter.SchedulerControl.PrintView(adapter.TimeInterval, area), this);
         }
     }
 }
