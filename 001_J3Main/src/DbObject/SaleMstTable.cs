@@ -48,7 +48,10 @@ namespace J3Main.DbObject
             return useTransaction ? m_db.RunInTransaction(() => Insert(_dtRow)) : Insert(_dtRow);
         }
 
-        private bool Insert(DataRow _dtRow)
+        /// <summary>
+        /// 행의 거래일자/사업장에서 다음 순번(dealseq)과 그 거래번호(dealnum)를 행에 매긴다.
+        /// </summary>
+        private bool SetDealNum(DataRow _dtRow)
         {
             DateTime dealdate = Convert.ToDateTime(_dtRow["dealdate"]);
             int dealseq = m_db.GetNextSeq(TABLE_NAME, "dealseq",
@@ -58,11 +61,18 @@ namespace J3Main.DbObject
 
             _dtRow["dealseq"] = dealseq;
             _dtRow["dealnum"] = string.Format("{0:yyMMdd}{1:D4}{2:D2}", dealdate, dealseq, Convert.ToInt32(_dtRow["data_creator"]));
+            return true;
+        }
+
+        private bool Insert(DataRow _dtRow)
+        {
+            if (!SetDealNum(_dtRow))
+                return false;
 
             StringBuilder sb = new StringBuilder();
             string sql = string.Format("INSERT INTO {0} (dealdate, dealseq, dealnum, ccode, ocode, input_type, receipt_yn, receipt_date, remarks, data_created, data_creator, data_updater) VALUES (", TABLE_NAME);
             m_db.InsertAppendD(sb, _dtRow["dealdate"]);
-            m_db.InsertAppendN(sb, dealseq);
+            m_db.InsertAppendN(sb, _dtRow["dealseq"]);
             m_db.InsertAppendA(sb, _dtRow["dealnum"]);
             m_db.InsertAppendN(sb, _dtRow["ccode"]);
             m_db.InsertAppendN(sb, _dtRow["ocode"]);
@@ -88,6 +98,7 @@ namespace J3Main.DbObject
 
         /// <summary>
         /// 한 항목만 수정 ("data_updated"이면 수정시각만 갱신). 수정한 행은 변경을 확정한다.
+        /// 거래일자가 바뀌면 새 날짜/사업장의 다음 순번과 거래번호를 매긴다.
         /// 거래처가 바뀌면 전표의 합계 잔액과 상세의 적립 포인트를 이전 거래처에서 새 거래처로 옮긴다. (상세를 이어서 수정하면 SaleDetTable.UpdateRow 가 차액만 더한다)
         /// </summary>
         /// <param name="useTransaction">수정과 잔액/포인트 이동을 한 트랜잭션으로</param>
@@ -108,10 +119,15 @@ namespace J3Main.DbObject
 
             StringBuilder sb = new StringBuilder();
             string sql = string.Format("UPDATE {0} SET ", TABLE_NAME);
+            DbParameter[] parameters = null;
             switch (_fieldName)
             {
                 case "dealdate":
+                    if (!SetDealNum(_dtRow))
+                        return false;
                     m_db.UpdateAppendD(sb, _dtRow, _fieldName);
+                    sb.Append(", dealseq = @dealseq, dealnum = @dealnum");
+                    parameters = new[] { m_db.CreateDbParameter("@dealseq", _dtRow["dealseq"]), m_db.CreateDbParameter("@dealnum", _dtRow["dealnum"]) };
                     break;
                 case "ccode":
                 case "ocode":
@@ -129,7 +145,7 @@ namespace J3Main.DbObject
             m_db.UpdateAppendN(sb, _dtRow, "data_updater");
             sb.AppendFormat(" WHERE {0}={1}", KeyField, Convert.ToInt32(_dtRow[KeyField]));
 
-            if (m_db.ExecuteNonQuery(sql + sb.ToString()) <= 0)
+            if (m_db.ExecuteNonQuery(sql + sb.ToString(), parameters) <= 0)
                 return false;
 
             int oldCcode = saved == null || saved.Rows.Count == 0 ? 0 : Convert.ToInt32(saved.Rows[0]["ccode"]);

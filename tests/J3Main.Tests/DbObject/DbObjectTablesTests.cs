@@ -148,6 +148,9 @@ namespace J3Main.Tests.DbObjectTests
             Assert.True(table.UpdateField(row, "remarks", true));
             Assert.True(table.UpdateDataTimeOnly(midx, 9));
             Assert.Equal(1, Count("sale_m", "remarks = '메모' AND data_updater = 9"));
+            second["dealdate"] = row["dealdate"] = new DateTime(2024, 5, 7);   // moved slips take the new day's next numbers
+            Assert.True(table.UpdateField(second, "dealdate", true) && table.UpdateField(row, "dealdate", true));
+            Assert.Equal(1, Count("sale_m", "dealdate = '2024-05-07' AND dealseq = 2 AND dealnum = '240507000207' AND midx = " + midx));
 
             GVar.Db.ExecuteNonQuery(string.Format("INSERT INTO sale_d (midx, seq, pcode) VALUES ({0}, 1, 5)", midx));
             table.DeleteEmptyMaster(midx);
