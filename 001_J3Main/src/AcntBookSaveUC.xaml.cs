@@ -263,6 +263,7 @@ namespace J3Main
 
         /// <summary>
         /// 저장 : 마스터를 입력(신규) 또는 수정한 뒤, 추가된 내역은 입력하고 바뀐 내역은 수정한다.
+        /// 새 전표는 마스터와 내역을 한 트랜잭션으로 입력한다 (내역 하나라도 실패하면 마스터도 남기지 않는다).
         /// </summary>
         private bool DataSave()
         {
@@ -281,19 +282,8 @@ namespace J3Main
             if (IsClosedDate((DateTime)m_dtRowMst["dealdate"]) || (m_masterIndex > 0 && IsClosedDate(GetSavedDealDate())))
                 return false;
 
-            Window wnd = Window.GetWindow(this);
-            if (m_masterIndex < 0)
-            {
-                if (!SaveWindowHelper.Save(wnd, m_dbMst, SaveMode.ADDNEW, m_dtRowMst))
-                    return false;
-                m_masterIndex = (int)m_dtRowMst["midx"];
-            }
-            else if (m_dtRowMst.RowState == DataRowState.Modified && !SaveWindowHelper.Save(wnd, m_dbMst, SaveMode.EDIT, m_dtRowMst))
-            {
-                return false;
-            }
-
-            return SaveWindowHelper.SaveLines(SaveWindowHelper.Validator(wnd), m_dbDet, m_dtTableDet, m_dtRowMst, m_masterIndex);
+            return SaveWindowHelper.SaveSlip(SaveWindowHelper.Validator(Window.GetWindow(this)), m_dbMst, m_dtRowMst, ref m_masterIndex,
+                () => m_dbMst.UpdateRow(m_dtRowMst, true), m_dbDet, m_dtTableDet);
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using J3Main.BaseClasses;
 using J3Main.DbObject;
 using J3Main.Tests.DbObjectTests;
 using Xunit;
@@ -80,6 +81,25 @@ namespace J3Main.Tests.Client
             deposit["cr_amt"] = 60000d;
             Assert.True(det.UpdateRow(deposit, slip));
             Assert.Equal(1, Count("accountbook_d", "midx = " + midx + " AND seq = 2 AND account_code = '10100' AND dr_amt = 60000"));
+        }
+
+        [Fact]
+        public void AccountingSlipWhoseLineIsRefusedLeavesNoMaster()
+        {
+            // As AcntBookSaveUC saves a new slip (DoNewSlip, AddRow): a line with no account is refused, and no master is left.
+            var mst = new AccountBookMstTable(GVar.Db);
+            var det = new AccountBookDetTable(GVar.Db);
+            DataRow slip = mst.GetNewRow(GVar.Db.GetEmptyDataTable("accountbook_m"));
+            slip["dealdate"] = new DateTime(2024, 7, 9);
+            slip["ocode"] = 1;
+            slip["input_type"] = (int)DataInputPath.BASIC;
+            DataTable lines = GVar.Db.GetEmptyDataTable("accountbook_d");
+            DataRow line = det.GetNewRow(lines);
+            line["slip_type"] = AccountBookType.Debit;
+            line["dr_amt"] = 20000d;
+            int midx = -1;
+            Assert.False(SaveWindowHelper.SaveSlip((table, saveMode, row) => table.IsValidInput(saveMode, row), mst, slip, ref midx, null, det, lines));
+            Assert.Equal(0, Count("accountbook_m", "dealdate = '2024-07-09'"));
         }
 
         [Fact]
