@@ -444,11 +444,12 @@ namespace J3Main.DbObject
 
         /// <summary>
         /// 행의 필드 값을 매개변수(@필드명)로 넘겨 INSERT 한다. data_created 는 DB 시각(NOW())
+        /// 필드명은 `` 로 감싼다 (memo 는 Access 의 예약어).
         /// </summary>
         protected bool ExecuteInsert(DataRow _dtRow, string[] _fields)
         {
-            string sql = string.Format("INSERT INTO {0} ({1}, data_created) VALUES (@{2}, NOW())",
-                TableName, string.Join(", ", _fields), string.Join(", @", _fields));
+            string sql = string.Format("INSERT INTO {0} (`{1}`, data_created) VALUES (@{2}, NOW())",
+                TableName, string.Join("`, `", _fields), string.Join(", @", _fields));
 
             return m_db.ExecuteNonQuery(sql, RowParameters(_dtRow, _fields)) > 0;
         }
@@ -459,7 +460,7 @@ namespace J3Main.DbObject
         protected bool ExecuteUpdate(DataRow _dtRow, string[] _fields, params string[] _keys)
         {
             string sql = string.Format("UPDATE {0} SET {1} WHERE {2}", TableName,
-                string.Join(", ", _fields.Select(f => f + " = @" + f)), string.Join(" AND ", _keys.Select(f => f + " = @" + f)));
+                string.Join(", ", _fields.Select(f => "`" + f + "` = @" + f)), string.Join(" AND ", _keys.Select(f => f + " = @" + f)));
 
             return m_db.ExecuteNonQuery(sql, RowParameters(_dtRow, _fields.Concat(_keys))) > 0;
         }
