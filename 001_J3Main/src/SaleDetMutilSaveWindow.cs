@@ -39,7 +39,7 @@ namespace J3Main
             m_dbDet = new SaleDetTable(GVar.Db, m_bizMode);
 
             m_cfgForm = GMod.GetUserConfig(
-                this.GetType().Name + "_" + _bizMode.ToString(), 1);
+                this.GetType().Name + "_" + _bizMode.ToString(), BizConfigLocation.UserConfig);
         }
         #endregion
 
