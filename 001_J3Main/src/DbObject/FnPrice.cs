@@ -340,7 +340,7 @@ namespace J3Main.DbObject
             t = "행사["+name+"]단가 관리 품목입니다.\n\n행사단가 [ " + string.Format("{0:#,0}", result) + " ] 을 적용하시겠습니까?"
                     + "\n\n※ 이 메시지를 숨기고 싶을 경우 [기초등록]-[환경설정]의\n[2-6.행사단가]탭에 있는 [행사단가 적용시 확인 메시지 생략]을 체크하세요.";
 
-            bool? messageboxresult = new MsgSkipWinodw(MsgSkipWinodw.SkipType.EVENT_PRICE) { m_SkipMsg = t }.ShowDialog();
+            bool? messageboxresult = ShowSkipMsg((int)MsgSkipWinodw.SkipType.EVENT_PRICE, t);
             // Declining or closing the confirmation returns -1, so the caller falls through to the
             // next price source.
             if (messageboxresult == null || !(bool)messageboxresult)
@@ -447,7 +447,7 @@ namespace J3Main.DbObject
             return result;
         }
 
-        // The windows stand apart, so that a silent lookup never loads WPF.
+        // The windows stand apart, so that a lookup that shows none never loads WPF.
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static double SelectSpecialPrice(BizMode _bizMode, int _pcode, int _ccode)
         {
@@ -459,6 +459,25 @@ namespace J3Main.DbObject
         private static bool ConfirmSpecialPrice(string _msg)
         {
             return new MsgSkipWinodw(MsgSkipWinodw.SkipType.SPECIAL_PRICE) { m_SkipMsg = _msg }.ShowDialog() == true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool? ShowSkipMsg(int _skipType, string _msg)
+        {
+            return new MsgSkipWinodw((MsgSkipWinodw.SkipType)_skipType) { m_SkipMsg = _msg }.ShowDialog();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static double SelectMultiPrice(BizMode _bizMode, int _pcode, int _ocode)
+        {
+            MPriceListWindow mpw = new MPriceListWindow(_bizMode) { m_iPcode = _pcode, m_iOcode = _ocode };
+            return mpw.ShowDialog() == true ? mpw.ResultValue : -1;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsYes(string _msg, string _title)
+        {
+            return MjLib.MsgBox.ShowYesNo(_msg, _title, true) == System.Windows.MessageBoxResult.Yes;
         }
         #endregion
 
@@ -478,15 +497,7 @@ namespace J3Main.DbObject
             if (GVar.ConfigDB.g_iMPriceSelection == 1)
             {
                 #region 선택팝업
-                MPriceListWindow mpw = new MPriceListWindow(_bizMode);
-                mpw.m_iPcode = _pcode;
-                mpw.m_iOcode = _ocode;
-
-                bool? blRst = mpw.ShowDialog();
-                if (blRst == true)
-                {
-                    result = mpw.ResultValue;
-                }
+                result = SelectMultiPrice(_bizMode, _pcode, _ocode);
                 #endregion
             }
             else
@@ -816,7 +827,7 @@ namespace J3Main.DbObject
                         + "\n\n※특별DC 해제는 [기초등록]-[특별할인 관리]에서 [삭제]를 하시면 됩니다."
                         + "\n  이 메시지를 숨기고 싶을 경우 [기초등록]-[환경설정]의\n  [2-3.할인]탭에 있는 [특별할인 적용시 확인 메시지 생략]을 체크하세요.";
 
-                bool? result = new MsgSkipWinodw(MsgSkipWinodw.SkipType.SPECIAL_DC) { m_SkipMsg = sql }.ShowDialog();
+                bool? result = ShowSkipMsg((int)MsgSkipWinodw.SkipType.SPECIAL_DC, sql);
                 if (result == null || !(bool)result)
                 {
                     return 0;
@@ -846,7 +857,7 @@ namespace J3Main.DbObject
                     sql = string.Format("특별DC값이 [{0}]입니다.\n입력한 값을 %로 계산하지 않고 금액으로 처리할까요?\n\n[   예   ] : 입력값 그대로 금액으로 처리\n[아니오] : %로 계산"
                         , dReturn);
 
-                    if (MjLib.MsgBox.ShowYesNo(sql, "DC입력방법 선택", true) == System.Windows.MessageBoxResult.Yes)
+                    if (IsYes(sql, "DC입력방법 선택"))
                     {
                         isPercent = false;
                     }
