@@ -212,6 +212,7 @@ namespace J3Main
 
         /// <summary>
         /// 저장된 주문의 거래처를 바꾸면 설정("거래처변경시_새전표")에 따라 그 거래처의 새 주문으로
+        /// (저장 전 품목은 품목을 넣을 때처럼 그 거래처의 부가세 방식으로 다시 계산한다)
         /// </summary>
         private void fbCustomer_AfterFind(object sender, bool succ)
         {
@@ -222,6 +223,9 @@ namespace J3Main
             if (MasterIndex > 0 && !code.ToString().Equals(Convert.ToString(m_dtRowMst["ccode"])) && m_cfgForm.GetValue("거래처변경시_새전표", true.ToString()) == true.ToString())
                 DoNew(code, fbCustomer.Text);
             SetCustVatType(code);
+            foreach (DataRow row in m_dtTableDet.Select("", "", DataViewRowState.Added))
+                CalcAmount(row);
+            ShowTotal();
         }
 
         /// <summary>

@@ -541,10 +541,25 @@ namespace J3Main
             m_memoWindow.Activate();
         }
 
+        /// <summary>
+        /// 거래처가 바뀌면 메모 창이 따라가고, 저장 전 상세는 상품을 넣을 때처럼 그 거래처의 단가, 할인, 부가세로 다시 계산한다.
+        /// </summary>
         private void fbCustomer_AfterFind(object sender, bool succ)
         {
             if (succ)
                 m_memoWindow?.ChangeCustomer(fbCustomer.GetCodeToInt(0), fbCustomer.Text);
+            DataRow cust = succ ? GetCustomerRow() : null;
+            if (cust == null)
+                return;
+
+            DataRow[] rows = m_dtTableDet.Select("", "", DataViewRowState.Added);
+            DataTable added = m_dtTableDet.Clone();
+            foreach (DataRow row in rows)
+                added.ImportRow(row);
+            FnPrice.SaleReCalcPrice(GVar.Db, added, cust, FnPrice.PriceReCalcKind.CUSTOMER, 100, m_bizMode, (int)m_dtRowMst["ocode"], dtpDealDate.SelectedDate ?? DateTime.Today);
+            for (int i = 0; i < rows.Length; i++)
+                rows[i].ItemArray = added.Rows[i].ItemArray;
+            ShowTotal();
         }
 
         /// <summary>

@@ -11,9 +11,9 @@ namespace J3Main.Tests.Client
     /// <summary>
     /// The table paths and rules that the sale slip's dialogs rest on: a return line tied to its
     /// original line, a new product's multi-prices, the slip master's changed fields and customer,
-    /// a slip saved only with lines and a customer, and the customer discount that new slip lines
-    /// take (as the POS does). The price lookups
-    /// call WPF dialogs in their bodies (event/special price), so they are not run here.
+    /// a slip saved only with lines and a customer, the customer discount that new slip lines
+    /// take (as the POS does) and the customer's price, discount and VAT that lines typed before it
+    /// take. The price lookups call WPF dialogs for event/special prices, so none is held here.
     /// </summary>
     [Collection("GVar")]
     public class SalePosDialogsTests : IClassFixture<DbObjectFixture>
@@ -183,6 +183,31 @@ namespace J3Main.Tests.Client
             Assert.Equal(5, FnPrice.GetBatchDc(GVar.Db, BizMode.SALE, 32, 71, 0));
             Assert.Equal(FnPrice.DiscountKind.PROD_CLASS_DC, FnPrice.LastDcKind);
             Assert.Equal(0, FnPrice.GetBatchDc(GVar.Db, BizMode.BUY, 32, 71));
+        }
+
+        [Fact]
+        public void LinesTypedBeforeTheCustomerTakeItsPriceDiscountAndVat()
+        {
+            GVar.ConfigDB = new Options(GVar.Db);
+            GVar.Db.ExecuteNonQuery("INSERT INTO customers (code, comp_name, vattype, sale_price_no, sale_dcrate) VALUES (33, '별도상사', 2, 1, 10)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO product_d (pcode, ocode, saleprice) VALUES (72, 1, 1000)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO multi_price (ocode, biztype, pcode, seq, price) VALUES (1, 1, 72, 1, 900)");
+            // A line SaleSaveUC added with no customer: list price, no VAT, no discount.
+            DataTable lines = GVar.Db.GetEmptyDataTable("sale_d");
+            DataRow line = new SaleDetTable(GVar.Db, BizMode.SALE).GetNewRow(lines);
+            line["pcode"] = 72;
+            line["qty"] = 2d;
+            line["price"] = 1000d;
+            line["tax_type"] = (int)TaxType.NORMAL_TAX;
+            line["tot_amt"] = 2000d;
+
+            // The customer picked after it (SaleSaveUC.GetCustomerRow), then fbCustomer_AfterFind's recomputation.
+            DataRow cust = GVar.Db.GetDataTable("SELECT code, vattype, sale_price_no AS price_no, sale_dcrate AS dcrate FROM customers WHERE code = 33").Rows[0];
+            FnPrice.SaleReCalcPrice(GVar.Db, lines, cust, FnPrice.PriceReCalcKind.CUSTOMER, 100, BizMode.SALE, 1, new DateTime(2024, 9, 2));
+            Assert.Equal(900d, line["price"]);
+            Assert.Equal(198d, line["dc"]);         // 10% of 1,800 + 180 VAT
+            Assert.Equal(162d, line["vat"]);
+            Assert.Equal(1782d, line["tot_amt"]);
         }
     }
 }
