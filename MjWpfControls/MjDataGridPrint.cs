@@ -104,7 +104,7 @@ namespace MjWpfControls
 
         // A cell's value as the grid shows it: a combo column's the text of its list's item (현금, not 0).
         object ShownValue(int rowHandle, GridColumn c)
-            => c.EditSettings is ComboBoxEditSettings combo ? combo.GetDisplayText(GetCellValue(rowHandle, c), false) : GetCellValue(rowHandle, c);
+            => c.EditSettings is ComboBoxEditSettings combo ? combo.GetDisplayText(GetCellValue(rowHandle, c)) : GetCellValue(rowHandle, c);
 
         // The footer totals under their columns; none when the grid has no total summary.
         string[] FooterRow(List<GridColumn> cols) => TotalSummary.Count == 0 ? null : SummaryRow(cols, TotalSummary, GetTotalSummaryValue);

@@ -48,12 +48,8 @@ namespace DevExpress.Xpf.Editors.Settings
 
         internal override BaseEdit CreateEditor() => new ComboBoxEdit { ItemsSource = ItemsSource, DisplayMember = DisplayMember, ValueMember = ValueMember, IsTextEditable = IsTextEditable };
 
-        /// <summary>The text a value is shown as: its item's DisplayMember (the value itself where the list holds none),
-        /// in the DisplayFormat ("{0}건" or "N0") when <paramref name="applyFormatting"/>.</summary>
-        public string GetDisplayText(object editValue, bool applyFormatting)
-        {
-            object shown = ComboBoxEdit.FindItem(ItemsSource, ValueMember, editValue) is object item ? ComboBoxEdit.MemberOf(item, DisplayMember) : editValue;
-            return applyFormatting && !string.IsNullOrEmpty(DisplayFormat) ? string.Format(DisplayFormat.Contains("{0") ? DisplayFormat : "{0:" + DisplayFormat + "}", shown) : System.Convert.ToString(shown);
-        }
+        /// <summary>The text a value is shown as: its item's DisplayMember (the value itself where the list holds none).</summary>
+        public string GetDisplayText(object editValue)
+            => System.Convert.ToString(ComboBoxEdit.FindItem(ItemsSource, ValueMember, editValue) is object item ? ComboBoxEdit.MemberOf(item, DisplayMember) : editValue);
     }
 }
