@@ -54,7 +54,7 @@ namespace J3Main
             str3 = str3 + " INNER JOIN product_category AS pc on (p.prod_cate_code = pc.code))";
             if (!this.cmbLoadPlace.Text.ToString().Trim().Equals(string.Empty))
             {
-                if ((this.fbProduct.Code == string.Empty) || (int.Parse(this.fbProduct.Code) <= 0))
+                if (GMod.ConvertToInt(this.fbProduct.Code) <= 0)
                 {
                     str3 = str3 + " LEFT JOIN product_loadplace AS pl ON (pd.pcode = pl.pcode AND pd.ocode = pl.ocode))";
                 }
@@ -140,6 +140,7 @@ namespace J3Main
             }
             catch (Exception exception)
             {
+                dialog.Close();
                 GMod.ExceptionCommon(exception, true, "");
                 return;
             }
@@ -202,7 +203,7 @@ namespace J3Main
             str3 = str3 + " INNER JOIN product_category AS pc on (p.prod_cate_code = pc.code))";
             if (!this.cmbLoadPlace.Text.ToString().Trim().Equals(string.Empty))
             {
-                if ((this.fbProduct.Code == string.Empty) || (int.Parse(this.fbProduct.Code) <= 0))
+                if (GMod.ConvertToInt(this.fbProduct.Code) <= 0)
                 {
                     str3 = str3 + " LEFT JOIN product_loadplace AS pl ON (pd.pcode = pl.pcode AND pd.ocode = pl.ocode))";
                 }
@@ -315,7 +316,7 @@ namespace J3Main
             str4 = str4 + " INNER JOIN customer_category3 AS cc3 on (c.cust_cate3_code = cc3.code))";
             if (!this.cmbLoadPlace.Text.ToString().Trim().Equals(string.Empty))
             {
-                if ((this.fbProduct.Code == string.Empty) || (int.Parse(this.fbProduct.Code) <= 0))
+                if (GMod.ConvertToInt(this.fbProduct.Code) <= 0)
                 {
                     str4 = str4 + " LEFT JOIN product_loadplace AS pl ON (pd.pcode = pl.pcode AND pd.ocode = pl.ocode))";
                 }
@@ -353,7 +354,6 @@ namespace J3Main
             str3 = str3 + ", SUM(sd.qty) AS sum_qty, SUM(sd.dc) AS sum_dc, SUM(sd.vat) AS sum_vat, SUM(sup_amt) AS sum_sup_amt, SUM(tot_amt) AS sum_tot_amt";
             str3 = str3 + str4;
             str3 = str3 + " GROUP BY cc1.code, cc2.code, cc3.code, cc1.name, cc2.name, cc3.name";
-            str3 = str3 + " ,pl.loadplace";
             str3 = str3 + str5;
             try
             {
