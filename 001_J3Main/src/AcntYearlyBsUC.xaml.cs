@@ -209,8 +209,8 @@ namespace J3Main
             // first item.
             int year = (int)this.cmbYear.SelectedItem;
 
-            this.RefreshSheet(year, GVar.LoginUser.OfficeCode);
-            this.RefreshSum();
+            if(this.RefreshSheet(year, GVar.LoginUser.OfficeCode))
+                this.RefreshSum();
 
             this.dataGrid1.View.Focus();
         }
@@ -712,6 +712,8 @@ namespace J3Main
 
             if(total != 0)
                 this.txtTot4.Text = (sumLiabilities + sumEquity).ToString();
+            else
+                this.txtTot4.Text = "";
 
             // The difference is assets minus liabilities and equity. For example, assets 1000,
             // liabilities 600 and equity 300 show 100, and a balanced sheet shows 0.
