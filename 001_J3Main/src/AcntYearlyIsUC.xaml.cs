@@ -175,7 +175,7 @@ namespace J3Main
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             int year = (int)this.cmbYear.SelectedItem;
-            this.RefreshSheet(year, GVar.LoginUser.OfficeCode);
+            if (!this.RefreshSheet(year, GVar.LoginUser.OfficeCode)) return;
             RefreshSum();
             this.dataGrid1.View.Focus();
         }
