@@ -225,7 +225,7 @@ namespace J3Main
         {
             // After a successful save DialogResult is true and no prompt is shown. Otherwise the
             // box values are copied into the row first, so that RowState reflects unsaved edits.
-            if (DialogResult != true)
+            if (DialogResult != true && m_dtTable != null)
             {
                 if (AssignData())
                 {
