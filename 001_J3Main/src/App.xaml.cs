@@ -28,6 +28,11 @@ namespace J3Main
     /// </summary>
     private System.Threading.Mutex _mtx;
 
+    private bool _alreadyRunning;
+
+    [ThreadStatic]
+    private static bool _writingFirstChanceLog;
+
     private void Application_Startup_Common(object sender, StartupEventArgs e)
     {
       //=== Mutex 설정 ===
@@ -42,6 +47,7 @@ namespace J3Main
       if (flag == false)
       {
         MsgBox.ShowInformation(string.Format("이미 '{0}' 프로그램이 실행중입니다.", MjLib.ApplicationDetails.ProductName), "");
+        _alreadyRunning = true;
         this.Shutdown();
         return;
       }
@@ -63,6 +69,10 @@ namespace J3Main
       // logged too.
       AppDomain.CurrentDomain.FirstChanceException += new EventHandler<System.Runtime.ExceptionServices.FirstChanceExceptionEventArgs>((senders, error) =>
       {
+        if (_writingFirstChanceLog) return;
+        _writingFirstChanceLog = true;
+        try
+        {
         StringBuilder strBuild = new StringBuilder();
         strBuild.AppendLine(error.Exception.GetType().FullName);
         strBuild.AppendLine(error.Exception.Message);
@@ -78,6 +88,14 @@ namespace J3Main
         // One file per second. Exceptions within the same second are appended to the same file.
         string filePath = dirPath + @"\" + DateTime.Now.ToString("yyyyMMdd_HHmmss_") + "logFile.txt";
         System.IO.File.AppendAllText(filePath, strBuild.ToString());
+        }
+        catch
+        {
+        }
+        finally
+        {
+          _writingFirstChanceLog = false;
+        }
       });
     }
 
@@ -213,6 +231,7 @@ namespace J3Main
     {
       string dBCode = string.Empty;
       Application_Startup_Common(sender, e);
+      if (_alreadyRunning) return;
 
       string[] startArgs = e.Args;
 
