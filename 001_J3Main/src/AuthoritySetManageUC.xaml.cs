@@ -586,28 +586,28 @@ namespace J3Main
 
                 prog.Increase();
 
-                bool viewAbled = Convert.ToBoolean(m_dtSetTable.Rows[i]["view_auth_able"]);
+                bool viewAbled = Convert.ToBoolean(this.dataGridSet.GetCellValue(i, "view_auth_able"));
                 if (viewAbled.Equals(true))
                 {
                     this.dataGridSet.SetCellValue(i, "view_auth_allow", bAuth);
                     UpdateAuthSetTable(i, "view_auth_allow", bAuth);
                 }
 
-                bool inputAbled = Convert.ToBoolean(m_dtSetTable.Rows[i]["input_auth_able"]);
+                bool inputAbled = Convert.ToBoolean(this.dataGridSet.GetCellValue(i, "input_auth_able"));
                 if (inputAbled.Equals(true))
                 {
                     this.dataGridSet.SetCellValue(i, "input_auth_allow", bAuth);
                     UpdateAuthSetTable(i, "input_auth_allow", bAuth);
                 }
 
-                bool editAbled = Convert.ToBoolean(m_dtSetTable.Rows[i]["edit_auth_able"]);
+                bool editAbled = Convert.ToBoolean(this.dataGridSet.GetCellValue(i, "edit_auth_able"));
                 if (editAbled.Equals(true))
                 {
                     this.dataGridSet.SetCellValue(i, "edit_auth_allow", bAuth);
                     UpdateAuthSetTable(i, "edit_auth_allow", bAuth);
                 }
 
-                bool delAbled = Convert.ToBoolean(m_dtSetTable.Rows[i]["del_auth_able"]);
+                bool delAbled = Convert.ToBoolean(this.dataGridSet.GetCellValue(i, "del_auth_able"));
                 if (delAbled.Equals(true))
                 {
                     this.dataGridSet.SetCellValue(i, "del_auth_allow", bAuth);
