@@ -59,7 +59,7 @@ namespace J3Main
 			{
 				// This copies the controls into the row first, so the Modified check below
 				// reflects what is on screen now.
-				if (AssignData())
+				if (m_dtTable != null && AssignData())
 				{
 					if (m_dtTable.Rows[0].RowState == DataRowState.Modified
 						&& MsgBox.ShowYesNo(Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인") == MessageBoxResult.No)
