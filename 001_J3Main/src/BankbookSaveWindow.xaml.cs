@@ -123,7 +123,7 @@ namespace J3Main
             // AssignData copies the controls into the row first, so RowState shows unsaved edits.
             // After a save with "계속 입력" DialogResult stays null, so closing asks only if the fresh
             // row was edited.
-            if ( ( this.DialogResult == null || this.DialogResult == false ) && this.AssignData() == true )
+            if ( ( this.DialogResult == null || this.DialogResult == false ) && m_dtTable != null && m_dtTable.Rows.Count > 0 && this.AssignData() == true )
             {
                 if (m_dtTable.Rows[0].RowState == DataRowState.Modified)
                 {
@@ -189,7 +189,7 @@ namespace J3Main
 
 
             m_dtTable = GVar.Db.GetDataTable( sQuery, true, false );
-            if ( m_dtTable == null )
+            if ( m_dtTable == null || ( m_saveMode == SaveMode.EDIT && m_dtTable.Rows.Count == 0 ) )
                 return false;
             
             return true;
