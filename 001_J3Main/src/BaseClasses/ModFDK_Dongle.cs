@@ -169,6 +169,8 @@ namespace J3Main.BaseClasses
         private static void SetTimer()
         {
             //Setup timer
+            if (tmr != null)
+                tmr.Stop();
             tmr = new DispatcherTimer();
             tmr = new DispatcherTimer();
             tmr.Interval = TimeSpan.FromMilliseconds(100);
