@@ -403,7 +403,7 @@ namespace J3Main.BaseClasses
             sQry += " 1 as maintype,  t.pcode as pcode, d.scode, t.qty as qnt, s.midx, s.dealdate, p.buyprice as bprice, d.seq, s.ccode, d.pcode as setcode ";
             sQry += " FROM ((((sale_m AS s ";
             sQry += " INNER JOIN sale_d AS d ON s.midx = d.midx) ";
-            sQry += " INNER JOIN sale_d_set AS t ON d.midx = t.midx) ";
+            sQry += " INNER JOIN sale_d_set AS t ON (d.midx = t.midx AND d.seq = t.seq)) ";
             sQry += " INNER JOIN product_m as m on m.code = t.pcode) ";
             sQry += " inner join product_d as p on (m.code = p.pcode and p.ocode = " + _iOcode + "))";
             sQry += " WHERE ";
@@ -562,7 +562,7 @@ namespace J3Main.BaseClasses
             sQry += " 5 as part,  t.pcode as pcode, d.scode, t.qty * -1 as qnt, 0 as price, s.dealdate, s.midx as midx, t.seq as seq ";
             sQry += " FROM (((sale_m AS s ";
             sQry += " INNER JOIN sale_d AS d ON s.midx = d.midx) ";
-            sQry += " INNER JOIN sale_d_set AS t ON d.midx = t.midx) ";
+            sQry += " INNER JOIN sale_d_set AS t ON (d.midx = t.midx AND d.seq = t.seq)) ";
             sQry += " INNER JOIN product_m as p on p.code = t.pcode) ";
             sQry += " WHERE s.dealdate BETWEEN #" + _sDataFrom + "# AND #" + _sDataTo + "#";
             sQry += " AND t.pcode = " + _sPcode;
@@ -590,7 +590,7 @@ namespace J3Main.BaseClasses
         /// <summary>
         /// Earlier outflows summed per product, storehouse and type, from the opening month to the
         /// given date. Negative opening stock counts as an outflow. Opening rows are filtered by
-        /// the login office code. Null sums become 0.
+        /// the given branch code. Null sums become 0.
         /// </summary>
         private static DataTable GetOutBeforeDataTable(int _iOcode, string _sDataFrom, string _sDataTo, string _sPcode, string _sLastMon = "0")
         {
@@ -605,7 +605,7 @@ namespace J3Main.BaseClasses
             sQry += " where ";
             sQry += " yyyymm = " + _sLastMon;
             sQry += " and pcode = " + _sPcode;
-            sQry += " and ocode = " + GVar.LoginUser.OfficeCode;
+            sQry += " and ocode = " + _iOcode;
             sQry += " and qty < 0 ";
             sQry += " group by pcode, scode ";
             sQry += " UNION ALL";
@@ -676,10 +676,13 @@ namespace J3Main.BaseClasses
             sQry += " IIF(ISNULL(sum(t.qty)), 0, sum(t.qty)) AS sumqnt ";
             sQry += " FROM ((sale_m AS s ";
             sQry += " INNER JOIN sale_d AS d ON s.midx = d.midx) ";
-            sQry += " INNER JOIN sale_d_set AS t ON d.midx = t.midx) ";
+            sQry += " INNER JOIN sale_d_set AS t ON (d.midx = t.midx AND d.seq = t.seq)) ";
             sQry += " where";
             sQry += " s.dealdate between #" + _sDataFrom + "# AND #" + _sDataTo + "#";
-            sQry += " and t.pcode = " + _sPcode;
+            if (m_bSetYn == false)
+                sQry += " and t.pcode = " + _sPcode;
+            else
+                sQry += " and t.pcode in ( select child_pcode from product_set as pset where pset.parent_pcode = " + _sPcode + ")";
             sQry += " and t.qty > 0";
             sQry += " and s.ocode = " + _iOcode;
             sQry += " and d.pcode <> 1";                     // 운송히든 제외
