@@ -91,14 +91,19 @@ namespace J3Main.BaseClasses
         {
             // The state object must be a boxed int; anything else throws InvalidCastException
             // before Calculate runs.
-            int threadIndex = (int)threadContext;
+            try
+            {
+                int threadIndex = (int)threadContext;
 
-            // Assigned before Set, so a caller waiting on the event reads the final result through
-            // m_bSuccYn.
-            _bSuccYn = Calculate();
-
-            // 스레드가 일을 다했으면 완료.
-            _doneEvent.Set();
+                // Assigned before Set, so a caller waiting on the event reads the final result through
+                // m_bSuccYn.
+                _bSuccYn = Calculate();
+            }
+            finally
+            {
+                // 스레드가 일을 다했으면 완료.
+                _doneEvent.Set();
+            }
         }
         /// <summary>
         /// 계산
@@ -585,7 +590,7 @@ namespace J3Main.BaseClasses
 
                             sSql = string.Empty;
                             sSql = " update stock_edit set";
-                            sSql = sSql + " price =" + Math.Round(dwMoney * dwClacTmpQnt, GVar.ConfigDB.OptPriceDecNum);
+                            sSql = sSql + " price =" + Math.Round(dwMoney / dwClacTmpQnt, GVar.ConfigDB.OptPriceDecNum);
                             sSql += " where ";
                             sSql += " nidx = " + row["midx"];
                             m_db.ExecuteNonQuery(sSql);
@@ -795,13 +800,14 @@ namespace J3Main.BaseClasses
                         sSql += " where ";
                         sSql += " nidx = " + row["midx"];
                         sSql += " and price <> " + dwPrice;
+                        m_db.ExecuteNonQuery(sSql);
 
                         
                         break;
                     case "3":       // 실사, 폐기
                         sSql = string.Empty;
                         sSql = " update stock_edit set";
-                        sSql = sSql + " price =" + Math.Round(dwMoney * dwClacTmpQnt, GVar.ConfigDB.OptPriceDecNum);
+                        sSql = sSql + " price =" + Math.Round(dwMoney / dwClacTmpQnt, GVar.ConfigDB.OptPriceDecNum);
                         sSql += " where ";
                         sSql += " nidx = " + row["midx"];
                         m_db.ExecuteNonQuery(sSql);
@@ -877,7 +883,7 @@ namespace J3Main.BaseClasses
             sSql += " 1 as maintype,  t.pcode as pcode, d.scode, t.qty as qnt, s.midx, s.dealdate, p.buyprice as bprice, d.seq, s.ccode, d.pcode as setcode ";
             sSql += " FROM ((((sale_m AS s ";
             sSql += " INNER JOIN sale_d AS d ON s.midx = d.midx) ";
-            sSql += " INNER JOIN sale_d_set AS t ON d.midx = t.midx) ";
+            sSql += " INNER JOIN sale_d_set AS t ON (d.midx = t.midx AND d.seq = t.seq)) ";
             sSql += " INNER JOIN product_m as m on m.code = t.pcode) ";
             sSql += " inner join product_d as p on (m.code = p.pcode and p.ocode = " + GVar.LoginUser.OfficeCode + "))";
             sSql += " WHERE ";
@@ -1064,7 +1070,7 @@ namespace J3Main.BaseClasses
             sSql += " 5 as part,  t.pcode as pcode, d.scode, t.qty * -1 as qnt, 0 as price, s.dealdate, s.midx as midx, t.seq as seq ";
             sSql += " FROM (((sale_m AS s ";
             sSql += " INNER JOIN sale_d AS d ON s.midx = d.midx) ";
-            sSql += " INNER JOIN sale_d_set AS t ON d.midx = t.midx) ";
+            sSql += " INNER JOIN sale_d_set AS t ON (d.midx = t.midx AND d.seq = t.seq)) ";
             sSql += " INNER JOIN product_m as p on p.code = t.pcode) ";
             if (_iOcode == -1)
             {
@@ -1077,7 +1083,7 @@ namespace J3Main.BaseClasses
                 sSql += " AND s.ocode = " + _iOcode;
             }
             sSql += " AND t.qty < 0 ";
-            sSql += " AND d.pcode in (" + m_sPcode + ")";
+            sSql += " AND t.pcode in (" + m_sPcode + ")";
             sSql += " AND d.slip_type <> 11";
 
             sSql += " ) as m";
@@ -1229,7 +1235,7 @@ namespace J3Main.BaseClasses
             sSql += " IIF(ISNULL(sum(t.qty)), 0, sum(t.qty)) AS sumqnt ";
             sSql += " FROM ((sale_m AS s ";
             sSql += " INNER JOIN sale_d AS d ON s.midx = d.midx) ";
-            sSql += " INNER JOIN sale_d_set AS t ON d.midx = t.midx) ";
+            sSql += " INNER JOIN sale_d_set AS t ON (d.midx = t.midx AND d.seq = t.seq)) ";
             sSql += " where";
             sSql += " s.dealdate between #" + _sDataFrom + "# AND #" + _sDataTo + "#";
             sSql += " and t.qty > 0";
@@ -1333,7 +1339,7 @@ namespace J3Main.BaseClasses
             sSql += " 1 as maintype,  t.pcode as pcode, d.scode, t.qty as qnt, s.midx, s.dealdate, p.buyprice as bprice, d.seq, s.ccode, d.pcode as setcode ";
             sSql += " FROM ((((sale_m AS s ";
             sSql += " INNER JOIN sale_d AS d ON s.midx = d.midx) ";
-            sSql += " INNER JOIN sale_d_set AS t ON d.midx = t.midx) ";
+            sSql += " INNER JOIN sale_d_set AS t ON (d.midx = t.midx AND d.seq = t.seq)) ";
             sSql += " INNER JOIN product_m as m on m.code = t.pcode) ";
             sSql += " inner join product_d as p on (m.code = p.pcode and p.ocode = " + GVar.LoginUser.OfficeCode + "))";
             sSql += " WHERE ";
@@ -1722,7 +1728,10 @@ namespace J3Main.BaseClasses
                             // plus 5 at 130 gives 15 worth 1650, average 110.
                             dwQty = dwQty_Befor + dwQty;
                             dwJeGoEndPrice = dwJeGoPrice_ + dwAvgPrice;
-                            dwAvgEndPrice = Math.Round(dwJeGoEndPrice / dwQty, 2);
+                            if (dwQty != 0)
+                                dwAvgEndPrice = Math.Round(dwJeGoEndPrice / dwQty, 2);
+                            else
+                                dwAvgEndPrice = 0;
 
                             DataRow _Row;
 
@@ -2118,13 +2127,17 @@ namespace J3Main.BaseClasses
 
 
 
-            // Every row in m_dTStock_Temp is folded into the current office's rows by product,
-            // store and price, whatever ocode the temp row itself holds.
+            // Each row in m_dTStock_Temp that belongs to the current office is folded into that
+            // office's rows by product, store and price.
             if (m_dTStock_Temp.Rows.Count > 0)
             {
                 for (int i = 0; i < m_dTStock_Temp.Rows.Count; i++)
                 {
                     DataRow row = m_dTStock_Temp.Rows[i];
+                    if (row["ocode"].ToString() != _iOcode.ToString())
+                    {
+                        continue;
+                    }
 
                     sFindStr = string.Empty;
                     sFindStr = "pcode = " + row["pcode"].ToString();
