@@ -294,7 +294,7 @@ namespace J3Main.BaseClasses
                 }
                 else
                 {
-                    dRealCapa = GMod.GetFileSizeTrans(dValue);
+                    dRealCapa = dValue;
                     sTrans = dRealCapa.ToString();
                 }
 
