@@ -2697,7 +2697,6 @@ namespace J3Main.BaseClasses
             if (iResult == 0)
             {
                 FDK_KCP_RECVTEXT(iProcID);
-                ModFDK_Dongle.FDK_Destroy(iProcID);
 
                 bResult = true;
             }
