@@ -179,13 +179,12 @@ namespace J3Main.BaseClasses
         */
         public static bool TextSend(string _sText)
         {
-            // The prefix is the character count plus 1, padded to four digits, so "ABC" becomes
-            // "0004ABC". It counts characters, not code page 949 bytes, and grows to five digits
-            // above 9998 characters.
+            // The prefix is the code page 949 byte count plus 1, padded to four digits, so "ABC" becomes
+            // "0004ABC". It grows to five digits above 9998 bytes.
             string strData = "";
             /* 총 길이가 4자리보다 작을시 나머지 자리수에 0 입력 */
             /* ' 출력결과의 포맷을 작업함. */
-            strData = string.Format("{0:0000}", _sText.Length + 1) + _sText;
+            strData = string.Format("{0:0000}", System.Text.Encoding.GetEncoding(949).GetByteCount(_sText) + 1) + _sText;
             /* 앞에 문자 자리 만큼 0이 붙음 */
             /* String.Format("{0:0000}", 13000) 결과값이 "13000" */
             /* String.Format("{0:0000}", 130) 결과값이 "0130" */
