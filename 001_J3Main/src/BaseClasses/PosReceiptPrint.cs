@@ -3625,11 +3625,11 @@ namespace J3Main.BaseClasses
                             dt5.Rows[0]["cnt3"] = Double.Parse(dt5.Rows[0]["cnt3"].ToString()) + 1;
                             dt5.Rows[0]["amount3"] = Double.Parse(dt5.Rows[0]["amount3"].ToString()) + dA1;
                             dt5.Rows[0]["cnt2"] = Double.Parse(dt5.Rows[0]["cnt2"].ToString()) + 1;
-                            dt5.Rows[0]["amount2"] = Double.Parse(dt5.Rows[0]["amount2"].ToString()) + dA2;
+                            dt5.Rows[0]["amount2"] = Double.Parse(dt5.Rows[0]["amount2"].ToString()) + dA1;
                             dt5.Rows[0].AcceptChanges();
 
                             dt5.Rows[1]["cnt3"] = Double.Parse(dt5.Rows[1]["cnt3"].ToString()) + 1;
-                            dt5.Rows[1]["amount3"] = Double.Parse(dt5.Rows[1]["amount3"].ToString()) + dA1;
+                            dt5.Rows[1]["amount3"] = Double.Parse(dt5.Rows[1]["amount3"].ToString()) + dA2;
                             dt5.Rows[1]["cnt2"] = Double.Parse(dt5.Rows[1]["cnt2"].ToString()) + 1;
                             dt5.Rows[1]["amount2"] = Double.Parse(dt5.Rows[1]["amount2"].ToString()) + dA2;
                             dt5.Rows[1].AcceptChanges();
