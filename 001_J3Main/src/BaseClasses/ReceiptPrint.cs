@@ -946,14 +946,14 @@ namespace J3Main.BaseClasses
 					else
 						lastLineCnt = 14;
 
-					// && binds tighter than ||, so this reads as (notice page, index reached,
+					// && binds tighter than ||, so this reads as (notice page, row count reached,
 					// notice on and notice text present) or fifteen rows drawn. prodCnt is tested
 					// before it is incremented, so prodCnt 14 means the fifteenth row was just
-					// drawn. prdIdx is the index into the whole ProductList, not the row on this
-					// copy. With a notice, lastLineCnt 11 stops after index 11, giving 12 item
+					// drawn. prodCnt counts the rows on this copy, not the index into the whole
+					// ProductList. With a notice, lastLineCnt 11 stops after the twelfth row, giving 12 item
 					// rows plus the 3 notice rows, which fill the 15.
 					if (	_pageIndex == lastPage
-						&&	prdIdx == lastLineCnt
+						&&	prodCnt == lastLineCnt
 						&&	m_receiptOptions.IsUseNotice
 						&& !m_receiptOptions.Notice.Length.Equals(0)
 						|| prodCnt == 14)
@@ -1899,10 +1899,10 @@ namespace J3Main.BaseClasses
 					else
 						lastLineCnt = 14;
 
-					// Same row limit as the other half-page layout: 15 rows, or a stop at item
-					// index 11 on the notice page.
+					// Same row limit as the other half-page layout: 15 rows, or a stop after the
+					// twelfth row on the notice page.
 					if (	_pageIndex == lastPage
-						&&	prdIdx == lastLineCnt
+						&&	prodCnt == lastLineCnt
 						&&	m_receiptOptions.IsUseNotice
 						&& !m_receiptOptions.Notice.Length.Equals(0)
 						|| prodCnt == 14)
@@ -2651,7 +2651,7 @@ namespace J3Main.BaseClasses
 				returnNext		 = prdIdx + 1;
 
                 int lastLineCnt = 0;
-                // Stop index on the notice page: 21 lines give 18 and 42 lines give 37.
+                // Last prodCnt on the notice page: 21 lines give 18 and 42 lines give 37.
                 if (_productLineNumber == 21)
                 {
                     lastLineCnt = _productLineNumber - 2 - 1;
@@ -2664,7 +2664,7 @@ namespace J3Main.BaseClasses
 				// Outside the notice case, the loop stops after _productLineNumber rows, when
 				// prodCnt reaches count − 1.
 				if (	_pageIndex == lastPage
-					&&	prdIdx == lastLineCnt
+					&&	prodCnt == lastLineCnt
 					&&	m_receiptOptions.IsUseNotice
 					&& !m_receiptOptions.Notice.Length.Equals(0)
 					|| prodCnt == _productLineNumber - 1 )
@@ -3107,7 +3107,7 @@ namespace J3Main.BaseClasses
             _win.Document.AddText(_win.Text(x + 1, m_dRCPTBottomY + dItemHeight, "*발행일시: " + DateTime.Now.ToString("yyyy.MM.dd HH:mm"), selColor, 12, false));
 
             // 계좌번호
-            if (m_receiptOptions.IsPrintBankbook)
+            if (m_receiptOptions.IsPrintBankbook && !_data.BankAccountFullInfo.Equals(string.Empty))
             {
                 dItemHeight				= dItemHeight + 4;
                 // BankAccountFullInfo must split into at least three comma-separated parts, or
@@ -3638,13 +3638,15 @@ namespace J3Main.BaseClasses
 					this.BankAccountFullInfo		= J3Main.DbObject.BankbookTable.GetFullData(_option.Bankbook, GVar.Db);
 				}
 
+				this.ReceiveTxtColor		= Colors.Black;
+
 				// 입금 폰트 색상
 				if (_option.IsPrintReceive)
 				{
 					// BitConverter follows machine byte order. On little-endian hardware the
 					// lowest byte becomes alpha, so 0x11223344 gives A 0x44, R 0x33, G 0x22, B
-					// 0x11. The colour is set only when IsPrintReceive is on; otherwise it keeps
-					// the struct default.
+					// 0x11. The colour is set only when IsPrintReceive is on; otherwise it stays
+					// black.
 					byte[] iToByte				= BitConverter.GetBytes(Convert.ToInt32(_option.PrintReceiveColor));
 					this.ReceiveTxtColor		= Color.FromArgb( iToByte[0], iToByte[1], iToByte[2], iToByte[3]);
 				}
