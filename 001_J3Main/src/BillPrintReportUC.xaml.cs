@@ -270,7 +270,7 @@ namespace J3Main
             sQuery += " SELECT c.code, c.code1, c.comp_name, c.comp_alias, c.telno, c.hpno, c.faxno, c.email, c.settlement_day, c.ceo_name, c.comp_sn, CONCAT(c.addr_m, ' ', c.addr_d) AS address, c.remarks, e.name, b.begin_recvbl";
             if (CustAccount_cate == 1)
             {
-                sQuery += ", IIF(ISNULL(CONCAT(bk.name, ' ', IIF(ISNULL(bkb.name),'',bkb.name), ''), ' (', bkb.acntnumber, ')')),'',CONCAT(bk.name, ' ', IIF(ISNULL(bkb.name),'',bkb.name), ''), ' (', bkb.acntnumber, ')')) AS bankname";
+                sQuery += ", IIF(ISNULL(CONCAT(bk.name, ' ', IIF(ISNULL(bkb.name),'',bkb.name), '', ' (', bkb.acntnumber, ')')),'',CONCAT(bk.name, ' ', IIF(ISNULL(bkb.name),'',bkb.name), '', ' (', bkb.acntnumber, ')')) AS bankname";
             }
             // Each optional join below ends with ')', so one '(' is prepended for each join that
             // will be added. These tests and the joins further down must follow the same
@@ -1055,7 +1055,7 @@ namespace J3Main
 
                                 if (_drArr[k2]["receive"].ToString() != "0")
                                 {
-                                    sSum -= Double.Parse(_drArr[k2]["receive"].ToString()) - Double.Parse(_drArr[k2]["dc"].ToString());
+                                    sSum -= Double.Parse(_drArr[k2]["receive"].ToString()) + Double.Parse(_drArr[k2]["dc"].ToString());
                                 }
                                 else
                                 {
