@@ -246,8 +246,8 @@ namespace J3Main
             temp += " INNER JOIN customers AS d ON a.ccode = d.code";
             temp += " INNER JOIN code_dictionary AS e ON (a.billstat = e.code AND e.cate_code = 14)";
             temp += " LEFT JOIN customers AS f ON a.ccode2 = f.code";
-            temp += " INNER JOIN employees AS g ON a.data_updater=g.code";
-            temp += " INNER JOIN employees AS h ON a.data_creator=h.code";
+            temp += " INNER JOIN employees AS g ON a.data_creator=g.code";
+            temp += " INNER JOIN employees AS h ON a.data_updater=h.code";
 
             return temp;
         }
@@ -451,8 +451,8 @@ namespace J3Main
 
                 strCode = " update billnote set ";
                 strCode += " billstat = '4'  ";
-                // A bounced note gets its own expiry date as the processing date.
-                strCode += " ,outdate = expiredate  ";
+                // A bounced note gets the bounce date chosen in the date picker as the processing date.
+                strCode += " ,outdate = @outdate";
                 strCode += " where  ";
                 // Single quotes are doubled so the code stays inside the SQL string literal.
                 strCode += " code = '" + strRowKey.Replace("'", "''") + "'";
@@ -460,7 +460,7 @@ namespace J3Main
                 // Stops at the first update that touches no row. Notes updated earlier in the loop
                 // stay bounced, and the grid keeps every selected row because Delete_Selected only
                 // runs on success.
-                if (GVar.Db.ExecuteNonQuery(strCode) <= 0)
+                if (GVar.Db.ExecuteNonQuery(strCode, new[] { GVar.Db.CreateDbParameter("@outdate", dtpBudodate.DateTime.Date) }) <= 0)
                 {
                     return false;
                 }
