@@ -268,8 +268,8 @@ namespace J3Main
 			sSql += " INNER JOIN customers AS d ON a.ccode = d.code";
 			sSql += " INNER JOIN code_dictionary AS e ON (a.billstat = e.code AND e.cate_code = 14)";
 			sSql += " LEFT JOIN customers AS f ON a.ccode2 = f.code";
-			sSql += " INNER JOIN employees AS g ON a.data_updater=g.code";
-			sSql += " INNER JOIN employees AS h ON a.data_creator=h.code";
+			sSql += " INNER JOIN employees AS g ON a.data_creator=g.code";
+			sSql += " INNER JOIN employees AS h ON a.data_updater=h.code";
 
 			return sSql;
 		}
