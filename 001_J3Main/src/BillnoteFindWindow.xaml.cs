@@ -284,8 +284,8 @@ namespace J3Main {
             cmd += " INNER JOIN customers AS d ON a.ccode = d.code";
             cmd += " INNER JOIN code_dictionary AS e ON (a.billstat = e.code AND e.cate_code = 14)";			// 어음상태
             cmd += " LEFT JOIN customers AS f ON a.ccode2 = f.code";											// 배서처
-            cmd += " INNER JOIN employees AS g ON a.data_updater=g.code";
-            cmd += " INNER JOIN employees AS h ON a.data_creator=h.code";
+            cmd += " INNER JOIN employees AS g ON a.data_creator=g.code";
+            cmd += " INNER JOIN employees AS h ON a.data_updater=h.code";
             cmd += " LEFT JOIN billnote_begin AS i ON a.code=i.code";
             return cmd;
         }
