@@ -167,7 +167,7 @@ namespace J3Main
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // 저장버튼으로 닫는 경우를 제외
-            if (DialogResult != true && AssignData() == true)
+            if (DialogResult != true && m_dtTable != null && m_dtTable.Rows.Count > 0 && AssignData() == true)
             {
                 if (m_dtTable.Rows[0].RowState == DataRowState.Modified) 
                 {
@@ -291,8 +291,10 @@ namespace J3Main
 
         private bool RefreshData()
         {
-            // Rows[0] must exist here: the loaded row in EDIT, or the row from GetNewRow in
-            // ADDNEW.
+            // Rows[0] is the loaded row in EDIT, or the row from GetNewRow in ADDNEW. An EDIT
+            // code that finds no row leaves the table empty, and the window closes.
+            if (m_dtTable.Rows.Count == 0)
+                return false;
             DataRow row = m_dtTable.Rows[0];
 
             if (m_saveMode != SaveMode.ADDNEW)
