@@ -342,9 +342,10 @@ namespace J3Main
                 Refresh_Sheet1_2(WHERE, pDateTo, pDateFrom, LastMonth);
 
             this.Cursor = System.Windows.Input.Cursors.Arrow;
-            // Both tables must hold rows. A failed query in Refresh_Sheet1_1 leaves m_dtTable1_1
+            // Both tables must hold rows, except the balance table in 실적 mode with a staff member
+            // chosen, which is empty by design. A failed query in Refresh_Sheet1_1 leaves m_dtTable1_1
             // null, and that case ends here.
-            if (m_dtTable1_1 == null || m_dtTable1_2 == null || m_dtTable1_1.Rows.Count == 0 || m_dtTable1_2.Rows.Count == 0)
+            if (m_dtTable1_1 == null || m_dtTable1_2 == null || m_dtTable1_1.Rows.Count == 0 || (m_dtTable1_2.Rows.Count == 0 && !(this.CmbUserType.SelectedIndex == 1 && fbEmployees.Code != "")))
             {
                 FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO);
                 return;
@@ -427,7 +428,7 @@ namespace J3Main
             sql += " ) as a";
             // Drops rows whose four amount columns are all zero.
             if (checkbox1_1.IsChecked == true)
-                sql += " WHERE a.buy_tot <> 0 OR a.sale_tot <> 0 OR a.receive <> 0 OR a.payment <> 0 ";
+                sql += " WHERE (a.buy_tot <> 0 OR a.sale_tot <> 0 OR a.receive <> 0 OR a.payment <> 0) ";
             // The charge_code filter uses AND only when the checkbox1_1 WHERE was added just
             // above. Keep these two conditions in step. This filter applies only in 담당자 mode,
             // because 실적 mode narrows the rows through the join instead.
