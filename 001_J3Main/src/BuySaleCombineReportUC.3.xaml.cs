@@ -65,7 +65,7 @@ namespace J3Main
 
             sSQL += " UNION ALL";
 
-            sSQL += " SELECT a.ccode as code, SUM(b.tot_amt) as sumtot, c.comp_name, c.comp_alias";
+            sSQL += " SELECT a.ccode as code, SUM(b.tot_amt) * -1 as sumtot, c.comp_name, c.comp_alias";
             if(this.fbProduct.Code != "" || this.fbProduct.ResultMutiCode != "" || this.fbProduct.ResultMutiCode != null ||
                 cmbProductCategory.SelectedIndex != 0 || cmbProductGroup1.SelectedIndex > 0 || cmbProductGroup2.SelectedIndex > 0)
             {
@@ -107,7 +107,7 @@ namespace J3Main
             }
             if (this.fbProduct.ResultMutiCode == "" || this.fbProduct.ResultMutiCode == null)
             {
-                if (this.fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 {
                     sSQL += " AND p.code = " + fbProduct.Code;
                 }
@@ -144,7 +144,7 @@ namespace J3Main
             sSQL += " UNION ALL";
 
             sSQL += " SELECT a.ccode as code, SUM(b.tot_amt) as sumtot, c.comp_name, c.comp_alias";
-            if (this.fbProduct.Code != "" || this.fbProduct.ResultMutiCode != "" ||
+            if (this.fbProduct.Code != "" || this.fbProduct.Text != "" || this.fbProduct.ResultMutiCode != "" ||
                 cmbProductCategory.SelectedIndex > 0 || cmbProductGroup1.SelectedIndex > 0 || cmbProductGroup2.SelectedIndex > 0)
             {
                 sSQL += " FROM " + sGROUP + "(((sale_m as a";
@@ -185,7 +185,7 @@ namespace J3Main
             }
             if (this.fbProduct.ResultMutiCode == "" || this.fbProduct.ResultMutiCode == null)
             {
-                if (this.fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 {
                     sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
                 }
@@ -221,7 +221,7 @@ namespace J3Main
 
             sSQL += " UNION ALL";
 
-            sSQL += " SELECT a.ccode as code, SUM(a.amount + a.dc + a.usepoint) * -1 as sumtot, c.comp_name, c.comp_alias";
+            sSQL += " SELECT a.ccode as code, SUM(a.amount + a.dc + a.usepoint) as sumtot, c.comp_name, c.comp_alias";
             sSQL += " FROM payment as a";
             sSQL += " INNER JOIN customers as c on (a.ccode = c.code)";
             sSQL += _sWHERE;
@@ -334,7 +334,7 @@ namespace J3Main
 				
 			if (this.fbProduct.ResultMutiCode == "" || this.fbProduct.ResultMutiCode == null)
             {
-                if (this.fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 {
                     sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
                 }
@@ -411,7 +411,7 @@ namespace J3Main
 				
 			if (this.fbProduct.ResultMutiCode == "" || this.fbProduct.ResultMutiCode == null)
             {
-                if (this.fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 {
                     sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
                 }
