@@ -137,10 +137,10 @@ namespace J3Main
             if (CmbUserType.SelectedIndex == 1 && fbEmployees.Code != "")
             {
                 sWHERE2 = " SELECT a.code, SUM(a.buy_balance) as buy_balance, SUM(a.sale_balance) as sale_balance FROM (";
-                sWHERE2 += " SELECT c.code, b.begin_arrear as buy_balance, b.begin_recvbl as sale_balance";
+                sWHERE2 += " SELECT c.code, 0 as buy_balance, 0 as sale_balance";
                 sWHERE2 += " FROM customers as c";
                 sWHERE2 += " INNER JOIN customer_begin_balance as b on (c.code = b.ccode)";
-                sWHERE2 += " WHERE 1=0) as a";
+                sWHERE2 += " WHERE b.yyyymm = " + LastMonth.Replace("-", "") + " AND c.ocode = " + GVar.LoginUser.OfficeCode + ") as a";
                 sWHERE2 += " GROUP BY a.code";
 
                 try
@@ -356,7 +356,7 @@ namespace J3Main
 
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
             {
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)         // 상품코드 필터링.
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)         // 상품코드 필터링.
                     sbQuery += " AND p.code = " + int.Parse(fbProduct.Code);
             }
             else
@@ -390,6 +390,7 @@ namespace J3Main
 
             sbQuery += " UNION ALL"; // 매출 쪽.
             if (fbProduct.Code != ""
+                || fbProduct.Text != ""
                 || fbProduct.ResultMutiCode != ""
                 || cmbProductCategory.SelectedIndex > 0
                 || cmbProductGroup1.SelectedIndex > 0
@@ -461,7 +462,7 @@ namespace J3Main
 
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
             {
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)         // 상품코드 필터링.
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)         // 상품코드 필터링.
                     sbQuery += " AND p.code = " + int.Parse(fbProduct.Code);
             }
             else
