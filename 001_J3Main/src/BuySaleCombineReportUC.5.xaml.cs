@@ -36,15 +36,15 @@ namespace J3Main
             _sSQL = " SELECT a.ccode, a.dealdate, SUM(a.buy_price) as buy_price, SUM(a.pay_price) as pay_price, SUM(a.sale_price) as sale_price, SUM(a.recv_price) as recv_price, '' as type";
             _sSQL += " FROM (";
             _sSQL += " SELECT s.ccode" + groupby;
-            // When checked, amounts include VAT; otherwise VAT is subtracted. The GROUP BY below
-            // must repeat the same expression.
+            // When checked, amounts include VAT; otherwise VAT is subtracted. The amounts are
+            // summed per customer and date.
             if (checkbox2.IsChecked == true)
             {
-                _sSQL += ", d.tot_amt as buy_price";
+                _sSQL += ", SUM(d.tot_amt) as buy_price";
             }
             else
             {
-                _sSQL += ", d.tot_amt - d.vat as buy_price";
+                _sSQL += ", SUM(d.tot_amt - d.vat) as buy_price";
             }
             _sSQL += ", 0 as pay_price, 0 as sale_price, 0 as recv_price, '매입' as type";
             _sSQL += " FROM " + leftBracket + "(((buy_m as s";
@@ -68,7 +68,7 @@ namespace J3Main
             // complete predicate such as an IN list.
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
             {
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 {
                     _sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
                 }
@@ -105,11 +105,11 @@ namespace J3Main
 
             if (checkbox2.IsChecked == true)
             {
-                _sSQL += " GROUP BY s.ccode, s.dealdate, d.tot_amt";
+                _sSQL += " GROUP BY s.ccode, s.dealdate";
             }
             else
             {
-                _sSQL += " GROUP BY s.ccode, s.dealdate, d.tot_amt - d.vat";
+                _sSQL += " GROUP BY s.ccode, s.dealdate";
             }
             _sSQL += " UNION ALL";
 
@@ -125,11 +125,11 @@ namespace J3Main
             _sSQL += " SELECT s.ccode" + groupby + ", 0 as buy_price, 0 as pay_price";
             if (checkbox2.IsChecked == true)
             {
-                _sSQL += ", d.tot_amt as sale_price";
+                _sSQL += ", SUM(d.tot_amt) as sale_price";
             }
             else
             {
-                _sSQL += ", d.tot_amt - d.vat as sale_price";
+                _sSQL += ", SUM(d.tot_amt - d.vat) as sale_price";
             }
             _sSQL += ", 0 as recv_price, '매출' as type";
             _sSQL += " FROM " + leftBracket + "(((sale_m as s";
@@ -151,7 +151,7 @@ namespace J3Main
             _sSQL += _sWHERE;
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
             {
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 {
                     _sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
                 }
@@ -183,11 +183,11 @@ namespace J3Main
 
             if (checkbox2.IsChecked == true)
             {
-                _sSQL += " GROUP BY s.ccode, s.dealdate, d.tot_amt";
+                _sSQL += " GROUP BY s.ccode, s.dealdate";
             }
             else
             {
-                _sSQL += " GROUP BY s.ccode, s.dealdate, d.tot_amt - d.vat";
+                _sSQL += " GROUP BY s.ccode, s.dealdate";
             }
             _sSQL += " UNION ALL";
            
@@ -334,7 +334,7 @@ namespace J3Main
                         // rule below.
                         _table.Rows[j]["buy_balance"] = dBuySum += double.Parse(_table.Rows[j]["buy_price"].ToString()) - double.Parse(_table.Rows[j]["pay_price"].ToString());
                         _table.Rows[j]["sale_balance"] = dSaleSum += double.Parse(_table.Rows[j]["sale_price"].ToString()) - double.Parse(_table.Rows[j]["recv_price"].ToString());
-                        dSumRamain += double.Parse(_table.Rows[j]["sale_balance"].ToString()) - double.Parse(_table.Rows[j]["buy_balance"].ToString());
+                        dSumRamain = double.Parse(_table.Rows[j]["sale_balance"].ToString()) - double.Parse(_table.Rows[j]["buy_balance"].ToString());
                         _table.Rows[j]["setoff_balance"] = dSumRamain;
                     }
                 }
@@ -401,16 +401,17 @@ namespace J3Main
             } 
             Refresh_Sheet3_1(_sWHERE, LastMonth, lastBeginMonth);
 
-            // When filtering by line-level staff, the carry-forward query uses WHERE 1=0. It
-            // returns the columns but no rows, so the check below stops the refresh.
+            // When filtering by line-level staff, the carry-forward balances are zero: one row per
+            // customer of the sheet, in its order, so AddPreBalanceRow3 still adds the period.
             if (CmbUserType.SelectedIndex == 1 && fbEmployees.Code != "")
             {
-                _sWHERE2 = " SELECT a.code, SUM(a.sumtot) as sumtot, a.comp_name, a.comp_alias  FROM (";
-                _sWHERE2 += " SELECT c.code, b.begin_recvbl - b.begin_arrear as sumtot, c.comp_name, c.comp_alias";
+                _sWHERE2 = " SELECT a.code, SUM(a.buy_balance) as buy_balance, SUM(a.sale_balance) as sale_balance, a.comp_name, a.comp_alias  FROM (";
+                _sWHERE2 += " SELECT c.code, 0 as buy_balance, 0 as sale_balance, c.comp_name, c.comp_alias";
                 _sWHERE2 += " FROM customers as c";
                 _sWHERE2 += " INNER JOIN customer_begin_balance as b on (c.code = b.ccode)";
-                _sWHERE2 += " WHERE 1=0) as a ";
+                _sWHERE2 += _sWHERE + " AND b.yyyymm = " + lastBeginMonth.Replace("-", "") + ") as a ";
                 _sWHERE2 += " GROUP BY a.code, a.comp_name, a.comp_alias";
+                _sWHERE2 += cmbOrderBY.SelectedIndex == 0 ? " ORDER BY code" : " ORDER BY comp_name, comp_alias, code";
 
                 try
                 {
