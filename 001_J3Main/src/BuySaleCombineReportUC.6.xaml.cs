@@ -72,7 +72,7 @@ namespace J3Main
             }
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
             {
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                     sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
             }
             else
@@ -97,7 +97,7 @@ namespace J3Main
             sSQL += " GROUP BY s.ccode, c.comp_name, c.comp_alias";
             sSQL += " UNION ALL";
             sSQL += " SELECT s.ccode as code, 0 as buy_balance, SUM(d.tot_amt) as sale_balance, c.comp_name, c.comp_alias";
-            if (fbProduct.Code != "" || fbProduct.ResultMutiCode != "" || cmbProductCategory.SelectedIndex > 0 || cmbProductGroup1.SelectedIndex > 0
+            if (fbProduct.Code != "" || fbProduct.Text != "" || fbProduct.ResultMutiCode != "" || cmbProductCategory.SelectedIndex > 0 || cmbProductGroup1.SelectedIndex > 0
                 || cmbProductGroup2.SelectedIndex > 0)
             {
                 sSQL = sSQL + " FROM " + sJOIN_TABLE + "(((sale_m as s";
@@ -131,7 +131,7 @@ namespace J3Main
             }
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
             {
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                     sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
             }
             else
@@ -222,9 +222,9 @@ namespace J3Main
 
             sSQL += " SELECT s.ccode";
             if (checkbox2.IsChecked == true)
-                sSQL += ", d.tot_amt as buy_price";
+                sSQL += ", SUM(d.tot_amt) as buy_price";
             else
-                sSQL += ", d.tot_amt - d.vat as buy_price";
+                sSQL += ", SUM(d.tot_amt - d.vat) as buy_price";
             sSQL += ", 0 as pay_price, 0 as sale_price, 0 as recv_price, '매입' as type, s.dealdate";
             sSQL = sSQL + " FROM " + sJOIN_TABLE + "(((buy_m as s";
             sSQL += " INNER JOIN buy_d as d on (s.midx = d.midx))";
@@ -244,7 +244,7 @@ namespace J3Main
 
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
             {
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                     sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
             }
             else
@@ -273,10 +273,7 @@ namespace J3Main
                 else
                     sSQL += " AND d.charge_code = " + int.Parse(fbEmployees.Code);
             }
-            if (checkbox2.IsChecked == true)
-                sSQL += " GROUP BY s.ccode, d.tot_amt, s.dealdate";
-            else
-                sSQL += " GROUP BY s.ccode, d.tot_amt - d.vat, s.dealdate";
+            sSQL += " GROUP BY s.ccode, s.dealdate";
             sSQL += " UNION ALL";
             sSQL += " SELECT s.ccode, 0 AS buy_price, SUM(s.amount + s.dc) as pay_price, 0 as sale_price, 0 as recv_price, '지급' as type, s.dealdate";
             sSQL += " FROM payment as s";
@@ -297,13 +294,20 @@ namespace J3Main
 
             sSQL += " SELECT s.ccode, 0 as buy_price, 0 as pay_price";
             if (checkbox2.IsChecked == true)
-                sSQL += ", d.tot_amt as sale_price";
+                sSQL += ", SUM(d.tot_amt) as sale_price";
             else
-                sSQL += ", d.tot_amt - d.vat as sale_price";
+                sSQL += ", SUM(d.tot_amt - d.vat) as sale_price";
             sSQL += ", 0 as recv_price, '매출' as type, s.dealdate";
-            sSQL += " FROM ((sale_m as s";
+            sSQL = sSQL + " FROM " + sJOIN_TABLE + "(((sale_m as s";
             sSQL += " INNER JOIN sale_d as d on (s.midx = d.midx))";
             sSQL += " INNER JOIN customers as c on (s.ccode = c.code))";
+            sSQL += " INNER JOIN product_m as p on (d.pcode = p.code))";
+            if (cmbProductCategory.SelectedIndex > 0)
+                sSQL += " INNER JOIN product_category as pc1 on (p.prod_cate_code = pc1.code))";
+            if (cmbProductGroup1.SelectedIndex > 0)
+                sSQL += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code))";
+            if (cmbProductGroup2.SelectedIndex > 0)
+                sSQL += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code))";
             sSQL += _sWHERE;
             sSQL += string.Format(" AND s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#"
                                       , dtpDate.Text1
@@ -315,10 +319,31 @@ namespace J3Main
                 else
                     sSQL += " AND d.charge_code = " + int.Parse(fbEmployees.Code);
             }
-            if (checkbox2.IsChecked == true)
-                sSQL += " GROUP BY s.ccode, d.tot_amt, s.dealdate";
+            if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
+            {
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
+                    sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
+            }
             else
-                sSQL += " GROUP BY s.ccode, d.tot_amt - d.vat, s.dealdate";
+            {
+                sSQL += string.Format(" AND p.code {0}", fbProduct.ResultMutiCode);
+            }
+
+            if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
+            {
+                if (fbProduct.Code == string.Empty)
+                {
+                    if (fbProduct.Text != string.Empty)
+                        sSQL += " AND p.name LIKE '" + fbProduct.Text.Replace("'", "''") + "'";
+                    if (cmbProductCategory.SelectedIndex > 0)
+                        sSQL += " AND pc1.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
+                }
+            }
+            if (cmbProductGroup1.SelectedIndex > 0)
+                sSQL += " AND pc2.code = " + cmbProductGroup1.SelectedValue;
+            if (cmbProductGroup2.SelectedIndex > 0)
+                sSQL += " AND pc3.code = " + cmbProductGroup2.SelectedValue;
+            sSQL += " GROUP BY s.ccode, s.dealdate";
             sSQL += " UNION ALL";
             sSQL += " SELECT s.ccode, 0 as buy_price, 0 as pay_price, 0 as sale_price, SUM(s.amount + s.dc) as recv_price, '수금' as type, s.dealdate";
             sSQL += " FROM receive as s";
@@ -392,6 +417,8 @@ namespace J3Main
 
             this.Cursor = Cursors.Arrow;
 
+            if (m_dtTable4 == null) return;
+
             if (m_dtTable4.Rows.Count == 0)
             {
 
@@ -428,9 +455,9 @@ namespace J3Main
                    " FROM (";
             sSQL += " SELECT d.pcode, d.pname, d.pnorm, p.code1";
             if (checkbox2.IsChecked == true)
-                sSQL += ", d.tot_amt as buy_price, 0 as sale_price";
+                sSQL += ", SUM(d.tot_amt) as buy_price, 0 as sale_price";
             else
-                sSQL += ", d.tot_amt - d.vat as buy_price, 0 as sale_price";
+                sSQL += ", SUM(d.tot_amt - d.vat) as buy_price, 0 as sale_price";
             sSQL = sSQL + " FROM " + sJOIN_TABLE + "(((buy_m as s";
             sSQL += " INNER JOIN buy_d as d on (s.midx = d.midx))";
             sSQL += " INNER JOIN customers as c on (s.ccode = c.code))";
@@ -445,7 +472,7 @@ namespace J3Main
             sSQL += _sWHERE;
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
             {
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                     sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
             }
             else
@@ -467,26 +494,50 @@ namespace J3Main
                 sSQL += " AND pc2.code = " + cmbProductGroup1.SelectedValue;
             if (cmbProductGroup2.SelectedIndex > 0)
                 sSQL += " AND pc3.code = " + cmbProductGroup2.SelectedValue;
-            if (checkbox2.IsChecked == true)
-                sSQL += " GROUP BY d.pcode, d.pname, d.pnorm, p.code1, d.tot_amt";
-            else
-                sSQL += " GROUP BY d.pcode, d.pname, d.pnorm, p.code1, d.tot_amt - d.vat";
+            sSQL += " GROUP BY d.pcode, d.pname, d.pnorm, p.code1";
             sSQL += " UNION ALL";
 
             sSQL += " SELECT d.pcode, d.pname, d.pnorm, p.code1, 0 as buy_price";
             if (checkbox2.IsChecked == true)
-                sSQL += ", d.tot_amt as sale_price";
+                sSQL += ", SUM(d.tot_amt) as sale_price";
             else
-                sSQL += ", d.tot_amt - d.vat as sale_price";
-            sSQL += " FROM (((sale_m as s";
+                sSQL += ", SUM(d.tot_amt - d.vat) as sale_price";
+            sSQL = sSQL + " FROM " + sJOIN_TABLE + "(((sale_m as s";
             sSQL += " INNER JOIN sale_d as d on (s.midx = d.midx))";
             sSQL += " INNER JOIN customers as c on (s.ccode = c.code))";
             sSQL += " INNER JOIN product_m as p on (p.code = d.pcode))";
+            if (cmbProductCategory.SelectedIndex > 0)
+                sSQL += " INNER JOIN product_category as pc1 on (p.prod_cate_code = pc1.code))";
+            if (cmbProductGroup1.SelectedIndex > 0)
+                sSQL += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code))";
+            if (cmbProductGroup2.SelectedIndex > 0)
+                sSQL += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code))";
             sSQL += _sWHERE;
-            if (checkbox2.IsChecked == true)
-                sSQL += " GROUP BY d.pcode, d.pname, d.pnorm, p.code1, d.tot_amt";
+            if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
+            {
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
+                    sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
+            }
             else
-                sSQL += " GROUP BY d.pcode, d.pname, d.pnorm, p.code1, d.tot_amt - d.vat";
+            {
+                sSQL += string.Format(" AND p.code {0}", fbProduct.ResultMutiCode);
+            }
+
+            if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
+            {
+                if (fbProduct.Code == string.Empty)
+                {
+                    if (fbProduct.Text != string.Empty)
+                        sSQL += " AND p.name LIKE '" + fbProduct.Text.Replace("'", "''") + "'";
+                    if (cmbProductCategory.SelectedIndex > 0)
+                        sSQL += " AND pc1.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
+                }
+            }
+            if (cmbProductGroup1.SelectedIndex > 0)
+                sSQL += " AND pc2.code = " + cmbProductGroup1.SelectedValue;
+            if (cmbProductGroup2.SelectedIndex > 0)
+                sSQL += " AND pc3.code = " + cmbProductGroup2.SelectedValue;
+            sSQL += " GROUP BY d.pcode, d.pname, d.pnorm, p.code1";
             sSQL += " ORDER BY pname, pnorm, pcode, code1";
             sSQL += ") as a";
             if (cmbOrderBY.SelectedIndex == 0)
