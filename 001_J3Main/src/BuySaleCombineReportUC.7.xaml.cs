@@ -79,6 +79,9 @@ namespace J3Main {
             Refresh_Sheet5_1(_sWHERE);
 
             this.Cursor = Cursors.Arrow;
+            if (this.m_dtTable5 == null) {
+                return;
+            }
             // When there are no rows, the grid stays unbound and only the message is shown.
             if (this.m_dtTable5.Rows.Count == 0) {
                 FloatMsg.Show(J3Main.Properties.Resources.MSG_ROWS_ZERO);
@@ -120,10 +123,10 @@ namespace J3Main {
                 // is keyed by a yyyy-mm month string that groups across both halves of the union.
                 sSQL += " SELECT FORMAT(s.dealdate, 'yyyy-mm') as dealdate";
                 if (checkbox5_1.IsChecked == true) {
-                    sSQL += ", d.tot_amt as buy_price, 0 as sale_price";
+                    sSQL += ", SUM(d.tot_amt) as buy_price, 0 as sale_price";
                 }
                 else {
-                    sSQL += ", d.tot_amt - d.vat as buy_price, 0 as sale_price";
+                    sSQL += ", SUM(d.tot_amt - d.vat) as buy_price, 0 as sale_price";
                 }
                 if (fbProduct.Code != "" || fbProduct.ResultMutiCode != "" || fbProduct.ResultMutiCode != null 
                     || cmbProductCategory.SelectedIndex != 0 || cmbProductGroup1.SelectedIndex > 0 || cmbProductGroup2.SelectedIndex > 0)
@@ -156,7 +159,7 @@ namespace J3Main {
                 // 매입품목
                 if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null) {
                     // A code of 0 or below adds no product condition.
-                    if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0) {
+                    if (GMod.ConvertToInt(fbProduct.Code) > 0) {
                         sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
                     }
                 }
@@ -186,10 +189,10 @@ namespace J3Main {
                     sSQL += " AND pc3.code = " + cmbProductGroup2.SelectedValue;
                 }
                 if (checkbox5_1.IsChecked == true) {
-                    sSQL += " GROUP BY FORMAT(s.dealdate, 'yyyy-mm'), d.tot_amt";
+                    sSQL += " GROUP BY FORMAT(s.dealdate, 'yyyy-mm')";
                 }
                 else {
-                    sSQL += " GROUP BY FORMAT(s.dealdate, 'yyyy-mm'), d.tot_amt - d.vat";
+                    sSQL += " GROUP BY FORMAT(s.dealdate, 'yyyy-mm')";
                 }
      
             }
@@ -197,7 +200,7 @@ namespace J3Main {
                 // When checkbox5_1 is checked, the purchase side is replaced by the cost amounts
                 // on sales detail lines, so buy_price becomes cost of goods sold.
                 sSQL += " SELECT FORMAT(s.dealdate, 'yyyy-mm') as dealdate";
-                sSQL += ",d.cost_amt as buy_price, 0 as sale_price";
+                sSQL += ",SUM(d.cost_amt) as buy_price, 0 as sale_price";
                 if (fbProduct.Code != "" || fbProduct.ResultMutiCode != "" || fbProduct.ResultMutiCode != null 
                     || cmbProductCategory.SelectedIndex != 0 || cmbProductGroup1.SelectedIndex > 0 || cmbProductGroup2.SelectedIndex > 0) {
                     sSQL += " FROM " + sTRIM + "(((sale_m as s";
@@ -225,7 +228,7 @@ namespace J3Main {
 
                 // 매입품목
                 if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null) {
-                    if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0) {
+                    if (GMod.ConvertToInt(fbProduct.Code) > 0) {
                         sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
                     }
                 }
@@ -249,7 +252,7 @@ namespace J3Main {
                 if (cmbProductGroup2.SelectedIndex > 0) {
                     sSQL += " AND pc3.code = " + cmbProductGroup2.SelectedValue;
                 }
-                sSQL += " GROUP BY FORMAT(s.dealdate, 'yyyy-mm'), d.cost_amt";
+                sSQL += " GROUP BY FORMAT(s.dealdate, 'yyyy-mm')";
             }
             #endregion
 
@@ -260,10 +263,10 @@ namespace J3Main {
             #region 매출
             sSQL += " SELECT FORMAT(s.dealdate, 'yyyy-mm') as dealdate";
             if (checkbox5_1.IsChecked == true) {
-                sSQL += ", 0 as buy_price, d.tot_amt as sale_price";
+                sSQL += ", 0 as buy_price, SUM(d.tot_amt) as sale_price";
             }
             else {
-                sSQL += ", 0 as buy_price, d.tot_amt - d.vat as sale_price";
+                sSQL += ", 0 as buy_price, SUM(d.tot_amt - d.vat) as sale_price";
             }
             if (fbProduct.Code != "" || fbProduct.ResultMutiCode != "" || fbProduct.ResultMutiCode != null 
                 || cmbProductCategory.SelectedIndex != 0 || cmbProductGroup1.SelectedIndex > 0 || cmbProductGroup2.SelectedIndex > 0) {
@@ -292,7 +295,7 @@ namespace J3Main {
 
             // 매입품목
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null) {
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0) {
+                if (GMod.ConvertToInt(fbProduct.Code) > 0) {
                     sSQL += " AND p.code = " + int.Parse(fbProduct.Code);
                 }
             }
@@ -317,9 +320,9 @@ namespace J3Main {
                 sSQL += " AND pc3.code = " + cmbProductGroup2.SelectedValue;
             }
             if (checkbox5_1.IsChecked == true) {
-                sSQL += " GROUP BY FORMAT(s.dealdate, 'yyyy-mm'), d.tot_amt";
+                sSQL += " GROUP BY FORMAT(s.dealdate, 'yyyy-mm')";
             } else {
-                sSQL += " GROUP BY FORMAT(s.dealdate, 'yyyy-mm'), d.tot_amt - d.vat";
+                sSQL += " GROUP BY FORMAT(s.dealdate, 'yyyy-mm')";
             }
             sSQL += " ORDER BY dealdate";
 
