@@ -466,13 +466,13 @@ namespace J3Main
 
 			// View state is cleared before rebinding: sorting, find text, column filters, search
 			// text and summaries. Otherwise the new rows would show through the old filters.
-			dataviewTab5.ClearSorting();
-			dataviewTab5.FindFilterText = "";
-			dataviewTab5.ClearColumnsFilter();
-			dataviewTab5.SearchString = "";
+			dataview2.ClearSorting();
+			dataview2.FindFilterText = "";
+			dataview2.ClearColumnsFilter();
+			dataview2.SearchString = "";
 
-			dataGridTab5.ClearCommonSummary();
-			dataGridTab5.ItemsSource=
+			dataGrid2.ClearCommonSummary();
+			dataGrid2.ItemsSource=
 			cmd.ExecuteSelect(new object[,] {
 				{ "@FR_DATE", dtpDate.FromDateSQLString,false },
 				{ "@TO_DATE", dtpDate.ToDateSQLString,false },
