@@ -264,8 +264,8 @@ namespace J3Main
             // The stored index chooses daily (0) or monthly (1) totals.
             cmbGroupBy.SelectedIndex = int.Parse(m_cfgForm.GetValue("매입매출집계현황_일월집계", "0"));
 
-            //매입매출처만
-            checkbox3_1.IsChecked = bool.Parse(m_cfgForm.GetValue("매입매출기간집계_매입매출처만", "False"));
+            //잔액0포함
+            checkbox3_1.IsChecked = bool.Parse(m_cfgForm.GetValue("매입매출상세조회_잔액0포함", "False"));
 
             List<KeyValuePair<int, string>> items = new List<KeyValuePair<int, string>>();
             items.Add(new KeyValuePair<int, string>(0, "담당:"));
@@ -280,7 +280,7 @@ namespace J3Main
             CmbUserType.SelectedIndex = int.Parse(m_cfgForm.GetValue("업체집계_담당구분", "0"));
 
             //매출원가 체크 유무
-            checkbox5_1.IsChecked = bool.Parse(m_cfgForm.GetValue("매입매출업체집계_매출원가", "False"));
+            checkbox5_1.IsChecked = bool.Parse(m_cfgForm.GetValue("매입매출월별집계_매출원가", "False"));
 
             // The default range is the current month, for which GetDiffMonthCnt returns 1.
             dtpDate.ThisMonth();
