@@ -119,7 +119,7 @@ namespace J3Main
                 // A positive product code wins. The name, load place and tax filters in the else
                 // branch are then not applied. A code of "0" or an empty code falls through to
                 // those filters.
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 {
                     sWHERE = sWHERE + " AND sd.pcode = " + fbProduct.Code;
                 }
@@ -339,7 +339,7 @@ namespace J3Main
             {
                 if (fbProduct.Code != string.Empty)
                 {
-                    if (int.Parse(fbProduct.Code) <= 0)
+                    if (GMod.ConvertToInt(fbProduct.Code) <= 0)
                     {
                         sFROM = sFROM + " LEFT JOIN product_loadplace AS pl on (pd.pcode = pl.pcode AND pd.ocode = pl.ocode)";
                     }
@@ -448,7 +448,7 @@ namespace J3Main
                     {
                         if (fbProduct.Code != string.Empty)
                         {
-                            if (int.Parse(fbProduct.Code) <= 0)
+                            if (GMod.ConvertToInt(fbProduct.Code) <= 0)
                             {
                                 sQuery += ", pl.loadplace";
                             }
@@ -460,22 +460,6 @@ namespace J3Main
                     }
 
                     sQuery = sQuery + sFROM;
-
-                    if (!cmbLoadPlace.Text.ToString().Trim().Equals(string.Empty))
-                    {
-                        if (fbProduct.Code != string.Empty)
-                        {
-                            if (int.Parse(fbProduct.Code) <= 0)
-                            {
-                                sQuery += "GROUP BY pl.loadplace";
-                            }
-                        }
-                        else
-                        {
-                            sQuery += "GROUP BY pl.loadplace";
-                        }
-
-                    }
 
                     sQuery += " ORDER BY s.dealdate";
 
@@ -525,7 +509,7 @@ namespace J3Main
                     {
                         if (fbProduct.Code != string.Empty)
                         {
-                            if (int.Parse(fbProduct.Code) <= 0)
+                            if (GMod.ConvertToInt(fbProduct.Code) <= 0)
                             {
                                 sQuery += ", pl.loadplace";
                             }
@@ -544,7 +528,7 @@ namespace J3Main
                     {
                         if (fbProduct.Code != string.Empty)
                         {
-                            if (int.Parse(fbProduct.Code) <= 0)
+                            if (GMod.ConvertToInt(fbProduct.Code) <= 0)
                             {
                                 sQuery += ", pl.loadplace";
                             }
@@ -593,7 +577,7 @@ namespace J3Main
                     {
                         if (fbProduct.Code != string.Empty)
                         {
-                            if (int.Parse(fbProduct.Code) <= 0)
+                            if (GMod.ConvertToInt(fbProduct.Code) <= 0)
                             {
                                 sQuery += ", pl.loadplace";
                             }
@@ -612,7 +596,7 @@ namespace J3Main
                     {
                         if (fbProduct.Code != string.Empty)
                         {
-                            if (int.Parse(fbProduct.Code) <= 0)
+                            if (GMod.ConvertToInt(fbProduct.Code) <= 0)
                             {
                                 sQuery += ", pl.loadplace";
                             }
@@ -635,10 +619,10 @@ namespace J3Main
                     if (cmbReturn.SelectedIndex == 2)
                     {
                         sQuery += ", SUM(sd.qty) * -1 AS qty, SUM(sd.dc) * -1 AS dc, SUM(sd.vat) * -1 AS vat, SUM(sd.sup_amt) * -1 AS sup_amt";
-                        sQuery += ", SUM(sd.tot_amt) * -1 AS tot_amt, IIF(ISNULL(SUM(sd.qty * sd.price) / SUM(sd.qty)), 0, SUM(sd.qty * sd.price) / SUM(sd.qty) * -1) AS price";
+                        sQuery += ", SUM(sd.tot_amt) * -1 AS tot_amt, IIF(ISNULL(SUM(sd.qty * sd.price) / SUM(sd.qty)), 0, SUM(sd.qty * sd.price) / SUM(sd.qty)) AS price";
                         if (GVar.IsBoxUse)
                         {
-                            sQuery += ",IIF(p.packqty=0, 0, FIX(sd.qty/p.packqty) * -1) as box_qty, IIF(p.packqty = 0, 0, (sd.qty MOD p.packqty) * -1) as piece_qty";
+                            sQuery += ",IIF(p.packqty=0, 0, FIX(SUM(sd.qty)/p.packqty) * -1) as box_qty, IIF(p.packqty = 0, 0, (SUM(sd.qty) MOD p.packqty) * -1) as piece_qty";
                         }
                     }
                     else
@@ -647,7 +631,7 @@ namespace J3Main
                         sQuery += ", SUM(sd.tot_amt) AS tot_amt, IIF(ISNULL(SUM(sd.qty * sd.price) / SUM(sd.qty)), 0, SUM(sd.qty * sd.price) / SUM(sd.qty)) AS price";
                         if (GVar.IsBoxUse)
                         {
-                            sQuery += ",IIF(p.packqty=0, 0, FIX(SUM(sd.qty)/p.packqty) * -1) as box_qty, IIF(p.packqty = 0, 0, (SUM(sd.qty) MOD p.packqty)) as piece_qty";
+                            sQuery += ",IIF(p.packqty=0, 0, FIX(SUM(sd.qty)/p.packqty)) as box_qty, IIF(p.packqty = 0, 0, (SUM(sd.qty) MOD p.packqty)) as piece_qty";
                         }
                     }
 
@@ -655,7 +639,7 @@ namespace J3Main
                     {
                         if (fbProduct.Code != string.Empty)
                         {
-                            if (int.Parse(fbProduct.Code) <= 0)
+                            if (GMod.ConvertToInt(fbProduct.Code) <= 0)
                             {
                                 sQuery += ", pl.loadplace";
                             }
@@ -674,7 +658,7 @@ namespace J3Main
                     {
                         if (fbProduct.Code != string.Empty)
                         {
-                            if (int.Parse(fbProduct.Code) <= 0)
+                            if (GMod.ConvertToInt(fbProduct.Code) <= 0)
                             {
                                 sQuery += ", pl.loadplace";
                             }
@@ -696,7 +680,7 @@ namespace J3Main
                     if (cmbReturn.SelectedIndex == 2)
                     {
                         sQuery += ", SUM(sd.qty) * -1 AS qty, SUM(sd.dc) * -1 AS dc, SUM(sd.vat) * -1 AS vat, SUM(sd.sup_amt) * -1 AS sup_amt";
-                        sQuery += ", SUM(sd.tot_amt) * -1 AS tot_amt, IIF(ISNULL(SUM(sd.qty * sd.price) / SUM(sd.qty)), 0, SUM(sd.qty * sd.price) / SUM(sd.qty) * -1) AS price";
+                        sQuery += ", SUM(sd.tot_amt) * -1 AS tot_amt, IIF(ISNULL(SUM(sd.qty * sd.price) / SUM(sd.qty)), 0, SUM(sd.qty * sd.price) / SUM(sd.qty)) AS price";
                         if (GVar.IsBoxUse)
                         {
                             sQuery += ", IIF(p.packqty=0, 0, FIX(SUM(sd.qty)/p.packqty) * -1) as box_qty, IIF(p.packqty = 0, 0, (SUM(sd.qty) MOD p.packqty) * -1) as piece_qty";
@@ -716,7 +700,7 @@ namespace J3Main
                     {
                         if (fbProduct.Code != string.Empty)
                         {
-                            if (int.Parse(fbProduct.Code) <= 0)
+                            if (GMod.ConvertToInt(fbProduct.Code) <= 0)
                             {
                                 sQuery += ", pl.loadplace";
                             }
@@ -737,7 +721,7 @@ namespace J3Main
                     {
                         if (fbProduct.Code != string.Empty)
                         {
-                            if (int.Parse(fbProduct.Code) <= 0)
+                            if (GMod.ConvertToInt(fbProduct.Code) <= 0)
                             {
                                 sQuery += ", pl.loadplace";
                             }
@@ -785,7 +769,7 @@ namespace J3Main
                     {
                         if (fbProduct.Code != string.Empty)
                         {
-                            if (int.Parse(fbProduct.Code) <= 0)
+                            if (GMod.ConvertToInt(fbProduct.Code) <= 0)
                             {
                                 sQuery += ", pl.loadplace";
                             }
@@ -812,7 +796,7 @@ namespace J3Main
                     {
                         if (fbProduct.Code != string.Empty)
                         {
-                            if (int.Parse(fbProduct.Code) <= 0)
+                            if (GMod.ConvertToInt(fbProduct.Code) <= 0)
                             {
                                 sQuery += ", pl.loadplace";
                             }
