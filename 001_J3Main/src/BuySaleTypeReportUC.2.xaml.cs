@@ -71,9 +71,9 @@ namespace J3Main
 
       // The raw load place table is joined only when a load place is entered and no product code
       // above zero is chosen. Otherwise the grouped subquery keeps one row per office and product,
-      // so detail lines are not repeated once per load place. A product code that is not empty
-      // must be numeric, or Int32.Parse throws.
-      if (!cmbLoadPlace.Text.ToString().Trim().Equals(String.Empty) && !(!fbProduct.Code.Equals(String.Empty) && Int32.Parse(fbProduct.Code) > 0))
+      // so detail lines are not repeated once per load place. A product code that is not a number
+      // counts as none.
+      if (!cmbLoadPlace.Text.ToString().Trim().Equals(String.Empty) && !(GMod.ConvertToInt(fbProduct.Code) > 0))
       {
         sFROM += " LEFT JOIN product_loadplace AS pl ON (pd.pcode = pl.pcode AND pd.ocode = pl.ocode))";
 
@@ -336,17 +336,20 @@ namespace J3Main
         int decNum = (radioPrice.IsChecked == true)? GVar.ConfigDB.OptPriceDecNum : GVar.ConfigDB.OptAmtDecNum;
         dataGrid5.SetColumnTypeNumber(column.FieldName, decNum);
 
-        // One cursor reads the result rows in month order, so this needs at most one row per
-        // month, sorted ascending. A month with no row leaves its cell empty and the cursor stays
+        // One cursor reads the result rows in month order, so rows of one month must be adjacent
+        // and sorted ascending; they are added together. A month with no row leaves its cell empty and the cursor stays
         // put. For example, with three months and rows only for the first and third, the cursor
         // matches at months one and three.
-        if (iRowNumber < _table.Rows.Count)
+        while (iRowNumber < _table.Rows.Count)
         {
           if (DateFcrTerm.AddMonths(i).ToString("yyyy-MM") == _table.Rows[iRowNumber]["dealdate"].ToString())
           {
             dSumAmt += double.Parse(_table.Rows[iRowNumber]["sumval"].ToString());
-            dtChange.Rows[0][column.FieldName] = _table.Rows[iRowNumber++]["sumval"];
+            object cur = dtChange.Rows[0][column.FieldName];
+            dtChange.Rows[0][column.FieldName] = (cur == DBNull.Value ? 0 : (double)cur) + double.Parse(_table.Rows[iRowNumber++]["sumval"].ToString());
           }
+          else
+            break;
         }
       }
       dtChange.Rows[0]["cate_remarks"] = _table.Rows[0]["cate_remarks"];
@@ -418,7 +421,8 @@ namespace J3Main
             {
               if (column.Header as String == _table.Rows[k]["dealdate"].ToString())
               {
-                dtChange.Rows[j][column.FieldName] = _table.Rows[k]["sumval"];
+                object cur = dtChange.Rows[j][column.FieldName];
+                dtChange.Rows[j][column.FieldName] = (cur == DBNull.Value ? 0 : (double)cur) + double.Parse(_table.Rows[k]["sumval"].ToString());
               }
               dSumAmt += double.Parse(_table.Rows[k]["sumval"].ToString());
             }
@@ -489,7 +493,8 @@ namespace J3Main
             {
               if (column.Header.ToString() == _table.Rows[k]["dealdate"].ToString())
               {
-                dtChange.Rows[j][column.FieldName] = _table.Rows[k]["sumval"];
+                object cur = dtChange.Rows[j][column.FieldName];
+                dtChange.Rows[j][column.FieldName] = (cur == DBNull.Value ? 0 : (double)cur) + double.Parse(_table.Rows[k]["sumval"].ToString());
               }
               dSumAmt += double.Parse(_table.Rows[k]["sumval"].ToString());
             }
