@@ -666,11 +666,18 @@ namespace J3Main
         {
             // 이미지 갱신 정보에 따른 Image_data search 수행  
             if (_data == string.Empty) return;
-            // The value must be an absolute URI or a full file path. A relative path makes the Uri
-            // constructor throw UriFormatException.
-            var searchUri = new Uri(_data);
-            var result = new BitmapImage(searchUri);
-            _img.Source = result;
+            // The value must be an absolute URI or a full file path; any other value, or a file
+            // that cannot be read, clears the slot.
+            try
+            {
+                var searchUri = new Uri(_data);
+                var result = new BitmapImage(searchUri);
+                _img.Source = result;
+            }
+            catch (Exception)
+            {
+                _img.Source = null;
+            }
         }
 
 
