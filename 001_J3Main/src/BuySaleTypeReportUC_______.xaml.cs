@@ -44,7 +44,7 @@ namespace J3Main {
       // the filter in sWHERE can match any of them. Otherwise the subquery collapses load places
       // to one row per office and product, so a product kept at several places is not counted once
       // per place in the sums.
-      if (!cmbLoadPlace.Text.ToString().Trim().Equals(string.Empty) && (fbProduct.Code == string.Empty || int.Parse(fbProduct.Code) <= 0))
+      if (!cmbLoadPlace.Text.ToString().Trim().Equals(string.Empty) && GMod.ConvertToInt(fbProduct.Code) <= 0)
         sFrom += " LEFT JOIN product_loadplace AS pl ON (pd.pcode = pl.pcode AND pd.ocode = pl.ocode))";
       else
         sFrom += " LEFT JOIN (SELECT ocode, pcode, MIN(scode) AS scode_min, MIN(loadplace) AS loadplace FROM product_loadplace GROUP BY ocode, pcode) AS pl ON pd.pcode = pl.pcode AND pd.ocode = pl.ocode)";
@@ -137,7 +137,7 @@ namespace J3Main {
           sQry += sFrom;
           sQry += " GROUP BY sd.pcode, p.code1, p.code2, p.pce_bcode1, sd.pname, sd.pnorm, p.unit, p.packqty, pic1, pic2, pic3, pic4, pic5, pic6";
           sQry += ", pl.loadplace";
-          sQry += ", s.dealdate";
+          sQry += sDate;
           sQry += sHaving;
           sQry += sOrder + sDate;
           break;
@@ -242,7 +242,7 @@ namespace J3Main {
       sFrom += " INNER JOIN product_d AS pd on (p.code = pd.pcode AND pd.ocode = " + GVar.LoginUser.OfficeCode + "))";
       sFrom += " INNER JOIN product_category AS pc on (p.prod_cate_code = pc.code))";
 
-      if (!cmbLoadPlace.Text.ToString().Trim().Equals(string.Empty) && (fbProduct.Code == string.Empty || int.Parse(fbProduct.Code) <= 0))
+      if (!cmbLoadPlace.Text.ToString().Trim().Equals(string.Empty) && GMod.ConvertToInt(fbProduct.Code) <= 0)
         sFrom += " LEFT JOIN product_loadplace AS pl ON (pd.pcode = pl.pcode AND pd.ocode = pl.ocode))";
       else
         sFrom += " LEFT JOIN (SELECT ocode, pcode, MIN(scode) AS scode_min, MIN(loadplace) AS loadplace FROM product_loadplace GROUP BY ocode, pcode) AS pl ON pd.pcode = pl.pcode AND pd.ocode = pl.ocode)";
@@ -266,7 +266,6 @@ namespace J3Main {
           sQry += ", SUM(sd.qty) AS sum_qty, SUM(sd.dc) AS sum_dc, SUM(sd.vat) AS sum_vat, SUM(sup_amt) AS sum_sup_amt, SUM(tot_amt) AS sum_tot_amt";
           sQry += sFrom;
           sQry += " GROUP BY c.comp_alias, c.comp_name, c.comp_sn, s.ccode, c.code1";
-          sQry += " , pl.loadplace";
           sQry += sOrder;
           break;
         case 1:
@@ -302,7 +301,6 @@ namespace J3Main {
 
           sQry += sFrom;
           sQry += " GROUP BY c.comp_alias, c.comp_name, c.comp_sn, s.ccode, c.code1" + sDate;
-          sQry += " , pl.loadplace";
           sQry += sOrder + sDate;
           break;
       }
@@ -383,7 +381,7 @@ namespace J3Main {
       // Because this is an INNER JOIN, lines whose staff code has no employee row are left out.
       sFrom += " INNER JOIN employees AS u on (" + sCodeColumn + " = u.code))";
 
-      if (!cmbLoadPlace.Text.ToString().Trim().Equals(string.Empty) && (fbProduct.Code == string.Empty || int.Parse(fbProduct.Code) <= 0))
+      if (!cmbLoadPlace.Text.ToString().Trim().Equals(string.Empty) && GMod.ConvertToInt(fbProduct.Code) <= 0)
         sFrom += " LEFT JOIN product_loadplace AS pl ON (pd.pcode = pl.pcode AND pd.ocode = pl.ocode))";
       else
         sFrom += " LEFT JOIN (SELECT ocode, pcode, MIN(scode) AS scode_min, MIN(loadplace) AS loadplace FROM product_loadplace GROUP BY ocode, pcode) AS pl ON pd.pcode = pl.pcode AND pd.ocode = pl.ocode)";
@@ -414,7 +412,6 @@ namespace J3Main {
           sQry += ", SUM(sd.qty) AS sum_qty, SUM(sd.dc) AS sum_dc, SUM(sd.vat) AS sum_vat, SUM(sup_amt) AS sum_sup_amt, SUM(tot_amt) AS sum_tot_amt";
           sQry += sFrom;
           sQry += " GROUP BY u.name, " + sCodeColumn;
-          sQry += ", pl.loadplace";
           sQry += sOrder;
           break;
         case 1:
@@ -422,7 +419,6 @@ namespace J3Main {
           sQry += ", SUM(sd.qty) AS sum_qty, SUM(sd.dc) AS sum_dc, SUM(sd.vat) AS sum_vat, SUM(sup_amt) AS sum_sup_amt, SUM(tot_amt) AS sum_tot_amt";
           sQry += sFrom;
           sQry += " GROUP BY u.name, " + sCodeColumn + ", c.comp_alias, c.comp_name, s.ccode";
-          sQry += ", pl.loadplace";
           sQry += sOrder + ", c.comp_alias, c.comp_name, s.ccode";
           break;
         case 2:
@@ -446,7 +442,6 @@ namespace J3Main {
           sQry += ", SUM(sd.qty) AS sum_qty, SUM(sd.dc) AS sum_dc, SUM(sd.vat) AS sum_vat, SUM(sup_amt) AS sum_sup_amt, SUM(tot_amt) AS sum_tot_amt";
           sQry += sFrom;
           sQry += " GROUP BY u.name, " + sCodeColumn + sDate;
-          sQry += ", pl.loadplace";
           sQry += sOrder + sDate;
           break;
         case 5:
