@@ -237,6 +237,7 @@ namespace J3Main
         /// </summary>
         private void SaveWindowHandler(string _code, SaveMode _saveMode)
         {
+            m_isDataModified = true;
             RefreshSheetRow(_code, _saveMode);
         }
 
