@@ -144,6 +144,9 @@ namespace J3Main {
 
 		private bool RefreshData() {
 			// - 데이터 Table -> Control
+			if (m_dtTable.Rows.Count == 0) {
+				return false;
+			}
 			DataRow dr = m_dtTable.Rows[0];
 
 			txtCode.Text = dr["code"].ToString();
@@ -168,6 +171,9 @@ namespace J3Main {
 		}
 
 		private bool AssignData() {
+			if (m_dtTable == null || m_dtTable.Rows.Count == 0) {
+				return false;
+			}
 			DataRow dr = m_dtTable.Rows[0];
 
 			DbObject.TableBase.ChangedAssign(dr, "section", cmbSection.SelectedIndex);
