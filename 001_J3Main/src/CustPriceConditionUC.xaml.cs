@@ -326,6 +326,11 @@ namespace J3Main {
             return -1;
         }
 
+        private bool HasProductCode() {
+            int iCode = 0;
+            return int.TryParse(fbProduct.Code, out iCode) && iCode > 0;
+        }
+
         private void RefreshData() {
             // Order matters: RefreshData_Cust sets the office and tier numbers that
             // RefreshData_Mutil puts into its query.
@@ -400,6 +405,9 @@ namespace J3Main {
                 txtBuyMutilSeq.Text = MultpriceTable.GetMultiPriceName(BizMode.BUY, m_iMutilSeq_Buy);
                 txtSaleMutilSeq.Text = MultpriceTable.GetMultiPriceName(BizMode.SALE, m_iMutilSeq_Sale);
             }
+            else {
+                ClearLoadData();
+            }
         }
 
         private void RefreshData_Category_Dc() {
@@ -444,7 +452,7 @@ namespace J3Main {
 
             // The product filter applies only when a product code is chosen and is greater than
             // zero.
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0) {
+            if (HasProductCode()) {
                 sQry += " AND a.pcode = " + fbProduct.Code;
             }
 
@@ -474,7 +482,7 @@ namespace J3Main {
             sQry += " where ";
             sQry += " a.ccode = " + GetCustCode();
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0) {
+            if (HasProductCode()) {
                 sQry += " AND a.pcode = " + fbProduct.Code;
             }
 
@@ -531,7 +539,7 @@ namespace J3Main {
             sQry += " inner join product_d as d on (p.code = d.pcode and d.ocode = " + m_iOcode + "))";
             sQry += " where a.biztype = 0 and a.seq = " + m_iMutilSeq_Buy;
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0) {
+            if (HasProductCode()) {
                 sQry += " AND a.pcode = " + fbProduct.Code;
             }
 
@@ -545,7 +553,7 @@ namespace J3Main {
             sQry += " inner join product_d as d on (p.code = d.pcode and d.ocode = " + m_iOcode + "))";
             sQry += " where a.biztype = 1 and a.seq = " + m_iMutilSeq_Sale;
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0) {
+            if (HasProductCode()) {
                 sQry += " AND a.pcode = " + fbProduct.Code;
             }
 
