@@ -648,7 +648,7 @@ namespace J3Main
                 // f sums lines of deals in the period whose linked payment (dealidx = midx) is
                 // dated after the period end. These are added to recv and subtracted from
                 // remainamount.
-                strSQL += " INNER JOIN " + m_TableName2 + " AS d ON (s.midx = d.dealidx AND d.dealdate >'" + dtpDate.Text2 + "'))";
+                strSQL += " INNER JOIN (SELECT DISTINCT dealidx FROM " + m_TableName2 + " WHERE dealdate >'" + dtpDate.Text2 + "') AS d ON (s.midx = d.dealidx))";
                 if (cmbCustomerCategory.SelectedIndex > 0)
                     strSQL += " INNER JOIN customer_category AS cc1 ON (c.cust_cate_code = cc1.code))";
                 if (cmbCustomerCategory2.SelectedIndex > 0)
@@ -1111,6 +1111,7 @@ namespace J3Main
             if (e.RemovedItems.Count == 0)
                 return;
             m_cfgForm.SetValue("미수금현황_정렬구분", cmbOrderBY.SelectedIndex.ToString());
+            DispPrevMonText();
             RefreshSheet();
         }
 
