@@ -100,7 +100,7 @@ namespace J3Main
         {
             // A successful save sets DialogResult to true, which skips this prompt. AssignData
             // copies the current text into the row so its state can be checked.
-            if (DialogResult != true && AssignData())
+            if (DialogResult != true && m_dtTable != null && m_dtTable.Rows.Count > 0 && AssignData())
             {
                 // In ADDNEW the blank row was accepted right after it was created, so it stays
                 // Unchanged until a field differs. Only Modified prompts, so a new-entry window
@@ -256,6 +256,8 @@ namespace J3Main
         {
             // At least one row must exist. In ADDNEW a blank row is always appended before this
             // runs.
+            if (m_dtTable.Rows.Count == 0)
+                return false;
             DataRow row = m_dtTable.Rows[0];
 
             this.txtCode.Text = row["code"].ToString();
@@ -361,7 +363,14 @@ namespace J3Main
                     }
                     else
                     {
-                        TableBase.ChangedAssign(row, "code", int.Parse(txtCode.Text));
+                        int codeValue;
+                        if (!int.TryParse(txtCode.Text, out codeValue))
+                        {
+                            MessageBox.Show("코드는 숫자로 입력해야 합니다.");
+                            txtCode.Focus();
+                            return false;
+                        }
+                        TableBase.ChangedAssign(row, "code", codeValue);
                     }
                 }
 
