@@ -385,8 +385,8 @@ namespace J3Main
                             , h.name                 AS data_updater_name
                            
                     FROM customer_contact   AS a
-                        INNER JOIN employees  AS g ON a.data_updater=g.code
-                        INNER JOIN employees  AS h ON a.data_creator=h.code ";
+                        INNER JOIN employees  AS g ON a.data_creator=g.code
+                        INNER JOIN employees  AS h ON a.data_updater=h.code ";
 
             return strSql;
         }
