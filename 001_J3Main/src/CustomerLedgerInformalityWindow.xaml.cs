@@ -256,6 +256,7 @@ namespace J3Main {
             label_telno.Content = string.Empty;
             txtMemo.Text = string.Empty;
             label_count.Content = string.Empty;
+            label_total.Content = string.Empty;
             m_fSaleTotal = 0;
             label_balance.Content = string.Empty;
         }
@@ -424,7 +425,7 @@ namespace J3Main {
                 sPayment = "출금";
             }
 
-            sSQL = " SELECT a.ccode AS code, 0.0 AS cur_balance, 0.0 AS base_balance, a.remarks";
+            sSQL = " SELECT a.ccode AS code, NULL AS cur_balance, 0.0 AS base_balance, a.remarks";
             sSQL += ", FORMAT(a.dealdate, 'yyyy-mm-dd') as dealdate";
             sSQL += ", '" + sPayment + "' & '(' & b.name & ')' AS pname";
             sSQL += ", 0 AS qty, 0 AS price, a.amount AS tot_amt, '' AS cust_remarks, 0 AS remainAmount ";
