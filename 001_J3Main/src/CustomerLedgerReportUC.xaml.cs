@@ -373,7 +373,7 @@ namespace J3Main
                 string parm = string.Empty;
                 if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
                 {
-                    if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                    if (GMod.ConvertToInt(fbProduct.Code) > 0)
                     {
                         parm = " AND b.pcode = " + fbProduct.Code;
                     }
@@ -409,16 +409,18 @@ namespace J3Main
                     #endregion
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 this.Cursor = Cursors.Arrow;
+                m_WaitWin.Close();
+                GMod.ExceptionCommon(ex, true, "");
 
                 return;
             }
 
             this.Cursor = Cursors.Arrow;
 
-            if (m_dtTable.Rows.Count == 0 && m_dtTable2.Rows.Count == 0)
+            if (m_dtTable.Rows.Count == 0 && (m_dtTable2 == null || m_dtTable2.Rows.Count == 0))
             {
                 m_WaitWin.Close();
                 FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO, this);
@@ -851,6 +853,7 @@ namespace J3Main
                         newRow["dealdate_month"] = DateTime.Parse(_table.Rows[i]["dealdate"].ToString()).ToString("yyyy-MM");
                     }
 
+                    _dRemainAmount = 0;
                     if (m_dtTable2 != null)
                     {
                         int nCustCode = int.Parse(newRow["code"].ToString());
@@ -1082,7 +1085,10 @@ namespace J3Main
                 str += "(";
             }
             _sSQLStr = " SELECT a.code, SUM(a.sumtot) AS sumtot FROM (";
-            _sSQLStr += " SELECT c.code, b.begin_recvbl - b.begin_arrear as sumtot";
+            if (m_BizMode == BizMode.BUY)
+                _sSQLStr += " SELECT c.code, b.begin_arrear - b.begin_recvbl as sumtot";
+            else
+                _sSQLStr += " SELECT c.code, b.begin_recvbl - b.begin_arrear as sumtot";
             _sSQLStr += " FROM customers AS c";
             _sSQLStr += " INNER JOIN customer_begin_balance AS b on (c.code = b.ccode)";
             _sSQLStr += " WHERE b.yyyymm = " + _sExtraDate + " AND c.ocode = " + GVar.LoginUser.OfficeCode;
@@ -1527,7 +1533,7 @@ namespace J3Main
             _sSQLStr += " FROM " + leftJoinStr + "(((" + m_TableName2 + " AS a";
             _sSQLStr += " INNER JOIN code_dictionary AS b ON (a.dealtype = b.code AND b.cate_code = 6))";
             _sSQLStr += " INNER JOIN customers AS c ON a.ccode = c.code)";
-            _sSQLStr += " LEFT JOIN sale_m AS d ON a.dealidx = d.midx)";
+            _sSQLStr += " LEFT JOIN " + m_TableName_M + " AS d ON a.dealidx = d.midx)";
 
             if (GVar.ConfigDB.AddonProjectManage)
             {
