@@ -221,7 +221,8 @@ namespace J3Main
 
             if (fbCustomers.Code == String.Empty)
             {
-                m_dtTable.Clear();
+                if (m_dtTable != null)
+                    m_dtTable.Clear();
                 return;
             }
 
@@ -569,7 +570,7 @@ namespace J3Main
                     = "INSERT INTO " + X_TABLE_NAME
                     + " (" + X_CODE_NAME1 + "," + X_CODE_NAME2 + "," + X_CODE_NAME3 + ", data_created, data_creator) "
                     + " SELECT c.code, " + nRow[MASTER_CODE_NAME] + ", " + (int)m_BizMode + ", NOW()," + GVar.LoginUser.UserCode + " "
-                    + " FROM customers AS c LEFT JOIN customer_x_product AS cp ON (c.code = cp.ccode AND cp.pcode = " + nRow[MASTER_CODE_NAME] + " ) "
+                    + " FROM customers AS c LEFT JOIN customer_x_product AS cp ON (c.code = cp.ccode AND cp.pcode = " + nRow[MASTER_CODE_NAME] + " AND cp.biztype = " + (int)m_BizMode + " ) "
                     + " WHERE code " + fbCustomers.ResultMutiCode + " AND cp.ccode IS NULL";
                       
                 
@@ -614,7 +615,7 @@ namespace J3Main
                     = "INSERT INTO " + X_TABLE_NAME
                     + " (" + X_CODE_NAME1 + "," + X_CODE_NAME2 + "," + X_CODE_NAME3 + ", data_created, data_creator) "
                     + " SELECT c.code, " + GetRowKeySetTable(_rowIndex) + ", " + (int)m_BizMode + ", NOW()," + GVar.LoginUser.UserCode + " "
-                    + " FROM customers AS c LEFT JOIN customer_x_product AS cp ON (c.code = cp.ccode AND cp.pcode = " + GetRowKeySetTable(_rowIndex) + " ) "
+                    + " FROM customers AS c LEFT JOIN customer_x_product AS cp ON (c.code = cp.ccode AND cp.pcode = " + GetRowKeySetTable(_rowIndex) + " AND cp.biztype = " + (int)m_BizMode + " ) "
                     + " WHERE code " + fbCustomers.ResultMutiCode + " AND cp.ccode IS NULL";
 
             }
@@ -934,7 +935,7 @@ namespace J3Main
                     = "INSERT INTO " + X_TABLE_NAME
                     + " (" + X_CODE_NAME1 + "," + X_CODE_NAME2 + "," + X_CODE_NAME3 + ", data_created, data_creator) "
                     + " SELECT c.code, " + _nRow[MASTER_CODE_NAME] + ", " + (int)m_BizMode + ", NOW()," + GVar.LoginUser.UserCode + " "
-                    + " FROM customers AS c LEFT JOIN customer_x_product AS cp ON (c.code = cp.ccode AND cp.pcode = " + _nRow[MASTER_CODE_NAME] + " ) "
+                    + " FROM customers AS c LEFT JOIN customer_x_product AS cp ON (c.code = cp.ccode AND cp.pcode = " + _nRow[MASTER_CODE_NAME] + " AND cp.biztype = " + (int)m_BizMode + " ) "
                     + " WHERE code " + fbCustomers.ResultMutiCode + " AND cp.ccode IS NULL";
                 
             }
@@ -1058,7 +1059,7 @@ namespace J3Main
         /// <param name="e"></param>
         private void dataGrid1_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            string column = dataGrid1.CurrentColumn.FieldName;
+            string column = dataGrid1.CurrentColumn != null ? dataGrid1.CurrentColumn.FieldName : string.Empty;
 
             if (column == REGIST_FIELD_NAME)
             {
