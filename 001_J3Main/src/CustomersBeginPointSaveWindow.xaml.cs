@@ -72,7 +72,7 @@ namespace J3Main {
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
             // Unless the save succeeded, the current control values are copied into the row. If
             // that leaves it Modified, answering No cancels the close.
-            if(this.DialogResult != true) {
+            if(this.DialogResult != true && m_dtTable != null && m_dtTable.Rows.Count > 0) {
                 if(AssignData() == true) {
                     if(m_dtTable.Rows[0].RowState == System.Data.DataRowState.Modified) {
                         if(MsgBox.ShowYesNo(this, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인") == MessageBoxResult.No) { e.Cancel = true; return; }
@@ -131,7 +131,7 @@ namespace J3Main {
             }
 
             m_dtTable = GVar.Db.GetDataTable(sSQL);
-            if(m_dtTable == null) { return false; }
+            if(m_dtTable == null || m_dtTable.Rows.Count == 0) { return false; }
             return true;
         }
         private bool RefreshData() {
