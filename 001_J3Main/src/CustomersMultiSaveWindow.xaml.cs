@@ -482,8 +482,8 @@ namespace J3Main
 
         /// <summary>
         /// Returns true once any selector box in the field list is ticked. The names below are
-        /// skipped, so ticking only those never counts as a selection. chkAllCheck_Click uses the
-        /// same list.
+        /// skipped, so ticking only those never counts as a selection. chkAllCheck_Click uses a
+        /// similar list.
         /// </summary>
         private bool IsCheckYn()
         {
@@ -494,7 +494,7 @@ namespace J3Main
                 bResult = true;
                 switch (chk.Name)
                 {
-                    case "chk_CustShare":
+                    case "chkCustShare":
                     case "chkHidden":
                     case "ChkTradestopYn":
                     case "chkLimitAmtOffYn":
@@ -602,7 +602,7 @@ namespace J3Main
         /// </summary>
         private bool IsValidCharge()
         {
-            if (this.fbCharge.Code.Equals("0") && !this.fbCharge2.Code.Equals("0"))
+            if ((this.fbCharge.Code.Equals(string.Empty) || this.fbCharge.Code.Equals("0")) && !(this.fbCharge2.Code.Equals(string.Empty) || this.fbCharge2.Code.Equals("0")))
             {
                 MsgBox.ShowInformation("주담당자를 먼저 선택하신 후에 부담당자를 선택해주십시오.", ApplicationDetails.ProductName);
                 return false;
@@ -739,7 +739,8 @@ namespace J3Main
 
         /// <summary>
         /// Sets every selector outside the excluded list to match "select all", then syncs its
-        /// panel. The excluded names match the list in IsCheckYn; keep the two lists in step.
+        /// panel. The excluded names match the list in IsCheckYn, except that this list skips the
+        /// chk_CustShare selector where IsCheckYn skips the chkCustShare value box.
         /// </summary>
         private void chkAllCheck_Click(object sender, RoutedEventArgs e)
         {
