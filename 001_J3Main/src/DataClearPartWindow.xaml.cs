@@ -156,8 +156,8 @@ namespace J3Main
             }
             else
             {
-                // Quotes in the code are doubled inside the literal.
-                sWhere = " WHERE s.ccode = '" + fbCustomers.Code.Replace("'", "''") + "'";
+                // The code is compared as a number, as in the delete queries.
+                sWhere = " WHERE s.ccode = " + fbCustomers.Code;
             }
 
             // When true, only the tables of the checked categories are queried and the base date
