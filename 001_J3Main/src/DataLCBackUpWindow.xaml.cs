@@ -474,12 +474,13 @@ namespace J3Main
             {
                 Cursor = Cursors.Wait;
                 var objWait = new MjWpfForms.WaitDialog(this, "데이터 압축중입니다. 잠시만 기다려주세요...");
-                // A failed compression does not stop here. The File.Exists check below ends the
-                // run if no zip is present.
+                // A failed compression ends the run here, so no earlier zip is sent.
                 if (!FileCompression())
                 {
                     UpdateProgressUtil.SetValue(m_totalProgressBar, 0);
                     Cursor = Cursors.Arrow;
+                    objWait.Close();
+                    return;
                 }
                 objWait.Close();
                 if (!CheckMaxFileCount())
@@ -675,7 +676,7 @@ namespace J3Main
             dTable.Columns.Add(new DataColumn("fullpath", typeof(string)));
            
             files = ftp.GetFileList(@ftpFULLPath,ref Success);
-            if (files == null || Success != true) return true;
+            if (files == null || Success != true) return false;
             foreach (string item in files)
             {
                 if (item.Length > 4 && item.Substring(item.Length - 4,4).ToUpper() == ".ZIP" && files.Contains(item))
@@ -695,7 +696,7 @@ namespace J3Main
             if (dTable.Rows.Count == 0)
             {
                 MsgBox.ShowInformation(this, "서버에 보관된 파일이 없습니다.", ApplicationDetails.ProductName);
-                return true;
+                return false;
             }
             
             // A single zip is chosen without showing the selection list.
