@@ -50,6 +50,8 @@ namespace J3Main
         {
             int rowIndex = dataGrid1.View.FocusedRowHandle;
             var selectedrow = dataGrid1.GetRow(rowIndex) as DataRowView;
+            if (selectedrow == null)
+                return;
 
             selectedfileName = selectedrow.Row["fullpath"].ToString();
 
