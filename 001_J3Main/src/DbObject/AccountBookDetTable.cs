@@ -121,6 +121,10 @@ namespace J3Main.DbObject
                 // Only receipt and payment vouchers get a cash partner line.
                 InsertCashAccount(_dtRow);
             }
+            else if( slipType == AccountBookType.Debit || slipType == AccountBookType.Credit )
+            {
+                CalcCashAmount((int)_dtRow[KeyField]);
+            }
 
             return true;
         }
