@@ -150,7 +150,7 @@ namespace J3Main.DbObject
             else if (_saveMode == SaveMode.EDIT)
             {
                 // Group 0 is system data and cannot be edited.
-                if (_dtRow[KeyField].Equals("0"))
+                if (Convert.ToString(_dtRow[KeyField], CultureInfo.InvariantCulture) == "0")
                 {
                     LastInvalidErrCode = InvalidErrorType.SYSTEM_DATA;
                     LastInvalidErrMessage = Resources.MSG_DONT_EDIT_DEF_DATA;
