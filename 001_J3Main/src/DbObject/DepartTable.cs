@@ -121,7 +121,7 @@ namespace J3Main.DbObject
                 // Code 0 is the shared default department. Editing it is refused through the
                 // LastInvalidErr fields rather than a message box, so the caller decides how to
                 // report it.
-                if (_dtRow[KeyField].Equals("0"))
+                if (_dtRow[KeyField].ToString() == "0")
                 {
                     LastInvalidErrCode    = InvalidErrorType.SYSTEM_DATA;
                     LastInvalidErrMessage = Properties.Resources.MSG_DONT_EDIT_DEF_DATA;
