@@ -92,8 +92,8 @@ namespace J3Main.DbObject
             // input_type is not rewritten on edit. deal_state can only be changed through
             // UpdateField.
             sql = "UPDATE estimate_m SET ";
-            m_db.UpdateAppendA(sbSql, _dtRow, "estidate");
-            m_db.UpdateAppendA(sbSql, _dtRow, "deliverydate");
+            m_db.UpdateAppendD(sbSql, _dtRow, "estidate");
+            m_db.UpdateAppendD(sbSql, _dtRow, "deliverydate");
             m_db.UpdateAppendN(sbSql, _dtRow, "ccode");
             m_db.UpdateAppendA(sbSql, _dtRow, "comp_name");
             m_db.UpdateAppendA(sbSql, _dtRow, "telno");
