@@ -1075,10 +1075,10 @@ namespace J3Main.DbObject
                 //이벤트선처리를 안하면 현재는 DB에 바로 원본의 행사단가가 입력되므로..
 
                 TaxType productTaxType = (TaxType)Convert.ToSByte(row["tax_type"]);
-                // The undiscounted amount is computed first because its total is the base for a
-                // percentage discount.
+                // For CUSTOMER the undiscounted amount is computed first because its total is the
+                // base for a percentage discount.
                 double calcAmt = Math.Round((qty * price), GVar.ConfigDB.OptAmtDecNum, MidpointRounding.AwayFromZero);
-                GetAmtVatTot(calcAmt, productTaxType, vattype, out supl, out vat, out tot, 0);
+                GetAmtVatTot(calcAmt, productTaxType, vattype, out supl, out vat, out tot, _calcType == PriceReCalcKind.CUSTOMER ? 0 : dc);
                 if (_calcType == PriceReCalcKind.CUSTOMER)
                 {
                     bool isApplyDcToPrice;
