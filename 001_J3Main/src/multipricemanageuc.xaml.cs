@@ -1383,7 +1383,7 @@ namespace J3Main
             TableBase.ChangedAssign(contentsRow, "seq", _Seq);                          // 거래순번
             TableBase.ChangedAssign(contentsRow, "price", _Price);                      // 단가
             TableBase.ChangedAssign(contentsRow, "price_type", _Price_type);            // 적용범
-            // remarks is always written as empty text.
+            // A new level gets empty remarks; DbUpdate keeps the stored ones.
             TableBase.ChangedAssign(contentsRow, "remarks", string.Empty);              // 비고
 
             return true;
@@ -1407,6 +1407,7 @@ namespace J3Main
         private bool DbUpdate()
         {
             m_dtTable_Save.Rows[0]["data_updater"]                  = GVar.LoginUser.UserCode;
+            m_dtTable_Save.Rows[0]["remarks"] = GVar.Db.ExecuteScalarObject("SELECT remarks FROM multi_price WHERE nidx = " + m_dtTable_Save.Rows[0]["nidx"]) ?? DBNull.Value;
 
             return m_dbObject.UpdateRow(m_dtTable_Save.Rows[0], true);
         }

@@ -76,6 +76,7 @@ namespace J3Main.DbObject
             m_db.UpdateAppendN(sb, _dtRow, "seq");
             m_db.UpdateAppendN(sb, _dtRow, "price");
             m_db.UpdateAppendN(sb, _dtRow, "price_type");
+            m_db.UpdateAppendA(sb, _dtRow, "remarks");
             m_db.UpdateAppendN(sb, _dtRow, "data_updater");
             sb.AppendFormat(" WHERE {0} = {1}", CAT_TABLE_PK, _dtRow[CAT_TABLE_PK]);
             sql += sb.ToString();
@@ -235,9 +236,10 @@ namespace J3Main.DbObject
                 for (int i = 1; i <= cnt; i++)
                 {
                     DataRow dr = null;
-                    if (dt.Rows.Count >= i)
+                    DataRow[] found = dt.Select("seq = " + i);
+                    if (found.Length > 0)
                     {
-                        dr = dt.Rows[i-1];
+                        dr = found[0];
                     }
                     else
                     {
