@@ -161,9 +161,16 @@ namespace J3Main.DbObject
             }
 
             sb.AppendFormat(" WHERE {0}={1}", KeyField, lKey);
-            // Editing a row also rewrites every row whose noticegroup equals its nidx. Changing a
-            // group's lead notice therefore updates all of its office copies.
-            sb.AppendFormat(" OR noticegroup = {0}", lKey);
+            // Editing a row also rewrites every row whose noticegroup equals its nidx, except their
+            // ocode. Changing a group's lead notice therefore updates all of its office copies.
+            StringBuilder sbGroup = new StringBuilder();
+            m_db.UpdateAppendA(sbGroup, _dtRow, "biztype");
+            m_db.UpdateAppendA(sbGroup, _dtRow, "title");
+            m_db.UpdateAppendA(sbGroup, _dtRow, "cont");
+            m_db.UpdateAppendA(sbGroup, _dtRow, "ccode");
+            m_db.UpdateAppendA(sbGroup, _dtRow, "noticegroup");
+            m_db.UpdateAppendN(sbGroup, _dtRow, "data_updater");
+            sbGroup.AppendFormat(" WHERE noticegroup = {0} AND {1}<>{0}", lKey, KeyField);
 
             sQuery += sb.ToString();
 
@@ -171,6 +178,8 @@ namespace J3Main.DbObject
             {
                 return false;
             }
+
+            m_db.ExecuteNonQuery("UPDATE ordnotice SET " + sbGroup.ToString());
 
             return true;
         }
