@@ -222,7 +222,13 @@ namespace J3Main.DbObject
 
             // The amount is read before the delete because the row no longer exists afterwards.
             sQuery = "select point from point_edit where nidx = " + _code;
-            dEdit_Pt = double.Parse(m_db.ExecuteScalar(sQuery).ToString());
+            object oPoint = m_db.ExecuteScalar(sQuery);
+            if (oPoint == null || oPoint.ToString() == string.Empty)
+            {
+                WPFMessagebox.Show(Properties.Resources.MSG_DEL_FAIL);
+                return false;
+            }
+            dEdit_Pt = double.Parse(oPoint.ToString());
 
             if (_isCheckedValidity == false && IsValidDelete(_code) == false)
             {
