@@ -165,9 +165,8 @@ namespace J3Main.DbObject
             }
             else if (_saveMode == SaveMode.EDIT) //편집모드
             {
-                // The comparison is against the string "0", so it matches only when the key column
-                // holds text.
-                if (_dtRow[KeyField].Equals("0"))    //코드가 0이면
+                // The key value is compared as text against "0", whether the column holds text or a number.
+                if (Convert.ToString(_dtRow[KeyField]) == "0")    //코드가 0이면
                 {
                     LastInvalidErrCode = InvalidErrorType.SYSTEM_DATA;
                     LastInvalidErrMessage = Properties.Resources.MSG_DONT_EDIT_DEF_DATA;
