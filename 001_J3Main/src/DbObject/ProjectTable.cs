@@ -133,7 +133,7 @@ namespace J3Main.DbObject
         {
             // Validation runs unless the caller says it already did. A failed check returns false
             // before any code is taken or any SQL is built.
-            if (!_isCheckedValidity && !IsValidInput(SaveMode.EDIT, _dtRow))
+            if (!_isCheckedValidity && !IsValidInput(SaveMode.ADDNEW, _dtRow))
             {
                 return false;
             }
