@@ -89,7 +89,7 @@ namespace J3Main.DbObject {
 
         public bool InsertRow_Det(DataRow _dtRow, bool _isCheckedValidity = false) {
 
-            if (!_isCheckedValidity && !IsValidInput(SaveMode.ADDNEW, _dtRow))
+            if (!_isCheckedValidity && !base.IsValidInput(SaveMode.ADDNEW, _dtRow))
                 return false;
 
 
@@ -98,6 +98,7 @@ namespace J3Main.DbObject {
 
             // Each detail line carries its master nidx and its own seq, both taken from the row,
             // so the master row must be saved first to have an nidx.
+            // Master-specific checks (nidx uniqueness in receipt_m, name length) do not apply here.
             query = string.Format("INSERT INTO {0} ( nidx, seq, rcode, prod_length, qty_length, price_lenght, total_lenght, `memo`, data_created, data_creator,data_updater) VALUES (", DET_TABLE_NAME);
 
             m_db.InsertAppendN(sb, _dtRow["nidx"]);
@@ -118,9 +119,6 @@ namespace J3Main.DbObject {
             if (m_db.ExecuteNonQuery(query) <= 0) {
                 return false;
             }
-
-            int intCode = m_db.GetLastInsertID();
-            _dtRow[KeyField] = intCode;
 
 
             return true;
