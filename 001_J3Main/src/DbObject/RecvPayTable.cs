@@ -1578,7 +1578,7 @@ namespace J3Main.DbObject
                             return;
                         }
 
-                        clsBook.UpdateMaster(DateTime.Today.AddDays(-1), GVar.LoginUser.OfficeCode);
+                        clsBook.UpdateMaster(DateTime.Today, GVar.LoginUser.OfficeCode);
                         clsBook.DeleteAllDetails();
 
                         if (_bizMode == BizMode.SALE)
