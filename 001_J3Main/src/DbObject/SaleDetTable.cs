@@ -620,7 +620,8 @@ namespace J3Main.DbObject
                 scode = (int)drChk["scode"];
                 if (this.m_bizMode == BizMode.SALE) { point = (double)drChk["savepoint"]; }
 
-                if (Convert.ToSByte(drChk["set_yn"]) != 0) { chkSet = true; }
+                if ((GVar.ConfigDB.AddonBoxManage2 || (this.m_bizMode == BizMode.SALE && GVar.ConfigDB.AddonProductSet))
+                    && Convert.ToSByte(drChk["set_yn"]) != 0) { chkSet = true; }
                 slipType = (SaleType)Convert.ToSByte(drChk["slip_type"]);
             }
 
