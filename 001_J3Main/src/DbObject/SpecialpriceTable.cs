@@ -158,7 +158,7 @@ namespace J3Main.DbObject
 				this.m_db.InsertAppendD(mstText, null);
 			}
 			#endregion
-			this.m_db.InsertAppendA(mstText, 11);
+			this.m_db.InsertAppendA(mstText, _dtRow.Table.Columns.Contains("remarks") ? _dtRow["remarks"] : null);
 			this.m_db.InsertAppendN(mstText, "NOW()");
 			this.m_db.InsertAppendN(mstText, _dtRow["data_creator"]);
 			this.m_db.InsertAppendN(mstText, _dtRow["data_updater"]);
@@ -224,7 +224,7 @@ namespace J3Main.DbObject
 				this.m_db.UpdateAppendA(setText, "end_date", null);
 			}
 			#endregion
-			this.m_db.UpdateAppendA(setText, "remarks", 11);
+			if (_dtRow.Table.Columns.Contains("remarks")) this.m_db.UpdateAppendA(setText, _dtRow, "remarks");
 			this.m_db.UpdateAppendN(setText, _dtRow, "data_updater");
 
 			setText.AppendFormat(" WHERE {0} = {1}", BASE_TABLE_PK, _dtRow[BASE_TABLE_PK]);
