@@ -358,7 +358,7 @@ namespace J3Main.DbObject
             }
 
             if (_ProdCateCode2 != string.Empty)
-                query += ", product_category as pc WHERE pc.code = p.prod_cate_code AND d.pcode = p.code";
+                query += ", product_category as pc WHERE pc.code = p.prod_cate_code AND t.pcode = p.code";
             else
                 query += " WHERE t.pcode = p.code";
 
@@ -565,7 +565,7 @@ namespace J3Main.DbObject
             }
 
             if (_ProdCateCode2 != string.Empty)
-                query += ", product_category as pc WHERE pc.code = p.prod_cate_code AND d.pcode = p.code";
+                query += ", product_category as pc WHERE pc.code = p.prod_cate_code AND t.pcode = p.code";
             else
                 query += " WHERE t.pcode = p.code";
 
