@@ -251,6 +251,11 @@ namespace J3Main.DbObject
                 int ocodeOut = int.Parse(_dtRow[J3.COL_OCODE_O].ToString());
 
                 double upQty = 0;
+                double oldQty = double.Parse(dr[J3.COL_QTY].ToString());
+                int oldScodeIn = int.Parse(dr[J3.COL_SCODE_I].ToString());
+                int oldScodeOut = int.Parse(dr[J3.COL_SCODE_O].ToString());
+                int oldOcodeIn = int.Parse(dr[J3.COL_OCODE_I].ToString());
+                int oldOcodeOut = int.Parse(dr[J3.COL_OCODE_O].ToString());
                 // A quantity change applies only the difference, at the new ends. For example, old
                 // 5 and new 8 give upQty 3, so 3 more leave the sending side and arrive at the
                 // receiving side.
@@ -264,34 +269,39 @@ namespace J3Main.DbObject
                     }
                 }
 
-                // A product change reverses the full new quantity for the old product at the new
-                // ends, then books it for the new product.
+                // A product change reverses the old quantity for the old product at the old
+                // ends, then books it for the new product at the old ends.
                 if (int.Parse(dr[J3.COL_PCODE].ToString()) != pcode)  // 제품 코드가 바뀐 경우
                 {
-                    StockCurrentTable.UpdateQty(GVar.Db, int.Parse(dr[J3.COL_PCODE].ToString()), qty, scodeOut, ocodeOut);
-                    StockCurrentTable.UpdateQty(GVar.Db, int.Parse(dr[J3.COL_PCODE].ToString()), qty * -1, scodeIn, ocodeIn);
-                    StockCurrentTable.UpdateQty(GVar.Db, pcode, qty * -1, scodeOut, ocodeOut);
-                    StockCurrentTable.UpdateQty(GVar.Db, pcode, qty, scodeIn, ocodeIn);
+                    StockCurrentTable.UpdateQty(GVar.Db, int.Parse(dr[J3.COL_PCODE].ToString()), oldQty, oldScodeOut, oldOcodeOut);
+                    StockCurrentTable.UpdateQty(GVar.Db, int.Parse(dr[J3.COL_PCODE].ToString()), oldQty * -1, oldScodeIn, oldOcodeIn);
+                    StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty * -1, oldScodeOut, oldOcodeOut);
+                    StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty, oldScodeIn, oldOcodeIn);
                 }
 
-                // A sending warehouse change returns qty to the old warehouse and takes it from
-                // the new one, both within the new sending office.
+                // A sending warehouse change returns the old quantity to the old warehouse and takes
+                // it from the new one, both within the old sending office.
                 if (int.Parse(dr[J3.COL_SCODE_O].ToString()) != scodeOut)  // 창고 코드가 바뀐 경우
                 {
-                    StockCurrentTable.UpdateQty(GVar.Db, pcode, qty, int.Parse(dr[J3.COL_SCODE_O].ToString()), ocodeOut);
-                    StockCurrentTable.UpdateQty(GVar.Db, pcode, qty * -1, scodeOut, ocodeOut);
+                    StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty, oldScodeOut, oldOcodeOut);
+                    StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty * -1, scodeOut, oldOcodeOut);
+                }
+                if (oldOcodeOut != ocodeOut)  // 사업장 코드가 바뀐 경우
+                {
+                    StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty, scodeOut, oldOcodeOut);
+                    StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty * -1, scodeOut, ocodeOut);
                 }
                 if (int.Parse(dr[J3.COL_SCODE_I].ToString()) != scodeIn)  // 창고 코드가 바뀐 경우
                 {
-                    StockCurrentTable.UpdateQty(GVar.Db, pcode, qty * -1, int.Parse(dr[J3.COL_SCODE_I].ToString()), ocodeIn);
-                    StockCurrentTable.UpdateQty(GVar.Db, pcode, qty, scodeIn, ocodeIn);
+                    StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty * -1, oldScodeIn, oldOcodeIn);
+                    StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty, scodeIn, oldOcodeIn);
                 }
-                // A receiving office change takes qty back from the old office and adds it to the
-                // new one, both at the new receiving warehouse.
+                // A receiving office change takes the old quantity back from the old office and adds
+                // it to the new one, both at the new receiving warehouse.
                 if (int.Parse(dr[J3.COL_OCODE_I].ToString()) != ocodeIn)  // 사업장 코드가 바뀐 경우
                 {
-                    StockCurrentTable.UpdateQty(GVar.Db, pcode, qty * -1, scodeIn, int.Parse(dr[J3.COL_OCODE_I].ToString()));
-                    StockCurrentTable.UpdateQty(GVar.Db, pcode, qty, scodeIn, ocodeIn);
+                    StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty * -1, scodeIn, oldOcodeIn);
+                    StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty, scodeIn, ocodeIn);
                 }
             }
 
