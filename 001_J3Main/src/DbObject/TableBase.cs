@@ -157,7 +157,7 @@ namespace J3Main.DbObject
             if (_value == null)
                 return false;
 
-            if (_dtRow[_field] is double)
+            if (_dtRow[_field] is double && _value != System.DBNull.Value)
             {
                 if (Convert.ToDouble(_dtRow[_field]) == Convert.ToDouble(_value))
                     return false;
@@ -817,7 +817,7 @@ namespace J3Main.DbObject
 
             string _where = string.Empty;
             if (_saveMode == SaveMode.EDIT)
-                _where = string.Format("{0} <> {1}", _keyfield, _dtRow[KeyField]);
+                _where = string.Format("{0} <> {1}", _keyfield, IsNumericKey ? _dtRow[KeyField] : string.Format("'{0}'", m_db.AddSlashes(_dtRow[KeyField].ToString())));
 
             string _regNumb = _dtRow[_field].ToString();
 
