@@ -154,6 +154,8 @@ namespace J3Main
 
         void RefreshSheet()
         {
+            DataRow drVat = m_dtTable.Rows[0];
+            bool bVatInclusive = double.Parse(drVat["qty"].ToString()) * double.Parse(drVat["price"].ToString()) != double.Parse(drVat["sup_amt"].ToString());
             // In supply-change mode (02) the amounts start at zero so the user enters only the
             // increase or decrease. AcceptChanges keeps this zeroing from counting as a user edit.
             if (this.m_sETaxType == "02")
@@ -248,7 +250,7 @@ namespace J3Main
             // price is taken as VAT-inclusive (공급대가). If they match, it is taken as VAT-exclusive
             // (공급가액). Example: qty 2, price 11000, sup_amt 20000 gives 22000 ≠ 20000, so the price
             // is VAT-inclusive.
-            if (double.Parse(dr["qty"].ToString().ToString()) * double.Parse(dr["price"].ToString().ToString()) != double.Parse(dr["sup_amt"].ToString().ToString()))
+            if (bVatInclusive)
             {
                 m_bVatType = true;
             }
@@ -273,9 +275,9 @@ namespace J3Main
                 return;
             }
 
-            // A change of invoice type is accepted only when the new selection is index 2. Every
+            // A change of invoice type is accepted only between index 1 and index 2. Every
             // other change from the loaded type stops here.
-            if (m_iETaxType != cmbType.SelectedIndex && cmbType.SelectedIndex != 2)
+            if (m_iETaxType != cmbType.SelectedIndex && (m_iETaxType == 0 || cmbType.SelectedIndex == 0))
             {
                 //계산서유형변경 제한건
                 MessageBox.Show("세금계산서 구분(면세, 과세)를 변경하여 수정계산서를 발행 할 수 없습니다.\n\n" +
@@ -712,7 +714,7 @@ namespace J3Main
                     // -10000 and VAT of -1000.
                     if (m_sETaxType == "03")
                     {
-                        if(double.Parse(text) > 0)
+                        if(text != "" && double.Parse(text) > 0)
                         {
                             MessageBox.Show("수량은 (-) 수량만 가능합니다.", "확인");
                             bValid = false;
@@ -726,7 +728,7 @@ namespace J3Main
 
                     if (m_sETaxType == "03")
                     {
-                        if (double.Parse(text) < 0)
+                        if (text != "" && double.Parse(text) < 0)
                         {
                             MessageBox.Show("단가는 (+) 금액만 가능합니다.", "확인");
                             bValid = false;
@@ -740,7 +742,7 @@ namespace J3Main
 
                     if (m_sETaxType == "03")
                     {
-                        if (double.Parse(text) > 0)
+                        if (text != "" && double.Parse(text) > 0)
                         {
                             MessageBox.Show("공급가액은 (-) 금액만 가능합니다.", "확인");
                             bValid = false;
@@ -754,7 +756,7 @@ namespace J3Main
 
                     if (m_sETaxType == "03")
                     {
-                        if (double.Parse(text) > 0)
+                        if (text != "" && double.Parse(text) > 0)
                         {
                             MessageBox.Show("부가세는 (-) 금액만 가능합니다.", "확인");
                             bValid = false;
