@@ -957,8 +957,8 @@ namespace J3Main
         /// <summary>
         /// Flags possible duplicates among the loaded rows by setting dupcheck to 1 on both rows of
         /// each match. Only rows with a positive supply amount and a class other than 02 take part.
-        /// A row already flagged is not used as a partner again. All seven listed columns must be
-        /// equal as text, etaxbil_appv_no included. Flags stay until the next query resets them to
+        /// A row already flagged is not used as a partner again. All six listed columns must be
+        /// equal as text. Flags stay until the next query resets them to
         /// '0'. The pairwise scan grows with the square of the row count.
         /// </summary>
         private void btnDupCheck_Click(object sender, RoutedEventArgs e)
@@ -975,7 +975,7 @@ namespace J3Main
                                 "\n\n정말, 중복검사를 하시겠습니까?", "확인", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                 return;
 
-            string[] dColumns = new string[] { "dmder_busnid", "write_dt", "txknd", "sup_amt_sm", "tx_sm", "thng_nm", "etaxbil_appv_no" };
+            string[] dColumns = new string[] { "dmder_busnid", "write_dt", "txknd", "sup_amt_sm", "tx_sm", "thng_nm" };
             bool bChk;
 
             for (int iloop = 0; iloop < m_dtTable.Rows.Count; iloop++)
@@ -1230,7 +1230,9 @@ namespace J3Main
             // immd_yn is always 1 for these copies. EtaxRemoveDBUpdate therefore clears sale_d
             // links, not receive links, for them.
             sSql += " , 1 ";
-            sSql += ", '" + EscapeSql(_pubcode) + "'";
+            // tax_type takes the local type (00 tax-exempt, 01 taxable, 02 zero-rated) that the
+            // edit window leaves in tax_type_real; tax_type holds the service's kind code.
+            sSql += ", " + int.Parse(rowt["tax_type_real"].ToString());
             sSql += ", a.ccode";
             // writedate arrives as yyyyMMdd text (see GetEtaxChangeSendTable) and is stored as
             // yyyy-MM-dd. Any other format makes ParseExact throw.
@@ -1813,7 +1815,7 @@ namespace J3Main
             if (e.ChangedButton != MouseButton.Left) return;
 
             DataTable dtView = null;
-            DataRow row = m_dtTable.Rows[dataGrid1.View.FocusedRowHandle];
+            DataRow row = (dataGrid1.GetRow(dataGrid1.View.FocusedRowHandle) as DataRowView).Row;
 
             // The m_sTaxCng* fields are set first because GetEtaxChangeDisPlayTable writes them
             // into every row, and the printed header reads the approval number from there.
@@ -3200,18 +3202,18 @@ namespace J3Main
                 //▶▶▶▶▶▶▶ 현재 계산서 DB와 오픈넷 Mdi의 동기화를 위해 계산서 DB의 마스터 인덱스를 찾아서 준비한다.
                 //▶▶▶▶▶▶▶ 처음 전자계산서 데이터를 가져온다    
                 dtOriginal = ModETax_OpenNet.OPNET_GetBillData(m_sTaxCngAPPV);
-                DataRow rowv = dtOriginal.Rows[0];
-
-                // The local master found by the management number is kept in m_midx_change. The
-                // send tables use it as midx, and the SaveAuto* routines copy from it.
-                if (CheckAutoMinusTax(rowv["pubcode"].ToString()) == false) return;  //계산서 DB에서 관리번호로 마스터인덱스를 구한후 사용
-
 
                 if (dtOriginal == null)
                 {
                     MessageBox.Show("당초 전자세금계산서 자료를 가져오지 못했습니다!", "확인");
                     return;
                 }
+
+                DataRow rowv = dtOriginal.Rows[0];
+
+                // The local master found by the management number is kept in m_midx_change. The
+                // send tables use it as midx, and the SaveAuto* routines copy from it.
+                if (CheckAutoMinusTax(rowv["pubcode"].ToString()) == false) return;  //계산서 DB에서 관리번호로 마스터인덱스를 구한후 사용
 
                 //Dis 전송을 위해서 New Table생성,Insert
                 dtChangeDis = GetEtaxChangeDisPlayTable(dtOriginal).Copy();
