@@ -464,8 +464,8 @@ namespace J3Main
                 cmbTelno.Tag = new ComboBoxTag(this.lblTelno.Content.ToString(), "telno");
                 cmbHpno.Tag = new ComboBoxTag(this.lblHpno.Content.ToString(), "hpno");
                 cmbZipcode.Tag = new ComboBoxTag(this.lblZipcode.Content.ToString(), "zipcode");
-                cmbAddrD.Tag = new ComboBoxTag(this.lblAddrD.Content.ToString(), "addr_m");
-                cmbAddrM.Tag = new ComboBoxTag(this.lblAddrM.Content.ToString(), "addr_d");
+                cmbAddrD.Tag = new ComboBoxTag(this.lblAddrD.Content.ToString(), "addr_d");
+                cmbAddrM.Tag = new ComboBoxTag(this.lblAddrM.Content.ToString(), "addr_m");
                 cmbRemarks.Tag = new ComboBoxTag(this.lblRemarks.Content.ToString(), "remarks");
                 cmbLoginId.Tag = new ComboBoxTag(this.lblLoginId.Content.ToString(), "login_id");
                 cmbAuthGroupCode.Tag = new ComboBoxTag(this.lblAuthGroupCode.Content.ToString(), "auth_group_code");
@@ -636,14 +636,18 @@ namespace J3Main
 
                 // 엑셀 연결 문자열 생성
                 string connectString = GMod.GetExcelConnectString(this.txtPath.Text);
-                OleDbConnection conn = new OleDbConnection(connectString);
-                conn.Open();
-
-                OleDbCommand command = new OleDbCommand($@"SELECT * FROM [{this.cmbSheet.SelectedItem.ToString()}$]", conn);
-                OleDbDataAdapter adap = new OleDbDataAdapter();
-                adap.SelectCommand = command;
                 DataTable dt = new DataTable();
-                adap.Fill(dt);
+                using (OleDbConnection conn = new OleDbConnection(connectString))
+                {
+                    conn.Open();
+
+                    using (OleDbCommand command = new OleDbCommand($@"SELECT * FROM [{this.cmbSheet.SelectedItem.ToString()}$]", conn))
+                    using (OleDbDataAdapter adap = new OleDbDataAdapter())
+                    {
+                        adap.SelectCommand = command;
+                        adap.Fill(dt);
+                    }
+                }
 
                 this.EmptyColumnDel(dt);
                 this.dataGridExcel.ItemsSource = dt;
@@ -1203,7 +1207,7 @@ namespace J3Main
         {
             if (this.m_dbObject.LoadDataTable(out m_dtImport, "-1") == false)
             {
-                return true;
+                return false;
             }
 
             // Adds one row per sheet row in the range. Later steps treat m_dtImport.Rows[k] as
@@ -1524,6 +1528,7 @@ namespace J3Main
             // it with their own counters, so all three loops must walk m_dtImport.Rows in the same
             // order.
             bool[] isExistArray = new bool[m_dtImport.Rows.Count];
+            List<DataRow> adminRows = new List<DataRow>();
 
             #region 1. DbObject
             int count = 0;
@@ -1568,6 +1573,8 @@ namespace J3Main
                 else if (findRow["code"].ToString() == "1")
                 {
                     AddLog(ImportErrorType.ETC, m_fromIndex + count - 1, null, "[가져오기 제외] ADMIN 계정은 추가 및 수정하실 수 없습니다.");
+                    adminRows.Add(row);
+                    rowCount++;
                     continue;
                 }
 
@@ -1614,6 +1621,12 @@ namespace J3Main
                 rowCount++;
             }
             #endregion
+
+            isExistArray = isExistArray.Where((flag, index) => adminRows.Contains(m_dtImport.Rows[index]) == false).ToArray();
+            foreach (DataRow adminRow in adminRows)
+            {
+                m_dtImport.Rows.Remove(adminRow);
+            }
 
             // Every row is validated before any is written, so one invalid row stops the import
             // with nothing sent to the database.
