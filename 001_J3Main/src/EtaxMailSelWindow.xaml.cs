@@ -160,7 +160,8 @@ namespace J3Main
 
         bool RefreshData()
         {
-            // Assumes the query returned at least one row; Rows[0] throws on an empty table.
+            // An empty result fails here, so the window closes without reading Rows[0].
+            if (m_dtTable.Rows.Count == 0) return false;
             DataRow drCurrent = m_dtTable.Rows[0];
 
             txtTaxbillChargeName.Text = drCurrent["tax_charge_name"].ToString();
