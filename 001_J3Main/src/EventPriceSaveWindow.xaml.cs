@@ -117,7 +117,7 @@ namespace J3Main
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // 다이얼로그 결과값 리턴이 아닐때만 체크(다이얼로그 결과값이 있단건 저장이 되었단 의미)
-            if (this.DialogResult != true)
+            if (this.DialogResult != true && m_dtTable != null && m_dtTable.Rows.Count > 0)
             {
                 if (AssignData() && m_dtTable.Rows[0].RowState == DataRowState.Modified)    // 데이터가 변경되었으면
                 {
@@ -193,6 +193,7 @@ namespace J3Main
         /// <returns>성공 : true , 실패 : false</returns>
         private bool RefreshData()
         {
+            if (m_dtTable.Rows.Count == 0) return false;
             DataRow row = m_dtTable.Rows[0];
 
             // 컨트롤에 행을 채운다.
