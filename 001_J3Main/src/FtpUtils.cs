@@ -271,6 +271,10 @@ namespace J3Main
             {
                 GMod.ExceptionCommon(ex);
 
+                objfilestream.Close();
+                try { objReqstream.Close(); }
+                catch { }
+
                 if (ftpDNFinishEvt != null)
                     ftpDNFinishEvt(false);
 
