@@ -670,13 +670,13 @@ namespace J3Main {
             // 1536 bytes with type 0 gives 1.5. Types other than 0–2 return 0.
             switch (_iType) {
             case 0:     //kbyte
-                dRetByte = double.Parse(string.Format("{0:##.##}", _dByte / 1024));
+                dRetByte = double.Parse(string.Format("{0:0.##}", _dByte / 1024));
                 break;
             case 1:     //Mbyte
-                dRetByte = double.Parse(string.Format("{0:##.##}", _dByte / 1048576));
+                dRetByte = double.Parse(string.Format("{0:0.##}", _dByte / 1048576));
                 break;
             case 2:    //Gbyte
-                dRetByte = double.Parse(string.Format("{0:##.##}", _dByte / 1073741824));
+                dRetByte = double.Parse(string.Format("{0:0.##}", _dByte / 1073741824));
                 break;
             default:
 
