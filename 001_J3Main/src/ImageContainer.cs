@@ -19,7 +19,13 @@ namespace J3Main
 
                 if (strFilePath.Substring(0, 4) != "pack")
                 {
-                    System.Diagnostics.Process.Start(strBaceDir + strFilePath);
+                    try
+                    {
+                        System.Diagnostics.Process.Start(strBaceDir + strFilePath);
+                    }
+                    catch (System.ComponentModel.Win32Exception)
+                    {
+                    }
                 }
             }
         }
