@@ -552,15 +552,20 @@ namespace J3Main
                         {                            
                             m_dtTable.Rows[j]["Date_" + DateTime.Parse(table.Rows[i]["dealdate"].ToString()).ToString("MM/dd")] = table.Rows[i]["sumqty"];
 
-                            int curAmt = int.Parse(table.Rows[i]["sumqty"].ToString());
-                            int sumAmt = 0;
+                            double curAmt = Convert.ToDouble(table.Rows[i]["sumqty"]);
+                            double sumAmt = 0;
                             if (m_dtTable.Rows[j]["total_amt"] != DBNull.Value)
                             {
-                                sumAmt = int.Parse(m_dtTable.Rows[j]["total_amt"].ToString());
+                                sumAmt = Convert.ToDouble(m_dtTable.Rows[j]["total_amt"]);
                             }
                             m_dtTable.Rows[j]["total_amt"] = curAmt + sumAmt;
                             m_dtTable.Rows[j]["price"] = table.Rows[i]["price"];
-                            m_dtTable.Rows[j]["total_price"] = table.Rows[i]["sumtot"];
+                            double sumTot = 0;
+                            if (m_dtTable.Rows[j]["total_price"] != DBNull.Value)
+                            {
+                                sumTot = Convert.ToDouble(m_dtTable.Rows[j]["total_price"]);
+                            }
+                            m_dtTable.Rows[j]["total_price"] = Convert.ToDouble(table.Rows[i]["sumtot"]) + sumTot;
                         }
                     }
                 }
