@@ -108,12 +108,26 @@ namespace J3Main
             switch (m_MultPriceType)
             {
                 case MultPriceType.SEARCH:
-                    MultiNumber = int.Parse(txtCnt.Text);
+                    int cnt;
+                    if (!int.TryParse(txtCnt.Text, out cnt) || cnt > 254 || cnt < 0)
+                    {
+                        System.Windows.MessageBox.Show("최소0 ~ 최대254 까지 가능합니다!");
+                        txtCnt.Focus();
+                        return;
+                    }
+                    MultiNumber = cnt;
                     break;
                 case MultPriceType.SAVE:
                     if (M_DefMType == false)
                     {
-                        SaveDate = double.Parse(txtCnt.Text);
+                        double val;
+                        if (!double.TryParse(txtCnt.Text, out val))
+                        {
+                            System.Windows.MessageBox.Show("적용할 값을 입력하십시오", "확인");
+                            txtCnt.Focus();
+                            return;
+                        }
+                        SaveDate = val;
                     }
                     else
                     {
