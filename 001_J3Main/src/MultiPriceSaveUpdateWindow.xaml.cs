@@ -349,8 +349,8 @@ namespace J3Main
         private void dataview_CellValueChanged(object sender, DevExpress.Xpf.Grid.CellValueChangedEventArgs e)
         {
             bool _boolSave = false;
-            // Each edit is saved at once. The grid row handle is used as the table index.
-            DataRow _selectRow = m_dtTable.Rows[e.RowHandle];
+            // Each edit is saved at once. The grid row handle is mapped to its list index first.
+            DataRow _selectRow = m_dtTable.Rows[dataGrid1.GetListIndexByRowHandle(e.RowHandle)];
 
             _boolSave = Save_MutilPrice(_selectRow);
 
