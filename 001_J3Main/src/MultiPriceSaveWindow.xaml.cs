@@ -248,6 +248,7 @@ namespace J3Main
 
             // pcode -1 selects the office-wide tiers, the same value that AddEmptyRow writes.
             strWhere += string.Format(" and pcode = {0}", -1);
+            strWhere += string.Format(" and biztype = {0}", (int)BizMode.BUY);
 
             strWhere += string.Format(" and ocode = {0}", GVar.LoginUser.OfficeCode);
 
@@ -322,6 +323,7 @@ namespace J3Main
             string strWhere = string.Empty;
 
             strWhere += string.Format(" and pcode = {0}", -1);
+            strWhere += string.Format(" and biztype = {0}", (int)BizMode.SALE);
 
             strWhere += string.Format(" and ocode = {0}", GVar.LoginUser.OfficeCode);
 
@@ -354,9 +356,8 @@ namespace J3Main
         void dataview_CellValueChanged(object sender, CellValueChangedEventArgs e)
         {
             bool bRet = false;
-            // The row handle is used directly as the table index, so the grid must list rows in
-            // table order.
-            DataRow row = m_dtTable_Buy.Rows[e.RowHandle];
+            // The row handle is resolved through the grid, so sorting does not change the row.
+            DataRow row = ((DataRowView)dataGrid1.GetRow(e.RowHandle)).Row;
 
             bRet = lsValid(row, BizMode.BUY);
             if (!bRet)
@@ -746,7 +747,7 @@ namespace J3Main
         void dataview2_CellValueChanged(object sender, CellValueChangedEventArgs e)
         {
             bool bRet = false;
-            DataRow row = m_dtTable_Sale.Rows[e.RowHandle];
+            DataRow row = ((DataRowView)dataGrid2.GetRow(e.RowHandle)).Row;
 
             bRet = lsValid(row, BizMode.SALE);
             if (!bRet)
