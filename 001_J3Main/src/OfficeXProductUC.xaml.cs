@@ -792,7 +792,7 @@ namespace J3Main
 
         private void dataGrid1_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            string column = dataGrid1.CurrentColumn.FieldName;
+            string column = dataGrid1.CurrentColumn != null ? dataGrid1.CurrentColumn.FieldName : string.Empty;
 
             if(column == "hidden")
             {
