@@ -56,6 +56,10 @@ namespace J3Main
         /// Index put back when the user declines to leave a warehouse with unsaved changes.
         /// </summary>
         private int StoreHousesListPrevIndex = 0;
+        /// <summary>
+        /// Set while the previous warehouse is being reselected, so the selection handler skips it.
+        /// </summary>
+        private bool m_bRestoringStoreHouse = false;
         #endregion
 
 
@@ -193,6 +197,7 @@ namespace J3Main
 
             // With no rows, nothing is selected and callers skip loading sites.
             if (StoreHouseList.Items.Count > 0) StoreHouseList.SelectedIndex = 0;
+            StoreHousesListPrevIndex = StoreHouseList.SelectedIndex;
         }
 
 
@@ -511,6 +516,8 @@ namespace J3Main
 
         private void StoreHouseList_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
+            if (m_bRestoringStoreHouse) return;
+
             // The first selection removes nothing, so there is nothing to compare. Sites for it
             // are loaded by the caller that filled the list.
             if (e.RemovedItems.Count == 0) return;
@@ -525,8 +532,9 @@ namespace J3Main
                 {
                     if (MsgBox.ShowYesNo(this, "변경된 내용이 저장되지 않았습니다.\n정말 창고를 변경하시겠습니까?", "확인") == MessageBoxResult.No)
                     {
-                        item.IsChecked = !item.IsChecked;
+                        m_bRestoringStoreHouse = true;
                         StoreHouseList.SelectedIndex = StoreHousesListPrevIndex;
+                        m_bRestoringStoreHouse = false;
                         return;
                     }
                     break;
@@ -539,6 +547,7 @@ namespace J3Main
                 StoreHouseListItem strItem = StoreHouseList.SelectedItem as StoreHouseListItem;
                 FillOffices(strItem.code);
             }
+            StoreHousesListPrevIndex = StoreHouseList.SelectedIndex;
         }
 
         /// <summary>
