@@ -205,7 +205,7 @@ namespace J3Main
             // A DialogResult of true means the save already went through. Otherwise the form is
             // first copied into the row, so its RowState shows whether any input differs from what
             // was loaded.
-            if (this.DialogResult != true && AssignData())
+            if (this.DialogResult != true && m_dtTable != null && m_dtTable.Rows.Count > 0 && AssignData())
             {
                 if (m_dtTable.Rows[0].RowState == DataRowState.Modified)
                 {
@@ -266,9 +266,9 @@ namespace J3Main
             //  Load data
             m_dtTable = GVar.Db.GetDataTable(strQuery, true, false);
 
-            // An empty result is still a table, not null, so only a failed query ends loading
-            // here.
-            if (m_dtTable == null)
+            // A failed query ends loading here, and so does an empty result when editing, since
+            // there is then no row to edit.
+            if (m_dtTable == null || (m_saveMode == SaveMode.EDIT && m_dtTable.Rows.Count == 0))
             {
                 return false;
             }
