@@ -1453,7 +1453,7 @@ namespace J3Main
 
                 DataTable tbCust = GVar.Db.GetDataTable(strSql, true, false);
 
-                if (tbCust == null)
+                if (tbCust == null || tbCust.Rows.Count == 0)
                 {
                     pd.Close();
                     return false;
@@ -1643,9 +1643,13 @@ namespace J3Main
                     {
                         string strVatYn = dataGridExcel.GetCellValue(i, dataGridExcel.Columns[cmbVat.SelectedIndex]).ToString();
                         // The tax column must hold an integer. An empty cell gives 0, and any
-                        // other text throws.
-                        if (strVatYn != "")
-                            newTaxYn = int.Parse(strVatYn);
+                        // other text stops the check.
+                        if (strVatYn != "" && !int.TryParse(strVatYn, out newTaxYn))
+                        {
+                            this.AddLog(ImportErrorType.TYPE_CASTING, i, cmbVat);
+                            pd.Close();
+                            return false;
+                        }
                     }
 
                     // ** 비고 처리
@@ -1702,6 +1706,7 @@ namespace J3Main
                     prodTable.Rows[0]["unit"] = unit;
                     prodTable.Rows[0]["prod_cate_code"] = newCateCode;
                     prodTable.Rows[0]["tax_yn"] = newTaxYn;
+                    taxYN = newTaxYn;
                     prodTable.Rows[0]["stock_mng_yn"] = true;
                     prodTable.Rows[0]["remarks"] = remarks;
 
@@ -1761,9 +1766,9 @@ namespace J3Main
                 GMod.CalculateQtyToBox(qty, packqty, out box_qty, out pce_qty);
 
                 // LastPriceKind is static state left by the most recent FnPrice price lookup. It
-                // must be read after GetCustPrice. When prices come from the sheet, it holds
-                // whatever an earlier call left.
-                bool isSpecialPrice = (J3Main.DbObject.FnPrice.LastPriceKind == J3Main.DbObject.FnPrice.PriceKind.SPECIAL);
+                // must be read after GetCustPrice. When prices come from the sheet, it is not
+                // consulted.
+                bool isSpecialPrice = (chkAutoPrice.IsChecked == true && J3Main.DbObject.FnPrice.LastPriceKind == J3Main.DbObject.FnPrice.PriceKind.SPECIAL);
                 TaxType tax_type2 = (TaxType)taxYN;
                 TaxCalculateType shr_type = (TaxCalculateType)tax_type;
                 // Amounts are rounded half away from zero to OptAmtDecNum places. For example, qty
