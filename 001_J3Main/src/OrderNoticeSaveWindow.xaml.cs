@@ -178,7 +178,7 @@ namespace J3Main
         {
             // A window closed by a successful save skips the prompt. Otherwise the prompt shows
             // only when the row is Modified.
-            if (this.DialogResult != true && m_dtTable.Rows[0].RowState == DataRowState.Modified)
+            if (this.DialogResult != true && m_dtTable != null && m_dtTable.Rows.Count > 0 && m_dtTable.Rows[0].RowState == DataRowState.Modified)
                 if (MsgBox.ShowYesNo(this, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인") == MessageBoxResult.No)
                 {
                     e.Cancel = true;
@@ -548,7 +548,7 @@ namespace J3Main
             // current title, content, all-office choice and customer. Afterwards m_dtTable holds
             // the last selected notice.
             m_dtTable = null;
-            if (LoadDataTable(_nidx) == false)
+            if (LoadDataTable(_nidx) == false || m_dtTable.Rows.Count == 0)
             {
                 return false;
             }
