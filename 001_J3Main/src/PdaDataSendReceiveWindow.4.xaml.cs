@@ -64,10 +64,13 @@ namespace J3Main
             sb.AppendLine(" FROM employees  ");
 
             var dt = GVar.Db.GetDataTable(sb.ToString(), true);
-            if (dt != null)
+            if (dt == null)
             {
-                AddLog("사용자 데이터 생성중...");
+                sdfDB.CloseDB(true);
+                return;
             }
+
+            AddLog("사용자 데이터 생성중...");
 
             // cntII counts the rows inserted by the current step and is reset at the start of each
             // step.
@@ -138,10 +141,13 @@ namespace J3Main
             sb.AppendLine("  FROM options  ");
 
             dt = GVar.Db.GetDataTable(sb.ToString(), true);
-            if (dt != null)
+            if (dt == null)
             {
-                AddLog("환경설정 데이터 생성중...");
+                sdfDB.CloseDB(true);
+                return;
             }
+
+            AddLog("환경설정 데이터 생성중...");
 
             cntII = 0;
 
@@ -179,10 +185,13 @@ namespace J3Main
             sb.AppendLine(" WHERE use_pda = 1 ");
 
             dt = GVar.Db.GetDataTable(sb.ToString(), true);
-            if (dt != null)
+            if (dt == null)
             {
-                AddLog("권한 항목 데이터 생성중...");
+                sdfDB.CloseDB(true);
+                return;
             }
+
+            AddLog("권한 항목 데이터 생성중...");
             
             cntII = 0;
 
@@ -221,10 +230,13 @@ namespace J3Main
             sb.AppendLine("  FROM authority_set  ");
 
             dt = GVar.Db.GetDataTable(sb.ToString(), true);
-            if (dt != null)
+            if (dt == null)
             {
-                AddLog("권한 설정 데이터 생성중...");
+                sdfDB.CloseDB(true);
+                return;
             }
+
+            AddLog("권한 설정 데이터 생성중...");
 
             cntII = 0;
 
@@ -267,10 +279,13 @@ namespace J3Main
             sb.AppendLine(" FROM offices  ");
 
             dt = GVar.Db.GetDataTable(sb.ToString(), true);
-            if (dt != null)
+            if (dt == null)
             {
-                AddLog("사업장 데이터 생성중...");
+                sdfDB.CloseDB(true);
+                return;
             }
+
+            AddLog("사업장 데이터 생성중...");
 
             cntII = 0;
 
@@ -358,7 +373,7 @@ namespace J3Main
             sb.AppendLine(" FROM depart  ");
 
             dt = GVar.Db.GetDataTable(sb.ToString(), true);
-            // From this step on, a null result from the server read ends the whole copy. The
+            // As in the steps above, a null result from the server read ends the whole copy. The
             // device file is closed and the method returns, so tables filled by earlier steps keep
             // their rows and all later tables receive nothing from this run.
             if (dt == null)
@@ -1808,23 +1823,24 @@ namespace J3Main
             sb.Remove(0, sb.Length);
             sb.AppendLine(" SELECT s.nidx, s.ocode, s.name, s.start_date, s.end_date, s.e_base_price, s.e_type, s.e_price, s.remarks, s.hidden, s.data_created, s.data_creator, s.data_updated, s.data_updater ");
             sb.AppendLine(" FROM event_price AS s");
-            // These inner joins work as a filter. An event is copied only when at least one of its
+            sb.AppendLine(" WHERE 1=1 ");
+            // These subqueries work as a filter. An event is copied only when at least one of its
             // event_x_product rows has a product in a listed category.
             if (pclsString.Length > 0)
             {
-                sb.AppendLine(" INNER JOIN event_x_product AS ep ON ( s.nidx = ep.nidx )");
+                sb.AppendLine(" AND s.nidx IN ( SELECT ep.nidx FROM event_x_product AS ep");
                 sb.AppendLine(" INNER JOIN product_m AS m ON ( ep.pcode = m.code  ");
-                sb.AppendLine(" AND m.prod_cate_code in (" + pclsString + ") )");
+                sb.AppendLine(" AND m.prod_cate_code in (" + pclsString + ") ) )");
             }
 
             // With optCusSendCharge, an event is kept only if at least one of its customers has
             // the login user as charge_code. Events with no event_x_customer row are then left
-            // out. When the category joins above also apply, an event must pass both.
+            // out. When the category filter above also applies, an event must pass both.
             if (optCusSendCharge.IsChecked == true)
             {
-                sb.AppendLine(" INNER JOIN event_x_customer AS ec ON ( s.nidx = ec.nidx )");
+                sb.AppendLine(" AND s.nidx IN ( SELECT ec.nidx FROM event_x_customer AS ec");
                 sb.AppendLine(" INNER JOIN customers AS c ON ( ec.ccode = c.code  ");
-                sb.AppendLine(" AND c.charge_code = " + GVar.LoginUser.UserCode + " ) ");
+                sb.AppendLine(" AND c.charge_code = " + GVar.LoginUser.UserCode + " ) ) ");
             }
 
             dt = GVar.Db.GetDataTable(sb.ToString(), true);
