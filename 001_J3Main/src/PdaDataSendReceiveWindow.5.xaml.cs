@@ -29,6 +29,7 @@ namespace J3Main
             {
                 MsgBox.ShowInformation("자료 송수신을 위한 필수파일이 설치되어 있지 않습니다.", "설치 확인");
                 tabMain.SelectedIndex = 3;
+                return;
             }
 
             try
@@ -376,11 +377,14 @@ namespace J3Main
             sbQuery.AppendLine(" SELECT MAX(" + dateField + ") FROM " + tableName);
             sbQuery.AppendLine(" WHERE " + dateField + "< '" + GVar.ConfigDB.LastClosingDate.ToString("yyyy-MM-dd") + "'");
             DataTable dtCcheck = dbCE.GetDataTable(sbQuery.ToString(), true, false);
-            if (dtCcheck.Rows.Count > 0)
+            if (dtCcheck.Rows.Count > 0 && dtCcheck.Rows[0][0] != DBNull.Value)
             {
                 re = true;
             }
-            re = false;
+            else
+            {
+                re = false;
+            }
 
             return re;
         }
