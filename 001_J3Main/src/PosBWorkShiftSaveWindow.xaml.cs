@@ -122,7 +122,7 @@ namespace J3Main
             {
                 // AssignData copies the controls into the row, so unsaved edits show up as a
                 // Modified row. A successful save sets DialogResult true and skips this prompt.
-                if (AssignData() && m_dtTable.Rows[0].RowState == DataRowState.Modified)
+                if (m_dtTable != null && m_dtTable.Rows.Count > 0 && AssignData() && m_dtTable.Rows[0].RowState == DataRowState.Modified)
                 {
                     if (MsgBox.ShowYesNo(this, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인") == MessageBoxResult.No)
                     {
@@ -180,7 +180,7 @@ namespace J3Main
             strSql += " where a.code = " + codeValue.ToString(CultureInfo.InvariantCulture);
 
             m_dtTable = GVar.Db.GetDataTable(strSql, true);
-            if (m_dtTable == null)
+            if (m_dtTable == null || (m_saveMode == SaveMode.EDIT && m_dtTable.Rows.Count == 0))
             {
                 return false;
             }
@@ -189,8 +189,8 @@ namespace J3Main
 
         private bool RefreshData()
         {
-            // Requires at least one row. In EDIT mode a code with no matching record leaves the
-            // table empty, and this index throws.
+            // Requires at least one row. In EDIT mode a code with no matching record is rejected
+            // by LoadDataTable before this runs.
             DataRow row = m_dtTable.Rows[0];
 
             txtCode.Text = row["code"].ToString();
