@@ -692,13 +692,16 @@ namespace J3Main
 			{
 				m_bTaxYn = true;
 				// In complex mode the cash and card tax are recomputed from the approved amounts.
-				// m_bTaxYn starts true, so a sale with 0 VAT still counts as taxed and only shows
-				// 0 tax.
+				// A sale with 0 VAT counts as tax-exempt and shows 0 tax.
 				if(m_bComPlex == true)
 				{
 					CalTax(true);
 					CalTax(false);
 				}
+			}
+			else
+			{
+				m_bTaxYn = false;
 			}
 
 			switch (m_CashPayType)
