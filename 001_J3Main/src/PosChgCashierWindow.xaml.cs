@@ -644,7 +644,7 @@ namespace J3Main
                 FiveSum = 0;
             else
             {
-                Fivecount = Double.Parse(txtFive_M.Text.ToString());
+                Double.TryParse(txtFive_M.Text.ToString(), out Fivecount);
 
                 // 화폐단위 오만원 설정
                 FiveSum = 50000 * Fivecount;
@@ -674,7 +674,7 @@ namespace J3Main
                 OneSum = 0;
             else
             {
-                Onecount = Double.Parse(txtOne_M.Text.ToString());
+                Double.TryParse(txtOne_M.Text.ToString(), out Onecount);
 
                 // 화폐단위 만원 설정
                 OneSum = 10000 * Onecount;
@@ -699,7 +699,7 @@ namespace J3Main
                 FiveSum = 0;
             else
             {
-                Fivecount = Double.Parse(txtFive_H.Text.ToString());
+                Double.TryParse(txtFive_H.Text.ToString(), out Fivecount);
 
                 // 화폐단위 오천원 설정
                 FiveSum = 5000 * Fivecount;
@@ -725,7 +725,7 @@ namespace J3Main
                 OneSum = 0;
             else
             {
-                Onecount = Double.Parse(txtOne_H.Text.ToString());
+                Double.TryParse(txtOne_H.Text.ToString(), out Onecount);
 
                 // 화폐단위 천원 설정
                 OneSum = 1000 * Onecount;
@@ -750,7 +750,7 @@ namespace J3Main
                 FiveSum = 0;
             else
             {
-                Fivecount = Double.Parse(txtFive_B.Text.ToString());
+                Double.TryParse(txtFive_B.Text.ToString(), out Fivecount);
 
                 // 화폐단위 오백원 설정
                 FiveSum = 500 * Fivecount;
@@ -776,7 +776,7 @@ namespace J3Main
                 OneSum = 0;
             else
             {
-                Onecount = Double.Parse(txtOne_B.Text.ToString());
+                Double.TryParse(txtOne_B.Text.ToString(), out Onecount);
 
                 // 화폐단위 백원 설정
                 OneSum = 100 * Onecount;
@@ -801,7 +801,7 @@ namespace J3Main
                 FiveSum = 0;
             else
             {
-                Fivecount = Double.Parse(txtFive_T.Text.ToString());
+                Double.TryParse(txtFive_T.Text.ToString(), out Fivecount);
 
                 // 화폐단위 오십원 설정
                 FiveSum = 50 * Fivecount;
@@ -827,7 +827,7 @@ namespace J3Main
                 OneSum = 0;
             else
             {
-                Onecount = Double.Parse(txtOne_T.Text.ToString());
+                Double.TryParse(txtOne_T.Text.ToString(), out Onecount);
 
                 // 화폐단위 십원 설정
                 OneSum = 10 * Onecount;
