@@ -1216,10 +1216,15 @@ namespace J3Main
             double dTotal = 0;
             double dTot = 0;
 
-            dProd = double.Parse(this.txtProd.Text.ToString());
-            dQty = double.Parse(this.txtQty.Text.ToString());
-            dPrice = double.Parse(this.txtPrice.Text.ToString());
-            dTotal = double.Parse(this.txtTot_amt.Text.ToString());
+            if (!double.TryParse(this.txtProd.Text.ToString(), out dProd)
+                || !double.TryParse(this.txtQty.Text.ToString(), out dQty)
+                || !double.TryParse(this.txtPrice.Text.ToString(), out dPrice)
+                || !double.TryParse(this.txtTot_amt.Text.ToString(), out dTotal))
+            {
+                MessageBox.Show("길이는 숫자로 입력하여 주십시오.", "확인");
+                this.txtProd.Focus();
+                return;
+            }
             dTot = dProd + dQty + dPrice + dTotal;
 
             // The four widths may sum to at most 42, which fits inside the 44-character separator
