@@ -512,9 +512,10 @@ namespace J3Main
                 sb.Append(" having SUM(a.amount1) + SUM(a.amount2) + SUM(a.dc) + SUM(a.usepoint) = 0");
             }
 
-            // The payment branch is added only when 미수금입금 포함 is checked and 입금없는 건만 is unchecked.
+            // The payment branch is added only when 미수금입금 포함 is checked, 입금없는 건만 is unchecked
+            // and no deal number is searched.
             // A null IsChecked on the second box also leaves the branch out.
-            if (chkMisuReceive.IsChecked == true && chkMisuReceive.IsChecked != null && chkNoReceipt.IsChecked == false)
+            if (chkMisuReceive.IsChecked == true && chkMisuReceive.IsChecked != null && chkNoReceipt.IsChecked == false && txtDealListNum.Text == string.Empty)
             {
 
                 // Both branches must return the same 15 columns in the same order, because UNION
