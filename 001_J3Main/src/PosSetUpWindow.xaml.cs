@@ -545,7 +545,8 @@ namespace J3Main
             GVar.POS_ReceiptRate = int.Parse(cmbRate_R.Text.ToString());
             GVar.POS_BoxPort = cmbPort_M.Text.ToString();
             GVar.POS_BoxRate = int.Parse(cmbRate_M.Text.ToString());
-            GVar.Printer_PosReceipt = cmbPrint_Setting.SelectedItem.ToString();
+            if (cmbPrint_Setting.SelectedItem != null)
+                GVar.Printer_PosReceipt = cmbPrint_Setting.SelectedItem.ToString();
             GVar.POS_UpMargin = txtUpMargin.Text.ToString();
             GVar.POS_LeftMargin = txtLeftMargin.Text.ToString();
 
