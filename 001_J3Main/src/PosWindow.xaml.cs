@@ -1120,7 +1120,7 @@ namespace J3Main
             this.dataview.MoveLastRow();
             this.dataGrid.SelectedItem = this.dataGrid.GetRowByListIndex(m_dtTableDet.Rows.Count - 1);
 
-            DataRow dtRow = m_dtTableDet.Rows[this.dataGrid.View.FocusedRowHandle];
+            DataRow dtRow = m_dtTableDet.Rows[this.dataGrid.GetListIndexByRowHandle(this.dataGrid.View.FocusedRowHandle)];
             dtRow["pname"] = "미수금 입금";
             dtRow["packqty"] = 0;
             dtRow["box_qty"] = 0;
@@ -1231,7 +1231,7 @@ namespace J3Main
                 }
             }
             this.dataGrid.View.FocusedRowHandle = iCnt;
-            this.dataGrid.SelectedItem = this.dataGrid.GetRowByListIndex(iCnt);
+            this.dataGrid.SelectedItem = this.dataGrid.GetRow(iCnt);
             return;
         }
 
@@ -1400,7 +1400,7 @@ namespace J3Main
 
                     if (iInx != -1)
                     {
-                        this.dataview.MoveFocusedRow(iInx);
+                        this.dataview.MoveFocusedRow(this.dataGrid.GetRowHandleByListIndex(iInx));
                         dQnt = Convert.ToDouble(m_prodFindedTable.Rows[i]["qty"]);
                         AddQty(dQnt);
                     }
@@ -1409,7 +1409,7 @@ namespace J3Main
                         AddNewRow(); //행 추가 처리
                         this.dataview.MoveLastRow();
                         this.dataGrid.SelectedItem = this.dataGrid.GetRowByListIndex(m_dtTableDet.Rows.Count - 1);
-                        InputProduct(this.dataGrid.View.FocusedRowHandle, m_prodFindedTable.Rows[i]);
+                        InputProduct(this.dataGrid.GetListIndexByRowHandle(this.dataGrid.View.FocusedRowHandle), m_prodFindedTable.Rows[i]);
                         this.AddSumGridSale();
                     }
                     if (bProgDsp)
@@ -2408,7 +2408,10 @@ namespace J3Main
                     MessageBox.Show("알 수 없는 오류 발생!");
                 }
 
-                _dtRow[_fieldName] = _dtRow[_fieldName, DataRowVersion.Original];
+                if (_dtRow.Table.Columns.Contains(_fieldName))
+                {
+                    _dtRow[_fieldName] = _dtRow[_fieldName, DataRowVersion.Original];
+                }
                 return false;
             }
             if (!m_dbDet.UpdateRow(_dtRow, this.m_dtRowMst, true))
@@ -2716,7 +2719,7 @@ namespace J3Main
                 return;
             }
 
-            DataRow dtRow = m_dtTableDet.Rows[this.dataGrid.View.FocusedRowHandle];
+            DataRow dtRow = m_dtTableDet.Rows[this.dataGrid.GetListIndexByRowHandle(this.dataGrid.View.FocusedRowHandle)];
             // Adds to the focused row: a quantity of 3 with -1 becomes 2. The result may reach 0
             // or go below.
             dtRow["qty"] = (double)dtRow["qty"] + _qty;
@@ -2751,7 +2754,7 @@ namespace J3Main
                 return;
             }
 
-            DataRow dtRow = m_dtTableDet.Rows[this.dataGrid.View.FocusedRowHandle];
+            DataRow dtRow = m_dtTableDet.Rows[this.dataGrid.GetListIndexByRowHandle(this.dataGrid.View.FocusedRowHandle)];
             dtRow["qty"] = _qty;
 
             if (MasterIndex != -1)
@@ -2913,7 +2916,7 @@ namespace J3Main
             int y = 0;
             for (int i = 0; i < m_dtTableDet.Rows.Count; i++)
             {
-                System.Data.DataRowView drv = this.dataGrid.GetRow(i) as System.Data.DataRowView;
+                System.Data.DataRowView drv = this.dataGrid.GetRowByListIndex(i) as System.Data.DataRowView;
 
                 keyValue[y++] = (drv[this.m_dbDet.KeyField2].ToString());
             }
@@ -3024,7 +3027,7 @@ namespace J3Main
             int y = 0;
             for (int i = 0; i < m_dtTableDet.Rows.Count; i++)
             {
-                System.Data.DataRowView drv = this.dataGrid.GetRow(i) as System.Data.DataRowView;
+                System.Data.DataRowView drv = this.dataGrid.GetRowByListIndex(i) as System.Data.DataRowView;
 
                 keyValue[y++] = (drv[this.m_dbDet.KeyField2].ToString());
             }
@@ -3434,7 +3437,7 @@ namespace J3Main
 
             if (iInx != -1)
             {
-                this.dataview.MoveFocusedRow(iInx);
+                this.dataview.MoveFocusedRow(this.dataGrid.GetRowHandleByListIndex(iInx));
                 AddQty(1);
                 return;
             }
@@ -3442,7 +3445,7 @@ namespace J3Main
             AddNewRow(); //행 추가 처리
             this.dataview.MoveLastRow();
             this.dataGrid.SelectedItem = this.dataGrid.GetRowByListIndex(m_dtTableDet.Rows.Count - 1);
-            InputProduct(this.dataGrid.View.FocusedRowHandle, m_prodFindedTable.Rows[0]);
+            InputProduct(this.dataGrid.GetListIndexByRowHandle(this.dataGrid.View.FocusedRowHandle), m_prodFindedTable.Rows[0]);
             this.AddSumGridSale();
         }
 
@@ -3573,7 +3576,7 @@ namespace J3Main
 
             dDc = double.Parse(this.txtInput.Text.ToString());
 
-            DataRow dtRow = m_dtTableDet.Rows[this.dataGrid.View.FocusedRowHandle];
+            DataRow dtRow = m_dtTableDet.Rows[this.dataGrid.GetListIndexByRowHandle(this.dataGrid.View.FocusedRowHandle)];
             dAmt = (double)dtRow["qty"] * (double)dtRow["price"];
 
             //할인율일 경우 금액으로 환산
@@ -3664,7 +3667,7 @@ namespace J3Main
                 return;
             }
 
-            DataRow dtRow = m_dtTableDet.Rows[this.dataGrid.View.FocusedRowHandle];
+            DataRow dtRow = m_dtTableDet.Rows[this.dataGrid.GetListIndexByRowHandle(this.dataGrid.View.FocusedRowHandle)];
             dOldPrice = (double)dtRow["price"];
 
             if (_iMode == 1)
@@ -4089,7 +4092,7 @@ namespace J3Main
             }
 
             //재고 Refresh
-            DataRow dtRow = m_dtTableDet.Rows[this.dataGrid.View.FocusedRowHandle];
+            DataRow dtRow = m_dtTableDet.Rows[this.dataGrid.GetListIndexByRowHandle(this.dataGrid.View.FocusedRowHandle)];
             SetStockQnt((int)dtRow["pcode"], (int)dtRow["scode"]);
 
             AddSumGridSale();
@@ -4750,7 +4753,7 @@ namespace J3Main
                         // On each line, the first character picks the slot (a–z or A–Z, case
                         // ignored) and the rest of the line is the search text: "B8801" puts
                         // "8801" in slot 2. Lines starting with any other character are skipped.
-                        if (strAllLine[iCnt].Substring(0, 1) != "")
+                        if (strAllLine[iCnt].Length > 0)
                         {
                             int asciiCode = char.Parse(strAllLine[iCnt].Substring(0, 1));
 
