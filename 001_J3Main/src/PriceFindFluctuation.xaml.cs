@@ -55,9 +55,8 @@ namespace J3Main
             bAllOfficeView = bool.Parse(m_cfgForm.GetValue("단가변동표_전체거래처보기", false.ToString()));
             bCurrentCus = bool.Parse(m_cfgForm.GetValue("단가변동표_최종이력우선조회", false.ToString()));
 
-            // The buy price column is hidden when the user may not see buy prices and the buy
-            // tiers are based on the buy price.
-            if(GVar.Auth.IsShowBuyPrice == false && GVar.ConfigDB.BuyMultiPriceBaseType.ToString() == "BuyPrice")
+            // The buy price column is hidden when the user may not see buy prices.
+            if(GVar.Auth.IsShowBuyPrice == false)
             {
                 dataGrid1.SetColumnHidden("price", true);
             }
@@ -502,7 +501,7 @@ namespace J3Main
         }
 
         /// <summary>
-        /// A tier row can be picked in any mode, and it hands back the stored price column.
+        /// A tier row can be picked in any mode, and it hands back the computed price_cal column.
         /// </summary>
         private void dataview4_RowDoubleClick(object sender, RowDoubleClickEventArgs e)
         {
@@ -510,7 +509,7 @@ namespace J3Main
                 return;
 
             DataRowView drv = this.dataGrid4.GetRow(this.dataGrid4.View.FocusedRowHandle) as DataRowView;
-            this.dPrice = GMod.ConvertToDouble(drv["price"].ToString());
+            this.dPrice = GMod.ConvertToDouble(drv["price_cal"].ToString());
 
             DbObject.ProductTable.DataFind.ApplyPrice = dPrice;
 
