@@ -193,7 +193,7 @@ namespace J3Main
                 }
                 else if (isBuy == true && isCust == true)
                 {
-                    splitter1.Visibility = Visibility.Collapsed;
+                    splitter2.Visibility = Visibility.Collapsed;
                     lbl2.Visibility = Visibility.Collapsed;
                     pnl2.Visibility = Visibility.Collapsed;
                 }
@@ -207,7 +207,7 @@ namespace J3Main
                     Grid.SetColumn(lbl3, 2);
                     Grid.SetColumn(pnl2, 0);
                     Grid.SetColumn(pnl3, 2);
-                    Grid.SetColumn(splitter2, 2);
+                    Grid.SetColumn(splitter2, 1);
                 }
             }            
             else if (iCnt == 1)
