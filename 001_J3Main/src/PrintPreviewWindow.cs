@@ -561,8 +561,8 @@ namespace J3Main
                 }
             }
 
-            // Pages are taken from the document in sequence across all files, because iPagenum
-            // never resets. With _pageCount {2, 3}, file 0 gets pages 1–2 and file 1 gets pages
+            // When _pageCount is given, pages are taken from the document in sequence across all
+            // files. With _pageCount {2, 3}, file 0 gets pages 1–2 and file 1 gets pages
             // 3–5. When _pageCount is null, each file takes document.PageCount pages.
             for (int j = 0; j < sFname.Length; j++)
             {
@@ -571,6 +571,7 @@ namespace J3Main
                 if (_pageCount == null)
                 {
                     inum = document.PageCount;
+                    iPagenum = 0;
                 }
                 else
                 {
@@ -615,6 +616,10 @@ namespace J3Main
                         {
                             sFname1 = sFname1 + "_" + _comp_name[j];
                         }
+                    }
+                    else
+                    {
+                        sFname1 = sFname1 + "_" + (j + 1) + "_" + (i + 1);
                     }
 
                     sFname1 = sFname1 + ".png";
