@@ -453,11 +453,12 @@ namespace J3Main
         /// </summary>
         private void dataview_CellValueChanged(object sender, DevExpress.Xpf.Grid.CellValueChangedEventArgs e)
         {
-            // nRow is used both as a grid row handle and as an index into m_dtTable.Rows, so the
-            // grid row and the table row at that position must be the same record.
+            // nRow starts as the grid row handle and is then turned into the index of the same
+            // record in m_dtTable.Rows, since sorting or filtering changes the grid order.
             int nRow = int.Parse(dataGrid1.View.FocusedRowHandle.ToString());
 
             DataRowView drvSource = dataGrid1.GetRow(nRow) as DataRowView;
+            nRow = m_dtTable.Rows.IndexOf(drvSource.Row);
 
             int nCcode = int.Parse(dataGrid1.GetCellValue(dataGrid1.View.FocusedRowHandle, ccode.FieldName).ToString());
             int nProd_cate_code = int.Parse(dataGrid1.GetCellValue(dataGrid1.View.FocusedRowHandle, prod_cate_code.FieldName).ToString());
