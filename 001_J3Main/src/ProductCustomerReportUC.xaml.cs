@@ -168,9 +168,9 @@ namespace J3Main
             //display results
             sql = string.Empty;
 
-            // One row per product. The qty value is only a placeholder; SetSumQty overwrites it
-            // with the sum of the customer columns.
-            sql += "SELECT p.code2, p.name as pname, pd.buyprice, sd.pcode, p.norm, p.unit, 0 as qty";
+            // One row per product. The qty value is only a placeholder (a SUM, so that the column
+            // holds fractions); SetSumQty overwrites it with the sum of the customer columns.
+            sql += "SELECT p.code2, p.name as pname, pd.buyprice, sd.pcode, p.norm, p.unit, SUM(sd.qty) as qty";
             sql += " FROM sale_m as s";
             sql += " INNER JOIN sale_d as sd on (s.midx = sd.midx)";
             sql += " INNER JOIN product_m as p on (sd.pcode = p.code)";
@@ -200,6 +200,7 @@ namespace J3Main
 
             if (m_dtTable.Rows.Count == 0)
             {
+                dataGrid1.ItemsSource = null;
                 FloatMsg.Show(Properties.Resources.MSG_ROWS_ZERO);
 
                 this.Cursor = Cursors.Arrow;
@@ -261,7 +262,7 @@ namespace J3Main
                 col.HorizontalHeaderContentAlignment = System.Windows.HorizontalAlignment.Center;
                 dataGrid1.Columns.Add(col);
 
-                m_dtTable.Columns.Add(col.FieldName, typeof(int));
+                m_dtTable.Columns.Add(col.FieldName, typeof(double));
 
                 dataGrid1.SetColumnTypeNumber(col.FieldName, GVar.ConfigDB.OptQtyDecNum);
                 dataGrid1.AddTotalSummary(col.FieldName, GVar.ConfigDB.OptQtyDecNum, SummaryItemType.Sum);
