@@ -44,7 +44,7 @@ namespace J3Main
                 sqlCond += " AND s.scode = " + cmbStoreHouses.SelectedValue;
             }
             // 품목
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 sqlCond += " AND s.pcode = " + fbProduct.Code;
             }
@@ -63,7 +63,7 @@ namespace J3Main
             // 제품테이블 쿼리.
             columnsSql = "SELECT p.code AS keycode, p.code1, p.code2,  p.name, p.norm, p.unit, p.packqty, p.set_yn ";
             columnsSql += " FROM product_m AS p";
-            if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+            if ((fbProduct.Text == string.Empty || !(GMod.ConvertToInt(fbProduct.Code) > 0)) && cmbProductCategory.SelectedIndex > 0)
             {
                 columnsSql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
@@ -77,7 +77,7 @@ namespace J3Main
             }
             columnsSql += " WHERE 1=1 ";
             columnsSql += " AND p.hidden = 0 ";
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 columnsSql += " AND p.code = " + fbProduct.Code;
             }
@@ -291,7 +291,7 @@ namespace J3Main
                 sqlCond += " AND s.scode = " + cmbStoreHouses.SelectedValue;
             }
             // 품목
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 sqlCond += " AND s.pcode = " + fbProduct.Code;
             }
