@@ -61,7 +61,7 @@ namespace J3Main
             {
                 sql += " INNER JOIN customer_category3 as cc3 on (c.cust_cate3_code = cc3.code)";
             }
-            if (this.fbProduct.Text == string.Empty && this.cmbProductCategory.SelectedIndex > 0)
+            if (GMod.ConvertToInt(this.fbProduct.Code) <= 0 && this.cmbProductCategory.SelectedIndex > 0)
             {
                 sql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
@@ -107,7 +107,7 @@ namespace J3Main
                 sql += " AND s.scode = " + this.cmbStoreHouses.SelectedValue;
             }
             sql += " AND p.stock_mng_yn = true";
-            if (this.fbProduct.Code != string.Empty && int.Parse(this.fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(this.fbProduct.Code) > 0)
             {
                 sql += " AND s.pcode = " + this.fbProduct.Code;
             }
@@ -147,7 +147,7 @@ namespace J3Main
                 sql += " FROM stock_move as s";
                 sql += " INNER JOIN product_m as p on (s.pcode = p.code)";
                 sql += " INNER JOIN storehouses as sh on (s.scode_o = sh.code)";
-                if (this.fbProduct.Text == string.Empty && this.cmbProductCategory.SelectedIndex > 0)
+                if (GMod.ConvertToInt(this.fbProduct.Code) <= 0 && this.cmbProductCategory.SelectedIndex > 0)
                 {
                     sql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
                 }
@@ -169,7 +169,7 @@ namespace J3Main
                     sql += " AND s.scode_i = " + this.cmbStoreHouses.SelectedValue.ToString();
                 }
                 sql += " AND p.stock_mng_yn = true";
-                if (this.fbProduct.Code != string.Empty && int.Parse(this.fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(this.fbProduct.Code) > 0)
                 {
                     sql += " AND s.pcode = " + this.fbProduct.Code;
                 }
@@ -205,7 +205,7 @@ namespace J3Main
                 }
                 sql += " FROM stock_edit as s";
                 sql += " INNER JOIN product_m as p on (s.pcode = p.code)";
-                if (this.fbProduct.Text == string.Empty && this.cmbProductCategory.SelectedIndex > 0)
+                if (GMod.ConvertToInt(this.fbProduct.Code) <= 0 && this.cmbProductCategory.SelectedIndex > 0)
                 {
                     sql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
                 }
@@ -227,7 +227,7 @@ namespace J3Main
                     sql += " AND s.scode = " + this.cmbStoreHouses.SelectedValue.ToString();
                 }
                 sql += " AND p.stock_mng_yn = true";
-                if (this.fbProduct.Code != string.Empty && int.Parse(this.fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(this.fbProduct.Code) > 0)
                 {
                     sql += " AND s.pcode = " + this.fbProduct.Code;
                 }
@@ -282,7 +282,7 @@ namespace J3Main
                 {
                     sql += " INNER JOIN customer_category3 as cc3 on (c.cust_cate3_code = cc3.code)";
                 }
-                if (this.fbProduct.Text == string.Empty && this.cmbProductCategory.SelectedIndex > 0)
+                if (GMod.ConvertToInt(this.fbProduct.Code) <= 0 && this.cmbProductCategory.SelectedIndex > 0)
                 {
                     sql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
                 }
@@ -320,7 +320,7 @@ namespace J3Main
                     sql += " AND s.scode = " + this.cmbStoreHouses.SelectedValue;
                 }
                 sql += " AND p.stock_mng_yn = true";
-                if (this.fbProduct.Code != string.Empty && int.Parse(this.fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(this.fbProduct.Code) > 0)
                 {
                     sql += " AND s.pcode = " + this.fbProduct.Code;
                 }
@@ -361,7 +361,7 @@ namespace J3Main
                     sql += " FROM stock_move as s";
                     sql += " INNER JOIN product_m as p on (s.pcode = p.code)";
                     sql += " INNER JOIN storehouses as sh on (s.scode_i = sh.code)";
-                    if (this.fbProduct.Text == string.Empty && this.cmbProductCategory.SelectedIndex > 0)
+                    if (GMod.ConvertToInt(this.fbProduct.Code) <= 0 && this.cmbProductCategory.SelectedIndex > 0)
                     {
                         sql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
                     }
@@ -383,7 +383,7 @@ namespace J3Main
                         sql += " AND s.scode_o = " + this.cmbStoreHouses.SelectedValue.ToString();
                     }
                     sql += " AND p.stock_mng_yn = true";
-                    if (this.fbProduct.Code != string.Empty && int.Parse(this.fbProduct.Code) > 0)
+                    if (GMod.ConvertToInt(this.fbProduct.Code) > 0)
                     {
                         sql += " AND s.pcode = " + this.fbProduct.Code;
                     }
@@ -419,7 +419,7 @@ namespace J3Main
                     }
                     sql += " FROM stock_edit as s";
                     sql += " INNER JOIN product_m as p on (s.pcode = p.code)";
-                    if (this.fbProduct.Text == string.Empty && this.cmbProductCategory.SelectedIndex > 0)
+                    if (GMod.ConvertToInt(this.fbProduct.Code) <= 0 && this.cmbProductCategory.SelectedIndex > 0)
                     {
                         sql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
                     }
@@ -441,7 +441,7 @@ namespace J3Main
                         sql += " AND s.scode = " + this.cmbStoreHouses.SelectedValue.ToString();
                     }
                     sql += " AND p.stock_mng_yn = true";
-                    if (this.fbProduct.Code != string.Empty && int.Parse(this.fbProduct.Code) > 0)
+                    if (GMod.ConvertToInt(this.fbProduct.Code) > 0)
                     {
                         sql += " AND s.pcode = " + this.fbProduct.Code;
                     }
@@ -481,7 +481,7 @@ namespace J3Main
                     sql += " INNER JOIN sale_d as s on (m.midx = s.midx)";
                     sql += " INNER JOIN product_m as p on (s.pcode = p.code)";
                     sql += " INNER JOIN customers as c on (m.ccode = c.code)";
-                    if (this.fbProduct.Text == string.Empty && this.cmbProductCategory.SelectedIndex > 0)
+                    if (GMod.ConvertToInt(this.fbProduct.Code) <= 0 && this.cmbProductCategory.SelectedIndex > 0)
                     {
                         sql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
                     }
@@ -504,7 +504,7 @@ namespace J3Main
                         sql += " AND s.scode = " + this.cmbStoreHouses.SelectedValue.ToString();
                     }
                     sql += " AND p.stock_mng_yn = true";
-                    if (this.fbProduct.Code != string.Empty && int.Parse(this.fbProduct.Code) > 0)
+                    if (GMod.ConvertToInt(this.fbProduct.Code) > 0)
                     {
                         sql += " AND p.code = " + this.fbProduct.Code;
                     }
@@ -545,7 +545,7 @@ namespace J3Main
                     sql += " INNER JOIN sale_d_set as ds on (s.midx = ds.midx AND s.seq = ds.seq)";
                     sql += " INNER JOIN product_m as p on (s.pcode = p.code)";
                     sql += " INNER JOIN customers as c on (m.ccode = c.code)";
-                    if (this.fbProduct.Text == string.Empty && this.cmbProductCategory.SelectedIndex > 0)
+                    if (GMod.ConvertToInt(this.fbProduct.Code) <= 0 && this.cmbProductCategory.SelectedIndex > 0)
                     {
                         sql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
                     }
@@ -567,7 +567,7 @@ namespace J3Main
                         sql += " AND s.scode = " + this.cmbStoreHouses.SelectedValue.ToString();
                     }
                     sql += " AND p.stock_mng_yn = true";
-                    if (this.fbProduct.Code != string.Empty && int.Parse(this.fbProduct.Code) > 0)
+                    if (GMod.ConvertToInt(this.fbProduct.Code) > 0)
                     {
                         sql += " AND p.code = " + this.fbProduct.Code;
                     }
