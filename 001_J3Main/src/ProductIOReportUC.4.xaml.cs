@@ -56,7 +56,7 @@ namespace J3Main
             }
 
             //상품분류
-            if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
                 sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
@@ -118,7 +118,7 @@ namespace J3Main
                 sSQL += " AND s.scode = " + cmbStoreHouses.SelectedValue;
             }
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 sSQL += " AND s.pcode = " + fbProduct.Code;
             }
@@ -195,7 +195,7 @@ namespace J3Main
             }
 
             //상품분류
-            if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
                 sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
@@ -257,7 +257,7 @@ namespace J3Main
                 sSQL += " AND s.scode = " + cmbStoreHouses.SelectedValue;
             }
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 sSQL += " AND ds.pcode = " + fbProduct.Code;
             }
@@ -307,7 +307,7 @@ namespace J3Main
                 sSQL += " INNER JOIN storehouses as sh on (s.scode_o = sh.code)";
 
                 //상품분류
-                if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
                 {
                     sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
                 }
@@ -345,7 +345,7 @@ namespace J3Main
                     sSQL += " AND s.scode_i = " + cmbStoreHouses.SelectedValue.ToString();
                 }
 
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 {
                     sSQL += " AND s.pcode = " + fbProduct.Code;
                 }
@@ -390,7 +390,7 @@ namespace J3Main
                 sSQL += " INNER JOIN product_m as p on (s.pcode = p.code AND p.set_yn = 0)";
 
                 //상품분류
-                if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
                 {
                     sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
                 }
@@ -427,7 +427,7 @@ namespace J3Main
                     sSQL += " AND s.scode = " + cmbStoreHouses.SelectedValue.ToString();
                 }
 
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 {
                     sSQL += " AND s.pcode = " + fbProduct.Code;
                 }
@@ -496,7 +496,7 @@ namespace J3Main
                 }
 
                 //상품분류
-                if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
                 {
                     sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
                 }
@@ -523,7 +523,11 @@ namespace J3Main
                     sSQL += " WHERE 1 = 1 ";
                 }
 
-                if (fbCustomersBuy.Code != string.Empty)
+                if (fbCustomersBuy.ResultMutiCode != "" && fbCustomersBuy.ResultMutiCode != null)
+                { //고객코드 조건 추가  콤마로 여러명
+                    sSQL += string.Format(" and m.ccode {0}", fbCustomersBuy.ResultMutiCode);
+                }
+                else if (fbCustomersBuy.Code != string.Empty)
                 {
                     sSQL += " AND m.ccode = " + fbCustomersBuy.Code;
                 }
@@ -553,7 +557,7 @@ namespace J3Main
                     sSQL += " AND s.scode = " + cmbStoreHouses.SelectedValue;
                 }
 
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 {
                     sSQL += " AND s.pcode = " + fbProduct.Code;
                 }
@@ -600,7 +604,7 @@ namespace J3Main
                     sSQL += " INNER JOIN storehouses as sh on (s.scode_i = sh.code)";
 
                     //상품분류
-                    if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+                    if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
                     {
                         sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
                     }
@@ -637,7 +641,7 @@ namespace J3Main
                         sSQL += " AND s.scode_o = " + cmbStoreHouses.SelectedValue.ToString();
                     }
 
-                    if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                    if (GMod.ConvertToInt(fbProduct.Code) > 0)
                     {
                         sSQL += " AND s.pcode = " + fbProduct.Code;
                     }
@@ -681,7 +685,7 @@ namespace J3Main
                     sSQL += " INNER JOIN product_m as p on (s.pcode = p.code AND p.set_yn = 0)";
 
                     //상품분류
-                    if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+                    if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
                     {
                         sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
                     }
@@ -718,7 +722,7 @@ namespace J3Main
                         sSQL += " AND s.scode = " + cmbStoreHouses.SelectedValue.ToString();
                     }
 
-                    if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                    if (GMod.ConvertToInt(fbProduct.Code) > 0)
                     {
                         sSQL += " AND s.pcode = " + fbProduct.Code;
                     }
@@ -772,7 +776,7 @@ namespace J3Main
                     sSQL += " INNER JOIN customers as c on (m.ccode = c.code)";
 
                     //상품분류
-                    if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+                    if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
                     {
                         sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
                     }
@@ -799,6 +803,21 @@ namespace J3Main
                         sSQL += " WHERE 1 = 1 ";
                     }
 
+                    if (cmbCustomerCategory.SelectedIndex > 0)
+                    {
+                        sSQL += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
+                    }
+
+                    if (cmbCustomerCategory2.SelectedIndex > 0)
+                    {
+                        sSQL += " AND c.cust_cate2_code = " + cmbCustomerCategory2.SelectedValue;
+                    }
+
+                    if (cmbCustomerCategory3.SelectedIndex > 0)
+                    {
+                        sSQL += " AND c.cust_cate3_code = " + cmbCustomerCategory3.SelectedValue;
+                    }
+
                     if (cmbOffice.SelectedIndex > 0)
                     {
                         sSQL += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
@@ -809,7 +828,7 @@ namespace J3Main
                         sSQL += " AND s.scode = " + cmbStoreHouses.SelectedValue.ToString();
                     }
 
-                    if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                    if (GMod.ConvertToInt(fbProduct.Code) > 0)
                     {
                         sSQL += " AND ds.pcode = " + fbProduct.Code;
                     }
