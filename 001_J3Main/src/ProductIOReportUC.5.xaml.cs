@@ -42,7 +42,7 @@ namespace J3Main
                 strSQL += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
             if (cmbProductGroup2.SelectedIndex > 0)
                 strSQL += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
-            strSQL += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
+            strSQL += string.Format(" WHERE s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
             if (cmbOffice.SelectedIndex > 0)
                 strSQL += " AND s.ocode = " + cmbOffice.SelectedValue.ToString();
             if (cmbProductGroup1.SelectedIndex > 0)
@@ -83,7 +83,7 @@ namespace J3Main
                 strSQL += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
             if (cmbProductGroup2.SelectedIndex > 0)
                 strSQL += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
-            strSQL += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
+            strSQL += string.Format(" WHERE s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
             if (cmbProductGroup1.SelectedIndex > 0)
                 strSQL += " AND pc2.code = " + cmbProductGroup1.SelectedValue;
             if (cmbProductGroup2.SelectedIndex > 0)
@@ -94,7 +94,7 @@ namespace J3Main
                 strSQL += " AND s.scode_i = " + cmbStoreHouses.SelectedValue.ToString();
             strSQL += " AND p.stock_mng_yn = true";
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 strSQL += " AND s.pcode = " + fbProduct.Code;
             else
             {
@@ -137,7 +137,7 @@ namespace J3Main
                 strSQL += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
             if (cmbProductGroup2.SelectedIndex > 0)
                 strSQL += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
-            strSQL += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
+            strSQL += string.Format(" WHERE s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
             if (cmbProductGroup1.SelectedIndex > 0)
                 strSQL += " AND pc2.code = " + cmbProductGroup1.SelectedValue;
             if (cmbProductGroup2.SelectedIndex > 0)
@@ -147,7 +147,7 @@ namespace J3Main
             if (cmbStoreHouses.SelectedIndex > 0)
                 strSQL += " AND s.scode_o = " + cmbStoreHouses.SelectedValue.ToString();
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 strSQL += " AND s.pcode = " + fbProduct.Code;
             else
             {
