@@ -29,7 +29,7 @@ namespace J3Main
 
             // 1. 재고이월
             strQuery1 += " SELECT 1 AS iType, s.pcode, s.scode, SUM(s.qty) AS pre_qty FROM stock_begin AS s INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
-            if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
                 strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
@@ -94,7 +94,7 @@ namespace J3Main
 
             // 2. 재고조정
             strQuery1 += " SELECT 2 AS iType, s.pcode, s.scode, SUM(s.qty) AS pre_qty FROM stock_edit AS s INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
-            if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
                 strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
@@ -151,7 +151,7 @@ namespace J3Main
             strQuery1 += " SELECT 3 AS iType, s.pcode, s.scode, SUM(s.qty) AS pre_qty FROM buy_m AS m ";
             strQuery1 += " INNER JOIN buy_d AS s ON (m.midx = s.midx) INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
 
-            if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
                 strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
@@ -210,11 +210,11 @@ namespace J3Main
             strQuery1 += " SELECT 8 AS iType, t.pcode as pcode, s.scode, SUM(t.qty) AS pre_qty ";
             strQuery1 += " FROM ((((buy_m AS m ";
             strQuery1 += " INNER JOIN buy_d AS s ON (m.midx = s.midx)) ";
-            strQuery1 += " INNER JOIN buy_d_set AS t ON (s.midx = t.midx)) ";
+            strQuery1 += " INNER JOIN buy_d_set AS t ON (s.midx = t.midx AND s.seq = t.seq)) ";
             strQuery1 += " INNER JOIN product_m as p on (p.code = t.pcode)) ";
-            strQuery1 += " INNER JOIN product_set AS ps ON (s.pcode = ps.parent_pcode))";
+            strQuery1 += " INNER JOIN product_set AS ps ON (s.pcode = ps.parent_pcode AND t.pcode = ps.child_pcode))";
 
-            if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
                 strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
@@ -251,7 +251,7 @@ namespace J3Main
                 strQuery1 += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
             }
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 strQuery1 += " AND t.pcode = " + fbProduct.Code;
             }
@@ -289,7 +289,7 @@ namespace J3Main
             // 4. 재고이동 - 입고처창고
             strQuery1 += " SELECT 4 AS iType, s.pcode, s.scode_i AS scode, SUM(s.qty) AS pre_qty FROM stock_move AS s INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
 
-            if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
                 strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
@@ -333,7 +333,7 @@ namespace J3Main
                 strQuery1 += " AND s.scode_i = " + cmbStoreHouses.SelectedValue.ToString();
             }
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 strQuery1 += " AND s.pcode = " + fbProduct.Code;
             }
@@ -366,7 +366,7 @@ namespace J3Main
             strQuery1 += " SELECT 5 AS iType, s.pcode, s.scode, SUM(s.qty)*-1 AS pre_qty FROM sale_m AS m ";
             strQuery1 += " INNER JOIN sale_d AS s ON (m.midx = s.midx) INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
 
-            if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
                 strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
@@ -421,7 +421,7 @@ namespace J3Main
 
             // 6. 재고이동 - 출고처창고
             strQuery1 += " SELECT 6 AS iType, s.pcode, s.scode_o AS scode, SUM(s.qty)*-1 AS pre_qty FROM stock_move AS s INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
-            if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
                 strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
@@ -464,7 +464,7 @@ namespace J3Main
                 strQuery1 += " AND s.scode_o = " + cmbStoreHouses.SelectedValue.ToString();
             }
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 strQuery1 += " AND s.pcode = " + fbProduct.Code;
             }
@@ -500,7 +500,7 @@ namespace J3Main
             strQuery1 += " INNER JOIN sale_d_set AS t ON (s.midx = t.midx AND s.seq = t.seq)) ";
             strQuery1 += " INNER JOIN product_m as p on (p.code = t.pcode)) ";
 
-            if (fbProduct.Text == string.Empty && cmbProductCategory.SelectedIndex > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
                 strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
@@ -537,7 +537,7 @@ namespace J3Main
                 strQuery1 += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
             }
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 strQuery1 += " AND t.pcode = " + fbProduct.Code;
             }
