@@ -310,7 +310,7 @@ namespace J3Main
             if (cmbStoreHouses.SelectedIndex > 0)
                 strSql += " AND sd.scode = " + cmbStoreHouses.SelectedValue;
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 strSql = strSql + " AND sd.pcode = " + fbProduct.Code;
             }
@@ -436,7 +436,7 @@ namespace J3Main
             if (e.RemovedItems.Count == 0)
                 return;
 
-            InitLoadPlace((int)cmbOffice.SelectedValue, (int)cmbStoreHouses.SelectedValue);
+            dataGrid1.ItemsSource = null;
         }
 
         private void MdiChildCommon_ContentRendered(object sender, EventArgs e)
