@@ -405,7 +405,7 @@ namespace J3Main
 
             // 세트상품
             sql += " UNION ALL";
-            sql += " SELECT 1 as cate, p2.code1 as pcode1, p2.name as panme, p2.norm AS pnorm, s_SET.pcode, CONCAT(MAX(sd.pname), ' (', MAX(sd.pnorm), ')') AS set_name, s_SET.unitqty, SUM(s_SET.qty) AS sale_qty, SUM(s_SET.qty * pd2.saleprice) / s_SET.qty as avg_price, SUM(s_SET.qty * pd2.saleprice) AS amount";
+            sql += " SELECT 1 as cate, p2.code1 as pcode1, p2.name as panme, p2.norm AS pnorm, s_SET.pcode, CONCAT(MAX(sd.pname), ' (', MAX(sd.pnorm), ')') AS set_name, s_SET.unitqty, SUM(s_SET.qty) AS sale_qty, SUM(s_SET.qty * pd2.saleprice) / SUM(s_SET.qty) as avg_price, SUM(s_SET.qty * pd2.saleprice) AS amount";
             sql += " FROM " + catefrom + "((((((" + m_TableName_M + " as s";
             sql += " INNER JOIN " + m_TableName_D + " as sd on (s.midx = sd.midx))";
             sql += " INNER JOIN " + m_TableName_Set + " as s_SET on s_SET.midx = s.midx AND s_SET.seq = sd.seq)";   
@@ -434,7 +434,7 @@ namespace J3Main
             {
                 sql += " AND s_SET.pcode = " + this.fbProduct.Code;
             }
-            sql += " GROUP BY p2.code1, p2.name, p2.norm, s_SET.pcode,s_SET.unitqty, s_SET.qty";
+            sql += " GROUP BY p2.code1, p2.name, p2.norm, s_SET.pcode,s_SET.unitqty";
 
             sql += order;
 
