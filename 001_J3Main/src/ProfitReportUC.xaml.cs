@@ -353,7 +353,7 @@ namespace J3Main
 
             if (this.cmbProductGroup1.SelectedIndex > 0)
             {
-                sResult += " INNER JOIN product_category2 AS pc2 ON p.prod_cate_code2 = pc2.code)";
+                sResult += " INNER JOIN product_category2 AS pg2 ON p.prod_cate_code2 = pg2.code)";
             }
 
             if (this.cmbProductGroup2.SelectedIndex > 0)
@@ -404,8 +404,7 @@ namespace J3Main
 
             if (this.fbProduct.ResultMutiCode == "" || this.fbProduct.ResultMutiCode == null)
             {
-                if (this.fbProduct.Code != string.Empty
-                    && int.Parse(this.fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(this.fbProduct.Code) > 0)
                 {
                     sResult += " AND  sd.pcode = " + this.fbProduct.Code;
                 }
@@ -423,7 +422,7 @@ namespace J3Main
 
                     if (this.cmbProductGroup1.SelectedIndex > 0)
                     {
-                        sResult += " AND pc2.code = " + this.cmbProductGroup1.SelectedValue;
+                        sResult += " AND pg2.code = " + this.cmbProductGroup1.SelectedValue;
                     }
 
                     if (this.cmbProductGroup2.SelectedIndex > 0)
@@ -699,7 +698,7 @@ namespace J3Main
                 }
             }
             else if (Convert.ToDateTime(sFinaltDate) > Convert.ToDateTime(this.dtpDate.Text1)
-                || Convert.ToDateTime(sFinaleDate) > Convert.ToDateTime(this.dtpDate.Text2))
+                || Convert.ToDateTime(sFinaleDate) < Convert.ToDateTime(this.dtpDate.Text2))
             {
                 sTemp = "";
                 sTemp += "※최근 진행된 원가 계산은\n\n";
