@@ -132,7 +132,7 @@ namespace J3Main
                 MsgBox.ShowExclamation("먼저 거래처를 검색하시기 바랍니다.", ApplicationDetails.ProductName);
                 // Setting DialogResult closes a window opened with ShowDialog, so the search never
                 // runs without a customer.
-                DialogResult = true;
+                DialogResult = false;
             }
         }
 
