@@ -420,7 +420,10 @@ namespace J3Main
             }
 
             Refresh_Sheet_Customer();
-            Refresh_Sheet_Project();
+            if (m_CustomerTable != null && m_CustomerTable.Rows.Count > 0)
+            {
+                Refresh_Sheet_Project();
+            }
         }
         
         private void fbEmployees_AfterFind(object sender, bool succ)
@@ -645,7 +648,10 @@ namespace J3Main
             }
             // Same key as read in Window_Loaded, so the choice carries over to the next opening.
             m_cfgForm.SetValue("프로젝트관리_전체보기", chkShowAllProj.IsChecked.ToString());
-            Refresh_Sheet_Project();
+            if (m_CustomerTable != null && m_CustomerTable.Rows.Count > 0)
+            {
+                Refresh_Sheet_Project();
+            }
         }
 
         private void dataview_RowDoubleClick(object sender, RowDoubleClickEventArgs e)
@@ -663,7 +669,10 @@ namespace J3Main
 		{
 			// Same key as read in Window_Loaded.
 			m_cfgForm.SetValue("프로젝트관리_숨김보기", chkHidden.IsChecked.ToString());
-			Refresh_Sheet_Project();
+			if (m_CustomerTable != null && m_CustomerTable.Rows.Count > 0)
+			{
+				Refresh_Sheet_Project();
+			}
 		}
 	}
 }
