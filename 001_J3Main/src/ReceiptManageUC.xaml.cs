@@ -1757,7 +1757,7 @@ namespace J3Main
 
 			if (m_receiptOptions.IsVatInclude) // 부가세 포함
 			{
-				if ((tmpDc != 0 && !m_receiptOptions.IsDcChangeTotal) || tmpTax == 0)  // 면세 아이템이거나 할인 자동변경이 아닐때는 공급가 그대로
+				if ((tmpDc != 0 && !m_receiptOptions.IsDcChangeTotal) && tmpTax != 0)  // 면세 아이템이거나 할인 자동변경이 아닐때는 공급가 그대로
 				{
 					if (m_receiptOptions.IsDcChangeTotal)
 					{
@@ -1938,7 +1938,7 @@ namespace J3Main
 
 			sql  = "SELECT nidx, IIF(ISNULL(`savepoint`), 0, `savepoint`) AS `savepoint`, IIF(ISNULL(usepoint), 0, usepoint) AS usepoint, data_updated ";
 			sql += " FROM " + m_table2;
-			sql += string.Format(" WHERE (dealdate = #{0:yyyy-MM-dd}# AND dealidx2 = 0 AND ccode = {1}",
+			sql += string.Format(" WHERE ((dealdate = #{0:yyyy-MM-dd}# AND dealidx2 = 0 AND ccode = {1}",
 				_dealdate.Substring(0, 10), _ccode);
 
 			if (nextMidxInfo != null && Convert.ToInt32(nextMidxInfo["ccode"]) == _ccode)
@@ -1955,7 +1955,7 @@ namespace J3Main
 				sql += string.Format(" AND nidx NOT IN ({0})", strNidxKey);
 			}
 
-			sql += string.Format(") OR dealidx = {0} OR dealidx2 = {0}", _midx);
+			sql += string.Format(") OR dealidx = {0} OR dealidx2 = {0})", _midx);
 
 			if (_bProject)
 			{
@@ -2000,7 +2000,7 @@ namespace J3Main
 				}
 				else
 				{
-					preBeforeRecvbl = DbObject.CustomersTable.GetCurnBalance(_ccode, BizMode.SALE);
+					preBeforeRecvbl = DbObject.CustomersTable.GetCurnBalance(_ccode, m_bizMode.Equals(BizMode.BUY) ? BizMode.BUY : BizMode.SALE);
 				}
 				double tmp = _totalInfo.Amount + _totalInfo.Vat - _totalInfo.Dc;
 				if (m_receiptOptions.IsDcChangeTotal)
