@@ -85,7 +85,7 @@ namespace J3Main
 
             // Margins go to this window's user config, but the printer is one application setting
             // shared by every window that saves it.
-            Properties.Settings.Default.Printer_Receipt = this.cmbPrint_Setting.SelectedItem.ToString();
+            Properties.Settings.Default.Printer_Receipt = this.cmbPrint_Setting.SelectedItem?.ToString() ?? Properties.Settings.Default.Printer_Receipt;
             Properties.Settings.Default.Save();
 
             DialogResult = true;
