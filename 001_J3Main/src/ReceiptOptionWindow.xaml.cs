@@ -301,7 +301,12 @@ namespace J3Main
         {
             // txtNormLen is parsed on every issue-and-print, but its 2–40 range is enforced only
             // when name and spec are split. This is the same range txtNormLen_LostFocus checks.
-            double normLan = Convert.ToDouble(txtNormLen.Text) ;
+            double normLan;
+            if (double.TryParse(txtNormLen.Text, out normLan) == false)
+            {
+                MsgBox.ShowError("규격 넓이 입력오류입니다.\n[ 2 ~ 40 ] 범위 내에서 입력해주십시오.");
+                return;
+            }
 
             if(chkProdSplitNorm.IsChecked == true)
             {
@@ -654,11 +659,12 @@ namespace J3Main
             }
 
 
-            double normLan = Convert.ToDouble(txtNormLen.Text);
+            double normLan;
+            bool isNumber = double.TryParse(txtNormLen.Text, out normLan);
           
                 // An out-of-range value, for example 1 or 45, clears the box and returns focus to
                 // it. Leaving it empty then refills "20".
-                if (normLan < 2 || normLan > 40)
+                if (isNumber == false || normLan < 2 || normLan > 40)
                 {
                     MsgBox.ShowError("규격 넓이 입력오류입니다.\n[ 2 ~ 40 ] 범위 내에서 입력해주십시오.");
                     txtNormLen.Text = String.Empty;
@@ -679,9 +685,9 @@ namespace J3Main
             }
 
 
-            int normLan = Convert.ToInt32(txtNormLen2.Text);
+            int normLan;
 
-            if (normLan < 0 || normLan > 99)
+            if (int.TryParse(txtNormLen2.Text, out normLan) == false || normLan < 0 || normLan > 99)
             {
                 MsgBox.ShowError("규격 글자수 입력오류입니다.\n[ 0~99 ] 범위 내에서 입력해주십시오.");
                 txtNormLen2.Text = String.Empty;
@@ -1426,6 +1432,7 @@ namespace J3Main
             }
             this.chkShowLastReceivable.IsChecked = this.IsShowLastReceivable;
             this.chkAutoCostOffset.IsChecked = this.IsAutoCostOffset;
+            this.chkReceivableContainReceive.IsChecked = this.IsReceivableContainReceive;
             this.chkPrintPoint.IsChecked = this.IsPrintPoint;
             cmbReceivableType.SelectedIndex = IsReceivableType;
         }
