@@ -729,8 +729,8 @@ namespace J3Main
                 }
                 else if (iVatRoundType == 1)
                 {
-                    dSupAmt = Math.Round(Math.Round((dTotAmt / 1.1), 5));
-                    dVat = Math.Round(dTotAmt * 0.1);
+                    dSupAmt = Math.Round(Math.Round((dTotAmt / 1.1), 5), MidpointRounding.AwayFromZero);
+                    dVat = Math.Round(dTotAmt * 0.1, MidpointRounding.AwayFromZero);
                 }
                 else if (iVatRoundType == 2)
                 {
