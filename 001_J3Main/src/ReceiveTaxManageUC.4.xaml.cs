@@ -714,7 +714,7 @@ namespace J3Main
 
             for (int i = 0; i < iCount; i++)
             {
-                DataRow row = m_dtTable_Select.Rows[dataGrid1_Select.GetListIndexByRowHandle(i)];
+                DataRow row = m_dtTable_Select.Rows[i];
 
                 dTotAmt = double.Parse(row["tot_amt_back"].ToString());
                 iTax_yn = int.Parse(row["tax_yn"].ToString());

@@ -28,9 +28,9 @@ namespace J3Main
 
 			for (int iRow = 0; iRow < rowCount; iRow++)
 			{
-				// Row handles follow the grid's visual order, so each one is mapped back to the
-				// DataTable index. CalcCell takes the same handle and resolves it the same way.
-				var row = m_dtTable_Select.Rows[dataGrid1_Select.GetListIndexByRowHandle(iRow)];
+				// Every row of the table is taken by its index, whether the grid's sort or filter
+				// shows it or not. CalcCell takes the same index.
+				var row = m_dtTable_Select.Rows[iRow];
 				iTaxSum = Double.Parse(row["tot_amt_back"].ToString());
 				iTaxRound = int.Parse(row["tax_yn"].ToString());
 				iTax = 0;
@@ -201,7 +201,7 @@ namespace J3Main
 
 		private void CalcCell(int _Row)
 		{
-			var drvTemp = m_dtTable_Select.Rows[dataGrid1_Select.GetListIndexByRowHandle(_Row)];
+			var drvTemp = m_dtTable_Select.Rows[_Row];
 			double dSupAmt = Double.Parse(drvTemp["sup_amt"].ToString());
 			double dVat = Double.Parse(drvTemp["vat"].ToString());
 
@@ -316,7 +316,7 @@ namespace J3Main
 					// comma that Substring(1) strips later.
 					for (int iRow = 0; iRow < rowCount; iRow++)
 					{
-						DataRow dr = m_dtTable.Rows[dataGrid1.GetListIndexByRowHandle(iRow)];
+						DataRow dr = m_dtTable.Rows[iRow];
 
 						if (dr["prnsn"].ToString() == intgers[i].ToString())
 						{
