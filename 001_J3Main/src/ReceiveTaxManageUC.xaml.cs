@@ -605,12 +605,13 @@ namespace J3Main
 				if (dt != null) dt.Dispose();
 
 				dt = GVar.Db.GetDataTable(query);
-				if (dt.Rows.Count == 0) return false;
+				if (dt.Rows.Count == 0) { myProgress.Close(); return false; }
 
 				// A slip with 99 or more detail rows is refused before anything is sent for it.
 				if (dt.Rows.Count >= 99)
 				{
 					System.Windows.MessageBox.Show("내역의 상품건수가 너무 많습니다. 최대 99건까지 가능합니다.", "확인");
+					myProgress.Close();
 					return false;
 				}
 
@@ -622,24 +623,25 @@ namespace J3Main
 				if (m_bTaxKindChange == true)
 				{
 					dtDetail = BaseClasses.ModETax_OpenNet.OPNET_GetBillData(this.m_sTaxCngAPPV);
-					if (dtDetail == null) return false;
+					if (dtDetail == null) { myProgress.Close(); return false; }
 
 					if (m_sTaxCngReason == "01" || m_sTaxCngReason == "05")
 					{
 						DataRow drMaster = dtDetail.Rows[0];
 
-						if (CheckAutoMinusTax(drMaster["pubcode"].ToString()) == false) return false;
+						if (CheckAutoMinusTax(drMaster["pubcode"].ToString()) == false) { myProgress.Close(); return false; }
 
 						// GetEtaxChangeTable edits dtDetail itself, so from here on dtDetail holds
 						// the negated copy that is later passed to ETAX_V3_Data2_Validation.
 						dtTableChange = GetEtaxChangeTable(dtDetail);
+						if (dtTableChange == null) { myProgress.Close(); return false; }
 						dtDisPlayDataTable = GetEtaxChangeDisPlayTable(dtTableChange);
 
 						ETaxV3IssueDiag4Window changeWin = new ETaxV3IssueDiag4Window(dtDisPlayDataTable);
 						changeWin.Owner = this.Owner;
 						bool? bResult = changeWin.ShowDialog();
 
-						if (bResult == false) return false;
+						if (bResult == false) { myProgress.Close(); return false; }
 					}
 				}
 
@@ -653,6 +655,7 @@ namespace J3Main
 				{
 					if (BaseClasses.ModETax_OpenNet.ETAX_V3_Data2_Validation(dtMaster, dtDetail) == false)
 					{
+						myProgress.Close();
 						return false;
 					}
 
@@ -662,6 +665,7 @@ namespace J3Main
 						if (ETaxChange_Send(dtTableChange) == false)
 						{
 							MessageBox.Show("당초 취소분 1장(자동발급) 발급중 오류가 발생하였습니다!");
+							myProgress.Close();
 							return false;
 						}
 					}
