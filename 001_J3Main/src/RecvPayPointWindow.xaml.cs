@@ -91,8 +91,8 @@ namespace J3Main
                 double dPtCash = 0;
                 double dPtCard = 0;
 
-                dPtCash = double.Parse(txtPtPct_Cash.Text.ToString());
-                dPtCard = double.Parse(txtPtPct_Credit.Text.ToString());
+                double.TryParse(txtPtPct_Cash.Text.ToString(), out dPtCash);
+                double.TryParse(txtPtPct_Credit.Text.ToString(), out dPtCard);
 
                 // A rate is written back only if it differs from the value loaded in SetSaveRate.
                 if (dPtCash != m_dPointCash)
@@ -222,10 +222,10 @@ namespace J3Main
             double dPtCard = 0;
 
             if (txtPtPct_Cash.Text != "")
-                dPtCash = double.Parse(txtPtPct_Cash.Text.ToString());
+                double.TryParse(txtPtPct_Cash.Text.ToString(), out dPtCash);
 
             if (txtPtPct_Credit.Text != "")
-                dPtCard = double.Parse(txtPtPct_Credit.Text.ToString());
+                double.TryParse(txtPtPct_Credit.Text.ToString(), out dPtCard);
             // Rates are percentages. The cash rate applies only when m_bCashSaveYn is set;
             // otherwise the card rate applies. Example: an amount of 20000 at a rate of 2.5 gives
             // 500. Setting this text also runs CalPoint through its TextChanged handler.
