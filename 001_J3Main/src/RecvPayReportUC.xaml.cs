@@ -223,7 +223,7 @@ namespace J3Main
             dataGrid1.ClearGrouping();
             GMod.ExportToExcel( dataGrid1);
 
-            if (m_dtTable.Rows.Count> 0)
+            if (m_dtTable != null && m_dtTable.Rows.Count> 0)
             {
                 if (rdoName.IsChecked == true)
                 {
