@@ -607,7 +607,7 @@ namespace J3Main
         if (m_bCloseCompulsoin == false)
         {
           //166-닫기버튼 추가
-          if (DialogResult != true && AssignData() && m_dtTable.Rows[0].RowState == DataRowState.Modified)
+          if (DialogResult != true && m_dtTable != null && m_dtTable.Rows.Count > 0 && AssignData() && m_dtTable.Rows[0].RowState == DataRowState.Modified)
           {
             //==========================================================================================
             //2021-01-30
@@ -720,7 +720,7 @@ namespace J3Main
       }
 
       sql += " m.data_creator, e2.name as data_creator_name, ";
-      sql += " m.data_updater, e3.name as data_updater_name, ";
+      sql += " m.data_updater, e1.name as data_updater_name, ";
       sql += " m.data_updated, m.data_created,";
       // Each balance comes out net of the other. Example: receivable 500 and payable 200 give
       // cur_recvbl 300 and cur_arrear -200.
@@ -739,8 +739,9 @@ namespace J3Main
       sql += " where m.nidx = " + _code;
 
       m_dtTable = GVar.Db.GetDataTable(sql);
-      // Only a null result fails; an empty table is accepted.
-      if (m_dtTable == null)
+      // A failed query fails, and so does an empty result when editing, since there is then
+      // no row to edit.
+      if (m_dtTable == null || (m_saveMode == SaveMode.EDIT && m_dtTable.Rows.Count == 0))
       {
         return false;
       }
@@ -2492,6 +2493,8 @@ namespace J3Main
 
       if (dtpDealdate.DateTime.CompareTo(GVar.ConfigDB.LastClosingDate) <= 0)
       {
+        // An empty previous value means the stored date is being loaded; there is nothing to restore.
+        if (e.OldValue == null) return;
         string _sMessage = string.Format("마감일({0:yyyy-MM-dd}) 이전으로 일자를 변경할 수 없습니다.\n\n" +
             "[마감해제] 후 처리가 가능합니다.", GVar.ConfigDB.LastClosingDate);
         MjLib.MsgBox.ShowInformation(_sMessage, "");
