@@ -192,10 +192,10 @@ namespace J3Main
             //
             // 일련번호 처리...
             //
-            if (m_bizMode == BizMode.SALE)
+            if (m_bizMode == BizMode.SALE && MasterIndex == -1)
             {
-                // This runs after RefreshMaster, so the serial, book and issue boxes end up
-                // holding the next free numbers rather than the loaded row's values.
+                // This runs after RefreshMaster, so only a new invoice gets the next free numbers
+                // in the serial, book and issue boxes; a loaded row keeps its stored values.
                 SetStartSerial();
             }
 
@@ -285,7 +285,7 @@ namespace J3Main
         private void Window_Closing(object sender, DevExpress.Xpf.Docking.Base.ItemCancelEventArgs e)
         {
             // 마지막 Row를 삭제처리
-            if (MasterIndex != -1 && m_dtTableDet.Rows.Count <= 1)
+            if (MasterIndex != -1 && m_dtTableDet != null && m_dtTableDet.Rows.Count <= 1)
             {
                 // One row or fewer means only the blank input row exists, so a saved header
                 // without lines is removed on close.
@@ -1634,7 +1634,7 @@ namespace J3Main
 
                     // 다음 검색Row에 데이타 대입...
                     var nextRowHandle = dataGrid1.GetRowHandleByListIndex(listindex);
-                    InputProduct(nextRowHandle, m_prodFindedTable.Rows[i + 1], false);
+                    InputProduct(listindex, m_prodFindedTable.Rows[i + 1], false);
                 }
             }
                 // 변경된 건은 각각 UPDATE 처리
