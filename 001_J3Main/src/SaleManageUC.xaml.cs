@@ -524,7 +524,7 @@ namespace J3Main
         private void btnMonthPrev_Click(object sender, RoutedEventArgs e)
         {
             btnDate.Content = GetDate1().AddMonths(-1).ToString("yyyy-MM");
-            dtpDate.DateTime = DateTime.Parse(GetDate1() + "-01");
+            dtpDate.DateTime = GetDate1();
             DoRefreshSheet(false);
         }
 
@@ -532,7 +532,7 @@ namespace J3Main
         private void btnMonthNext_Click(object sender, RoutedEventArgs e)
         {
             btnDate.Content = GetDate1().AddMonths(1).ToString("yyyy-MM");
-            dtpDate.DateTime = DateTime.Parse(GetDate1() + "-01");
+            dtpDate.DateTime = GetDate1();
             DoRefreshSheet(false);
         }
 
