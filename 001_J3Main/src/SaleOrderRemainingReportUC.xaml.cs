@@ -414,8 +414,8 @@ namespace J3Main
             sql += " UNION ALL";
 
             sql += " SELECT '매출' as cate, m.ccode, d.pcode, SUM(d.qty - d.out_tot_qty) as residual_qty";
-            sql += " FROM buy_ord_m as m";
-            sql += " INNER JOIN buy_ord_d as d on (m.midx = d.midx)";
+            sql += " FROM sale_ord_m as m";
+            sql += " INNER JOIN sale_ord_d as d on (m.midx = d.midx)";
             sql += " WHERE ";
 
             // 거래처 코드 조건이 맞을 때
