@@ -434,10 +434,9 @@ namespace J3Main
                 // Total is then supply + VAT − discount.
                 txtDcAmount = Math.Round((double)m_dtRowDet["dc"] / txtOrderQty * txtProceedQty);
                 txtTotalAmount = txtSubAmount + txtVatAmount - txtDcAmount;
-                // Box and piece counts are rounded per unit before being multiplied by the
-                // delivered quantity.
-                txtBoxQty = Math.Round((double)m_dtRowDet["box_qty"] / txtOrderQty) * txtProceedQty;
-                txtPceQty = Math.Round((double)m_dtRowDet["pce_qty"] / txtOrderQty) * txtProceedQty;
+                // Box and piece counts are prorated to the delivered quantity and then rounded.
+                txtBoxQty = Math.Round((double)m_dtRowDet["box_qty"] / txtOrderQty * txtProceedQty);
+                txtPceQty = Math.Round((double)m_dtRowDet["pce_qty"] / txtOrderQty * txtProceedQty);
             }
 
             saleDetRow["qty"] = txtProceedQty;
