@@ -257,5 +257,29 @@ namespace J3Main.Tests.Client
             Assert.Equal(2, CashBookTable.GetAccountSums(GVar.Db, day, day, 1, false).Rows.Count);
             Assert.Equal(5700d, CashBookTable.GetAccountSums(GVar.Db, day, day, 0, true).Rows[0]["outlay"]);
         }
+
+        [Fact]
+        public void AGeneralSlipsLinesGetTheirCashAmountWhenInserted()
+        {
+            // A cash sale entered as a debit to cash and a credit to sales: the sales line is paid in cash.
+            var mst = new AccountBookMstTable(GVar.Db);
+            var det = new AccountBookDetTable(GVar.Db);
+            DataRow slip = mst.GetNewRow(GVar.Db.GetEmptyDataTable("accountbook_m"));
+            slip["dealdate"] = new DateTime(2024, 7, 10);
+            slip["ocode"] = 1;
+            slip["input_type"] = (int)DataInputPath.BASIC;
+            Assert.True(mst.InsertRow(slip));
+            DataTable lines = GVar.Db.GetEmptyDataTable("accountbook_d");
+            foreach (object[] l in new[] { new object[] { AccountBookType.Debit, "10100", "dr_amt" }, new object[] { AccountBookType.Credit, "40100", "cr_amt" } })
+            {
+                DataRow line = det.GetNewRow(lines);
+                line["midx"] = slip["midx"];
+                line["slip_type"] = l[0];
+                line["account_code"] = l[1];
+                line[(string)l[2]] = 30000d;
+                Assert.True(det.InsertRow(line, slip));
+            }
+            Assert.Equal(1, Count("accountbook_d", "midx = " + slip["midx"] + " AND account_code = '40100' AND cash_amt = 30000"));
+        }
     }
 }
