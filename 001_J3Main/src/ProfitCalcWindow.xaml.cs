@@ -825,7 +825,7 @@ namespace J3Main
                     case "3": // 입고수정데이타
                         sSql = string.Empty;
                         sSql = " update stock_edit set";
-                        sSql = sSql + " price =" + Math.Round(dPrice * dqty, GVar.ConfigDB.OptPriceDecNum);
+                        sSql = sSql + " price =" + Math.Round(dPrice / dqty, GVar.ConfigDB.OptPriceDecNum);
 
                         sSql += " where ";
                         sSql = sSql + " nidx = " + row["midx"];
@@ -1094,7 +1094,7 @@ namespace J3Main
                     case "3": // 입고수정데이타
                         sSql = string.Empty;
                         sSql = " update stock_edit set";
-                        sSql = sSql + " price =" + Math.Round(dPrice * dqty, GVar.ConfigDB.OptPriceDecNum);
+                        sSql = sSql + " price =" + Math.Round(dPrice / dqty, GVar.ConfigDB.OptPriceDecNum);
 
                         sSql += " where ";
                         sSql = sSql + " nidx = " + row["midx"];
