@@ -1228,7 +1228,7 @@ namespace J3Main
             sSql += " 1 as maintype,  t.pcode as pcode, d.scode, t.qty as qnt, s.midx, s.dealdate, p.buyprice as bprice, d.seq, s.ccode, d.pcode as setcode ";
             sSql += " FROM ((((sale_m AS s ";
             sSql += " INNER JOIN sale_d AS d ON s.midx = d.midx) ";
-            sSql += " INNER JOIN sale_d_set AS t ON d.midx = t.midx) ";
+            sSql += " INNER JOIN sale_d_set AS t ON (d.midx = t.midx AND d.seq = t.seq)) ";
             sSql += " INNER JOIN product_m as m on m.code = t.pcode) ";
             sSql += " INNER JOIN product_d as p on (m.code = p.pcode and p.ocode = " + GVar.LoginUser.OfficeCode + "))";
             sSql += " WHERE ";
@@ -1371,7 +1371,7 @@ namespace J3Main
             sSql += " 5 as part,  t.pcode as pcode, d.scode, t.qty * -1 as qnt, 0 as price, s.dealdate, s.midx as midx, t.seq as seq ";
             sSql += " FROM (((sale_m AS s ";
             sSql += " INNER JOIN sale_d AS d ON s.midx = d.midx) ";
-            sSql += " INNER JOIN sale_d_set AS t ON d.midx = t.midx) ";
+            sSql += " INNER JOIN sale_d_set AS t ON (d.midx = t.midx AND d.seq = t.seq)) ";
             sSql += " INNER JOIN product_m as p on p.code = t.pcode) ";
             sSql += " WHERE s.dealdate BETWEEN #" + _sDataFrom + "# AND #" + this.dtpDate.Text2 + "#";
             sSql += " AND t.qty < 0 ";
@@ -1488,7 +1488,7 @@ namespace J3Main
             sSql = sSql + " IIF(ISNULL(sum(t.qty)), 0, sum(t.qty)) AS sumqnt ";
             sSql = sSql + " FROM ((sale_m AS s ";
             sSql = sSql + " INNER JOIN sale_d AS d ON s.midx = d.midx) ";
-            sSql = sSql + " INNER JOIN sale_d_set AS t ON d.midx = t.midx) ";
+            sSql = sSql + " INNER JOIN sale_d_set AS t ON (d.midx = t.midx AND d.seq = t.seq)) ";
 
             sSql = sSql + " where";
             sSql = sSql + " s.dealdate between #" + _sDataFrom + "# AND #" + _sDataTo + "#";
@@ -1587,7 +1587,7 @@ namespace J3Main
             sSql += " 1 as maintype,  t.pcode as pcode, d.scode, t.qty as qnt, s.midx, s.dealdate, p.buyprice as bprice, d.seq, s.ccode, d.pcode as setcode ";
             sSql += " FROM ((((sale_m AS s ";
             sSql += " INNER JOIN sale_d AS d ON s.midx = d.midx) ";
-            sSql += " INNER JOIN sale_d_set AS t ON d.midx = t.midx) ";
+            sSql += " INNER JOIN sale_d_set AS t ON (d.midx = t.midx AND d.seq = t.seq)) ";
             sSql += " INNER JOIN product_m as m on m.code = t.pcode) ";
             sSql += " INNER JOIN product_d as p on (m.code = p.pcode and p.ocode = " + GVar.LoginUser.OfficeCode + "))";
             sSql += " WHERE ";
