@@ -520,3 +520,25 @@ CREATE TABLE IF NOT EXISTS buy_tax_d (
   data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
   PRIMARY KEY (midx, seq)
 );
+
+-- FIFO costing of the stock carry-forward (ModProdCalc, ProdCalcTests): storehouses, opening stock,
+-- moves, corrections and the components of set lines, the columns its queries read.
+CREATE TABLE IF NOT EXISTS storehouses (code INT NOT NULL PRIMARY KEY);
+CREATE TABLE IF NOT EXISTS stock_begin (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  yyyymm INT NOT NULL DEFAULT 0, pcode INT NOT NULL, ocode INT NOT NULL, scode INT NOT NULL,
+  qty DOUBLE NOT NULL DEFAULT 0, price DOUBLE NOT NULL DEFAULT 0, data_created DATETIME NULL
+);
+CREATE TABLE IF NOT EXISTS stock_move (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY, dealdate DATE NOT NULL, pcode INT NOT NULL,
+  ocode_o INT NOT NULL, scode_o INT NOT NULL, ocode_i INT NOT NULL, scode_i INT NOT NULL,
+  qty DOUBLE NOT NULL DEFAULT 0, price DOUBLE NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS stock_edit (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY, dealdate DATE NOT NULL, pcode INT NOT NULL,
+  ocode INT NOT NULL, scode INT NOT NULL, qty DOUBLE NOT NULL DEFAULT 0, price DOUBLE NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS sale_d_set (
+  midx INT NOT NULL, seq INT NOT NULL, pcode INT NOT NULL, qty DOUBLE NOT NULL DEFAULT 0,
+  PRIMARY KEY (midx, seq, pcode)
+);
