@@ -2009,7 +2009,14 @@ namespace J3Main
 
                             dQty = dFindOutQty + dInQty;
                             dAvgPrice = dJegoPrice + dAvgPrice;
-                            dLastAvg = Math.Round(dAvgPrice / dQty, 2);
+                            if (dQty != 0)
+                            {
+                                dLastAvg = Math.Round(dAvgPrice / dQty, 2);
+                            }
+                            else
+                            {
+                                dLastAvg = 0;
+                            }
 
                             DataRow row2 = this.m_dTMoveTable_Back.NewRow();
                             m_iMoveSeq++;
