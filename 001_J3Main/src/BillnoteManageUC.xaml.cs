@@ -491,8 +491,8 @@ namespace J3Main
             sql += " INNER JOIN code_dictionary AS e ON (a.billstat = e.code AND e.cate_code = 14)";
             sql += " LEFT JOIN customers AS f ON a.ccode2 = f.code";
 
-            sql += " INNER JOIN employees AS g ON a.data_updater=g.code";
-            sql += " INNER JOIN employees AS h ON a.data_creator=h.code";
+            sql += " INNER JOIN employees AS g ON a.data_creator=g.code";
+            sql += " INNER JOIN employees AS h ON a.data_updater=h.code";
             sql += " LEFT JOIN billnote_begin AS i ON a.code=i.code";
             return sql;
         }
