@@ -1158,8 +1158,8 @@ namespace J3Main
             }
 
             // A saved printer that is no longer installed leaves nothing selected. The default
-            // queue is then chosen and PrinterName updated. SaveOptions reads SelectedItem and
-            // relies on a selection existing.
+            // queue is then chosen and PrinterName updated. With no selection SaveOptions keeps
+            // the saved printer.
             cmbPrinter.SelectedItem = PrinterName;
             if (cmbPrinter.SelectedItem == null)
             {
@@ -1449,7 +1449,7 @@ namespace J3Main
             this.m_cfgForm.SetValue("도장종류", this.cmbSealKind.SelectedValue.ToString());
             // The printer name goes to application settings and is persisted by the Save call at
             // the end.
-            Properties.Settings.Default.Printer_Receipt = this.cmbPrinter.SelectedItem.ToString();
+            Properties.Settings.Default.Printer_Receipt = this.cmbPrinter.SelectedItem?.ToString() ?? Properties.Settings.Default.Printer_Receipt;
             this.m_cfgForm.SetValue("부가세포함", this.chkVatInclude.IsChecked.ToString());
             this.m_cfgForm.SetValue("두장씩인쇄", this.chkPrintTwoSheet.IsChecked.ToString());
             this.m_cfgForm.SetValue("미리보기생략", this.chkSkipPreview.IsChecked.ToString());
