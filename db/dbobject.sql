@@ -542,3 +542,24 @@ CREATE TABLE IF NOT EXISTS sale_d_set (
   midx INT NOT NULL, seq INT NOT NULL, pcode INT NOT NULL, qty DOUBLE NOT NULL DEFAULT 0,
   PRIMARY KEY (midx, seq, pcode)
 );
+
+-- Receipt layouts and their lines (PosReceiptSetUpWindow through ReceiptTable).
+CREATE TABLE IF NOT EXISTS receipt_m (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  name VARCHAR(30) NOT NULL DEFAULT '',
+  r_type INT NOT NULL DEFAULT 0,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS receipt_d (
+  nidx INT NOT NULL,
+  seq INT NOT NULL,
+  rcode INT NOT NULL DEFAULT 0,
+  prod_length INT NOT NULL DEFAULT 0, qty_length INT NOT NULL DEFAULT 0, price_lenght INT NOT NULL DEFAULT 0, total_lenght INT NOT NULL DEFAULT 0,
+  bigfontyn TINYINT(1) NOT NULL DEFAULT 0,
+  `memo` VARCHAR(100) NOT NULL DEFAULT '',
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
+  PRIMARY KEY (nidx, seq)
+);

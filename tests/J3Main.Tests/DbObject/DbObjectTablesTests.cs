@@ -227,5 +227,31 @@ namespace J3Main.Tests.DbObjectTests
             Assert.Equal("김대리", CustomerContactTable.GetName("2", GVar.Db));
             Assert.Equal("", CustomerContactTable.GetName("x", GVar.Db));
         }
+
+        [Fact]
+        public void ReceiptLayoutLineIsSavedUnderTheLayoutItBelongsTo()
+        {
+            var table = new ReceiptTable(GVar.Db);
+            int Layout(string name)
+            {
+                DataRow m = table.GetNewRow(GVar.Db.GetEmptyDataTable("receipt_m"));
+                m["name"] = name;
+                m["data_creator"] = m["data_updater"] = 7;
+                Assert.True(table.InsertRow_Mast(m));
+                return (int)m["nidx"];
+            }
+            int first = Layout("기본"), second = Layout("간이");
+
+            // A line added later to the first layout, as PosReceiptSetUpWindow adds it.
+            DataRow line = table.GetNewRow(GVar.Db.GetEmptyDataTable("receipt_d"));
+            line["nidx"] = first;
+            line["seq"] = 1;
+            line["rcode"] = 3;
+            line["data_creator"] = line["data_updater"] = 7;
+            Assert.True(table.InsertRow_Det(line));
+            Assert.Equal(first, line["nidx"]);
+            Assert.Equal(1, Count("receipt_d", "nidx = " + first + " AND seq = 1 AND rcode = 3"));
+            Assert.Equal(0, Count("receipt_d", "nidx = " + second));
+        }
     }
 }
