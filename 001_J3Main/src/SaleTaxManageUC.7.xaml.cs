@@ -268,7 +268,7 @@ namespace J3Main
             int iVatRoundType = GVar.ConfigDB.OptTaxRoundType;
             for (int i = 0; i < m_dtTable_Select.Rows.Count; i++)
             {
-                DataRow row = m_dtTable_Select.Rows[dataGrid1_Select.GetListIndexByRowHandle(i)];
+                DataRow row = m_dtTable_Select.Rows[i];
                 double dTotAmt = double.Parse(row["tot_amt_back"].ToString());
                 Func<double, double> round = iVatRoundType == 1 ? (Func<double, double>)Math.Round
                                            : iVatRoundType == 2 ? (Func<double, double>)Math.Ceiling : Math.Truncate;
