@@ -270,7 +270,7 @@ namespace J3Main
             {
                 DataRow row = m_dtTable_Select.Rows[i];
                 double dTotAmt = double.Parse(row["tot_amt_back"].ToString());
-                Func<double, double> round = iVatRoundType == 1 ? (Func<double, double>)Math.Round
+                Func<double, double> round = iVatRoundType == 1 ? (Func<double, double>)(x => Math.Round(x, MidpointRounding.AwayFromZero))
                                            : iVatRoundType == 2 ? (Func<double, double>)Math.Ceiling : Math.Truncate;
                 double dSupAmt = round(Math.Round(dTotAmt / 1.1, 5));
                 double dVat = round(dTotAmt * 0.1);
