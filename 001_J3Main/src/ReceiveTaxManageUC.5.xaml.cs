@@ -45,7 +45,7 @@ namespace J3Main
 				}
 				else if (iRoundType == 1)
 				{
-					iTax = Math.Round(Math.Round(iTaxSum/ 1.1, 5));
+					iTax = Math.Round(Math.Round(iTaxSum/ 1.1, 5), MidpointRounding.AwayFromZero);
 				}
 				else if (iRoundType == 2)
 				{
@@ -161,7 +161,7 @@ namespace J3Main
 				}
 				else if (bVatInclude == 1)
 				{
-					fTax = Math.Round(Math.Round(fAmtNew / 11, 5));
+					fTax = Math.Round(Math.Round(fAmtNew / 11, 5), MidpointRounding.AwayFromZero);
 				}
 				else if (bVatInclude == 2)
 				{
