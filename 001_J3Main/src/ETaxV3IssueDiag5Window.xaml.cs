@@ -531,7 +531,7 @@ namespace J3Main
                     }
                     else if (iTax == 1)
                     {
-                        dAmt2 = Math.Round(Math.Round(dAmt / 1.1, 5));
+                        dAmt2 = Math.Round(Math.Round(dAmt / 1.1, 5), MidpointRounding.AwayFromZero);
                         dAmt3 = dAmt - dAmt2;
                     }
                     else if (iTax == 2)
@@ -546,15 +546,14 @@ namespace J3Main
                     {
                         dAmt2 = dAmt;
                         // VAT-exclusive: VAT is 10% of the supply. Example with 12345: 1234.5
-                        // becomes 1234 by truncating, 1234 by Math.Round (midpoints round to even)
-                        // and 1235 by ceiling. For a negative return amount of -12345, all three
-                        // give -1234.
+                        // becomes 1234 by truncating, 1235 by rounding and 1235 by ceiling. For a
+                        // negative return amount of -12345 they give -1234, -1235 and -1234.
                         dAmt3 = Math.Truncate(dAmt2 * 0.1);
                     }
                     else if (iTax == 1)
                     {
                         dAmt2 = dAmt;
-                        dAmt3 = Math.Round(dAmt2 * 0.1);
+                        dAmt3 = Math.Round(dAmt2 * 0.1, MidpointRounding.AwayFromZero);
                     }
                     else if (iTax == 2)
                     {
