@@ -1888,7 +1888,7 @@ namespace J3Main
                 }
                 else if (intRoundingType == 1) // 반올림...
                 {
-                    vat = System.Math.Round(System.Math.Round(value / 11, 5));
+                    vat = System.Math.Round(System.Math.Round(value / 11, 5), System.MidpointRounding.AwayFromZero);
                 }
                 else if (intRoundingType == 2) // 절사...
                 {
@@ -2202,8 +2202,8 @@ namespace J3Main
             }
 
             // For tax-separate lines VAT is 10% of qty × price. E.g. 2 × 1,234 = 2,468 gives VAT
-            // 246.8, which becomes 247 in mode 0 and mode 1 and 246 in mode 2. Math.Round without
-            // a mode sends exact halves to the even neighbour.
+            // 246.8, which becomes 247 in mode 0 and mode 1 and 246 in mode 2. Mode 1 rounds exact
+            // halves away from zero.
             double dTotalSupAmt = dQty * dPrice;
             if (intVatType == 0)            // 0 : 과세(일반 or 별도)...
             {
@@ -2214,7 +2214,7 @@ namespace J3Main
                 }
                 else if (intRoundingType == 1) // 반올림...
                 {
-                    dVat = System.Math.Round(dSupAmt * 0.1);
+                    dVat = System.Math.Round(dSupAmt * 0.1, System.MidpointRounding.AwayFromZero);
                 }
                 else if (intRoundingType == 2) // 절사...
                 {
@@ -2233,7 +2233,7 @@ namespace J3Main
                 }
                 else if (intRoundingType == 1) // 반올림...
                 {
-					dSupAmt = System.Math.Round(System.Math.Round(dTotalSupAmt / 1.1, 5));
+					dSupAmt = System.Math.Round(System.Math.Round(dTotalSupAmt / 1.1, 5), System.MidpointRounding.AwayFromZero);
                 }
                 else if (intRoundingType == 2) // 절사...
                 {
