@@ -222,7 +222,7 @@ namespace J3Main
             // as they change, or on closing.
             m_cfgForm.SetValue("위쪽여백", txtUpMargin.Text.ToString());
             m_cfgForm.SetValue("왼쪽여백", txtLeftMargin.Text.ToString());
-            Settings.Default.Printer_BillPrint = cmbPrint_Setting.SelectedItem.ToString();
+            Settings.Default.Printer_BillPrint = cmbPrint_Setting.SelectedItem?.ToString() ?? Settings.Default.Printer_BillPrint;
             Settings.Default.Save();
             FloatMsg.Show(Properties.Resources.MSG_SAVE_SUCC, Owner);
             DialogResult = true;
