@@ -75,7 +75,7 @@ namespace J3Main
 
             // Runs even when the printer group is collapsed, so it stores whichever printer
             // SetPrint selected.
-            Properties.Settings.Default.Printer_Tax = cmbPrint_Setting.SelectedItem.ToString();
+            Properties.Settings.Default.Printer_Tax = cmbPrint_Setting.SelectedItem?.ToString() ?? Properties.Settings.Default.Printer_Tax;
             Properties.Settings.Default.Save();
 
             // Setting DialogResult closes the dialog and makes ShowDialog return true.
