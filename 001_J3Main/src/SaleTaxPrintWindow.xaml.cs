@@ -500,7 +500,7 @@ namespace J3Main
         private void Last_Setting()
         {
             GVar.ConfigPC.SetValue("세금계산서인쇄_용지선택", cmbPaperStyle.SelectedIndex.ToString());
-            Settings.Default.Printer_ETax = cmbPrint_Setting.SelectedItem.ToString();
+            Settings.Default.Printer_ETax = cmbPrint_Setting.SelectedItem?.ToString() ?? Settings.Default.Printer_ETax;
             Settings.Default.Save();
             GVar.ConfigPC.SetValue("세금계산서인쇄_사업장설정", cmbOffice.SelectedValue.ToString());
             GVar.ConfigPC.SetValue("세금계산서인쇄_상품명폰트", cmbFontSize.Text.ToString());
