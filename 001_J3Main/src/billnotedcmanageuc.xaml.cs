@@ -221,8 +221,8 @@ namespace J3Main
             QStr += " INNER JOIN customers AS d ON a.ccode = d.code";
             QStr += " INNER JOIN code_dictionary AS e ON (a.billstat = e.code AND e.cate_code = 14)"; //어음상태
             QStr += " LEFT JOIN customers AS f ON a.ccode2 = f.code";
-            QStr += " INNER JOIN employees AS g ON a.data_updater=g.code";
-            QStr += " INNER JOIN employees AS h ON a.data_creator=h.code";
+            QStr += " INNER JOIN employees AS g ON a.data_creator=g.code";
+            QStr += " INNER JOIN employees AS h ON a.data_updater=h.code";
             return QStr;
         }
         /// <summary>
