@@ -173,9 +173,9 @@ namespace J3Main
 			if (cmbStoreHouses.SelectedIndex > 0)
 				strQuery += " AND se.scode = " + cmbStoreHouses.SelectedValue;
 
-			// A positive product code overrides the name and category filters. The code must parse
-			// as an integer, or this line throws.
-			if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+			// A positive product code overrides the name and category filters. A code that is not
+			// a number counts as none.
+			if (GMod.ConvertToInt(fbProduct.Code) > 0)
 				strQuery += " AND se.pcode = " + fbProduct.Code;
 			else
 			{
