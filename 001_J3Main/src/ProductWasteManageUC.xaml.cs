@@ -278,7 +278,7 @@ namespace J3Main
 
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
             {
-                if (fbProduct.Code != string.Empty && (int.Parse(fbProduct.Code) > 0))
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 {
                     sqlWhere = sqlWhere + " AND d.pcode = " + fbProduct.Code;
                 }
