@@ -183,9 +183,9 @@ namespace J3Main
 
 
 
-            // int.Parse throws on a non-numeric code. A code of 0 or below counts as no product,
-            // so the name match and the VAT filter apply instead.
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            // A non-numeric code, or one of 0 or below, counts as no product, so the name match
+            // and the VAT filter apply instead.
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 sWHERE += " AND sd.pcode = " + fbProduct.Code;
             }
@@ -419,7 +419,7 @@ namespace J3Main
             result += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", dtpDate.Text1, dtpDate.Text2);
             result += _sWHERE;
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 result += " AND sd.pcode = " + fbProduct.Code;
             }
