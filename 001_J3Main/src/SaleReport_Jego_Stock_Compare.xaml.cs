@@ -80,7 +80,7 @@ namespace J3Main
             if (cmbOffice.SelectedIndex > 0) { sSQL += " AND s.ocode_i = " + cmbOffice.SelectedValue.ToString(); }
             if (cmbStoreHouses.SelectedIndex > 0) { sSQL += " AND s.scode_i = " + cmbStoreHouses.SelectedValue.ToString(); }
             sSQL += " AND p.stock_mng_yn = true";
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0) { sSQL += " AND s.pcode = " + fbProduct.Code; }
+            if (GMod.ConvertToInt(fbProduct.Code) > 0) { sSQL += " AND s.pcode = " + fbProduct.Code; }
             else
             {
                 if (fbProduct.Text != string.Empty) { sSQL += " AND p.name LIKE '" + (fbProduct.Text ?? string.Empty).Replace("'", "''") + "'"; }
@@ -114,7 +114,7 @@ namespace J3Main
             if (cmbOffice.SelectedIndex > 0) { sSQL += " AND s.ocode_o = " + cmbOffice.SelectedValue.ToString(); }
             if (cmbStoreHouses.SelectedIndex > 0) { sSQL += " AND s.scode_o = " + cmbStoreHouses.SelectedValue.ToString(); }       
             sSQL += " AND p.stock_mng_yn = true";
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0) { sSQL += " AND s.pcode = " + fbProduct.Code; }
+            if (GMod.ConvertToInt(fbProduct.Code) > 0) { sSQL += " AND s.pcode = " + fbProduct.Code; }
             else
             {
                 if (fbProduct.Text != string.Empty) { sSQL += " AND p.name LIKE '" + (fbProduct.Text ?? string.Empty).Replace("'", "''") + "'"; }
@@ -189,7 +189,7 @@ namespace J3Main
             if (cmbOffice.SelectedIndex > 0) { sSQL += " AND s.ocode_i = " + cmbOffice.SelectedValue.ToString(); }
             if (cmbStoreHouses.SelectedIndex > 0) { sSQL += " AND s.scode_i = " + cmbStoreHouses.SelectedValue.ToString(); }
             sSQL += " AND p.stock_mng_yn = true";
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0) { sSQL += " AND s.pcode = " + fbProduct.Code; }
+            if (GMod.ConvertToInt(fbProduct.Code) > 0) { sSQL += " AND s.pcode = " + fbProduct.Code; }
             else
             {
                 if (fbProduct.Text != string.Empty) { sSQL += " AND p.name LIKE '" + (fbProduct.Text ?? string.Empty).Replace("'", "''") + "'"; }
@@ -224,7 +224,7 @@ namespace J3Main
             if (cmbOffice.SelectedIndex > 0) { sSQL += " AND s.ocode_o = " + cmbOffice.SelectedValue.ToString(); }
             if (cmbStoreHouses.SelectedIndex > 0) { sSQL += " AND s.scode_o = " + cmbStoreHouses.SelectedValue.ToString(); }
             sSQL += " AND p.stock_mng_yn = true";
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0) { sSQL += " AND s.pcode = " + fbProduct.Code; }
+            if (GMod.ConvertToInt(fbProduct.Code) > 0) { sSQL += " AND s.pcode = " + fbProduct.Code; }
             else
             {
                 if (fbProduct.Text != string.Empty) { sSQL += " AND p.name LIKE '" + (fbProduct.Text ?? string.Empty).Replace("'", "''") + "'"; }
