@@ -186,7 +186,7 @@ namespace J3Main.DbObject
             else if (_saveMode == SaveMode.EDIT) 
             {
                 // 나입니다라는 코드 수정 불가
-                if (_dtRow[this.KeyField].Equals("0"))
+                if (Convert.ToString(_dtRow[this.KeyField]) == "0")
                 {
                     LastInvalidErrCode = InvalidErrorType.SYSTEM_DATA;
                     LastInvalidErrMessage = Properties.Resources.MSG_DONT_EDIT_DEF_DATA;
