@@ -144,7 +144,7 @@ namespace J3Main.DbObject
             }
             else if (_saveMode == SaveMode.EDIT)
             {
-                if (_dtRow[KeyField].Equals("0"))
+                if (Convert.ToString(_dtRow[KeyField]) == "0")
                 {
                     LastInvalidErrCode = InvalidErrorType.SYSTEM_DATA;
                     LastInvalidErrMessage = Properties.Resources.MSG_DONT_EDIT_DEF_DATA;
