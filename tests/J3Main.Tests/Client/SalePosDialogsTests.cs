@@ -209,5 +209,27 @@ namespace J3Main.Tests.Client
             Assert.Equal(162d, line["vat"]);
             Assert.Equal(1782d, line["tot_amt"]);
         }
+
+        [Fact]
+        public void LinesCopiedAtAPercentTakeTheirScaledDiscountOffTheAmounts()
+        {
+            // SaleCustChangeDialog's "copy at 90%" of a line of 2 x 1,000 with a discount of 100.
+            GVar.ConfigDB = new Options(GVar.Db);
+            GVar.Db.ExecuteNonQuery("INSERT INTO customers (code, comp_name, vattype) VALUES (34, '복사상사', 0)");
+            DataTable lines = GVar.Db.GetEmptyDataTable("sale_d");
+            DataRow line = new SaleDetTable(GVar.Db, BizMode.SALE).GetNewRow(lines);
+            line["pcode"] = 73;
+            line["qty"] = 2d;
+            line["price"] = 1000d;
+            line["dc"] = 100d;
+            line["tax_type"] = (int)TaxType.NORMAL_TAX;
+            DataRow cust = GVar.Db.GetDataTable("SELECT code, vattype FROM customers WHERE code = 34").Rows[0];
+
+            FnPrice.SaleReCalcPrice(GVar.Db, lines, cust, FnPrice.PriceReCalcKind.COPY, 90, BizMode.SALE, 1, new DateTime(2024, 9, 2));
+            Assert.Equal(900d, line["price"]);
+            Assert.Equal(90d, line["dc"]);
+            Assert.Equal(1710d, line["sup_amt"]);
+            Assert.Equal(1710d, line["tot_amt"]);
+        }
     }
 }
