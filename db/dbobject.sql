@@ -450,6 +450,15 @@ CREATE TABLE IF NOT EXISTS offices (
   name VARCHAR(50) NOT NULL DEFAULT ''
 );
 
+-- Order notices; one sent to all offices is a row per office, tied by noticegroup (OrdNoticeTable).
+CREATE TABLE IF NOT EXISTS ordnotice (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ocode INT NOT NULL DEFAULT 0, biztype TINYINT NOT NULL DEFAULT 0,
+  title VARCHAR(100) NOT NULL DEFAULT '', cont TEXT NULL, ccode INT NULL, noticegroup INT NOT NULL DEFAULT 0,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
 CREATE TABLE IF NOT EXISTS product_category (
   code INT NOT NULL PRIMARY KEY,
   code2 VARCHAR(9) NOT NULL DEFAULT '',

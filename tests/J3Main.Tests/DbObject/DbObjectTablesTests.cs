@@ -253,5 +253,17 @@ namespace J3Main.Tests.DbObjectTests
             Assert.Equal(1, Count("receipt_d", "nidx = " + first + " AND seq = 1 AND rcode = 3"));
             Assert.Equal(0, Count("receipt_d", "nidx = " + second));
         }
+
+        [Fact]
+        public void EditingANoticeSentToAllOfficesKeepsEachOfficesCopy()
+        {
+            // OrderNoticeSaveWindow's edit of the lead row (noticegroup = its nidx) of a notice copied to offices 2 and 3.
+            GVar.Db.ExecuteNonQuery("INSERT INTO ordnotice (nidx, ocode, biztype, title, noticegroup) VALUES (1, 1, 1, '휴무', 1), (2, 2, 1, '휴무', 1), (3, 3, 1, '휴무', 1)");
+            DataRow lead = GVar.Db.GetDataTable("SELECT * FROM ordnotice WHERE nidx = 1").Rows[0];
+            lead["title"] = "휴무 안내";
+            Assert.True(new OrdNoticeTable(GVar.Db).UpdateRow(lead, true));
+            Assert.Equal(1, Count("ordnotice", "ocode = 2 AND title = '휴무 안내' AND noticegroup = 1"));
+            Assert.Equal(1, Count("ordnotice", "ocode = 3 AND title = '휴무 안내' AND noticegroup = 1"));
+        }
     }
 }
