@@ -734,7 +734,7 @@ namespace J3Main
         /// </summary>
         private void dataGrid1_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            string cr = this.dataGrid1.CurrentColumn.FieldName;
+            string cr = this.dataGrid1.CurrentColumn != null ? this.dataGrid1.CurrentColumn.FieldName : string.Empty;
 
             if (cr == REGIST_FIELD_NAME)
             {
