@@ -546,7 +546,7 @@ namespace J3Main
 
         private void dataGrid_cust_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            string selectedColumn = dataGrid_cust.CurrentColumn.FieldName;
+            string selectedColumn = dataGrid_cust.CurrentColumn != null ? dataGrid_cust.CurrentColumn.FieldName : string.Empty;
             // A click in the regist column turns the selection rectangle off, so the checkbox
             // toggles just that row. Elsewhere the rectangle follows the multi-select checkbox.
             if(selectedColumn == REGIST_FIELD_NAME)
