@@ -572,6 +572,7 @@ namespace J3Main
                     {
                         // Each line is one key letter followed directly by the product's code1.
                         // For example, "C12345" gives key "C" and code "12345".
+                        if (strData[i].Length == 0) continue;
                         sKey = strData[i].Substring(0, 1);
                         sCode1 = strData[i].Substring(1, strData[i].Length - 1);
 
