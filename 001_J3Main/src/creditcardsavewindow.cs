@@ -96,7 +96,7 @@ namespace J3Main
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if ((this.DialogResult != true) && this.AssignData() && (m_dtTable.Rows[0].RowState == System.Data.DataRowState.Modified))
+            if ((this.DialogResult != true) && m_dtTable != null && this.AssignData() && (m_dtTable.Rows[0].RowState == System.Data.DataRowState.Modified))
             {
                 if (MjLib.MsgBox.ShowYesNo(this, J3Main.Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인", false) == System.Windows.MessageBoxResult.No)
                 {
