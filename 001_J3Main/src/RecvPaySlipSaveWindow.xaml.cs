@@ -516,7 +516,7 @@ namespace J3Main {
             bool? dialogResult = this.DialogResult;
             // Prompts only when the dialog was not accepted and the row differs after AssignData.
             // Answering No cancels the close.
-            if (!(dialogResult.GetValueOrDefault() && dialogResult.HasValue) && this.AssignData() && (this.m_dtTable.Rows[0].RowState == DataRowState.Modified) && (MsgBox.ShowYesNo(this, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인", false) == MessageBoxResult.No)) {
+            if (!(dialogResult.GetValueOrDefault() && dialogResult.HasValue) && this.m_dtTable != null && this.AssignData() && (this.m_dtTable.Rows[0].RowState == DataRowState.Modified) && (MsgBox.ShowYesNo(this, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인", false) == MessageBoxResult.No)) {
                 e.Cancel = true;
             } else {
                 GMod.WindowClosingCommon(this, this.m_cfgForm);
