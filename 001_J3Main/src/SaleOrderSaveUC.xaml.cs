@@ -531,8 +531,8 @@ namespace J3Main
                 return;
 
             _saleRow["dc"] = Math.Round(Convert.ToDouble(_orderRow["dc"]) / orderQty * _qty);
-            _saleRow["box_qty"] = Math.Round(Convert.ToDouble(_orderRow["box_qty"]) / orderQty) * _qty;
-            _saleRow["pce_qty"] = Math.Round(Convert.ToDouble(_orderRow["pce_qty"]) / orderQty) * _qty;
+            _saleRow["box_qty"] = Math.Round(Convert.ToDouble(_orderRow["box_qty"]) / orderQty * _qty);
+            _saleRow["pce_qty"] = Math.Round(Convert.ToDouble(_orderRow["pce_qty"]) / orderQty * _qty);
             CalcAmount(_saleRow);
         }
 
