@@ -1092,7 +1092,7 @@ namespace J3Main
             sql += " INNER JOIN buy_d AS s on (m.midx = s.midx))";
             sql += " INNER JOIN buy_d_set as ds on (s.midx = ds.midx AND s.seq = ds.seq))";
             sql += " INNER JOIN product_m as p on (s.pcode = p.code))";
-            sql += " INNER JOIN product_set AS ps ON (s.pcode = ps.parent_pcode))";
+            sql += " INNER JOIN product_set AS ps ON (s.pcode = ps.parent_pcode AND ds.pcode = ps.child_pcode))";
             sql += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, dateTo);
             sql += " AND ds.qty > 0 ";
             sql += " AND ds.pcode = " + _pcode;
