@@ -283,10 +283,10 @@ namespace J3Main
 
             #region 상품개별분석
 
-            // An exact product code is used only if it parses to a number above 0. int.Parse
-            // throws on a non-numeric Code. Otherwise the typed text is matched with LIKE as
-            // typed, with quotes doubled.
-            if ((fbProduct.Code != string.Empty) && (int.Parse(fbProduct.Code) > 0))
+            // An exact product code is used only if it parses to a number above 0; a non-numeric
+            // Code counts as none. Otherwise the typed text is matched with LIKE as typed, with
+            // quotes doubled.
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 strWhere = strWhere + " AND d.pcode = " + fbProduct.Code;
             else
             {
