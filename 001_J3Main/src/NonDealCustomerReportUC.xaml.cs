@@ -213,7 +213,7 @@ J3Main {
 
             #region 상품코드가 있으면
 
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 sql += " AND sd.pcode = " + fbProduct.Code;
             }
