@@ -280,7 +280,7 @@ namespace J3Main
             }
 
             sql += " WHERE p.hidden = 0";
-			if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+			if (GMod.ConvertToInt(fbProduct.Code) > 0)
 			{
 				sql += " AND p.code = " + fbProduct.Code;
 			}
