@@ -614,7 +614,7 @@ namespace J3Main
                 {
                     sWhere += " AND s.scode = " + cmbStoreHouses.SelectedValue.ToString();
                 }
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 {
                     sWhere += " AND s.pcode = " + fbProduct.Code;
                 }
@@ -737,7 +737,7 @@ namespace J3Main
                 {
                     sql += " AND p.hidden = 0 ";
                 }
-                if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+                if (GMod.ConvertToInt(fbProduct.Code) > 0)
                 {
                     sql += " AND p.code = " + fbProduct.Code;
                 }
@@ -1392,7 +1392,7 @@ namespace J3Main
             {
                 sql += " AND s.scode = " + cmbStoreHouses.SelectedValue.ToString();
             }
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 sql += " AND ds.pcode = " + fbProduct.Code;
             }
@@ -1504,7 +1504,7 @@ namespace J3Main
             {
                 sql += " AND s.scode = " + cmbStoreHouses.SelectedValue.ToString();
             }
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 sql += " AND dset.pcode = " + fbProduct.Code;
             }
@@ -1561,7 +1561,7 @@ namespace J3Main
         private string GetProductCondition()
         {
             string condition = string.Empty;
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 condition += " AND s.pcode = " + fbProduct.Code;
             }
@@ -1739,7 +1739,7 @@ namespace J3Main
             {
                 sql += " AND s.scode = " + cmbStoreHouses.SelectedValue.ToString();
             }
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 sql += " AND ds.pcode = " + fbProduct.Code;
             }
@@ -1887,7 +1887,7 @@ namespace J3Main
             {
                 sql += " AND d.scode = " + cmbStoreHouses.SelectedValue.ToString();
             }
-            if (fbProduct.Code != string.Empty && int.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 sql += " AND t.pcode = " + fbProduct.Code;
             }
