@@ -223,7 +223,7 @@ namespace J3Main
             }
             if (fbProduct.Code != "")
             {
-                strQuery2 += " and a.code = " + int.Parse(fbProduct.Code);
+                strQuery2 += " and a.code = " + GMod.ConvertToInt(fbProduct.Code);
             }
             if (this.cmbProduct.SelectedIndex > 0)
             {
