@@ -193,7 +193,7 @@ namespace J3Main
             if (m_bOfficeProdView)
                 sql += "  AND b.hidden = 0";
             if (fbProduct.Code != "")
-                sql += " and a.code = " + int.Parse(fbProduct.Code);
+                sql += " and a.code = " + GMod.ConvertToInt(fbProduct.Code);
             // Index 0 is the "[선택]" top item, so a category filter is added only for a real
             // choice. The LIKE prefix on code2 also matches every code that starts with the chosen
             // one. Single quotes are doubled to keep the literal intact.
