@@ -1015,7 +1015,7 @@ namespace J3Main
                 sql += " SELECT s.pcode, m.ocode, d.scode, SUM(s.qty) AS sumqty";
                 sql += " FROM (buy_d_set as s";
                 sql += " INNER JOIN buy_m as m ON (m.midx = s.midx))";
-                sql += " INNER JOIN buy_d as d ON (d.midx = s.midx)";
+                sql += " INNER JOIN buy_d as d ON (d.midx = s.midx AND d.seq = s.seq)";
                 sql += " WHERE s.qty <> 0";
                 if (_lastmon != "0000-00") sql += " AND m.dealdate >= '" + _sDateFrom + "'";
                 sql += " AND s.pcode > 0";
