@@ -364,7 +364,7 @@ namespace J3Main
                 return;
             }
 
-            var rowFocus = m_dtTable.Rows[dataGrid1.View.FocusedRowHandle];
+            var rowFocus = m_dtTable.Rows[dataGrid1.GetListIndexByRowHandle(dataGrid1.View.FocusedRowHandle)];
             if (this.dataGrid1.CurrentColumn.FieldName == "name_af")
             {
                 nType = 0;
@@ -718,7 +718,7 @@ namespace J3Main
 
         private void KeyDel(int _iType)
         {
-            DataRow rowFocus = m_dtTable.Rows[dataGrid1.View.FocusedRowHandle];
+            DataRow rowFocus = m_dtTable.Rows[dataGrid1.GetListIndexByRowHandle(dataGrid1.View.FocusedRowHandle)];
 
             if (_iType == 0)
             {
