@@ -96,7 +96,7 @@ namespace J3Main
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if ((this.DialogResult != true) && m_dtTable != null && this.AssignData() && (m_dtTable.Rows[0].RowState == System.Data.DataRowState.Modified))
+            if ((this.DialogResult != true) && m_dtTable != null && m_dtTable.Rows.Count > 0 && this.AssignData() && (m_dtTable.Rows[0].RowState == System.Data.DataRowState.Modified))
             {
                 if (MjLib.MsgBox.ShowYesNo(this, J3Main.Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인", false) == System.Windows.MessageBoxResult.No)
                 {
@@ -167,7 +167,7 @@ namespace J3Main
             query += nidx.ToString();
 
             m_dtTable = GVar.Db.GetDataTable(query);
-            if (m_dtTable == null) return false;
+            if (m_dtTable == null || (m_saveMode == SaveMode.EDIT && m_dtTable.Rows.Count == 0)) return false;
 
             return true;
         }
