@@ -120,7 +120,7 @@ namespace J3Main {
 
         /// <summary>
         /// A key that is not an integer becomes -1, so a new slip still loads the column layout and
-        /// GetNewRow can add the row later. Only a null table counts as failure.
+        /// GetNewRow can add the row later. A null table, or no row in EDIT, counts as failure.
         /// </summary>
         private bool LoadDataTable(string _code) {
             int nidx;
@@ -129,7 +129,7 @@ namespace J3Main {
             }
             string query = " select  m.nidx, m.dealdate,  m.ocode, m.ccode, c.comp_alias, c.comp_name,  m.amount, m.total, m.dc, m.dealtype,  m.fee, m.subcode, m.submemo,  m.expiredate, m.charge_code,  e3.name as charge_name, m.remarks,  m.dealidx, m.input_type,  m.billnote_code, bi.code as billnote_name,  m.card_code, cc.name as card_name,  m.bankbook_code, bb.name as bank_name,  m.`savepoint`,  m.usepoint,  m.amount + m.dc + m.usepoint as oldtot,  m.usepoint - m.`savepoint` as oldpoint, m.gcode,  ct.const_name as const_name,  m.accountbook_code,  m.ret_pair_nidx, m.approvaltype, m.changemoney,  m.data_creator, e2.name as data_creator_name,  m.data_updater, e1.name as data_updater_name,  m.data_updated, m.data_created, c.cur_arrear AS cur_arrear, c.cur_recvbl AS cur_recvbl, c.cur_recvbl - c.cur_arrear as cur_baln from " + this.MainTable + " m  inner join customers c on m.ccode = c.code  left join employees e1 on m.data_updater = e1.code  left join employees e2 on m.data_creator = e2.code  left join employees e3 on m.charge_code = e3.code  LEFT JOIN billnote bi ON m.billnote_code = bi.code  LEFT JOIN credit_card cc on m.card_code = cc.nidx  LEFT JOIN bankbook bb on m.bankbook_code = bb.nidx  LEFT JOIN constrt ct ON m.gcode = ct.code  where m.nidx = " + nidx;
             this.m_dtTable = GVar.Db.GetDataTable(query, true, false);
-            if (this.m_dtTable == null) {
+            if (this.m_dtTable == null || (this.m_saveMode == SaveMode.EDIT && this.m_dtTable.Rows.Count == 0)) {
                 return false;
             }
             return true;
@@ -516,7 +516,7 @@ namespace J3Main {
             bool? dialogResult = this.DialogResult;
             // Prompts only when the dialog was not accepted and the row differs after AssignData.
             // Answering No cancels the close.
-            if (!(dialogResult.GetValueOrDefault() && dialogResult.HasValue) && this.m_dtTable != null && this.AssignData() && (this.m_dtTable.Rows[0].RowState == DataRowState.Modified) && (MsgBox.ShowYesNo(this, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인", false) == MessageBoxResult.No)) {
+            if (!(dialogResult.GetValueOrDefault() && dialogResult.HasValue) && this.m_dtTable != null && this.m_dtTable.Rows.Count > 0 && this.AssignData() && (this.m_dtTable.Rows[0].RowState == DataRowState.Modified) && (MsgBox.ShowYesNo(this, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인", false) == MessageBoxResult.No)) {
                 e.Cancel = true;
             } else {
                 GMod.WindowClosingCommon(this, this.m_cfgForm);
