@@ -489,7 +489,7 @@ namespace J3Main
                 _where += " AND a.scode_i = " + cmbStoreHouses_in.SelectedValue;
             }
 
-            if (fbProduct.Code != string.Empty && Int32.Parse(fbProduct.Code) > 0)
+            if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 _where += " AND a.pcode = " + fbProduct.Code;
             }
