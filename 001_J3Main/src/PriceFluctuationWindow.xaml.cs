@@ -206,7 +206,7 @@ namespace J3Main {
             string szSQL = string.Empty;
             string szPriceName = string.Empty;
             if ((this.fbProduct.Code != string.Empty)) {
-                this.pcode = int.Parse(this.fbProduct.Code);
+                this.pcode = GMod.ConvertToInt(this.fbProduct.Code);
             }
             else {
                 // With an empty product box, only the first refresh uses the pcode given to the
