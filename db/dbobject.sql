@@ -450,6 +450,15 @@ CREATE TABLE IF NOT EXISTS offices (
   name VARCHAR(50) NOT NULL DEFAULT ''
 );
 
+-- Order notices; one sent to all offices is a row per office, tied by noticegroup (OrdNoticeTable).
+CREATE TABLE IF NOT EXISTS ordnotice (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ocode INT NOT NULL DEFAULT 0, biztype TINYINT NOT NULL DEFAULT 0,
+  title VARCHAR(100) NOT NULL DEFAULT '', cont TEXT NULL, ccode INT NULL, noticegroup INT NOT NULL DEFAULT 0,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
 CREATE TABLE IF NOT EXISTS product_category (
   code INT NOT NULL PRIMARY KEY,
   code2 VARCHAR(9) NOT NULL DEFAULT '',
@@ -519,4 +528,47 @@ CREATE TABLE IF NOT EXISTS buy_tax_d (
   data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
   data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
   PRIMARY KEY (midx, seq)
+);
+
+-- FIFO costing of the stock carry-forward (ModProdCalc, ProdCalcTests): storehouses, opening stock,
+-- moves, corrections and the components of set lines, the columns its queries read.
+CREATE TABLE IF NOT EXISTS storehouses (code INT NOT NULL PRIMARY KEY);
+CREATE TABLE IF NOT EXISTS stock_begin (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  yyyymm INT NOT NULL DEFAULT 0, pcode INT NOT NULL, ocode INT NOT NULL, scode INT NOT NULL,
+  qty DOUBLE NOT NULL DEFAULT 0, price DOUBLE NOT NULL DEFAULT 0, data_created DATETIME NULL
+);
+CREATE TABLE IF NOT EXISTS stock_move (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY, dealdate DATE NOT NULL, pcode INT NOT NULL,
+  ocode_o INT NOT NULL, scode_o INT NOT NULL, ocode_i INT NOT NULL, scode_i INT NOT NULL,
+  qty DOUBLE NOT NULL DEFAULT 0, price DOUBLE NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS stock_edit (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY, dealdate DATE NOT NULL, pcode INT NOT NULL,
+  ocode INT NOT NULL, scode INT NOT NULL, qty DOUBLE NOT NULL DEFAULT 0, price DOUBLE NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS sale_d_set (
+  midx INT NOT NULL, seq INT NOT NULL, pcode INT NOT NULL, qty DOUBLE NOT NULL DEFAULT 0,
+  PRIMARY KEY (midx, seq, pcode)
+);
+
+-- Receipt layouts and their lines (PosReceiptSetUpWindow through ReceiptTable).
+CREATE TABLE IF NOT EXISTS receipt_m (
+  nidx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  name VARCHAR(30) NOT NULL DEFAULT '',
+  r_type INT NOT NULL DEFAULT 0,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS receipt_d (
+  nidx INT NOT NULL,
+  seq INT NOT NULL,
+  rcode INT NOT NULL DEFAULT 0,
+  prod_length INT NOT NULL DEFAULT 0, qty_length INT NOT NULL DEFAULT 0, price_lenght INT NOT NULL DEFAULT 0, total_lenght INT NOT NULL DEFAULT 0,
+  bigfontyn TINYINT(1) NOT NULL DEFAULT 0,
+  `memo` VARCHAR(100) NOT NULL DEFAULT '',
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
+  PRIMARY KEY (nidx, seq)
 );

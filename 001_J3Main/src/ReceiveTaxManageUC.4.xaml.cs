@@ -714,7 +714,7 @@ namespace J3Main
 
             for (int i = 0; i < iCount; i++)
             {
-                DataRow row = m_dtTable_Select.Rows[dataGrid1_Select.GetListIndexByRowHandle(i)];
+                DataRow row = m_dtTable_Select.Rows[i];
 
                 dTotAmt = double.Parse(row["tot_amt_back"].ToString());
                 iTax_yn = int.Parse(row["tax_yn"].ToString());
@@ -729,8 +729,8 @@ namespace J3Main
                 }
                 else if (iVatRoundType == 1)
                 {
-                    dSupAmt = Math.Round(Math.Round((dTotAmt / 1.1), 5));
-                    dVat = Math.Round(dTotAmt * 0.1);
+                    dSupAmt = Math.Round(Math.Round((dTotAmt / 1.1), 5), MidpointRounding.AwayFromZero);
+                    dVat = Math.Round(dTotAmt * 0.1, MidpointRounding.AwayFromZero);
                 }
                 else if (iVatRoundType == 2)
                 {

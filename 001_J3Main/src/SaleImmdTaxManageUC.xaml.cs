@@ -192,10 +192,10 @@ namespace J3Main
             //
             // 일련번호 처리...
             //
-            if (m_bizMode == BizMode.SALE)
+            if (m_bizMode == BizMode.SALE && MasterIndex == -1)
             {
-                // This runs after RefreshMaster, so the serial, book and issue boxes end up
-                // holding the next free numbers rather than the loaded row's values.
+                // This runs after RefreshMaster, so only a new invoice gets the next free numbers
+                // in the serial, book and issue boxes; a loaded row keeps its stored values.
                 SetStartSerial();
             }
 
@@ -285,7 +285,7 @@ namespace J3Main
         private void Window_Closing(object sender, DevExpress.Xpf.Docking.Base.ItemCancelEventArgs e)
         {
             // 마지막 Row를 삭제처리
-            if (MasterIndex != -1 && m_dtTableDet.Rows.Count <= 1)
+            if (MasterIndex != -1 && m_dtTableDet != null && m_dtTableDet.Rows.Count <= 1)
             {
                 // One row or fewer means only the blank input row exists, so a saved header
                 // without lines is removed on close.
@@ -1634,7 +1634,7 @@ namespace J3Main
 
                     // 다음 검색Row에 데이타 대입...
                     var nextRowHandle = dataGrid1.GetRowHandleByListIndex(listindex);
-                    InputProduct(nextRowHandle, m_prodFindedTable.Rows[i + 1], false);
+                    InputProduct(listindex, m_prodFindedTable.Rows[i + 1], false);
                 }
             }
                 // 변경된 건은 각각 UPDATE 처리
@@ -1888,7 +1888,7 @@ namespace J3Main
                 }
                 else if (intRoundingType == 1) // 반올림...
                 {
-                    vat = System.Math.Round(System.Math.Round(value / 11, 5));
+                    vat = System.Math.Round(System.Math.Round(value / 11, 5), System.MidpointRounding.AwayFromZero);
                 }
                 else if (intRoundingType == 2) // 절사...
                 {
@@ -2202,8 +2202,8 @@ namespace J3Main
             }
 
             // For tax-separate lines VAT is 10% of qty × price. E.g. 2 × 1,234 = 2,468 gives VAT
-            // 246.8, which becomes 247 in mode 0 and mode 1 and 246 in mode 2. Math.Round without
-            // a mode sends exact halves to the even neighbour.
+            // 246.8, which becomes 247 in mode 0 and mode 1 and 246 in mode 2. Mode 1 rounds exact
+            // halves away from zero.
             double dTotalSupAmt = dQty * dPrice;
             if (intVatType == 0)            // 0 : 과세(일반 or 별도)...
             {
@@ -2214,7 +2214,7 @@ namespace J3Main
                 }
                 else if (intRoundingType == 1) // 반올림...
                 {
-                    dVat = System.Math.Round(dSupAmt * 0.1);
+                    dVat = System.Math.Round(dSupAmt * 0.1, System.MidpointRounding.AwayFromZero);
                 }
                 else if (intRoundingType == 2) // 절사...
                 {
@@ -2233,7 +2233,7 @@ namespace J3Main
                 }
                 else if (intRoundingType == 1) // 반올림...
                 {
-					dSupAmt = System.Math.Round(System.Math.Round(dTotalSupAmt / 1.1, 5));
+					dSupAmt = System.Math.Round(System.Math.Round(dTotalSupAmt / 1.1, 5), System.MidpointRounding.AwayFromZero);
                 }
                 else if (intRoundingType == 2) // 절사...
                 {

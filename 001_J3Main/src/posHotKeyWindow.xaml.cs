@@ -364,7 +364,7 @@ namespace J3Main
                 return;
             }
 
-            var rowFocus = m_dtTable.Rows[dataGrid1.View.FocusedRowHandle];
+            var rowFocus = m_dtTable.Rows[dataGrid1.GetListIndexByRowHandle(dataGrid1.View.FocusedRowHandle)];
             if (this.dataGrid1.CurrentColumn.FieldName == "name_af")
             {
                 nType = 0;
@@ -572,6 +572,7 @@ namespace J3Main
                     {
                         // Each line is one key letter followed directly by the product's code1.
                         // For example, "C12345" gives key "C" and code "12345".
+                        if (strData[i].Length == 0) continue;
                         sKey = strData[i].Substring(0, 1);
                         sCode1 = strData[i].Substring(1, strData[i].Length - 1);
 
@@ -717,7 +718,7 @@ namespace J3Main
 
         private void KeyDel(int _iType)
         {
-            DataRow rowFocus = m_dtTable.Rows[dataGrid1.View.FocusedRowHandle];
+            DataRow rowFocus = m_dtTable.Rows[dataGrid1.GetListIndexByRowHandle(dataGrid1.View.FocusedRowHandle)];
 
             if (_iType == 0)
             {
