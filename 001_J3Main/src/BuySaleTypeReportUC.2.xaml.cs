@@ -152,7 +152,6 @@ namespace J3Main
                     sSQL += ", SUM(" + sSumVal + ") AS sumval";
               sSQL += sFROM;
               sSQL += " GROUP BY FORMAT(s.dealdate, 'yyyy-mm')";
-              sSQL += ", pl.loadplace";
               sSQL += " ORDER BY FORMAT(s.dealdate, 'yyyy-mm')";
           break;
         #endregion
@@ -165,7 +164,6 @@ namespace J3Main
               // Both orderings keep the rows of one staff code together, which
               // MakeNewTableWithBinding2 relies on.
               sSQL += " GROUP BY u.name, " + code + ", FORMAT(s.dealdate, 'yyyy-mm')";
-              sSQL += ", pl.loadplace";
               if (cmbOrderBy5.SelectedIndex == 0)
                 sSQL += " ORDER BY u.name, " + code + ", FORMAT(s.dealdate, 'yyyy-mm')";
               else
@@ -179,7 +177,6 @@ namespace J3Main
           sSQL += ", SUM(" + sSumVal + ") AS sumval";
           sSQL += sFROM;
           sSQL += " GROUP BY c.comp_alias, s.ccode, FORMAT(s.dealdate, 'yyyy-mm'), c.code1";
-          sSQL += ", pl.loadplace";
           if (cmbOrderBy5.SelectedIndex == 0)
             sSQL += " ORDER BY c.comp_alias, s.ccode, FORMAT(s.dealdate, 'yyyy-mm')";
           else
@@ -336,20 +333,17 @@ namespace J3Main
         int decNum = (radioPrice.IsChecked == true)? GVar.ConfigDB.OptPriceDecNum : GVar.ConfigDB.OptAmtDecNum;
         dataGrid5.SetColumnTypeNumber(column.FieldName, decNum);
 
-        // One cursor reads the result rows in month order, so rows of one month must be adjacent
-        // and sorted ascending; they are added together. A month with no row leaves its cell empty and the cursor stays
+        // One cursor reads the result rows in month order, so this needs at most one row per
+        // month, sorted ascending. A month with no row leaves its cell empty and the cursor stays
         // put. For example, with three months and rows only for the first and third, the cursor
         // matches at months one and three.
-        while (iRowNumber < _table.Rows.Count)
+        if (iRowNumber < _table.Rows.Count)
         {
           if (DateFcrTerm.AddMonths(i).ToString("yyyy-MM") == _table.Rows[iRowNumber]["dealdate"].ToString())
           {
             dSumAmt += double.Parse(_table.Rows[iRowNumber]["sumval"].ToString());
-            object cur = dtChange.Rows[0][column.FieldName];
-            dtChange.Rows[0][column.FieldName] = (cur == DBNull.Value ? 0 : (double)cur) + double.Parse(_table.Rows[iRowNumber++]["sumval"].ToString());
+            dtChange.Rows[0][column.FieldName] = _table.Rows[iRowNumber++]["sumval"];
           }
-          else
-            break;
         }
       }
       dtChange.Rows[0]["cate_remarks"] = _table.Rows[0]["cate_remarks"];
@@ -421,8 +415,7 @@ namespace J3Main
             {
               if (column.Header as String == _table.Rows[k]["dealdate"].ToString())
               {
-                object cur = dtChange.Rows[j][column.FieldName];
-                dtChange.Rows[j][column.FieldName] = (cur == DBNull.Value ? 0 : (double)cur) + double.Parse(_table.Rows[k]["sumval"].ToString());
+                dtChange.Rows[j][column.FieldName] = _table.Rows[k]["sumval"];
               }
               dSumAmt += double.Parse(_table.Rows[k]["sumval"].ToString());
             }
@@ -493,8 +486,7 @@ namespace J3Main
             {
               if (column.Header.ToString() == _table.Rows[k]["dealdate"].ToString())
               {
-                object cur = dtChange.Rows[j][column.FieldName];
-                dtChange.Rows[j][column.FieldName] = (cur == DBNull.Value ? 0 : (double)cur) + double.Parse(_table.Rows[k]["sumval"].ToString());
+                dtChange.Rows[j][column.FieldName] = _table.Rows[k]["sumval"];
               }
               dSumAmt += double.Parse(_table.Rows[k]["sumval"].ToString());
             }
