@@ -259,9 +259,9 @@ namespace J3Main.DbObject
                 // A quantity change applies only the difference, at the new ends. For example, old
                 // 5 and new 8 give upQty 3, so 3 more leave the sending side and arrive at the
                 // receiving side.
-                if (double.Parse(dr[J3.COL_QTY].ToString()) != qty) // 수량이 바뀐 경우
+                if (oldQty != qty) // 수량이 바뀐 경우
                 {
-                    upQty = qty - double.Parse(dr[J3.COL_QTY].ToString());
+                    upQty = qty - oldQty;
                     if (upQty != 0)
                     {
                         StockCurrentTable.UpdateQty(GVar.Db, pcode, upQty * -1, scodeOut, ocodeOut);
@@ -281,7 +281,7 @@ namespace J3Main.DbObject
 
                 // A sending warehouse change returns the old quantity to the old warehouse and takes
                 // it from the new one, both within the old sending office.
-                if (int.Parse(dr[J3.COL_SCODE_O].ToString()) != scodeOut)  // 창고 코드가 바뀐 경우
+                if (oldScodeOut != scodeOut)  // 창고 코드가 바뀐 경우
                 {
                     StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty, oldScodeOut, oldOcodeOut);
                     StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty * -1, scodeOut, oldOcodeOut);
@@ -291,14 +291,14 @@ namespace J3Main.DbObject
                     StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty, scodeOut, oldOcodeOut);
                     StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty * -1, scodeOut, ocodeOut);
                 }
-                if (int.Parse(dr[J3.COL_SCODE_I].ToString()) != scodeIn)  // 창고 코드가 바뀐 경우
+                if (oldScodeIn != scodeIn)  // 창고 코드가 바뀐 경우
                 {
                     StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty * -1, oldScodeIn, oldOcodeIn);
                     StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty, scodeIn, oldOcodeIn);
                 }
                 // A receiving office change takes the old quantity back from the old office and adds
                 // it to the new one, both at the new receiving warehouse.
-                if (int.Parse(dr[J3.COL_OCODE_I].ToString()) != ocodeIn)  // 사업장 코드가 바뀐 경우
+                if (oldOcodeIn != ocodeIn)  // 사업장 코드가 바뀐 경우
                 {
                     StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty * -1, scodeIn, oldOcodeIn);
                     StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty, scodeIn, ocodeIn);
