@@ -255,12 +255,11 @@ namespace J3Main
 
             if (chkTime.IsChecked == true)
             {
-                m_apt.End = m_apt.Start.AddHours(int.Parse(this.txtHour.Text));
-                m_apt.End = m_apt.Start.AddMinutes(int.Parse(this.txtMinute.Text));
+                m_apt.End = m_apt.Start.Date.AddHours(int.Parse(this.txtHour.Text));
+                m_apt.End = m_apt.End.AddMinutes(int.Parse(this.txtMinute.Text));
                 // Start still holds m_SelectedDate from SyncAppointment, so the hour and minute
-                // are added on top of it. For example, 14 and 30 move it 14 hours 30 minutes
-                // later.
-                m_apt.Start = m_apt.Start.AddHours(int.Parse(this.txtHour.Text));
+                // are added to its date. For example, 14 and 30 give 14:30 on that date.
+                m_apt.Start = m_apt.Start.Date.AddHours(int.Parse(this.txtHour.Text));
                 m_apt.Start = m_apt.Start.AddMinutes(int.Parse(this.txtMinute.Text));
             }
 
