@@ -244,6 +244,7 @@ namespace J3Main
             int productRowsCount = dt_Product.Rows.Count;            
 
             bool isSuccessAll = false;
+            bool isAnyFailed = false;
             int nSaveCount = 0;
 
             progressBar1.Minimum = 0;
@@ -287,6 +288,7 @@ namespace J3Main
                         if (!DbInsert())
                         {
                             isSuccessAll = false;
+                            isAnyFailed = true;
                             // The break leaves only the product loop, so saving continues with the
                             // next customer.
                             break;
@@ -307,6 +309,7 @@ namespace J3Main
                         if (!DbUpdate())
                         {
                             isSuccessAll = false;
+                            isAnyFailed = true;
                             break;
                         }
                         else
@@ -320,7 +323,7 @@ namespace J3Main
                 }
             }
 
-            if (!isSuccessAll)
+            if (!isSuccessAll || isAnyFailed)
             {
                 FloatMsg.Show(J3Main.Properties.Resources.MSG_SAVE_FAIL, this);
             }
