@@ -431,13 +431,13 @@ namespace J3Main
             int forCnt = 0;
 
             dataGrid1.BeginSelection();
-            dataGrid1.SelectAll();
 
             foreach (DataRowView dr in dataGrid1.SelectedItems)
             {
                 nameTmp[forCnt] = dr["code"].ToString();
                 forCnt++;
             }
+            dataGrid1.SelectAll();
 
             for (int row = 0; row < dataGrid1.VisibleRowCount; row++)
             {
