@@ -529,7 +529,7 @@ namespace J3Main
         {
             // The entry row copies prices and office from the focused product so its margin and
             // any later insert have them.
-            DataRow product_obj = m_dtTable_Product.Rows[dataGridProduct.View.FocusedRowHandle];
+            DataRow product_obj = m_dtTable_Product.Rows[dataGridProduct.GetListIndexByRowHandle(dataGridProduct.View.FocusedRowHandle)];
 
             DataRow dtRow = m_dbObject.GetNewRow(m_dtTable);
 
