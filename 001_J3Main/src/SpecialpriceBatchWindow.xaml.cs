@@ -273,6 +273,8 @@ namespace J3Main
                     // Counts saved pairs, which are reported as "건" in the final message.
                     loopCount += 1;
                 }
+                if (!excute)
+                    break;
             }
 
             if (!excute)
