@@ -509,13 +509,14 @@ namespace J3Main
             int intRowCnt = 0;
 
             dataGrid1.BeginSelection();
-            dataGrid1.SelectAll();
             
             foreach (DataRowView Row in dataGrid1.SelectedItems)
             {
                 strBunCustSel[intRowCnt] = Row["code"].ToString();
                 intRowCnt++;
             }
+
+            dataGrid1.SelectAll();
 
             for (i = 0; i < dataGrid1.VisibleRowCount; i++)
             {
