@@ -484,12 +484,12 @@ namespace J3Main
 
             int Index = 0;
             this.dataGrid1.BeginSelection();
-            this.dataGrid1.SelectAll();
             foreach (DataRowView tmpData in this.dataGrid1.SelectedItems)
             {
                 Samecode[Index] = tmpData["code"].ToString();
                 Index++;
             }
+            this.dataGrid1.SelectAll();
 
             int iRow;
             int iRowHandle;
