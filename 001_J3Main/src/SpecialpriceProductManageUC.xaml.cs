@@ -893,7 +893,7 @@ namespace J3Main
             DataRow dtRow = m_dtTable_Product.Rows[this.dataGridProduct.GetListIndexByRowHandle(e.RowHandle)];
 
             //에디터에서 넘어온 이벤트의 열 , 행 개체
-            System.Data.DataRowView dataView = dataGridSpecial.GetRow( e.RowHandle) as System.Data.DataRowView;
+            System.Data.DataRowView dataView = dataGridProduct.GetRow( e.RowHandle) as System.Data.DataRowView;
 
             if ( e.OldValue == e.Value ) // 데이터가 변경됬을때만 처리
                 return;
