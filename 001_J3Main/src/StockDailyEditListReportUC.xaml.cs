@@ -157,7 +157,7 @@ namespace J3Main
 
 			string strQuery = string.Empty;
 
-			strQuery += " SELECT se.nidx, se.dealdate, se.pcode, p.name AS pname, p.code As pcode1, p.code2 AS pcode2";
+			strQuery += " SELECT se.nidx, se.dealdate, se.pcode, se.ocode, p.name AS pname, p.code As pcode1, p.code2 AS pcode2";
 			strQuery += " , p.pce_bcode1, p.norm, se.scode, sh.name AS sname, se.price, se.qty, se.remarks";
 			strQuery += " FROM stock_edit AS se";
 			strQuery += " INNER JOIN product_m AS p ON (se.pcode = p.code)";
@@ -307,7 +307,13 @@ namespace J3Main
 			}
 
 			//마감일 체크
-			if (DateTime.Compare(DateTime.Parse((dataGrid1.GetCellValue(dataGrid1.View.FocusedRowHandle, col_dealdate.FieldName)).ToString()), GVar.ConfigDB.LastClosingDate) <= 0)
+			bool bClosed = false;
+			foreach (DataRowView rowView in dataGrid1.SelectedItems)
+			{
+				if (DateTime.Compare(DateTime.Parse(rowView[col_dealdate.FieldName].ToString()), GVar.ConfigDB.LastClosingDate) <= 0)
+					bClosed = true;
+			}
+			if (bClosed)
 			{
 				MessageBox.Show("마감된 월이기 때문에 전표를 변경, 등록 및 삭제할 수 없습니다.\r\n처리를 위해선 [마감해제]를 해야 합니다.", ApplicationDetails.ProductName);
 				dataGrid1.Focus();
@@ -358,8 +364,8 @@ namespace J3Main
 
 			int pcode = int.Parse(_rowView["pcode"].ToString());
 			int scode = int.Parse(_rowView["scode"].ToString());
-			// The office comes from the combo box, not from the row.
-			int ocode = (int)cmbOffice.SelectedValue;
+			// The office comes from the row.
+			int ocode = int.Parse(_rowView["ocode"].ToString());
 
 			double prev_qty = double.Parse(_rowView["qty"].ToString());
 			// Deleting reverses the adjustment. For example, removing a +5 entry lowers current
