@@ -92,7 +92,8 @@ namespace J3Main
             string  _sql        = string.Empty;
             System.Text.StringBuilder _strSql = new System.Text.StringBuilder();
 
-            if ( DateTime.Compare(dtPicker.DateTime, GVar.ConfigDB.LastClosingDate) <= 0 )
+            if ( DateTime.Compare(dtPicker.DateTime, GVar.ConfigDB.LastClosingDate) <= 0
+                || ( m_SaveMode == SaveMode.EDIT && DateTime.Compare(DateTime.Parse(m_dataRow["dealdate"].ToString()), GVar.ConfigDB.LastClosingDate) <= 0 ) )
             {
                 MessageBox.Show("마감된 월이기 때문에 전표를 변경, 등록 및 삭제할 수 없습니다.\r\n처리를 위해선 [마감해제]를 해야 합니다.", MjLib.ApplicationDetails.ProductName);
                 return;
@@ -130,8 +131,7 @@ namespace J3Main
                 GVar.Db.UpdateAppendN(_strSql, "qty",       editQtyTxtBox.Value);
                 GVar.Db.UpdateAppendN(_strSql, "price",     priceTxtBox.Value);
                 GVar.Db.UpdateAppendN(_strSql, "remarks",   ToSqlText(remarksTxtBox.Text));
-                _strSql.AppendFormat(" WHERE pcode = {0} AND dealdate = {1} AND ocode = {2} AND scode = {3}",
-                    m_dataRow["pcode"].ToString(), "'" + m_dataRow["dealdate"].ToString() + "'", m_ocode, m_dataRow["scode"].ToString());
+                _strSql.AppendFormat(" WHERE nidx = {0}", m_nidx);
                 _sql += _strSql.ToString();
             }
 
