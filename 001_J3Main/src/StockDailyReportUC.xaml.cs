@@ -745,7 +745,7 @@ namespace J3Main
                 {
                     if (fbProduct.Text != string.Empty)
                     {
-                        sql += " AND p.name LIKE '" + SqlText(fbProduct.Text) + "'";
+                        sql += " AND p.name LIKE '%" + SqlText(fbProduct.Text) + "%'";
                     }
                     if (cmbProductCategory.SelectedIndex > 0)
                     {
@@ -758,7 +758,7 @@ namespace J3Main
                 }
                 if (isAllOffice)
                 {
-                    sql += " ) AS s, storehouses sh ";
+                    sql += " ) AS s, storehouses sh WHERE 1=1 ";
                     if (cmbStoreHouses.SelectedIndex > 0)
                     {
                         sql += " AND sh.code = " + cmbStoreHouses.SelectedValue;
@@ -766,7 +766,7 @@ namespace J3Main
                 }
                 if (chkViewNoPD)
                 {
-                    sql += " AND p.code NOT IN ( SELECT parent_pcode from product_set) ";
+                    sql += " AND " + (isAllOffice ? "s.pcode" : "p.code") + " NOT IN ( SELECT parent_pcode from product_set) ";
                 }
                 DataTable productTable = GVar.Db.GetDataTable(sql, false, false);
 
@@ -1747,7 +1747,7 @@ namespace J3Main
             {
                 if (fbProduct.Text != string.Empty)
                 {
-                    sql += " AND ds.pcode IN ( SELECT child_pcode FROM product_set AS pset INNER JOIN product_m AS pm ON (pset.child_pcode = pm.code) WHERE pm.name LIKE '" + SqlText(fbProduct.Text);
+                    sql += " AND ds.pcode IN ( SELECT child_pcode FROM product_set AS pset INNER JOIN product_m AS pm ON (pset.child_pcode = pm.code) WHERE pm.name LIKE '%" + SqlText(fbProduct.Text) + "%";
                     sql += "')";
                 }
                 if (cmbProductCategory.SelectedIndex > 0)
