@@ -38,9 +38,9 @@ namespace J3Main.UserControls
         {
             get
             {
-                // An empty user name yields an empty address, even when a domain is chosen.
+                // An empty user name, or no domain chosen or typed, yields an empty address.
                 // Otherwise the combo text is appended as it currently shows.
-                if (this.txtID.Text != string.Empty)
+                if (this.txtID.Text != string.Empty && this.cmbURL.SelectedIndex != 0 && this.cmbURL.Text != string.Empty)
                 {
                     return this.txtID.Text + "@" + this.cmbURL.Text;
                 }
