@@ -485,7 +485,7 @@ namespace J3Main
                 {
                     // Needs Excel to start as excel.exe. If it fails to start, the method still
                     // returns true because the file was written.
-                    System.Diagnostics.Process.Start("excel.exe", tempFilePath);
+                    System.Diagnostics.Process.Start("excel.exe", "\"" + tempFilePath + "\"");
                 }
             }
             catch (Exception ex)
@@ -1894,6 +1894,11 @@ namespace J3Main
 
                     dlg.Increase();
 
+                    if (!_flag)
+                    {
+                        break;
+                    }
+
                 }
                 dlg.Close();
 
@@ -1913,10 +1918,12 @@ namespace J3Main
                 {
                     // After the requery, unsaved levels show the default type again, so the chosen
                     // type is written into every row's cell by row handle.
+                    Is_Save_type = false;
                     for (int i = 0; i < Rows; i++)
                     {
                         dataGrid1.SetCellValue(i, "price_type" + _Columns_Last_Char, int.Parse(iTotalInput.ToString()));
                     }
+                    Is_Save_type = true;
                 }
             }
             else
