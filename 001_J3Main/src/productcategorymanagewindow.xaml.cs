@@ -713,7 +713,7 @@ namespace J3Main
             string strSql = " SELECT ";
             // This must produce exactly the display text built in GetSqlSelect, or FindAll
             // compares unequal strings and selects nothing.
-            strSql += " IIF(a.lv = 2,a.name & '[' & b.cnt & ']',a.name) as name, a.name as name_real ";
+            strSql += " IIF(a.lv = 2,a.name & '[' & IIF(ISNULL(b.cnt),0,b.cnt) & ']',a.name) as name, a.name as name_real ";
             strSql += " FROM product_category a ";
             strSql += " LEFT JOIN ( ";
             strSql += " SELECT p.prod_cate_code, COUNT(*) AS cnt ";
