@@ -395,6 +395,11 @@ namespace J3Main
                             {
                                 strYMD = ti.Start.ToString("yyyy-MM-") +
                                     DateTime.Parse(m_dtTable.Rows[i]["start_date"].ToString()).ToString("dd");
+                                if ( false == IsDate(strYMD) )
+                                {
+                                    strYMD = ti.Start.ToString("yyyy-MM-") +
+                                        System.DateTime.DaysInMonth(ti.Start.Year, ti.Start.Month).ToString();
+                                }
                                 m_dtTable.Rows[i]["start_date"] = strYMD;
                             }
                             break;
@@ -625,6 +630,8 @@ namespace J3Main
 
                 dataScheduler1.LimitInterval = new TimeInterval(fromDate, toDate);
 
+                dataScheduler1.ActiveViewType = SchedulerViewType.Month;
+
                 if ( dataScheduler1.ActiveViewType == SchedulerViewType.Month )
                 {
                     DateTime firstDate = new DateTime(fromDate.Year, fromDate.Month, 1);
@@ -634,8 +641,6 @@ namespace J3Main
                     int nWeekCntResult = (int)Math.Ceiling(nWeekCnt);
                     dataScheduler1.MonthView.WeekCount = nWeekCntResult;
                 }
-
-                dataScheduler1.ActiveViewType = SchedulerViewType.Month;
 
                 SchedulerStorage storage = this.dataScheduler1.Storage;
                 Resource resource = storage.CreateResource(101);
@@ -926,14 +931,28 @@ namespace J3Main
 
             if ( saveWindow.DialogResult == true )
             {
-                RefreshSheet();
+                if ( dataScheduler1.ActiveViewType == SchedulerViewType.Day )
+                {
+                    RefreshSheet_Day(dtpDate.DateTime);
+                }
+                else
+                {
+                    RefreshSheet();
+                }
             }
         }        
 
         private void chkHidden_Click(object sender, RoutedEventArgs e)
         {
             m_cfgForm.SetValue("스케줄관리_종결숨김", chkHidden.IsChecked.ToString());
-            RefreshSheet();
+            if ( dataScheduler1.ActiveViewType == SchedulerViewType.Day )
+            {
+                RefreshSheet_Day(dtpDate.DateTime);
+            }
+            else
+            {
+                RefreshSheet();
+            }
         }
 
         private void dtpDate_EditValueChanged(object sender, DevExpress.Xpf.Editors.EditValueChangedEventArgs e)
@@ -949,6 +968,7 @@ namespace J3Main
             il.Start = dtpDate.DateTime;
             il.End = dtpDate.DateTime;
             dataScheduler1.LimitInterval = il;
+            lastDate = dtpDate.DateTime;
 
             RefreshSheet_Day(dtpDate.DateTime);
         }
