@@ -40,6 +40,8 @@ namespace J3Main
             GVar.LoginUser.UserID = dt.Rows[0]["login_id"].ToString();
             GVar.LoginUser.OfficeCode = (int)dt.Rows[0]["ocode"];
             GVar.LoginUser.OfficeName = dt.Rows[0]["comp_name"].ToString();
+            GVar.LoginUser.StoreHouseCode = ConvertToInt(dt.Rows[0]["scode"].ToString());
+            GVar.LoginUser.StoreHouseName = dt.Rows[0]["sname"].ToString();
 
             dt.Dispose();
             return true;

@@ -53,7 +53,6 @@ namespace J3Main.DbObject
         /// </summary>
         public string StoreHouseCodeStr
         {
-            // GMod.LoadLoginUserInfo never sets StoreHouseCode, so after login this reads "0".
             get { return StoreHouseCode.ToString(); }
         }
 
