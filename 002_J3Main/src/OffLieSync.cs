@@ -773,6 +773,7 @@ namespace J3Main
                 if (_bAllDataDown == true && (_sTable == "special_price" || _sTable == "customers" || _sTable == "account_cust" || _sTable == "credit_card"))
                 {
                     m_dbOff.ExecuteNonQuerySilent(" DELETE FROM " + _sTable);
+                    dt3.Clear();
                 }
                 else if (_sTable != "options")
                 {
@@ -1111,8 +1112,8 @@ namespace J3Main
                                 // authority_set has its own lookup above.
                                 iCnt = m_dbOff.GetRowCount(_sTable, _sKey + " = " + sKeyVal);
                             }
-                            // In the per-row path only missing keys are inserted, so rows that are
-                            // already there are never changed here either.
+                            // In the per-row path only missing keys are inserted here. Rows that
+                            // are already there are updated after the inserts.
                             if (bNoQueryUseInsert == true)
                             {
                                 if (iCnt == 0)
@@ -1123,8 +1124,7 @@ namespace J3Main
                             else
                             {
                                 // Rows whose key already exists locally are dropped from the batch
-                                // rather than updated. In this path existing rows keep their old
-                                // values.
+                                // and updated after the inserts instead.
                                 if (iCnt > 0)
                                 {
                                     sQueryForInsert = new StringBuilder();
@@ -1152,6 +1152,8 @@ namespace J3Main
                                 m_dbOff.ExecuteNonQuerySilent(sQuery);
                             }
                         }
+                        DB_Adapter.UpdateCommand = cb.GetUpdateCommand();
+                        DB_Adapter.Update(dt3.Select(null, null, DataViewRowState.ModifiedCurrent));
                     }
                 }
                 else
