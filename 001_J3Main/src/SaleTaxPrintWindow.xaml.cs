@@ -729,8 +729,8 @@ namespace J3Main
         }
 
         /// <summary>
-        /// The account number is recorded as the newest entry whenever the box loses focus, even if
-        /// it was not changed.
+        /// The account number is recorded as the newest entry whenever the box loses focus with
+        /// text in it, even if it was not changed.
         /// </summary>
         private void cmbBBookNo_LostFocus(object sender, RoutedEventArgs e)
         {
@@ -744,6 +744,12 @@ namespace J3Main
         /// </summary>
         private void InsertRecentBookno(string _sValue)
         {
+            // An empty value would end the list at slot 1.
+            if (_sValue == "")
+            {
+                return;
+            }
+
             // Already newest: nothing to move.
             if (_sValue == GVar.ConfigPC.GetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + "1" , ""))
             {
@@ -1006,7 +1012,7 @@ namespace J3Main
             if (imgSeal.Source == null)
                 return;
 
-            Image_expand(imgSeal.Source.ToString());
+            Image_expand(new Uri(imgSeal.Source.ToString()).LocalPath);
         }
 
         /// <summary>
