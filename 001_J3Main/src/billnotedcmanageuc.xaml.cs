@@ -434,7 +434,7 @@ namespace J3Main
 
             Csql = " select profits_yn from cashbook_accounts where code = " + cmbAcnt.SelectedValue.ToString();
             int profitcd;
-            if (GVar.Db.ExecuteScalar(Csql).ToString() == "False")
+            if (System.Convert.ToString(GVar.Db.ExecuteScalar(Csql)) == "False")
                 profitcd = 0;
             else
                 profitcd = 1;
