@@ -465,7 +465,7 @@ namespace J3Main
 			// 계정과목 : 손익계산서 계산여부
 			query = "select profits_yn from cashbook_accounts where code = " + cmbAcnt.SelectedValue.ToString();
 			int ctyn;
-			if (GVar.Db.ExecuteScalar(query).ToString() == "False")
+			if (Convert.ToString(GVar.Db.ExecuteScalar(query)) == "False")
 			{
 				ctyn = 0;
 			}
