@@ -663,7 +663,14 @@ namespace J3Main
 
         private void fbEmployee_AfterFind(object sender, bool succ)
         {
-            RefreshSheet();
+            if ( dataScheduler1.ActiveViewType == SchedulerViewType.Day )
+            {
+                RefreshSheet_Day(dtpDate.DateTime);
+            }
+            else
+            {
+                RefreshSheet();
+            }
         }
 
         private void cmbCharge_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -724,7 +731,7 @@ namespace J3Main
         {
             bool isChanged = false;
             // Only a change of month or year needs a reload. Within the same month the selection
-            // is simply moved to today.
+            // is simply moved to today. In the day view dtpDate_EditValueChanged reloads the day.
             if ( dtpDate.DateTime.Month != DateTime.Now.Month ||
                 dtpDate.DateTime.Year != DateTime.Now.Year )
             {
@@ -740,7 +747,7 @@ namespace J3Main
             Resource resource = storage.CreateResource(101);
             this.dataScheduler1.ActiveView.SetSelection(new TimeInterval(DateTime.Now, new TimeSpan(0, 0, 0)), resource);
 
-            if ( isChanged == true )
+            if ( isChanged == true && dataScheduler1.ActiveViewType == SchedulerViewType.Month )
             {
                 RefreshSheet();
             }
@@ -885,7 +892,14 @@ namespace J3Main
             }
 
             FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, this.Owner);
-            RefreshSheet();
+            if ( dataScheduler1.ActiveViewType == SchedulerViewType.Day )
+            {
+                RefreshSheet_Day(dtpDate.DateTime);
+            }
+            else
+            {
+                RefreshSheet();
+            }
         }
 
         private void dataScheduler1_PopupMenuShowing(object sender, SchedulerMenuEventArgs e)
