@@ -31,7 +31,7 @@ namespace J3Main
             //입금전체
             sSQL += " LEFT JOIN (  ";
             sSQL += " SELECT s.pcode, s.scode, SUM(s.qty) AS pre_qty FROM stock_begin AS s INNER JOIN product_m AS p ON (s.pcode = p.code) ";
-            if (fbProduct.Text == string.Empty) { if (cmbProductCategory.SelectedIndex > 0) { sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)"; } }
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0) { if (cmbProductCategory.SelectedIndex > 0) { sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)"; } }
             if (cmbProductGroup1.SelectedIndex > 0) { sSQL += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)"; }
             if (cmbProductGroup2.SelectedIndex > 0) { sSQL += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)"; }
             sSQL += " WHERE s.yyyymm = " + int.Parse(sDateFrom.Replace("-", "").Substring(0, 6));
@@ -44,7 +44,7 @@ namespace J3Main
             //재입력
             sSQL += " UNION ALL";
             sSQL += " SELECT s.pcode, s.scode, SUM(s.qty) AS pre_qty FROM stock_edit AS s INNER JOIN product_m AS p ON (s.pcode = p.code) ";
-            if (fbProduct.Text == string.Empty) { if (cmbProductCategory.SelectedIndex > 0) { sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)"; } }
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0) { if (cmbProductCategory.SelectedIndex > 0) { sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)"; } }
             if (cmbProductGroup1.SelectedIndex > 0) { sSQL += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)"; }
             if (cmbProductGroup2.SelectedIndex > 0) { sSQL += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)"; }
             sSQL += " WHERE s.dealdate BETWEEN '" + sDateFrom + "' AND '" + sDateTo + "'";
@@ -58,7 +58,7 @@ namespace J3Main
             sSQL += " UNION ALL";
             sSQL += " SELECT s.pcode, s.scode, SUM(s.qty) AS pre_qty FROM buy_m AS m ";
             sSQL += " INNER JOIN buy_d AS s ON (m.midx = s.midx) INNER JOIN product_m AS p ON (s.pcode = p.code) ";
-            if (fbProduct.Text == string.Empty) { if (cmbProductCategory.SelectedIndex > 0) { sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)"; } }
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0) { if (cmbProductCategory.SelectedIndex > 0) { sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)"; } }
             if (cmbProductGroup1.SelectedIndex > 0) { sSQL += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";  }
             if (cmbProductGroup2.SelectedIndex > 0) { sSQL += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)"; }
             sSQL += " WHERE m.dealdate BETWEEN '" + sDateFrom + "' AND '" + sDateTo + "'";
@@ -71,7 +71,7 @@ namespace J3Main
             //이동[입고]
             sSQL += " UNION ALL";
             sSQL += " SELECT s.pcode, s.scode_i AS scode, SUM(s.qty) AS pre_qty FROM stock_move AS s INNER JOIN product_m AS p ON (s.pcode = p.code) ";
-            if (fbProduct.Text == string.Empty) { if (cmbProductCategory.SelectedIndex > 0) { sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)"; } }
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0) { if (cmbProductCategory.SelectedIndex > 0) { sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)"; } }
             if (cmbProductGroup1.SelectedIndex > 0) { sSQL += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";   }
             if (cmbProductGroup2.SelectedIndex > 0) { sSQL += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)"; }
             sSQL += " WHERE s.dealdate BETWEEN '" + sDateFrom + "' AND '" + sDateTo + "'";
@@ -92,7 +92,7 @@ namespace J3Main
             sSQL += " UNION ALL";
             sSQL += " SELECT s.pcode, s.scode, SUM(s.qty)*-1 AS pre_qty FROM sale_m AS m ";
             sSQL += " INNER JOIN sale_d AS s ON (m.midx = s.midx) INNER JOIN product_m AS p ON (s.pcode = p.code) ";
-            if (fbProduct.Text == string.Empty) { if (cmbProductCategory.SelectedIndex > 0) { sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)"; } }
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0) { if (cmbProductCategory.SelectedIndex > 0) { sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)"; } }
             if (cmbProductGroup1.SelectedIndex > 0) { sSQL += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)"; }
             if (cmbProductGroup2.SelectedIndex > 0) { sSQL += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)"; }
             sSQL += " WHERE m.dealdate BETWEEN '" + sDateFrom + "' AND '" + sDateTo + "'";
@@ -105,7 +105,7 @@ namespace J3Main
             //이동[출고]
             sSQL += " UNION ALL";
             sSQL += " SELECT s.pcode, s.scode_o AS scode, SUM(s.qty)*-1 AS pre_qty FROM stock_move AS s INNER JOIN product_m AS p ON (s.pcode = p.code) ";
-            if (fbProduct.Text == string.Empty) { if (cmbProductCategory.SelectedIndex > 0) { sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)"; } }
+            if (GMod.ConvertToInt(fbProduct.Code) <= 0) { if (cmbProductCategory.SelectedIndex > 0) { sSQL += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)"; } }
             if (cmbProductGroup1.SelectedIndex > 0) { sSQL += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)"; }
             if (cmbProductGroup2.SelectedIndex > 0) { sSQL += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)"; }
             sSQL += " WHERE s.dealdate BETWEEN '" + sDateFrom + "' AND '" + sDateTo + "'";
