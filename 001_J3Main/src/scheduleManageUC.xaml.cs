@@ -663,14 +663,7 @@ namespace J3Main
 
         private void fbEmployee_AfterFind(object sender, bool succ)
         {
-            if ( dataScheduler1.ActiveViewType == SchedulerViewType.Day )
-            {
-                RefreshSheet_Day(dtpDate.DateTime);
-            }
-            else
-            {
-                RefreshSheet();
-            }
+            btnQuery.PerformClick();
         }
 
         private void cmbCharge_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -892,14 +885,7 @@ namespace J3Main
             }
 
             FloatMsg.Show(Properties.Resources.MSG_DEL_SUCC, this.Owner);
-            if ( dataScheduler1.ActiveViewType == SchedulerViewType.Day )
-            {
-                RefreshSheet_Day(dtpDate.DateTime);
-            }
-            else
-            {
-                RefreshSheet();
-            }
+            btnQuery.PerformClick();
         }
 
         private void dataScheduler1_PopupMenuShowing(object sender, SchedulerMenuEventArgs e)
@@ -945,28 +931,14 @@ namespace J3Main
 
             if ( saveWindow.DialogResult == true )
             {
-                if ( dataScheduler1.ActiveViewType == SchedulerViewType.Day )
-                {
-                    RefreshSheet_Day(dtpDate.DateTime);
-                }
-                else
-                {
-                    RefreshSheet();
-                }
+                btnQuery.PerformClick();
             }
         }        
 
         private void chkHidden_Click(object sender, RoutedEventArgs e)
         {
             m_cfgForm.SetValue("스케줄관리_종결숨김", chkHidden.IsChecked.ToString());
-            if ( dataScheduler1.ActiveViewType == SchedulerViewType.Day )
-            {
-                RefreshSheet_Day(dtpDate.DateTime);
-            }
-            else
-            {
-                RefreshSheet();
-            }
+            btnQuery.PerformClick();
         }
 
         private void dtpDate_EditValueChanged(object sender, DevExpress.Xpf.Editors.EditValueChangedEventArgs e)
