@@ -146,13 +146,16 @@ namespace J3Main.DbObject
                 _dtRow["noticegroup"] = 0;
 
             sQuery = "UPDATE ordnotice SET ";
-            m_db.UpdateAppendN(sb, _dtRow, "ocode");
             m_db.UpdateAppendA(sb, _dtRow, "biztype");
             m_db.UpdateAppendA(sb, _dtRow, "title");
             m_db.UpdateAppendA(sb, _dtRow, "cont");
             m_db.UpdateAppendA(sb, _dtRow, "ccode");
             m_db.UpdateAppendA(sb, _dtRow, "noticegroup");
             m_db.UpdateAppendN(sb, _dtRow, "data_updater");
+            // Editing a row also rewrites every row whose noticegroup equals its nidx, except their
+            // ocode. Changing a group's lead notice therefore updates all of its office copies.
+            string sGroupValues = sb.ToString();
+            m_db.UpdateAppendN(sb, _dtRow, "ocode");
 
             long lKey;
             if (long.TryParse(_dtRow[KeyField].ToString(), out lKey) == false)
@@ -161,16 +164,6 @@ namespace J3Main.DbObject
             }
 
             sb.AppendFormat(" WHERE {0}={1}", KeyField, lKey);
-            // Editing a row also rewrites every row whose noticegroup equals its nidx, except their
-            // ocode. Changing a group's lead notice therefore updates all of its office copies.
-            StringBuilder sbGroup = new StringBuilder();
-            m_db.UpdateAppendA(sbGroup, _dtRow, "biztype");
-            m_db.UpdateAppendA(sbGroup, _dtRow, "title");
-            m_db.UpdateAppendA(sbGroup, _dtRow, "cont");
-            m_db.UpdateAppendA(sbGroup, _dtRow, "ccode");
-            m_db.UpdateAppendA(sbGroup, _dtRow, "noticegroup");
-            m_db.UpdateAppendN(sbGroup, _dtRow, "data_updater");
-            sbGroup.AppendFormat(" WHERE noticegroup = {0} AND {1}<>{0}", lKey, KeyField);
 
             sQuery += sb.ToString();
 
@@ -179,7 +172,7 @@ namespace J3Main.DbObject
                 return false;
             }
 
-            m_db.ExecuteNonQuery("UPDATE ordnotice SET " + sbGroup.ToString());
+            m_db.ExecuteNonQuery(string.Format("UPDATE ordnotice SET {0} WHERE noticegroup = {1} AND {2}<>{1}", sGroupValues, lKey, KeyField));
 
             return true;
         }
