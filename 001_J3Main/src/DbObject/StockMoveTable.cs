@@ -252,6 +252,7 @@ namespace J3Main.DbObject
 
                 double upQty = 0;
                 double oldQty = double.Parse(dr[J3.COL_QTY].ToString());
+                int oldPcode = int.Parse(dr[J3.COL_PCODE].ToString());
                 int oldScodeIn = int.Parse(dr[J3.COL_SCODE_I].ToString());
                 int oldScodeOut = int.Parse(dr[J3.COL_SCODE_O].ToString());
                 int oldOcodeIn = int.Parse(dr[J3.COL_OCODE_I].ToString());
@@ -271,10 +272,10 @@ namespace J3Main.DbObject
 
                 // A product change reverses the old quantity for the old product at the old
                 // ends, then books it for the new product at the old ends.
-                if (int.Parse(dr[J3.COL_PCODE].ToString()) != pcode)  // 제품 코드가 바뀐 경우
+                if (oldPcode != pcode)  // 제품 코드가 바뀐 경우
                 {
-                    StockCurrentTable.UpdateQty(GVar.Db, int.Parse(dr[J3.COL_PCODE].ToString()), oldQty, oldScodeOut, oldOcodeOut);
-                    StockCurrentTable.UpdateQty(GVar.Db, int.Parse(dr[J3.COL_PCODE].ToString()), oldQty * -1, oldScodeIn, oldOcodeIn);
+                    StockCurrentTable.UpdateQty(GVar.Db, oldPcode, oldQty, oldScodeOut, oldOcodeOut);
+                    StockCurrentTable.UpdateQty(GVar.Db, oldPcode, oldQty * -1, oldScodeIn, oldOcodeIn);
                     StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty * -1, oldScodeOut, oldOcodeOut);
                     StockCurrentTable.UpdateQty(GVar.Db, pcode, oldQty, oldScodeIn, oldOcodeIn);
                 }
