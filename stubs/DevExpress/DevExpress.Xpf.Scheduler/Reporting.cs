@@ -1,6 +1,6 @@
 // Stand-in for DevExpress WPF v15.2 (scheduler printing: DevExpress.Xpf.Scheduler.Reporting and
 // DevExpress.XtraScheduler.Reporting), written from the client's callers. The adapter keeps the scheduler and interval
-// to print, the configurator hands them to the report, and the report's document is now one landscape page with what
+// to print, the configurator hands them to the report, and the report's document is one landscape page with what
 // the scheduler's active view shows for that interval, between the labels of the report's bands.
 using System;
 using System.Windows;

@@ -1,4 +1,4 @@
-// Stand-in for DevExpress WPF v15.2 (DevExpress.Xpf.Scheduler), written from the client's callers. The control now
+// Stand-in for DevExpress WPF v15.2 (DevExpress.Xpf.Scheduler), written from the client's callers. The control
 // draws its active view with plain WPF elements: the month view as WeekCount weeks of days (weeks begin on Sunday, as
 // the screen counts them) from the week of the shown month's first day, the day view as the shown day's half-hour
 // slots. Each day or slot holds the appointments read from the storage's data source through its appointment mapping

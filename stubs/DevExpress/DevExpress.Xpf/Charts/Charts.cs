@@ -1,4 +1,4 @@
-// Stand-in for DevExpress WPF v15.2 (DevExpress.Xpf.Charts), written from the client's callers. The chart now draws
+// Stand-in for DevExpress WPF v15.2 (DevExpress.Xpf.Charts), written from the client's callers. The chart draws
 // itself with WPF shapes on a canvas: its titles, then the XY diagram with its axes (titles, labels by their
 // TextPattern, value grid lines) and its series read from their data source through the argument and value members:
 // a stacked bar series as bars stacked per argument, a spline series as a smooth line through its points with round

@@ -1,4 +1,4 @@
-// Stand-in helper for the DevExpress WPF v15.2 controls that now draw themselves (chart, scheduler): a draw asked for
+// Stand-in helper for the DevExpress WPF v15.2 controls that draw themselves (chart, scheduler): a draw asked for
 // many times in a run of changes (a new data source, its members, the size) is done once, after them.
 using System;
 using System.Runtime.CompilerServices;

@@ -1,5 +1,5 @@
 // Stand-in for DevExpress WPF v15.2 (DevExpress.Xpf.Editors), written from the client's callers: editors that keep
-// their EditValue (a combo box maps its selected item to it through ValueMember) and raise EditValueChanged. They now
+// their EditValue (a combo box maps its selected item to it through ValueMember) and raise EditValueChanged. They
 // draw: each one's template (set in code) hosts the plain WPF control that fits (TextBox, DatePicker, CheckBox,
 // ComboBox, a ComboBox of colours), bound both ways to EditValue and read-only while IsReadOnly is set. A grid cell
 // edits through the same editors.

@@ -1,5 +1,5 @@
 // Stand-in for DevExpress WPF v15.2 (DevExpress.Xpf.Editors.Settings: the editor settings of grid columns), written
-// from the client's callers. The grid now draws by them: a cell's display format and alignment, a combo column's
+// from the client's callers. The grid draws by them: a cell's display format and alignment, a combo column's
 // DisplayMember text (GetDisplayText gives it to a printout), a check box; and a cell edits with the drawn editor
 // CreateEditor gives.
 using System.Collections;

@@ -1,5 +1,5 @@
 // Stand-in for DevExpress WPF v15.2 (grid columns, bands and summary items), written from the client's callers.
-// The grid now draws each visible column (a band's header above its columns' headers, the total summaries in its
+// The grid draws each visible column (a band's header above its columns' headers, the total summaries in its
 // footer); a change to what a column shows (header, visibility, width, editor settings, editing, sort order) redraws it.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

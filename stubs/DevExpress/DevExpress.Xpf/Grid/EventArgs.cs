@@ -1,5 +1,5 @@
 // Stand-in for DevExpress WPF v15.2 (the grid's event arguments and handlers), written from the client's callers.
-// The drawn grid raises them now for what the user does, as the stand-in raised them for code.
+// The drawn grid raises them for what the user does, and for what code sets through the grid's members.
 using System;
 using System.Windows;
 using System.Windows.Input;

@@ -2,7 +2,7 @@
 // It keeps the rows of its ItemsSource, row handles (list indexes; group rows negative), sorting by the columns'
 // SortOrder (through CustomColumnSort where the grid hooks it), grouping by GroupIndex, FilterString (through
 // DataView.RowFilter), focus and selection, reads and writes cell values in the rows themselves, and computes the total
-// and group summaries over the data rows shown. It now draws: its template (set in code) shows its View, which draws
+// and group summaries over the data rows shown. It draws: its template (set in code) shows its View, which draws
 // the rows, cells, editors and footer with WPF's own DataGrid (see GridPresenter).
 using System;
 using System.Collections;

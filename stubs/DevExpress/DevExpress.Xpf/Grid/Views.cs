@@ -1,6 +1,6 @@
 // Stand-in for DevExpress WPF v15.2 (the grid's views: DataViewBase, GridViewBase, TableView), written from the
 // client's callers. It keeps the focused row and column, the active editor whose value is written back to the cell on
-// CloseEditor, and raises the events the client hooks. It now draws: its template (set in code) is a GridPresenter,
+// CloseEditor, and raises the events the client hooks. It draws: its template (set in code) is a GridPresenter,
 // which shows the grid's rows in a WPF DataGrid and hands the user's clicks, keys and edits to the members here.
 // TableView's Excel export writes the visible columns and rows to a workbook through NPOI.
 using System;

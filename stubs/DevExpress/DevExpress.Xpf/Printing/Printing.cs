@@ -1,5 +1,5 @@
 // Stand-in for DevExpress WPF v15.2 (DevExpress.Xpf.Printing, DevExpress.XtraReports.UI and the label alignment of
-// DevExpress.XtraPrinting), written from the client's callers. Documents are now laid out: a link's CreateDocument lays
+// DevExpress.XtraPrinting), written from the client's callers. Documents are laid out: a link's CreateDocument lays
 // out the control it was given (the client links a chart) on one A4 page, landscape when asked, in the print area
 // inside a half-inch margin, sized as the control's print options say; a report is laid out by its kind (the scheduler
 // report draws its scheduler's view) between the labels of its page header bands above and page footer bands below.
