@@ -31,7 +31,7 @@ namespace J3Main
         /// 4번째 값은 자동동기화 마지막 업데이트 일자 저장 키
         /// 각 프로그램별로 다운로드 받을 테이블 목록 설정, 대상 테이블로 저장되어 있는 테이블만 오프라인에 저장됨.
         /// </summary>
-        string[,] array = new string[,]{
+        string[,] m_TargetTables = new string[,]{
             {"authority_user_group" , "code"            , "권한 유저 그룹"      , "data_updated"    ,""     ,"false"    ,"false"},//0
             {"office_category"      , "code"            , "사업장 분류"         , "data_updated"    ,""     ,"false"    ,"false"},//1
             {"offices"              , "code"            , "사업장"              , "data_updated"    ,""     ,"false"    ,"false"},//2
@@ -417,17 +417,17 @@ namespace J3Main
         private void GetTableInfo()
         {
             m_DownLoadList = new List<OffLineTableInfo>();
-            for(int iRow = 0; iRow < array.GetLength(0); iRow++)
+            for(int iRow = 0; iRow < m_TargetTables.GetLength(0); iRow++)
             {
                 var Item = new OffLineTableInfo();
-                Item.sTableName = array[iRow, 0].ToString();
-                Item.sKeyName = array[iRow, 1].ToString();
-                Item.sTitleName = array[iRow, 2].ToString();
-                Item.sUpdateColumnName = array[iRow, 3].ToString();
-                Item.sBigo = array[iRow, 4].ToString();
+                Item.sTableName = m_TargetTables[iRow, 0].ToString();
+                Item.sKeyName = m_TargetTables[iRow, 1].ToString();
+                Item.sTitleName = m_TargetTables[iRow, 2].ToString();
+                Item.sUpdateColumnName = m_TargetTables[iRow, 3].ToString();
+                Item.sBigo = m_TargetTables[iRow, 4].ToString();
                 // Columns 5 and 6 must be "true" or "false", otherwise bool.Parse throws.
-                Item.bPKeyTypeNum = bool.Parse(array[iRow, 5].ToString());
-                Item.bAutoIncrementKey = bool.Parse(array[iRow, 6].ToString());
+                Item.bPKeyTypeNum = bool.Parse(m_TargetTables[iRow, 5].ToString());
+                Item.bAutoIncrementKey = bool.Parse(m_TargetTables[iRow, 6].ToString());
                 if (Item.sTableName == "stock_current" && GVar.OffLineSyncSetInfo.CurrntStockEx == true)
                 {
                     continue;
@@ -496,7 +496,7 @@ namespace J3Main
                 stopWatch.Start();
                 // iTableCnt is computed but not read afterwards. The loop runs over
                 // m_DownLoadList, which already excludes stock_current when it is switched off.
-                int iTableCnt = array.GetLength(0);
+                int iTableCnt = m_TargetTables.GetLength(0);
                 if(GVar.OffLineSyncSetInfo.CurrntStockEx == true)
                 {
                     iTableCnt -= 1;
