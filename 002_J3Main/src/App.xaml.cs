@@ -88,7 +88,7 @@ namespace J3Main
             // message sent shows how far it got.
             try
             {
-                GVar.OffLineSyncSetInfo.AllDataYn = Convert.ToBoolean(strArry[4]); ;            //전체자료동기
+                GVar.OffLineSyncSetInfo.AllDataYn = Convert.ToBoolean(strArry[4]);            //전체자료동기
                 off.AutoSyncSendMsg("OffLine STEP - 6", true);
                 GVar.OffLineSyncSetInfo.CurrntStockEx = Convert.ToBoolean(strArry[5]);          //동기 후 현재고 엑셀 저장
                 off.AutoSyncSendMsg("OffLine STEP - 7", true);
