@@ -762,7 +762,7 @@ namespace J3Main
                 string sCheckKey = string.Empty;
                 bool bMultiPk = false;
                 string[] MultiPkArr = new string[3];
-                DataRow[] dr3;
+                DataRow[] drFound;
                 if (_sKey != string.Empty && _sKey.Contains(","))
                 {
                     MultiPkArr = _sKey.Split(',');
@@ -782,27 +782,27 @@ namespace J3Main
                     // unfiltered server table, so this runs against the full remote key set even
                     // during a delta download. It costs one server-side full read per table per
                     // run.
-                    foreach (DataRow dr2 in dt3.Rows)
+                    foreach (DataRow drLocal in dt3.Rows)
                     {
                         sCheckKey = string.Empty;
                         if (_sKey != string.Empty)
                         {
                             if (bMultiPk == false)
                             {
-                                sCheckKey = dr2[_sKey].ToString();
+                                sCheckKey = drLocal[_sKey].ToString();
                                 // The flag is inverted relative to its name. When bPKeyTypeNum is
                                 // false the key is compared unquoted (numeric); when it is true
                                 // the key is quoted as text. The table array must be read the same
                                 // way: "true" means a text key.
                                 if (_bPKeyTypeNum == false)
                                 {
-                                    dr3 = dt2.Select(_sKey + " = " + sCheckKey);
+                                    drFound = dt2.Select(_sKey + " = " + sCheckKey);
                                 }
                                 else
                                 {
-                                    dr3 = dt2.Select(_sKey + " = '" + SqlEscape(sCheckKey) + "'");
+                                    drFound = dt2.Select(_sKey + " = '" + SqlEscape(sCheckKey) + "'");
                                 }
-                                if (dr3.Length == 0)
+                                if (drFound.Length == 0)
                                 {
                                     sQuery = " DELETE FROM " + _sTable;
                                     if (_bPKeyTypeNum == false)
@@ -818,16 +818,16 @@ namespace J3Main
                             }
                             else
                             {
-                                string sCheckKey2 = dr2[MultiPkArr[0].Trim()].ToString();
-                                string sCheckKey3 = dr2[MultiPkArr[1].Trim()].ToString();
+                                string sCheckKey2 = drLocal[MultiPkArr[0].Trim()].ToString();
+                                string sCheckKey3 = drLocal[MultiPkArr[1].Trim()].ToString();
                                 if (MultiPkArr.Length == 2)
                                 {
                                     // Two-column keys compare both parts unquoted, so they only
                                     // work when both columns are numeric. In this delete pass
                                     // authority_set takes this branch too, even though the merge
                                     // loop quotes its second key.
-                                    dr3 = dt2.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3);
-                                    if (dr3.Length == 0)
+                                    drFound = dt2.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3);
+                                    if (drFound.Length == 0)
                                     {
                                         sQuery = " DELETE FROM " + _sTable;
                                         sQuery = sQuery + " WHERE " + MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3;
@@ -836,19 +836,19 @@ namespace J3Main
                                 }
                                 else
                                 {
-                                    string sCheckKey4 = dr2[MultiPkArr[2].Trim()].ToString();
+                                    string sCheckKey4 = drLocal[MultiPkArr[2].Trim()].ToString();
                                     // user_config and user_grid_config have a numeric user_code
                                     // followed by two text keys, so only their second and third
                                     // parts are quoted.
                                     if (_sTable == "user_config" || _sTable == "user_grid_config")
                                     {
-                                        dr3 = dt2.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sCheckKey3) + "' AND " + MultiPkArr[2] + " = '" + SqlEscape(sCheckKey4) + "'");
+                                        drFound = dt2.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sCheckKey3) + "' AND " + MultiPkArr[2] + " = '" + SqlEscape(sCheckKey4) + "'");
                                     }
                                     else
                                     {
-                                        dr3 = dt2.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3 + " AND " + MultiPkArr[2] + " = " + sCheckKey4);
+                                        drFound = dt2.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3 + " AND " + MultiPkArr[2] + " = " + sCheckKey4);
                                     }
-                                    if (dr3.Length == 0)
+                                    if (drFound.Length == 0)
                                     {
                                         sQuery = " DELETE FROM " + _sTable;
                                         if (_sTable == "user_config" || _sTable == "user_grid_config")
@@ -882,11 +882,11 @@ namespace J3Main
                                 sCheckKey = dr[_sKey].ToString();
                                 if (_bPKeyTypeNum == false)
                                 {
-                                    dr3 = dt3.Select(_sKey + " = " + sCheckKey);
+                                    drFound = dt3.Select(_sKey + " = " + sCheckKey);
                                 }
                                 else
                                 {
-                                    dr3 = dt3.Select(_sKey + " = '" + SqlEscape(sCheckKey) + "'");
+                                    drFound = dt3.Select(_sKey + " = '" + SqlEscape(sCheckKey) + "'");
                                 }
                             }
                             else
@@ -897,11 +897,11 @@ namespace J3Main
                                 {
                                     if (_sTable == "authority_set")
                                     {
-                                        dr3 = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sCheckKey3) + "'");
+                                        drFound = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sCheckKey3) + "'");
                                     }
                                     else
                                     {
-                                        dr3 = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3 + "");
+                                        drFound = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3 + "");
                                     }
                                 }
                                 else
@@ -909,28 +909,28 @@ namespace J3Main
                                     string sCheckKey4 = dr[MultiPkArr[2].Trim()].ToString();
                                     if (_sTable == "user_config" || _sTable == "user_grid_config")
                                     {
-                                        dr3 = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sCheckKey3) + "' AND " + MultiPkArr[2] + " = '" + SqlEscape(sCheckKey4) + "'");
+                                        drFound = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sCheckKey3) + "' AND " + MultiPkArr[2] + " = '" + SqlEscape(sCheckKey4) + "'");
                                     }
                                     else
                                     {
-                                        dr3 = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3 + " AND " + MultiPkArr[2] + " = " + sCheckKey4 + "");
+                                        drFound = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3 + " AND " + MultiPkArr[2] + " = " + sCheckKey4 + "");
                                     }
                                 }
                             }
-                            if (dr3.Length > 0)
+                            if (drFound.Length > 0)
                             {
                                 foreach (DataColumn dc in dt.Columns)
                                 {
                                     // Only the first local match is updated. A duplicate key in
                                     // the local table leaves its other rows untouched.
-                                    int datInt = dt3.Rows.IndexOf(dr3[0]);
+                                    int iLocalRow = dt3.Rows.IndexOf(drFound[0]);
                                     // Compares boxed objects by reference, so this is nearly
                                     // always true and every column is reassigned. Assigning an
                                     // equal value still marks the DataRow as modified for the
                                     // adapter update.
-                                    if (dt3.Rows[datInt][dc.ColumnName] != dt.Rows[iPro][dc.ColumnName])
+                                    if (dt3.Rows[iLocalRow][dc.ColumnName] != dt.Rows[iPro][dc.ColumnName])
                                     {
-                                        dt3.Rows[datInt][dc.ColumnName] = dt.Rows[iPro][dc.ColumnName];
+                                        dt3.Rows[iLocalRow][dc.ColumnName] = dt.Rows[iPro][dc.ColumnName];
                                     }
                                 }
                             }
@@ -991,7 +991,7 @@ namespace J3Main
                         sQuery += " FROM (";
                         bool bInsertCheck = false;
                         StringBuilder sQueryForInsert = new StringBuilder();
-                        foreach (DataRow dr12 in dt3.Rows)
+                        foreach (DataRow drLocal in dt3.Rows)
                         {
                             sQueryForInsert.Remove(0, sQueryForInsert.Length);
                             StringBuilder sInserValue = new StringBuilder(250);
@@ -1003,13 +1003,13 @@ namespace J3Main
                                 // below. With a composite key sKeyVal stays empty.
                                 if (dc.ColumnName == _sKey)
                                 {
-                                    sKeyVal = dr12[dc.ColumnName].ToString();
+                                    sKeyVal = drLocal[dc.ColumnName].ToString();
                                 }
                                 // A NULL date or number is written as NULL or 0 and given an
                                 // alias. A NULL of any other type writes the bare column name with
                                 // no alias. Changing one branch without the matching alias rule
                                 // below leaves the SELECT columns out of step.
-                                if (System.DBNull.Value.Equals(dr12[dc.ColumnName]))
+                                if (System.DBNull.Value.Equals(drLocal[dc.ColumnName]))
                                 {
                                     if (dc.DataType == DateType)
                                     {
@@ -1032,17 +1032,17 @@ namespace J3Main
                                 }
                                 else if (NumberType.Contains(dc.DataType) == true)
                                 {
-                                    m_dbOff.InsertAppendN(sQueryForInsert, dr12[dc.ColumnName]);
-                                    m_dbOff.InsertAppendN(sInserValue, dr12[dc.ColumnName]);
+                                    m_dbOff.InsertAppendN(sQueryForInsert, drLocal[dc.ColumnName]);
+                                    m_dbOff.InsertAppendN(sInserValue, drLocal[dc.ColumnName]);
                                 }
                                 else if (dc.DataType == StringType)
                                 {
-                                    m_dbOff.InsertAppendA(sQueryForInsert, dr12[dc.ColumnName]);
-                                    m_dbOff.InsertAppendA(sInserValue, dr12[dc.ColumnName]);
+                                    m_dbOff.InsertAppendA(sQueryForInsert, drLocal[dc.ColumnName]);
+                                    m_dbOff.InsertAppendA(sInserValue, drLocal[dc.ColumnName]);
                                 }
                                 else if (BooleanType.Contains(dc.DataType) == true)
                                 {
-                                    if (bool.Parse(dr12[dc.ColumnName].ToString()))
+                                    if (bool.Parse(drLocal[dc.ColumnName].ToString()))
                                     {
                                         m_dbOff.InsertAppendN(sQueryForInsert, "1");
                                         m_dbOff.InsertAppendN(sInserValue, "1");
@@ -1055,13 +1055,13 @@ namespace J3Main
                                 }
                                 else if (dc.DataType == DateType)
                                 {
-                                    m_dbOff.InsertAppendA(sQueryForInsert, GMod.ConvertToDateTimeString(dr12[dc.ColumnName].ToString()));
-                                    m_dbOff.InsertAppendA(sInserValue, GMod.ConvertToDateTimeString(dr12[dc.ColumnName].ToString()));
+                                    m_dbOff.InsertAppendA(sQueryForInsert, GMod.ConvertToDateTimeString(drLocal[dc.ColumnName].ToString()));
+                                    m_dbOff.InsertAppendA(sInserValue, GMod.ConvertToDateTimeString(drLocal[dc.ColumnName].ToString()));
                                 }
                                 // Adds the column alias only where a value was emitted that needs
                                 // a name. Bare column-name placeholders for NULL strings get no
                                 // alias.
-                                if (System.DBNull.Value.Equals(dr12[dc.ColumnName]))
+                                if (System.DBNull.Value.Equals(drLocal[dc.ColumnName]))
                                 {
                                     if (dc.DataType == DateType || NumberType.Contains(dc.DataType) == true)
                                     {
@@ -1094,14 +1094,14 @@ namespace J3Main
 
                             if (_sTable == "authority_set")
                             {
-                                string datKeyName = dr12[MultiPkArr[0].Trim()].ToString();
-                                string datKeyName2 = dr12[MultiPkArr[1].Trim()].ToString();
+                                string sKeyVal1 = drLocal[MultiPkArr[0].Trim()].ToString();
+                                string sKeyVal2 = drLocal[MultiPkArr[1].Trim()].ToString();
                                 if (MultiPkArr.Length == 2)
                                 {
                                     // The second authority_set key is quoted and the first is not.
                                     // This matches the text versus numeric key types assumed in
                                     // the merge loop.
-                                    iCnt = m_dbOff.GetRowCount(_sTable, MultiPkArr[0] + " = " + datKeyName + " AND " + MultiPkArr[1] + " = '" + SqlEscape(datKeyName2) + "'");
+                                    iCnt = m_dbOff.GetRowCount(_sTable, MultiPkArr[0] + " = " + sKeyVal1 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sKeyVal2) + "'");
                                 }
                             }
                             else
