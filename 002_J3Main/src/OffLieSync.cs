@@ -526,55 +526,55 @@ namespace J3Main
                     }
                     iProCnt++;
                 }
-                string sNowDttmSet = string.Empty;
+                string sOptionQuery = string.Empty;
                 // Removes the account stamp and terminal settings before writing them again,
                 // because options has no upsert.
-                sNowDttmSet = " DELETE FROM options WHERE optname IN ('OFF,CS_ID','OFF,Printer_PosReceipt','OFF,POS_ReceiptPort', ";
-                sNowDttmSet += "'OFF,POS_ReceiptRate','OFF,POS_KcpPort','OFF,POS_KcpRate','OFF,POS_BoxPort','OFF,POS_BoxRate','OFF,POS_Van', ";
-                sNowDttmSet += "'OFF,POS_TerminalNo','OFF,POS_OutsideLock','OFF,POS_TerminalNoLock','OFF,POS_NoSign','OFF,POS_KcpSelfPrint','OFF,POS_PrintYn', ";
-                sNowDttmSet += "'OFF,POS_PrintType','OFF,POS_UpMargin','OFF,POS_LeftMargin') ";
-                m_dbOff.ExecuteNonQuerySilent(sNowDttmSet);
-                sNowDttmSet = " INSERT INTO options (optname, optvalue)   ";
+                sOptionQuery = " DELETE FROM options WHERE optname IN ('OFF,CS_ID','OFF,Printer_PosReceipt','OFF,POS_ReceiptPort', ";
+                sOptionQuery += "'OFF,POS_ReceiptRate','OFF,POS_KcpPort','OFF,POS_KcpRate','OFF,POS_BoxPort','OFF,POS_BoxRate','OFF,POS_Van', ";
+                sOptionQuery += "'OFF,POS_TerminalNo','OFF,POS_OutsideLock','OFF,POS_TerminalNoLock','OFF,POS_NoSign','OFF,POS_KcpSelfPrint','OFF,POS_PrintYn', ";
+                sOptionQuery += "'OFF,POS_PrintType','OFF,POS_UpMargin','OFF,POS_LeftMargin') ";
+                m_dbOff.ExecuteNonQuerySilent(sOptionQuery);
+                sOptionQuery = " INSERT INTO options (optname, optvalue)   ";
                 // Each option row is a SELECT TOP 1 over options. This relies on options holding
                 // at least one row; when it is empty, nothing is inserted.
-                sNowDttmSet += " SELECT * FROM ( ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,CS_ID' AS optname , '" + SqlEscape(GVar.Db.DbUser.Replace("_off", "")) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,Printer_PosReceipt' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.Printer_PosReceipt) + "' AS optvalue FROM options ";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_ReceiptPort' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_ReceiptPort) + "' AS optvalue FROM options ";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_ReceiptRate' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_ReceiptRate) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_KcpPort' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_KcpPort) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_KcpRate' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_KcpRate) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_BoxPort' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_BoxPort) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_BoxRate' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_BoxRate) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_Van' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_Van) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_TerminalNo' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_TerminalNo) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_OutsideLock' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_OutsideLock) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_TerminalNoLock' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_TerminalNoLock) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_NoSign' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_NoSign) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_KcpSelfPrint' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_KcpSelfPrint) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_PrintYn' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_PrintYn) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_PrintType' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_PrintType) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_UpMargin' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_UpMargin) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_LeftMargin' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_LeftMargin) + "' AS optvalue FROM options";
-                sNowDttmSet += " ) AS a ";
-                m_dbOff.ExecuteNonQuerySilent(sNowDttmSet);
+                sOptionQuery += " SELECT * FROM ( ";
+                sOptionQuery += " SELECT TOP 1 'OFF,CS_ID' AS optname , '" + SqlEscape(GVar.Db.DbUser.Replace("_off", "")) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,Printer_PosReceipt' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.Printer_PosReceipt) + "' AS optvalue FROM options ";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_ReceiptPort' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_ReceiptPort) + "' AS optvalue FROM options ";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_ReceiptRate' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_ReceiptRate) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_KcpPort' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_KcpPort) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_KcpRate' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_KcpRate) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_BoxPort' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_BoxPort) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_BoxRate' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_BoxRate) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_Van' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_Van) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_TerminalNo' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_TerminalNo) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_OutsideLock' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_OutsideLock) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_TerminalNoLock' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_TerminalNoLock) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_NoSign' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_NoSign) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_KcpSelfPrint' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_KcpSelfPrint) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_PrintYn' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_PrintYn) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_PrintType' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_PrintType) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_UpMargin' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_UpMargin) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_LeftMargin' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_LeftMargin) + "' AS optvalue FROM options";
+                sOptionQuery += " ) AS a ";
+                m_dbOff.ExecuteNonQuerySilent(sOptionQuery);
                 stopWatch.Stop();
                 string stopSec = string.Empty;
                 if (stopWatch.Elapsed.Hours > 0)
@@ -626,15 +626,15 @@ namespace J3Main
                     // Entries are split on commas, so a user ID, computer name or version
                     // containing a comma splits one entry into several and shortens the kept
                     // history.
-                    string[] sGetVal2 = sGetVal.Split(',');
-                    if(sGetVal2.Length > 9)
+                    string[] sEntries = sGetVal.Split(',');
+                    if(sEntries.Length > 9)
                     {
                         // Keeps the stored history to at most ten comma-separated entries. When
                         // there are more than nine parts, the tenth part and its leading comma are
                         // cut from the end before the new entry is prepended. The cut is measured
                         // from the end of the string, so it assumes the tenth part is also the
                         // last one.
-                        sGetVal = sGetVal.Substring(0, sGetVal.Length - (sGetVal2[9].Length + 1));
+                        sGetVal = sGetVal.Substring(0, sGetVal.Length - (sEntries[9].Length + 1));
                     }
                     // The newest entry goes first, so the first entry is always the latest run.
                     sInsertVal = sDate + "," + sGetVal;
@@ -965,7 +965,7 @@ namespace J3Main
                             bNoQueryUseInsert = true;
                         }
 
-                        int iPro2 = 0;
+                        int iProInsert = 0;
                         AutoSyncSendMsg(@"[" + _sTitle + @"] 다운로드 중...", true);
                         ProgressChange("CurProcessMax", dt3.Rows.Count);
                         ProgressChange("CurProcessSetValue", 0);
@@ -1136,8 +1136,8 @@ namespace J3Main
                                     bInsertCheck = true;
                                 }
                             }
-                            ProgressChange("CurProcessSetValue", iPro2);
-                            iPro2++;
+                            ProgressChange("CurProcessSetValue", iProInsert);
+                            iProInsert++;
                         }
                         if (bNoQueryUseInsert == false)
                         {
@@ -1234,25 +1234,25 @@ namespace J3Main
                         if (sDttime != string.Empty)
                         {
                             List<DataColumn> columnList = new List<DataColumn>();
-                            string sSaveQuery2 = string.Empty;
-                            string sSaveQuery3 = string.Empty;
+                            string sDetailSaveQuery = string.Empty;
+                            string sDetailUpdateQuery = string.Empty;
                             string sMainCode = string.Empty;
                             string sMainOcode = string.Empty;
-                            sSaveQuery2 = " INSERT INTO product_d";
-                            sSaveQuery2 += " (";
+                            sDetailSaveQuery = " INSERT INTO product_d";
+                            sDetailSaveQuery += " (";
                             foreach (DataColumn dc in dt2.Columns)
                             {
-                                sSaveQuery2 = sSaveQuery2 + "`" + dc.ColumnName + "`,";
+                                sDetailSaveQuery = sDetailSaveQuery + "`" + dc.ColumnName + "`,";
                                 columnList.Add(dc);
                             }
-                            sSaveQuery2 = sSaveQuery2.Substring(0, sSaveQuery2.Length - 1);
-                            sSaveQuery2 += " ) ";
-                            sSaveQuery2 += " VALUES ( ";
-                            sSaveQuery3 = "UPDATE product_d SET ";
+                            sDetailSaveQuery = sDetailSaveQuery.Substring(0, sDetailSaveQuery.Length - 1);
+                            sDetailSaveQuery += " ) ";
+                            sDetailSaveQuery += " VALUES ( ";
+                            sDetailUpdateQuery = "UPDATE product_d SET ";
                             foreach (DataRow drDetail in dt2.Rows)
                             {
-                                sQuery = sSaveQuery2;
-                                sSaveQuery3 = "UPDATE product_d SET ";
+                                sQuery = sDetailSaveQuery;
+                                sDetailUpdateQuery = "UPDATE product_d SET ";
                                 sMainCode = string.Empty;
                                 sMainOcode = string.Empty;
                                 foreach (var dc in columnList)
@@ -1269,50 +1269,50 @@ namespace J3Main
                                     {
                                         // pcode and ocode are kept out of the SET list because
                                         // they form the WHERE clause of the update.
-                                        sSaveQuery3 = sSaveQuery3 + dc.ColumnName + " = ";
+                                        sDetailUpdateQuery = sDetailUpdateQuery + dc.ColumnName + " = ";
                                     }
 
                                     if (System.DBNull.Value.Equals(drDetail[dc.ColumnName]))
                                     {
                                         sQuery += "NULL";
-                                        sSaveQuery3 = sSaveQuery3 + " NULL";
+                                        sDetailUpdateQuery = sDetailUpdateQuery + " NULL";
                                     }
                                     else if (NumberType.Contains(dc.DataType) == true)
                                     {
                                         sQuery = sQuery + drDetail[dc.ColumnName].ToString();
                                         if (dc.ColumnName != "pcode" && dc.ColumnName != "ocode")
                                         {
-                                            sSaveQuery3 = sSaveQuery3 + drDetail[dc.ColumnName].ToString();
+                                            sDetailUpdateQuery = sDetailUpdateQuery + drDetail[dc.ColumnName].ToString();
                                         }
                                     }
                                     else if (dc.DataType == StringType)
                                     {
                                         sQuery = sQuery + "'" + SqlEscape(drDetail[dc.ColumnName].ToString()) + "'";
-                                        sSaveQuery3 = sSaveQuery3 + "'" + SqlEscape(drDetail[dc.ColumnName].ToString()) + "'";
+                                        sDetailUpdateQuery = sDetailUpdateQuery + "'" + SqlEscape(drDetail[dc.ColumnName].ToString()) + "'";
                                     }
                                     else if(BooleanType.Contains(dc.DataType) == true)
                                     {
                                         if (bool.Parse(drDetail[dc.ColumnName].ToString()))
                                         {
                                             sQuery += "1";
-                                            sSaveQuery3 += " 1";
+                                            sDetailUpdateQuery += " 1";
                                         }
                                         else
                                         {
                                             sQuery += "0";
-                                            sSaveQuery3 += " 0 ";
+                                            sDetailUpdateQuery += " 0 ";
                                         }
                                     }
                                     else if (dc.DataType == DateType)
                                     {
                                         sQuery = sQuery + "'" + GMod.ConvertToDateTimeString(drDetail[dc.ColumnName].ToString()) + "'";
-                                        sSaveQuery3 = sSaveQuery3 + "'" + GMod.ConvertToDateTimeString(drDetail[dc.ColumnName].ToString()) + "'";
+                                        sDetailUpdateQuery = sDetailUpdateQuery + "'" + GMod.ConvertToDateTimeString(drDetail[dc.ColumnName].ToString()) + "'";
                                     }
 
                                     sQuery += ",";
                                     if (dc.ColumnName != "pcode" && dc.ColumnName != "ocode")
                                     {
-                                        sSaveQuery3 += ",";
+                                        sDetailUpdateQuery += ",";
                                     }
                                 }
 
@@ -1332,8 +1332,8 @@ namespace J3Main
                                     else
                                     {
                                         // Drops the trailing comma left after the last SET column.
-                                        sSaveQuery3 = sSaveQuery3.Substring(0, sSaveQuery3.Length - 1);
-                                        sQuery = sSaveQuery3 + " WHERE pcode= " + sMainCode + " AND ocode = " + sMainOcode;
+                                        sDetailUpdateQuery = sDetailUpdateQuery.Substring(0, sDetailUpdateQuery.Length - 1);
+                                        sQuery = sDetailUpdateQuery + " WHERE pcode= " + sMainCode + " AND ocode = " + sMainOcode;
                                         m_dbOff.ExecuteNonQuerySilent(sQuery);
                                     }
                                 }
