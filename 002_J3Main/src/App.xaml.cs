@@ -18,8 +18,8 @@ namespace J3Main
             string Company = string.Empty;
             string AppMode = string.Empty;
             string LoginId = string.Empty;
-            string dbId = string.Empty;
-            string dbPwd = string.Empty;
+            string dbName = string.Empty;
+            string dbUser = string.Empty;
             string dbIP = string.Empty;
 
             off.AutoSyncSendMsg("프로그램 시작", true);
@@ -63,13 +63,13 @@ namespace J3Main
             LoginId = strArry[2];
             dbIP = strArry[3];
             //DB정보 생성
-            dbId = string.Format("j3_{0}", Company);
-            dbPwd = string.Format("{0}_off", Company);
+            dbName = string.Format("j3_{0}", Company);
+            dbUser = string.Format("{0}_off", Company);
 
             off.AutoSyncSendMsg("OffLine STEP - 3", true);
             
             //DB연결및 정보 가져오기
-            if (!((App)Application.Current).AppInit(dbIP, dbId, dbPwd))
+            if (!((App)Application.Current).AppInit(dbIP, dbName, dbUser))
             {
                 off.AutoSyncSendMsg("DB 접속 실패로 인한 종료(step-1)", true);
                 Application.Current.Shutdown();
