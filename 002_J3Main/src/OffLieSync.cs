@@ -284,11 +284,11 @@ namespace J3Main
                 AutoSyncSendMsg("동기화 시작", true);
                 CountCheck(true);
                 m_dbOffMysql = GVar.Db;
-                // The schema patch check runs only when the local file opened. ChkDbpathOff
+                // The schema patch check runs only when the local file opened. ChkDbPatchOff
                 // returns false only when the patch check fails, and in that case the sync stops.
                 if(AppInit() == true)
                 {
-                    if(ChkDbpathOff() == false)
+                    if(ChkDbPatchOff() == false)
                     {
                         return;
                     }
@@ -1492,8 +1492,8 @@ namespace J3Main
         }
         #endregion
 
-        #region "DbPath 체크"
-        private bool ChkDbpathOff()
+        #region "DbPatch 체크"
+        private bool ChkDbPatchOff()
         {
             AppOffDbPatch pth = new AppOffDbPatch();
             if (pth.CheckDBpatch(m_dbOff) == false)
