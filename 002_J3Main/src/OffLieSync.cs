@@ -31,7 +31,7 @@ namespace J3Main
         /// 4번째 값은 자동동기화 마지막 업데이트 일자 저장 키
         /// 각 프로그램별로 다운로드 받을 테이블 목록 설정, 대상 테이블로 저장되어 있는 테이블만 오프라인에 저장됨.
         /// </summary>
-        string[,] array = new string[,]{
+        string[,] m_TargetTables = new string[,]{
             {"authority_user_group" , "code"            , "권한 유저 그룹"      , "data_updated"    ,""     ,"false"    ,"false"},//0
             {"office_category"      , "code"            , "사업장 분류"         , "data_updated"    ,""     ,"false"    ,"false"},//1
             {"offices"              , "code"            , "사업장"              , "data_updated"    ,""     ,"false"    ,"false"},//2
@@ -284,11 +284,11 @@ namespace J3Main
                 AutoSyncSendMsg("동기화 시작", true);
                 CountCheck(true);
                 m_dbOffMysql = GVar.Db;
-                // The schema patch check runs only when the local file opened. ChkDbpathOff
+                // The schema patch check runs only when the local file opened. ChkDbPatchOff
                 // returns false only when the patch check fails, and in that case the sync stops.
                 if(AppInit() == true)
                 {
-                    if(ChkDbpathOff() == false)
+                    if(ChkDbPatchOff() == false)
                     {
                         return;
                     }
@@ -417,17 +417,17 @@ namespace J3Main
         private void GetTableInfo()
         {
             m_DownLoadList = new List<OffLineTableInfo>();
-            for(int iRow = 0; iRow < array.GetLength(0); iRow++)
+            for(int iRow = 0; iRow < m_TargetTables.GetLength(0); iRow++)
             {
                 var Item = new OffLineTableInfo();
-                Item.sTableName = array[iRow, 0].ToString();
-                Item.sKeyName = array[iRow, 1].ToString();
-                Item.sTitleName = array[iRow, 2].ToString();
-                Item.sUpdateColumnName = array[iRow, 3].ToString();
-                Item.sBigo = array[iRow, 4].ToString();
+                Item.sTableName = m_TargetTables[iRow, 0].ToString();
+                Item.sKeyName = m_TargetTables[iRow, 1].ToString();
+                Item.sTitleName = m_TargetTables[iRow, 2].ToString();
+                Item.sUpdateColumnName = m_TargetTables[iRow, 3].ToString();
+                Item.sBigo = m_TargetTables[iRow, 4].ToString();
                 // Columns 5 and 6 must be "true" or "false", otherwise bool.Parse throws.
-                Item.bPKeyTypeNum = bool.Parse(array[iRow, 5].ToString());
-                Item.bAutoIncrementKey = bool.Parse(array[iRow, 6].ToString());
+                Item.bPKeyTypeNum = bool.Parse(m_TargetTables[iRow, 5].ToString());
+                Item.bAutoIncrementKey = bool.Parse(m_TargetTables[iRow, 6].ToString());
                 if (Item.sTableName == "stock_current" && GVar.OffLineSyncSetInfo.CurrntStockEx == true)
                 {
                     continue;
@@ -496,7 +496,7 @@ namespace J3Main
                 stopWatch.Start();
                 // iTableCnt is computed but not read afterwards. The loop runs over
                 // m_DownLoadList, which already excludes stock_current when it is switched off.
-                int iTableCnt = array.GetLength(0);
+                int iTableCnt = m_TargetTables.GetLength(0);
                 if(GVar.OffLineSyncSetInfo.CurrntStockEx == true)
                 {
                     iTableCnt -= 1;
@@ -526,55 +526,55 @@ namespace J3Main
                     }
                     iProCnt++;
                 }
-                string sNowDttmSet = string.Empty;
+                string sOptionQuery = string.Empty;
                 // Removes the account stamp and terminal settings before writing them again,
                 // because options has no upsert.
-                sNowDttmSet = " DELETE FROM options WHERE optname IN ('OFF,CS_ID','OFF,Printer_PosReceipt','OFF,POS_ReceiptPort', ";
-                sNowDttmSet += "'OFF,POS_ReceiptRate','OFF,POS_KcpPort','OFF,POS_KcpRate','OFF,POS_BoxPort','OFF,POS_BoxRate','OFF,POS_Van', ";
-                sNowDttmSet += "'OFF,POS_TerminalNo','OFF,POS_OutsideLock','OFF,POS_TerminalNoLock','OFF,POS_NoSign','OFF,POS_KcpSelfPrint','OFF,POS_PrintYn', ";
-                sNowDttmSet += "'OFF,POS_PrintType','OFF,POS_UpMargin','OFF,POS_LeftMargin') ";
-                m_dbOff.ExecuteNonQuerySilent(sNowDttmSet);
-                sNowDttmSet = " INSERT INTO options (optname, optvalue)   ";
+                sOptionQuery = " DELETE FROM options WHERE optname IN ('OFF,CS_ID','OFF,Printer_PosReceipt','OFF,POS_ReceiptPort', ";
+                sOptionQuery += "'OFF,POS_ReceiptRate','OFF,POS_KcpPort','OFF,POS_KcpRate','OFF,POS_BoxPort','OFF,POS_BoxRate','OFF,POS_Van', ";
+                sOptionQuery += "'OFF,POS_TerminalNo','OFF,POS_OutsideLock','OFF,POS_TerminalNoLock','OFF,POS_NoSign','OFF,POS_KcpSelfPrint','OFF,POS_PrintYn', ";
+                sOptionQuery += "'OFF,POS_PrintType','OFF,POS_UpMargin','OFF,POS_LeftMargin') ";
+                m_dbOff.ExecuteNonQuerySilent(sOptionQuery);
+                sOptionQuery = " INSERT INTO options (optname, optvalue)   ";
                 // Each option row is a SELECT TOP 1 over options. This relies on options holding
                 // at least one row; when it is empty, nothing is inserted.
-                sNowDttmSet += " SELECT * FROM ( ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,CS_ID' AS optname , '" + SqlEscape(GVar.Db.DbUser.Replace("_off", "")) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,Printer_PosReceipt' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.Printer_PosReceipt) + "' AS optvalue FROM options ";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_ReceiptPort' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_ReceiptPort) + "' AS optvalue FROM options ";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_ReceiptRate' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_ReceiptRate) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_KcpPort' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_KcpPort) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_KcpRate' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_KcpRate) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_BoxPort' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_BoxPort) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_BoxRate' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_BoxRate) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_Van' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_Van) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_TerminalNo' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_TerminalNo) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_OutsideLock' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_OutsideLock) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_TerminalNoLock' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_TerminalNoLock) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_NoSign' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_NoSign) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_KcpSelfPrint' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_KcpSelfPrint) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_PrintYn' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_PrintYn) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_PrintType' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_PrintType) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_UpMargin' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_UpMargin) + "' AS optvalue FROM options";
-                sNowDttmSet += " UNION ALL ";
-                sNowDttmSet += " SELECT TOP 1 'OFF,POS_LeftMargin' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_LeftMargin) + "' AS optvalue FROM options";
-                sNowDttmSet += " ) AS a ";
-                m_dbOff.ExecuteNonQuerySilent(sNowDttmSet);
+                sOptionQuery += " SELECT * FROM ( ";
+                sOptionQuery += " SELECT TOP 1 'OFF,CS_ID' AS optname , '" + SqlEscape(GVar.Db.DbUser.Replace("_off", "")) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,Printer_PosReceipt' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.Printer_PosReceipt) + "' AS optvalue FROM options ";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_ReceiptPort' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_ReceiptPort) + "' AS optvalue FROM options ";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_ReceiptRate' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_ReceiptRate) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_KcpPort' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_KcpPort) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_KcpRate' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_KcpRate) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_BoxPort' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_BoxPort) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_BoxRate' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_BoxRate) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_Van' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_Van) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_TerminalNo' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_TerminalNo) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_OutsideLock' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_OutsideLock) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_TerminalNoLock' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_TerminalNoLock) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_NoSign' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_NoSign) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_KcpSelfPrint' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_KcpSelfPrint) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_PrintYn' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_PrintYn) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_PrintType' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_PrintType) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_UpMargin' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_UpMargin) + "' AS optvalue FROM options";
+                sOptionQuery += " UNION ALL ";
+                sOptionQuery += " SELECT TOP 1 'OFF,POS_LeftMargin' AS optname , '" + SqlEscape(GVar.OffLineSyncSetInfo.POS_LeftMargin) + "' AS optvalue FROM options";
+                sOptionQuery += " ) AS a ";
+                m_dbOff.ExecuteNonQuerySilent(sOptionQuery);
                 stopWatch.Stop();
                 string stopSec = string.Empty;
                 if (stopWatch.Elapsed.Hours > 0)
@@ -626,15 +626,15 @@ namespace J3Main
                     // Entries are split on commas, so a user ID, computer name or version
                     // containing a comma splits one entry into several and shortens the kept
                     // history.
-                    string[] sGetVal2 = sGetVal.Split(',');
-                    if(sGetVal2.Length > 9)
+                    string[] sEntries = sGetVal.Split(',');
+                    if(sEntries.Length > 9)
                     {
                         // Keeps the stored history to at most ten comma-separated entries. When
                         // there are more than nine parts, the tenth part and its leading comma are
                         // cut from the end before the new entry is prepended. The cut is measured
                         // from the end of the string, so it assumes the tenth part is also the
                         // last one.
-                        sGetVal = sGetVal.Substring(0, sGetVal.Length - (sGetVal2[9].Length + 1));
+                        sGetVal = sGetVal.Substring(0, sGetVal.Length - (sEntries[9].Length + 1));
                     }
                     // The newest entry goes first, so the first entry is always the latest run.
                     sInsertVal = sDate + "," + sGetVal;
@@ -762,7 +762,7 @@ namespace J3Main
                 string sCheckKey = string.Empty;
                 bool bMultiPk = false;
                 string[] MultiPkArr = new string[3];
-                DataRow[] dr3;
+                DataRow[] drFound;
                 if (_sKey != string.Empty && _sKey.Contains(","))
                 {
                     MultiPkArr = _sKey.Split(',');
@@ -782,27 +782,27 @@ namespace J3Main
                     // unfiltered server table, so this runs against the full remote key set even
                     // during a delta download. It costs one server-side full read per table per
                     // run.
-                    foreach (DataRow dr2 in dt3.Rows)
+                    foreach (DataRow drLocal in dt3.Rows)
                     {
                         sCheckKey = string.Empty;
                         if (_sKey != string.Empty)
                         {
                             if (bMultiPk == false)
                             {
-                                sCheckKey = dr2[_sKey].ToString();
+                                sCheckKey = drLocal[_sKey].ToString();
                                 // The flag is inverted relative to its name. When bPKeyTypeNum is
                                 // false the key is compared unquoted (numeric); when it is true
                                 // the key is quoted as text. The table array must be read the same
                                 // way: "true" means a text key.
                                 if (_bPKeyTypeNum == false)
                                 {
-                                    dr3 = dt2.Select(_sKey + " = " + sCheckKey);
+                                    drFound = dt2.Select(_sKey + " = " + sCheckKey);
                                 }
                                 else
                                 {
-                                    dr3 = dt2.Select(_sKey + " = '" + SqlEscape(sCheckKey) + "'");
+                                    drFound = dt2.Select(_sKey + " = '" + SqlEscape(sCheckKey) + "'");
                                 }
-                                if (dr3.Length == 0)
+                                if (drFound.Length == 0)
                                 {
                                     sQuery = " DELETE FROM " + _sTable;
                                     if (_bPKeyTypeNum == false)
@@ -818,16 +818,16 @@ namespace J3Main
                             }
                             else
                             {
-                                string sCheckKey2 = dr2[MultiPkArr[0].Trim()].ToString();
-                                string sCheckKey3 = dr2[MultiPkArr[1].Trim()].ToString();
+                                string sCheckKey2 = drLocal[MultiPkArr[0].Trim()].ToString();
+                                string sCheckKey3 = drLocal[MultiPkArr[1].Trim()].ToString();
                                 if (MultiPkArr.Length == 2)
                                 {
                                     // Two-column keys compare both parts unquoted, so they only
                                     // work when both columns are numeric. In this delete pass
                                     // authority_set takes this branch too, even though the merge
                                     // loop quotes its second key.
-                                    dr3 = dt2.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3);
-                                    if (dr3.Length == 0)
+                                    drFound = dt2.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3);
+                                    if (drFound.Length == 0)
                                     {
                                         sQuery = " DELETE FROM " + _sTable;
                                         sQuery = sQuery + " WHERE " + MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3;
@@ -836,19 +836,19 @@ namespace J3Main
                                 }
                                 else
                                 {
-                                    string sCheckKey4 = dr2[MultiPkArr[2].Trim()].ToString();
+                                    string sCheckKey4 = drLocal[MultiPkArr[2].Trim()].ToString();
                                     // user_config and user_grid_config have a numeric user_code
                                     // followed by two text keys, so only their second and third
                                     // parts are quoted.
                                     if (_sTable == "user_config" || _sTable == "user_grid_config")
                                     {
-                                        dr3 = dt2.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sCheckKey3) + "' AND " + MultiPkArr[2] + " = '" + SqlEscape(sCheckKey4) + "'");
+                                        drFound = dt2.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sCheckKey3) + "' AND " + MultiPkArr[2] + " = '" + SqlEscape(sCheckKey4) + "'");
                                     }
                                     else
                                     {
-                                        dr3 = dt2.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3 + " AND " + MultiPkArr[2] + " = " + sCheckKey4);
+                                        drFound = dt2.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3 + " AND " + MultiPkArr[2] + " = " + sCheckKey4);
                                     }
-                                    if (dr3.Length == 0)
+                                    if (drFound.Length == 0)
                                     {
                                         sQuery = " DELETE FROM " + _sTable;
                                         if (_sTable == "user_config" || _sTable == "user_grid_config")
@@ -882,11 +882,11 @@ namespace J3Main
                                 sCheckKey = dr[_sKey].ToString();
                                 if (_bPKeyTypeNum == false)
                                 {
-                                    dr3 = dt3.Select(_sKey + " = " + sCheckKey);
+                                    drFound = dt3.Select(_sKey + " = " + sCheckKey);
                                 }
                                 else
                                 {
-                                    dr3 = dt3.Select(_sKey + " = '" + SqlEscape(sCheckKey) + "'");
+                                    drFound = dt3.Select(_sKey + " = '" + SqlEscape(sCheckKey) + "'");
                                 }
                             }
                             else
@@ -897,11 +897,11 @@ namespace J3Main
                                 {
                                     if (_sTable == "authority_set")
                                     {
-                                        dr3 = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sCheckKey3) + "'");
+                                        drFound = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sCheckKey3) + "'");
                                     }
                                     else
                                     {
-                                        dr3 = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3 + "");
+                                        drFound = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3 + "");
                                     }
                                 }
                                 else
@@ -909,28 +909,28 @@ namespace J3Main
                                     string sCheckKey4 = dr[MultiPkArr[2].Trim()].ToString();
                                     if (_sTable == "user_config" || _sTable == "user_grid_config")
                                     {
-                                        dr3 = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sCheckKey3) + "' AND " + MultiPkArr[2] + " = '" + SqlEscape(sCheckKey4) + "'");
+                                        drFound = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sCheckKey3) + "' AND " + MultiPkArr[2] + " = '" + SqlEscape(sCheckKey4) + "'");
                                     }
                                     else
                                     {
-                                        dr3 = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3 + " AND " + MultiPkArr[2] + " = " + sCheckKey4 + "");
+                                        drFound = dt3.Select(MultiPkArr[0] + " = " + sCheckKey2 + " AND " + MultiPkArr[1] + " = " + sCheckKey3 + " AND " + MultiPkArr[2] + " = " + sCheckKey4 + "");
                                     }
                                 }
                             }
-                            if (dr3.Length > 0)
+                            if (drFound.Length > 0)
                             {
                                 foreach (DataColumn dc in dt.Columns)
                                 {
                                     // Only the first local match is updated. A duplicate key in
                                     // the local table leaves its other rows untouched.
-                                    int datInt = dt3.Rows.IndexOf(dr3[0]);
+                                    int iLocalRow = dt3.Rows.IndexOf(drFound[0]);
                                     // Compares boxed objects by reference, so this is nearly
                                     // always true and every column is reassigned. Assigning an
                                     // equal value still marks the DataRow as modified for the
                                     // adapter update.
-                                    if (dt3.Rows[datInt][dc.ColumnName] != dt.Rows[iPro][dc.ColumnName])
+                                    if (dt3.Rows[iLocalRow][dc.ColumnName] != dt.Rows[iPro][dc.ColumnName])
                                     {
-                                        dt3.Rows[datInt][dc.ColumnName] = dt.Rows[iPro][dc.ColumnName];
+                                        dt3.Rows[iLocalRow][dc.ColumnName] = dt.Rows[iPro][dc.ColumnName];
                                     }
                                 }
                             }
@@ -965,7 +965,7 @@ namespace J3Main
                             bNoQueryUseInsert = true;
                         }
 
-                        int iPro2 = 0;
+                        int iProInsert = 0;
                         AutoSyncSendMsg(@"[" + _sTitle + @"] 다운로드 중...", true);
                         ProgressChange("CurProcessMax", dt3.Rows.Count);
                         ProgressChange("CurProcessSetValue", 0);
@@ -991,7 +991,7 @@ namespace J3Main
                         sQuery += " FROM (";
                         bool bInsertCheck = false;
                         StringBuilder sQueryForInsert = new StringBuilder();
-                        foreach (DataRow dr12 in dt3.Rows)
+                        foreach (DataRow drLocal in dt3.Rows)
                         {
                             sQueryForInsert.Remove(0, sQueryForInsert.Length);
                             StringBuilder sInserValue = new StringBuilder(250);
@@ -1003,13 +1003,13 @@ namespace J3Main
                                 // below. With a composite key sKeyVal stays empty.
                                 if (dc.ColumnName == _sKey)
                                 {
-                                    sKeyVal = dr12[dc.ColumnName].ToString();
+                                    sKeyVal = drLocal[dc.ColumnName].ToString();
                                 }
                                 // A NULL date or number is written as NULL or 0 and given an
                                 // alias. A NULL of any other type writes the bare column name with
                                 // no alias. Changing one branch without the matching alias rule
                                 // below leaves the SELECT columns out of step.
-                                if (System.DBNull.Value.Equals(dr12[dc.ColumnName]))
+                                if (System.DBNull.Value.Equals(drLocal[dc.ColumnName]))
                                 {
                                     if (dc.DataType == DateType)
                                     {
@@ -1032,17 +1032,17 @@ namespace J3Main
                                 }
                                 else if (NumberType.Contains(dc.DataType) == true)
                                 {
-                                    m_dbOff.InsertAppendN(sQueryForInsert, dr12[dc.ColumnName]);
-                                    m_dbOff.InsertAppendN(sInserValue, dr12[dc.ColumnName]);
+                                    m_dbOff.InsertAppendN(sQueryForInsert, drLocal[dc.ColumnName]);
+                                    m_dbOff.InsertAppendN(sInserValue, drLocal[dc.ColumnName]);
                                 }
                                 else if (dc.DataType == StringType)
                                 {
-                                    m_dbOff.InsertAppendA(sQueryForInsert, dr12[dc.ColumnName]);
-                                    m_dbOff.InsertAppendA(sInserValue, dr12[dc.ColumnName]);
+                                    m_dbOff.InsertAppendA(sQueryForInsert, drLocal[dc.ColumnName]);
+                                    m_dbOff.InsertAppendA(sInserValue, drLocal[dc.ColumnName]);
                                 }
                                 else if (BooleanType.Contains(dc.DataType) == true)
                                 {
-                                    if (bool.Parse(dr12[dc.ColumnName].ToString()))
+                                    if (bool.Parse(drLocal[dc.ColumnName].ToString()))
                                     {
                                         m_dbOff.InsertAppendN(sQueryForInsert, "1");
                                         m_dbOff.InsertAppendN(sInserValue, "1");
@@ -1055,13 +1055,13 @@ namespace J3Main
                                 }
                                 else if (dc.DataType == DateType)
                                 {
-                                    m_dbOff.InsertAppendA(sQueryForInsert, GMod.ConvertToDateTimeString(dr12[dc.ColumnName].ToString()));
-                                    m_dbOff.InsertAppendA(sInserValue, GMod.ConvertToDateTimeString(dr12[dc.ColumnName].ToString()));
+                                    m_dbOff.InsertAppendA(sQueryForInsert, GMod.ConvertToDateTimeString(drLocal[dc.ColumnName].ToString()));
+                                    m_dbOff.InsertAppendA(sInserValue, GMod.ConvertToDateTimeString(drLocal[dc.ColumnName].ToString()));
                                 }
                                 // Adds the column alias only where a value was emitted that needs
                                 // a name. Bare column-name placeholders for NULL strings get no
                                 // alias.
-                                if (System.DBNull.Value.Equals(dr12[dc.ColumnName]))
+                                if (System.DBNull.Value.Equals(drLocal[dc.ColumnName]))
                                 {
                                     if (dc.DataType == DateType || NumberType.Contains(dc.DataType) == true)
                                     {
@@ -1094,14 +1094,14 @@ namespace J3Main
 
                             if (_sTable == "authority_set")
                             {
-                                string datKeyName = dr12[MultiPkArr[0].Trim()].ToString();
-                                string datKeyName2 = dr12[MultiPkArr[1].Trim()].ToString();
+                                string sKeyVal1 = drLocal[MultiPkArr[0].Trim()].ToString();
+                                string sKeyVal2 = drLocal[MultiPkArr[1].Trim()].ToString();
                                 if (MultiPkArr.Length == 2)
                                 {
                                     // The second authority_set key is quoted and the first is not.
                                     // This matches the text versus numeric key types assumed in
                                     // the merge loop.
-                                    iCnt = m_dbOff.GetRowCount(_sTable, MultiPkArr[0] + " = " + datKeyName + " AND " + MultiPkArr[1] + " = '" + SqlEscape(datKeyName2) + "'");
+                                    iCnt = m_dbOff.GetRowCount(_sTable, MultiPkArr[0] + " = " + sKeyVal1 + " AND " + MultiPkArr[1] + " = '" + SqlEscape(sKeyVal2) + "'");
                                 }
                             }
                             else
@@ -1136,8 +1136,8 @@ namespace J3Main
                                     bInsertCheck = true;
                                 }
                             }
-                            ProgressChange("CurProcessSetValue", iPro2);
-                            iPro2++;
+                            ProgressChange("CurProcessSetValue", iProInsert);
+                            iProInsert++;
                         }
                         if (bNoQueryUseInsert == false)
                         {
@@ -1234,25 +1234,25 @@ namespace J3Main
                         if (sDttime != string.Empty)
                         {
                             List<DataColumn> columnList = new List<DataColumn>();
-                            string sSaveQuery2 = string.Empty;
-                            string sSaveQuery3 = string.Empty;
+                            string sDetailSaveQuery = string.Empty;
+                            string sDetailUpdateQuery = string.Empty;
                             string sMainCode = string.Empty;
                             string sMainOcode = string.Empty;
-                            sSaveQuery2 = " INSERT INTO product_d";
-                            sSaveQuery2 += " (";
+                            sDetailSaveQuery = " INSERT INTO product_d";
+                            sDetailSaveQuery += " (";
                             foreach (DataColumn dc in dt2.Columns)
                             {
-                                sSaveQuery2 = sSaveQuery2 + "`" + dc.ColumnName + "`,";
+                                sDetailSaveQuery = sDetailSaveQuery + "`" + dc.ColumnName + "`,";
                                 columnList.Add(dc);
                             }
-                            sSaveQuery2 = sSaveQuery2.Substring(0, sSaveQuery2.Length - 1);
-                            sSaveQuery2 += " ) ";
-                            sSaveQuery2 += " VALUES ( ";
-                            sSaveQuery3 = "UPDATE product_d SET ";
+                            sDetailSaveQuery = sDetailSaveQuery.Substring(0, sDetailSaveQuery.Length - 1);
+                            sDetailSaveQuery += " ) ";
+                            sDetailSaveQuery += " VALUES ( ";
+                            sDetailUpdateQuery = "UPDATE product_d SET ";
                             foreach (DataRow drDetail in dt2.Rows)
                             {
-                                sQuery = sSaveQuery2;
-                                sSaveQuery3 = "UPDATE product_d SET ";
+                                sQuery = sDetailSaveQuery;
+                                sDetailUpdateQuery = "UPDATE product_d SET ";
                                 sMainCode = string.Empty;
                                 sMainOcode = string.Empty;
                                 foreach (var dc in columnList)
@@ -1269,50 +1269,50 @@ namespace J3Main
                                     {
                                         // pcode and ocode are kept out of the SET list because
                                         // they form the WHERE clause of the update.
-                                        sSaveQuery3 = sSaveQuery3 + dc.ColumnName + " = ";
+                                        sDetailUpdateQuery = sDetailUpdateQuery + dc.ColumnName + " = ";
                                     }
 
                                     if (System.DBNull.Value.Equals(drDetail[dc.ColumnName]))
                                     {
                                         sQuery += "NULL";
-                                        sSaveQuery3 = sSaveQuery3 + " NULL";
+                                        sDetailUpdateQuery = sDetailUpdateQuery + " NULL";
                                     }
                                     else if (NumberType.Contains(dc.DataType) == true)
                                     {
                                         sQuery = sQuery + drDetail[dc.ColumnName].ToString();
                                         if (dc.ColumnName != "pcode" && dc.ColumnName != "ocode")
                                         {
-                                            sSaveQuery3 = sSaveQuery3 + drDetail[dc.ColumnName].ToString();
+                                            sDetailUpdateQuery = sDetailUpdateQuery + drDetail[dc.ColumnName].ToString();
                                         }
                                     }
                                     else if (dc.DataType == StringType)
                                     {
                                         sQuery = sQuery + "'" + SqlEscape(drDetail[dc.ColumnName].ToString()) + "'";
-                                        sSaveQuery3 = sSaveQuery3 + "'" + SqlEscape(drDetail[dc.ColumnName].ToString()) + "'";
+                                        sDetailUpdateQuery = sDetailUpdateQuery + "'" + SqlEscape(drDetail[dc.ColumnName].ToString()) + "'";
                                     }
                                     else if(BooleanType.Contains(dc.DataType) == true)
                                     {
                                         if (bool.Parse(drDetail[dc.ColumnName].ToString()))
                                         {
                                             sQuery += "1";
-                                            sSaveQuery3 += " 1";
+                                            sDetailUpdateQuery += " 1";
                                         }
                                         else
                                         {
                                             sQuery += "0";
-                                            sSaveQuery3 += " 0 ";
+                                            sDetailUpdateQuery += " 0 ";
                                         }
                                     }
                                     else if (dc.DataType == DateType)
                                     {
                                         sQuery = sQuery + "'" + GMod.ConvertToDateTimeString(drDetail[dc.ColumnName].ToString()) + "'";
-                                        sSaveQuery3 = sSaveQuery3 + "'" + GMod.ConvertToDateTimeString(drDetail[dc.ColumnName].ToString()) + "'";
+                                        sDetailUpdateQuery = sDetailUpdateQuery + "'" + GMod.ConvertToDateTimeString(drDetail[dc.ColumnName].ToString()) + "'";
                                     }
 
                                     sQuery += ",";
                                     if (dc.ColumnName != "pcode" && dc.ColumnName != "ocode")
                                     {
-                                        sSaveQuery3 += ",";
+                                        sDetailUpdateQuery += ",";
                                     }
                                 }
 
@@ -1332,8 +1332,8 @@ namespace J3Main
                                     else
                                     {
                                         // Drops the trailing comma left after the last SET column.
-                                        sSaveQuery3 = sSaveQuery3.Substring(0, sSaveQuery3.Length - 1);
-                                        sQuery = sSaveQuery3 + " WHERE pcode= " + sMainCode + " AND ocode = " + sMainOcode;
+                                        sDetailUpdateQuery = sDetailUpdateQuery.Substring(0, sDetailUpdateQuery.Length - 1);
+                                        sQuery = sDetailUpdateQuery + " WHERE pcode= " + sMainCode + " AND ocode = " + sMainOcode;
                                         m_dbOff.ExecuteNonQuerySilent(sQuery);
                                     }
                                 }
@@ -1492,8 +1492,8 @@ namespace J3Main
         }
         #endregion
 
-        #region "DbPath 체크"
-        private bool ChkDbpathOff()
+        #region "DbPatch 체크"
+        private bool ChkDbPatchOff()
         {
             AppOffDbPatch pth = new AppOffDbPatch();
             if (pth.CheckDBpatch(m_dbOff) == false)
