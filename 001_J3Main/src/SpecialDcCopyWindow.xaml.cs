@@ -86,11 +86,11 @@ namespace J3Main
             // filter and the special_dc biztype both read it. BUY is 0, SALE is 1, BOTH is 2.
             switch (m_BizMode)
             {
-                case BizMode.BUY: m_BizMode_int = 0;
+                case BizMode.BUY: m_BizMode_int = (int)BizMode.BUY;
                     break;
-                case BizMode.SALE: m_BizMode_int = 1;
+                case BizMode.SALE: m_BizMode_int = (int)BizMode.SALE;
                     break;
-                case BizMode.BOTH: m_BizMode_int = 2;
+                case BizMode.BOTH: m_BizMode_int = (int)BizMode.BOTH;
                     break;
             }
 
@@ -185,15 +185,15 @@ namespace J3Main
             // Mode 0 (buy) leaves out biztype 1, and every other mode leaves out biztype 0.
             // Partners with biztype 2 pass both filters and are the ones the "common partner"
             // choice selects.
-            if(m_BizMode_int == 0)
-                tmp += String.Format(" AND a.biztype <> {0}", 1);
+            if(m_BizMode_int == (int)BizMode.BUY)
+                tmp += String.Format(" AND a.biztype <> {0}", (int)BizMode.SALE);
             else
-                tmp += String.Format(" AND a.biztype <> {0}", 0);
+                tmp += String.Format(" AND a.biztype <> {0}", (int)BizMode.BUY);
 
             if (cmbCustomerType.SelectedIndex == 1)
-                tmp += String.Format(" AND a.biztype = {0}", 2);
+                tmp += String.Format(" AND a.biztype = {0}", (int)BizMode.BOTH);
             else if (cmbCustomerType.SelectedIndex == 2)
-                tmp += String.Format(" AND a.biztype <> {0}", 2);
+                tmp += String.Format(" AND a.biztype <> {0}", (int)BizMode.BOTH);
 
             if (txtName.Text != string.Empty)
                 tmp += String.Format(" AND a.comp_name like '%{0}%' ", txtName.Text.Replace("'", "''"));

@@ -100,13 +100,13 @@ namespace J3Main
             switch(this.m_BizMode)
             {
                 case BizMode.BUY:
-                    this.m_BizMode_int = 0;
+                    this.m_BizMode_int = (int)BizMode.BUY;
                     break;
                 case BizMode.SALE:
-                    this.m_BizMode_int = 1;
+                    this.m_BizMode_int = (int)BizMode.SALE;
                     break;
                 case BizMode.BOTH:
-                    this.m_BizMode_int = 2;
+                    this.m_BizMode_int = (int)BizMode.BOTH;
                     break;
             }            
 
@@ -185,27 +185,27 @@ namespace J3Main
             // 숨김 항목보기 true이면 hidden=0 조건 무시
             if (chkHide.IsChecked == false)
             {
-                strWhere += string.Format(" AND a.hidden = {0}", (int)0);
+                strWhere += string.Format(" AND a.hidden = {0}", 0);
             }
 
             // 사입일 때는 판매만 가능, 판매일 때는 사입만 가능
-            if(this.m_BizMode_int == (int)0)
+            if(this.m_BizMode_int == (int)BizMode.BUY)
             {
-                strWhere += string.Format(" AND a.biztype <> {0}", (int)1);
+                strWhere += string.Format(" AND a.biztype <> {0}", (int)BizMode.SALE);
             }
             else
             {
-                strWhere += string.Format(" AND a.biztype <> {0}", (int)0);
+                strWhere += string.Format(" AND a.biztype <> {0}", (int)BizMode.BUY);
             }
 
             // 조회 조건이 셋팅 되었으면
             if (cmbCustomerType.SelectedIndex == 1) // 거래처
             {
-                strWhere += string.Format(" AND a.biztype = {0}", (int)2);
+                strWhere += string.Format(" AND a.biztype = {0}", (int)BizMode.BOTH);
             }
             else if (cmbCustomerType.SelectedIndex == 2) // 매입처
             {
-                strWhere += string.Format(" AND a.biztype <> {0}", (int)2);
+                strWhere += string.Format(" AND a.biztype <> {0}", (int)BizMode.BOTH);
             }
             if(this.txtName.Text != string.Empty)
             {
