@@ -132,7 +132,7 @@ namespace J3Main
                 case System.Windows.Input.Key.F2:
                     // Only a bare F2 saves. Going through PerformClick runs the same path as
                     // clicking the button.
-                    if ((int)e.KeyboardDevice.Modifiers == (int)System.Windows.Input.ModifierKeys.None)
+                    if (e.KeyboardDevice.Modifiers == System.Windows.Input.ModifierKeys.None)
                     {
                         Modules.ControlsUtil.PerformClick(btnSave);
                         e.Handled = true;

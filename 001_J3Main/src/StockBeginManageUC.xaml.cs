@@ -309,7 +309,7 @@ namespace J3Main
             if (value == null || value.Length == 0)
                 return 0;
 
-            if (Int32.TryParse((string)value, out result) != true)
+            if (Int32.TryParse(value, out result) != true)
             {
                 if (value == "True")
                 {

@@ -223,7 +223,7 @@ namespace J3Main.Modules
                 foreach (object obj in LogicalTreeHelper.GetChildren(parent))
                 {
                     var depObj = obj as DependencyObject;
-                    if (depObj != null) yield return (DependencyObject)obj;
+                    if (depObj != null) yield return depObj;
                 }
             }
             else
