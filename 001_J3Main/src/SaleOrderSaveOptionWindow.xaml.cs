@@ -566,8 +566,7 @@ namespace J3Main
 
         private void Image_expand(string _path)
         {
-            string process_path = @"";
-            System.Diagnostics.Process.Start(process_path + _path);
+            System.Diagnostics.Process.Start(_path);
         }
 
         private string Image_Save_Check(Image _img)

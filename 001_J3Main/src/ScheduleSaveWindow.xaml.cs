@@ -352,9 +352,7 @@ namespace J3Main
 
         public bool SetInformation(Appointment _apt)
         {
-            bool bRet = false;
-
-            if (_apt == null) return bRet;
+            if (_apt == null) return false;
 
             txtSubject.Text = _apt.Subject;
             txtBody.Text = _apt.Description;
@@ -441,7 +439,7 @@ namespace J3Main
 
             m_SelectedDate = _apt.Start;
             chkHidden.Tag = chkHidden.IsChecked = bool.Parse(_apt.CustomFields["hidden"].ToString());
-            return bRet;
+            return false;
         }
 
         private void btnDel_Click(object sender, RoutedEventArgs e)
