@@ -2284,17 +2284,17 @@ namespace J3Main
             }
             else
             {
-                DataRow dr2;
+                DataRow drSource;
                 var rowindex = m_dtTableDet.Rows.IndexOf(dr);
                 if (rowindex == (m_dtTableDet.Rows.Count - 1))
                 {
-                    dr2 = m_dtTableDet.Rows[m_dtTableDet.Rows.Count - 2];
+                    drSource = m_dtTableDet.Rows[m_dtTableDet.Rows.Count - 2];
                 }
                 else
                 {
-                    dr2 = m_dtTableDet.Rows[rowindex + 1];
+                    drSource = m_dtTableDet.Rows[rowindex + 1];
                 }
-                dr["dealdate"] = dr2["dealdate"];
+                dr["dealdate"] = drSource["dealdate"];
             }
             return dr;
         }

@@ -1524,9 +1524,9 @@ namespace J3Main
                     break;
             }
 
-            var dr2 = GVar.Db.GetDataRow(strb.ToString());
+            var drRecv = GVar.Db.GetDataRow(strb.ToString());
             key = "sum_recv";
-            m_dtTableSum.Rows[_rowidx][key] = (dr2[key] == DBNull.Value) ? 0 : dr2[key];
+            m_dtTableSum.Rows[_rowidx][key] = (drRecv[key] == DBNull.Value) ? 0 : drRecv[key];
         }
 
         /// <summary>

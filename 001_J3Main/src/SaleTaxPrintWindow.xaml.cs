@@ -784,7 +784,7 @@ namespace J3Main
             }
 
             {
-                string str2;
+                string shifted;
                 // str carries the value being pushed down, starting with the old slot 1. Each pass
                 // writes the previous slot's value into the next slot.
                 string str = GVar.ConfigPC.GetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + 1, "");
@@ -792,14 +792,14 @@ namespace J3Main
                 while (true)
                 {
                     index += 1;
-                    str2 = str;
-                    if (!(str2 != ""))
+                    shifted = str;
+                    if (!(shifted != ""))
                     {
                         break;
                     }
 
                     str = GVar.ConfigPC.GetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + index, "");
-                    GVar.ConfigPC.SetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + index, str2);
+                    GVar.ConfigPC.SetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + index, shifted);
 
                     // The shift stops at the old duplicate's slot or after writing slot 11.
                     // Whatever was in slot 11 is then dropped, keeping at most 11 entries.

@@ -153,9 +153,9 @@ namespace J3Main
                 }
             }
 
-            MessageBoxResult result1 = MessageBox.Show("정말 저장하시겠습니까?", "확인", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
+            MessageBoxResult saveResult = MessageBox.Show("정말 저장하시겠습니까?", "확인", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
 
-            if(result1 == MessageBoxResult.Yes )
+            if(saveResult == MessageBoxResult.Yes )
             {
                 this.Cursor = Cursors.Wait;
                 SaveData();

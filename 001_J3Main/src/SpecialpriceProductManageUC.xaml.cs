@@ -753,7 +753,7 @@ namespace J3Main
             
             System.Data.DataRowView dataView = dataGridSpecial.GetRow(e.RowHandle) as System.Data.DataRowView;
 
-            Boolean flag = false;   // ★★외부에서 거래처(CCode) 클릭으로 빈행추가 대신 에디터 데이터입력 부터 시작되는경우 신규에 Insert를 시키기 위함.(이전에는 ccode가 생성되있는 상태로 행상에 추가되서 에디터에서 값만 넣어주면됬다.)
+            Boolean isRegistered = false;   // ★★외부에서 거래처(CCode) 클릭으로 빈행추가 대신 에디터 데이터입력 부터 시작되는경우 신규에 Insert를 시키기 위함.(이전에는 ccode가 생성되있는 상태로 행상에 추가되서 에디터에서 값만 넣어주면됬다.)
 
             if (e.OldValue == e.Value)              // 데이터가 변경됬을때만 처리
                 return;
@@ -771,18 +771,18 @@ namespace J3Main
                 }
             }
 
-            // flag여부에 따른 Ccode, PCode, price 값의 입력여부체크 ★★
+            // isRegistered 여부에 따른 Ccode, PCode, price 값의 입력여부체크 ★★
             if (dtRow["nidx"].ToString() == "" || dtRow["nidx"].ToString() == String.Empty)       // 자료가 아직 특가에 등록이 안되어있으면 Insert
             {
-                flag = false;
+                isRegistered = false;
             }
             else
             {
-                flag = true;
+                isRegistered = true;
             }
 
              // 3-2. Insert모드 (단 데이터행이 비었다면 거래처에대한 내용이없기 때문에 Insert하지 않는다.)
-             if (flag == false)
+             if (isRegistered == false)
              {
                 // A price or date entered before a customer is chosen cannot be saved. The row's
                 // price is reset to 0 and its dates are cleared.

@@ -7,19 +7,19 @@ namespace J3Main
 {
     static class UpdateListboxUtil
     {
-        private delegate void UpdateListboxDelegate(ListBox sender, Object obj);
+        private delegate void UpdateListboxDelegate(ListBox list, Object item);
 
         static private UpdateListboxDelegate UpdateListbox = new UpdateListboxDelegate(UpdateListboxSafe);
 
-        private static void UpdateListboxSafe(ListBox list, object obj)
+        private static void UpdateListboxSafe(ListBox list, object item)
         {
-            list.Items.Add(obj);
+            list.Items.Add(item);
         }
 
         /// <summary>
         /// A null or non-ListBox sender is ignored silently.
         /// </summary>
-        public static void AddListboxItem(object sender, Object obj)
+        public static void AddListboxItem(object sender, Object item)
         {
             if (sender == null) return;
 
@@ -28,7 +28,7 @@ namespace J3Main
 
             // Invoke blocks the worker until the UI thread adds the item. The 10 ms sleep lets the
             // UI render between items.
-            list.Dispatcher.Invoke(UpdateListbox, DispatcherPriority.Background, list, obj);
+            list.Dispatcher.Invoke(UpdateListbox, DispatcherPriority.Background, list, item);
             Thread.Sleep(10);
         }
     }
