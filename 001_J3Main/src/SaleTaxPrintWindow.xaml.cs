@@ -770,12 +770,12 @@ namespace J3Main
                     // The scan ends at the first empty slot, since an empty value marks the end of
                     // the list.
                     str = GVar.ConfigPC.GetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + index, "");
-                    if (!(str != ""))
+                    if (str == "")
                     {
                         break;
                     }
 
-                    if (!(str != _sValue))
+                    if (str == _sValue)
                     {
                         insertIndex = index;
                         break;
@@ -793,7 +793,7 @@ namespace J3Main
                 {
                     index += 1;
                     shifted = str;
-                    if (!(shifted != ""))
+                    if (shifted == "")
                     {
                         break;
                     }
@@ -803,7 +803,7 @@ namespace J3Main
 
                     // The shift stops at the old duplicate's slot or after writing slot 11.
                     // Whatever was in slot 11 is then dropped, keeping at most 11 entries.
-                    if (!(index != insertIndex && index < 11)) break;
+                    if (index == insertIndex || index >= 11) break;
                 }
             }
             // Slot 1 is written last because the shift above has already copied its old value into
