@@ -7,7 +7,7 @@ namespace J3Main.Modules
 {
     static class UpdateProgressUtil
     {
-        private delegate void UpdateProgressDelegate(DependencyProperty dp, ProgressBar sender, int value);
+        private delegate void UpdateProgressDelegate(DependencyProperty dp, ProgressBar bar, int value);
 
         static private UpdateProgressDelegate UpdateProgress = new UpdateProgressDelegate(UpdateProgressSafe);
 
@@ -32,12 +32,12 @@ namespace J3Main.Modules
         {
             if (sender == null) return;
 
-            ProgressBar list = sender as ProgressBar;
-            if (list == null) return;
+            ProgressBar bar = sender as ProgressBar;
+            if (bar == null) return;
 
             // Blocks the caller until the UI thread applies the value. The sleep lets the bar
             // repaint.
-            list.Dispatcher.Invoke(UpdateProgress, DispatcherPriority.Background, ProgressBar.ValueProperty, list, value);
+            bar.Dispatcher.Invoke(UpdateProgress, DispatcherPriority.Background, ProgressBar.ValueProperty, bar, value);
             Thread.Sleep(10);
 
         }
@@ -46,10 +46,10 @@ namespace J3Main.Modules
         {
             if (sender == null) return;
 
-            ProgressBar list = sender as ProgressBar;
-            if (list == null) return;
+            ProgressBar bar = sender as ProgressBar;
+            if (bar == null) return;
 
-            list.Dispatcher.Invoke(UpdateProgress, DispatcherPriority.Background, ProgressBar.MaximumProperty, list, value);
+            bar.Dispatcher.Invoke(UpdateProgress, DispatcherPriority.Background, ProgressBar.MaximumProperty, bar, value);
             Thread.Sleep(10);
         }
     }
