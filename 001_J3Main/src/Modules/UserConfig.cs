@@ -39,10 +39,6 @@ namespace J3Main.Modules
 
         private void LoadConfig()
         {
-
-            string tKey = string.Empty;
-            string tVal = string.Empty;
-
             string sql = string.Format(
                     "SELECT config_key, config_val"
                   + " FROM user_config WHERE user_code = {0} AND menu_name = '{1}'"
