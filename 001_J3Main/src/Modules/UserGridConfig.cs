@@ -23,12 +23,12 @@ namespace J3Main.Modules
     //  딱 그  Lookup 된 ID 정보로 되지 않고 로긴한 대리점 거래처 정보로 세팅되므로 Query 정보가 다른건 이해하나, Grid Layout 
     //  저장은 제공해주지 않으면 혼돈이 되므로 현 방식으로 유지
 
+    /// <summary>
+    /// Same pattern as UserConfig, but it works on user_grid_config, keyed by grid_name, and
+    /// holds layout XML that is compressed in the database.
+    /// </summary>
     public class UserGridConfig : IConfigManager
     {
-        /// <summary>
-        /// Same pattern as UserConfig, but it works on user_grid_config, keyed by grid_name, and
-        /// holds layout XML that is compressed in the database.
-        /// </summary>
         Database m_db;
 
         int m_userCode;
