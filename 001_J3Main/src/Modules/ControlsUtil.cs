@@ -220,9 +220,9 @@ namespace J3Main.Modules
             if (parent is ContentElement || parent is FrameworkElement)
             {
                 //use the logical tree for content / framework elements
-                foreach (object obj in LogicalTreeHelper.GetChildren(parent))
+                foreach (object rawChild in LogicalTreeHelper.GetChildren(parent))
                 {
-                    var depObj = obj as DependencyObject;
+                    var depObj = rawChild as DependencyObject;
                     if (depObj != null) yield return depObj;
                 }
             }
@@ -433,9 +433,9 @@ namespace J3Main.Modules
             }
         }
 
-        public static void SetDocumentPanelBackground(this DependencyObject obj, BizMode _bizMode, bool _findChild = true)
+        public static void SetDocumentPanelBackground(this DependencyObject _depObj, BizMode _bizMode, bool _findChild = true)
         {
-            if (obj == null) return;
+            if (_depObj == null) return;
 
             // Any other mode leaves every background unchanged.
             if (_bizMode != BizMode.BOTH && _bizMode != BizMode.BUY && _bizMode != BizMode.SALE) return;
@@ -460,9 +460,9 @@ namespace J3Main.Modules
             {
                 // Only direct children are visited, plus the direct children of a DockPanel, Grid
                 // or StackPanel. Types are matched exactly, so subclasses are skipped.
-                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(_depObj); i++)
                 {
-                    var child = VisualTreeHelper.GetChild(obj, i);
+                    var child = VisualTreeHelper.GetChild(_depObj, i);
                     if (child.GetType() == typeof(ToolBar))
                     {
                         // Control.BackgroundProperty is Panel's Background property with Control
@@ -474,10 +474,10 @@ namespace J3Main.Modules
                     {
                         for (int j = 0; j < VisualTreeHelper.GetChildrenCount(child); j++)
                         {
-                            var child3 = VisualTreeHelper.GetChild(child, j);
-                            if (child3.GetType() == typeof(ToolBar))
+                            var grandChild = VisualTreeHelper.GetChild(child, j);
+                            if (grandChild.GetType() == typeof(ToolBar))
                             {
-                                child3.SetValue(Control.BackgroundProperty, myBrush);
+                                grandChild.SetValue(Control.BackgroundProperty, myBrush);
                             }
                         }
 
@@ -492,10 +492,10 @@ namespace J3Main.Modules
                     {
                         for (int j = 0; j < VisualTreeHelper.GetChildrenCount(child); j++)
                         {
-                            var child3 = VisualTreeHelper.GetChild(child, j);
-                            if (child3.GetType() == typeof(WrapPanel))
+                            var grandChild = VisualTreeHelper.GetChild(child, j);
+                            if (grandChild.GetType() == typeof(WrapPanel))
                             {
-                                child3.SetValue(Control.BackgroundProperty, myBrush);
+                                grandChild.SetValue(Control.BackgroundProperty, myBrush);
                             }
                         }
 
@@ -505,10 +505,10 @@ namespace J3Main.Modules
                     {
                         for (int j = 0; j < VisualTreeHelper.GetChildrenCount(child); j++)
                         {
-                            var child3 = VisualTreeHelper.GetChild(child, j);
-                            if (child3.GetType() == typeof(GroupBox) || child3.GetType() == typeof(StackPanel))
+                            var grandChild = VisualTreeHelper.GetChild(child, j);
+                            if (grandChild.GetType() == typeof(GroupBox) || grandChild.GetType() == typeof(StackPanel))
                             {
-                                child3.SetValue(Control.BackgroundProperty, myBrush);
+                                grandChild.SetValue(Control.BackgroundProperty, myBrush);
                             }
                         }
 
@@ -516,11 +516,11 @@ namespace J3Main.Modules
                     }
                 }
 
-                obj.SetValue(Control.BackgroundProperty, myBrush);
+                _depObj.SetValue(Control.BackgroundProperty, myBrush);
             }
             else
             {
-                obj.SetValue(Control.BackgroundProperty, myBrush);
+                _depObj.SetValue(Control.BackgroundProperty, myBrush);
             }
         }
 
