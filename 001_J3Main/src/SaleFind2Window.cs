@@ -235,15 +235,15 @@ namespace J3Main
         #endregion
         private void txtDealListNum_TextChanged(object sender, TextChangedEventArgs e)
         {
-            bool visible = txtDealListNum.Text == "" ? true : false;
+            bool isEnabled = txtDealListNum.Text == "";
 
             // The fields are toggled only when the empty/non-empty state of the deal number
             // changes.
-            if (termDate.IsEnabled == visible) return;
+            if (termDate.IsEnabled == isEnabled) return;
 
-            termDate.IsEnabled = visible;
-            txtMstRemarks.IsEnabled = visible;
-            txtDetRemarks.IsEnabled = visible;
+            termDate.IsEnabled = isEnabled;
+            txtMstRemarks.IsEnabled = isEnabled;
+            txtDetRemarks.IsEnabled = isEnabled;
         }
 
         //============================================================
@@ -261,17 +261,17 @@ namespace J3Main
             this.termDate.SelectedDate1 = this.termDate.SelectedDate2.AddDays(-30.0);
 
             //거래처검색
-            CustomersFindWindow.Params parm1 = new CustomersFindWindow.Params("");
-            parm1.BizMode = this.m_bizMode;
+            CustomersFindWindow.Params custParams = new CustomersFindWindow.Params("");
+            custParams.BizMode = this.m_bizMode;
 
-            fbCustomer.Parms = parm1;
+            fbCustomer.Parms = custParams;
             fbCustomer.SetTextCode(this.m_paCustCode, this.m_paCustName);
             fbCustomer.IsEnabled = false;
 
             //상품검색
             fbProduct.Text = this.m_paFindText;
 
-            InitSpread1();
+            InitSpread();
 
             //매출원가숨김
             if (this.m_bizMode == BizMode.BUY && !GVar.Auth.IsShowBuyPrice)
@@ -281,7 +281,7 @@ namespace J3Main
 
             return true;
         }
-        private void InitSpread1()
+        private void InitSpread()
         {
             dataGrid1.SetMjStyle(m_cfgGrid, this, MjDataGrid.MjDataGridStyle.READ_ONLY_NO_CHECKBOX);
 

@@ -84,9 +84,9 @@ namespace J3Main
             termDate.SelectedDate2 = DateTime.Today;
             termDate.SelectedDate1 = DateTime.Today.AddDays(-30.0);
 
-            CustomersFindWindow.Params parm1 = new CustomersFindWindow.Params("");
-            parm1.BizMode = m_bizMode;
-            fbCustomer.Parms = parm1;
+            CustomersFindWindow.Params custParams = new CustomersFindWindow.Params("");
+            custParams.BizMode = m_bizMode;
+            fbCustomer.Parms = custParams;
 
             dataGrid1.SetMjStyle(m_cfgGrid, this, MjDataGrid.MjDataGridStyle.READ_ONLY_NO_CHECKBOX);
             dataGrid1.SetColumnTypeNumber("sup_amt", GVar.ConfigDB.OptAmtDecNum, false, false, true);
