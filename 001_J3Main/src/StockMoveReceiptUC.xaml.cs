@@ -150,7 +150,7 @@ namespace J3Main
                 return;
             }
 
-            bool isPrint = rdoPrnTake.IsChecked == true ? true : false;
+            bool isPrint = rdoPrnTake.IsChecked == true;
             ReceiptOptionWindow dlg = new ReceiptOptionWindow(ReceiptManageUC.Mode.PUBLISH, isPrint);
             dlg.Owner = this.Owner;
             if (dlg.ShowDialog() == true)
@@ -191,7 +191,7 @@ namespace J3Main
                 return;
 
             // 프린트옵션필터 화면 실행시 프린트 종류 설정
-            bool isPrint = rdoPrnTake.IsChecked == true ? true : false;
+            bool isPrint = rdoPrnTake.IsChecked == true;
 
             ReceiptOptionWindow dlg = new ReceiptOptionWindow(ReceiptManageUC.Mode.SEND_EMAIL, isPrint);
             dlg.Owner = this.Owner;
@@ -211,7 +211,7 @@ namespace J3Main
         /// </summary>
         private void btnPrintSettings_Click(object sender, RoutedEventArgs e)
         {
-            bool isPrint = rdoPrnTake.IsChecked == true ? true : false;
+            bool isPrint = rdoPrnTake.IsChecked == true;
 
             ReceiptOptionWindow dlg = new ReceiptOptionWindow(ReceiptManageUC.Mode.PRINT_SETTINGS, isPrint);
             dlg.Owner = this.Owner;
