@@ -1579,17 +1579,17 @@ namespace J3Main
 
             // Row 데이타 구하기
             var listindex = dataGrid1.GetListIndexByRowHandle(e.RowHandle);
-            DataRow drCurrRow1 = m_dtTableDet.Rows[listindex];
+            DataRow drCurrRow = m_dtTableDet.Rows[listindex];
 
             // 추가된 행이면 모두 Insert 처리..
-            if (drCurrRow1.RowState == DataRowState.Added)
+            if (drCurrRow.RowState == DataRowState.Added)
             {
                 // 상품명 선택 다중 추가 처리...
                 if (e.Column.FieldName != "pname")
                 {
                     // A blank row only accepts pname, and any other column is put back, because
                     // lines are created only through the product lookup.
-                    drCurrRow1[e.Column.FieldName] = e.OldValue;
+                    drCurrRow[e.Column.FieldName] = e.OldValue;
                     return;
                 }
 
@@ -1605,11 +1605,11 @@ namespace J3Main
                 // blank row is appended at the end; on an inner row, a row is inserted after it
                 // while more products remain. The next product is then written into the last list
                 // row. The loop ends after the last product or at the first failed insert.
-                var drCurrRow2 = drCurrRow1;
+                var drInsertRow = drCurrRow;
                 for (int i = 0; ; i++)
                 {
                     // Row값 Insert 처리...
-                    if (m_dbDet.InsertRow(drCurrRow2, m_dtRowMst, true) == false)
+                    if (m_dbDet.InsertRow(drInsertRow, m_dtRowMst, true) == false)
                         break;
                     count++;
 
@@ -1630,7 +1630,7 @@ namespace J3Main
 
                     // 화면출력된 MAX값으로 이동시킴
                     listindex = m_dtTableDet.Rows.Count - 1;
-                    drCurrRow2 = m_dtTableDet.Rows[listindex];
+                    drInsertRow = m_dtTableDet.Rows[listindex];
 
                     // 다음 검색Row에 데이타 대입...
                     var nextRowHandle = dataGrid1.GetRowHandleByListIndex(listindex);
@@ -1649,30 +1649,30 @@ namespace J3Main
                 if (e.Column.Name == "qty")
                 {
                     m_dOldQty = double.Parse(e.OldValue.ToString());
-                    m_dOldPrice = (double)drCurrRow1["price"];
+                    m_dOldPrice = (double)drCurrRow["price"];
                 }
                 else if (e.Column.Name == "price")
                 {
-                    m_dOldQty = (double)drCurrRow1["qty"];
+                    m_dOldQty = (double)drCurrRow["qty"];
                     m_dOldPrice = double.Parse(e.OldValue.ToString());
                 }
                 else
                 {
-                    m_dOldQty = (double)drCurrRow1["qty"];
-                    m_dOldPrice = (double)drCurrRow1["price"];
+                    m_dOldQty = (double)drCurrRow["qty"];
+                    m_dOldPrice = (double)drCurrRow["price"];
                 }
 
                 // 현재 로우의 EditMode를 강제로 Off처리 시킴
                 //  DataRowState.Unchanged 상태에서 Proposed 버전이 있으면 EndEdit 메서드를 실행해 로우를 정상적인 상태로 돌려 놓음
-                if (drCurrRow1.RowState == DataRowState.Unchanged)
-                if (drCurrRow1.HasVersion(System.Data.DataRowVersion.Proposed))
-                    drCurrRow1.EndEdit();
+                if (drCurrRow.RowState == DataRowState.Unchanged)
+                if (drCurrRow.HasVersion(System.Data.DataRowVersion.Proposed))
+                    drCurrRow.EndEdit();
 
                 // 데이타 개별 업데이트...
-                if (UpdateDetail(drCurrRow1, e.Column.FieldName, listindex) == false)
+                if (UpdateDetail(drCurrRow, e.Column.FieldName, listindex) == false)
                 {
                     // 실패시 변경 취소...
-                    drCurrRow1.RejectChanges();
+                    drCurrRow.RejectChanges();
                 }
             }
 

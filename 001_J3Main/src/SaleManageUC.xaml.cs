@@ -546,23 +546,23 @@ namespace J3Main
             SaleSaveUC wnd = new SaleSaveUC(m_bizMode);
 
             // 매출전표 입력창 표시 (이미열려있으면 해당창 설정)
-            SaleSaveUC wnd2 = ((MainWindow)Application.Current.MainWindow).MdiChildShow(wnd, false, true) as SaleSaveUC;
-            if (wnd2 == null) { return; }
+            SaleSaveUC shownUC = ((MainWindow)Application.Current.MainWindow).MdiChildShow(wnd, false, true) as SaleSaveUC;
+            if (shownUC == null) { return; }
 
             DateTime dt = DateTime.Today;
             // A new panel gets its arguments through SetArgs. If MdiChildShow returned an already
             // open panel, a new slip is started there instead. The slip date is always today.
-            if (wnd2 == wnd)
+            if (shownUC == wnd)
             {
                 Dictionary<string, object> pa = new Dictionary<string, object>();
                 pa.Add("dealdate", dt);
                 pa.Add("custcode", fbCustomer.GetCodeToInt());
                 pa.Add("custname", fbCustomer.Text);
-                wnd2.SetArgs(pa);
+                shownUC.SetArgs(pa);
             }
             else
             {
-                wnd2.DoNewSlip(dt, fbCustomer.GetCodeToInt(), fbCustomer.Text);
+                shownUC.DoNewSlip(dt, fbCustomer.GetCodeToInt(), fbCustomer.Text);
             }
         }
 

@@ -188,24 +188,24 @@ namespace J3Main
             m_dtTableTabStop = new DataTable();
             m_helper.InitColumnTabStop(dataGrid1, m_dtTableTabStop);
 
-            var data = new List<KeyValuePair<string, string>>();
-            data.Add(new KeyValuePair<string, string>("0", "바코드 인쇄"));
-            data.Add(new KeyValuePair<string, string>("1", "관리코드 인쇄"));
+            var printCodes = new List<KeyValuePair<string, string>>();
+            printCodes.Add(new KeyValuePair<string, string>("0", "바코드 인쇄"));
+            printCodes.Add(new KeyValuePair<string, string>("1", "관리코드 인쇄"));
 
             cmbPrintCode.DisplayMemberPath = "Value";
             cmbPrintCode.SelectedValuePath = "Key";
             // Keys are the strings "0" and "1". These are stored and compared as text through
             // SelectedValue.ToString().
-            cmbPrintCode.ItemsSource = data;
+            cmbPrintCode.ItemsSource = printCodes;
 
-            var data1 = new List<KeyValuePair<string, string>>();
-            data1.Add(new KeyValuePair<string, string>("0", "사업장 도장"));
-            data1.Add(new KeyValuePair<string, string>("1", "발주서 옵션 도장"));
+            var sealKinds = new List<KeyValuePair<string, string>>();
+            sealKinds.Add(new KeyValuePair<string, string>("0", "사업장 도장"));
+            sealKinds.Add(new KeyValuePair<string, string>("1", "발주서 옵션 도장"));
             
 
             cmbSealKind.DisplayMemberPath = "Value";
             cmbSealKind.SelectedValuePath = "Key";
-            cmbSealKind.ItemsSource = data1;
+            cmbSealKind.ItemsSource = sealKinds;
 
             //------------------------------------
             // 설정 로드
@@ -606,9 +606,9 @@ namespace J3Main
                 BitmapImage bitmaupLOGO = new BitmapImage(keyUri);
                 _img.Source = bitmaupLOGO;
             }
-            catch(Exception e1)
+            catch(Exception ex)
             {
-                GMod.ExceptionCommon(e1, true);
+                GMod.ExceptionCommon(ex, true);
             }
         }
 

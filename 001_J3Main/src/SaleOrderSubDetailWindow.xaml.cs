@@ -88,12 +88,12 @@ namespace J3Main
         {
             DataRow dr;
 
-            StringBuilder sb1 = new StringBuilder();
-            sb1.Append("select s.*");
-            sb1.AppendFormat(" from {0} s", m_dbOrderDet.TableName);
-            sb1.AppendFormat(" where s.midx={0} and s.seq={1}", m_midx, m_seq);
+            StringBuilder sb = new StringBuilder();
+            sb.Append("select s.*");
+            sb.AppendFormat(" from {0} s", m_dbOrderDet.TableName);
+            sb.AppendFormat(" where s.midx={0} and s.seq={1}", m_midx, m_seq);
 
-            dr = GVar.Db.GetDataRow(sb1.ToString());
+            dr = GVar.Db.GetDataRow(sb.ToString());
             if (dr == null)
             {
                 MessageBox.Show(string.Format("주문 디테일 자료를 찾을 수 없습니다.\n마스터번호:{0}, 디테일번호:{1}", m_midx, m_seq));
@@ -262,12 +262,12 @@ namespace J3Main
 
         string GetSqlSelect()
         {
-            StringBuilder sb1 = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
 
-            sb1.AppendFormat("SELECT a.*, b.name AS dealtype_name FROM {0} AS a", m_dbObject.TableName);
+            sb.AppendFormat("SELECT a.*, b.name AS dealtype_name FROM {0} AS a", m_dbObject.TableName);
             // The inner join drops any record whose dealtype has no name in code category 17.
-            sb1.Append(" INNER JOIN code_dictionary AS b ON (a.dealtype = b.code AND b.cate_code = 17)");
-            return sb1.ToString();
+            sb.Append(" INNER JOIN code_dictionary AS b ON (a.dealtype = b.code AND b.cate_code = 17)");
+            return sb.ToString();
         }
 
 

@@ -852,22 +852,22 @@ namespace J3Main
             cmbBBookNo.Items.RemoveAt(index);
 
             {
-                int index2 = 0;
+                int slot = 0;
                 // The stored slots are shifted up by one until the first empty slot or slot 11,
                 // and the last filled slot's key is then deleted.
                 do
                 {
-                    index2 += 1;
-                    string str = GVar.ConfigPC.GetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + (index2 + 1), "");
+                    slot += 1;
+                    string str = GVar.ConfigPC.GetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + (slot + 1), "");
                     if (str == "")
                     {
-                        GVar.ConfigPC.DeleteKey("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + index2);
+                        GVar.ConfigPC.DeleteKey("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + slot);
                         break;
                     }
 
-                    GVar.ConfigPC.SetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + index2, str);
+                    GVar.ConfigPC.SetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + slot, str);
 
-                } while (index2 < 11);
+                } while (slot < 11);
             }
 
             MessageBox.Show("계좌를 삭제하였습니다.", "확인");

@@ -200,40 +200,40 @@ namespace J3Main
             }
 
 
-            string strQuery2 = " SELECT a.code FROM product_m as a";
-            strQuery2 += " INNER JOIN product_d as b on a.code = b.pcode ";
-            strQuery2 += " INNER JOIN product_category as c on a.prod_cate_code = c.code ";
+            string strProductQuery = " SELECT a.code FROM product_m as a";
+            strProductQuery += " INNER JOIN product_d as b on a.code = b.pcode ";
+            strProductQuery += " INNER JOIN product_category as c on a.prod_cate_code = c.code ";
             // The category join is added only when the option is on and the office has assigned
             // categories. In that case products are limited to this office's categories.
             if (m_bOfficePCategoryView)
             {
                 if (J3Main.DbObject.ProductCategoryTable.GetOfficeXProudctCateogry(m_OfficeCode))
                 {
-                    strQuery2 += " INNER JOIN office_x_product_category i on (i.prod_cate_code = a.prod_cate_code and i.ocode = " + m_OfficeCode + ")";
+                    strProductQuery += " INNER JOIN office_x_product_category i on (i.prod_cate_code = a.prod_cate_code and i.ocode = " + m_OfficeCode + ")";
                 }
             }
-            strQuery2 += " where ";
-            strQuery2 += " b.ocode = " + m_OfficeCode;
+            strProductQuery += " where ";
+            strProductQuery += " b.ocode = " + m_OfficeCode;
             // Product code 1 is never given a discount here.
-            strQuery2 += " AND a.code <> 1";
+            strProductQuery += " AND a.code <> 1";
             if (m_bOfficeProdView)
             {
                 // Hidden products are skipped only when the office-products-only option is on.
-                strQuery2 += "  AND b.hidden = 0";
+                strProductQuery += "  AND b.hidden = 0";
             }
             if (fbProduct.Code != "")
             {
-                strQuery2 += " and a.code = " + GMod.ConvertToInt(fbProduct.Code);
+                strProductQuery += " and a.code = " + GMod.ConvertToInt(fbProduct.Code);
             }
             if (this.cmbProduct.SelectedIndex > 0)
             {
                 // This is a prefix match on code2, so choosing a category also takes in every
                 // category whose code2 starts with it. Quotes are doubled to keep the SQL literal
                 // intact.
-                strQuery2 = strQuery2 + " AND c.code2 LIKE '" + this.cmbProduct.SelectedValue.ToString().Replace("'", "''") + "%'";
+                strProductQuery = strProductQuery + " AND c.code2 LIKE '" + this.cmbProduct.SelectedValue.ToString().Replace("'", "''") + "%'";
             }
 
-            DataTable dt_Product = GVar.Db.GetDataTable(strQuery2, true, false);
+            DataTable dt_Product = GVar.Db.GetDataTable(strProductQuery, true, false);
             if (dt_Product.Rows.Count == 0)
             {
                 MessageBox.Show("조건에 해당되는 상품이 하나도 없습니다.", "확인");

@@ -111,13 +111,13 @@ namespace J3Main
             this.searchManageBox.Setting(items, 1, m_cfgForm);
 
             //거래처 combobox 셋팅
-            var items2 = new System.Collections.ArrayList();
-            items2.Add(new UserControls.SearchManageBox.SearchItem("code", "코드", true));
-            items2.Add(new UserControls.SearchManageBox.SearchItem("code2", "관리코드"));
-            items2.Add(new UserControls.SearchManageBox.SearchItem("comp_name", "거래처명"));
-            items2.Add(new UserControls.SearchManageBox.SearchItem("com_alias", "약칭"));
+            var custItems = new System.Collections.ArrayList();
+            custItems.Add(new UserControls.SearchManageBox.SearchItem("code", "코드", true));
+            custItems.Add(new UserControls.SearchManageBox.SearchItem("code2", "관리코드"));
+            custItems.Add(new UserControls.SearchManageBox.SearchItem("comp_name", "거래처명"));
+            custItems.Add(new UserControls.SearchManageBox.SearchItem("com_alias", "약칭"));
 
-            this.searchManageBox_Customers.Setting(items2, 1, m_cfgForm);
+            this.searchManageBox_Customers.Setting(custItems, 1, m_cfgForm);
 
             // Check states are stored per mode as "True"/"False" text, and anything but "False"
             // counts as checked.
@@ -569,15 +569,15 @@ namespace J3Main
                 if (!strColum1.Contains<string>(dataGridSpecial.CurrentColumn.FieldName))
                     return;
                 string s = string.Empty;
-                string e1 = string.Empty;
+                string editorValue = string.Empty;
                 if (dataGridSpecial.GetFocusedValue() != null)
                     s = dataGridSpecial.GetFocusedValue().ToString();
                 if (dataGridSpecial.View.ActiveEditor != null && (dataGridSpecial.View.ActiveEditor.EditValue != null))
-                    e1 = dataGridSpecial.View.ActiveEditor.EditValue.ToString();
+                    editorValue = dataGridSpecial.View.ActiveEditor.EditValue.ToString();
 
                 // Applies when both the cell and the editor are empty. The editor value passes
                 // through 1 and ends empty, so it registers as changed.
-                if (s == string.Empty && e1 == string.Empty)
+                if (s == string.Empty && editorValue == string.Empty)
                 {
                     if (dataGridSpecial.View.ActiveEditor != null)
                     {
@@ -880,13 +880,13 @@ namespace J3Main
                 if (!strColum1.Contains<string>(dataGridProduct.CurrentColumn.FieldName))
                     return;
                 string s = string.Empty;
-                string e1 = string.Empty;
+                string editorValue = string.Empty;
                 if (dataGridProduct.GetFocusedValue() != null)
                     s = dataGridProduct.GetFocusedValue().ToString();
                 if (dataGridProduct.View.ActiveEditor != null && (dataGridProduct.View.ActiveEditor.EditValue != null))
-                    e1 = dataGridProduct.View.ActiveEditor.EditValue.ToString();
+                    editorValue = dataGridProduct.View.ActiveEditor.EditValue.ToString();
 
-                if (s == string.Empty && e1 == string.Empty)
+                if (s == string.Empty && editorValue == string.Empty)
                 {
                     if (dataGridProduct.View.ActiveEditor != null)
                     {

@@ -123,12 +123,12 @@ namespace J3Main
             this.searchManageBox.Setting(list, 1, this.m_cfgForm);
 
             //거래처조회 검색어 필드 정보
-            ArrayList list1 = new ArrayList();
-            list1.Add(new SearchManageBox.SearchItem("code", "코드", true));
-            list1.Add(new SearchManageBox.SearchItem("code2", "관리코드", false));
-            list1.Add(new SearchManageBox.SearchItem("comp_name", "거래처명", false));
-            list1.Add(new SearchManageBox.SearchItem("com_alias", "약칭", false));
-            this.searchManageBox_Customers.Setting(list1, 1, this.m_cfgForm);
+            ArrayList custList = new ArrayList();
+            custList.Add(new SearchManageBox.SearchItem("code", "코드", true));
+            custList.Add(new SearchManageBox.SearchItem("code2", "관리코드", false));
+            custList.Add(new SearchManageBox.SearchItem("comp_name", "거래처명", false));
+            custList.Add(new SearchManageBox.SearchItem("com_alias", "약칭", false));
+            this.searchManageBox_Customers.Setting(custList, 1, this.m_cfgForm);
 
             // 수정잠금 체크박스 상태 가져오기
             if (m_cfgForm.GetValue("chkLock" + m_BizMode.ToString(), false.ToString()) == false.ToString())
