@@ -96,7 +96,7 @@ namespace J3Main
             m_paMastIndex = _mastRow["midx"] == DBNull.Value ? -1 : (int)_mastRow["midx"];
 
             //폼설정
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 

@@ -68,7 +68,7 @@ namespace J3Main
             DATE_FIELD = _dateField;
             NUM_FIELD = _numField;
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _configName, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _configName, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 

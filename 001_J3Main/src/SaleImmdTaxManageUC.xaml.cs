@@ -140,7 +140,7 @@ namespace J3Main
             //
             // 폼 기본 에니셜 및 환경설정 로딩
             //
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             // The grid config is keyed by the form config's ID, so m_cfgForm must be loaded first.
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }

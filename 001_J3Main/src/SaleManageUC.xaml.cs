@@ -126,7 +126,7 @@ namespace J3Main
 
             // The config key includes the mode, so the sale and buy screens keep separate settings
             // and grid layouts.
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             m_isFirstActivate = true;

@@ -36,7 +36,7 @@ namespace J3Main
             m_mastRow = _mastRow;
             m_detTable = _detTable;
             m_bizMode = _bizMode;
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + '_' + _bizMode, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + '_' + _bizMode, BizConfigLocation.UserConfig);
         }
 
         private void Window_ContentRendered(object sender, EventArgs e)

@@ -28,7 +28,7 @@ namespace J3Main
             InitializeComponent();
 
             // 로그인 화면의 설정, 기본 설정의 순서를 따른다
-            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             this.m_cfgGrid = GMod.GetUserGridConfig(this.m_cfgForm.GetID());
         }
 

@@ -42,7 +42,7 @@ namespace J3Main
 
             // Settings are keyed by dialog name and trade mode, so sale and purchase keep separate
             // values.
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, BizConfigLocation.UserConfig);
 
             m_rdoDateTypes = new System.Windows.Controls.RadioButton[] { rdoDateType1, rdoDateType2 };
 

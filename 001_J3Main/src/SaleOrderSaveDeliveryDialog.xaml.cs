@@ -56,7 +56,7 @@ namespace J3Main
             m_dbOrderMst = new SaleOrderMstTable(GVar.Db, m_bizMode);
             m_dbOrderDet = new SaleOrderDetTable(GVar.Db, m_bizMode);
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, BizConfigLocation.UserConfig);
 
             m_rdoOutTypes = new System.Windows.Controls.RadioButton[] { rdoOutType1, rdoOutType2 };
 

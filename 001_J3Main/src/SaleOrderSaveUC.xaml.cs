@@ -62,7 +62,7 @@ namespace J3Main
 
             m_dbMst = new SaleOrderMstTable(GVar.Db, _bizMode);
             m_dbDet = new SaleOrderDetTable(GVar.Db, _bizMode);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name + "_" + _bizMode, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name + "_" + _bizMode, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 

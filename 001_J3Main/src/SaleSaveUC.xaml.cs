@@ -67,7 +67,7 @@ namespace J3Main
 
             m_dbMst = new SaleMstTable(GVar.Db, _bizMode);
             m_dbDet = new SaleDetTable(GVar.Db, _bizMode);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name + "_" + _bizMode, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name + "_" + _bizMode, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 

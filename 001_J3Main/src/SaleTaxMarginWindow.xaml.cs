@@ -19,7 +19,7 @@ namespace J3Main
             InitializeComponent();
             m_WindowName = _m_WindowName;
             // Margin values are kept under the caller's window name.
-            m_cfgForm = GMod.GetUserConfig(_m_WindowName, 1);
+            m_cfgForm = GMod.GetUserConfig(_m_WindowName, BizConfigLocation.UserConfig);
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {

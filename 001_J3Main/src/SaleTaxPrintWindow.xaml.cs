@@ -47,7 +47,7 @@ namespace J3Main
             InitializeComponent();
             m_PublishMode = _PublishMode;
             m_dbObject = new SaleTaxTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);            
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);            
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

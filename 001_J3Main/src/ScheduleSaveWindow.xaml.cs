@@ -45,7 +45,7 @@ namespace J3Main
             m_dbObject = new SchedulesTable(GVar.Db);
             // The user config is stored per window class name. It supplies the remembered scope
             // index.
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

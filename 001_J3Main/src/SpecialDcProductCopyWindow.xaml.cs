@@ -38,7 +38,7 @@ namespace J3Main
             m_prePcode = _prePcode;
             m_preOcode = _preOcode;
             m_dbObject = new SpecialDcTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 

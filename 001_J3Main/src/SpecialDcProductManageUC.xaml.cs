@@ -51,7 +51,7 @@ namespace J3Main
 
             // The config key includes the mode, so BUY and SALE keep separate settings and grid
             // layouts.
-            m_cfgForm = GMod.GetUserConfig(GetType().Name + _bizMode, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name + _bizMode, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             this.m_BizMode = _bizMode;

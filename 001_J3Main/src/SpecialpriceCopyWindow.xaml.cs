@@ -58,7 +58,7 @@ namespace J3Main
 
             m_dbObject = new DbObject.SpecialpriceTable(GVar.Db);
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);      //폼설정 객체 받기
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);      //폼설정 객체 받기
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());      //그리드설정 객체 받기
 
             // BOTH and NONE leave the background unchanged and m_Title_Name empty.

@@ -49,7 +49,7 @@ namespace J3Main
             m_strPreOCode   = _PreOcode;
 
             m_dbObject      = new SpecialpriceTable(GVar.Db);
-            m_cfgForm       = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm       = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid       = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             switch ( m_BizMode )

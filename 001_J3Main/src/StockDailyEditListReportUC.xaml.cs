@@ -25,7 +25,7 @@ namespace J3Main
 		public StockDailyEditListReportUC()
 		{
 			InitializeComponent();
-			m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+			m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
 			// The grid settings are keyed by the form config ID, so the form config must load
 			// first.
 			m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());

@@ -38,7 +38,7 @@ namespace J3Main
         public StockDailyReportUC()
         {
             InitializeComponent();
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 
@@ -906,7 +906,7 @@ namespace J3Main
                         // per-row cost queries.
                         if (cmbQueryMethod.SelectedIndex == 1)
                         {
-                            IConfigManager profitConfig = GMod.GetUserConfig("ProfitCalcWindow", 1);
+                            IConfigManager profitConfig = GMod.GetUserConfig("ProfitCalcWindow", BizConfigLocation.UserConfig);
                             // Only settings 0 and 1 compute a cost. Any other value leaves cost at
                             // 0, which gives a unit price of 0.
                             switch (int.Parse(profitConfig.GetValue("매출이익계산_계산법", "0").ToString()))

@@ -49,9 +49,9 @@ namespace J3Main
             InitializeComponent();
 
             this.m_dbObject = new StoreHousesTable(GVar.Db);
-            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             this.m_cfgGrid = GMod.GetUserGridConfig(this.m_cfgForm.GetID());
-            this.m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(this.m_cfgForm.GetID() + "_FindSetup", 1));
+            this.m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(this.m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
         }
 
         #endregion

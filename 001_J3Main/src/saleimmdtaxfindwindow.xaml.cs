@@ -75,7 +75,7 @@ namespace J3Main
 
             // The bizMode is part of the key, so buy and sale searches keep separate settings and
             // grid layouts.
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 
