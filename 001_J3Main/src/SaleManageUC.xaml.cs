@@ -1781,15 +1781,15 @@ namespace J3Main
             }
 
             // Master 전표내역 삭제 (중복처리 피하기 위해 Distinct 수행)
-            string[] midx1 = keyArr.Distinct().ToArray();
-            for (int j = 0; j < midx1.Length; j++)
+            string[] distinctMidx = keyArr.Distinct().ToArray();
+            for (int j = 0; j < distinctMidx.Length; j++)
             {
-                int midx = int.Parse(midx1[j]);
+                int midx = int.Parse(distinctMidx[j]);
                 // Lines are counted in m_dtTableMain, not in the product-filter view. So a slip
                 // with lines hidden by the filter is not treated as empty. A slip with no lines
                 // left has its master deleted; otherwise only its modified time and user are
                 // updated.
-                if ((int)m_dtTableMain.Compute("COUNT(midx)", "midx=" + midx1[j]) == 0)
+                if ((int)m_dtTableMain.Compute("COUNT(midx)", "midx=" + distinctMidx[j]) == 0)
                 {
                     m_dbMst.DeleteEmptyMaster(midx);
                 }

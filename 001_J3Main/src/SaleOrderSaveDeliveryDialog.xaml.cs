@@ -350,12 +350,12 @@ namespace J3Main
             int storeHouseCode = (int)cmbStoreHouses.SelectedValue;
 
             DataRow saleDetRow = saleDetDb.GetNewRow(saleDetTable);
-            string[] strSameRows1 = new string[]{"pcode", "pname", "pnorm", "price",
+            string[] strSameFields = new string[]{"pcode", "pname", "pnorm", "price",
 													"tax_type", "remarks"};
 
-            for (int i = 0; i < strSameRows1.Length; i++)
+            for (int i = 0; i < strSameFields.Length; i++)
             {
-                saleDetRow[strSameRows1[i]] = m_dtRowDet[strSameRows1[i]];
+                saleDetRow[strSameFields[i]] = m_dtRowDet[strSameFields[i]];
             }
 
             saleDetRow["midx"] = saleMstIndex;

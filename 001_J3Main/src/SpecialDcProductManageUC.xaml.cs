@@ -564,9 +564,9 @@ namespace J3Main
             if (e.Key == Key.Return)
             {
                 string strField = string.Empty;
-                string[] strColum1 = { "comp_name" };
+                string[] editColumns = { "comp_name" };
 
-                if (!strColum1.Contains<string>(dataGridSpecial.CurrentColumn.FieldName))
+                if (!editColumns.Contains<string>(dataGridSpecial.CurrentColumn.FieldName))
                     return;
                 string s = string.Empty;
                 string editorValue = string.Empty;
@@ -875,9 +875,9 @@ namespace J3Main
             if (e.Key == Key.Return)
             {
                 string strField = string.Empty;
-                string[] strColum1 = { "name" };
+                string[] editColumns = { "name" };
 
-                if (!strColum1.Contains<string>(dataGridProduct.CurrentColumn.FieldName))
+                if (!editColumns.Contains<string>(dataGridProduct.CurrentColumn.FieldName))
                     return;
                 string s = string.Empty;
                 string editorValue = string.Empty;
