@@ -350,14 +350,14 @@ namespace J3Main
             }
             txtRefer.Text = m_cfgForm.GetValue("발주서인쇄_참조텍스트", string.Empty);
             int fontsize = int.Parse(m_cfgForm.GetValue("발주서인쇄_폰트크기", "8"));
-            List<KeyValuePair<int, int>> list1 = new List<KeyValuePair<int, int>>();
+            List<KeyValuePair<int, int>> fontSizes = new List<KeyValuePair<int, int>>();
             for (int i = 0; i < 5; i++)
             {
-                list1.Add(new KeyValuePair<int, int>(i + 8, i + 8));
+                fontSizes.Add(new KeyValuePair<int, int>(i + 8, i + 8));
             }
             // The items must be set before the saved size is selected. The loop gives sizes 8
             // through 12, with key equal to the text shown.
-            cmbFontSize.ItemsSource = list1;
+            cmbFontSize.ItemsSource = fontSizes;
             m_helper.LoadSettingComboBox(cmbFontSize, "발주서인쇄_폰트크기", "8");
 
             dataGrid_print.SetMjStyle(this.m_cfgGrid, this,
