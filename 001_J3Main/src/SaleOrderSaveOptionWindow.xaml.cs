@@ -215,8 +215,7 @@ namespace J3Main
             // With no sample rows the grid gets no data.
             if (m_PrintSample.Rows.Count > 0)
             {
-                DataTable dt = new DataTable();
-                dt = m_PrintSample.Clone();
+                DataTable dt = m_PrintSample.Clone();
                 for (int i = 0; i < 1; i++)
                 {
                     dt.ImportRow(m_PrintSample.Rows[i]);

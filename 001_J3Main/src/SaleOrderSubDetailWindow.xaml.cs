@@ -419,7 +419,6 @@ namespace J3Main
 
         private void dataview_RowDoubleClick(object sender, DevExpress.Xpf.Grid.RowDoubleClickEventArgs e)
         {
-            var mouseButtonArgs = e.ChangedButton;
         }
     }
 
