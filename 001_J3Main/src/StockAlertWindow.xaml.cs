@@ -167,7 +167,7 @@ namespace J3Main
 
             // Clearing WS_SYSMENU removes the title bar menu and close button, so OK and Escape
             // are the only ways to close.
-            SetWindowLong(hwnd, GWL_STYLE, (uint)(GetWindowLong(hwnd, GWL_STYLE) & ~WS_SYSMENU));
+            SetWindowLong(hwnd, GWL_STYLE, GetWindowLong(hwnd, GWL_STYLE) & ~WS_SYSMENU);
             base.OnSourceInitialized(e);
         }
 
