@@ -146,10 +146,10 @@ namespace J3Main
         private bool IsChanged()
         {
             // 수정된 폼에 입력된 값을 DB와 비교.
-            bool nTag = (bool)chkSkipAllCustSum.Tag;
+            bool savedChecked = (bool)chkSkipAllCustSum.Tag;
             // IsChecked is a bool?, so a null state counts as a change. The cast above needs Tag
             // to hold a bool, or it throws.
-            if (nTag != chkSkipAllCustSum.IsChecked)
+            if (savedChecked != chkSkipAllCustSum.IsChecked)
             {
                 return true;
             }
