@@ -126,7 +126,7 @@ namespace J3Main
 
             // The config key includes the mode, so the sale and buy screens keep separate settings
             // and grid layouts.
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             m_isFirstActivate = true;
@@ -546,23 +546,23 @@ namespace J3Main
             SaleSaveUC wnd = new SaleSaveUC(m_bizMode);
 
             // 매출전표 입력창 표시 (이미열려있으면 해당창 설정)
-            SaleSaveUC wnd2 = ((MainWindow)Application.Current.MainWindow).MdiChildShow(wnd, false, true) as SaleSaveUC;
-            if (wnd2 == null) { return; }
+            SaleSaveUC shownUC = ((MainWindow)Application.Current.MainWindow).MdiChildShow(wnd, false, true) as SaleSaveUC;
+            if (shownUC == null) { return; }
 
             DateTime dt = DateTime.Today;
             // A new panel gets its arguments through SetArgs. If MdiChildShow returned an already
             // open panel, a new slip is started there instead. The slip date is always today.
-            if (wnd2 == wnd)
+            if (shownUC == wnd)
             {
                 Dictionary<string, object> pa = new Dictionary<string, object>();
                 pa.Add("dealdate", dt);
                 pa.Add("custcode", fbCustomer.GetCodeToInt());
                 pa.Add("custname", fbCustomer.Text);
-                wnd2.SetArgs(pa);
+                shownUC.SetArgs(pa);
             }
             else
             {
-                wnd2.DoNewSlip(dt, fbCustomer.GetCodeToInt(), fbCustomer.Text);
+                shownUC.DoNewSlip(dt, fbCustomer.GetCodeToInt(), fbCustomer.Text);
             }
         }
 
@@ -1524,9 +1524,9 @@ namespace J3Main
                     break;
             }
 
-            var dr2 = GVar.Db.GetDataRow(strb.ToString());
+            var drRecv = GVar.Db.GetDataRow(strb.ToString());
             key = "sum_recv";
-            m_dtTableSum.Rows[_rowidx][key] = (dr2[key] == DBNull.Value) ? 0 : dr2[key];
+            m_dtTableSum.Rows[_rowidx][key] = (drRecv[key] == DBNull.Value) ? 0 : drRecv[key];
         }
 
         /// <summary>
@@ -1781,15 +1781,15 @@ namespace J3Main
             }
 
             // Master 전표내역 삭제 (중복처리 피하기 위해 Distinct 수행)
-            string[] midx1 = keyArr.Distinct().ToArray();
-            for (int j = 0; j < midx1.Length; j++)
+            string[] distinctMidx = keyArr.Distinct().ToArray();
+            for (int j = 0; j < distinctMidx.Length; j++)
             {
-                int midx = int.Parse(midx1[j]);
+                int midx = int.Parse(distinctMidx[j]);
                 // Lines are counted in m_dtTableMain, not in the product-filter view. So a slip
                 // with lines hidden by the filter is not treated as empty. A slip with no lines
                 // left has its master deleted; otherwise only its modified time and user are
                 // updated.
-                if ((int)m_dtTableMain.Compute("COUNT(midx)", "midx=" + midx1[j]) == 0)
+                if ((int)m_dtTableMain.Compute("COUNT(midx)", "midx=" + distinctMidx[j]) == 0)
                 {
                     m_dbMst.DeleteEmptyMaster(midx);
                 }

@@ -56,7 +56,7 @@ namespace J3Main
             m_dbOrderMst = new SaleOrderMstTable(GVar.Db, m_bizMode);
             m_dbOrderDet = new SaleOrderDetTable(GVar.Db, m_bizMode);
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode, BizConfigLocation.UserConfig);
 
             m_rdoOutTypes = new System.Windows.Controls.RadioButton[] { rdoOutType1, rdoOutType2 };
 
@@ -350,12 +350,12 @@ namespace J3Main
             int storeHouseCode = (int)cmbStoreHouses.SelectedValue;
 
             DataRow saleDetRow = saleDetDb.GetNewRow(saleDetTable);
-            string[] strSameRows1 = new string[]{"pcode", "pname", "pnorm", "price",
+            string[] strSameFields = new string[]{"pcode", "pname", "pnorm", "price",
 													"tax_type", "remarks"};
 
-            for (int i = 0; i < strSameRows1.Length; i++)
+            for (int i = 0; i < strSameFields.Length; i++)
             {
-                saleDetRow[strSameRows1[i]] = m_dtRowDet[strSameRows1[i]];
+                saleDetRow[strSameFields[i]] = m_dtRowDet[strSameFields[i]];
             }
 
             saleDetRow["midx"] = saleMstIndex;

@@ -132,7 +132,7 @@ namespace J3Main
                 case System.Windows.Input.Key.F2:
                     // Only a bare F2 saves. Going through PerformClick runs the same path as
                     // clicking the button.
-                    if ((int)e.KeyboardDevice.Modifiers == (int)System.Windows.Input.ModifierKeys.None)
+                    if (e.KeyboardDevice.Modifiers == System.Windows.Input.ModifierKeys.None)
                     {
                         Modules.ControlsUtil.PerformClick(btnSave);
                         e.Handled = true;
@@ -188,24 +188,24 @@ namespace J3Main
             m_dtTableTabStop = new DataTable();
             m_helper.InitColumnTabStop(dataGrid1, m_dtTableTabStop);
 
-            var data = new List<KeyValuePair<string, string>>();
-            data.Add(new KeyValuePair<string, string>("0", "바코드 인쇄"));
-            data.Add(new KeyValuePair<string, string>("1", "관리코드 인쇄"));
+            var printCodes = new List<KeyValuePair<string, string>>();
+            printCodes.Add(new KeyValuePair<string, string>("0", "바코드 인쇄"));
+            printCodes.Add(new KeyValuePair<string, string>("1", "관리코드 인쇄"));
 
             cmbPrintCode.DisplayMemberPath = "Value";
             cmbPrintCode.SelectedValuePath = "Key";
             // Keys are the strings "0" and "1". These are stored and compared as text through
             // SelectedValue.ToString().
-            cmbPrintCode.ItemsSource = data;
+            cmbPrintCode.ItemsSource = printCodes;
 
-            var data1 = new List<KeyValuePair<string, string>>();
-            data1.Add(new KeyValuePair<string, string>("0", "사업장 도장"));
-            data1.Add(new KeyValuePair<string, string>("1", "발주서 옵션 도장"));
+            var sealKinds = new List<KeyValuePair<string, string>>();
+            sealKinds.Add(new KeyValuePair<string, string>("0", "사업장 도장"));
+            sealKinds.Add(new KeyValuePair<string, string>("1", "발주서 옵션 도장"));
             
 
             cmbSealKind.DisplayMemberPath = "Value";
             cmbSealKind.SelectedValuePath = "Key";
-            cmbSealKind.ItemsSource = data1;
+            cmbSealKind.ItemsSource = sealKinds;
 
             //------------------------------------
             // 설정 로드
@@ -215,8 +215,7 @@ namespace J3Main
             // With no sample rows the grid gets no data.
             if (m_PrintSample.Rows.Count > 0)
             {
-                DataTable dt = new DataTable();
-                dt = m_PrintSample.Clone();
+                DataTable dt = m_PrintSample.Clone();
                 for (int i = 0; i < 1; i++)
                 {
                     dt.ImportRow(m_PrintSample.Rows[i]);
@@ -350,14 +349,14 @@ namespace J3Main
             }
             txtRefer.Text = m_cfgForm.GetValue("발주서인쇄_참조텍스트", string.Empty);
             int fontsize = int.Parse(m_cfgForm.GetValue("발주서인쇄_폰트크기", "8"));
-            List<KeyValuePair<int, int>> list1 = new List<KeyValuePair<int, int>>();
+            List<KeyValuePair<int, int>> fontSizes = new List<KeyValuePair<int, int>>();
             for (int i = 0; i < 5; i++)
             {
-                list1.Add(new KeyValuePair<int, int>(i + 8, i + 8));
+                fontSizes.Add(new KeyValuePair<int, int>(i + 8, i + 8));
             }
             // The items must be set before the saved size is selected. The loop gives sizes 8
             // through 12, with key equal to the text shown.
-            cmbFontSize.ItemsSource = list1;
+            cmbFontSize.ItemsSource = fontSizes;
             m_helper.LoadSettingComboBox(cmbFontSize, "발주서인쇄_폰트크기", "8");
 
             dataGrid_print.SetMjStyle(this.m_cfgGrid, this,
@@ -566,8 +565,7 @@ namespace J3Main
 
         private void Image_expand(string _path)
         {
-            string process_path = @"";
-            System.Diagnostics.Process.Start(process_path + _path);
+            System.Diagnostics.Process.Start(_path);
         }
 
         private string Image_Save_Check(Image _img)
@@ -607,9 +605,9 @@ namespace J3Main
                 BitmapImage bitmaupLOGO = new BitmapImage(keyUri);
                 _img.Source = bitmaupLOGO;
             }
-            catch(Exception e1)
+            catch(Exception ex)
             {
-                GMod.ExceptionCommon(e1, true);
+                GMod.ExceptionCommon(ex, true);
             }
         }
 

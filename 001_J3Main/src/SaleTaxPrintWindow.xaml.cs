@@ -47,7 +47,7 @@ namespace J3Main
             InitializeComponent();
             m_PublishMode = _PublishMode;
             m_dbObject = new SaleTaxTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);            
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);            
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -770,12 +770,12 @@ namespace J3Main
                     // The scan ends at the first empty slot, since an empty value marks the end of
                     // the list.
                     str = GVar.ConfigPC.GetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + index, "");
-                    if (!(str != ""))
+                    if (str == "")
                     {
                         break;
                     }
 
-                    if (!(str != _sValue))
+                    if (str == _sValue)
                     {
                         insertIndex = index;
                         break;
@@ -784,7 +784,7 @@ namespace J3Main
             }
 
             {
-                string str2;
+                string shifted;
                 // str carries the value being pushed down, starting with the old slot 1. Each pass
                 // writes the previous slot's value into the next slot.
                 string str = GVar.ConfigPC.GetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + 1, "");
@@ -792,18 +792,18 @@ namespace J3Main
                 while (true)
                 {
                     index += 1;
-                    str2 = str;
-                    if (!(str2 != ""))
+                    shifted = str;
+                    if (shifted == "")
                     {
                         break;
                     }
 
                     str = GVar.ConfigPC.GetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + index, "");
-                    GVar.ConfigPC.SetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + index, str2);
+                    GVar.ConfigPC.SetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + index, shifted);
 
                     // The shift stops at the old duplicate's slot or after writing slot 11.
                     // Whatever was in slot 11 is then dropped, keeping at most 11 entries.
-                    if (!(index != insertIndex && index < 11)) break;
+                    if (index == insertIndex || index >= 11) break;
                 }
             }
             // Slot 1 is written last because the shift above has already copied its old value into
@@ -852,22 +852,22 @@ namespace J3Main
             cmbBBookNo.Items.RemoveAt(index);
 
             {
-                int index2 = 0;
+                int slot = 0;
                 // The stored slots are shifted up by one until the first empty slot or slot 11,
                 // and the last filled slot's key is then deleted.
                 do
                 {
-                    index2 += 1;
-                    string str = GVar.ConfigPC.GetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + (index2 + 1), "");
+                    slot += 1;
+                    string str = GVar.ConfigPC.GetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + (slot + 1), "");
                     if (str == "")
                     {
-                        GVar.ConfigPC.DeleteKey("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + index2);
+                        GVar.ConfigPC.DeleteKey("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + slot);
                         break;
                     }
 
-                    GVar.ConfigPC.SetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + index2, str);
+                    GVar.ConfigPC.SetValue("세금계산서인쇄_계좌번호_" + GVar.LoginUser.OfficeCode + "_" + slot, str);
 
-                } while (index2 < 11);
+                } while (slot < 11);
             }
 
             MessageBox.Show("계좌를 삭제하였습니다.", "확인");

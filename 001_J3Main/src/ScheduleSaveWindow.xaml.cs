@@ -45,7 +45,7 @@ namespace J3Main
             m_dbObject = new SchedulesTable(GVar.Db);
             // The user config is stored per window class name. It supplies the remembered scope
             // index.
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -352,9 +352,7 @@ namespace J3Main
 
         public bool SetInformation(Appointment _apt)
         {
-            bool bRet = false;
-
-            if (_apt == null) return bRet;
+            if (_apt == null) return false;
 
             txtSubject.Text = _apt.Subject;
             txtBody.Text = _apt.Description;
@@ -441,7 +439,7 @@ namespace J3Main
 
             m_SelectedDate = _apt.Start;
             chkHidden.Tag = chkHidden.IsChecked = bool.Parse(_apt.CustomFields["hidden"].ToString());
-            return bRet;
+            return false;
         }
 
         private void btnDel_Click(object sender, RoutedEventArgs e)

@@ -55,7 +55,7 @@ namespace J3Main
             InitializeComponent();
 
             m_dbObject = new StockBeginTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 
@@ -309,7 +309,7 @@ namespace J3Main
             if (value == null || value.Length == 0)
                 return 0;
 
-            if (Int32.TryParse((string)value, out result) != true)
+            if (Int32.TryParse(value, out result) != true)
             {
                 if (value == "True")
                 {
