@@ -13,8 +13,6 @@ using MjLib.DB;
 using J3Main.Modules;
 using J3Main.DbObject;
 
-using AccountDb = J3Main.DbObject.BankbookTable;
-
 namespace J3Main
 {
     /// <summary>BankbookSaveWindow.xaml에 대한 상호 작용 논리</summary>
@@ -22,7 +20,7 @@ namespace J3Main
     {
         private const int CODE_MAX_LENGTH = 4; 
 
-        private AccountDb m_dbObject;
+        private BankbookTable m_dbObject;
 
         private DataTable m_dtTable;
         private IConfigManager m_cfgForm;
