@@ -8,8 +8,7 @@ using System.Windows.Input;
 using DevExpress.Xpf.Grid;
 using MjLib;
 using MjWpfControls;
-using DbObject = J3Main.DbObject;
-using ControlsUtil = J3Main.Modules.ControlsUtil;
+using J3Main.Modules;
 using J3Main.DbObject;
 
 namespace J3Main {
