@@ -8,7 +8,6 @@ using PdfSharp.Pdf;
 using System.Windows.Controls;
 
 using J3Main.Modules;
-using WD = DevExpress.Xpf.Core;
 using MjWpfForms;
 using J3Main.DbObject;
 using J3Main.UserControls;

@@ -8,7 +8,6 @@ using DevExpress.Xpf.Grid;
 using MjLib;
 
 using J3Main.Modules;
-using WD = DevExpress.Xpf.Core;
 using MjWpfForms;
 using MjWpfControls;
 using J3Main.DbObject;
