@@ -54,7 +54,7 @@ namespace J3Main
             {
                 this.cmbBizType.IsEnabled = false;
                 m_dtTable.Rows[0]["biztype"] = (int)BizType;
-                if ((int)BizType == 0)
+                if (BizType == BizMode.BUY)
                 {
                     J3Main.Modules.ControlsUtil.SetDocumentPanelBackground(this.backPanel, BizMode.BUY);
                 }
