@@ -293,7 +293,7 @@ namespace J3Main
 			// 단계별 처리
 			for (int i = 0; i < viewName.Length; ++i) {
 				WriteLog(string.Format(" > [{0}] 이월중 ...", viewName[i]));
-				UpdateProgressUtil.SetValue(m_PresentProgressBar, (int)0);
+				UpdateProgressUtil.SetValue(m_PresentProgressBar, 0);
 
 				switch (i) {
 				case 0:

@@ -637,7 +637,7 @@ namespace J3Main
                 // This mirrors the editor rule in tableView1_ShowingEditor, so Enter skips the
                 // amount column that would refuse input.
                 AccountDrCrType side = (AccountDrCrType)Convert.ToSByte(currentRow["balance_side"]);
-                AccountDrCrType colSide = (AccountDrCrType)((_fieldName == "dr_amt") ? AccountDrCrType.Debit : AccountDrCrType.Credit);
+                AccountDrCrType colSide = (_fieldName == "dr_amt") ? AccountDrCrType.Debit : AccountDrCrType.Credit;
 
                 // 입력되면 안되는 칼럼이라고 판단..
                 if(colSide != side)
@@ -669,7 +669,7 @@ namespace J3Main
                 // edits dr_amt and skips cr_amt. IsTabStopColumn applies the same rule and must
                 // stay in step with this.
                 AccountDrCrType side = (AccountDrCrType)Convert.ToSByte(dtRow["balance_side"]);
-                AccountDrCrType colSide = (AccountDrCrType)((e.Column == this.col_dr_amt) ? AccountDrCrType.Debit : AccountDrCrType.Credit);
+                AccountDrCrType colSide = (e.Column == this.col_dr_amt) ? AccountDrCrType.Debit : AccountDrCrType.Credit;
 
                 // 입력되면 안되는 칼럼이라고 판단..
                 if(colSide != side)

@@ -322,7 +322,7 @@ namespace J3Main
 			// 사용자그룹코드
 			if (m_saveMode == SaveMode.ADDNEW)
 			{
-				if ((string)txtCode.Text == string.Empty)
+				if (txtCode.Text == string.Empty)
 				{
 					// An empty code is stored as DBNull, and the insert takes its number from the
 					// sequence. Only add mode writes the code, so an edit keeps the loaded one.

@@ -226,7 +226,7 @@ namespace J3Main
             {
                 _item += " AND c.ocode = " + GVar.LoginUser.OfficeCode;
                 _item += " AND c.hidden = 0";
-                _item += " AND (c.biztype = " + (int)DbObject.BizType.MAECHUL + " OR c.biztype = " + (int)DbObject.BizType.MO_MAECHUL + ")";
+                _item += " AND (c.biztype = " + DbObject.BizType.MAECHUL + " OR c.biztype = " + DbObject.BizType.MO_MAECHUL + ")";
             }
 
             if (fbEmployees.Code != string.Empty)
@@ -310,7 +310,7 @@ namespace J3Main
             else
             {
                 sQuery += " AND c.hidden = 0";
-                sQuery += " AND (c.biztype = " + (int)DbObject.BizType.MAECHUL + " OR c.biztype = " + (int)DbObject.BizType.MO_MAECHUL + ")";
+                sQuery += " AND (c.biztype = " + DbObject.BizType.MAECHUL + " OR c.biztype = " + DbObject.BizType.MO_MAECHUL + ")";
             }
             if (fbEmployees.Code != string.Empty)
                 sQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
@@ -362,7 +362,7 @@ namespace J3Main
             {
                 sQuery += " AND c.ocode = " + GVar.LoginUser.OfficeCode;
                 sQuery += " AND c.hidden = 0";
-                sQuery += " AND (c.biztype = " + (int)DbObject.BizType.MAECHUL + " OR c.biztype = " + (int)DbObject.BizType.MO_MAECHUL + ")";
+                sQuery += " AND (c.biztype = " + DbObject.BizType.MAECHUL + " OR c.biztype = " + DbObject.BizType.MO_MAECHUL + ")";
             }
             if (fbEmployees.Code != string.Empty)
                 sQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
@@ -398,7 +398,7 @@ namespace J3Main
             {
                 sQuery += " AND c.ocode = " + GVar.LoginUser.OfficeCode;
                 sQuery += " AND c.hidden = 0";
-                sQuery += " AND (c.biztype = " + (int)DbObject.BizType.MAECHUL + " OR c.biztype = " + (int)DbObject.BizType.MO_MAECHUL + ")";
+                sQuery += " AND (c.biztype = " + DbObject.BizType.MAECHUL + " OR c.biztype = " + DbObject.BizType.MO_MAECHUL + ")";
             }
             if (fbEmployees.Code != string.Empty)
                 sQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);

@@ -155,7 +155,7 @@ namespace J3Main {
 				if (ocode <= 0) {
 					ocode = GVar.LoginUser.OfficeCode;
 				}
-				FillComboSubcode(cmbSubcodes[i] as MjWpfControls.MjComboBox, sign, ocode);
+				FillComboSubcode(cmbSubcodes[i], sign, ocode);
 			}
 		}
 
@@ -172,7 +172,7 @@ namespace J3Main {
 			}
 			sbyte sign = (sbyte)cmbCashTypes[i].SelectedIndex;
 
-			FillComboSubcode(cmbSubcodes[i] as MjWpfControls.MjComboBox, sign, ocode);
+			FillComboSubcode(cmbSubcodes[i], sign, ocode);
 		}
 
 		private bool LoadAllSubCodes() {
@@ -275,7 +275,7 @@ namespace J3Main {
 				}
 
 				for (int i=0; i<2; i++) {
-					if (dbCashBook.InsertRow(dtTable.Rows[i] as DataRow) == false) {
+					if (dbCashBook.InsertRow(dtTable.Rows[i]) == false) {
 						return false;
 					}
 				}

@@ -34,7 +34,7 @@ namespace J3Main
                 return;
             }
 
-            dtpDate.SelectedDate1 = dtpDate.SelectedDate1.AddDays((double)(1 - dtpDate.SelectedDate1.Day));
+            dtpDate.SelectedDate1 = dtpDate.SelectedDate1.AddDays(1 - dtpDate.SelectedDate1.Day);
             dtpDate.SelectedDate2 =
                 dtpDate.SelectedDate2.AddMonths(1).AddDays(
                 -dtpDate.SelectedDate2.AddMonths(1).Day);
