@@ -264,11 +264,11 @@ namespace J3Main
 				sql += " UNION SELECT MIN(yyyy) FROM account_yearly_is WHERE ocode = " + _ocode.ToString();
 				sql += " ORDER BY 1";
 
-				object obj = GVar.Db.ExecuteScalarObject(sql);
-				if (obj == null) {
+				object minYear = GVar.Db.ExecuteScalarObject(sql);
+				if (minYear == null) {
 					m_firstYears.Add(_ocode, 0);
 				} else {
-					m_firstYears.Add(_ocode, (int)obj);
+					m_firstYears.Add(_ocode, (int)minYear);
 				}
 			}
 

@@ -39,12 +39,12 @@ namespace J3Main
       string appGuid = System.Windows.Application.Current.GetType().Assembly.GetName().Name + AppKinds.CS.ToString() + "_MutaxCheck";
       // With no "Global\" prefix the name is scoped to the current session, so copies in other
       // sessions do not see it.
-      bool flag = true;
+      bool createdNew = true;
 
       //해당 어플리케이션 이름을 바탕으로 Mutex생성/체크
       //--여기 하나의 Mutex는 해당 어플리케이션에서만 제한적이다.
-      _mtx = new System.Threading.Mutex(true, appGuid, out flag);
-      if (flag == false)
+      _mtx = new System.Threading.Mutex(true, appGuid, out createdNew);
+      if (createdNew == false)
       {
         MsgBox.ShowInformation(string.Format("이미 '{0}' 프로그램이 실행중입니다.", MjLib.ApplicationDetails.ProductName), "");
         _alreadyRunning = true;

@@ -673,10 +673,10 @@ namespace J3Main
                 int cipsoo = argNum.Substring(argNum.IndexOf('.')).Length;
 
                 char[] splitNum = new char[] { '.' };
-                string[] num = argNum.Split(splitNum);
-                string nn = string.Format("{0:#,0}", double.Parse(num[0]));
+                string[] numParts = argNum.Split(splitNum);
+                string nn = string.Format("{0:#,0}", double.Parse(numParts[0]));
 
-                rtnv = string.Format("{0}.{1}", nn, num[1]);
+                rtnv = string.Format("{0}.{1}", nn, numParts[1]);
             }
             else
             {
