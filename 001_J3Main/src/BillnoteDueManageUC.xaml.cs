@@ -668,14 +668,14 @@ namespace J3Main
 		#region Combo & Radio Event
 		private void chkKyungBi_Click(object sender, RoutedEventArgs e)
 		{
-			bool bo;
+			bool isExpense;
 			if (chkKyungBi.IsChecked == true)
-				bo = true;
+				isExpense = true;
 			else
-				bo = false;
+				isExpense = false;
 
-			cmbAcnt.IsEnabled = bo;
-			cmbSubcode.IsEnabled = bo;
+			cmbAcnt.IsEnabled = isExpense;
+			cmbSubcode.IsEnabled = isExpense;
 
 			// 환경값 저장
 			m_cfgForm.SetValue("chkKyungBi", chkKyungBi.IsChecked.ToString());

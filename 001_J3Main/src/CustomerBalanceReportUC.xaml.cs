@@ -263,11 +263,11 @@ namespace J3Main
 
             // The lower bound for carried-over sums is the first day of the last begin-balance
             // month before the period start.
-            string d = Options.GetLastBeginMonth(GVar.Db, dtpDate.SelectedDate1) + "-01";
+            string sBeginDate = Options.GetLastBeginMonth(GVar.Db, dtpDate.SelectedDate1) + "-01";
             // A begin month of 0000-00 would give day 1 of month 00, which is not a valid date, so
             // the lower bound becomes 0000-01-01.
-            if (d == "0000-00-01")
-                d = "0000-01-01";
+            if (sBeginDate == "0000-00-01")
+                sBeginDate = "0000-01-01";
 
             string lastdate;
             lastdate = dtpDate.SelectedDate1.AddDays(-1).ToString("yyyy-MM-dd");
@@ -451,7 +451,7 @@ namespace J3Main
                 strSQL += " INNER JOIN customer_category2 AS cc2 ON (c.cust_cate2_code = cc2.code))";
             if (cmbCustomerCategory3.SelectedIndex > 0)
                 strSQL += " INNER JOIN customer_category3 AS cc3 ON (c.cust_cate3_code = cc3.code))";
-            strSQL += " WHERE s.dealdate BETWEEN #" + d + "#" +
+            strSQL += " WHERE s.dealdate BETWEEN #" + sBeginDate + "#" +
                       " AND #" + sColumn + "#";
             if (fbCustomersBuy.Code != string.Empty)
                 strSQL += " AND c.code = " + fbCustomersBuy.Code;
@@ -572,10 +572,10 @@ namespace J3Main
             // With a split, payments before the window go to pre_bal. Payments inside the window
             // are counted by c1 and c2 instead.
             if (cmbDivide.SelectedIndex > 0)
-                strSQL += " WHERE s.dealdate BETWEEN #" + d + "#" +
+                strSQL += " WHERE s.dealdate BETWEEN #" + sBeginDate + "#" +
                           " AND #" + Convert.ToDateTime(m_sPrevFromDate).AddDays(-1).ToString("yyyy-MM-dd") + "#";
             else
-                strSQL += " WHERE s.dealdate BETWEEN #" + d + "#" +
+                strSQL += " WHERE s.dealdate BETWEEN #" + sBeginDate + "#" +
                           " AND #" + lastdate + "#";
             if (fbCustomersBuy.Code != string.Empty)
                 strSQL += " AND c.code = " + fbCustomersBuy.Code;
@@ -775,13 +775,13 @@ namespace J3Main
                             DataRow[] pre_rows = m_PreTable.Select("ccode=" + row["code"]);
                             for (int j = 0; j < pre_rows.Length; j++)
                             {
-                                DateTime DT = Convert.ToDateTime(m_sPrevFromDate);
-                                DateTime DT1 = Convert.ToDateTime(pre_rows[j]["mon"] + "-01");
+                                DateTime windowStart = Convert.ToDateTime(m_sPrevFromDate);
+                                DateTime dealMonth = Convert.ToDateTime(pre_rows[j]["mon"] + "-01");
                                 // Month offset of the bucket from the start of the aging window.
                                 // For example, with the window starting 2023-11-01 and mon
                                 // "2024-01", 12 × 1 + (1 − 11) = 2, so the amount goes into
                                 // pre_bal_3.
-                                int monGap = 12 * (DT1.Year - DT.Year) + (DT1.Month - DT.Month);
+                                int monGap = 12 * (dealMonth.Year - windowStart.Year) + (dealMonth.Month - windowStart.Month);
                                 colTitle = "pre_bal_" + (monGap + 1);
                                 row[colTitle] = pre_rows[j]["tot_amt"];
                                 dLast += double.Parse(pre_rows[j]["tot_amt"].ToString());

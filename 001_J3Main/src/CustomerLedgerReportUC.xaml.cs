@@ -1592,15 +1592,15 @@ namespace J3Main
         {
             if (e.ChangedButton != MouseButton.Left) return;
             DataRowView dr = dataGrid1.GetRow(dataGrid1.View.FocusedRowHandle) as DataRowView;
-            string str2 = string.Empty;
+            string panelTagName = string.Empty;
 
             if (m_BizMode == BizMode.BUY)
             {
-                str2 = "SaleSaveUC_BUY";
+                panelTagName = "SaleSaveUC_BUY";
             }
             else if (m_BizMode == BizMode.SALE)
             {
-                str2 = "SaleSaveUC_SALE";
+                panelTagName = "SaleSaveUC_SALE";
             }
 
 
@@ -1637,7 +1637,7 @@ namespace J3Main
 
                         SaleSaveUC ssUc = null;
 
-                        ssUc = ((MainWindow)System.Windows.Application.Current.MainWindow).GetPanelByTagName(str2, true) as SaleSaveUC;
+                        ssUc = ((MainWindow)System.Windows.Application.Current.MainWindow).GetPanelByTagName(panelTagName, true) as SaleSaveUC;
 
                         if (ssUc == null)
                         {
