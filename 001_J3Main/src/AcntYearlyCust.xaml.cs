@@ -512,9 +512,9 @@ namespace J3Main
         {
             // The typed text is passed to the find window as the search value; null becomes an
             // empty string.
-            var fParams1 = new AcntCustomersFindWindow.Params(e.Value == null ? string.Empty : e.Value.ToString());
-            var dbFind1 = new AccountCustTable.DataFind();
-            var findDr = TableBase.ShowFindWindow(dbFind1, fParams1, Window.GetWindow(this));
+            var findParams = new AcntCustomersFindWindow.Params(e.Value == null ? string.Empty : e.Value.ToString());
+            var dbFind = new AccountCustTable.DataFind();
+            var findDr = TableBase.ShowFindWindow(dbFind, findParams, Window.GetWindow(this));
             if (findDr != null)
             {
                 DataRow dtRow = ((DataRowView)e.Row).Row;
