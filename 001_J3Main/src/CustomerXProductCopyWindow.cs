@@ -27,9 +27,9 @@ namespace J3Main {
         private int m_BizMode_int;
         
         private DataTable m_dtSP;        
-        private int m_strPreCode;
+        private int m_iPreCode;
         private string m_strPreName;
-        private int m_strPreOCode;
+        private int m_iPreOCode;
         
         /// <summary>
         /// _dtTable holds the source customer's products with a regist column; _preCode is that
@@ -41,8 +41,8 @@ namespace J3Main {
             m_BizMode = _bizMode;
             m_dtSP = _dtTable;
             m_strPreName = _preName;
-            m_strPreCode = _preCode;
-            m_strPreOCode = _preOcode;
+            m_iPreCode = _preCode;
+            m_iPreOCode = _preOcode;
 
             // 컨트롤 초기화
             m_cfgForm = GMod.GetUserConfig(GetType().Name);
@@ -153,7 +153,7 @@ namespace J3Main {
             string strSQL = this.GetSqlSelect();
             string strWHERE = string.Empty;
 
-            strWHERE += string.Format(" AND a.ocode = {0}", m_strPreOCode);
+            strWHERE += string.Format(" AND a.ocode = {0}", m_iPreOCode);
             if (chkHide.IsChecked == false) {
                 strWHERE += string.Format(" AND a.hidden = {0}", 0);
             }
@@ -189,7 +189,7 @@ namespace J3Main {
             }
 
             // 현재 선택한 거래처는 뺄 것
-            strWHERE += string.Format(" AND a.code <> {0}", m_strPreCode);
+            strWHERE += string.Format(" AND a.code <> {0}", m_iPreCode);
 
             if (strWHERE != string.Empty) {
                 // Substring(4) drops the leading " AND" so the clause reads " WHERE a.ocode =
