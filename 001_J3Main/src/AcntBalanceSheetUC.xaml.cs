@@ -450,8 +450,8 @@ namespace J3Main
         {
             string[] beforeStr = new string[] { new string(' ', 2), new string(' ', 3), new string(' ', 6), new string(' ', 7) };
             int[] fitByte = new int[] { 28, 23, 20, 23 };
-            int cnt1 = 0, cnt2 = 0;
-            string itemStr, befStr;
+            int lv1Count = 0, lv2Count = 0;
+            string itemStr;
             int itemByte;
             string itemOrder;
             string fittedName;
@@ -464,25 +464,25 @@ namespace J3Main
                 level = Convert.ToSByte(dr["lv"]);
                 if (level == 0)
                 {
-                    cnt1 = 0; cnt2 = 0;
+                    lv1Count = 0; lv2Count = 0;
                     itemStr = beforeStr[0];
                     itemByte = fitByte[0];
                     itemOrder = "";
                 }
                 else if (level == 1)
                 {
-                    cnt1++;
-                    cnt2 = 0;
+                    lv1Count++;
+                    lv2Count = 0;
                     itemStr = beforeStr[1];
                     itemByte = fitByte[1];
-                    itemOrder = StringUtil.GetRomaNum(cnt1) + ". ";
+                    itemOrder = StringUtil.GetRomaNum(lv1Count) + ". ";
                 }
                 else if (level == 2)
                 {
-                    cnt2++;
+                    lv2Count++;
                     itemStr = beforeStr[2];
                     itemByte = fitByte[2];
-                    itemOrder = string.Format("({0}) ", cnt2);
+                    itemOrder = string.Format("({0}) ", lv2Count);
                 }
                 else
                 {
