@@ -670,8 +670,6 @@ namespace J3Main
             string rtnv = string.Empty;
             if (argNum.Contains("."))
             {
-                int cipsoo = argNum.Substring(argNum.IndexOf('.')).Length;
-
                 char[] splitNum = new char[] { '.' };
                 string[] numParts = argNum.Split(splitNum);
                 string nn = string.Format("{0:#,0}", double.Parse(numParts[0]));
