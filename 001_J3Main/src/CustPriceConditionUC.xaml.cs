@@ -650,7 +650,7 @@ namespace J3Main {
         /// price_cal and percent columns.
         /// </summary>
         private void CalcPrice(BizMode _bizMode, DataRow _nRow) {
-            int iBizType = 0;
+            int iPriceType = 0;
             double dPrice = 0, dBasePrice = 0;
 
             double dRealPrice = 0;
@@ -658,7 +658,7 @@ namespace J3Main {
             double dRealPercent = 0;
 
             if (_bizMode == BizMode.BUY) {
-                iBizType = int.Parse(_nRow["price_type_buy"].ToString());
+                iPriceType = int.Parse(_nRow["price_type_buy"].ToString());
                 dPrice = double.Parse(_nRow["price_buy"].ToString());
 
                 // Which product price serves as the base is a configuration choice, made
@@ -678,7 +678,7 @@ namespace J3Main {
             } else if (_bizMode == BizMode.SALE) {
                 // DataTable column lookup falls back to a case-insensitive match, so
                 // "price_type_Sale" and "price_Sale" read price_type_sale and price_sale.
-                iBizType = int.Parse(_nRow["price_type_Sale"].ToString());
+                iPriceType = int.Parse(_nRow["price_type_Sale"].ToString());
                 dPrice = double.Parse(_nRow["price_Sale"].ToString());
 
                 switch (GVar.ConfigDB.SaleMultiPriceBaseType) {
@@ -694,11 +694,11 @@ namespace J3Main {
                 }
             }
 
-            if (iBizType == 0) { // 단가=
+            if (iPriceType == 0) { // 단가=
                 dRealPrice = dPrice;
-            } else if (iBizType == 1) { // 단가+
+            } else if (iPriceType == 1) { // 단가+
                 dRealPrice = dBasePrice + dPrice;
-            } else if (iBizType == 2) { // 단가%
+            } else if (iPriceType == 2) { // 단가%
                 // The setting is a percent of the base price, rounded to the configured price
                 // decimals before the unit rounding below. With base 1234, setting 90 and 0
                 // decimals this gives 1110.6, then 1111, and unit rounding with step 10 then makes
@@ -721,7 +721,7 @@ namespace J3Main {
 
             // Rounding never touches a fixed "단가=" price, and a rounding type outside 1 to 3
             // leaves the price as computed.
-            if (iBizType != 0 && iRoundType != 0) {
+            if (iPriceType != 0 && iRoundType != 0) {
                 // The step is 10 to the power of the digit setting plus one, and the sign of the
                 // setting is ignored. With a setting of 0 the step is 10, so 1234 becomes 1230
                 // when rounding, 1240 with ceiling and 1230 with floor. With a setting of 1 the
@@ -745,7 +745,7 @@ namespace J3Main {
             // example above even after rounding moves the price. Other types derive it from the
             // final price: base 1000 plus 250 gives 1250 and 125. A zero base gives 0 instead of a
             // division by zero.
-            if (iBizType == 2) { // 단가%
+            if (iPriceType == 2) { // 단가%
                 dRealPercent = dPrice;
             } else {
                 if (dBasePrice == 0) {
