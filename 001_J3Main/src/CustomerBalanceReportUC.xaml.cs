@@ -17,7 +17,7 @@ using J3Main.Properties;
 namespace J3Main
 {
     /// <summary>
-    /// CustomerBalanceReport.xaml에 대한 상호 작용 논리
+    /// CustomerBalanceReportUC.xaml에 대한 상호 작용 논리
     /// </summary>
     [DesignTimeVisible(false)]
     public partial class CustomerBalanceReportUC : MdiChildCommon
