@@ -264,11 +264,11 @@ namespace J3Main
 				sql += " UNION SELECT MIN(yyyy) FROM account_yearly_is WHERE ocode = " + _ocode.ToString();
 				sql += " ORDER BY 1";
 
-				object obj = GVar.Db.ExecuteScalarObject(sql);
-				if (obj == null) {
+				object minYear = GVar.Db.ExecuteScalarObject(sql);
+				if (minYear == null) {
 					m_firstYears.Add(_ocode, 0);
 				} else {
-					m_firstYears.Add(_ocode, (int)obj);
+					m_firstYears.Add(_ocode, (int)minYear);
 				}
 			}
 
@@ -293,7 +293,7 @@ namespace J3Main
 			// 단계별 처리
 			for (int i = 0; i < viewName.Length; ++i) {
 				WriteLog(string.Format(" > [{0}] 이월중 ...", viewName[i]));
-				UpdateProgressUtil.SetValue(m_PresentProgressBar, (int)0);
+				UpdateProgressUtil.SetValue(m_PresentProgressBar, 0);
 
 				switch (i) {
 				case 0:

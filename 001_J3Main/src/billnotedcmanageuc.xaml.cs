@@ -34,7 +34,7 @@ namespace J3Main
                 return;
             }
 
-            dtpDate.SelectedDate1 = dtpDate.SelectedDate1.AddDays((double)(1 - dtpDate.SelectedDate1.Day));
+            dtpDate.SelectedDate1 = dtpDate.SelectedDate1.AddDays(1 - dtpDate.SelectedDate1.Day);
             dtpDate.SelectedDate2 =
                 dtpDate.SelectedDate2.AddMonths(1).AddDays(
                 -dtpDate.SelectedDate2.AddMonths(1).Day);
@@ -670,13 +670,11 @@ namespace J3Main
             string rtnv = string.Empty;
             if (argNum.Contains("."))
             {
-                int cipsoo = argNum.Substring(argNum.IndexOf('.')).Length;
-
                 char[] splitNum = new char[] { '.' };
-                string[] num = argNum.Split(splitNum);
-                string nn = string.Format("{0:#,0}", double.Parse(num[0]));
+                string[] numParts = argNum.Split(splitNum);
+                string nn = string.Format("{0:#,0}", double.Parse(numParts[0]));
 
-                rtnv = string.Format("{0}.{1}", nn, num[1]);
+                rtnv = string.Format("{0}.{1}", nn, numParts[1]);
             }
             else
             {
