@@ -65,7 +65,7 @@ namespace J3Main {
         /// 200, new amount 250 gives 300 + 200 - 250 = 250. With no customer row it returns "0".
         /// </summary>
         private string Get_cur(string _ccode, BizMode _m_BizMode) {
-            double num = 0.0;
+            double balanceAfter = 0.0;
             string query = " SELECT cur_arrear, cur_recvbl FROM CUSTOMERS ";
             query = query + " WHERE code = " + Convert.ToInt32(_ccode);
             DataTable table = GVar.Db.GetDataTable(query, true, false);
@@ -77,11 +77,11 @@ namespace J3Main {
                     case SaveMode.ADDNEW:
                         switch (_m_BizMode) {
                             case BizMode.BUY:
-                                num = Convert.ToDouble(row["cur_arrear"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
+                                balanceAfter = Convert.ToDouble(row["cur_arrear"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
                                 break;
 
                             case BizMode.SALE:
-                                num = Convert.ToDouble(row["cur_recvbl"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
+                                balanceAfter = Convert.ToDouble(row["cur_recvbl"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
                                 break;
                         }
                         break;
@@ -90,24 +90,24 @@ namespace J3Main {
                         switch (_m_BizMode) {
                             case BizMode.BUY:
                                 if (this.fbCustomers.Code == this.m_ccode) {
-                                    num = (Convert.ToDouble(row["cur_arrear"].ToString()) + this.m_fOldTot) - Convert.ToDouble(this.txtAmount.Value.ToString());
+                                    balanceAfter = (Convert.ToDouble(row["cur_arrear"].ToString()) + this.m_fOldTot) - Convert.ToDouble(this.txtAmount.Value.ToString());
                                 } else {
-                                    num = Convert.ToDouble(row["cur_arrear"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
+                                    balanceAfter = Convert.ToDouble(row["cur_arrear"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
                                 }
                                 break;
 
                             case BizMode.SALE:
                                 if (this.fbCustomers.Code == this.m_ccode) {
-                                    num = (Convert.ToDouble(row["cur_recvbl"].ToString()) + this.m_fOldTot) - Convert.ToDouble(this.txtAmount.Value.ToString());
+                                    balanceAfter = (Convert.ToDouble(row["cur_recvbl"].ToString()) + this.m_fOldTot) - Convert.ToDouble(this.txtAmount.Value.ToString());
                                 } else {
-                                    num = Convert.ToDouble(row["cur_recvbl"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
+                                    balanceAfter = Convert.ToDouble(row["cur_recvbl"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
                                 }
                                 break;
                         }
                         break;
                 }
             }
-            return num.ToString();
+            return balanceAfter.ToString();
         }
 
         private void btnCalculator_Click(object sender, RoutedEventArgs e) {
@@ -215,10 +215,10 @@ namespace J3Main {
             }
             // AssignData runs before IsValid because IsValidInput checks the assigned row.
             if (this.AssignData() && this.IsValid()) {
-                bool flag1 = false;
+                bool saved = false;
                 switch (this.m_saveMode) {
                     case SaveMode.ADDNEW:
-                        flag1 = this.DbInsert();
+                        saved = this.DbInsert();
                         break;
 
                     case SaveMode.EDIT:
@@ -226,11 +226,11 @@ namespace J3Main {
                         // first. If that update fails, DbUpdate is skipped and the save is
                         // reported as failed.
                         if (((this.fbCustomers.Code == this.m_ccode) || this.Before_Customers_Update())) {
-                            flag1 = this.DbUpdate();
+                            saved = this.DbUpdate();
                         }
                         break;
                 }
-                if (!flag1) {
+                if (!saved) {
                     MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
                 } else {
                     // The key from before the lookup goes to SetAccount. The row and CallerHandler
@@ -375,9 +375,9 @@ namespace J3Main {
         /// without a matching charge employee, and the fields then show zeros.
         /// </summary>
         private void GetRecvPayPrice(string _code) {
-            double num2 = 0.0;
-            double num3 = 0.0;
-            double num4 = 0.0;
+            double buyBaln = 0.0;
+            double saleBaln = 0.0;
+            double baln = 0.0;
             string query;
             DataTable table;
             DataRow row;
@@ -389,9 +389,9 @@ namespace J3Main {
             table = GVar.Db.GetDataTable(query, true, false);
             if (table.Rows.Count > 0) {
                 row = table.Rows[0];
-                num2 = Convert.ToDouble(row["cur_arrear"].ToString());
-                num3 = Convert.ToDouble(row["cur_recvbl"].ToString());
-                num4 = num3 - num2;
+                buyBaln = Convert.ToDouble(row["cur_arrear"].ToString());
+                saleBaln = Convert.ToDouble(row["cur_recvbl"].ToString());
+                baln = saleBaln - buyBaln;
                 // Only set when a row is found. Otherwise the previous customer's type stays in
                 // effect for IsValid.
                 this.m_iCustPart = Convert.ToInt32(row["biztype"].ToString());
@@ -401,18 +401,18 @@ namespace J3Main {
                     this.fbEmployees.SetTextCode(row["charge_code"].ToString(), row["charge_name"].ToString());
                 }
             } else {
-                num2 = 0.0;
-                num3 = 0.0;
-                num4 = 0.0;
+                buyBaln = 0.0;
+                saleBaln = 0.0;
+                baln = 0.0;
             }
             switch (this.m_saveMode) {
                 case SaveMode.ADDNEW:
-                    this.txtSaleBaln.Text = num3.ToString();
-                    this.txtBuyBaln.Text = num2.ToString();
-                    this.txtBaln.Text = num4.ToString();
+                    this.txtSaleBaln.Text = saleBaln.ToString();
+                    this.txtBuyBaln.Text = buyBaln.ToString();
+                    this.txtBaln.Text = baln.ToString();
                     // The suggested amount is the smaller balance, so neither side goes below
                     // zero. Example: receivable 800 and payable 300 suggest 300, with 500 left.
-                    if (num3 >= num2) {
+                    if (saleBaln >= buyBaln) {
                         this.txtAmount.Text = this.txtBuyBaln.Text;
                     } else {
                         this.txtAmount.Text = this.txtSaleBaln.Text;
@@ -421,10 +421,10 @@ namespace J3Main {
 
                 case SaveMode.EDIT:
                     if (this.fbCustomers.Code != this.m_ccode) {
-                        this.txtSaleBaln.Text = num3.ToString();
-                        this.txtBuyBaln.Text = num2.ToString();
-                        this.txtBaln.Text = num4.ToString();
-                        if (num3 >= num2) {
+                        this.txtSaleBaln.Text = saleBaln.ToString();
+                        this.txtBuyBaln.Text = buyBaln.ToString();
+                        this.txtBaln.Text = baln.ToString();
+                        if (saleBaln >= buyBaln) {
                             this.txtAmount.Text = this.txtBuyBaln.Text;
                         } else {
                             this.txtAmount.Text = this.txtSaleBaln.Text;
