@@ -17,8 +17,6 @@ using J3Main.DbObject;
 using J3Main.Modules;
 using J3Main.Properties;
 //{ 사용자변경 구간
-using _UserForm = J3Main.PosSaleHoldFindWindow;
-using _MainWindow_ = J3Main.MainWindow;
 using DevExpress.Xpf.Grid;
 using System.Runtime.CompilerServices;
 using System.Drawing.Imaging;

@@ -11,8 +11,6 @@ namespace J3Main
     using J3Main.BaseClasses;
     using J3Main.Modules;
 
-    using DRS = J3Main.Properties.Resources;
-
     /// <summary>
     /// 단가변동 환경설정 창 <br />
     /// </summary>
@@ -78,7 +76,7 @@ namespace J3Main
             // appears only when the window is closed some other way with edits pending.
             if (this.DialogResult != true && IsChanged())
             {
-                if (MsgBox.ShowYesNo(this, DRS.MSG_NOT_SAVED_CLOSE) == MessageBoxResult.No)
+                if (MsgBox.ShowYesNo(this, Properties.Resources.MSG_NOT_SAVED_CLOSE) == MessageBoxResult.No)
                 {
                     // Answering No keeps the window open with the edits intact, and the common
                     // closing step is skipped.
@@ -133,7 +131,7 @@ namespace J3Main
             if (!SaveSettings())
                 return;
 
-            FloatMsg.Show(DRS.MSG_SAVE_SUCC, Owner);
+            FloatMsg.Show(Properties.Resources.MSG_SAVE_SUCC, Owner);
             // Set before Close so that Window_Closing skips the prompt.
             DialogResult = true;
             Close();
