@@ -404,13 +404,13 @@ namespace J3Main
                     switch (iRoundType)
                     {
                         case 1: //사사오입
-                            dPriceCal = Math.Round((double)dPriceCal / newDouble, MidpointRounding.AwayFromZero) * newDouble;
+                            dPriceCal = Math.Round(dPriceCal / newDouble, MidpointRounding.AwayFromZero) * newDouble;
                             break;
                         case 2: //올림
-                            dPriceCal = Math.Ceiling((double)dPriceCal / newDouble) * newDouble;
+                            dPriceCal = Math.Ceiling(dPriceCal / newDouble) * newDouble;
                             break;
                         case 3: //버림
-                            dPriceCal = Math.Floor((double)dPriceCal / newDouble) * newDouble;
+                            dPriceCal = Math.Floor(dPriceCal / newDouble) * newDouble;
                             break;
                     }
                 }

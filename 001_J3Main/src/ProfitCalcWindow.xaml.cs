@@ -265,11 +265,11 @@ namespace J3Main
 
             // Rounded up to whole seconds. Example: 3725.3 s becomes 3726, shown as 1시 2분 6초.
             Double tFlay = Math.Ceiling(span.TotalSeconds);
-            iSec = (int)Int32.Parse(tFlay.ToString());
+            iSec = Int32.Parse(tFlay.ToString());
 
-            iHour = (int)iSec / 3600;
-            iMin = (int)(iSec % 3600) / 60;
-            iSec = (int)(iSec % 3600) % 60;
+            iHour = iSec / 3600;
+            iMin = (iSec % 3600) / 60;
+            iSec = (iSec % 3600) % 60;
 
             if (this.m_iCalcType == 0)
             {
@@ -350,7 +350,7 @@ namespace J3Main
             // difference: dates 99 days apart (100 days inclusive) pass, and 100 apart do not.
             TimeSpan time = this.dtpDate.SelectedDate2.Date - this.dtpDate.SelectedDate1.Date;
             Double tFlay = time.TotalDays;
-            int iDays = (int)Int32.Parse(tFlay.ToString());
+            int iDays = Int32.Parse(tFlay.ToString());
 
             if (iDays >= 100)
             {
@@ -735,7 +735,7 @@ namespace J3Main
                         // login office.
                         if (dQty > 0)
                         {
-                           dPrice = dPrice + ((double)row["bprice"] * (double)dQty);
+                           dPrice = dPrice + ((double)row["bprice"] * dQty);
                            dPreAmt = (double)row["bprice"];
                         }
                     }
