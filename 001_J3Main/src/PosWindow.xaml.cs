@@ -4567,7 +4567,7 @@ namespace J3Main
             // An open statement panel is closed and reopened so that it shows this slip.
             if (window != null)
             {
-                ((MdiChildCommon)window).Close();
+                window.Close();
                 var form = new ReceiptManageUC(BizMode.SALE, sDate, sCode, sCompAlias, MasterIndex, bReceiptYn, true);
                 ((MainWindow)Application.Current.MainWindow).MdiChildShow(form);
             }
