@@ -1208,7 +1208,7 @@ namespace J3Main
         }
 
         // Deal type 3 is the bill note, matching Display_Setting.
-        if (_dealtype == 3)
+        if (_dealtype == (int)DealType.NOTE)
         {
           sql = string.Empty;
           sql = " update billnote set ";
@@ -1223,7 +1223,7 @@ namespace J3Main
         }
 
       }
-      else if (_dealtype == 3)
+      else if (_dealtype == (int)DealType.NOTE)
       {
         //===================================================
         //2020-10-16
@@ -1397,7 +1397,7 @@ namespace J3Main
       // Deal type codes: 0 cash, 1 card, 2 bank, 3 bill note. Cash has no required sub-field.
       switch (int.Parse(cmbDealType.SelectedValue.ToString()))
       {
-        case 1:
+        case (int)DealType.CARD:
           if (fbCRCard.Code == "")
           {
             MessageBox.Show("카드종류를 입력하세요", "필수입력");
@@ -1406,7 +1406,7 @@ namespace J3Main
           }
 
           break;
-        case 2:
+        case (int)DealType.BANK:
           if (fbBankbook.Code == "")
           {
             MessageBox.Show("통장계좌를 입력하세요", "필수입력");
@@ -1415,7 +1415,7 @@ namespace J3Main
           }
 
           break;
-        case 3:
+        case (int)DealType.NOTE:
           if (fbBNote.Code == "")
           {
             MessageBox.Show("어음을 입력하세요", "필수입력");
@@ -1561,25 +1561,25 @@ namespace J3Main
     {
       switch (int.Parse(cmbDealType.SelectedValue.ToString()))
       {
-        case 0:
+        case (int)DealType.CASH:
           this.m_PaymentType = PaymentType.CASH;
           this.grbCRCard.Visibility = Visibility.Hidden;
           this.grbBankbook.Visibility = Visibility.Hidden;
           this.grbBNote.Visibility = Visibility.Hidden;
           break;
-        case 1:
+        case (int)DealType.CARD:
           this.m_PaymentType = PaymentType.CREDIT_CARD;
           this.grbCRCard.Visibility = Visibility.Visible;
           this.grbBankbook.Visibility = Visibility.Hidden;
           this.grbBNote.Visibility = Visibility.Hidden;
           break;
-        case 2:
+        case (int)DealType.BANK:
           this.m_PaymentType = PaymentType.BANK_BOOK;
           this.grbCRCard.Visibility = Visibility.Hidden;
           this.grbBankbook.Visibility = Visibility.Visible;
           this.grbBNote.Visibility = Visibility.Hidden;
           break;
-        case 3:
+        case (int)DealType.NOTE:
           this.m_PaymentType = PaymentType.BILL_NOTE;
           this.grbCRCard.Visibility = Visibility.Hidden;
           this.grbBankbook.Visibility = Visibility.Hidden;
@@ -2787,7 +2787,7 @@ namespace J3Main
       }
 
       //어음건일 경우엔 byu,recv 테이블에 업데이트 처리하여 해당 어음을 참조하는건이 없는경우, 어음건을 삭제 처리함
-      if (_dealtype == 3)
+      if (_dealtype == (int)DealType.NOTE)
       {
         if (Before_BillNote_Update(_billnote, _bizMode) == false)
         {

@@ -532,7 +532,7 @@ namespace J3Main
             // used by the list query.
             sql += @" and dealdate = #" + _dealdate + "#";
 
-            sql += @" and dealtype = " + 4;  //상계
+            sql += @" and dealtype = " + (int)DealType.SETOFF;  //상계
 
             dtTable = GVar.Db.GetDataTable(sql);
 

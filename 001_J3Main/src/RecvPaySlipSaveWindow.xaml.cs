@@ -485,7 +485,7 @@ namespace J3Main {
                 query = " select count(*) as cnt from payment where";
                 query = query + " ccode = " + Convert.ToInt32(this.fbCustomers.Code);
                 query = query + " and dealdate = #" + this.dtpDealdate.DateTime.ToString("yyyy-MM-dd") + "#";
-                query = query + " and dealtype = " + 4;
+                query = query + " and dealtype = " + (int)DealType.SETOFF;
                 string str2 = GVar.Db.ExecuteScalar(query, false);
                 if (int.Parse(str2) > 0) {
                     MessageBox.Show("이미 동일일자에 입력된 상계처리가 있습니다.\n\n거래처별로 하루에 한번만 상계처리가 가능합니다.\n\n해당자료 검색후 금액을 수정하시기 바랍니다.", "확인");
@@ -550,7 +550,7 @@ namespace J3Main {
                             // counting as user edits in Window_Closing.
                             this.m_dbObject.GetNewRow(this.m_dtTable);
                             this.m_dtTable.Rows[0]["dealdate"] = DateTime.Today;
-                            this.m_dtTable.Rows[0]["dealtype"] = 4;
+                            this.m_dtTable.Rows[0]["dealtype"] = (int)DealType.SETOFF;
                             this.m_dtTable.Rows[0]["submemo"] = "매입매출상계";
                             this.m_dtTable.Rows[0]["input_type"] = DataInputPath.BASIC;
                             this.m_dtTable.Rows[0]["ccode"] = DBNull.Value;
