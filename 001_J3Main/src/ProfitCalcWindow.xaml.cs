@@ -264,8 +264,8 @@ namespace J3Main
             TimeSpan span = this.GetServerTime() - m_CalcTime;
 
             // Rounded up to whole seconds. Example: 3725.3 s becomes 3726, shown as 1시 2분 6초.
-            Double tFlay = Math.Ceiling(span.TotalSeconds);
-            iSec = Int32.Parse(tFlay.ToString());
+            Double dTotalSec = Math.Ceiling(span.TotalSeconds);
+            iSec = Int32.Parse(dTotalSec.ToString());
 
             iHour = iSec / 3600;
             iMin = (iSec % 3600) / 60;
@@ -349,8 +349,8 @@ namespace J3Main
             // Both dates are whole days, so TotalDays is an integer. The limit applies to the
             // difference: dates 99 days apart (100 days inclusive) pass, and 100 apart do not.
             TimeSpan time = this.dtpDate.SelectedDate2.Date - this.dtpDate.SelectedDate1.Date;
-            Double tFlay = time.TotalDays;
-            int iDays = Int32.Parse(tFlay.ToString());
+            Double dTotalDays = time.TotalDays;
+            int iDays = Int32.Parse(dTotalDays.ToString());
 
             if (iDays >= 100)
             {

@@ -1118,15 +1118,15 @@ namespace J3Main
 			if (m_NidxList.Count > 0)
 				isSameCustomer = true;
 
-			foreach (object obj in dataGrid1.SelectedItems)
+			foreach (object selectedItem in dataGrid1.SelectedItems)
 			{
-				int midx = System.Convert.ToInt32(((DataRowView)obj).Row["midx"]);
+				int midx = System.Convert.ToInt32(((DataRowView)selectedItem).Row["midx"]);
 				if (!midx_List.Contains(midx))
 				{
 					midx_List.Add(midx);
-					dealdate_List.Add(((DataRowView)obj).Row["dealdate"].ToString());
-					ccode_List.Add(System.Convert.ToInt32(((DataRowView)obj).Row["ccode"]));
-					data_created_list.Add(Convert.ToDateTime(((DataRowView)obj).Row["data_created"]));
+					dealdate_List.Add(((DataRowView)selectedItem).Row["dealdate"].ToString());
+					ccode_List.Add(System.Convert.ToInt32(((DataRowView)selectedItem).Row["ccode"]));
+					data_created_list.Add(Convert.ToDateTime(((DataRowView)selectedItem).Row["data_created"]));
 				}
 			}
 
@@ -1232,9 +1232,9 @@ namespace J3Main
 
 			List<int> midx_List = new List<int>();
 
-			foreach (object obj in dataGrid1.SelectedItems)
+			foreach (object selectedItem in dataGrid1.SelectedItems)
 			{
-				int midx = System.Convert.ToInt32(((DataRowView)obj).Row["midx"]);
+				int midx = System.Convert.ToInt32(((DataRowView)selectedItem).Row["midx"]);
 				if (!midx_List.Contains(midx))
 				{
 					midx_List.Add(midx);

@@ -1790,28 +1790,28 @@ namespace J3Main
     /// </summary>
     private void SetSavePoint()
     {
-      double d = 0;
-      double d1 = 0;
+      double dCashRate = 0;
+      double dCardRate = 0;
       double _dAmt = 0;
 
-      // Only point type 1 uses the customer's own rates. d is the cash rate and d1 the card rate,
-      // both in percent; other types earn 0.
+      // Only point type 1 uses the customer's own cash and card rates, both in percent; other
+      // types earn 0.
       if (m_iPointIndex == 1) // 개별 (복합)
       {
         if (fbCustomers.Code.ToString() != "")
         {
-          PointEditTable.GetCustomerPointRate(GVar.Db, int.Parse(fbCustomers.Code.ToString()), out d, out d1);
+          PointEditTable.GetCustomerPointRate(GVar.Db, int.Parse(fbCustomers.Code.ToString()), out dCashRate, out dCardRate);
         }
         else
         {
-          d = 0;
-          d1 = 0;
+          dCashRate = 0;
+          dCardRate = 0;
         }
       }
       else
       {
-        d = 0;
-        d1 = 0;
+        dCashRate = 0;
+        dCardRate = 0;
       }
 
       if (m_BizMode == BizMode.SALE && m_bPointUseYn)
@@ -1832,11 +1832,11 @@ namespace J3Main
         // Card payments use the card rate. Example: 100,000 at 1% saves 1,000 points.
         if (cmbDealType.SelectedValue.ToString() == "1")
         {
-          txtSavepoint.Text = (_dAmt * (d1 / 100)).ToString();
+          txtSavepoint.Text = (_dAmt * (dCardRate / 100)).ToString();
         }
         else
         {
-          txtSavepoint.Text = (_dAmt * (d / 100)).ToString();
+          txtSavepoint.Text = (_dAmt * (dCashRate / 100)).ToString();
         }
       }
     }

@@ -486,8 +486,8 @@ namespace J3Main {
                 query = query + " ccode = " + Convert.ToInt32(this.fbCustomers.Code);
                 query = query + " and dealdate = #" + this.dtpDealdate.DateTime.ToString("yyyy-MM-dd") + "#";
                 query = query + " and dealtype = " + (int)DealType.SETOFF;
-                string str2 = GVar.Db.ExecuteScalar(query, false);
-                if (int.Parse(str2) > 0) {
+                string sameDayCount = GVar.Db.ExecuteScalar(query, false);
+                if (int.Parse(sameDayCount) > 0) {
                     MessageBox.Show("이미 동일일자에 입력된 상계처리가 있습니다.\n\n거래처별로 하루에 한번만 상계처리가 가능합니다.\n\n해당자료 검색후 금액을 수정하시기 바랍니다.", "확인");
                     return false;
                 }
