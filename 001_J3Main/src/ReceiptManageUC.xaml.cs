@@ -983,8 +983,7 @@ namespace J3Main
 		/// <returns>출력성공 여부</returns>
 		public bool PosPrint(string _key)
 		{
-			bool isSucc = true;
-			return isSucc;
+			return true;
 		}
 
 		/// <summary>

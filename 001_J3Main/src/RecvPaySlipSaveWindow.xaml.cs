@@ -246,10 +246,9 @@ namespace J3Main {
                     if (this.CallerHandler != null) {
                         this.CallerHandler(this.Nidx, this.m_saveMode);
                     }
-                    bool? isChecked = this.chkContinueSave.IsChecked;
                     // Continuing to the next entry happens only when the box is checked, and only
                     // for new slips. Edits always close the dialog.
-                    if ((isChecked.GetValueOrDefault() && isChecked.HasValue) && (this.m_saveMode == SaveMode.ADDNEW))
+                    if ((this.chkContinueSave.IsChecked == true) && (this.m_saveMode == SaveMode.ADDNEW))
                         this.ContinueAddNew();
                     else
                         this.DialogResult = true;
@@ -513,10 +512,9 @@ namespace J3Main {
         }
 
         private void Window_Closing(object sender, CancelEventArgs e) {
-            bool? dialogResult = this.DialogResult;
             // Prompts only when the dialog was not accepted and the row differs after AssignData.
             // Answering No cancels the close.
-            if (!(dialogResult.GetValueOrDefault() && dialogResult.HasValue) && this.m_dtTable != null && this.m_dtTable.Rows.Count > 0 && this.AssignData() && (this.m_dtTable.Rows[0].RowState == DataRowState.Modified) && (MsgBox.ShowYesNo(this, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인", false) == MessageBoxResult.No)) {
+            if (!(this.DialogResult == true) && this.m_dtTable != null && this.m_dtTable.Rows.Count > 0 && this.AssignData() && (this.m_dtTable.Rows[0].RowState == DataRowState.Modified) && (MsgBox.ShowYesNo(this, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인", false) == MessageBoxResult.No)) {
                 e.Cancel = true;
             } else {
                 GMod.WindowClosingCommon(this, this.m_cfgForm);
