@@ -867,7 +867,7 @@ namespace J3Main
         public void CalcSumCash()
         {
             // 총합계
-            double t = double.Parse(labFive_M.Content.ToString())
+            double dTotal = double.Parse(labFive_M.Content.ToString())
                        + double.Parse(labOne_M.Content.ToString())
                        + double.Parse(labFive_H.Content.ToString())
                        + double.Parse(labOne_H.Content.ToString())
@@ -878,16 +878,16 @@ namespace J3Main
 
             // Before LoadData runs, lab_StartCash still holds the "0" set in XAML, so the
             // difference equals minus the counted total.
-            labTotal.Content = SetComma(t.ToString());
+            labTotal.Content = SetComma(dTotal.ToString());
 
             // 현시재
-            double s = double.Parse(lab_StartCash.Content.ToString());
+            double dStartCash = double.Parse(lab_StartCash.Content.ToString());
 
             // 시재차액 = 현시재 - 총합계
-            double m = s - t ;
+            double dMinus = dStartCash - dTotal ;
             // A positive difference means less cash was counted than expected. Example: expected
             // 350,000 and counted 340,000 give 10,000.
-            labMinus.Content = SetComma(m.ToString());
+            labMinus.Content = SetComma(dMinus.ToString());
         }
 
         private void btnSave_Click(object sender, RoutedEventArgs e)

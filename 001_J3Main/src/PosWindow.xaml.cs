@@ -4153,7 +4153,7 @@ namespace J3Main
         }
         private void SaleHold(bool bDisPlayYn = true)
         {
-            int iFlag = 0;
+            int iHoldType = 0;
             if (m_dtTableDet == null || m_dtTableDet.Rows.Count == 0)
             {
                 return;
@@ -4161,22 +4161,22 @@ namespace J3Main
 
             if (MasterIndex == -1)
             {
-                iFlag = 0; //단순보류
+                iHoldType = 0; //단순보류
             }
             else
             {
                 if (!m_bRecved)
                 {
-                    iFlag = 1; //기존전표수정 -> 보류
+                    iHoldType = 1; //기존전표수정 -> 보류
                 }
                 else
                 {
-                    iFlag = 2; //기존입금완료 -> 보류
+                    iHoldType = 2; //기존입금완료 -> 보류
                 }
             }
 
             // A paid slip (flag 2) cannot be held.
-            if (iFlag > 1)
+            if (iHoldType > 1)
             {
                 return;
             }
@@ -4200,7 +4200,7 @@ namespace J3Main
 
             // The hold is written first, and the saved slip's rows are deleted only after that has
             // succeeded, so a failed hold leaves the slip intact.
-            if (iFlag == 1)
+            if (iHoldType == 1)
             {
                 int i;
                 i = DeleteDetailTotal(false);

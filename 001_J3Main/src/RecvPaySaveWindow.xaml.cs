@@ -925,12 +925,12 @@ namespace J3Main
     /// <returns></returns>
     private bool AssignData()
     {
-      bool b = false;
+      bool bWasModified = false;
       DataRow dtRow = m_dtTable.Rows[0];
 
       if (dtRow.RowState == DataRowState.Modified)
       {
-        b = true;
+        bWasModified = true;
       }
 
       if (fbCustomers.Code != "")
@@ -947,7 +947,7 @@ namespace J3Main
 
         //==========================================================================================
         //2014-10-24 최상위 m_dtTable.Rows[0].RowState 가 DataRowState.Modified 가 아니면 RowState 초기화
-        if (b == false)
+        if (bWasModified == false)
         {
           m_dtTable.Rows[0].AcceptChanges();
         }
@@ -1100,18 +1100,18 @@ namespace J3Main
         m_dbObject.WriteLog(m_dtTable, m_BizMode, 0);
       }
 
-      bool b = false;
+      bool bSaved = false;
       switch (m_saveMode)
       {
         case SaveMode.ADDNEW:
-          b = DbInsert();
+          bSaved = DbInsert();
           break;
         case SaveMode.EDIT:
-          b = DbUpdate();
+          bSaved = DbUpdate();
           break;
       }
 
-      if (!b)
+      if (!bSaved)
       {
         MessageBox.Show(J3Main.Properties.Resources.MSG_SAVE_FAIL);
         return;
@@ -1492,8 +1492,8 @@ namespace J3Main
 
       // Table-level rules run last. The failing field name is mapped back to its control so focus
       // lands on it.
-      bool b = m_dbObject.IsValidInput(m_saveMode, m_dtTable.Rows[0]);
-      if (!b)
+      bool bValid = m_dbObject.IsValidInput(m_saveMode, m_dtTable.Rows[0]);
+      if (!bValid)
       {
         if (m_dbObject.LastInvalidErrMessage != string.Empty)
         {
@@ -2611,7 +2611,7 @@ namespace J3Main
     /// <returns></returns>
     private bool CheckChangeDayYn()
     {
-      bool bFlag = true;
+      bool bAllowed = true;
 
       if (m_bPastDayInputYn == false)
       {
@@ -2619,11 +2619,11 @@ namespace J3Main
         // window opened.
         if (dtpDealdate.DateTime.Date < m_DtToday.Date)
         {
-          bFlag = false;
+          bAllowed = false;
         }
       }
 
-      return bFlag;
+      return bAllowed;
     }
 
     /// <summary>
@@ -3114,18 +3114,18 @@ namespace J3Main
         m_dbObject.WriteLog(m_dtTable, m_BizMode, 0);
       }
 
-      bool b = false;
+      bool bSaved = false;
       switch (m_saveMode)
       {
         case SaveMode.ADDNEW:
-          b = DbInsert();         
+          bSaved = DbInsert();         
           break;
         case SaveMode.EDIT:
-          b = DbUpdate();           
+          bSaved = DbUpdate();           
           break;
       }
 
-      if (!b)
+      if (!bSaved)
       {
         MessageBox.Show(J3Main.Properties.Resources.MSG_SAVE_FAIL);
         return;
