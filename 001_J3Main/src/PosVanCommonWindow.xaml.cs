@@ -163,21 +163,21 @@ namespace J3Main {
         /// </summary>
         private IntPtr WndProc(IntPtr hwnd, Int32 msg, IntPtr wParam, IntPtr lParam, ref bool handled) {
             if (msg == 1224) {
-                int pp = wParam.ToInt32();
+                int errorCode = wParam.ToInt32();
 
-                MessageBox.Show("오류[" + pp + "]");
+                MessageBox.Show("오류[" + errorCode + "]");
             } else if (msg == 1225) //수신메시지 INFO
             {
                 // wParam holds the byte count and lParam points to the bytes, so they are copied
                 // into a managed array before reading.
-                int ll = wParam.ToInt32();
-                byte[] recvMsg = new byte[ll];
-                Marshal.Copy(lParam, recvMsg, 0, ll);
+                int msgLength = wParam.ToInt32();
+                byte[] recvMsg = new byte[msgLength];
+                Marshal.Copy(lParam, recvMsg, 0, msgLength);
                 // A 6-byte message whose second byte is 0xB1 is dropped. Length 8 is a status code
                 // read from byte 5. Longer messages carry the response text. Any other length
                 // shows the panel holding the cancel button.
-                if (ll != 6 || recvMsg[1] != 0xB1) {
-                    if (ll == 8) {
+                if (msgLength != 6 || recvMsg[1] != 0xB1) {
+                    if (msgLength == 8) {
                         switch (recvMsg[5]) {
                             case 0x58:  // X //0x5803 작업 상태정보 전달 
                                 showMessage("통신장애", 1);
@@ -268,7 +268,7 @@ namespace J3Main {
                                 showMessage("전자서명 종료", 1);
                                 break;
                         }
-                    } else if (ll > 8) {
+                    } else if (msgLength > 8) {
                         // Byte 5 set to 'Z' or 'z' is skipped here, so such a message neither
                         // writes rows nor closes the window.
                         if (recvMsg[5] != 'Z' && recvMsg[5] != 'z') {

@@ -294,21 +294,21 @@ namespace J3Main
                 return;
             }
 
-            bool rtnb = false;
+            bool bMoved = false;
             foreach (DataRowView dtRowView in this.dataGrid_Before.SelectedItems)
             {
                 // Each selected row is moved under the one focused target. The loop stops at the
                 // first failure, and the remaining selected rows are not attempted.
-                rtnb = Move_ProdCategory(int.Parse(dtRowView.Row["code"].ToString()), int.Parse(dtRowView.Row["lv"].ToString())
+                bMoved = Move_ProdCategory(int.Parse(dtRowView.Row["code"].ToString()), int.Parse(dtRowView.Row["lv"].ToString())
                                        , int.Parse(dtRowView_After.Row["code"].ToString()), int.Parse(dtRowView_After.Row["lv"].ToString()));
-                if (!rtnb)
+                if (!bMoved)
                 {
                     break;
                 }
             }
 
 
-            if (!rtnb)
+            if (!bMoved)
             {
                 // 실패했을 때는 해당 메시지를 보여준 후 - False
                 MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
