@@ -835,7 +835,7 @@ namespace J3Main
 				dtTable2 = GVar.Db.GetDataTable(sSql);
 				dbObject.GetNewRow(dtTable2);
 
-				dtTable2.Rows[0]["biztype"] = 1;
+				dtTable2.Rows[0]["biztype"] = (int)BizMode.SALE;
 				dtTable2.Rows[0]["name"] = m_dtTable.Rows[0]["submemo"].ToString();
 				dtTable2.Rows[0]["fee"] = dFee;
 				dtTable2.Rows[0]["setday"] = iSetDay;
