@@ -178,7 +178,7 @@ namespace J3Main
 
             // Prints the slip for the focused handover, keyed by its row key read as an integer;
             // the window passed is this dialog's owner.
-            PosReceiptPrint.PrintRcpt(int.Parse(gubuncode), 3, this.Owner, 3, false, -1, 0);
+            PosReceiptPrint.PrintRcpt(int.Parse(gubuncode), ReceiptType.WorkShift, this.Owner, ReportType.Preview, false, -1, 0);
 
             // Setting DialogResult closes the dialog and reports a selection to the caller; the
             // slip has already been sent to print.
