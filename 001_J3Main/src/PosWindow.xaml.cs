@@ -4175,7 +4175,7 @@ namespace J3Main
                 }
             }
 
-            // A paid slip (flag 2) cannot be held.
+            // A paid slip (hold type 2) cannot be held.
             if (iHoldType > 1)
             {
                 return;
