@@ -264,12 +264,12 @@ namespace J3Main
             TimeSpan span = this.GetServerTime() - m_CalcTime;
 
             // Rounded up to whole seconds. Example: 3725.3 s becomes 3726, shown as 1시 2분 6초.
-            Double tFlay = Math.Ceiling(span.TotalSeconds);
-            iSec = (int)Int32.Parse(tFlay.ToString());
+            Double dTotalSec = Math.Ceiling(span.TotalSeconds);
+            iSec = Int32.Parse(dTotalSec.ToString());
 
-            iHour = (int)iSec / 3600;
-            iMin = (int)(iSec % 3600) / 60;
-            iSec = (int)(iSec % 3600) % 60;
+            iHour = iSec / 3600;
+            iMin = (iSec % 3600) / 60;
+            iSec = (iSec % 3600) % 60;
 
             if (this.m_iCalcType == 0)
             {
@@ -349,8 +349,8 @@ namespace J3Main
             // Both dates are whole days, so TotalDays is an integer. The limit applies to the
             // difference: dates 99 days apart (100 days inclusive) pass, and 100 apart do not.
             TimeSpan time = this.dtpDate.SelectedDate2.Date - this.dtpDate.SelectedDate1.Date;
-            Double tFlay = time.TotalDays;
-            int iDays = (int)Int32.Parse(tFlay.ToString());
+            Double dTotalDays = time.TotalDays;
+            int iDays = Int32.Parse(dTotalDays.ToString());
 
             if (iDays >= 100)
             {
@@ -735,7 +735,7 @@ namespace J3Main
                         // login office.
                         if (dQty > 0)
                         {
-                           dPrice = dPrice + ((double)row["bprice"] * (double)dQty);
+                           dPrice = dPrice + ((double)row["bprice"] * dQty);
                            dPreAmt = (double)row["bprice"];
                         }
                     }

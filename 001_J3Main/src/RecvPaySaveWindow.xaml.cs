@@ -925,12 +925,12 @@ namespace J3Main
     /// <returns></returns>
     private bool AssignData()
     {
-      bool b = false;
+      bool bWasModified = false;
       DataRow dtRow = m_dtTable.Rows[0];
 
       if (dtRow.RowState == DataRowState.Modified)
       {
-        b = true;
+        bWasModified = true;
       }
 
       if (fbCustomers.Code != "")
@@ -947,7 +947,7 @@ namespace J3Main
 
         //==========================================================================================
         //2014-10-24 최상위 m_dtTable.Rows[0].RowState 가 DataRowState.Modified 가 아니면 RowState 초기화
-        if (b == false)
+        if (bWasModified == false)
         {
           m_dtTable.Rows[0].AcceptChanges();
         }
@@ -1100,18 +1100,18 @@ namespace J3Main
         m_dbObject.WriteLog(m_dtTable, m_BizMode, 0);
       }
 
-      bool b = false;
+      bool bSaved = false;
       switch (m_saveMode)
       {
         case SaveMode.ADDNEW:
-          b = DbInsert();
+          bSaved = DbInsert();
           break;
         case SaveMode.EDIT:
-          b = DbUpdate();
+          bSaved = DbUpdate();
           break;
       }
 
-      if (!b)
+      if (!bSaved)
       {
         MessageBox.Show(J3Main.Properties.Resources.MSG_SAVE_FAIL);
         return;
@@ -1208,7 +1208,7 @@ namespace J3Main
         }
 
         // Deal type 3 is the bill note, matching Display_Setting.
-        if (_dealtype == 3)
+        if (_dealtype == (int)DealType.NOTE)
         {
           sql = string.Empty;
           sql = " update billnote set ";
@@ -1223,7 +1223,7 @@ namespace J3Main
         }
 
       }
-      else if (_dealtype == 3)
+      else if (_dealtype == (int)DealType.NOTE)
       {
         //===================================================
         //2020-10-16
@@ -1397,7 +1397,7 @@ namespace J3Main
       // Deal type codes: 0 cash, 1 card, 2 bank, 3 bill note. Cash has no required sub-field.
       switch (int.Parse(cmbDealType.SelectedValue.ToString()))
       {
-        case 1:
+        case (int)DealType.CARD:
           if (fbCRCard.Code == "")
           {
             MessageBox.Show("카드종류를 입력하세요", "필수입력");
@@ -1406,7 +1406,7 @@ namespace J3Main
           }
 
           break;
-        case 2:
+        case (int)DealType.BANK:
           if (fbBankbook.Code == "")
           {
             MessageBox.Show("통장계좌를 입력하세요", "필수입력");
@@ -1415,7 +1415,7 @@ namespace J3Main
           }
 
           break;
-        case 3:
+        case (int)DealType.NOTE:
           if (fbBNote.Code == "")
           {
             MessageBox.Show("어음을 입력하세요", "필수입력");
@@ -1492,8 +1492,8 @@ namespace J3Main
 
       // Table-level rules run last. The failing field name is mapped back to its control so focus
       // lands on it.
-      bool b = m_dbObject.IsValidInput(m_saveMode, m_dtTable.Rows[0]);
-      if (!b)
+      bool bValid = m_dbObject.IsValidInput(m_saveMode, m_dtTable.Rows[0]);
+      if (!bValid)
       {
         if (m_dbObject.LastInvalidErrMessage != string.Empty)
         {
@@ -1561,25 +1561,25 @@ namespace J3Main
     {
       switch (int.Parse(cmbDealType.SelectedValue.ToString()))
       {
-        case 0:
+        case (int)DealType.CASH:
           this.m_PaymentType = PaymentType.CASH;
           this.grbCRCard.Visibility = Visibility.Hidden;
           this.grbBankbook.Visibility = Visibility.Hidden;
           this.grbBNote.Visibility = Visibility.Hidden;
           break;
-        case 1:
+        case (int)DealType.CARD:
           this.m_PaymentType = PaymentType.CREDIT_CARD;
           this.grbCRCard.Visibility = Visibility.Visible;
           this.grbBankbook.Visibility = Visibility.Hidden;
           this.grbBNote.Visibility = Visibility.Hidden;
           break;
-        case 2:
+        case (int)DealType.BANK:
           this.m_PaymentType = PaymentType.BANK_BOOK;
           this.grbCRCard.Visibility = Visibility.Hidden;
           this.grbBankbook.Visibility = Visibility.Visible;
           this.grbBNote.Visibility = Visibility.Hidden;
           break;
-        case 3:
+        case (int)DealType.NOTE:
           this.m_PaymentType = PaymentType.BILL_NOTE;
           this.grbCRCard.Visibility = Visibility.Hidden;
           this.grbBankbook.Visibility = Visibility.Hidden;
@@ -1790,28 +1790,28 @@ namespace J3Main
     /// </summary>
     private void SetSavePoint()
     {
-      double d = 0;
-      double d1 = 0;
+      double dCashRate = 0;
+      double dCardRate = 0;
       double _dAmt = 0;
 
-      // Only point type 1 uses the customer's own rates. d is the cash rate and d1 the card rate,
-      // both in percent; other types earn 0.
+      // Only point type 1 uses the customer's own cash and card rates, both in percent; other
+      // types earn 0.
       if (m_iPointIndex == 1) // 개별 (복합)
       {
         if (fbCustomers.Code.ToString() != "")
         {
-          PointEditTable.GetCustomerPointRate(GVar.Db, int.Parse(fbCustomers.Code.ToString()), out d, out d1);
+          PointEditTable.GetCustomerPointRate(GVar.Db, int.Parse(fbCustomers.Code.ToString()), out dCashRate, out dCardRate);
         }
         else
         {
-          d = 0;
-          d1 = 0;
+          dCashRate = 0;
+          dCardRate = 0;
         }
       }
       else
       {
-        d = 0;
-        d1 = 0;
+        dCashRate = 0;
+        dCardRate = 0;
       }
 
       if (m_BizMode == BizMode.SALE && m_bPointUseYn)
@@ -1832,11 +1832,11 @@ namespace J3Main
         // Card payments use the card rate. Example: 100,000 at 1% saves 1,000 points.
         if (cmbDealType.SelectedValue.ToString() == "1")
         {
-          txtSavepoint.Text = (_dAmt * (d1 / 100)).ToString();
+          txtSavepoint.Text = (_dAmt * (dCardRate / 100)).ToString();
         }
         else
         {
-          txtSavepoint.Text = (_dAmt * (d / 100)).ToString();
+          txtSavepoint.Text = (_dAmt * (dCashRate / 100)).ToString();
         }
       }
     }
@@ -2611,7 +2611,7 @@ namespace J3Main
     /// <returns></returns>
     private bool CheckChangeDayYn()
     {
-      bool bFlag = true;
+      bool bAllowed = true;
 
       if (m_bPastDayInputYn == false)
       {
@@ -2619,11 +2619,11 @@ namespace J3Main
         // window opened.
         if (dtpDealdate.DateTime.Date < m_DtToday.Date)
         {
-          bFlag = false;
+          bAllowed = false;
         }
       }
 
-      return bFlag;
+      return bAllowed;
     }
 
     /// <summary>
@@ -2787,7 +2787,7 @@ namespace J3Main
       }
 
       //어음건일 경우엔 byu,recv 테이블에 업데이트 처리하여 해당 어음을 참조하는건이 없는경우, 어음건을 삭제 처리함
-      if (_dealtype == 3)
+      if (_dealtype == (int)DealType.NOTE)
       {
         if (Before_BillNote_Update(_billnote, _bizMode) == false)
         {
@@ -3114,18 +3114,18 @@ namespace J3Main
         m_dbObject.WriteLog(m_dtTable, m_BizMode, 0);
       }
 
-      bool b = false;
+      bool bSaved = false;
       switch (m_saveMode)
       {
         case SaveMode.ADDNEW:
-          b = DbInsert();         
+          bSaved = DbInsert();         
           break;
         case SaveMode.EDIT:
-          b = DbUpdate();           
+          bSaved = DbUpdate();           
           break;
       }
 
-      if (!b)
+      if (!bSaved)
       {
         MessageBox.Show(J3Main.Properties.Resources.MSG_SAVE_FAIL);
         return;

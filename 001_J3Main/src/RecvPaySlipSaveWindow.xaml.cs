@@ -65,7 +65,7 @@ namespace J3Main {
         /// 200, new amount 250 gives 300 + 200 - 250 = 250. With no customer row it returns "0".
         /// </summary>
         private string Get_cur(string _ccode, BizMode _m_BizMode) {
-            double num = 0.0;
+            double balanceAfter = 0.0;
             string query = " SELECT cur_arrear, cur_recvbl FROM CUSTOMERS ";
             query = query + " WHERE code = " + Convert.ToInt32(_ccode);
             DataTable table = GVar.Db.GetDataTable(query, true, false);
@@ -77,11 +77,11 @@ namespace J3Main {
                     case SaveMode.ADDNEW:
                         switch (_m_BizMode) {
                             case BizMode.BUY:
-                                num = Convert.ToDouble(row["cur_arrear"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
+                                balanceAfter = Convert.ToDouble(row["cur_arrear"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
                                 break;
 
                             case BizMode.SALE:
-                                num = Convert.ToDouble(row["cur_recvbl"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
+                                balanceAfter = Convert.ToDouble(row["cur_recvbl"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
                                 break;
                         }
                         break;
@@ -90,24 +90,24 @@ namespace J3Main {
                         switch (_m_BizMode) {
                             case BizMode.BUY:
                                 if (this.fbCustomers.Code == this.m_ccode) {
-                                    num = (Convert.ToDouble(row["cur_arrear"].ToString()) + this.m_fOldTot) - Convert.ToDouble(this.txtAmount.Value.ToString());
+                                    balanceAfter = (Convert.ToDouble(row["cur_arrear"].ToString()) + this.m_fOldTot) - Convert.ToDouble(this.txtAmount.Value.ToString());
                                 } else {
-                                    num = Convert.ToDouble(row["cur_arrear"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
+                                    balanceAfter = Convert.ToDouble(row["cur_arrear"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
                                 }
                                 break;
 
                             case BizMode.SALE:
                                 if (this.fbCustomers.Code == this.m_ccode) {
-                                    num = (Convert.ToDouble(row["cur_recvbl"].ToString()) + this.m_fOldTot) - Convert.ToDouble(this.txtAmount.Value.ToString());
+                                    balanceAfter = (Convert.ToDouble(row["cur_recvbl"].ToString()) + this.m_fOldTot) - Convert.ToDouble(this.txtAmount.Value.ToString());
                                 } else {
-                                    num = Convert.ToDouble(row["cur_recvbl"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
+                                    balanceAfter = Convert.ToDouble(row["cur_recvbl"].ToString()) - Convert.ToDouble(this.txtAmount.Value.ToString());
                                 }
                                 break;
                         }
                         break;
                 }
             }
-            return num.ToString();
+            return balanceAfter.ToString();
         }
 
         private void btnCalculator_Click(object sender, RoutedEventArgs e) {
@@ -215,10 +215,10 @@ namespace J3Main {
             }
             // AssignData runs before IsValid because IsValidInput checks the assigned row.
             if (this.AssignData() && this.IsValid()) {
-                bool flag1 = false;
+                bool saved = false;
                 switch (this.m_saveMode) {
                     case SaveMode.ADDNEW:
-                        flag1 = this.DbInsert();
+                        saved = this.DbInsert();
                         break;
 
                     case SaveMode.EDIT:
@@ -226,11 +226,11 @@ namespace J3Main {
                         // first. If that update fails, DbUpdate is skipped and the save is
                         // reported as failed.
                         if (((this.fbCustomers.Code == this.m_ccode) || this.Before_Customers_Update())) {
-                            flag1 = this.DbUpdate();
+                            saved = this.DbUpdate();
                         }
                         break;
                 }
-                if (!flag1) {
+                if (!saved) {
                     MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
                 } else {
                     // The key from before the lookup goes to SetAccount. The row and CallerHandler
@@ -246,10 +246,9 @@ namespace J3Main {
                     if (this.CallerHandler != null) {
                         this.CallerHandler(this.Nidx, this.m_saveMode);
                     }
-                    bool? isChecked = this.chkContinueSave.IsChecked;
                     // Continuing to the next entry happens only when the box is checked, and only
                     // for new slips. Edits always close the dialog.
-                    if ((isChecked.GetValueOrDefault() && isChecked.HasValue) && (this.m_saveMode == SaveMode.ADDNEW))
+                    if ((this.chkContinueSave.IsChecked == true) && (this.m_saveMode == SaveMode.ADDNEW))
                         this.ContinueAddNew();
                     else
                         this.DialogResult = true;
@@ -375,9 +374,9 @@ namespace J3Main {
         /// without a matching charge employee, and the fields then show zeros.
         /// </summary>
         private void GetRecvPayPrice(string _code) {
-            double num2 = 0.0;
-            double num3 = 0.0;
-            double num4 = 0.0;
+            double buyBaln = 0.0;
+            double saleBaln = 0.0;
+            double baln = 0.0;
             string query;
             DataTable table;
             DataRow row;
@@ -389,9 +388,9 @@ namespace J3Main {
             table = GVar.Db.GetDataTable(query, true, false);
             if (table.Rows.Count > 0) {
                 row = table.Rows[0];
-                num2 = Convert.ToDouble(row["cur_arrear"].ToString());
-                num3 = Convert.ToDouble(row["cur_recvbl"].ToString());
-                num4 = num3 - num2;
+                buyBaln = Convert.ToDouble(row["cur_arrear"].ToString());
+                saleBaln = Convert.ToDouble(row["cur_recvbl"].ToString());
+                baln = saleBaln - buyBaln;
                 // Only set when a row is found. Otherwise the previous customer's type stays in
                 // effect for IsValid.
                 this.m_iCustPart = Convert.ToInt32(row["biztype"].ToString());
@@ -401,18 +400,18 @@ namespace J3Main {
                     this.fbEmployees.SetTextCode(row["charge_code"].ToString(), row["charge_name"].ToString());
                 }
             } else {
-                num2 = 0.0;
-                num3 = 0.0;
-                num4 = 0.0;
+                buyBaln = 0.0;
+                saleBaln = 0.0;
+                baln = 0.0;
             }
             switch (this.m_saveMode) {
                 case SaveMode.ADDNEW:
-                    this.txtSaleBaln.Text = num3.ToString();
-                    this.txtBuyBaln.Text = num2.ToString();
-                    this.txtBaln.Text = num4.ToString();
+                    this.txtSaleBaln.Text = saleBaln.ToString();
+                    this.txtBuyBaln.Text = buyBaln.ToString();
+                    this.txtBaln.Text = baln.ToString();
                     // The suggested amount is the smaller balance, so neither side goes below
                     // zero. Example: receivable 800 and payable 300 suggest 300, with 500 left.
-                    if (num3 >= num2) {
+                    if (saleBaln >= buyBaln) {
                         this.txtAmount.Text = this.txtBuyBaln.Text;
                     } else {
                         this.txtAmount.Text = this.txtSaleBaln.Text;
@@ -421,10 +420,10 @@ namespace J3Main {
 
                 case SaveMode.EDIT:
                     if (this.fbCustomers.Code != this.m_ccode) {
-                        this.txtSaleBaln.Text = num3.ToString();
-                        this.txtBuyBaln.Text = num2.ToString();
-                        this.txtBaln.Text = num4.ToString();
-                        if (num3 >= num2) {
+                        this.txtSaleBaln.Text = saleBaln.ToString();
+                        this.txtBuyBaln.Text = buyBaln.ToString();
+                        this.txtBaln.Text = baln.ToString();
+                        if (saleBaln >= buyBaln) {
                             this.txtAmount.Text = this.txtBuyBaln.Text;
                         } else {
                             this.txtAmount.Text = this.txtSaleBaln.Text;
@@ -485,9 +484,9 @@ namespace J3Main {
                 query = " select count(*) as cnt from payment where";
                 query = query + " ccode = " + Convert.ToInt32(this.fbCustomers.Code);
                 query = query + " and dealdate = #" + this.dtpDealdate.DateTime.ToString("yyyy-MM-dd") + "#";
-                query = query + " and dealtype = " + 4;
-                string str2 = GVar.Db.ExecuteScalar(query, false);
-                if (int.Parse(str2) > 0) {
+                query = query + " and dealtype = " + (int)DealType.SETOFF;
+                string sameDayCount = GVar.Db.ExecuteScalar(query, false);
+                if (int.Parse(sameDayCount) > 0) {
                     MessageBox.Show("이미 동일일자에 입력된 상계처리가 있습니다.\n\n거래처별로 하루에 한번만 상계처리가 가능합니다.\n\n해당자료 검색후 금액을 수정하시기 바랍니다.", "확인");
                     return false;
                 }
@@ -513,10 +512,9 @@ namespace J3Main {
         }
 
         private void Window_Closing(object sender, CancelEventArgs e) {
-            bool? dialogResult = this.DialogResult;
             // Prompts only when the dialog was not accepted and the row differs after AssignData.
             // Answering No cancels the close.
-            if (!(dialogResult.GetValueOrDefault() && dialogResult.HasValue) && this.m_dtTable != null && this.m_dtTable.Rows.Count > 0 && this.AssignData() && (this.m_dtTable.Rows[0].RowState == DataRowState.Modified) && (MsgBox.ShowYesNo(this, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인", false) == MessageBoxResult.No)) {
+            if (!(this.DialogResult == true) && this.m_dtTable != null && this.m_dtTable.Rows.Count > 0 && this.AssignData() && (this.m_dtTable.Rows[0].RowState == DataRowState.Modified) && (MsgBox.ShowYesNo(this, Properties.Resources.MSG_NOT_SAVED_CLOSE, "닫기 확인", false) == MessageBoxResult.No)) {
                 e.Cancel = true;
             } else {
                 GMod.WindowClosingCommon(this, this.m_cfgForm);
@@ -550,7 +548,7 @@ namespace J3Main {
                             // counting as user edits in Window_Closing.
                             this.m_dbObject.GetNewRow(this.m_dtTable);
                             this.m_dtTable.Rows[0]["dealdate"] = DateTime.Today;
-                            this.m_dtTable.Rows[0]["dealtype"] = 4;
+                            this.m_dtTable.Rows[0]["dealtype"] = (int)DealType.SETOFF;
                             this.m_dtTable.Rows[0]["submemo"] = "매입매출상계";
                             this.m_dtTable.Rows[0]["input_type"] = DataInputPath.BASIC;
                             this.m_dtTable.Rows[0]["ccode"] = DBNull.Value;
