@@ -671,24 +671,24 @@ namespace J3Main
 
         private void EmptyColumnDel(DataTable dt)
         {
-            bool flag = true;
+            bool hasText = true;
 
             for (int col = 0; col < dt.Columns.Count; col++)
             {
                 // A column is removed only if every cell is empty text. col-- re-checks the same
-                // index because RemoveAt shifts later columns left. With no rows, flag stays true
+                // index because RemoveAt shifts later columns left. With no rows, hasText stays true
                 // and nothing is removed.
                 for (int row = 0; row < dt.Rows.Count; row++)
                 {
-                    flag = false;
+                    hasText = false;
                     if (dt.Rows[row][col].ToString() != "")
                     {
-                        flag = true;
+                        hasText = true;
                         break;
                     }
                 }
 
-                if (flag == false)
+                if (hasText == false)
                 {
                     dt.Columns.RemoveAt(col);
                     col--;
@@ -1405,7 +1405,7 @@ namespace J3Main
             // range 3~5 they run 2..4 and 0..2 together.
             for (int rowIndex = startRow, iRow = 0; rowIndex < m_toIndex; rowIndex++, iRow++)
             {
-                bool flag = true;
+                bool isValid = true;
 
                 string value = this.dataGridExcel.GetCellValue(rowIndex, this.dataGridExcel.Columns[(int)this.cmbHidden.SelectedValue]).ToString();
 
@@ -1415,7 +1415,7 @@ namespace J3Main
                 bool isNumber = int.TryParse(value, out outCode);
                 if (isNumber == true)
                 {
-                    if (outCode < 0 || outCode > 1) { flag = false; }
+                    if (outCode < 0 || outCode > 1) { isValid = false; }
                 }
                 else if (value.Equals("표시"))
                 {
@@ -1427,10 +1427,10 @@ namespace J3Main
                 }
                 else
                 {
-                    flag = false;
+                    isValid = false;
                 }
 
-                if (flag == false)
+                if (isValid == false)
                 {
                     result = false;
                     this.AddLog(ImportErrorType.DATA, rowIndex, cmbHidden);
