@@ -1659,7 +1659,7 @@ namespace J3Main
                 // m_dtImport through MakeDataTable.
                 if (row["ssn"].ToString() != null && row["ssn"].ToString() != "")
                 {
-                    row["ssn"] = MjLib.Crypto.EncryptAES128((string)row["ssn"].ToString(), GVar.CRYPT_KEY);
+                    row["ssn"] = MjLib.Crypto.EncryptAES128(row["ssn"].ToString(), GVar.CRYPT_KEY);
                 }
 
                 // An existing row with 건너뛰기 selected fits neither branch, so it is neither written

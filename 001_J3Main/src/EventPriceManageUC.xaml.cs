@@ -1145,10 +1145,10 @@ namespace J3Main
                     saveRow = m_dtTable_Prod.Rows[listIndex];
                     if (!InputProduct(listIndex, m_prodFindedTable.Rows[prodFoundIndex], false)) break;
 
-                    if ((object)progWnd != null) { progWnd.Increase(); }
+                    if (progWnd != null) { progWnd.Increase(); }
                 }
 
-                if ((object)progWnd != null) { progWnd.Close(); }
+                if (progWnd != null) { progWnd.Close(); }
             }
             else
             {
@@ -1347,9 +1347,9 @@ namespace J3Main
 
                 // 테이블에서도 삭제
                 GVar.Db.DataRowDelete(m_dtTable_Prod, pcodeArray[j]);
-                if ((object)progWnd != null) { progWnd.Increase(); }
+                if (progWnd != null) { progWnd.Increase(); }
             }
-            if ((object)progWnd != null) { progWnd.Close(); }
+            if (progWnd != null) { progWnd.Close(); }
 
             return delCount;
         }
@@ -1381,9 +1381,9 @@ namespace J3Main
                 nRow["price"] = this.CalcEventPrice((int)nRow["nidx"], (int)nRow["pcode"]);
                 if (!UpdateDetail(nRow)) { nRow.RejectChanges(); }
 
-                if ((object)progWnd != null) { progWnd.Increase(); }
+                if (progWnd != null) { progWnd.Increase(); }
             }
-            if ((object)progWnd != null) { progWnd.Close(); }
+            if (progWnd != null) { progWnd.Close(); }
             return true;
         }
 
