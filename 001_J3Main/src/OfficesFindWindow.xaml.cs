@@ -7,7 +7,6 @@ using J3Main.Modules;
 using J3Main.UserControls;
 using MjWpfControls;
 using MjWpfForms;
-using Properties = J3Main.Properties.Resources;
 
 namespace J3Main
 {
