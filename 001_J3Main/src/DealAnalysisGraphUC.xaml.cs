@@ -685,22 +685,22 @@ namespace J3Main
         /// </summary>
         private void Set2DSplineGraphStyle()
         {
-            SplineSeries2D obj = new SplineSeries2D();
-            obj.Name = "DealSeriesLine";
-            obj.MarkerSize = 15;
-            obj.MarkerVisible = true;
-            obj.ValueDataMember = "sumval";
-            obj.LineTension = 0.3;
-            obj.MarkerModel = new CircleMarker2DModel();
+            SplineSeries2D series = new SplineSeries2D();
+            series.Name = "DealSeriesLine";
+            series.MarkerSize = 15;
+            series.MarkerVisible = true;
+            series.ValueDataMember = "sumval";
+            series.LineTension = 0.3;
+            series.MarkerModel = new CircleMarker2DModel();
 
-            obj.Label = new SeriesLabel();
-            obj.Label.ConnectorVisible = true;
-            obj.Label.ResolveOverlappingMode = DevExpress.Xpf.Charts.ResolveOverlappingMode.Default;
-            obj.Label.TextPattern = "{V:n" + GVar.ConfigDB.OptQtyDecNum + "}";
-            obj.LabelsVisibility = true;
+            series.Label = new SeriesLabel();
+            series.Label.ConnectorVisible = true;
+            series.Label.ResolveOverlappingMode = DevExpress.Xpf.Charts.ResolveOverlappingMode.Default;
+            series.Label.TextPattern = "{V:n" + GVar.ConfigDB.OptQtyDecNum + "}";
+            series.LabelsVisibility = true;
 
-            obj.PointAnimation = new Marker2DSlideFromLeftBottomCornerAnimation();
-            dataChart1.Diagram.Series.Add(obj);
+            series.PointAnimation = new Marker2DSlideFromLeftBottomCornerAnimation();
+            dataChart1.Diagram.Series.Add(series);
         }
 
         /// <summary>
@@ -708,19 +708,19 @@ namespace J3Main
         /// </summary>
         private void Set2DStackedBarStyle()
         {
-            BarStackedSeries2D obj = new BarStackedSeries2D();
-            obj.Name = "DealSeriesStack";
-            obj.ValueDataMember = "sumval";
-            obj.Model = new TransparentBar2DModel();
+            BarStackedSeries2D series = new BarStackedSeries2D();
+            series.Name = "DealSeriesStack";
+            series.ValueDataMember = "sumval";
+            series.Model = new TransparentBar2DModel();
 
-            obj.Label = new SeriesLabel();
-            obj.Label.Indent = 20;
-            obj.Label.ConnectorThickness = 1;
-            obj.Label.ResolveOverlappingMode = DevExpress.Xpf.Charts.ResolveOverlappingMode.Default;            
-            obj.Label.TextPattern = "{V:n" + GVar.ConfigDB.OptQtyDecNum + "}";
-            obj.LabelsVisibility = true;
-            obj.PointAnimation = new Bar2DFadeInAnimation();
-            dataChart1.Diagram.Series.Add(obj);
+            series.Label = new SeriesLabel();
+            series.Label.Indent = 20;
+            series.Label.ConnectorThickness = 1;
+            series.Label.ResolveOverlappingMode = DevExpress.Xpf.Charts.ResolveOverlappingMode.Default;            
+            series.Label.TextPattern = "{V:n" + GVar.ConfigDB.OptQtyDecNum + "}";
+            series.LabelsVisibility = true;
+            series.PointAnimation = new Bar2DFadeInAnimation();
+            dataChart1.Diagram.Series.Add(series);
         }
 
         private void btnProduct_Click(object sender, RoutedEventArgs e)

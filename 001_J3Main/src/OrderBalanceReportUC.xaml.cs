@@ -632,9 +632,9 @@ namespace J3Main
         private void CheckBox_Click(object sender, RoutedEventArgs e)
         {
             CheckBox cb = sender as CheckBox;
-            int num = int.Parse(cb.Tag.ToString());
+            int checkIndex = int.Parse(cb.Tag.ToString());
 
-            switch (num)
+            switch (checkIndex)
             {
                 case 0:
                     m_cfgForm.SetValue("주문밸런스현황_소계만", cb.IsChecked.ToString());

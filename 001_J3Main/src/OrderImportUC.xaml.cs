@@ -1277,10 +1277,10 @@ namespace J3Main
         /// <summary>
         /// 날짜 체크
         /// </summary>
-        private bool IsDate(Object obj, ref DateTime datevalue)
+        private bool IsDate(Object value, ref DateTime datevalue)
         {
             DateTime dt;
-            if (DateTime.TryParse(obj.ToString(), out dt))
+            if (DateTime.TryParse(value.ToString(), out dt))
             {
                 datevalue = dt;
                 return true;

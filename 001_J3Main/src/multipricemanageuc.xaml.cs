@@ -1584,7 +1584,7 @@ namespace J3Main
         //다중단가 일괄 삭제.
         private bool Delete_Multi_Price(string _MutilLine)
         {
-            bool flag = false;
+            bool isDeleteSucc = false;
             int nCntG = m_dtTable.Rows.Count;
             int _Delt_Idx;
 
@@ -1601,21 +1601,21 @@ namespace J3Main
                 if (contentsRow["nidx" + _MutilLine].ToString() != string.Empty)
                 {
                     _Delt_Idx = int.Parse(contentsRow["nidx" + _MutilLine].ToString());
-                    flag = DataDelete(_Delt_Idx);
-                    if (!flag)
+                    isDeleteSucc = DataDelete(_Delt_Idx);
+                    if (!isDeleteSucc)
                     {
                         break;
                     }
                 }
                 else
                 {
-                    flag = true;
+                    isDeleteSucc = true;
                 }
 
                 dlg.Increase();
             }
             dlg.Close();
-            return flag;
+            return isDeleteSucc;
         }
 
         private bool DataDelete(int _Nidx)
