@@ -231,7 +231,7 @@ namespace J3Main
                 long fullsize = objfilestream.Length;
                 // The total is reported in 1 KB units by integer division, so 5,000 bytes gives 4.
                 // This matches the 1024-byte buffer, where each full block counts as one unit.
-                long fullSizeByte = (long)fullsize / 1024;
+                long fullSizeByte = fullsize / 1024;
 
                 // 1/1024로 했을경우 프로그래스바가 움직이는데 시간이 너무 오래 걸려서 수정한다.
                 if (ftpDNTotalSizeEvt != null)
@@ -468,7 +468,7 @@ namespace J3Main
                 long fullSize = response.ContentLength;
 
                 // 1/1024로 했을경우 프로그래스바가 움직이는데 시간이 너무 오래 걸려서 수정한다.
-                long fullSizeByte = (long)fullSize / 1024;
+                long fullSizeByte = fullSize / 1024;
 
                 if (ftpDNTotalSizeEvt != null)
                     ftpDNTotalSizeEvt(fullSizeByte);

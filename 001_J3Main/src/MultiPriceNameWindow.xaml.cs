@@ -234,7 +234,7 @@ namespace J3Main
             int Seq = 0;
             int biztype = (int)M_BizMode;
             int Row = int.Parse(dataGrid1.View.FocusedRowHandle.ToString());
-            string Pricename = ((object)dataGrid1.GetCellValue(dataGrid1.View.FocusedRowHandle, "pricename")).ToString();
+            string Pricename = dataGrid1.GetCellValue(dataGrid1.View.FocusedRowHandle, "pricename").ToString();
 
             DataRow tempRow;
             for(int i=0;i< 10; i++)
@@ -281,7 +281,7 @@ namespace J3Main
             // the grid staying in the seq-ascending order that Search_Grid requests.
             int Seq = int.Parse(dataGrid1.View.FocusedRowHandle.ToString()) + 1;
 
-            string Pricename = ((object)dataGrid1.GetCellValue(dataGrid1.View.FocusedRowHandle, "pricename")).ToString();
+            string Pricename = dataGrid1.GetCellValue(dataGrid1.View.FocusedRowHandle, "pricename").ToString();
             // False means no stored row has this biztype and seq, so the focused row is inserted.
             // True means the existing row is updated.
             SelectType =  GetSaveType(biztype, Seq);
