@@ -1594,17 +1594,17 @@ namespace J3Main
                             // ctype takes the dealtype. subcode is 0 for dealtype 0, card_code for
                             // 1 and bankbook_code for 2. No other dealtype reaches here because of
                             // the in (0,1,2) filter.
-                            if (iDealtype == 0)
+                            if (iDealtype == (int)DealType.CASH)
                             {
                                 sSql = sSql + " ," + int.Parse(nRow["dealtype"].ToString());    //ctype
                                 sSql = sSql + " ,0";    //subcode
                             }
-                            else if (iDealtype == 1)
+                            else if (iDealtype == (int)DealType.CARD)
                             {
                                 sSql = sSql + " ," + int.Parse(nRow["dealtype"].ToString());    //ctype
                                 sSql = sSql + " ," + int.Parse(nRow["card_code"].ToString());  //subcode
                             }
-                            else if (iDealtype == 2)
+                            else if (iDealtype == (int)DealType.BANK)
                             {
                                 sSql = sSql + " ," + int.Parse(nRow["dealtype"].ToString());    //ctype
                                 sSql = sSql + " ," + int.Parse(nRow["bankbook_code"].ToString());  //subcode

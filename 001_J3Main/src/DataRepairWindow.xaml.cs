@@ -711,7 +711,7 @@ namespace J3Main
 		        // 매입, 매출 구분
 		        for (int bizmode = 0; bizmode < 2; bizmode++)
 		        {
-			        if ( bizmode == 0 )
+			        if ( bizmode == (int)BizMode.BUY )
 			        {
                         pheadName = "buy_m";
                         pbodyName = "buy_d";
