@@ -434,21 +434,21 @@ namespace J3Main
         private void CheckBox_Click(object sender, RoutedEventArgs e)
         {
             CheckBox chk = sender as CheckBox;
-            StoreHouseListItem item1 = StoreHouseList.SelectedItem as StoreHouseListItem;
-            foreach (OfficeListItem item2 in OfficeList.Items)
+            StoreHouseListItem storeHouse = StoreHouseList.SelectedItem as StoreHouseListItem;
+            foreach (OfficeListItem office in OfficeList.Items)
             {
-                if (chk.Content.ToString() == item2.DisplayName)
+                if (chk.Content.ToString() == office.DisplayName)
                 {
-                    int iScode = item1.code;
-                    int iOcode = item2.Id;
+                    int iScode = storeHouse.code;
+                    int iOcode = office.Id;
 
-                    if (item2.IsChecked == false)
+                    if (office.IsChecked == false)
                     {
                         //한 사업장에 대하여 한 개 이상의 창고는 지정되어야 함. 최소한 기본창고라도..
                         if (GetOfficeCheckedCount(iOcode) == 1)
                         {
-                            MessageBox.Show("[" + item2.DisplayName + "] 사업장에 대한 창고가 적어도 1개 이상 지정되어야 합니다.", ApplicationDetails.ProductName);
-                            // Toggling the box back also writes the old value into item2 through
+                            MessageBox.Show("[" + office.DisplayName + "] 사업장에 대한 창고가 적어도 1개 이상 지정되어야 합니다.", ApplicationDetails.ProductName);
+                            // Toggling the box back also writes the old value into the office item through
                             // the binding.
                             chk.IsChecked = !chk.IsChecked;
                             e.Handled = true;
@@ -462,7 +462,7 @@ namespace J3Main
 
                         if (GVar.Db.IsExistRow("employees", sSql))
                         {
-                            MessageBox.Show("[" + item2.DisplayName + "]에서 [" + item1.name + "]을(를) 기본창고로 사용중인 직원이 있습니다." +
+                            MessageBox.Show("[" + office.DisplayName + "]에서 [" + storeHouse.name + "]을(를) 기본창고로 사용중인 직원이 있습니다." +
                                             "\n\n먼저 직원관리에서 기본창고를 다른 창고로 수정해야 합니다.", ApplicationDetails.ProductName);
                             chk.IsChecked = !chk.IsChecked;
                             e.Handled = true;

@@ -2479,7 +2479,7 @@ namespace J3Main
             int midx = -1;    
             int seq = -1;
 
-            string string1 = string.Empty;
+            string logTime = string.Empty;
             dic.Clear();
             masterKey.Clear();
 
@@ -2506,14 +2506,14 @@ namespace J3Main
                     {
                         midx = int.Parse(readTemp[0].ToString());
                         seq = int.Parse(readTemp[1].ToString());
-                        string1 = readTemp[2].ToString();
+                        logTime = readTemp[2].ToString();
 
-                        readTextClass text = new readTextClass();
-                        text.midx = midx;
-                        text.seq = seq;
-                        text.key = midx.ToString() + seq.ToString();
-                        text.logtime = string1;
-                        dic.Add(text, text.key);
+                        readTextClass logEntry = new readTextClass();
+                        logEntry.midx = midx;
+                        logEntry.seq = seq;
+                        logEntry.key = midx.ToString() + seq.ToString();
+                        logEntry.logtime = logTime;
+                        dic.Add(logEntry, logEntry.key);
                         if (!masterKey.ContainsKey(midx.ToString()))
                         {
                             masterKey.Add(midx.ToString(), midx);
