@@ -3010,12 +3010,9 @@ namespace J3Main
                 System.Array.Copy(srcBytes, 0, destBytes, 0, length);
 
             }
-            String test;
-
             try
             {
-                test = System.Text.Encoding.Default.GetString(destBytes, 0, destBytes.Length);
-                return test;
+                return System.Text.Encoding.Default.GetString(destBytes, 0, destBytes.Length);
             }
             catch (Exception)
             {
