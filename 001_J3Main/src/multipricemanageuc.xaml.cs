@@ -1057,7 +1057,7 @@ namespace J3Main
                 }
             }
 
-            bool _flag = false;
+            bool _isSucc = false;
             // All non-digits are removed, so "price12" gives "12" and "price_cal1" gives "1".
             // Product columns such as code2 or pce_bcode1 also yield digits, but they never equal
             // "price" plus a number and are routed by Tag below.
@@ -1130,16 +1130,16 @@ namespace J3Main
                     // row.
                     if (dataGrid1.GetCellValue(e.RowHandle, "nidx" + _sField).ToString() != string.Empty)
                     {
-                        _flag = Save_Multi_Price(_sField);
+                        _isSucc = Save_Multi_Price(_sField);
                     }
                     else
                     {
-                        _flag = true;
+                        _isSucc = true;
                     }
                 }
                 else
                 {
-                    _flag = Save_Multi_Price(_sField);
+                    _isSucc = Save_Multi_Price(_sField);
                 }
             }
             else
@@ -1147,11 +1147,11 @@ namespace J3Main
                 // In XAML only the editable product columns carry Tag="product" and level columns
                 // have no Tag, so the Tag decides between saving the level and saving the product
                 // row.
-                _flag = Save_Product();
+                _isSucc = Save_Product();
             }
 
             // On failure the old value is written back into the bound row.
-            if (!_flag)
+            if (!_isSucc)
             {
                 MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
                 row.Row[e.Column.Name] = e.OldValue;
@@ -1301,7 +1301,7 @@ namespace J3Main
         /// </summary>
         private bool Save_Multi_Price(string _i)
         {
-            bool _flag = false;
+            bool _isSucc = false;
             int nRow = int.Parse(dataGrid1.View.FocusedRowHandle.ToString());
             // 상품코드
             int PCode = int.Parse(dataGrid1.GetCellValue(dataGrid1.View.FocusedRowHandle, "code").ToString());
@@ -1341,9 +1341,9 @@ namespace J3Main
 
             if (_nidx == 0)
             {
-                _flag = DbInsert();
+                _isSucc = DbInsert();
 
-                if (!_flag)
+                if (!_isSucc)
                 {
                     MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
                     return false;
@@ -1356,9 +1356,9 @@ namespace J3Main
             }
             else
             {
-                _flag = DbUpdate();
+                _isSucc = DbUpdate();
 
-                if (!_flag)
+                if (!_isSucc)
                 {
                     MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
                     return false;
@@ -1414,7 +1414,7 @@ namespace J3Main
 
         private bool Save_Product()
         {
-            bool _flag = false;
+            bool _isSucc = false;
             int Rows = m_dtTable.Rows.Count;
             int _cnt = 0;
             int PCode = int.Parse(dataGrid1.GetCellValue(dataGrid1.View.FocusedRowHandle, "code").ToString());
@@ -1475,9 +1475,9 @@ namespace J3Main
                 return false;
             }
 
-            _flag = DbUpdate_Product(_cnt);
+            _isSucc = DbUpdate_Product(_cnt);
 
-            if (!_flag)
+            if (!_isSucc)
             {
                 return false;
             }
@@ -1534,7 +1534,7 @@ namespace J3Main
             GridColumn boundColumn  = dataGrid1.Columns[_sFieldName];
             Style _bak              = boundColumn.CellStyle;
             Style style             = new Style(typeof(LightweightCellEditor), _bak);
-            bool _flag = false;
+            bool _isSucc = false;
 
             style.Setters.Add(new Setter(LightweightCellEditor.BackgroundProperty, Brushes.Red));
 
@@ -1554,7 +1554,7 @@ namespace J3Main
 
                 if (MessageBox.Show("현재 선택된 칼럼[붉은색]의 모든 다중단가를 일괄삭제하시겠습니까?\n※삭제후 복구는 불가능합니다.", "다중단가 삭제", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
-                    _flag = Delete_Multi_Price(_Columns_Last_Char);
+                    _isSucc = Delete_Multi_Price(_Columns_Last_Char);
 
                     boundColumn.CellStyle = _bak; //style색 변환.
 
@@ -1571,7 +1571,7 @@ namespace J3Main
                 return;
             }
 
-            if (!_flag)
+            if (!_isSucc)
             {
                 MessageBox.Show(Properties.Resources.MSG_DEL_FAIL);
                 return;
@@ -1723,7 +1723,7 @@ namespace J3Main
         /// </summary>
         private void Save_Total_Product(string _Column_Name)
         {
-            bool _flag = false;
+            bool _isSucc = false;
             int Rows = m_dtTable.Rows.Count;
             double iTotalInput = 0;
 
@@ -1755,19 +1755,19 @@ namespace J3Main
 
                     contentsRow.AcceptChanges();
 
-                    _flag = DbUpdate_Product_nRow(contentsRow);
+                    _isSucc = DbUpdate_Product_nRow(contentsRow);
 
                     dlg.Increase();
 
                     // Stops at the first failure; earlier rows keep their saved values.
-                    if (!_flag)
+                    if (!_isSucc)
                     {
                         break;
                     }
 
                 }
                 dlg.Close();
-                if (!_flag)
+                if (!_isSucc)
                 {
                     MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
                     return;
@@ -1784,7 +1784,7 @@ namespace J3Main
 
         private void Save_Totla_Multi_Price(string _Column_Name, string _Columns_Last_Char, string _sDefMType)
         {
-            bool _flag = false;
+            bool _isSucc = false;
             int Rows = m_dtTable.Rows.Count;
             double iTotalInput = 0;
 
@@ -1869,7 +1869,7 @@ namespace J3Main
 
                     if (!AssignData(_ncode, _nidx, _norg, _ndoctype, _nseq, _nsilprice, _price_type))
                     {
-                        _flag = false;
+                        _isSucc = false;
                         break;
                     }
 
@@ -1879,22 +1879,22 @@ namespace J3Main
                     {
                         if (_Column_Name == "price_type")
                         {
-                            _flag = true;
+                            _isSucc = true;
                         }
                         else
                         {
-                            _flag = DbInsert();
+                            _isSucc = DbInsert();
                         }
 
                     }
                     else
                     {
-                        _flag = DbUpdate();
+                        _isSucc = DbUpdate();
                     }
 
                     dlg.Increase();
 
-                    if (!_flag)
+                    if (!_isSucc)
                     {
                         break;
                     }
@@ -1902,9 +1902,9 @@ namespace J3Main
                 }
                 dlg.Close();
 
-                // _flag reflects the last row processed. With no rows it is false and a failure is
+                // _isSucc reflects the last row processed. With no rows it is false and a failure is
                 // shown.
-                if (!_flag)
+                if (!_isSucc)
                 {
                     MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
                     return;
@@ -2324,7 +2324,7 @@ namespace J3Main
 
         private void CopyNo1ToSalePrice()
         {
-            bool _flag = true;
+            bool _isSucc = true;
             int _cnt = 0;
             string _Msg = string.Empty;
             int iRowCount = m_dtTable.Rows.Count;
@@ -2355,9 +2355,9 @@ namespace J3Main
 
                         contentsRow.AcceptChanges();
 
-                        _flag = DbUpdate_Product_nRow(contentsRow);
+                        _isSucc = DbUpdate_Product_nRow(contentsRow);
 
-                        if (!_flag)
+                        if (!_isSucc)
                         {
                             break;
                         }
@@ -2373,7 +2373,7 @@ namespace J3Main
             dlg.Close();
 
             // Failed
-            if (!_flag)
+            if (!_isSucc)
             {
                 MessageBox.Show(Properties.Resources.MSG_SAVE_FAIL);
                 return;
