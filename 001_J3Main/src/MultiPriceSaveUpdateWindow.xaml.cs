@@ -29,9 +29,9 @@ namespace J3Main
         /// These hold the product's buy, sale and base prices. cmbBasePrice index 0, 1 or 2 picks
         /// which one SetPrice shows as the base.
         /// </summary>
-        double m_bBuyPrice;
-        double m_bSalePrice;
-        double m_bBasePrice;
+        double m_dBuyPrice;
+        double m_dSalePrice;
+        double m_dBasePrice;
 
         public MultiPriceSaveUpdateWindow(BizMode _bizmode)
         {
@@ -513,9 +513,9 @@ namespace J3Main
                     {
                         DataRow _row = _dt.Rows[0];
 
-                        m_bBuyPrice = double.Parse(_row["buyprice"].ToString());
-                        m_bSalePrice = double.Parse(_row["saleprice"].ToString());
-                        m_bBasePrice = double.Parse(_row["baseprice"].ToString());
+                        m_dBuyPrice = double.Parse(_row["buyprice"].ToString());
+                        m_dSalePrice = double.Parse(_row["saleprice"].ToString());
+                        m_dBasePrice = double.Parse(_row["baseprice"].ToString());
                     }
                     else
                     {
@@ -523,17 +523,17 @@ namespace J3Main
                             m_dtTable = null;
 
                         dataGrid1.ItemsSource = null;
-                        m_bBuyPrice = 0;
-                        m_bSalePrice = 0;
-                        m_bBasePrice = 0;
+                        m_dBuyPrice = 0;
+                        m_dSalePrice = 0;
+                        m_dBasePrice = 0;
                     }
                 }
                 else
                 {
                     DataRow _row = fbProduct.ResultDataRow;
-                    m_bBuyPrice = double.Parse(_row["buyprice"].ToString());
-                    m_bSalePrice = double.Parse(_row["saleprice"].ToString());
-                    m_bBasePrice = double.Parse(_row["baseprice"].ToString());
+                    m_dBuyPrice = double.Parse(_row["buyprice"].ToString());
+                    m_dSalePrice = double.Parse(_row["saleprice"].ToString());
+                    m_dBasePrice = double.Parse(_row["baseprice"].ToString());
                 }
             }
             else
@@ -542,9 +542,9 @@ namespace J3Main
                     m_dtTable = null;
 
                 dataGrid1.ItemsSource = null;
-                m_bBuyPrice = 0;
-                m_bSalePrice = 0;
-                m_bBasePrice = 0;
+                m_dBuyPrice = 0;
+                m_dSalePrice = 0;
+                m_dBasePrice = 0;
             }
 
             // SetPrice runs last on every path, so the base price box shows the prices just loaded
@@ -637,7 +637,7 @@ namespace J3Main
         {
             if (cmbBasePrice.SelectedIndex == 0)
             {
-                txtBasePrice.Text = m_bBuyPrice.ToString();
+                txtBasePrice.Text = m_dBuyPrice.ToString();
                 if(!GVar.Auth.IsShowBuyPrice)
                 {
                     txtBasePrice.Visibility = Visibility.Collapsed;
@@ -655,7 +655,7 @@ namespace J3Main
             }
             else if (cmbBasePrice.SelectedIndex == 1)
             {
-                txtBasePrice.Text = m_bSalePrice.ToString();
+                txtBasePrice.Text = m_dSalePrice.ToString();
                 txtBasePrice.Visibility = Visibility.Visible;
                 labBasePrice.Visibility = Visibility.Visible;
                 dataGrid1.Columns.GetColumnByFieldName("price_cal").Visible = true;
@@ -663,7 +663,7 @@ namespace J3Main
             }
             else if (cmbBasePrice.SelectedIndex == 2)
             {
-                txtBasePrice.Text = m_bBasePrice.ToString();
+                txtBasePrice.Text = m_dBasePrice.ToString();
                 txtBasePrice.Visibility = Visibility.Visible;
                 labBasePrice.Visibility = Visibility.Visible;
                 dataGrid1.Columns.GetColumnByFieldName("price_cal").Visible = true;
