@@ -2021,13 +2021,13 @@ namespace J3Main
             }
             pd.Show(this.Owner, bizName + "자료 가져오는 중...", maxValue);
             
-            int temp = 0;
+            int oldMidx = 0;
 
             if (m_dtTableMst.Rows.Count > 0)
             {
                 foreach (DataRow row in m_dtTableMst.Rows)
                 {
-                    temp = (int)row["midx"];
+                    oldMidx = (int)row["midx"];
                     // A failure returns at once. Masters and details inserted before it stay in
                     // the database, and rows after it are skipped.
                     if (!m_dbMst.IsValidInput(SaveMode.ADDNEW, row))
@@ -2053,15 +2053,15 @@ namespace J3Main
                     // whatever key the insert left in the master row, not the local number
                     // NewMaster gave it.
                     this.MasterIndex = (int)row["midx"];
-                    // Details are selected by temp, the midx from before the insert. MasterIndex
-                    // may already hold the value read back after InsertRow, so swapping temp for
+                    // Details are selected by oldMidx, the midx from before the insert. MasterIndex
+                    // may already hold the value read back after InsertRow, so swapping oldMidx for
                     // MasterIndex here would match the wrong or no detail rows.
-                    DataRow[] rows = m_dtTableDet.Select(" midx = " + temp);
-                    foreach (DataRow row2 in rows)
+                    DataRow[] rows = m_dtTableDet.Select(" midx = " + oldMidx);
+                    foreach (DataRow detRow in rows)
                     {
                         pd.Increase();
 
-                        if (!m_dbDet.IsValidInput(SaveMode.ADDNEW, row2))
+                        if (!m_dbDet.IsValidInput(SaveMode.ADDNEW, detRow))
                         {
                             if (m_dbDet.LastInvalidErrMessage != string.Empty)
                             {
@@ -2078,14 +2078,14 @@ namespace J3Main
 
                         // The real master key is written into each detail only after validation
                         // and before the insert, so the detail is stored under the saved master.
-                        row2["midx"] = this.MasterIndex;
+                        detRow["midx"] = this.MasterIndex;
                         
-                        if (!m_dbDet.InsertRow(row2, row, true))
+                        if (!m_dbDet.InsertRow(detRow, row, true))
                         {
                             pd.Close();
                             return false;
                         }
-                        this.AddTextLog(MasterIndex.ToString(), row2["seq"].ToString(), row2["data_created"].ToString());
+                        this.AddTextLog(MasterIndex.ToString(), detRow["seq"].ToString(), detRow["data_created"].ToString());
                         importCnt++;
                     }
 
