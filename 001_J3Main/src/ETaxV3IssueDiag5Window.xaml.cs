@@ -488,8 +488,8 @@ namespace J3Main
         void CellValueChanged_Amount(DataRow _dtRow)
         {
             double dAmt = 0;
-            double dAmt2 = 0;
-            double dAmt3 = 0;
+            double dSupAmt = 0;
+            double dVat = 0;
             double dQty = double.Parse(_dtRow["qty"].ToString());
             double dPrice = double.Parse(_dtRow["price"].ToString());
 
@@ -510,8 +510,8 @@ namespace J3Main
             if (cmbType.SelectedIndex == 0 || cmbType.SelectedIndex == 2)
             {
                 //영세, 비과세
-                dAmt2 = dAmt;
-                dAmt3 = 0;
+                dSupAmt = dAmt;
+                dVat = 0;
                 
             }
             else
@@ -526,45 +526,45 @@ namespace J3Main
                         // before truncating, so 10999.9999999 does not drop to 10999. Example with
                         // 1000: 1000 / 1.1 = 909.0909, which gives a supply of 909 (truncate), 909
                         // (round) or 910 (ceiling), and VAT of 91, 91 or 90.
-                        dAmt2 = Math.Truncate(Math.Round(dAmt / 1.1, 5));
-                        dAmt3 = dAmt - dAmt2;
+                        dSupAmt = Math.Truncate(Math.Round(dAmt / 1.1, 5));
+                        dVat = dAmt - dSupAmt;
                     }
                     else if (iTax == 1)
                     {
-                        dAmt2 = Math.Round(Math.Round(dAmt / 1.1, 5), MidpointRounding.AwayFromZero);
-                        dAmt3 = dAmt - dAmt2;
+                        dSupAmt = Math.Round(Math.Round(dAmt / 1.1, 5), MidpointRounding.AwayFromZero);
+                        dVat = dAmt - dSupAmt;
                     }
                     else if (iTax == 2)
                     {
-                        dAmt2 = Math.Ceiling(Math.Round(dAmt / 1.1, 5));
-                        dAmt3 = dAmt - dAmt2;
+                        dSupAmt = Math.Ceiling(Math.Round(dAmt / 1.1, 5));
+                        dVat = dAmt - dSupAmt;
                     }
                 }
                 else
                 { //공급가액
                     if (iTax == 0)
                     {
-                        dAmt2 = dAmt;
+                        dSupAmt = dAmt;
                         // VAT-exclusive: VAT is 10% of the supply. Example with 12345: 1234.5
                         // becomes 1234 by truncating, 1235 by rounding and 1235 by ceiling. For a
                         // negative return amount of -12345 they give -1234, -1235 and -1234.
-                        dAmt3 = Math.Truncate(dAmt2 * 0.1);
+                        dVat = Math.Truncate(dSupAmt * 0.1);
                     }
                     else if (iTax == 1)
                     {
-                        dAmt2 = dAmt;
-                        dAmt3 = Math.Round(dAmt2 * 0.1, MidpointRounding.AwayFromZero);
+                        dSupAmt = dAmt;
+                        dVat = Math.Round(dSupAmt * 0.1, MidpointRounding.AwayFromZero);
                     }
                     else if (iTax == 2)
                     {
-                        dAmt2 = dAmt;
-                        dAmt3 = Math.Ceiling(dAmt2 * 0.1);
+                        dSupAmt = dAmt;
+                        dVat = Math.Ceiling(dSupAmt * 0.1);
                     }
                 }
             }
 
-            _dtRow["sup_amt"] = dAmt2;
-            _dtRow["vat"] = dAmt3;
+            _dtRow["sup_amt"] = dSupAmt;
+            _dtRow["vat"] = dVat;
         }
 
         void Cal_SumAmount()
