@@ -1192,7 +1192,7 @@ namespace J3Main
 			// The button captions (aliases) of the entries visible now.
 			menuItemsALias.Clear();
 			LoadToolbarMenuAlias(this.mainMenu.Items);
-			// 0002168: 워드 '보기' 창의 메뉴와 같은 순서로 아이콘 배치했으면좋겠습니다.
+			// 툴바 버튼은 목록(showItems) 순서대로 놓는다.
 			for (int i = 0; i < showItems.Length; i++)
 			{
 				MakeToolbarButton(this.mainMenu.Items, showItems[i]);
@@ -1685,7 +1685,7 @@ namespace J3Main
 			strDbName = GVar.ConfigDB.GetValue("mjmemberid", "").ToString();
             if (strDbName == "")
             {
-                txtDbUser.Text = GVar.Db.DbHost; // 0003570: DB연결 이름 변경.
+                txtDbUser.Text = GVar.Db.DbHost;
             }
             else
             {
@@ -1758,7 +1758,7 @@ namespace J3Main
 				CheckSchedules();
 			}
 
-			// 0000508: 프로그램 시작 시 자동 화면이동 기능 추가
+			// 프로그램 시작 시 자동 화면이동
 			string startMenu = GVar.ConfigPC.GetValue("프로그램시작화면", "");
              // A saved start screen of POS without a POS license is cleared from the config, so it
              // is not tried again.
