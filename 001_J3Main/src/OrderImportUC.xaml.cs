@@ -1384,7 +1384,7 @@ namespace J3Main
                     // belonging to the login office or shared. GetMaxData returns "" when nothing
                     // matches, so ccode stays -1.
                     string strWhereCust = "hidden = 0 ";
-                    strWhereCust += " AND ( biztype = " + (int)m_bizMode + " OR biztype = " + 2 + ") ";
+                    strWhereCust += " AND ( biztype = " + (int)m_bizMode + " OR biztype = " + BizType.SALE_PURCHASE + ") ";
                     strWhereCust += " AND ( ocode = " + GVar.LoginUser.OfficeCode + " OR custshare = 1 ) ";
                     if (cmbCustType.SelectedIndex == 0)
                     {
