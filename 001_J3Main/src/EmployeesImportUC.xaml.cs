@@ -1622,7 +1622,7 @@ namespace J3Main
             }
             #endregion
 
-            isExistArray = isExistArray.Where((flag, index) => adminRows.Contains(m_dtImport.Rows[index]) == false).ToArray();
+            isExistArray = isExistArray.Where((exists, index) => adminRows.Contains(m_dtImport.Rows[index]) == false).ToArray();
             foreach (DataRow adminRow in adminRows)
             {
                 m_dtImport.Rows.Remove(adminRow);
