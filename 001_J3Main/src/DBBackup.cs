@@ -85,9 +85,7 @@ namespace J3Main
 
         private bool HardBackup()
 		{
-			bool bRet = false;
-
-			return bRet;
+			return false;
 		}
 	}
 }

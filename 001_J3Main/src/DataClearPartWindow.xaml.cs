@@ -2018,9 +2018,7 @@ namespace J3Main
         private DateTime AddMonth(DateTime _date, int _addMonths)
         {
             // AddMonths clamps the day to the target month's length.
-            DateTime newDate = _date.AddMonths(_addMonths);
-
-            return newDate;
+            return _date.AddMonths(_addMonths);
         }
 
         /// <summary>

@@ -652,9 +652,7 @@ namespace J3Main {
         public static long GetFileSize(string _sFilePath) {
 
             // FileInfo.Length throws FileNotFoundException when the file does not exist.
-            long lFileSize = new System.IO.FileInfo(_sFilePath).Length;
-
-            return lFileSize;
+            return new System.IO.FileInfo(_sFilePath).Length;
         }
 
         public static double GetFileSizeTrans(double _dByte, int _iType = 0) {
