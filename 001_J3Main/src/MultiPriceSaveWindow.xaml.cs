@@ -32,9 +32,9 @@ namespace J3Main
         /// The caller sets these before the window loads, because Window_Loaded copies them into
         /// the read-only boxes. The single base price fills both base price boxes.
         /// </summary>
-        public double m_bBuyPrice = 0;
-        public double m_bSalePrice = 0;
-        public double m_bBasePrice = 0;
+        public double m_dBuyPrice = 0;
+        public double m_dSalePrice = 0;
+        public double m_dBasePrice = 0;
 
         public MultiPriceSaveWindow()
         {
@@ -99,10 +99,10 @@ namespace J3Main
                     break;
             }
 
-            txtBaseBuyPirce.Text = m_bBuyPrice.ToString();
-            txtBaseSalePirce.Text = m_bSalePrice.ToString();
-            txtBasePirce.Text = m_bBasePrice.ToString();
-            txtBasePirceSale.Text = m_bBasePrice.ToString();
+            txtBaseBuyPirce.Text = m_dBuyPrice.ToString();
+            txtBaseSalePirce.Text = m_dSalePrice.ToString();
+            txtBasePirce.Text = m_dBasePrice.ToString();
+            txtBasePirceSale.Text = m_dBasePrice.ToString();
 
             // The grids are styled here, but data is loaded only in ContentRendered, after the
             // permission check.
@@ -580,11 +580,11 @@ namespace J3Main
                 // the Loaded switch uses and the MultiPriceBaseType cast in the selection handler.
                 if (cmbBasePrice.SelectedIndex == 0)
                 {
-                    dBasePrice = m_bBuyPrice;
+                    dBasePrice = m_dBuyPrice;
                 }
                 else if (cmbBasePrice.SelectedIndex == 1)
                 {
-                    dBasePrice = m_bSalePrice;
+                    dBasePrice = m_dSalePrice;
                 }
                 else
                 {
@@ -831,11 +831,11 @@ namespace J3Main
                 }
                 if (cmbBasePriceSale.SelectedIndex == 0)
                 {
-                    dBasePrice = m_bBuyPrice;
+                    dBasePrice = m_dBuyPrice;
                 }
                 else if (cmbBasePriceSale.SelectedIndex == 1)
                 {
-                    dBasePrice = m_bSalePrice;
+                    dBasePrice = m_dSalePrice;
                 }
                 else
                 {

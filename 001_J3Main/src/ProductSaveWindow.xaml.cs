@@ -175,7 +175,7 @@ namespace J3Main
             }
 
             MultiPriceSaveWindow window = new MultiPriceSaveWindow { Owner = this, m_dtTable_Buy = m_dtTableMultiBuy, m_dtTable_Sale = m_dtTableMultiSale,
-                m_bBuyPrice = (double)txtBuyprice.Value, m_bSalePrice = (double)txtSaleprice.Value, m_bBasePrice = (double)txtBaseprice.Value };
+                m_dBuyPrice = (double)txtBuyprice.Value, m_dSalePrice = (double)txtSaleprice.Value, m_dBasePrice = (double)txtBaseprice.Value };
             window.ShowDialog();
             m_dtTableMultiBuy = window.m_dtTable_Buy;
             m_dtTableMultiSale = window.m_dtTable_Sale;
