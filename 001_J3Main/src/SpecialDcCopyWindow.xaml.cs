@@ -29,9 +29,9 @@ namespace J3Main
         private string m_Title_Name = string.Empty;
 
         private DataTable m_dtSP;
-        private int m_strPreCode;
+        private int m_iPreCode;
         private string m_strPreName;
-        private int m_strPreOCode;
+        private int m_iPreOCode;
         /// <summary>
         /// _dtTable holds the source partner's discounts and must have nidx, pcode, dc, start_date
         /// and end_date columns. _PreCode is that partner's code, which is excluded from the list,
@@ -44,8 +44,8 @@ namespace J3Main
             m_BizMode = _bizMode;
             m_dtSP = _dtTable;
             m_strPreName = _preName;
-            m_strPreCode = _PreCode;
-            m_strPreOCode = _PreOcode;
+            m_iPreCode = _PreCode;
+            m_iPreOCode = _PreOcode;
             m_dbObject = new SpecialDcTable(GVar.Db);
 
             m_cfgForm = GMod.GetUserConfig(GetType().Name);
@@ -107,7 +107,7 @@ namespace J3Main
             cmbCustomerType.SelectedIndex = Int32.Parse(m_cfgForm.GetValue("cmbCustomerType", "0"));
 
             CustomersFindWindow.Params cfParam = new CustomersFindWindow.Params("");
-            cfParam.Ocode = m_strPreOCode;
+            cfParam.Ocode = m_iPreOCode;
             cfParam.BizMode = m_BizMode;
         }
 
@@ -178,7 +178,7 @@ namespace J3Main
             // Every condition starts with " AND" so that Substring(4) can drop the first one; for
             // example " AND a.ocode = 5 AND a.hidden = 0" becomes "WHERE a.ocode = 5 AND a.hidden
             // = 0". The ocode condition is always added, so tmp is never empty here.
-            tmp += String.Format(" AND a.ocode = {0}", m_strPreOCode);
+            tmp += String.Format(" AND a.ocode = {0}", m_iPreOCode);
             if (chkHide.IsChecked == false)
                 tmp += String.Format(" AND a.hidden = {0}", 0);
 
@@ -202,7 +202,7 @@ namespace J3Main
 
             // The source partner is always left out, so its discounts are never copied onto
             // itself.
-            tmp += string.Format(" AND a.code <> {0}", m_strPreCode);
+            tmp += string.Format(" AND a.code <> {0}", m_iPreCode);
 
             if (tmp != string.Empty)
                 qry = qry + " WHERE" + tmp.Substring(4);

@@ -34,9 +34,9 @@ namespace J3Main
         private int m_BizMode_int = 0;        // 0 : 구매, 1 : 판매, 2 : 공통
 
         private DataTable m_dtSP;
-        private int m_strPreCode = 0;                       // 품목코드
+        private int m_iPreCode = 0;                       // 품목코드
         private string m_strPreName;                       // 품명
-        private int m_strPreOCode = 0;                      // 그룹코드
+        private int m_iPreOCode = 0;                      // 그룹코드
         private string m_Title_Name = string.Empty;
         
         #endregion
@@ -53,8 +53,8 @@ namespace J3Main
             m_BizMode = _bizMode;
             m_dtSP = _dtTable;
             m_strPreName = _preName;
-            m_strPreCode = _PreCode;
-            m_strPreOCode = _PreOcode;
+            m_iPreCode = _PreCode;
+            m_iPreOCode = _PreOcode;
 
             m_dbObject = new DbObject.SpecialpriceTable(GVar.Db);
 
@@ -127,7 +127,7 @@ namespace J3Main
 
             // 원가점 조회
             var param = new CustomersFindWindow.Params("");
-                param.Ocode = m_strPreOCode;
+                param.Ocode = m_iPreOCode;
                 param.BizMode = this.m_BizMode;            
         }
 
@@ -180,7 +180,7 @@ namespace J3Main
             string strWhere = string.Empty;
 
             // 공통 조건
-            strWhere += string.Format(" AND a.ocode = {0}", m_strPreOCode);
+            strWhere += string.Format(" AND a.ocode = {0}", m_iPreOCode);
 
             // 숨김 항목보기 true이면 hidden=0 조건 무시
             if (chkHide.IsChecked == false)
@@ -215,7 +215,7 @@ namespace J3Main
             }
 
             // 특별단가 조회 품목 제외
-            strWhere += string.Format(" AND a.code <> {0}", this.m_strPreCode);
+            strWhere += string.Format(" AND a.code <> {0}", this.m_iPreCode);
 
             // UI 값 셋팅
             if (strWhere != string.Empty)

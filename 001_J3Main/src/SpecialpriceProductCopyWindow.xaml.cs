@@ -27,10 +27,10 @@ namespace J3Main
         private int m_BizMode_int;
 
         DataTable m_dtSP;
-        int m_strPreCode;
+        int m_iPreCode;
         string m_strPreName;
 
-        private int m_strPreOCode;
+        private int m_iPreOCode;
 
         private bool m_bOfficeProdView;     //사업장별 지정상품만 검색
         private bool m_bOfficePCategoryView;        //사업장별 지정상품 소분류만 검색
@@ -45,8 +45,8 @@ namespace J3Main
             m_BizMode       = _bizMode;
             m_dtSP          = _dtTable;
             m_strPreName    = _preName;
-            m_strPreCode    = _PreCode;
-            m_strPreOCode   = _PreOcode;
+            m_iPreCode    = _PreCode;
+            m_iPreOCode   = _PreOcode;
 
             m_dbObject      = new SpecialpriceTable(GVar.Db);
             m_cfgForm       = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
@@ -191,7 +191,7 @@ namespace J3Main
             string sWhere = string.Empty;
 
             //특정 사업자에게 설정된 제품만 보여준다.
-            sWhere += string.Format(" AND b.ocode = {0}", m_strPreOCode);
+            sWhere += string.Format(" AND b.ocode = {0}", m_iPreOCode);
             if (m_bOfficeProdView)
             {
                 sWhere += "  AND b.hidden = 0";
@@ -219,7 +219,7 @@ namespace J3Main
 
             
             // The source product itself is never offered as a copy target.
-            sWhere += string.Format(" AND a.code <> {0}", m_strPreCode);
+            sWhere += string.Format(" AND a.code <> {0}", m_iPreCode);
 
             if (sWhere != String.Empty)
             {
@@ -250,9 +250,9 @@ namespace J3Main
 
             // The category join narrows results only when the site option is on and the helper
             // returns true for this site.
-            if (m_bOfficePCategoryView && ProductCategoryTable.GetOfficeXProudctCateogry(m_strPreOCode))
+            if (m_bOfficePCategoryView && ProductCategoryTable.GetOfficeXProudctCateogry(m_iPreOCode))
             {
-                sSql += " INNER JOIN office_x_product_category i on (i.prod_cate_code = a.prod_cate_code and i.ocode = " + m_strPreOCode + ")";
+                sSql += " INNER JOIN office_x_product_category i on (i.prod_cate_code = a.prod_cate_code and i.ocode = " + m_iPreOCode + ")";
             }
 
             return sSql;
