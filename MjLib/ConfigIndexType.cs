@@ -10,7 +10,6 @@ namespace MjLib
     /// <summary>The same store numbers under the names some forms use.</summary>
     public static class ConfigType
     {
-        public const int _form = (int)ConfigIndexType.Window;
         public const int User = (int)ConfigIndexType.Window;
     }
 }
