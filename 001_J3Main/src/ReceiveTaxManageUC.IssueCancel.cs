@@ -17,8 +17,8 @@ namespace J3Main
 		/// </summary>
 		private void FirstCalcVat()
 		{
-			double iTax, iTaxSum;
-			int iTaxRound;
+			double fSupAmt, fTotAmt;
+			int iTaxYn;
 			int iRoundType = 0;
 			iRoundType = GVar.ConfigDB.OptTaxRoundType;
 
@@ -31,34 +31,34 @@ namespace J3Main
 				// Every row of the table is taken by its index, whether the grid's sort or filter
 				// shows it or not. CalcCell takes the same index.
 				var row = m_dtTable_Select.Rows[iRow];
-				iTaxSum = Double.Parse(row["tot_amt_back"].ToString());
-				iTaxRound = int.Parse(row["tax_yn"].ToString());
-				iTax = 0;
+				fTotAmt = Double.Parse(row["tot_amt_back"].ToString());
+				iTaxYn = int.Parse(row["tax_yn"].ToString());
+				fSupAmt = 0;
 
 				if (iRoundType == 0)
 				{
-					// iTax here is the supply amount, not the tax: the total is divided by 1.1 and
-					// VAT is the remainder. Rounding to 5 places first keeps binary error near a
+					// The supply amount is the total divided by 1.1, and VAT is the remainder.
+					// Rounding to 5 places first keeps binary error near a
 					// whole number (e.g. 10000.0000000002) from being pushed to the next integer.
 					// Example: 10500 / 1.1 = 9545.45455, truncated to 9545, so VAT is 955.
-					iTax = Math.Truncate(Math.Round(iTaxSum/ 1.1, 5));
+					fSupAmt = Math.Truncate(Math.Round(fTotAmt/ 1.1, 5));
 				}
 				else if (iRoundType == 1)
 				{
-					iTax = Math.Round(Math.Round(iTaxSum/ 1.1, 5), MidpointRounding.AwayFromZero);
+					fSupAmt = Math.Round(Math.Round(fTotAmt/ 1.1, 5), MidpointRounding.AwayFromZero);
 				}
 				else if (iRoundType == 2)
 				{
-					iTax = Math.Ceiling(Math.Round(iTaxSum/ 1.1, 5));
+					fSupAmt = Math.Ceiling(Math.Round(fTotAmt/ 1.1, 5));
 				}
 
 				//실제 세액 계산
-				if (iTaxRound == 1)
+				if (iTaxYn == 1)
 				{
-					row["sup_amt"] = iTax;
-					row["vat"] = iTaxSum- iTax;
-					row["sup_amt_back"] = iTax;
-					row["vat_back"] = iTaxSum- iTax;
+					row["sup_amt"] = fSupAmt;
+					row["vat"] = fTotAmt- fSupAmt;
+					row["sup_amt_back"] = fSupAmt;
+					row["vat_back"] = fTotAmt- fSupAmt;
 				}
 
 				CalcCell(iRow);
@@ -122,7 +122,7 @@ namespace J3Main
 
 		private bool CellValueChanged_Total(DataRow _dtRow)
 		{
-			int bVatInclude = GVar.ConfigDB.OptTaxRoundType;
+			int iRoundType = GVar.ConfigDB.OptTaxRoundType;
 			double fTax = 0;
 			double fAmt = 0;
 			int iTax_tax = 1;
@@ -151,7 +151,7 @@ namespace J3Main
 			}
 			else
 			{
-				if (bVatInclude == 0)
+				if (iRoundType == 0)
 				{
 					// This divides by 11 to get the VAT directly, and the option numbers map to
 					// different rounding functions than in FirstCalcVat. Example: 10500 / 11 =
@@ -159,11 +159,11 @@ namespace J3Main
 					// and supply 9546.
 					fTax = Math.Ceiling(Math.Round(fAmtNew / 11, 5));
 				}
-				else if (bVatInclude == 1)
+				else if (iRoundType == 1)
 				{
 					fTax = Math.Round(Math.Round(fAmtNew / 11, 5), MidpointRounding.AwayFromZero);
 				}
-				else if (bVatInclude == 2)
+				else if (iRoundType == 2)
 				{
 					fTax = Math.Truncate(Math.Round(fAmtNew / 11, 5));
 				}
@@ -235,18 +235,18 @@ namespace J3Main
 
 		private bool ChkTaxYn()
 		{
-		    bool sResult = false;
+		    bool bResult = false;
 
 			foreach (DataRowView row in dataGrid1.SelectedItems)
 			{
 				if (row.Row["etax_appv_no"].ToString() != string.Empty)
 				{
-					sResult = true;
+					bResult = true;
 					break;
 				}
 			}
 
-			return sResult;
+			return bResult;
 		}
 		
 		/// <summary>
@@ -254,7 +254,7 @@ namespace J3Main
 		/// </summary>
 		private void UnPrnTaxNO()
 		{
-			bool sResult = false;
+			bool bResult = false;
 			string sPrnsn = string.Empty;
 			string sMkey = string.Empty;
 			int iIdx;
@@ -276,7 +276,7 @@ namespace J3Main
 
 			this.Cursor = Cursors.Wait;
 
-			sResult = false;
+			bResult = false;
 			sPrnsn = string.Empty;
 			sMkey = string.Empty;
 
@@ -299,17 +299,17 @@ namespace J3Main
 				// Several grid rows can belong to one invoice, so duplicate prnsn values are
 				// removed before each invoice is deleted.
 				string[] strArray = sPrnsn.Split(',');
-				var intgers = strArray.Distinct().ToArray();
-				for (int i = 0; i < intgers.Length; i++)
+				var sDistinctPrnsn = strArray.Distinct().ToArray();
+				for (int i = 0; i < sDistinctPrnsn.Length; i++)
 				{
 					// Deletion stops at the first failure. Invoices already deleted stay deleted,
 					// and their grid rows are still removed below.
-					if (DeleteTax(int.Parse(intgers[i].ToString())) == false)
+					if (DeleteTax(int.Parse(sDistinctPrnsn[i])) == false)
 					{
-						sResult = false;
+						bResult = false;
 						break;
 					}
-					sResult = true;
+					bResult = true;
 
 					// Every row in the table with this prnsn is collected, not only the selected
 					// ones, because the invoice is gone for all of them. Each key gets a leading
@@ -318,7 +318,7 @@ namespace J3Main
 					{
 						DataRow dr = m_dtTable.Rows[iRow];
 
-						if (dr["prnsn"].ToString() == intgers[i].ToString())
+						if (dr["prnsn"].ToString() == sDistinctPrnsn[i])
 						{
 							sMkey += string.Format(",{0}", dr["mkey"].ToString());
 						}
@@ -336,7 +336,7 @@ namespace J3Main
 				}
 			}
 
-			if (sResult == true)
+			if (bResult == true)
 			{
 				SaleDataRefresh(true);
 				FloatMsg.Show("발행취소 되었습니다!", this);
@@ -351,30 +351,30 @@ namespace J3Main
 
 		private void UnTempPrnTaxNO()
 		{
-			bool sResult = false;
+			bool bResult = false;
 
 			this.Cursor = Cursors.Wait;
 
 			if (m_sPrnno != string.Empty)
 			{
 				string[] strArray = m_sPrnno.Split(',');
-				var intgers = strArray.Distinct().ToArray();
-				for (int i = 0; i < intgers.Length; i++)
+				var sDistinctPrnno = strArray.Distinct().ToArray();
+				for (int i = 0; i < sDistinctPrnno.Length; i++)
 				{
 					// Empty entries, such as the one left by a leading comma, are skipped.
-					if (intgers[i].ToString() != "")
+					if (sDistinctPrnno[i] != "")
 					{
-						if (DeleteTax(int.Parse(intgers[i].ToString())) == false)
+						if (DeleteTax(int.Parse(sDistinctPrnno[i])) == false)
 						{
-							sResult = false;
+							bResult = false;
 							break;
 						}
-						sResult = true;
+						bResult = true;
 					}
 				}
 			}
 
-			if (sResult == true)
+			if (bResult == true)
 			{
 				if (m_dtTable_Select_Back != null)
 				{
@@ -416,7 +416,7 @@ namespace J3Main
 			string sQry = string.Empty;
 			string sLinkCode = string.Empty;
 
-			bool sResult = false;
+			bool bResult = false;
 
 			// 회계전표 머니코드 받아옴 
 			sQry = "select accountbook_code from sale_tax_m where midx = " + _iMidx;
@@ -437,7 +437,7 @@ namespace J3Main
 			}
 			else
 			{
-				sResult = true;
+				bResult = true;
 			}
 
 			sQry = string.Empty;	// 쿼리 조합용 //
@@ -451,7 +451,7 @@ namespace J3Main
 			}
 			else
 			{
-				sResult = true;
+				bResult = true;
 			}
 
 			
@@ -466,7 +466,7 @@ namespace J3Main
 			}
 			else
 			{
-				sResult = true;
+				bResult = true;
 			}
 
 			sQry = string.Empty;	// 쿼리 조합용 //
@@ -480,7 +480,7 @@ namespace J3Main
 			}
 			else
 			{
-				sResult = true;
+				bResult = true;
 			}
 
 			SendDataChangedMsg();
@@ -493,7 +493,7 @@ namespace J3Main
 					MessageBox.Show("회계전표 삭제시 오류가 발생하였습니다.");
 			}
 
-			return sResult;
+			return bResult;
 		}
 		
 		private void SendDataChangedMsg()
@@ -526,10 +526,10 @@ namespace J3Main
 			// m_sPrnno starts with a comma, which is dropped here. Each distinct invoice number
 			// becomes one page.
 			strArray = m_sPrnno.Substring(1).Split(',');
-			var intgers = strArray.Distinct().ToArray();
+			var sDistinctPrnno = strArray.Distinct().ToArray();
 			#endregion 세금계산서 번호만 추려내서 배열처리 !!
 						
-			_wnd.m_PageCount = intgers.Length;
+			_wnd.m_PageCount = sDistinctPrnno.Length;
 			_wnd.InitializeDocument();
 
 			if (m_iPaperStyle == 1)
@@ -549,7 +549,7 @@ namespace J3Main
 
 				// This must run before the draw calls, because they read m_dtTable_Print, which it
 				// replaces.
-				Print_SQL(int.Parse(intgers[iPage].ToString()), "", true);
+				Print_SQL(int.Parse(sDistinctPrnno[iPage]), "", true);
 
 				Print_Background(_wnd);
 				Print_Header_Data(_wnd);
