@@ -64,9 +64,7 @@ namespace J3Main
                 }
 
                 // On success the new nidx is returned; every validation failure returns -1.
-                int rid = int.Parse(_CurrentRow["nidx"].ToString());
-
-                return rid;
+                return int.Parse(_CurrentRow["nidx"].ToString());
             }
         }
 

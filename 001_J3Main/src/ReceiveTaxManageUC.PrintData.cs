@@ -647,10 +647,8 @@ namespace J3Main
                 Array.Copy(basebytes, 0, bytesPadText, 0, length);
             }
 
-            string returnString;
             try {
-                returnString = Encoding.Default.GetString(bytesPadText, 0, bytesPadText.Length);
-                return returnString;
+                return Encoding.Default.GetString(bytesPadText, 0, bytesPadText.Length);
             } catch (Exception) { return ""; }
         }
     }

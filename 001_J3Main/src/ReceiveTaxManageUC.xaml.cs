@@ -594,7 +594,7 @@ namespace J3Main
 
 			MjWpfForms.ProgressDialog myProgress = new MjWpfForms.ProgressDialog();
 
-			myProgress.Show(this.Owner, "전자세금계산서 발행", (double)temp.Length);
+			myProgress.Show(this.Owner, "전자세금계산서 발행", temp.Length);
 			for (int x = 0; x < temp.Length; x++)
 			{
 				query = string.Empty;

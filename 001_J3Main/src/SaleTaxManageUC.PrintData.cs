@@ -797,8 +797,7 @@ namespace J3Main
     
             try 
             {
-                String result = Encoding.Default.GetString(resultBytes, 0, resultBytes.Length);
-                return result;
+                return Encoding.Default.GetString(resultBytes, 0, resultBytes.Length);
             } 
             catch (Exception) 
             {    
