@@ -153,14 +153,14 @@ namespace J3Main
 
         public Line Line(double x1, double y1, double x2, double y2, Color color, int iThick = 1)
         {
-            Line line1 = new Line();
-            line1.StrokeThickness = iThick + 0.0;
-            line1.Stroke = new SolidColorBrush(color);
-            line1.X1 = Mm2Pixel(x1);
-            line1.X2 = Mm2Pixel(x2);
-            line1.Y1 = Mm2Pixel(y1);
-            line1.Y2 = Mm2Pixel(y2);
-            return line1;
+            Line line = new Line();
+            line.StrokeThickness = iThick;
+            line.Stroke = new SolidColorBrush(color);
+            line.X1 = Mm2Pixel(x1);
+            line.X2 = Mm2Pixel(x2);
+            line.Y1 = Mm2Pixel(y1);
+            line.Y2 = Mm2Pixel(y2);
+            return line;
         }
 
         public TextBlock Text(double x, double y, string text, Color color, double isize = 12, bool bold = false)
@@ -317,13 +317,7 @@ namespace J3Main
 
             // Lines and texts appear only when m_bPrintBack is set. Borders are drawn in every
             // case.
-            bool bPrintBack = false;
             if (m_bPrintBack)
-            {
-                bPrintBack = true;
-            }
-
-            if (bPrintBack)
             {
                 foreach (CanvasObjectLine clObject in page._CanvasLineList)
                 {
@@ -419,21 +413,21 @@ namespace J3Main
             int iEPage = 0;
             // An empty start box means page 1 and an empty end box means the last page. These
             // values are used only when the range box is checked.
-            if (txtSPage.Text.ToString().Equals(string.Empty))
+            if (txtSPage.Text.Equals(string.Empty))
             {
                 iSPage = 1;
             }
             else
             {
-                iSPage = int.Parse(txtSPage.Text.ToString());
+                iSPage = int.Parse(txtSPage.Text);
             }
-            if (txtEPage.Text.ToString().Equals(string.Empty))
+            if (txtEPage.Text.Equals(string.Empty))
             {
                 iEPage = document.PageCount;
             }
             else
             {
-                iEPage = int.Parse(txtEPage.Text.ToString());
+                iEPage = int.Parse(txtEPage.Text);
             }
 
             if (chkPrintPageSetting.IsChecked == true)
@@ -584,7 +578,7 @@ namespace J3Main
                 }
                 for (int i = 0; i < inum; i++)
                 {
-                    string sFname1 = Filename;
+                    string sPngFname = Filename;
                     document.CurrentPageIndex = iPagenum++;
                     DrawPage();
 
@@ -610,25 +604,25 @@ namespace J3Main
                         // file's count. i + 1 numbers pages within the file.
                         if (document.PageCount > 1)
                         {
-                            sFname1 = sFname1 + "_" + _comp_name[j] + "_" + (i + 1);
+                            sPngFname = sPngFname + "_" + _comp_name[j] + "_" + (i + 1);
                         }
                         else
                         {
-                            sFname1 = sFname1 + "_" + _comp_name[j];
+                            sPngFname = sPngFname + "_" + _comp_name[j];
                         }
                     }
                     else
                     {
-                        sFname1 = sFname1 + "_" + (j + 1) + "_" + (i + 1);
+                        sPngFname = sPngFname + "_" + (j + 1) + "_" + (i + 1);
                     }
 
-                    sFname1 = sFname1 + ".png";
-                    aryList.Add(sFname1);
+                    sPngFname = sPngFname + ".png";
+                    aryList.Add(sPngFname);
 
                     // CreateNew throws IOException if the file already exists. The name has
                     // one-second resolution, so two exports in the same second with the same
                     // company name reach the same path.
-                    using (FileStream fileStream = new FileStream(sFname1, FileMode.CreateNew, FileAccess.Write))
+                    using (FileStream fileStream = new FileStream(sPngFname, FileMode.CreateNew, FileAccess.Write))
                     {
                         pngImage.Save(fileStream);
                     }
@@ -678,16 +672,16 @@ namespace J3Main
         {
             // Each press scales by 10%, so three presses give 1.1³ = 1.331. Pressing minus divides
             // by the same factor, and btnBase resets to exactly 1.
-            double d1 = 1.1;
-            st.ScaleX *= d1;
-            st.ScaleY *= d1;
+            double dZoomStep = 1.1;
+            st.ScaleX *= dZoomStep;
+            st.ScaleY *= dZoomStep;
         }
 
         private void btnMinus_Click(object sender, RoutedEventArgs e)
         {
-            double d1 = 1.1;
-            st.ScaleX /= d1;
-            st.ScaleY /= d1;
+            double dZoomStep = 1.1;
+            st.ScaleX /= dZoomStep;
+            st.ScaleY /= dZoomStep;
         }
 
         private void btnBase_Click(object sender, RoutedEventArgs e)
@@ -729,14 +723,14 @@ namespace J3Main
 
         private void txtSPage_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (txtSPage.Text.ToString().Equals(string.Empty))
+            if (txtSPage.Text.Equals(string.Empty))
             {
                 return;
             }
 
             // The start page is kept within 1..PageCount, and the end page is raised to the start
             // when it is empty or smaller. Setting either Text raises the other box's handler.
-            if (int.Parse(txtSPage.Text.ToString()) > document.PageCount)
+            if (int.Parse(txtSPage.Text) > document.PageCount)
             {
                 MessageBox.Show("총 페이지 수 보다 큰 수 입니다.\n\n마지막 페이지 번호 : " + document.PageCount);
                 txtSPage.Text = document.PageCount.ToString();
@@ -747,13 +741,13 @@ namespace J3Main
                 txtSPage.Text = "1";
             }
 
-            if (txtEPage.Text.ToString().Equals(string.Empty))
+            if (txtEPage.Text.Equals(string.Empty))
             {
                 txtEPage.Text = txtSPage.Text;
             }
             else
             {
-                if (int.Parse(txtSPage.Text.ToString()) > int.Parse(txtEPage.Text.ToString()))
+                if (int.Parse(txtSPage.Text) > int.Parse(txtEPage.Text))
                 {
                     txtEPage.Text = txtSPage.Text;
                 }
@@ -762,7 +756,7 @@ namespace J3Main
 
         private void txtEPage_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (txtEPage.Text.ToString().Equals(string.Empty))
+            if (txtEPage.Text.Equals(string.Empty))
             {
                 return;
             }
@@ -774,9 +768,9 @@ namespace J3Main
                 txtEPage.Text = "1";
             }
 
-            if (txtSPage.Text.ToString().Equals(string.Empty) == false)
+            if (txtSPage.Text.Equals(string.Empty) == false)
             {
-                if (int.Parse(txtSPage.Text.ToString()) > int.Parse(txtEPage.Text.ToString()))
+                if (int.Parse(txtSPage.Text) > int.Parse(txtEPage.Text))
                 {
                     // If the start page is greater than the end page, the start is lowered to the
                     // end, which keeps start ≤ end.
@@ -789,7 +783,7 @@ namespace J3Main
         {
             // The previous button stops at page 1 and the next button stops at m_PageCount. The
             // spinner handler then draws the page.
-            int iPage = GMod.ConvertToInt(pageSpinner.Text.ToString()) - 1;
+            int iPage = GMod.ConvertToInt(pageSpinner.Text) - 1;
             if (iPage < 1)
             {
                 return;
@@ -800,7 +794,7 @@ namespace J3Main
 
         private void btnNextPage_Click(object sender, RoutedEventArgs e)
         {
-            int iPage = GMod.ConvertToInt(pageSpinner.Text.ToString()) + 1;
+            int iPage = GMod.ConvertToInt(pageSpinner.Text) + 1;
             if (iPage > m_PageCount)
             {
                 return;
