@@ -497,7 +497,7 @@ namespace J3Main
             string[] _sDistincts = _sArr.Distinct().ToArray();
             for (int i = 0; i < _sDistincts.Length; i++)
             {
-                InsertAccountbook_Det(int.Parse(_sDistincts[i].ToString()));
+                InsertAccountbook_Det(int.Parse(_sDistincts[i]));
             }
         }
 

@@ -223,10 +223,10 @@ namespace J3Main
             iRowCount = m_dtTable_Print.Rows.Count;
 
             // merge 행일 때 합계를 구하기 위한 변수
-            double sQtySum = 0;
-            double sPriceSum = 0;
-            double sSup_amtSum = 0;
-            double sVatSum = 0;
+            double dQtySum = 0;
+            double dPriceSum = 0;
+            double dSup_amtSum = 0;
+            double dVatSum = 0;
             string sDealDateMerge = string.Empty;   // 4행째 - 날짜 구분 저장용
             string sProductMerge = string.Empty;    // 4행째 - 품명 저장용
             string sDealDate = string.Empty;        // String sDealDate 변경
@@ -355,10 +355,10 @@ namespace J3Main
                             sProductMerge = dtRow["pname"].ToString();
                             // These parse the columns as double, so non-numeric text throws
                             // FormatException.
-                            sQtySum = double.Parse(dtRow["qty"].ToString());
-                            sPriceSum = double.Parse(dtRow["price"].ToString());
-                            sSup_amtSum = double.Parse(dtRow["sup_amt"].ToString());
-                            sVatSum = double.Parse(dtRow["vat"].ToString());
+                            dQtySum = double.Parse(dtRow["qty"].ToString());
+                            dPriceSum = double.Parse(dtRow["price"].ToString());
+                            dSup_amtSum = double.Parse(dtRow["sup_amt"].ToString());
+                            dVatSum = double.Parse(dtRow["vat"].ToString());
                             
                         }
                         else    // 두번째 품목 표시 및 합산
@@ -375,10 +375,10 @@ namespace J3Main
                             {
                                 sDealDateMerge = dtRow["dealmonth"].ToString() + "월";
                             }
-                            sQtySum += double.Parse(dtRow["qty"].ToString());
-                            sPriceSum += double.Parse(dtRow["price"].ToString());
-                            sSup_amtSum += double.Parse(dtRow["sup_amt"].ToString());
-                            sVatSum += double.Parse(dtRow["vat"].ToString());
+                            dQtySum += double.Parse(dtRow["qty"].ToString());
+                            dPriceSum += double.Parse(dtRow["price"].ToString());
+                            dSup_amtSum += double.Parse(dtRow["sup_amt"].ToString());
+                            dVatSum += double.Parse(dtRow["vat"].ToString());
                         } // end if 품목행 merge 영역
 
                         // Example: with 7 rows, rows 0-2 print separately and the fourth line
@@ -400,26 +400,26 @@ namespace J3Main
                             _wnd.Document.AddBorder(_wnd.Border(dLeft + 63.5, dStep + 67.5 + (dStep_TS * 3), 8, 9, "", _color, 12, TextAlignment.Center, false, false, false, true));
 
                             //수량
-                            _wnd.Document.AddBorder(_wnd.Border(dLeft + 72.5, dStep + 67.5 + (dStep_TS * 3), 16.5, 9, _wnd.SetComma(sQtySum.ToString()).Equals("0") ? string.Empty : _wnd.SetComma(sQtySum.ToString()), _color, 12, TextAlignment.Right, false, false, false, true));
+                            _wnd.Document.AddBorder(_wnd.Border(dLeft + 72.5, dStep + 67.5 + (dStep_TS * 3), 16.5, 9, _wnd.SetComma(dQtySum.ToString()).Equals("0") ? string.Empty : _wnd.SetComma(dQtySum.ToString()), _color, 12, TextAlignment.Right, false, false, false, true));
 
                             //단가
                             _wnd.Document.AddBorder(_wnd.Border(dLeft + 90, dStep + 67.5 + (dStep_TS * 3), 24.5, 9, "", _color, 12, TextAlignment.Right, false, false, false, true));
 
                             //공급가액
-                            _wnd.Document.AddBorder(_wnd.Border(dLeft + 115.5, dStep + 67.5 + (dStep_TS * 3), 27, 9, _wnd.SetComma(sSup_amtSum.ToString()), _color, 12, TextAlignment.Right, false, false, false, true));
+                            _wnd.Document.AddBorder(_wnd.Border(dLeft + 115.5, dStep + 67.5 + (dStep_TS * 3), 27, 9, _wnd.SetComma(dSup_amtSum.ToString()), _color, 12, TextAlignment.Right, false, false, false, true));
 
                             //세액
                             if (!(m_iPaperStyle == 1 && m_bchkFreeTaxForm))  // 전자발행 프리양식일때는 인쇄 안함
                             {
                                if(m_bchkTaxZero)
                                {
-                                    _wnd.Document.AddBorder(_wnd.Border(dLeft + 143.5, dStep + 67.5 + (dStep_TS * 3), 28.5, 9, _wnd.SetComma(sVatSum.ToString()), _color, 12, TextAlignment.Right, false, false, false, true));
+                                    _wnd.Document.AddBorder(_wnd.Border(dLeft + 143.5, dStep + 67.5 + (dStep_TS * 3), 28.5, 9, _wnd.SetComma(dVatSum.ToString()), _color, 12, TextAlignment.Right, false, false, false, true));
                                }
                                else
                                {
-                                    if (sVatSum != 0)
+                                    if (dVatSum != 0)
                                     {
-                                        _wnd.Document.AddBorder(_wnd.Border(dLeft + 143.5, dStep + 67.5 + (dStep_TS * 3), 28.5, 9, _wnd.SetComma(sVatSum.ToString()), _color, 12, TextAlignment.Right, false, false, false, true));
+                                        _wnd.Document.AddBorder(_wnd.Border(dLeft + 143.5, dStep + 67.5 + (dStep_TS * 3), 28.5, 9, _wnd.SetComma(dVatSum.ToString()), _color, 12, TextAlignment.Right, false, false, false, true));
                                     }
                                }
                             }
@@ -582,12 +582,12 @@ namespace J3Main
             // The first character of m_sPrnno is skipped before splitting on commas, and every
             // remaining entry must parse as an int. Distinct keeps an invoice listed twice from
             // being booked twice.
-            string[] str1 = m_sPrnno.Substring(1).Split(new Char[] { ',' });
-            string[] str2 = str1.Distinct<String>().ToArray();
+            string[] sArr = m_sPrnno.Substring(1).Split(new Char[] { ',' });
+            string[] sDistincts = sArr.Distinct<String>().ToArray();
 
-            for (int i = 0; i < str2.Length; i++)
+            for (int i = 0; i < sDistincts.Length; i++)
             {
-                InsertAccountbook_Det(int.Parse(str2[i].ToString()));
+                InsertAccountbook_Det(int.Parse(sDistincts[i]));
             }
         }
         /// <summary>
