@@ -62,12 +62,12 @@ namespace J3Main
         /// 수주/발주를 수신합니다.
         /// </summary>
         /// <param name="dbCE"></param>
-        /// <param name="m_SaleOrderBizMode"></param>
+        /// <param name="_bizMode"></param>
         /// <param name="iMode">0 : 유효성 체크 ,  1 : 데이터 가져오기</param>
         /// <returns></returns>
-        private int Import_Orders(DbSqlCe dbCE, BizMode m_SaleOrderBizMode, int iMode)
+        private int Import_Orders(DbSqlCe dbCE, BizMode _bizMode, int iMode)
         {
-            if (m_SaleOrderBizMode == BizMode.BUY)
+            if (_bizMode == BizMode.BUY)
             {
                 MST_TABLE_NAME_SaleOrder = "buy_ord_m";
                 DET_TABLE_NAME_SaleOrder = "buy_ord_d";
@@ -78,8 +78,8 @@ namespace J3Main
                 DET_TABLE_NAME_SaleOrder = "sale_ord_d";
             }
 
-            m_SaleOrderMstDt = new SaleOrderMstTable(GVar.Db, m_SaleOrderBizMode);
-            m_SaleOrderDetDt = new SaleOrderDetTable(GVar.Db, m_SaleOrderBizMode);
+            m_SaleOrderMstDt = new SaleOrderMstTable(GVar.Db, _bizMode);
+            m_SaleOrderDetDt = new SaleOrderDetTable(GVar.Db, _bizMode);
 
             //Main과 매칭시킬 수 없으므로 update는 하지 않음.
             m_SaleOrderMstTable = GVar.Db.GetEmptyDataTable(MST_TABLE_NAME_SaleOrder);
