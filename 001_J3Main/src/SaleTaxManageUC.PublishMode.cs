@@ -29,7 +29,7 @@ namespace J3Main
             /// </summary>
             CANCEL = 1,
             /// <summary>
-            /// 重新打印
+            /// 인쇄설정 (print settings only; nothing is issued or printed)
             /// </summary>
             SETUP = 2
         }
