@@ -25,7 +25,7 @@ namespace J3Main
 
             if (result == MessageBoxResult.No) return;
 
-            if (lblNetFramework3Install == false || lblSqlCEInstall == false)
+            if (m_bNetFramework3Installed == false || m_bSqlCEInstalled == false)
             {
                 MsgBox.ShowInformation("자료 송수신을 위한 필수파일이 설치되어 있지 않습니다.", "설치 확인");
                 tabMain.SelectedIndex = 3;

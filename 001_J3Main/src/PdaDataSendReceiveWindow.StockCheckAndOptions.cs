@@ -387,24 +387,24 @@ namespace J3Main
 
             // Builds a comma-joined list of the selected codes. For example, selecting 3 and 7
             // gives "3,7" once the trailing comma is cut.
-            result = string.Empty;
+            m_sCategoryCodes = string.Empty;
             string code = string.Empty;
 
             foreach (DataRowView selectedItem in this.dataGrid_Before.SelectedItems)
             {
                 code = selectedItem.Row["code"].ToString();
-                result += string.Format("{0},", code);
+                m_sCategoryCodes += string.Format("{0},", code);
             }
 
 
-            if (result.Length > 0)
+            if (m_sCategoryCodes.Length > 0)
             {
-                result = result.Substring(0, result.Length - 1);
+                m_sCategoryCodes = m_sCategoryCodes.Substring(0, m_sCategoryCodes.Length - 1);
             }
             #endregion
 
             // Saved per PC. Refresh_Category reads this same key to restore the selection.
-            GVar.ConfigPC.SetValue("PDA자료송수신_상품분류전송자료", result);
+            GVar.ConfigPC.SetValue("PDA자료송수신_상품분류전송자료", m_sCategoryCodes);
             MjWpfForms.FloatMsg.Show("선택한 분류를 저장하였습니다.");
             // The sender and args are ignored, so nulls are enough to switch back to the main
             // panel.

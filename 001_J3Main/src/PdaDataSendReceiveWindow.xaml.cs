@@ -59,8 +59,8 @@ namespace J3Main
 
         OpenNETCF.Desktop.Communication.RAPI rapi;
 
-        bool lblNetFramework3Install = false;
-        bool lblSqlCEInstall = false;
+        bool m_bNetFramework3Installed = false;
+        bool m_bSqlCEInstalled = false;
 
         WaitDialog waitWin = null;
 
@@ -75,7 +75,7 @@ namespace J3Main
         J3Main.DbObject.StockCheckTable m_StockCheckDt;
         DataTable m_StockCheckTable = null;
 
-        string result = string.Empty;
+        string m_sCategoryCodes = string.Empty;
 
         public PdaDataSendReceiveWindow()
         {
@@ -133,7 +133,7 @@ namespace J3Main
 
             // Both runtimes must be found, otherwise the window opens on tab 3 (installation).
             // SendToPda makes the same check.
-            if (lblNetFramework3Install == false || lblSqlCEInstall == false)
+            if (m_bNetFramework3Installed == false || m_bSqlCEInstalled == false)
             {
                 tabMain.SelectedIndex = 3;
             }
@@ -272,7 +272,7 @@ namespace J3Main
                                 {
                                     lblNetFramework3.Content = "..... 내컴퓨터에 이미 설치되어 있습니다.";
                                     lblNetFramework3.Tag = "Y";
-                                    lblNetFramework3Install = true;
+                                    m_bNetFramework3Installed = true;
                                 }
                             }
                         }
@@ -281,7 +281,7 @@ namespace J3Main
 
                 using (RegistryKey sqlCeKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server Compact Edition\\v3.5\\"))
                 {
-                    // Returning here leaves lblSqlCEInstall false, and the install tab is shown.
+                    // Returning here leaves m_bSqlCEInstalled false, and the install tab is shown.
                     if (sqlCeKey == null) return;
 
                     string[] subKeyNames = sqlCeKey.GetSubKeyNames();
@@ -292,7 +292,7 @@ namespace J3Main
                     {
                         lblSqlCE.Content = "..... 내컴퓨터에 이미 설치되어 있습니다.";
                         lblSqlCE.Tag = "Y";
-                        lblSqlCEInstall = true;
+                        m_bSqlCEInstalled = true;
                     }
                 }
             }
@@ -517,7 +517,7 @@ namespace J3Main
             MessageBoxResult dr = MsgBox.ShowYesNo(this, "정말 PC의 자료를 PDA로 내보내기 하시겠습니까?", "내보내기(PC -> PDA)");
             if (dr == MessageBoxResult.No) return;
 
-            if (lblNetFramework3Install == false || lblSqlCEInstall == false)
+            if (m_bNetFramework3Installed == false || m_bSqlCEInstalled == false)
             {
                 MsgBox.ShowInformation("자료 송수신을 위한 필수파일이 설치되어 있지 않습니다.", "설치 확인");
                 tabMain.SelectedIndex = 3;
