@@ -525,12 +525,12 @@ namespace J3Main
 			// Duplicates are dropped, so ",12,12,15" deletes 12 and 15 once each.
 			string[] prnsn = m_sPrnno.Substring(1).Split(',');
 
-			string[] temp = prnsn.Distinct().ToArray();
-			for (int i = 0; i < temp.Length; i++)
+			string[] distinctPrnsn = prnsn.Distinct().ToArray();
+			for (int i = 0; i < distinctPrnsn.Length; i++)
 			{
 				// Deletion stops at the first failure. Records deleted before that point stay
 				// deleted, and the method returns true only if every deletion succeeded.
-				if (!DeleteTax(int.Parse(temp[i].ToString())))
+				if (!DeleteTax(int.Parse(distinctPrnsn[i])))
 				{
 					ok = false;
 					break;
@@ -590,16 +590,16 @@ namespace J3Main
 			// in the list.
 			string[] arrPrnno = m_sPrnno.Substring(1).Split(',');
 
-			string[] temp = arrPrnno.Distinct().ToArray();
+			string[] distinctPrnno = arrPrnno.Distinct().ToArray();
 
 			MjWpfForms.ProgressDialog myProgress = new MjWpfForms.ProgressDialog();
 
-			myProgress.Show(this.Owner, "전자세금계산서 발행", temp.Length);
-			for (int x = 0; x < temp.Length; x++)
+			myProgress.Show(this.Owner, "전자세금계산서 발행", distinctPrnno.Length);
+			for (int x = 0; x < distinctPrnno.Length; x++)
 			{
 				query = string.Empty;
 				query = GetEtaxSql();
-				query = query + " WHERE m.midx  =  " + temp[x];
+				query = query + " WHERE m.midx  =  " + distinctPrnno[x];
 				query += " ORDER BY m.midx, d.seq";
 
 				if (dt != null) dt.Dispose();
@@ -866,88 +866,88 @@ namespace J3Main
 			{
 				// Row 단위별로 리턴건이 1 건씩이다 ------------------------------------------------------------------------
 
-				DataRow iMasterDr = _mDtTable.Rows[i];
-				DataRow temp = _dtDisplay.NewRow();
+				DataRow drMaster = _mDtTable.Rows[i];
+				DataRow drDisplay = _dtDisplay.NewRow();
 
-				temp["midx"] = iMasterDr["midx"].ToString();
+				drDisplay["midx"] = drMaster["midx"].ToString();
 
-				temp["pubcode"] = iMasterDr["pubcode"].ToString();
+				drDisplay["pubcode"] = drMaster["pubcode"].ToString();
 
 				// writedate and dealdate must be eight-digit year-month-day strings. Any other
 				// format makes ParseExact throw FormatException.
-				temp["writedate"] = DateTime.ParseExact(iMasterDr["writedate"].ToString(), "yyyyMMdd", CultureInfo.InvariantCulture);
+				drDisplay["writedate"] = DateTime.ParseExact(drMaster["writedate"].ToString(), "yyyyMMdd", CultureInfo.InvariantCulture);
 
-				temp["tax_type"] = iMasterDr["tax_type"].ToString();
+				drDisplay["tax_type"] = drMaster["tax_type"].ToString();
 
-				temp["recved_yn"] = iMasterDr["recved_yn"].ToString();
+				drDisplay["recved_yn"] = drMaster["recved_yn"].ToString();
 
-				temp["remarks_m"] = iMasterDr["remarks_m"].ToString();
+				drDisplay["remarks_m"] = drMaster["remarks_m"].ToString();
 
-				temp["sup_amt_sum"] = double.Parse(iMasterDr["sup_amt_sum"].ToString());
+				drDisplay["sup_amt_sum"] = double.Parse(drMaster["sup_amt_sum"].ToString());
 
-				temp["vat_sum"] = double.Parse(iMasterDr["vat_sum"].ToString());
+				drDisplay["vat_sum"] = double.Parse(drMaster["vat_sum"].ToString());
 
-				temp["apptaxcode"] = iMasterDr["apptaxcode"];
+				drDisplay["apptaxcode"] = drMaster["apptaxcode"];
 
-				temp["changereason"] = iMasterDr["changereason"].ToString();
+				drDisplay["changereason"] = drMaster["changereason"].ToString();
 
-				temp["o_comp_sn"] = iMasterDr["o_comp_sn"].ToString();
+				drDisplay["o_comp_sn"] = drMaster["o_comp_sn"].ToString();
 
-				temp["o_sub_comp_sn"] = iMasterDr["o_sub_comp_sn"].ToString();
+				drDisplay["o_sub_comp_sn"] = drMaster["o_sub_comp_sn"].ToString();
 
-				temp["o_ceo_name"] = iMasterDr["o_ceo_name"].ToString();
+				drDisplay["o_ceo_name"] = drMaster["o_ceo_name"].ToString();
 
-				temp["o_comp_name"] = iMasterDr["o_comp_name"].ToString();
+				drDisplay["o_comp_name"] = drMaster["o_comp_name"].ToString();
 
-				temp["o_biz_status"] = iMasterDr["o_biz_status"].ToString();
+				drDisplay["o_biz_status"] = drMaster["o_biz_status"].ToString();
 
-				temp["o_biz_item"] = iMasterDr["o_biz_item"].ToString();
+				drDisplay["o_biz_item"] = drMaster["o_biz_item"].ToString();
 
-				temp["o_addr"] = iMasterDr["o_addr"].ToString();
+				drDisplay["o_addr"] = drMaster["o_addr"].ToString();
 
-				temp["o_tax_charge_name"] = iMasterDr["o_tax_charge_name"].ToString();
+				drDisplay["o_tax_charge_name"] = drMaster["o_tax_charge_name"].ToString();
 
-				temp["o_tax_charge_hpno"] = iMasterDr["o_tax_charge_hpno"].ToString();
+				drDisplay["o_tax_charge_hpno"] = drMaster["o_tax_charge_hpno"].ToString();
 
-				temp["o_tax_charge_email"] = iMasterDr["o_tax_charge_email"].ToString();
+				drDisplay["o_tax_charge_email"] = drMaster["o_tax_charge_email"].ToString();
 
-				temp["c_comp_sn"] = iMasterDr["c_comp_sn"].ToString();
+				drDisplay["c_comp_sn"] = drMaster["c_comp_sn"].ToString();
 
-				temp["c_sub_comp"] = iMasterDr["c_sub_comp"].ToString();
+				drDisplay["c_sub_comp"] = drMaster["c_sub_comp"].ToString();
 
-				temp["c_ceo_name"] = iMasterDr["c_ceo_name"].ToString();
+				drDisplay["c_ceo_name"] = drMaster["c_ceo_name"].ToString();
 
-				temp["c_comp_name"] = iMasterDr["c_comp_name"].ToString();
+				drDisplay["c_comp_name"] = drMaster["c_comp_name"].ToString();
 
-				temp["c_biz_status"] = iMasterDr["c_biz_status"].ToString();
+				drDisplay["c_biz_status"] = drMaster["c_biz_status"].ToString();
 
-				temp["c_biz_item"] = iMasterDr["c_biz_item"].ToString();
+				drDisplay["c_biz_item"] = drMaster["c_biz_item"].ToString();
 
-				temp["c_addr"] = iMasterDr["c_addr"].ToString();
+				drDisplay["c_addr"] = drMaster["c_addr"].ToString();
 
-				temp["c_tax_charge_name"] = iMasterDr["c_tax_charge_name"].ToString();
+				drDisplay["c_tax_charge_name"] = drMaster["c_tax_charge_name"].ToString();
 
-				temp["c_tax_charge_hpno"] = iMasterDr["c_tax_charge_hpno"].ToString();
+				drDisplay["c_tax_charge_hpno"] = drMaster["c_tax_charge_hpno"].ToString();
 
-				temp["c_tax_charge_email"] = iMasterDr["c_tax_charge_email"].ToString();
+				drDisplay["c_tax_charge_email"] = drMaster["c_tax_charge_email"].ToString();
 
-				temp["c_tax_charge_name2"] = iMasterDr["c_tax_charge_name2"].ToString();
+				drDisplay["c_tax_charge_name2"] = drMaster["c_tax_charge_name2"].ToString();
 
-				temp["c_tax_charge_hpno2"] = iMasterDr["c_tax_charge_hpno2"].ToString();
-				temp["c_tax_charge_email2"] = iMasterDr["c_tax_charge_email2"].ToString();
+				drDisplay["c_tax_charge_hpno2"] = drMaster["c_tax_charge_hpno2"].ToString();
+				drDisplay["c_tax_charge_email2"] = drMaster["c_tax_charge_email2"].ToString();
 
-				temp["seq"] = iMasterDr["seq"].ToString();
-				temp["dealdate"] = DateTime.ParseExact(iMasterDr["dealdate"].ToString(), "yyyyMMdd", CultureInfo.InvariantCulture); ;
-				temp["pname"] = iMasterDr["pname"].ToString();
-				temp["pnorm"] = iMasterDr["pnorm"].ToString();
-				temp["unit"] = iMasterDr["unit"].ToString();
-				temp["qty"] = double.Parse(iMasterDr["qty"].ToString());
-				temp["price"] = double.Parse(iMasterDr["price"].ToString());
-				temp["sup_amt"] = double.Parse(iMasterDr["sup_amt"].ToString());
-				temp["vat"] = double.Parse(iMasterDr["vat"].ToString());
-				temp["remarks_d"] = iMasterDr["remarks_d"].ToString();
+				drDisplay["seq"] = drMaster["seq"].ToString();
+				drDisplay["dealdate"] = DateTime.ParseExact(drMaster["dealdate"].ToString(), "yyyyMMdd", CultureInfo.InvariantCulture); ;
+				drDisplay["pname"] = drMaster["pname"].ToString();
+				drDisplay["pnorm"] = drMaster["pnorm"].ToString();
+				drDisplay["unit"] = drMaster["unit"].ToString();
+				drDisplay["qty"] = double.Parse(drMaster["qty"].ToString());
+				drDisplay["price"] = double.Parse(drMaster["price"].ToString());
+				drDisplay["sup_amt"] = double.Parse(drMaster["sup_amt"].ToString());
+				drDisplay["vat"] = double.Parse(drMaster["vat"].ToString());
+				drDisplay["remarks_d"] = drMaster["remarks_d"].ToString();
 
-				_dtDisplay.Rows.Add(temp);
+				_dtDisplay.Rows.Add(drDisplay);
 			}
 
 			return _dtDisplay;
@@ -961,14 +961,13 @@ namespace J3Main
 		DataTable GetEtaxChangeTable(DataTable _mDtTable)
 		{
 			// 원본 Master Table 구조체(전표단위) --------------------------------------------------------
-			DataTable dTable = _mDtTable;
 
 
 			for (int i = 0; i < _mDtTable.Rows.Count; i++)
 			{
 				// Row 단위별로 리턴건이 1 건씩이다 ------------------------------------------------------------------------
-				DataRow iMasterDr = _mDtTable.Rows[i];
-				DataRow dr = dTable.Rows[i];
+				DataRow drMaster = _mDtTable.Rows[i];
+				DataRow dr = _mDtTable.Rows[i];
 
 				dr["midx"] = m_midx_change;
 				dr["changereason"] = m_sTaxCngReason;			//수정사유
@@ -977,24 +976,24 @@ namespace J3Main
 
 				// This field is overwritten on every row, so the tax_type of the last row is the
 				// one kept, whole: GetTaxTypeCode keeps its sub-kind (0102 amended is 0202).
-				m_sOriginTaxtype = iMasterDr["tax_type"].ToString();
+				m_sOriginTaxtype = drMaster["tax_type"].ToString();
 
 				// The first two characters of tax_type are remapped and the rest is kept, for
 				// example "0101" becomes "0201" and "0301" becomes "0401". tax_type needs at least
 				// four characters, otherwise Substring throws.
-				if (iMasterDr["tax_type"].ToString().Substring(0, 2) == "01" || iMasterDr["tax_type"].ToString().Substring(0, 2) == "02")
+				if (drMaster["tax_type"].ToString().Substring(0, 2) == "01" || drMaster["tax_type"].ToString().Substring(0, 2) == "02")
 				{
-					dr["tax_type"] = "02" + iMasterDr["tax_type"].ToString().Substring(2, 2);
+					dr["tax_type"] = "02" + drMaster["tax_type"].ToString().Substring(2, 2);
 				}
-				else if (iMasterDr["tax_type"].ToString().Substring(0, 2) == "03" || iMasterDr["tax_type"].ToString().Substring(0, 2) == "04")
+				else if (drMaster["tax_type"].ToString().Substring(0, 2) == "03" || drMaster["tax_type"].ToString().Substring(0, 2) == "04")
 				{
-					dr["tax_type"] = "04" + iMasterDr["tax_type"].ToString().Substring(2, 2);
+					dr["tax_type"] = "04" + drMaster["tax_type"].ToString().Substring(2, 2);
 				}
 				else
 				{
 					// An unknown code returns null partway through the loop. Rows before it have
 					// already been changed.
-					System.Windows.MessageBox.Show("예기치 않은 코드가 발견되었습니다.\n\ntax_type = " + iMasterDr["tax_type"].ToString().Substring(0, 2), "확인");
+					System.Windows.MessageBox.Show("예기치 않은 코드가 발견되었습니다.\n\ntax_type = " + drMaster["tax_type"].ToString().Substring(0, 2), "확인");
 					return null;
 				}
 
@@ -1010,7 +1009,7 @@ namespace J3Main
 
 			}
 
-			return dTable;
+			return _mDtTable;
 		}
 		#endregion
 	}
