@@ -629,20 +629,20 @@ namespace J3Main
                 }
             }
             else {
-                int temp = 0;
+                int highByteRun = 0;
                 // Counts the run of high-bit bytes that ends at the cut. An odd count means the
                 // last kept byte is the first half of a two-byte character, so it is replaced with
                 // a space instead of leaving half a character. Example: length 5 with five
-                // high-bit bytes in a row gives temp 5, so byte 4 becomes a space and two whole
+                // high-bit bytes in a row gives a run of 5, so byte 4 becomes a space and two whole
                 // characters remain.
                 for (int j = length - 1 ; j >= 0; j--)
                 {
                     if ((basebytes[j] & 0x80) == 0)
                         break;
-                    temp++;
+                    highByteRun++;
                 }
 
-                if (temp % 2 == 1)
+                if (highByteRun % 2 == 1)
                     basebytes[length - 1] = Encoding.Default.GetBytes(" ")[0];
                 Array.Copy(basebytes, 0, bytesPadText, 0, length);
             }

@@ -225,7 +225,7 @@ namespace J3Main
         private void Delete_Selected()
         {
             string sTemp = string.Empty;
-            int iTmp = 0;
+            int iIdx = 0;
 
             if (dataGrid1_Select.SelectedItems.Count == 0)
             {
@@ -234,9 +234,9 @@ namespace J3Main
 
             foreach (DataRowView rowv in dataGrid1_Select.SelectedItems)
             {
-                iTmp++;
+                iIdx++;
 
-                if (iTmp == dataGrid1_Select.SelectedItems.Count)
+                if (iIdx == dataGrid1_Select.SelectedItems.Count)
                 {
                     sTemp += string.Format("{0}", rowv.Row["mkey"].ToString());
                 }
@@ -643,7 +643,7 @@ namespace J3Main
             string sUuid = string.Empty;
             bool bRet = false;
 
-            double iTmp = 0;
+            double iIdx = 0;
 
             sSql = " select uuid() as uuid ";
             DataTable dTable2 = GVar.Db.GetDataTable(sSql, true, false);
@@ -655,9 +655,9 @@ namespace J3Main
             sSql = "INSERT INTO sale_tax_dumy ( uuid, midx, seq ) VALUES ";
             foreach (DataRowView rowv2 in dataGrid1.SelectedItems)
             {
-                iTmp += 1;
+                iIdx += 1;
 
-                if (iTmp == dataGrid1.SelectedItems.Count)
+                if (iIdx == dataGrid1.SelectedItems.Count)
                 {
                     sSql += " ('" + sUuid + "' ";
                     sSql += ", " + rowv2.Row["midx"].ToString();
