@@ -273,16 +273,16 @@ namespace J3Main
         {
             bool bFunc = false;
             string sCode = "";
-            string sCode2 = "";
+            string sPrevCode = "";
 
             int iCode = -1;
-            int iCode2 = -1;
+            int iPrevCode = -1;
 
-            string sData = "";
-            string sData2 = "";
+            string sDealMonth = "";
+            string sPrevDealMonth = "";
             
             string sTaxname = ""; //과세구분(전합명랑)
-            string sTaxname2 = ""; //과세구분(전합명랑)
+            string sPrevTaxname = ""; //과세구분(전합명랑)
 
             string sTax_yn = ""; //과세여부
             double dQty = 0; //수량
@@ -298,11 +298,11 @@ namespace J3Main
             m_dtTable_Select_Back = null;
             m_dtTable_Select_Back = m_dtTable_Select.Copy();
 
-            // 제일 처음 한번은 무조건 rowno를 가져와야 해서, iCode2는 -1로 가자
-            iCode2 = -1;
-            sCode2 = "";
-            sTaxname2 = "";
-            sData2 = "";
+            // 제일 처음 한번은 무조건 rowno를 가져와야 해서, iPrevCode는 -1로 가자
+            iPrevCode = -1;
+            sPrevCode = "";
+            sPrevTaxname = "";
+            sPrevDealMonth = "";
             int midx = 0;
             int receiveSeq = 0;
             m_sPrnno = string.Empty;
@@ -316,7 +316,7 @@ namespace J3Main
                 sCode = rowView.Row["code"].ToString();
                 iCode = int.Parse(rowView.Row["code"].ToString());
                 DateTime dtmDealDate = DateTime.Parse(rowView.Row["dealdate"].ToString());
-                sData = dtmDealDate.ToString("yyyyMM");
+                sDealMonth = dtmDealDate.ToString("yyyyMM");
                 sTaxname = rowView.Row["tax_name"].ToString(); //전합명랑
                 sTax_yn = rowView.Row["tax_yn"].ToString(); //과세여부
 
@@ -326,12 +326,12 @@ namespace J3Main
                 dVat = double.Parse(rowView.Row["vat"].ToString()); //세액
                 double dTotal = double.Parse(rowView.Row["tot_amt"].ToString()); //합계
 
-                if (sCode != sCode2 || iCode != iCode2 || sData != sData2 || sTaxname != sTaxname2)
+                if (sCode != sPrevCode || iCode != iPrevCode || sDealMonth != sPrevDealMonth || sTaxname != sPrevTaxname)
                 {
-                    sCode2 = sCode;
-                    iCode2 = iCode;
-                    sData2 = sData;
-                    sTaxname2 = sTaxname;
+                    sPrevCode = sCode;
+                    iPrevCode = iCode;
+                    sPrevDealMonth = sDealMonth;
+                    sPrevTaxname = sTaxname;
                     receiveSeq = 0;
                     if (this.chkAutoSn.IsChecked == false)
                     {
