@@ -1,4 +1,4 @@
-// Stand-in for the Extended WPF Toolkit's Magnifier and MagnifierManager (WPFToolkit.Extended), written from view.xaml
+// Stand-in for the Extended WPF Toolkit's Magnifier and MagnifierManager (WPFToolkit.Extended), written from PrintPreviewWindow.xaml
 // and PrintPreviewWindow: a round lens that follows the mouse over the element it is set on and shows that part of
 // the element enlarged, while the magnifier is Visible.
 using System.Windows;
