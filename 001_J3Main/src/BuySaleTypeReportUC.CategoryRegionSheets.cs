@@ -92,7 +92,7 @@ namespace J3Main
                 sFrom = sFrom + " INNER JOIN customer_category3 AS cc3 on (c.cust_cate3_code = cc3.code))";
             }
             sFrom = sFrom + sWHERE;
-            if (!this.chkGroup.IsChecked.GetValueOrDefault() && this.chkGroup.IsChecked.HasValue)
+            if (this.chkGroup.IsChecked == false)
             {
                 sProductFields = ", p.code, p.code1, p.code2, p.pce_bcode1, p.name, p.norm, p.unit";
             }
@@ -106,20 +106,20 @@ namespace J3Main
             }
             sOrder = sOrder + sProductFields;
             sQry = " SELECT pc.code AS prod_cate_code, pc.name as prod_cate_name" + sProductFields + ", pc.code2 as fullpath";
-            if (this.chkGroup.IsChecked.GetValueOrDefault() && this.chkGroup.IsChecked.HasValue)
+            if (this.chkGroup.IsChecked == true)
             {
                 sQry = sQry + ", '전체' AS name";
             }
             sQry = sQry + ", SUM(sd.qty) AS sum_qty, SUM(sd.dc) AS sum_dc, SUM(sd.vat) AS sum_vat, SUM(sup_amt) AS sum_sup_amt, SUM(tot_amt) AS sum_tot_amt";
-            if (!this.chkGroup.IsChecked.GetValueOrDefault() && this.chkGroup.IsChecked.HasValue)
+            if (this.chkGroup.IsChecked == false)
             {
                 sQry = sQry + ", pl.loadplace";
             }
             sQry = sQry + sFrom;
-            if (!this.chkGroup.IsChecked.GetValueOrDefault() && this.chkGroup.IsChecked.HasValue)
+            if (this.chkGroup.IsChecked == false)
             {
-                sQry = (sQry + " GROUP BY pc.code, pc.name" + sProductFields) + ", pc.code2";
-                if (!this.chkGroup.IsChecked.GetValueOrDefault() && this.chkGroup.IsChecked.HasValue)
+                sQry = sQry + " GROUP BY pc.code, pc.name" + sProductFields + ", pc.code2";
+                if (this.chkGroup.IsChecked == false)
                 {
                     sQry = sQry + ", pl.loadplace";
                 }
@@ -154,7 +154,7 @@ namespace J3Main
             {
                 sGroupField = "prod_cate_code";
                 string[] sumFields = new string[] { "qty", "sup_amt", "vat", "dc", "tot_amt" };
-                if (!this.chkGroup.IsChecked.GetValueOrDefault() && this.chkGroup.IsChecked.HasValue)
+                if (this.chkGroup.IsChecked == false)
                 {
                     this.dataGrid6.AddSubTotalRowSingleIndicate(this.m_dtTable, sGroupField, sumFields, "[소계]", "prod_cate_name");
                 }
