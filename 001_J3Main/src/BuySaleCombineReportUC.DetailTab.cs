@@ -10,9 +10,6 @@ using MjLib;
 using MjWpfControls;
 using MjLib.DB;
 
-
-using ODO = J3Main.DbObject.Options;
-
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using DevExpress.Xpf.Grid;

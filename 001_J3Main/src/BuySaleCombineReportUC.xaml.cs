@@ -8,7 +8,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Printing;
 using MjLib;
 using MjWpfControls;
-using reg = System.Text.RegularExpressions;
 using J3Main.Modules;
 
 namespace J3Main
