@@ -388,7 +388,7 @@ namespace J3Main
                 {
                     if (checkbox1.IsChecked == true)
                     {
-                        _sWHERE += " AND c.biztype = " + 2;
+                        _sWHERE += " AND c.biztype = " + (int)BizMode.BOTH;
                     }
                     if (cmbCustomerCategory.SelectedIndex > 0)
                         _sWHERE += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
@@ -591,7 +591,7 @@ namespace J3Main
                 {
                     if (checkbox1.IsChecked == true)
                     {
-                        _sSQL += " AND c.biztype = " + 2;
+                        _sSQL += " AND c.biztype = " + (int)BizMode.BOTH;
                     }
                     if (cmbCustomerCategory.SelectedIndex > 0)
                         _sSQL += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;

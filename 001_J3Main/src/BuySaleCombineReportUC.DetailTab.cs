@@ -113,7 +113,7 @@ namespace J3Main
                 {
                     sWHERE += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
                     if (checkbox1.IsChecked == true)
-                        sWHERE += " AND c.biztype = " + 2;          // 매입 매출 사업자만.
+                        sWHERE += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
                     if (cmbCustomerCategory.SelectedIndex > 0)
                         sWHERE += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
                     if (cmbCustomerCategory2.SelectedIndex > 0)
@@ -213,7 +213,7 @@ namespace J3Main
                 {
                     sbQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
                     if (checkbox1.IsChecked == true)
-                        sbQuery += " AND c.biztype = " + 2;          // 매입 매출 사업자만.
+                        sbQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
                     if (cmbCustomerCategory.SelectedIndex > 0)
                         sbQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
                     if (cmbCustomerCategory2.SelectedIndex > 0)
@@ -332,7 +332,7 @@ namespace J3Main
                 {
                     sbQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
                     if (checkbox1.IsChecked == true)
-                        sbQuery += " AND c.biztype = " + 2;          // 매입 매출 사업자만.
+                        sbQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
                     if (cmbCustomerCategory.SelectedIndex > 0)
                         sbQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
                     if (cmbCustomerCategory2.SelectedIndex > 0)
@@ -438,7 +438,7 @@ namespace J3Main
                 {
                     sbQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
                     if (checkbox1.IsChecked == true)
-                        sbQuery += " AND c.biztype = " + 2;          // 매입 매출 사업자만.
+                        sbQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
                     if (cmbCustomerCategory.SelectedIndex > 0)
                         sbQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
                     if (cmbCustomerCategory2.SelectedIndex > 0)
@@ -512,7 +512,7 @@ namespace J3Main
                 {
                     sbQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
                     if (checkbox1.IsChecked == true)
-                        sbQuery += " AND c.biztype = " + 2;          // 매입 매출 사업자만.
+                        sbQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
                     if (cmbCustomerCategory.SelectedIndex > 0)
                         sbQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
                     if (cmbCustomerCategory2.SelectedIndex > 0)
@@ -556,7 +556,7 @@ namespace J3Main
                 {
                     sbQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
                     if (checkbox1.IsChecked == true)
-                        sbQuery += " AND c.biztype = " + 2;          // 매입 매출 사업자만.
+                        sbQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
                     if (cmbCustomerCategory.SelectedIndex > 0)
                         sbQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
                     if (cmbCustomerCategory2.SelectedIndex > 0)

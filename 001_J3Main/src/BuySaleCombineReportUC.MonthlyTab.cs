@@ -46,7 +46,7 @@ namespace J3Main {
             if (fbCustomersBuy.Code == string.Empty) {
                 if (fbCustomersBuy.ResultMutiCode == "" || fbCustomersBuy.ResultMutiCode == null) {
                     if (checkbox1.IsChecked == true) {
-                        _sWHERE += " AND c.biztype = " + 2;
+                        _sWHERE += " AND c.biztype = " + (int)BizMode.BOTH;
                     }
                     if (cmbCustomerCategory.SelectedIndex > 0) {
                         _sWHERE += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;

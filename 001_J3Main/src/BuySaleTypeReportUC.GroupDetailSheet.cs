@@ -64,7 +64,7 @@ namespace J3Main
                 sWHERE = " AND (c.ocode = " + cmbOffice.SelectedValue + ")";
             }
 
-            sWHERE += " AND (c.biztype = " + 2 + " OR c.biztype = " + (int)m_bizMode + ")";
+            sWHERE += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)m_bizMode + ")";
 
             if (cmbCustomerCategory.SelectedIndex > 0)
             {
