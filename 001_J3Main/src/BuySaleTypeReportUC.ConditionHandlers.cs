@@ -473,7 +473,7 @@ namespace J3Main
 
             // Titles follow tab order 0 to 7, so reordering tabs means updating these cases. Any
             // other index keeps the current title. Tab 7's title also depends on cmbGroupDetail.
-            string strBizMode = (int)m_bizMode == (int)BizMode.BUY ? "매입현황" : "매출현황";
+            string strBizMode = m_bizMode == BizMode.BUY ? "매입현황" : "매출현황";
             switch (myTabCtrl.SelectedIndex)
             {
                 case 0:
