@@ -224,11 +224,11 @@ namespace J3Main
             if (mdg.View.FocusedRowHandle == dt.Rows.Count - 1)
                 return;
             _compname.Text = mdg.GetCellValue(dv.FocusedRowHandle, "comp_name").ToString();
-            string temp01 = "T: "; string temp02 = "H: "; string temp03 = "F: ";
-            temp01 += mdg.GetCellValue(dv.FocusedRowHandle, "telno").ToString();
-            temp02 += mdg.GetCellValue(dv.FocusedRowHandle, "hpno").ToString();
-            temp03 += mdg.GetCellValue(dv.FocusedRowHandle, "faxno").ToString();
-            _faxno.Text = temp01 + ", " + temp02 + ", " + temp03;
+            string telText = "T: "; string hpText = "H: "; string faxText = "F: ";
+            telText += mdg.GetCellValue(dv.FocusedRowHandle, "telno").ToString();
+            hpText += mdg.GetCellValue(dv.FocusedRowHandle, "hpno").ToString();
+            faxText += mdg.GetCellValue(dv.FocusedRowHandle, "faxno").ToString();
+            _faxno.Text = telText + ", " + hpText + ", " + faxText;
             _ceoName.Text = mdg.GetCellValue(dv.FocusedRowHandle, "ceo_name").ToString();
             _add.Text = mdg.GetCellValue(dv.FocusedRowHandle, "address").ToString();
         }
