@@ -217,16 +217,16 @@ namespace J3Main
                 dr["inoutDiv"] = e.inoutDiv;
                 dr["data_created"] = e.data_created;
 
-                if (e.slip_type == 11)
+                if (e.slip_type == (int)SaleType.Discard)
                 {
                     dr["remarks"] = "반품(폐기)";
                     dtMain.Rows.Add(dr);
 
-                    DataRow dr2 = dtMain.NewRow();
-                    dr2.ItemArray = (object[])dr.ItemArray.Clone();
-                    dr2["out_qty"] = e.out_qty * -1;
-                    dr2["remarks"] = "폐기";
-                    dtMain.Rows.Add(dr2);
+                    DataRow wasteRow = dtMain.NewRow();
+                    wasteRow.ItemArray = (object[])dr.ItemArray.Clone();
+                    wasteRow["out_qty"] = e.out_qty * -1;
+                    wasteRow["remarks"] = "폐기";
+                    dtMain.Rows.Add(wasteRow);
                 }
                 else
                 {
