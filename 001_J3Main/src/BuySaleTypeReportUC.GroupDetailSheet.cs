@@ -560,19 +560,19 @@ namespace J3Main
                 sModeKey = "SaleSaveUC_" + m_bizMode.ToString();
                 if (drv != null)
                 {
-                    SaleSaveUC SearchPanel = null;
+                    SaleSaveUC saleSavePanel = null;
                     // A panel already open for this biz mode is reused and reloaded with the
                     // slip's midx instead of opening a second one.
-                    SearchPanel = ((MainWindow)App.Current.MainWindow).GetPanelByTagName(sModeKey, true) as SaleSaveUC;
+                    saleSavePanel = ((MainWindow)App.Current.MainWindow).GetPanelByTagName(sModeKey, true) as SaleSaveUC;
 
-                    if (SearchPanel == null)
+                    if (saleSavePanel == null)
                     {
-                        SearchPanel = new SaleSaveUC(m_bizMode, int.Parse(drv["midx"].ToString()));
-                        ((MainWindow)App.Current.MainWindow).MdiChildShow(SearchPanel, false, true);
+                        saleSavePanel = new SaleSaveUC(m_bizMode, int.Parse(drv["midx"].ToString()));
+                        ((MainWindow)App.Current.MainWindow).MdiChildShow(saleSavePanel, false, true);
                     }
                     else
                     {
-                        SearchPanel.RefreshDataTable(int.Parse(drv["midx"].ToString()), -1);
+                        saleSavePanel.RefreshDataTable(int.Parse(drv["midx"].ToString()), -1);
                     }
                 }
             }
@@ -599,13 +599,13 @@ namespace J3Main
                 }
 
                 // 내부의 폼에서 파라미터를 변수에서 받고 그것을 그리드에 뿌림.
-                MdiChildCommon SearchPanel = new SaleManageUC(m_bizMode, sParams) as SaleManageUC;
+                MdiChildCommon saleManagePanel = new SaleManageUC(m_bizMode, sParams);
 
-                if (SearchPanel != null)
+                if (saleManagePanel != null)
                 {
                     MainWindow mainWindow = (MainWindow)App.Current.MainWindow;
-                    mainWindow.MdiChildClose(SearchPanel);
-                    mainWindow.MdiChildShow(SearchPanel, false, true);
+                    mainWindow.MdiChildClose(saleManagePanel);
+                    mainWindow.MdiChildShow(saleManagePanel, false, true);
                 }
             }
         }
