@@ -103,11 +103,11 @@ namespace J3Main
             this.searchManageBox.Setting(itemList, 2, m_cfgForm); //3번째 검색항목을 기본으로 셋팅
 
             //////////////////////////////////////////////////////////////////////////////////
-            var data_reutrn = new List<KeyValuePair<int, string>>();
-            data_reutrn.Add(new KeyValuePair<int, string>(0, "반품포함"));
-            data_reutrn.Add(new KeyValuePair<int, string>(1, "반품제외"));
-            data_reutrn.Add(new KeyValuePair<int, string>(2, "반품만"));
-            this.cmbReturn.ItemsSource = data_reutrn;
+            var data_return = new List<KeyValuePair<int, string>>();
+            data_return.Add(new KeyValuePair<int, string>(0, "반품포함"));
+            data_return.Add(new KeyValuePair<int, string>(1, "반품제외"));
+            data_return.Add(new KeyValuePair<int, string>(2, "반품만"));
+            this.cmbReturn.ItemsSource = data_return;
             // The return, invoice-print, VAT and amount filters always start at their first item
             // and are not restored from saved settings.
             this.cmbReturn.SelectedIndex = 0;
