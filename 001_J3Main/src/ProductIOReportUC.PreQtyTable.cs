@@ -24,24 +24,24 @@ namespace J3Main
         private DataTable GetPreQtySQL_Datatable(string sWHERE,
             string sDateFrom, string sDateTo)
         {
-            string strQuery1 = string.Empty;
+            string strQuery = string.Empty;
             GetPreQtySQL_Dt = null;
 
             // 1. 재고이월
-            strQuery1 += " SELECT 1 AS iType, s.pcode, s.scode, SUM(s.qty) AS pre_qty FROM stock_begin AS s INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
+            strQuery += " SELECT 1 AS iType, s.pcode, s.scode, SUM(s.qty) AS pre_qty FROM stock_begin AS s INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
             if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
+                strQuery += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
+                strQuery += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
             }
 
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
+                strQuery += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
             }
 
             if (chkTerm.IsChecked == true)
@@ -59,512 +59,512 @@ namespace J3Main
                     sYYYYMM = sDateFrom.Replace("-", "").Substring(0, 6);
                 }
 
-                strQuery1 += " WHERE s.yyyymm = " + sYYYYMM;
+                strQuery += " WHERE s.yyyymm = " + sYYYYMM;
             }
             else
             {
-                strQuery1 += " WHERE s.yyyymm = 000000 ";
+                strQuery += " WHERE s.yyyymm = 000000 ";
             }
 
             if (cmbOffice.SelectedIndex > 0)
             {
-                strQuery1 += " AND s.ocode = " + cmbOffice.SelectedValue.ToString();
+                strQuery += " AND s.ocode = " + cmbOffice.SelectedValue.ToString();
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
+                strQuery = strQuery + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
             }
 
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
+                strQuery = strQuery + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
             }
 
-            strQuery1 += sWHERE;
-            strQuery1 += " GROUP BY s.pcode, s.scode";
+            strQuery += sWHERE;
+            strQuery += " GROUP BY s.pcode, s.scode";
 
             if (GetPreQtySQL_Dt == null)
             {
-                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery1, true, false);
+                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery, true, false);
             }
 
-            strQuery1 = string.Empty;
+            strQuery = string.Empty;
 
 
             // 2. 재고조정
-            strQuery1 += " SELECT 2 AS iType, s.pcode, s.scode, SUM(s.qty) AS pre_qty FROM stock_edit AS s INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
+            strQuery += " SELECT 2 AS iType, s.pcode, s.scode, SUM(s.qty) AS pre_qty FROM stock_edit AS s INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
             if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
+                strQuery += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
+                strQuery += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
             }
 
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
+                strQuery += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
             }
 
             if (chkTerm.IsChecked == true)
             {
-                strQuery1 += string.Format(" WHERE s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
+                strQuery += string.Format(" WHERE s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
             }
             else
             {
-                strQuery1 += " WHERE 1 <> 1";
+                strQuery += " WHERE 1 <> 1";
             }
 
             if (cmbOffice.SelectedIndex > 0)
             {
-                strQuery1 += " AND s.ocode = " + cmbOffice.SelectedValue.ToString();
+                strQuery += " AND s.ocode = " + cmbOffice.SelectedValue.ToString();
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
+                strQuery = strQuery + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
             }
 
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
+                strQuery = strQuery + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
             }            
-            strQuery1 += sWHERE;
-            strQuery1 += " GROUP BY s.pcode, s.scode";
+            strQuery += sWHERE;
+            strQuery += " GROUP BY s.pcode, s.scode";
 
             if (GetPreQtySQL_Dt == null)
             {
-                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery1, true, false);
+                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery, true, false);
             }
             else
             {
-                DataTable dummyDt = GVar.Db.GetDataTable(strQuery1, true, false);
-                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, dummyDt);
+                DataTable tmpDt = GVar.Db.GetDataTable(strQuery, true, false);
+                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, tmpDt);
             }
 
-            strQuery1 = string.Empty;
+            strQuery = string.Empty;
             // 3. 매입
 
-            strQuery1 += " SELECT 3 AS iType, s.pcode, s.scode, SUM(s.qty) AS pre_qty FROM buy_m AS m ";
-            strQuery1 += " INNER JOIN buy_d AS s ON (m.midx = s.midx) INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
+            strQuery += " SELECT 3 AS iType, s.pcode, s.scode, SUM(s.qty) AS pre_qty FROM buy_m AS m ";
+            strQuery += " INNER JOIN buy_d AS s ON (m.midx = s.midx) INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
 
             if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
+                strQuery += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
+                strQuery += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
             }
 
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
+                strQuery += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
             }
 
             if (chkTerm.IsChecked == true)
             {
-                strQuery1 += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
+                strQuery += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
             }
             else
             {
-                strQuery1 += " WHERE 1 <> 1 ";
+                strQuery += " WHERE 1 <> 1 ";
             }
 
             if (cmbOffice.SelectedIndex > 0)
             {
-                strQuery1 += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
+                strQuery += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
+                strQuery = strQuery + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
             }
 
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
+                strQuery = strQuery + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
             }
-            strQuery1 += sWHERE;
+            strQuery += sWHERE;
 
-            strQuery1 += " GROUP BY s.pcode, s.scode";
+            strQuery += " GROUP BY s.pcode, s.scode";
 
             if (GetPreQtySQL_Dt == null)
             {
-                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery1, true, false);
+                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery, true, false);
             }
             else
             {
-                DataTable dummyDt = GVar.Db.GetDataTable(strQuery1, true, false);
-                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, dummyDt);
+                DataTable tmpDt = GVar.Db.GetDataTable(strQuery, true, false);
+                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, tmpDt);
             }
 
 
 
-            strQuery1 = string.Empty;
+            strQuery = string.Empty;
             // 3.1 매입(세트)
-            strQuery1 += " SELECT 8 AS iType, t.pcode as pcode, s.scode, SUM(t.qty) AS pre_qty ";
-            strQuery1 += " FROM ((((buy_m AS m ";
-            strQuery1 += " INNER JOIN buy_d AS s ON (m.midx = s.midx)) ";
-            strQuery1 += " INNER JOIN buy_d_set AS t ON (s.midx = t.midx AND s.seq = t.seq)) ";
-            strQuery1 += " INNER JOIN product_m as p on (p.code = t.pcode)) ";
-            strQuery1 += " INNER JOIN product_set AS ps ON (s.pcode = ps.parent_pcode AND t.pcode = ps.child_pcode))";
+            strQuery += " SELECT 8 AS iType, t.pcode as pcode, s.scode, SUM(t.qty) AS pre_qty ";
+            strQuery += " FROM ((((buy_m AS m ";
+            strQuery += " INNER JOIN buy_d AS s ON (m.midx = s.midx)) ";
+            strQuery += " INNER JOIN buy_d_set AS t ON (s.midx = t.midx AND s.seq = t.seq)) ";
+            strQuery += " INNER JOIN product_m as p on (p.code = t.pcode)) ";
+            strQuery += " INNER JOIN product_set AS ps ON (s.pcode = ps.parent_pcode AND t.pcode = ps.child_pcode))";
 
             if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
+                strQuery += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
+                strQuery += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
             }
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
+                strQuery += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
             }
 
             if (chkTerm.IsChecked == true)
             {
-                strQuery1 += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
+                strQuery += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
             }
             else
             {
-                strQuery1 += " WHERE 1 <> 1 ";
+                strQuery += " WHERE 1 <> 1 ";
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
+                strQuery = strQuery + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
             }
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
+                strQuery = strQuery + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
             }
             
 
             if (cmbOffice.SelectedIndex > 0)
             {
-                strQuery1 += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
+                strQuery += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
             }
 
             if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
-                strQuery1 += " AND t.pcode = " + fbProduct.Code;
+                strQuery += " AND t.pcode = " + fbProduct.Code;
             }
             else
             {
                 if (fbProduct.Text != string.Empty)
                 {
-                    strQuery1 += " AND t.pcode IN ( SELECT child_pcode FROM product_set AS pset INNER JOIN product_m AS pm ON (pset.child_pcode = pm.code) WHERE pm.name LIKE '" + EscapeSqlText(fbProduct.Text);
-                    strQuery1 += "')";
+                    strQuery += " AND t.pcode IN ( SELECT child_pcode FROM product_set AS pset INNER JOIN product_m AS pm ON (pset.child_pcode = pm.code) WHERE pm.name LIKE '" + EscapeSqlText(fbProduct.Text);
+                    strQuery += "')";
                 }
 
                 if (cmbProductCategory.SelectedIndex > 0)
                 {
-                    strQuery1 += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
+                    strQuery += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
                 }
             }
 
-            strQuery1 += " AND t.pcode <> 1 ";
-            strQuery1 = strQuery1 + " AND s.slip_type <> " + 11;
-            strQuery1 += " GROUP BY t.pcode, s.scode ";
+            strQuery += " AND t.pcode <> 1 ";
+            strQuery = strQuery + " AND s.slip_type <> " + 11;
+            strQuery += " GROUP BY t.pcode, s.scode ";
 
             if (GetPreQtySQL_Dt == null)
             {
-                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery1, true, false);
+                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery, true, false);
             }
             else
             {
-                DataTable dummyDt = GVar.Db.GetDataTable(strQuery1, true, false);
-                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, dummyDt);
+                DataTable tmpDt = GVar.Db.GetDataTable(strQuery, true, false);
+                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, tmpDt);
             }
 
 
 
-            strQuery1 = string.Empty;
+            strQuery = string.Empty;
             // 4. 재고이동 - 입고처창고
-            strQuery1 += " SELECT 4 AS iType, s.pcode, s.scode_i AS scode, SUM(s.qty) AS pre_qty FROM stock_move AS s INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
+            strQuery += " SELECT 4 AS iType, s.pcode, s.scode_i AS scode, SUM(s.qty) AS pre_qty FROM stock_move AS s INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
 
             if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
+                strQuery += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
+                strQuery += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
             }
 
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
+                strQuery += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
             }
 
             if (chkTerm.IsChecked == true)
             {
-                strQuery1 += string.Format(" WHERE s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
+                strQuery += string.Format(" WHERE s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
             }
             else
             {
-                strQuery1 += " WHERE 1 <> 1 ";
+                strQuery += " WHERE 1 <> 1 ";
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
+                strQuery = strQuery + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
             }
 
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
+                strQuery = strQuery + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
             }
 
             if (cmbOffice.SelectedIndex > 0)
             {
-                strQuery1 += " AND s.ocode_i = " + cmbOffice.SelectedValue.ToString();
+                strQuery += " AND s.ocode_i = " + cmbOffice.SelectedValue.ToString();
             }
 
             if (cmbStoreHouses.SelectedIndex > 0)
             {
-                strQuery1 += " AND s.scode_i = " + cmbStoreHouses.SelectedValue.ToString();
+                strQuery += " AND s.scode_i = " + cmbStoreHouses.SelectedValue.ToString();
             }
 
             if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
-                strQuery1 += " AND s.pcode = " + fbProduct.Code;
+                strQuery += " AND s.pcode = " + fbProduct.Code;
             }
             else
             {
                 if (fbProduct.Text != string.Empty)
                 {
-                    strQuery1 += " AND p.name LIKE '" + EscapeSqlText(fbProduct.Text) + "'";
+                    strQuery += " AND p.name LIKE '" + EscapeSqlText(fbProduct.Text) + "'";
                 }
 
                 if (cmbProductCategory.SelectedIndex > 0)
                 {
-                    strQuery1 += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
+                    strQuery += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
                 }
             }
-            strQuery1 += " GROUP BY s.pcode, s.scode_i ";
+            strQuery += " GROUP BY s.pcode, s.scode_i ";
 
             if (GetPreQtySQL_Dt == null)
             {
-                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery1, true, false);
+                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery, true, false);
             }
             else
             {
-                DataTable dummyDt = GVar.Db.GetDataTable(strQuery1, true, false);
-                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, dummyDt);
+                DataTable tmpDt = GVar.Db.GetDataTable(strQuery, true, false);
+                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, tmpDt);
             }
 
-            strQuery1 = string.Empty;
+            strQuery = string.Empty;
             // 5. 출고
-            strQuery1 += " SELECT 5 AS iType, s.pcode, s.scode, SUM(s.qty)*-1 AS pre_qty FROM sale_m AS m ";
-            strQuery1 += " INNER JOIN sale_d AS s ON (m.midx = s.midx) INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
+            strQuery += " SELECT 5 AS iType, s.pcode, s.scode, SUM(s.qty)*-1 AS pre_qty FROM sale_m AS m ";
+            strQuery += " INNER JOIN sale_d AS s ON (m.midx = s.midx) INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
 
             if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
+                strQuery += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
+                strQuery += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
             }
 
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
+                strQuery += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
             }
 
             if (chkTerm.IsChecked == true)
             {
-                strQuery1 += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
+                strQuery += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
             }
             else
             {
-                strQuery1 += " WHERE 1 <> 1 ";
+                strQuery += " WHERE 1 <> 1 ";
             }
 
-            strQuery1 = strQuery1 + " AND s.slip_type <> " + 11;
+            strQuery = strQuery + " AND s.slip_type <> " + 11;
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
+                strQuery = strQuery + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
             }
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
+                strQuery = strQuery + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
             }
             if (cmbOffice.SelectedIndex > 0)
             {
-                strQuery1 += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
+                strQuery += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
             }
-            strQuery1 += sWHERE;
-            strQuery1 += " GROUP BY s.pcode, s.scode";
+            strQuery += sWHERE;
+            strQuery += " GROUP BY s.pcode, s.scode";
 
             if (GetPreQtySQL_Dt == null)
             {
-                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery1, true, false);
+                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery, true, false);
             }
             else
             {
-                DataTable dummyDt = GVar.Db.GetDataTable(strQuery1, true, false);
-                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, dummyDt);
+                DataTable tmpDt = GVar.Db.GetDataTable(strQuery, true, false);
+                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, tmpDt);
             }
 
-            strQuery1 = string.Empty;
+            strQuery = string.Empty;
 
 
             // 6. 재고이동 - 출고처창고
-            strQuery1 += " SELECT 6 AS iType, s.pcode, s.scode_o AS scode, SUM(s.qty)*-1 AS pre_qty FROM stock_move AS s INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
+            strQuery += " SELECT 6 AS iType, s.pcode, s.scode_o AS scode, SUM(s.qty)*-1 AS pre_qty FROM stock_move AS s INNER JOIN product_m AS p ON (s.pcode = p.code AND p.set_yn = 0) ";
             if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
+                strQuery += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
+                strQuery += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
             }
 
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
+                strQuery += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
             }
 
             if (chkTerm.IsChecked == true)
             {
-                strQuery1 += string.Format(" WHERE s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
+                strQuery += string.Format(" WHERE s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
             }
             else
             {
-                strQuery1 += " WHERE 1 <> 1 ";
+                strQuery += " WHERE 1 <> 1 ";
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
+                strQuery = strQuery + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
             }
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
+                strQuery = strQuery + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
             }
 
             if (cmbOffice.SelectedIndex > 0)
             {
-                strQuery1 += " AND s.ocode_o = " + cmbOffice.SelectedValue.ToString();
+                strQuery += " AND s.ocode_o = " + cmbOffice.SelectedValue.ToString();
             }
 
             if (cmbStoreHouses.SelectedIndex > 0)
             {
-                strQuery1 += " AND s.scode_o = " + cmbStoreHouses.SelectedValue.ToString();
+                strQuery += " AND s.scode_o = " + cmbStoreHouses.SelectedValue.ToString();
             }
 
             if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
-                strQuery1 += " AND s.pcode = " + fbProduct.Code;
+                strQuery += " AND s.pcode = " + fbProduct.Code;
             }
             else
             {
                 if (fbProduct.Text != string.Empty)
                 {
-                    strQuery1 += " AND p.name LIKE '" + EscapeSqlText(fbProduct.Text) + "'";
+                    strQuery += " AND p.name LIKE '" + EscapeSqlText(fbProduct.Text) + "'";
                 }
 
                 if (cmbProductCategory.SelectedIndex > 0)
                 {
-                    strQuery1 += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
+                    strQuery += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
                 }
             }
-            strQuery1 += " GROUP BY s.pcode, s.scode_o ";
+            strQuery += " GROUP BY s.pcode, s.scode_o ";
 
             if (GetPreQtySQL_Dt == null)
             {
-                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery1, true, false);
+                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery, true, false);
             }
             else
             {
-                DataTable dummyDt = GVar.Db.GetDataTable(strQuery1, true, false);
-                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, dummyDt);
+                DataTable tmpDt = GVar.Db.GetDataTable(strQuery, true, false);
+                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, tmpDt);
             }
 
-            strQuery1 = string.Empty;
+            strQuery = string.Empty;
             // 6.1 세트출고
-            strQuery1 += " SELECT 7 AS iType,  t.pcode as pcode, s.scode, SUM(t.qty)*-1 AS pre_qty ";
-            strQuery1 += " FROM (((sale_m AS m ";
-            strQuery1 += " INNER JOIN sale_d AS s ON (m.midx = s.midx)) ";
-            strQuery1 += " INNER JOIN sale_d_set AS t ON (s.midx = t.midx AND s.seq = t.seq)) ";
-            strQuery1 += " INNER JOIN product_m as p on (p.code = t.pcode)) ";
+            strQuery += " SELECT 7 AS iType,  t.pcode as pcode, s.scode, SUM(t.qty)*-1 AS pre_qty ";
+            strQuery += " FROM (((sale_m AS m ";
+            strQuery += " INNER JOIN sale_d AS s ON (m.midx = s.midx)) ";
+            strQuery += " INNER JOIN sale_d_set AS t ON (s.midx = t.midx AND s.seq = t.seq)) ";
+            strQuery += " INNER JOIN product_m as p on (p.code = t.pcode)) ";
 
             if (GMod.ConvertToInt(fbProduct.Code) <= 0 && cmbProductCategory.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
+                strQuery += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
+                strQuery += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
             }
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
+                strQuery += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
             }
 
             if (chkTerm.IsChecked == true)
             {
-                strQuery1 += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
+                strQuery += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", sDateFrom, sDateTo);
             }
             else
             {
-                strQuery1 += " WHERE 1 <> 1 ";
+                strQuery += " WHERE 1 <> 1 ";
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
+                strQuery = strQuery + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
             }
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                strQuery1 = strQuery1 + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
+                strQuery = strQuery + "  AND pc3.code = " + cmbProductGroup2.SelectedValue;
             }
 
             if (cmbOffice.SelectedIndex > 0)
             {
-                strQuery1 += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
+                strQuery += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
             }
 
             if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
-                strQuery1 += " AND t.pcode = " + fbProduct.Code;
+                strQuery += " AND t.pcode = " + fbProduct.Code;
             }
             else
             {
                 if (fbProduct.Text != string.Empty)
                 {
-                    strQuery1 += " AND t.pcode IN ( SELECT child_pcode FROM product_set AS pset INNER JOIN product_m AS pm ON (pset.child_pcode = pm.code) WHERE pm.name LIKE '" + EscapeSqlText(fbProduct.Text);
-                    strQuery1 += "')";
+                    strQuery += " AND t.pcode IN ( SELECT child_pcode FROM product_set AS pset INNER JOIN product_m AS pm ON (pset.child_pcode = pm.code) WHERE pm.name LIKE '" + EscapeSqlText(fbProduct.Text);
+                    strQuery += "')";
                 }
                 if (cmbProductCategory.SelectedIndex > 0)
                 {
-                    strQuery1 += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
+                    strQuery += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
                 }
             }
-            strQuery1 += " AND t.pcode <> 1 ";
-            strQuery1 = strQuery1 + " AND s.slip_type <> " + 11;
-            strQuery1 += " GROUP BY t.pcode, s.scode ";
+            strQuery += " AND t.pcode <> 1 ";
+            strQuery = strQuery + " AND s.slip_type <> " + 11;
+            strQuery += " GROUP BY t.pcode, s.scode ";
 
             if (GetPreQtySQL_Dt == null)
             {
-                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery1, true, false);
+                GetPreQtySQL_Dt = GVar.Db.GetDataTable(strQuery, true, false);
             }
             else
             {
-                DataTable dummyDt = GVar.Db.GetDataTable(strQuery1, true, false);
-                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, dummyDt);
+                DataTable tmpDt = GVar.Db.GetDataTable(strQuery, true, false);
+                GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, tmpDt);
             }
 
             DataTable result = GetPreQtySQL_Dt;
