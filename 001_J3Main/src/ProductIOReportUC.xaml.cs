@@ -252,12 +252,12 @@ namespace J3Main
 		{
 			bool ret = false;
 
-			string value = string.Empty;
+			string sql = string.Empty;
 
-			value = " SELECT set_yn FROM product_m";
-			value += " WHERE code = " + pcode;
+			sql = " SELECT set_yn FROM product_m";
+			sql += " WHERE code = " + pcode;
 
-			DataRow row = GVar.Db.GetDataRow(value);
+			DataRow row = GVar.Db.GetDataRow(sql);
 			if (row != null)
 			{
 				if (row.Table.Rows.Count > 0)
