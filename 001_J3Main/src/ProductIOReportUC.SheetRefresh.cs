@@ -28,7 +28,7 @@ namespace J3Main
             Cursor = Cursors.Wait;
 
             string sql = string.Empty;
-            string columnsSql = string.Empty;
+            string productSql = string.Empty;
             string sqlCond = string.Empty;
             string baseDay = Options.GetLastBeginMonth(GVar.Db, dtpDate.SelectedDate1) + "-01";
             if (baseDay == "0000-00-01") baseDay = "1900-01-01";
@@ -61,42 +61,42 @@ namespace J3Main
             }
 
             // 제품테이블 쿼리.
-            columnsSql = "SELECT p.code AS keycode, p.code1, p.code2,  p.name, p.norm, p.unit, p.packqty, p.set_yn ";
-            columnsSql += " FROM product_m AS p";
+            productSql = "SELECT p.code AS keycode, p.code1, p.code2,  p.name, p.norm, p.unit, p.packqty, p.set_yn ";
+            productSql += " FROM product_m AS p";
             if ((fbProduct.Text == string.Empty || !(GMod.ConvertToInt(fbProduct.Code) > 0)) && cmbProductCategory.SelectedIndex > 0)
             {
-                columnsSql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
+                productSql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                columnsSql += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
+                productSql += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
             }
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                columnsSql += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
+                productSql += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
             }
-            columnsSql += " WHERE 1=1 ";
-            columnsSql += " AND p.hidden = 0 ";
+            productSql += " WHERE 1=1 ";
+            productSql += " AND p.hidden = 0 ";
             if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
-                columnsSql += " AND p.code = " + fbProduct.Code;
+                productSql += " AND p.code = " + fbProduct.Code;
             }
             else
             {
                 if (fbProduct.Text != string.Empty)
                 {
-                    columnsSql += " AND p.name LIKE '" + EscapeSqlText(fbProduct.Text) + "'";
+                    productSql += " AND p.name LIKE '" + EscapeSqlText(fbProduct.Text) + "'";
                 }
                 if (cmbProductCategory.SelectedIndex > 0)
                 {
-                    columnsSql += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
+                    productSql += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
                 }
             }
 
             // 진행바
             var win = new WaitDialog(Owner, "자료조회 중입니다. 잠시만 기다려주세요...");
 
-            DataTable dtProduct = GVar.Db.GetDataTable(columnsSql, true, false);
+            DataTable dtProduct = GVar.Db.GetDataTable(productSql, true, false);
             if (dtProduct == null)
             {
                 Cursor = Cursors.Arrow;
@@ -114,13 +114,13 @@ namespace J3Main
             }
 
             // 출력순서.
-            string s = string.Empty;
-            if (buttonIndex == 0) { s = "keycode, scode, dealdate, sect "; }
-            else if (buttonIndex == 1) { s = "inoutDiv, keycode, scode, dealdate, sect "; }
-            else if (buttonIndex == 3) { s = "data_created, dealdate, keycode, scode"; }
-            else if (buttonIndex == 4) { s = "dealdate, data_updated, keycode, scode"; }
+            string sortOrder = string.Empty;
+            if (buttonIndex == 0) { sortOrder = "keycode, scode, dealdate, sect "; }
+            else if (buttonIndex == 1) { sortOrder = "inoutDiv, keycode, scode, dealdate, sect "; }
+            else if (buttonIndex == 3) { sortOrder = "data_created, dealdate, keycode, scode"; }
+            else if (buttonIndex == 4) { sortOrder = "dealdate, data_updated, keycode, scode"; }
 
-            dtInOut.DefaultView.Sort = s;
+            dtInOut.DefaultView.Sort = sortOrder;
             dtInOut = dtInOut.DefaultView.ToTable();
 
             // [전기이월 Datatable] 기초재고 포함
