@@ -242,14 +242,14 @@ namespace J3Main
 
             if (dtMain.Rows.Count > 0)
             {
-                double val = AddPreQtyRow(dtMain);
+                double preQtySum = AddPreQtyRow(dtMain);
                 dataGrid1.ItemsSource = dtMain;
 
                 string groupColumn = "pcode";
                 string[] totalColumns = new string[] { "in_qty", "out_qty" };
                 dataGrid1.AddSubTotalRowSingleIndicate(dtMain, groupColumn, totalColumns, "[소계]", "name");
                 dataGrid1.AddGrandTotalSummaryRow(dtMain, groupColumn, totalColumns, "[합계]", "name");
-                dtMain.Rows[dtMain.Rows.Count - 1]["norm"] = "이월계: " + val.ToString("#,##0");
+                dtMain.Rows[dtMain.Rows.Count - 1]["norm"] = "이월계: " + preQtySum.ToString("#,##0");
                 CalcCurQty(dtMain);
                 MjWpfForms.FloatMsg.Show(Properties.Resources.MSG_VIEW_SUCC);
             }
@@ -350,14 +350,14 @@ namespace J3Main
 
             if(m_dtTable.Rows.Count > 0)
             {
-                double val = AddPreQtyRow(m_dtTable);
+                double preQtySum = AddPreQtyRow(m_dtTable);
                 dataGrid1.ItemsSource = m_dtTable;
 
                 string groupColumn = "pcode";
                 string [] totalColumns = new string[] { "in_qty", "out_qty" };
                 dataGrid1.AddSubTotalRowSingleIndicate(m_dtTable, groupColumn, totalColumns, "[소계]", "name");
                 dataGrid1.AddGrandTotalSummaryRow(m_dtTable, groupColumn, totalColumns, "[합계]", "name");
-                m_dtTable.Rows[m_dtTable.Rows.Count - 1]["norm"] = "이월계: " + val.ToString("#,##0");
+                m_dtTable.Rows[m_dtTable.Rows.Count - 1]["norm"] = "이월계: " + preQtySum.ToString("#,##0");
                 CalcCurQty(m_dtTable);
             }
 
