@@ -9,9 +9,9 @@ namespace J3Main
   public partial class BuySaleTypeReportUC : MdiChildCommon
 	{
     /// <summary>
-    ///   ÁÖ¾î Áø Á¶°Ç¿¡ ¸Â´Â °æ¿ì DataGrid¿¡ Á¶È¸ÇÏ´Â ±â´ÉÀ» ¼öÇàÇÑ´Ù.
+    ///   주어 진 조건에 맞는 경우 DataGrid에 조회하는 기능을 수행한다.
     /// </summary>
-    /// <param name="sWHERE">Á¶È¸ À§ÇÑ Á¶°Ç ±¸¹®À» °¡Áø ¹®ÀÚ¿­</param>
+    /// <param name="sWHERE">조회 위한 조건 구문을 가진 문자열</param>
     private void Refresh_Sheet5(string sWHERE)
     {
       // Runs the monthly query for the chosen sum type and rebuilds the grid with one column per
@@ -22,7 +22,7 @@ namespace J3Main
       string sJoin    = String.Empty;
       string code     = String.Empty;
       
-      #region INNER JOIN ¿É¼Ç ¼³Á¤ (Ç°¸ñ/°Å·¡Ã³/´ã´çÀÚ/Á¦Á¶»ç/Ä«Å×°í¸®)
+      #region INNER JOIN 옵션 설정 (품목/거래처/담당자/제조사/카테고리)
       // Each optional join appended below closes one extra parenthesis, so every "(" opened here
       // needs a matching join later under the same condition. This SQL dialect needs the nesting
       // to chain joins.
@@ -42,7 +42,7 @@ namespace J3Main
       dataGrid5.Columns["prod_name"].Visible = false;
       dataGrid5.Columns["norm"].Visible = false;
       
-      #region ´ã´çÀÚ±âÁØ ¼±ÅÃ¿¡ µû¶ó (ÀÎÅÍ³Ý/´ã´çÀÚ)¿¡ µû¸¥ »óÀÌÇÑ INNERJOIN ¼³Á¤
+      #region 담당자기준 선택에 따라 (인터넷/담당자)에 따른 상이한 INNERJOIN 설정
       // Index 0 takes the staff member from the customer record, and any other choice takes it
       // from the trade line. The same expression is used in the join, the select and the grouping.
       if (CmbUserType.SelectedIndex == 0)
@@ -56,7 +56,7 @@ namespace J3Main
       #endregion
 
 
-      #region SELECT ¹® »ý¼ºÇÏ±â
+      #region SELECT 문 생성하기
       // The seven "(" match the seven fixed joins that follow, counting the load place join. Each
       // of those joins closes exactly one.
       sFROM = " FROM " + sJoin + "(((((((" + m_TableName_M + " AS s";
@@ -138,10 +138,10 @@ namespace J3Main
         sSumVal = "sd.qty";
 
 
-      #region SELECT ¹® »ý¼ºÇÏ±â
+      #region SELECT 문 생성하기
       switch (cmbSumType5.SelectedIndex)
       {
-        #region ±âÁØº°ÇÕ°è (Case 0)
+        #region 기준별합계 (Case 0)
         case 0:
           // These are empty placeholder columns. The label selected as cate_remarks is copied into
           // the single total row.
@@ -156,7 +156,7 @@ namespace J3Main
           break;
         #endregion
 
-        #region ´ã´çÀÚº°ÇÕ°è (Case 1)
+        #region 담당자별합계 (Case 1)
         case 1:
           sSQL = " SELECT "+ code +", u.name as charge_name, 0 as tot_amt, FORMAT(s.dealdate, 'yyyy-mm') AS dealdate";
                     sSQL += ", SUM(" + sSumVal + ") AS sumval";
@@ -171,7 +171,7 @@ namespace J3Main
           break;
         #endregion
 
-        #region °Å·¡Ã³º°ÇÕ°è (Case 2)
+        #region 거래처별합계 (Case 2)
         case 2:
           sSQL = " SELECT s.ccode, c.code1, c.comp_alias, 0 as tot_amt, FORMAT(s.dealdate, 'yyyy-mm') AS dealdate";
           sSQL += ", SUM(" + sSumVal + ") AS sumval";
@@ -185,7 +185,7 @@ namespace J3Main
           break;
         #endregion
 
-        #region Ç°¸ñº°ÇÕ°è (Case 3)
+        #region 품목별합계 (Case 3)
         case 3:
           sSQL = " SELECT sd.pcode as code, p.code1, sd.pname as prod_name, sd.pnorm as norm, 0 as tot_amt";
                     sSQL += ", FORMAT(s.dealdate, 'yyyy-mm') AS dealdate";
@@ -206,7 +206,7 @@ namespace J3Main
       #endregion
 
 
-      #region ¿¹¿ÜÃ³¸® Å¬·¡½º·¡ Ã³¸®ÇÏ±â
+      #region 예외처리 클래스래 처리하기
       try
       {
         m_dtTable = GVar.Db.GetDataTable(sSQL);
@@ -229,7 +229,7 @@ namespace J3Main
       #endregion
 
 
-      #region ÀÚ·áÇà½Ã Á¶È¸Ã³¸®
+      #region 자료행시 조회처리
       if (m_dtTable.Rows.Count > 0)
       {
         // Month columns from the previous query are removed first, or the same Date_ field names
