@@ -20,7 +20,7 @@ namespace J3Main
       string sFROM    = String.Empty;
       string sSumVal  = String.Empty;
       string sJoin    = String.Empty;
-      string code     = String.Empty;
+      string sChargeCode = String.Empty;
       
       #region INNER JOIN 옵션 설정 (품목/거래처/담당자/제조사/카테고리)
       // Each optional join appended below closes one extra parenthesis, so every "(" opened here
@@ -47,11 +47,11 @@ namespace J3Main
       // from the trade line. The same expression is used in the join, the select and the grouping.
       if (CmbUserType.SelectedIndex == 0)
       {
-        code = "c.charge_code";
+        sChargeCode = "c.charge_code";
       }
       else
       {
-        code = "sd.charge_code";
+        sChargeCode = "sd.charge_code";
       }
       #endregion
 
@@ -67,7 +67,7 @@ namespace J3Main
       // that have no row for that office.
       sFROM += " INNER JOIN product_d AS pd on (p.code = pd.pcode AND pd.ocode = " + GVar.LoginUser.OfficeCode + "))";
       sFROM += " INNER JOIN product_category AS pc on (p.prod_cate_code = pc.code))";
-      sFROM += " INNER JOIN employees AS u on (" + code + " = u.code))";
+      sFROM += " INNER JOIN employees AS u on (" + sChargeCode + " = u.code))";
 
       // The raw load place table is joined only when a load place is entered and no product code
       // above zero is chosen. Otherwise the grouped subquery keeps one row per office and product,
@@ -158,16 +158,16 @@ namespace J3Main
 
         #region 담당자별합계 (Case 1)
         case 1:
-          sSQL = " SELECT "+ code +", u.name as charge_name, 0 as tot_amt, FORMAT(s.dealdate, 'yyyy-mm') AS dealdate";
+          sSQL = " SELECT "+ sChargeCode +", u.name as charge_name, 0 as tot_amt, FORMAT(s.dealdate, 'yyyy-mm') AS dealdate";
                     sSQL += ", SUM(" + sSumVal + ") AS sumval";
               sSQL += sFROM;
               // Both orderings keep the rows of one staff code together, which
               // MakeNewTableWithBinding2 relies on.
-              sSQL += " GROUP BY u.name, " + code + ", FORMAT(s.dealdate, 'yyyy-mm')";
+              sSQL += " GROUP BY u.name, " + sChargeCode + ", FORMAT(s.dealdate, 'yyyy-mm')";
               if (cmbOrderBy5.SelectedIndex == 0)
-                sSQL += " ORDER BY u.name, " + code + ", FORMAT(s.dealdate, 'yyyy-mm')";
+                sSQL += " ORDER BY u.name, " + sChargeCode + ", FORMAT(s.dealdate, 'yyyy-mm')";
               else
-                sSQL += " ORDER BY " + code + ", FORMAT(s.dealdate, 'yyyy-mm')";
+                sSQL += " ORDER BY " + sChargeCode + ", FORMAT(s.dealdate, 'yyyy-mm')";
           break;
         #endregion
 
