@@ -47,7 +47,7 @@ namespace J3Main
             }
 
             sDateTo = dtpDate.SelectedDate1.ToString("yyyy-MM-dd");
-            sLastMonth = DbObject.Options.GetLastBeginMonth(GVar.Db, (DateTime)this.dtpDate.SelectedDate1);
+            sLastMonth = DbObject.Options.GetLastBeginMonth(GVar.Db, this.dtpDate.SelectedDate1);
             // The carried amount (b) runs from the first day of the opening-balance month through
             // SelectedDate1. It bridges the stored balance to the report range.
             sDateFrom = sLastMonth + "-01";
