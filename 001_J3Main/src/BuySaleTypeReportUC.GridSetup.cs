@@ -256,9 +256,9 @@ namespace J3Main
         }
 
         #endregion 그리드 스타일
-        #region 매입매출 처 담당자
+        #region 적재위치
 
-        //매입 매출 처 담당자
+        //적재위치 목록 (cmbLoadPlace)
         void InitLoadPlace(object _ocode, object _scode)
         {
             int ocode = 0;
@@ -331,7 +331,7 @@ namespace J3Main
             }
         }
 
-        #endregion 매입매출 처 담당자
+        #endregion 적재위치
         #region 분류별 상품
 
         // 상품검색
