@@ -20,7 +20,7 @@ namespace J3Main
         #region 스프레드 탭
 
         /// <summary>
-        /// 시트2 데이타 조회
+        /// 시트1 데이타 조회
         /// </summary>
         /// <param name="reloadData"></param>
         private void Refresh_Sheet1(bool reloadData = true)
