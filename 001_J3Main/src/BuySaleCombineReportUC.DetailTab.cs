@@ -183,64 +183,64 @@ namespace J3Main
 
         private void Refresh_Sheet2_1(string _sWHERE, string _sDateFrom, string LastMonth)
         {
-            var sbQuery = string.Empty;
+            var sQuery = string.Empty;
 
-            sbQuery = " SELECT a.*, 0 as buy_balance, 0 as sale_balance, 0 as setoff_balance FROM (";
-            sbQuery += " SELECT c.code, c.code1, b.begin_arrear as balance_buy, b.begin_recvbl as balance_sale";
-            sbQuery += ", c.comp_name, c.comp_alias, c.telno, c.hpno, c.faxno, c.ceo_name, CONCAT(c.zipcode , ' ', c.addr_m , ' ', c.addr_d) as address";
-            sbQuery += ", j1.ccode, j1.dealdate, j1.buy_price, j1.pay_price, j1.sale_price, j1.recv_price, j1.type";
-            sbQuery += " FROM ((customers as c";
-            sbQuery += " INNER JOIN customer_begin_balance as b on (c.code = b.ccode))";
-            sbQuery += " LEFT JOIN (";
+            sQuery = " SELECT a.*, 0 as buy_balance, 0 as sale_balance, 0 as setoff_balance FROM (";
+            sQuery += " SELECT c.code, c.code1, b.begin_arrear as balance_buy, b.begin_recvbl as balance_sale";
+            sQuery += ", c.comp_name, c.comp_alias, c.telno, c.hpno, c.faxno, c.ceo_name, CONCAT(c.zipcode , ' ', c.addr_m , ' ', c.addr_d) as address";
+            sQuery += ", j1.ccode, j1.dealdate, j1.buy_price, j1.pay_price, j1.sale_price, j1.recv_price, j1.type";
+            sQuery += " FROM ((customers as c";
+            sQuery += " INNER JOIN customer_begin_balance as b on (c.code = b.ccode))";
+            sQuery += " LEFT JOIN (";
 
-            sbQuery += Refresh_Sheet2_3(_sWHERE); // 외부에서 처리.
+            sQuery += Refresh_Sheet2_3(_sWHERE); // 외부에서 처리.
 
-            sbQuery += ") as j1 on (c.code = j1.ccode))";
+            sQuery += ") as j1 on (c.code = j1.ccode))";
 
             if (fbCustomersBuy.ResultMutiCode == null || fbCustomersBuy.ResultMutiCode == "")
             {
                 if (fbCustomersBuy.Code != string.Empty)
-                    sbQuery += " WHERE c.code = " + int.Parse(fbCustomersBuy.Code);
+                    sQuery += " WHERE c.code = " + int.Parse(fbCustomersBuy.Code);
             }
             else
             {
-                sbQuery += string.Format(" WHERE c.code {0}", fbCustomersBuy.ResultMutiCode);
+                sQuery += string.Format(" WHERE c.code {0}", fbCustomersBuy.ResultMutiCode);
             }
 
             if (fbCustomersBuy.Code == string.Empty)
             {
                 if (fbCustomersBuy.ResultMutiCode == "" || fbCustomersBuy.ResultMutiCode == null)
                 {
-                    sbQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
+                    sQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
                     if (checkbox1.IsChecked == true)
-                        sbQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
+                        sQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
                     if (cmbCustomerCategory.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
+                        sQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
                     if (cmbCustomerCategory2.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate2_code = " + cmbCustomerCategory2.SelectedValue;
+                        sQuery += " AND c.cust_cate2_code = " + cmbCustomerCategory2.SelectedValue;
                     if (cmbCustomerCategory3.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate3_code = " + cmbCustomerCategory3.SelectedValue;
-                    sbQuery += " AND c.hidden = 0";
+                        sQuery += " AND c.cust_cate3_code = " + cmbCustomerCategory3.SelectedValue;
+                    sQuery += " AND c.hidden = 0";
                 }
             }
 
             if (fbEmployees.Code != string.Empty && CmbUserType.SelectedIndex == 0)
-                sbQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
+                sQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
 
-            sbQuery += " AND b.yyyymm = " + LastMonth.Replace("-", "");
+            sQuery += " AND b.yyyymm = " + LastMonth.Replace("-", "");
 
-            sbQuery += " ORDER BY code, dealdate";
+            sQuery += " ORDER BY code, dealdate";
 
-            sbQuery += " ) as a";
+            sQuery += " ) as a";
 
             if (cmbOrderBY.SelectedIndex == 0)
-                sbQuery += " ORDER BY code, dealdate";
+                sQuery += " ORDER BY code, dealdate";
             else
-                sbQuery += " ORDER BY comp_name, comp_alias, dealdate";
+                sQuery += " ORDER BY comp_name, comp_alias, dealdate";
 
             try
             {
-                m_dtTable2_1 = GVar.Db.GetDataTable(sbQuery, true, false);
+                m_dtTable2_1 = GVar.Db.GetDataTable(sQuery, true, false);
             }
             catch (Exception e)
             {
@@ -250,36 +250,36 @@ namespace J3Main
 
         private void Refresh_Sheet2_2(string _sWHERE, string _sDateTo, string _sDateFrom, string _sLastMonth)
         {
-            var sbQuery = string.Empty;
-            var sbQuery2 = string.Empty;
+            var sQuery = string.Empty;
+            var sBrackets = string.Empty;
             if (cmbProductCategory.SelectedIndex > 0)
-                sbQuery2 += "(";
+                sBrackets += "(";
             if (cmbProductGroup1.SelectedIndex > 0)
-                sbQuery2 += "(";
+                sBrackets += "(";
             if (cmbProductGroup2.SelectedIndex > 0)
-                sbQuery2 += "(";
+                sBrackets += "(";
 
-            sbQuery = " SELECT a.code, SUM(a.buy_balance) as buy_balance, SUM(a.sale_balance) as sale_balance, a.comp_name, a.comp_alias FROM (";
-            sbQuery += " SELECT c.code, b.begin_arrear as buy_balance, b.begin_recvbl as sale_balance, c.comp_name, c.comp_alias";
-            sbQuery += " FROM customers as c";
-            sbQuery += " INNER JOIN customer_begin_balance as b on (c.code = b.ccode)";
-            sbQuery += " WHERE b.yyyymm = " + _sLastMonth.Replace("-", "") + " AND c.ocode = " + GVar.LoginUser.OfficeCode;
+            sQuery = " SELECT a.code, SUM(a.buy_balance) as buy_balance, SUM(a.sale_balance) as sale_balance, a.comp_name, a.comp_alias FROM (";
+            sQuery += " SELECT c.code, b.begin_arrear as buy_balance, b.begin_recvbl as sale_balance, c.comp_name, c.comp_alias";
+            sQuery += " FROM customers as c";
+            sQuery += " INNER JOIN customer_begin_balance as b on (c.code = b.ccode)";
+            sQuery += " WHERE b.yyyymm = " + _sLastMonth.Replace("-", "") + " AND c.ocode = " + GVar.LoginUser.OfficeCode;
 
             if (fbCustomersBuy.ResultMutiCode == "" || fbCustomersBuy.ResultMutiCode == null)
             {
                 if (fbCustomersBuy.Code != string.Empty)                        // 코드 검색
-                    sbQuery += " AND c.code = " + int.Parse(fbCustomersBuy.Code);
+                    sQuery += " AND c.code = " + int.Parse(fbCustomersBuy.Code);
             }
             else
             {
-                sbQuery += string.Format(" AND c.code {0}", fbCustomersBuy.ResultMutiCode);
+                sQuery += string.Format(" AND c.code {0}", fbCustomersBuy.ResultMutiCode);
             }
 
             if (fbEmployees.Code != string.Empty && CmbUserType.SelectedIndex == 0)         // 사원이 담당자일때
-                sbQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
+                sQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
             
-            sbQuery += " UNION ALL";        // 이월잔액 쿼리
-            sbQuery += " SELECT s.ccode as code, SUM(d.tot_amt) as buy_balance, 0 as sale_balance, c.comp_name, c.comp_alias";
+            sQuery += " UNION ALL";        // 이월잔액 쿼리
+            sQuery += " SELECT s.ccode as code, SUM(d.tot_amt) as buy_balance, 0 as sale_balance, c.comp_name, c.comp_alias";
 
             if (fbProduct.Code != ""
                 || fbProduct.ResultMutiCode != ""
@@ -288,77 +288,77 @@ namespace J3Main
                 || cmbProductGroup1.SelectedIndex > 0
                 || cmbProductGroup2.SelectedIndex > 0)
             {
-                sbQuery += " FROM " + sbQuery2 + "(((buy_m as s";
-                sbQuery += " INNER JOIN buy_d as d on (s.midx = d.midx))";
-                sbQuery += " INNER JOIN customers as c on (s.ccode = c.code))";
-                sbQuery += " INNER JOIN product_m as p on (d.pcode = p.code))";
+                sQuery += " FROM " + sBrackets + "(((buy_m as s";
+                sQuery += " INNER JOIN buy_d as d on (s.midx = d.midx))";
+                sQuery += " INNER JOIN customers as c on (s.ccode = c.code))";
+                sQuery += " INNER JOIN product_m as p on (d.pcode = p.code))";
             }
             else
             {
-                sbQuery += " FROM " + sbQuery2 + "((buy_m as s";
-                sbQuery += " INNER JOIN buy_d as d on (s.midx = d.midx))";
-                sbQuery += " INNER JOIN customers as c on (s.ccode = c.code))";
+                sQuery += " FROM " + sBrackets + "((buy_m as s";
+                sQuery += " INNER JOIN buy_d as d on (s.midx = d.midx))";
+                sQuery += " INNER JOIN customers as c on (s.ccode = c.code))";
             }
 
 
             if (cmbProductCategory.SelectedIndex > 0)
             {
-                sbQuery += " INNER JOIN product_category as pc1 on (p.prod_cate_code = pc1.code))";
+                sQuery += " INNER JOIN product_category as pc1 on (p.prod_cate_code = pc1.code))";
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                sbQuery += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code))";
+                sQuery += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code))";
             }
 
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                sbQuery += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code))";
+                sQuery += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code))";
             }
 
             if (fbCustomersBuy.ResultMutiCode == null || fbCustomersBuy.ResultMutiCode == "")
             {
                 if (fbCustomersBuy.Code != string.Empty)                        // 코드 검색
-                    sbQuery += " WHERE c.code = " + int.Parse(fbCustomersBuy.Code);
+                    sQuery += " WHERE c.code = " + int.Parse(fbCustomersBuy.Code);
             }
             else
             {
-                sbQuery += string.Format(" WHERE c.code {0}", fbCustomersBuy.ResultMutiCode);
+                sQuery += string.Format(" WHERE c.code {0}", fbCustomersBuy.ResultMutiCode);
             }
 
             if (fbCustomersBuy.Code == string.Empty)
             {
                 if (fbCustomersBuy.ResultMutiCode == "" || fbCustomersBuy.ResultMutiCode == null)
                 {
-                    sbQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
+                    sQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
                     if (checkbox1.IsChecked == true)
-                        sbQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
+                        sQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
                     if (cmbCustomerCategory.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
+                        sQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
                     if (cmbCustomerCategory2.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate2_code = " + cmbCustomerCategory2.SelectedValue;
+                        sQuery += " AND c.cust_cate2_code = " + cmbCustomerCategory2.SelectedValue;
                     if (cmbCustomerCategory3.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate3_code = " + cmbCustomerCategory3.SelectedValue;
-                    sbQuery += " AND c.hidden = 0";
+                        sQuery += " AND c.cust_cate3_code = " + cmbCustomerCategory3.SelectedValue;
+                    sQuery += " AND c.hidden = 0";
                 }
             }
 
             if (fbEmployees.Code != string.Empty)
             {
                 if (CmbUserType.SelectedIndex == 0)
-                    sbQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
+                    sQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
                 else
-                    sbQuery += " AND d.charge_code = " + int.Parse(fbEmployees.Code);
+                    sQuery += " AND d.charge_code = " + int.Parse(fbEmployees.Code);
             }
 
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
             {
                 if (GMod.ConvertToInt(fbProduct.Code) > 0)         // 상품코드 필터링.
-                    sbQuery += " AND p.code = " + int.Parse(fbProduct.Code);
+                    sQuery += " AND p.code = " + int.Parse(fbProduct.Code);
             }
             else
             {
-                sbQuery += string.Format(" AND p.code {0}", fbProduct.ResultMutiCode);
+                sQuery += string.Format(" AND p.code {0}", fbProduct.ResultMutiCode);
             }
 
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
@@ -366,26 +366,26 @@ namespace J3Main
                 if (fbProduct.Code == string.Empty)
                 {
                     if (fbProduct.Text != string.Empty)
-                        sbQuery += " AND p.name LIKE '" + fbProduct.Text.Replace("'", "''") + "'";
+                        sQuery += " AND p.name LIKE '" + fbProduct.Text.Replace("'", "''") + "'";
 
                     if (cmbProductCategory.SelectedIndex > 0)
-                        sbQuery += " AND pc1.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
+                        sQuery += " AND pc1.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
                 }
             }
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                sbQuery += " AND pc2.code = " + cmbProductGroup1.SelectedValue;
+                sQuery += " AND pc2.code = " + cmbProductGroup1.SelectedValue;
             }
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                sbQuery += " AND pc3.code = " + cmbProductGroup2.SelectedValue;
+                sQuery += " AND pc3.code = " + cmbProductGroup2.SelectedValue;
             }
 
-            sbQuery += string.Format(" AND s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", _sDateFrom, _sDateTo);
+            sQuery += string.Format(" AND s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", _sDateFrom, _sDateTo);
 
-            sbQuery += " GROUP BY s.ccode, c.comp_name, c.comp_alias";
+            sQuery += " GROUP BY s.ccode, c.comp_name, c.comp_alias";
 
-            sbQuery += " UNION ALL"; // 매출 쪽.
+            sQuery += " UNION ALL"; // 매출 쪽.
             if (fbProduct.Code != ""
                 || fbProduct.Text != ""
                 || fbProduct.ResultMutiCode != ""
@@ -393,78 +393,78 @@ namespace J3Main
                 || cmbProductGroup1.SelectedIndex > 0
                 || cmbProductGroup2.SelectedIndex > 0)
             {
-                sbQuery += " SELECT s.ccode as code, 0 as buy_balance, SUM(d.tot_amt) as sale_balance, c.comp_name, c.comp_alias";
-                sbQuery += " FROM " + sbQuery2 + "(((sale_m as s";
-                sbQuery += " INNER JOIN sale_d as d on (s.midx = d.midx))";
-                sbQuery += " INNER JOIN customers as c on (s.ccode = c.code))";
-                sbQuery += " INNER JOIN product_m as p on (d.pcode = p.code))";
+                sQuery += " SELECT s.ccode as code, 0 as buy_balance, SUM(d.tot_amt) as sale_balance, c.comp_name, c.comp_alias";
+                sQuery += " FROM " + sBrackets + "(((sale_m as s";
+                sQuery += " INNER JOIN sale_d as d on (s.midx = d.midx))";
+                sQuery += " INNER JOIN customers as c on (s.ccode = c.code))";
+                sQuery += " INNER JOIN product_m as p on (d.pcode = p.code))";
             }
             else
             {
-                sbQuery += " SELECT s.ccode as code, 0 as buy_balance, SUM(d.tot_amt) as sale_balance, c.comp_name, c.comp_alias";
-                sbQuery += " FROM " + sbQuery2 + "((sale_m as s";
-                sbQuery += " INNER JOIN sale_d as d on (s.midx = d.midx))";
-                sbQuery += " INNER JOIN customers as c on (s.ccode = c.code))";
+                sQuery += " SELECT s.ccode as code, 0 as buy_balance, SUM(d.tot_amt) as sale_balance, c.comp_name, c.comp_alias";
+                sQuery += " FROM " + sBrackets + "((sale_m as s";
+                sQuery += " INNER JOIN sale_d as d on (s.midx = d.midx))";
+                sQuery += " INNER JOIN customers as c on (s.ccode = c.code))";
             }
 
             if (cmbProductCategory.SelectedIndex > 0)
             {
-                sbQuery += " INNER JOIN product_category as pc1 on (p.prod_cate_code = pc1.code))";
+                sQuery += " INNER JOIN product_category as pc1 on (p.prod_cate_code = pc1.code))";
             }
 
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                sbQuery += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code))";
+                sQuery += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code))";
             }
 
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                sbQuery += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code))";
+                sQuery += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code))";
             }
 
             if (fbCustomersBuy.ResultMutiCode == null || fbCustomersBuy.ResultMutiCode == "")
             {
                 if (fbCustomersBuy.Code != string.Empty)                        // 코드 검색
-                    sbQuery += " WHERE c.code = " + int.Parse(fbCustomersBuy.Code);
+                    sQuery += " WHERE c.code = " + int.Parse(fbCustomersBuy.Code);
             }
             else
             {
-                sbQuery += string.Format(" WHERE c.code {0}", fbCustomersBuy.ResultMutiCode);
+                sQuery += string.Format(" WHERE c.code {0}", fbCustomersBuy.ResultMutiCode);
             }
 
             if (fbCustomersBuy.Code == string.Empty)
             {
                 if (fbCustomersBuy.ResultMutiCode == "" || fbCustomersBuy.ResultMutiCode == null)
                 {
-                    sbQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
+                    sQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
                     if (checkbox1.IsChecked == true)
-                        sbQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
+                        sQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
                     if (cmbCustomerCategory.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
+                        sQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
                     if (cmbCustomerCategory2.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate2_code = " + cmbCustomerCategory2.SelectedValue;
+                        sQuery += " AND c.cust_cate2_code = " + cmbCustomerCategory2.SelectedValue;
                     if (cmbCustomerCategory3.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate3_code = " + cmbCustomerCategory3.SelectedValue;
-                    sbQuery += " AND c.hidden = 0";
+                        sQuery += " AND c.cust_cate3_code = " + cmbCustomerCategory3.SelectedValue;
+                    sQuery += " AND c.hidden = 0";
                 }
             }
 
             if (fbEmployees.Code != string.Empty)
             {
                 if (CmbUserType.SelectedIndex == 0)
-                    sbQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
+                    sQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
                 else
-                    sbQuery += " AND d.charge_code = " + int.Parse(fbEmployees.Code);
+                    sQuery += " AND d.charge_code = " + int.Parse(fbEmployees.Code);
             }
 
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
             {
                 if (GMod.ConvertToInt(fbProduct.Code) > 0)         // 상품코드 필터링.
-                    sbQuery += " AND p.code = " + int.Parse(fbProduct.Code);
+                    sQuery += " AND p.code = " + int.Parse(fbProduct.Code);
             }
             else
             {
-                sbQuery += string.Format(" AND p.code {0}", fbProduct.ResultMutiCode);
+                sQuery += string.Format(" AND p.code {0}", fbProduct.ResultMutiCode);
             }
 
             if (fbProduct.ResultMutiCode == "" || fbProduct.ResultMutiCode == null)
@@ -472,125 +472,125 @@ namespace J3Main
                 if (fbProduct.Code == string.Empty)
                 {
                     if (fbProduct.Text != string.Empty)
-                        sbQuery += " AND p.name LIKE '" + fbProduct.Text.Replace("'", "''") + "'";
+                        sQuery += " AND p.name LIKE '" + fbProduct.Text.Replace("'", "''") + "'";
 
                     if (cmbProductCategory.SelectedIndex > 0)
-                        sbQuery += " AND pc1.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
+                        sQuery += " AND pc1.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
                 }
             }
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                sbQuery += " AND pc2.code = " + cmbProductGroup1.SelectedValue;
+                sQuery += " AND pc2.code = " + cmbProductGroup1.SelectedValue;
             }
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                sbQuery += " AND pc3.code = " + cmbProductGroup2.SelectedValue;
+                sQuery += " AND pc3.code = " + cmbProductGroup2.SelectedValue;
             }
 
-            sbQuery += string.Format(" AND s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", _sDateFrom, _sDateTo);
+            sQuery += string.Format(" AND s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", _sDateFrom, _sDateTo);
 
-            sbQuery += " GROUP BY s.ccode, c.comp_name, c.comp_alias";
+            sQuery += " GROUP BY s.ccode, c.comp_name, c.comp_alias";
 
-            sbQuery += " UNION ALL";            // 출금
-            sbQuery += " SELECT s.ccode as code, SUM(s.amount + s.dc + s.usepoint) * -1 as buy_balance, 0 as sale_balance, c.comp_name, c.comp_alias";
-            sbQuery += " FROM payment as s";
-            sbQuery += " INNER JOIN customers as c on (s.ccode = c.code)";
+            sQuery += " UNION ALL";            // 출금
+            sQuery += " SELECT s.ccode as code, SUM(s.amount + s.dc + s.usepoint) * -1 as buy_balance, 0 as sale_balance, c.comp_name, c.comp_alias";
+            sQuery += " FROM payment as s";
+            sQuery += " INNER JOIN customers as c on (s.ccode = c.code)";
 
             if (fbCustomersBuy.ResultMutiCode == null || fbCustomersBuy.ResultMutiCode == "")
             {
                 if (fbCustomersBuy.Code != string.Empty)                        // 코드 검색
-                    sbQuery += " WHERE c.code = " + int.Parse(fbCustomersBuy.Code);
+                    sQuery += " WHERE c.code = " + int.Parse(fbCustomersBuy.Code);
             }
             else
             {
-                sbQuery += string.Format(" WHERE c.code {0}", fbCustomersBuy.ResultMutiCode);
+                sQuery += string.Format(" WHERE c.code {0}", fbCustomersBuy.ResultMutiCode);
             }
 
             if (fbCustomersBuy.Code == string.Empty)
             {
                 if (fbCustomersBuy.ResultMutiCode == "" || fbCustomersBuy.ResultMutiCode == null)
                 {
-                    sbQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
+                    sQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
                     if (checkbox1.IsChecked == true)
-                        sbQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
+                        sQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
                     if (cmbCustomerCategory.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
+                        sQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
                     if (cmbCustomerCategory2.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate2_code = " + cmbCustomerCategory2.SelectedValue;
+                        sQuery += " AND c.cust_cate2_code = " + cmbCustomerCategory2.SelectedValue;
                     if (cmbCustomerCategory3.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate3_code = " + cmbCustomerCategory3.SelectedValue;
-                    sbQuery += " AND c.hidden = 0";
+                        sQuery += " AND c.cust_cate3_code = " + cmbCustomerCategory3.SelectedValue;
+                    sQuery += " AND c.hidden = 0";
                 }
             }
 
             if (fbEmployees.Code != string.Empty)
             {
                 if (CmbUserType.SelectedIndex == 0)
-                    sbQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
+                    sQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
                 else
-                    sbQuery += " AND s.charge_code = " + int.Parse(fbEmployees.Code);
+                    sQuery += " AND s.charge_code = " + int.Parse(fbEmployees.Code);
             }
 
-            sbQuery += string.Format(" AND s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", _sDateFrom, _sDateTo);
+            sQuery += string.Format(" AND s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", _sDateFrom, _sDateTo);
 
-            sbQuery += " GROUP BY s.ccode, c.comp_name, c.comp_alias";
+            sQuery += " GROUP BY s.ccode, c.comp_name, c.comp_alias";
 
-            sbQuery += " UNION ALL";    // 입금
-            sbQuery += " SELECT s.ccode as code, 0 as buy_balance, SUM(s.amount + s.dc + s.usepoint) * -1 as sale_balance, c.comp_name, c.comp_alias";
-            sbQuery += " FROM receive as s";
-            sbQuery += " INNER JOIN customers as c on (s.ccode = c.code)";
+            sQuery += " UNION ALL";    // 입금
+            sQuery += " SELECT s.ccode as code, 0 as buy_balance, SUM(s.amount + s.dc + s.usepoint) * -1 as sale_balance, c.comp_name, c.comp_alias";
+            sQuery += " FROM receive as s";
+            sQuery += " INNER JOIN customers as c on (s.ccode = c.code)";
 
             if (fbCustomersBuy.ResultMutiCode == null || fbCustomersBuy.ResultMutiCode == "")
             {
                 if (fbCustomersBuy.Code != string.Empty)                        // 코드 검색
-                    sbQuery += " WHERE c.code = " + int.Parse(fbCustomersBuy.Code);
+                    sQuery += " WHERE c.code = " + int.Parse(fbCustomersBuy.Code);
             }
             else
             {
-                sbQuery += string.Format(" WHERE c.code {0}", fbCustomersBuy.ResultMutiCode);
+                sQuery += string.Format(" WHERE c.code {0}", fbCustomersBuy.ResultMutiCode);
             }
 
             if (fbCustomersBuy.Code == string.Empty)
             {
                 if (fbCustomersBuy.ResultMutiCode == "" || fbCustomersBuy.ResultMutiCode == null)
                 {
-                    sbQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
+                    sQuery += " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
                     if (checkbox1.IsChecked == true)
-                        sbQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
+                        sQuery += " AND c.biztype = " + (int)BizMode.BOTH;          // 매입 매출 사업자만.
                     if (cmbCustomerCategory.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
+                        sQuery += " AND c.cust_cate_code = " + cmbCustomerCategory.SelectedValue;
                     if (cmbCustomerCategory2.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate2_code = " + cmbCustomerCategory2.SelectedValue;
+                        sQuery += " AND c.cust_cate2_code = " + cmbCustomerCategory2.SelectedValue;
                     if (cmbCustomerCategory3.SelectedIndex > 0)
-                        sbQuery += " AND c.cust_cate3_code = " + cmbCustomerCategory3.SelectedValue;
-                    sbQuery += " AND c.hidden = 0";
+                        sQuery += " AND c.cust_cate3_code = " + cmbCustomerCategory3.SelectedValue;
+                    sQuery += " AND c.hidden = 0";
                 }
             }
 
             if (fbEmployees.Code != string.Empty)
             {
                 if (CmbUserType.SelectedIndex == 0)
-                    sbQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
+                    sQuery += " AND c.charge_code = " + int.Parse(fbEmployees.Code);
                 else
-                    sbQuery += " AND s.charge_code = " + int.Parse(fbEmployees.Code);
+                    sQuery += " AND s.charge_code = " + int.Parse(fbEmployees.Code);
             }
 
-            sbQuery += string.Format(" AND s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", _sDateFrom, _sDateTo);
+            sQuery += string.Format(" AND s.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", _sDateFrom, _sDateTo);
 
-            sbQuery += " GROUP BY s.ccode, c.comp_name, c.comp_alias";
+            sQuery += " GROUP BY s.ccode, c.comp_name, c.comp_alias";
 
-            sbQuery += " ORDER BY code";
+            sQuery += " ORDER BY code";
 
-            sbQuery += ") as a GROUP BY a.code, a.comp_name, a.comp_alias";
+            sQuery += ") as a GROUP BY a.code, a.comp_name, a.comp_alias";
 
             if (cmbOrderBY.SelectedIndex == 0)
-                sbQuery += " ORDER BY code";
+                sQuery += " ORDER BY code";
             else
-                sbQuery += " ORDER BY comp_name, comp_alias";
+                sQuery += " ORDER BY comp_name, comp_alias";
 
             try
             {
-                m_dtTable2_2 = GVar.Db.GetDataTable(sbQuery, true, false);
+                m_dtTable2_2 = GVar.Db.GetDataTable(sQuery, true, false);
             }
             catch (Exception e)
             {
