@@ -247,7 +247,7 @@ namespace J3Main
             double dBuySum = 0;
             double dSaleSum = 0;
             double dSetoffSum = 0;
-            double dSumRamain = 0;
+            double dSumRemain = 0;
 
             dataGrid2.BeginDataUpdate();
             for (int j = 0; j < _iRowCount; j++)
@@ -290,26 +290,26 @@ namespace J3Main
                             _dr["sale_balance"] = dSaleSum = double.Parse(m_dtTable2_2.Rows[m]["sale_balance"].ToString());
                             // Carry-forward setoff is receivable minus payable. For example, sale
                             // balance 500 and buy balance 200 give 300.
-                            dSumRamain = double.Parse(m_dtTable2_2.Rows[m]["sale_balance"].ToString()) - double.Parse(m_dtTable2_2.Rows[m++]["buy_balance"].ToString());
+                            dSumRemain = double.Parse(m_dtTable2_2.Rows[m]["sale_balance"].ToString()) - double.Parse(m_dtTable2_2.Rows[m++]["buy_balance"].ToString());
                         }
                         else
                         {
                             _dr["buy_balance"] = dBuySum = 0;
                             _dr["sale_balance"] = dSaleSum = 0;
-                            dSumRamain = 0;
+                            dSumRemain = 0;
                         }
                     }
                     else
                     {
                         _dr["buy_balance"] = dBuySum = 0;
                         _dr["sale_balance"] = dSaleSum = 0;
-                        dSumRamain = 0;
+                        dSumRemain = 0;
                     }
 
                     // This adds to the field instead of assigning it, so the total keeps earlier
                     // values unless it is cleared before the call.
-                    m_TotalPreValance2 += dSumRamain;
-                    _dr["setoff_balance"] = dSumRamain;
+                    m_TotalPreValance2 += dSumRemain;
+                    _dr["setoff_balance"] = dSumRemain;
 
                     if (_table.Rows[j]["dealdate"] != System.DBNull.Value && _table.Rows[j]["dealdate"].ToString() != string.Empty)
                     {
@@ -334,8 +334,8 @@ namespace J3Main
                         // rule below.
                         _table.Rows[j]["buy_balance"] = dBuySum += double.Parse(_table.Rows[j]["buy_price"].ToString()) - double.Parse(_table.Rows[j]["pay_price"].ToString());
                         _table.Rows[j]["sale_balance"] = dSaleSum += double.Parse(_table.Rows[j]["sale_price"].ToString()) - double.Parse(_table.Rows[j]["recv_price"].ToString());
-                        dSumRamain = double.Parse(_table.Rows[j]["sale_balance"].ToString()) - double.Parse(_table.Rows[j]["buy_balance"].ToString());
-                        _table.Rows[j]["setoff_balance"] = dSumRamain;
+                        dSumRemain = double.Parse(_table.Rows[j]["sale_balance"].ToString()) - double.Parse(_table.Rows[j]["buy_balance"].ToString());
+                        _table.Rows[j]["setoff_balance"] = dSumRemain;
                     }
                 }
             }
@@ -353,22 +353,22 @@ namespace J3Main
             string _sWHERE = string.Empty;
             string _sWHERE2 = string.Empty;
 
-            string LastMonth;
+            string sDateFrom;
             string lastBeginMonth = J3Main.DbObject.Options.GetLastBeginMonth(GVar.Db, dtpDate.SelectedDate1);
             // "0000-00" means no beginning month is set. The fallback date then sits before any
             // real deal date.
             if (lastBeginMonth != "0000-00")
             {
-                LastMonth = lastBeginMonth + "-01";
+                sDateFrom = lastBeginMonth + "-01";
             }
             else
             {
-                LastMonth = "0000-01-01";
+                sDateFrom = "0000-01-01";
             }
-            var DateProduct = dtpDate.SelectedDate1;
+            var startDate = dtpDate.SelectedDate1;
             // This is the day before the period start. The first of a month gives the last day of
             // the previous month.
-            string preDate = DateProduct.AddDays(-1).ToString("yyyy-MM-dd");
+            string preDate = startDate.AddDays(-1).ToString("yyyy-MM-dd");
             _sWHERE = " WHERE c.ocode = " + GVar.LoginUser.OfficeCode;
 
             if (fbCustomersBuy.ResultMutiCode == "" || fbCustomersBuy.ResultMutiCode == null)
@@ -399,7 +399,7 @@ namespace J3Main
                     _sWHERE += " AND c.hidden = 0";
                 }
             } 
-            Refresh_Sheet3_1(_sWHERE, LastMonth, lastBeginMonth);
+            Refresh_Sheet3_1(_sWHERE, sDateFrom, lastBeginMonth);
 
             // When filtering by line-level staff, the carry-forward balances are zero: one row per
             // customer of the sheet, in its order, so AddPreBalanceRow3 still adds the period.
@@ -425,7 +425,7 @@ namespace J3Main
             }
             else
             {
-                Refresh_Sheet3_2(_sWHERE, preDate, LastMonth, lastBeginMonth); // 이월잔액 읽기
+                Refresh_Sheet3_2(_sWHERE, preDate, sDateFrom, lastBeginMonth); // 이월잔액 읽기
             }
             Cursor = System.Windows.Input.Cursors.Arrow;
 
