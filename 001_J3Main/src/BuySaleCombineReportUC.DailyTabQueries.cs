@@ -19,22 +19,22 @@ namespace J3Main
         private void Refresh_Sheet1_2(string _sWHERE, string _sDateTo, string _sDateFrom, string _sLastMonth)
         {
             string sSQL = string.Empty;
-            string sGROUP = string.Empty;
+            string sBrackets = string.Empty;
 
             _sDateTo = DateTime.Parse(_sDateTo).ToString("yyyy-MM-dd");
             _sDateFrom = DateTime.Parse(_sDateFrom).ToString("yyyy-MM-dd");
 
             if(cmbProductCategory.SelectedIndex > 0)
             {
-                sGROUP += "(";
+                sBrackets += "(";
             }
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                sGROUP += "(";
+                sBrackets += "(";
             }
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                sGROUP += "(";
+                sBrackets += "(";
             }
 
             sSQL = " SELECT a.code, SUM(a.sumtot) as sumtot, a.comp_name, a.comp_alias ";
@@ -69,14 +69,14 @@ namespace J3Main
             if(this.fbProduct.Code != "" || this.fbProduct.ResultMutiCode != "" || this.fbProduct.ResultMutiCode != null ||
                 cmbProductCategory.SelectedIndex != 0 || cmbProductGroup1.SelectedIndex > 0 || cmbProductGroup2.SelectedIndex > 0)
             {
-                sSQL += " FROM " + sGROUP + "(((buy_m as a";
+                sSQL += " FROM " + sBrackets + "(((buy_m as a";
                 sSQL += " INNER JOIN buy_d as b on (a.midx = b.midx))";
                 sSQL += " INNER JOIN customers as c on (a.ccode = c.code))";
                 sSQL += " INNER JOIN product_m as p on (b.pcode = p.code))";
             }
             else
             {
-                sSQL += " FROM " + sGROUP + "((buy_m as a";
+                sSQL += " FROM " + sBrackets + "((buy_m as a";
                 sSQL += " INNER JOIN buy_d as b on (a.midx = b.midx))";
                 sSQL += " INNER JOIN customers as c on (a.ccode = c.code))";
             }
@@ -147,14 +147,14 @@ namespace J3Main
             if (this.fbProduct.Code != "" || this.fbProduct.Text != "" || this.fbProduct.ResultMutiCode != "" ||
                 cmbProductCategory.SelectedIndex > 0 || cmbProductGroup1.SelectedIndex > 0 || cmbProductGroup2.SelectedIndex > 0)
             {
-                sSQL += " FROM " + sGROUP + "(((sale_m as a";
+                sSQL += " FROM " + sBrackets + "(((sale_m as a";
                 sSQL += " INNER JOIN sale_d as b on (a.midx = b.midx))";
                 sSQL += " INNER JOIN customers as c on (a.ccode = c.code))";
                 sSQL += " INNER JOIN product_m as p on (b.pcode = p.code))";
             }
             else
             {
-                sSQL += " FROM " + sGROUP + "((sale_m as a";
+                sSQL += " FROM " + sBrackets + "((sale_m as a";
                 sSQL += " INNER JOIN sale_d as b on (a.midx = b.midx))";
                 sSQL += " INNER JOIN customers as c on (a.ccode = c.code))";
             }
@@ -285,21 +285,21 @@ namespace J3Main
 		private string Refresh_Sheet1_3(string _sWHERE)
 		{
 			string sSQL = string.Empty;
-            string sGROUP = string.Empty;
+            string sBrackets = string.Empty;
             DateTime dtFrom = DateTime.Parse(dtpDate.Text1);
             DateTime dtTo = DateTime.Parse(dtpDate.Text2);
 
             if (cmbProductCategory.SelectedIndex > 0)
             {
-                sGROUP += "(";
+                sBrackets += "(";
             }
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                sGROUP += "(";
+                sBrackets += "(";
             }
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                sGROUP += "(";
+                sBrackets += "(";
             }
 
             sSQL = " SELECT a.ccode, a.dealdate";
@@ -313,7 +313,7 @@ namespace J3Main
 				sSQL += ", b.tot_amt - b.vat as buy_tot";
 			}
 			sSQL += ", 0 as sale_tot, b.midx, b.seq, b.taxno, '매입' as type";
-            sSQL += " FROM " + sGROUP + "(((buy_m as a";
+            sSQL += " FROM " + sBrackets + "(((buy_m as a";
 			sSQL += " INNER JOIN buy_d as b on (a.midx = b.midx))";
 			sSQL += " INNER JOIN customers as c on (a.ccode = c.code))";
 			sSQL += " INNER JOIN product_m as p on (b.pcode = p.code))";
@@ -390,7 +390,7 @@ namespace J3Main
 				sSQL += ", b.tot_amt - b.vat as sale_tot";
 			}
 			sSQL += ", b.midx, b.seq, b.taxno, '매출' as type";
-            sSQL += " FROM " + sGROUP + "(((sale_m as a";
+            sSQL += " FROM " + sBrackets + "(((sale_m as a";
 			sSQL += " INNER JOIN sale_d as b on (a.midx = b.midx))";
 			sSQL += " INNER JOIN customers as c on (a.ccode = c.code))";
 			sSQL += " INNER JOIN product_m as p on (b.pcode = p.code))";

@@ -97,19 +97,19 @@ namespace J3Main {
 
         private void Refresh_Sheet5_1(string _sWHERE) {
             string sSQL = string.Empty;
-            string sTRIM = string.Empty;
+            string sBrackets = string.Empty;
 
             if (cmbProductCategory.SelectedIndex > 0) {
                 // Jet SQL needs every extra join wrapped in its own parentheses, so one "(" is
                 // prefixed for each optional category join, and each of those joins ends with ")".
                 // With two category filters, the FROM starts with "((".
-                sTRIM += "(";
+                sBrackets += "(";
             }
             if (cmbProductGroup1.SelectedIndex > 0) {
-                sTRIM += "(";
+                sBrackets += "(";
             }
             if (cmbProductGroup2.SelectedIndex > 0) {
-                sTRIM += "(";
+                sBrackets += "(";
             }
 
             // Each inner row fills only one of buy_price and sale_price and puts 0 in the other,
@@ -131,13 +131,13 @@ namespace J3Main {
                 if (fbProduct.Code != "" || fbProduct.ResultMutiCode != "" || fbProduct.ResultMutiCode != null 
                     || cmbProductCategory.SelectedIndex != 0 || cmbProductGroup1.SelectedIndex > 0 || cmbProductGroup2.SelectedIndex > 0)
                 {
-                    sSQL += " FROM " + sTRIM + "(((buy_m as s";
+                    sSQL += " FROM " + sBrackets + "(((buy_m as s";
                     sSQL += " INNER JOIN buy_d as d on (s.midx = d.midx))";
                     sSQL += " INNER JOIN customers as c on (s.ccode = c.code))";
                     sSQL += " INNER JOIN product_m as p on (d.pcode = p.code))";
                 }
                 else { 
-                    sSQL += " FROM " + sTRIM + "((buy_m as s";
+                    sSQL += " FROM " + sBrackets + "((buy_m as s";
                     sSQL += " INNER JOIN buy_d as d on (s.midx = d.midx))";
                     sSQL += " INNER JOIN customers as c on (s.ccode = c.code))";
                 }
@@ -203,7 +203,7 @@ namespace J3Main {
                 sSQL += ",SUM(d.cost_amt) as buy_price, 0 as sale_price";
                 if (fbProduct.Code != "" || fbProduct.ResultMutiCode != "" || fbProduct.ResultMutiCode != null 
                     || cmbProductCategory.SelectedIndex != 0 || cmbProductGroup1.SelectedIndex > 0 || cmbProductGroup2.SelectedIndex > 0) {
-                    sSQL += " FROM " + sTRIM + "(((sale_m as s";
+                    sSQL += " FROM " + sBrackets + "(((sale_m as s";
                     sSQL += " INNER JOIN sale_d as d on (s.midx = d.midx))";
                     sSQL += " INNER JOIN customers as c on (s.ccode = c.code))";
                     sSQL += " INNER JOIN product_m as p on (d.pcode = p.code))";
@@ -270,13 +270,13 @@ namespace J3Main {
             }
             if (fbProduct.Code != "" || fbProduct.ResultMutiCode != "" || fbProduct.ResultMutiCode != null 
                 || cmbProductCategory.SelectedIndex != 0 || cmbProductGroup1.SelectedIndex > 0 || cmbProductGroup2.SelectedIndex > 0) {
-                sSQL += " FROM " + sTRIM + "(((sale_m as s";
+                sSQL += " FROM " + sBrackets + "(((sale_m as s";
                 sSQL += " INNER JOIN sale_d as d on (s.midx = d.midx))";
                 sSQL += " INNER JOIN customers as c on (s.ccode = c.code))";
                 sSQL += " INNER JOIN product_m as p on (d.pcode = p.code))";
             }
             else {
-                sSQL += " FROM " + sTRIM + "((sale_m as s";
+                sSQL += " FROM " + sBrackets + "((sale_m as s";
                 sSQL += " INNER JOIN sale_d as d on (s.midx = d.midx))";
                 sSQL += " INNER JOIN customers as c on (s.ccode = c.code))";
             }
