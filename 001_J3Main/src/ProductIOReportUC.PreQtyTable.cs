@@ -567,10 +567,7 @@ namespace J3Main
                 GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, tmpDt);
             }
 
-            DataTable result = GetPreQtySQL_Dt;
-            string[] sumColumns = new string[] { "pre_qty" };
-            DataTable dtResult = GetGroupBySum(result, sumColumns, new string[] { "pcode", "scode"}, true);
-            return dtResult;
+            return GetGroupBySum(GetPreQtySQL_Dt, new string[] { "pre_qty" }, new string[] { "pcode", "scode"}, true);
         }
 
         private DataTable GetGroupBySum(DataTable dt, string[] sumColumnNames, string[] groupByColumnNames, bool reAllColumn)
