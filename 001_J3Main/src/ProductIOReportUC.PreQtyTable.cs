@@ -627,10 +627,10 @@ namespace J3Main
                     {
                         foreach (string colName in sumColumnNames)
                         {
-                            double sum1 = 0, sum2 = 0;
-                            double.TryParse(dtResult.Rows[i][colName].ToString(), out sum1);
-                            double.TryParse(datarow[colName].ToString(), out sum2);
-                            dtResult.Rows[i][colName] = sum1 + sum2;
+                            double groupSum = 0, rowValue = 0;
+                            double.TryParse(dtResult.Rows[i][colName].ToString(), out groupSum);
+                            double.TryParse(datarow[colName].ToString(), out rowValue);
+                            dtResult.Rows[i][colName] = groupSum + rowValue;
                         }
                     }
                 }
