@@ -559,10 +559,9 @@ namespace J3Main
 
         private void Image_expand(string _path)
         {
-            var stFilePath = "";
             // The source's URI string goes to the shell, which opens it with the associated
             // program. Start throws if no program is associated or the target does not exist.
-            System.Diagnostics.Process.Start(stFilePath + _path);
+            System.Diagnostics.Process.Start(_path);
         }
 
         /// <summary>
@@ -671,8 +670,7 @@ namespace J3Main
             try
             {
                 var searchUri = new Uri(_data);
-                var result = new BitmapImage(searchUri);
-                _img.Source = result;
+                _img.Source = new BitmapImage(searchUri);
             }
             catch (Exception)
             {
