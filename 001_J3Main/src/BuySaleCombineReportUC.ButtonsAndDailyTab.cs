@@ -275,7 +275,7 @@ namespace J3Main
             dataGrid1.ItemsSource = null;
             // Clears the previous results first, so an early return leaves nothing stale on
             // screen.
-            m_dtTable1_1 = null; m_dtTable1_2 = null; m_TotalPreValance1 = 0.0f;
+            m_dtTable1_1 = null; m_dtTable1_2 = null; m_TotalPreBalance1 = 0.0f;
             
             this.Cursor = System.Windows.Input.Cursors.Wait;
             string WHERE = String.Empty; string WHERE_DATE = String.Empty;

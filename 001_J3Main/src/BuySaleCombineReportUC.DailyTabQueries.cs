@@ -564,7 +564,7 @@ namespace J3Main
 
                 if(int.Parse(_table.Rows[i]["isSubTotal"].ToString()) == 2)
                 {
-                    _table.Rows[i]["type"] = "[이월: " + m_TotalPreValance1.ToString("#,##0") + "]";
+                    _table.Rows[i]["type"] = "[이월: " + m_TotalPreBalance1.ToString("#,##0") + "]";
                     _table.Rows[i]["remainAmount"] = curTotBalance;
 
 					continue;
@@ -620,7 +620,7 @@ namespace J3Main
                         remain = 0;
                     }
                     
-                    m_TotalPreValance1 += remain;
+                    m_TotalPreBalance1 += remain;
 
                     if (_table.Rows[i]["dealdate"] != DBNull.Value && _table.Rows[i]["dealdate"].ToString() != string.Empty)
                     {

@@ -308,7 +308,7 @@ namespace J3Main
 
                     // This adds to the field instead of assigning it, so the total keeps earlier
                     // values unless it is cleared before the call.
-                    m_TotalPreValance2 += dSumRemain;
+                    m_TotalPreBalance2 += dSumRemain;
                     _dr["setoff_balance"] = dSumRemain;
 
                     if (_table.Rows[j]["dealdate"] != System.DBNull.Value && _table.Rows[j]["dealdate"].ToString() != string.Empty)
@@ -450,8 +450,8 @@ namespace J3Main
                     // reused to show the carry-forward setoff total, formatted with thousands
                     // separators, e.g. 1234567 as "1,234,567".
                     dataGrid3.AddGrandTotalSummaryRow(m_dtTable3_1, string.Empty, _setSumColumn, "[총 합계]", "code1");
-                    m_dtTable3_1.Rows[m_dtTable3_1.Rows.Count - 1]["comp_name"] = "[이월상계액: " + m_TotalPreValance3.ToString("#,##0") + "]";
-                    m_dtTable3_1.Rows[m_dtTable3_1.Rows.Count - 1]["comp_alias"] = "[이월상계액: " + m_TotalPreValance3.ToString("#,##0") + "]";
+                    m_dtTable3_1.Rows[m_dtTable3_1.Rows.Count - 1]["comp_name"] = "[이월상계액: " + m_TotalPreBalance3.ToString("#,##0") + "]";
+                    m_dtTable3_1.Rows[m_dtTable3_1.Rows.Count - 1]["comp_alias"] = "[이월상계액: " + m_TotalPreBalance3.ToString("#,##0") + "]";
 
                 }
 
@@ -501,7 +501,7 @@ namespace J3Main
                         }
 
                         _table.Rows[j]["setoff_balance"] = double.Parse(_table.Rows[j]["sale_balance"].ToString()) - double.Parse(_table.Rows[j]["buy_balance"].ToString());
-                        m_TotalPreValance3 += double.Parse(_table.Rows[j]["sale_pre_balance"].ToString()) - double.Parse(_table.Rows[j]["buy_pre_balance"].ToString());
+                        m_TotalPreBalance3 += double.Parse(_table.Rows[j]["sale_pre_balance"].ToString()) - double.Parse(_table.Rows[j]["buy_pre_balance"].ToString());
                     }
                     else
                     {

@@ -175,7 +175,7 @@ namespace J3Main
                 // 토탈.
                 string[] grandsumrow = new string[] { "buy_price", "pay_price", "buy_balance", "sale_price", "recv_price", "sale_balance", "setoff_balance" };
                 dataGrid2.AddGrandTotalSummaryRow(m_dtTable2_1, "", grandsumrow, "[총 합계]", "code1");
-                m_dtTable2_1.Rows[m_dtTable2_1.Rows.Count - 1]["type"] = "[이월상계액: " + m_TotalPreValance2.ToString("#,##0") + "]";
+                m_dtTable2_1.Rows[m_dtTable2_1.Rows.Count - 1]["type"] = "[이월상계액: " + m_TotalPreBalance2.ToString("#,##0") + "]";
 
                 MjWpfForms.FloatMsg.Show(Properties.Resources.MSG_VIEW_SUCC);
             }

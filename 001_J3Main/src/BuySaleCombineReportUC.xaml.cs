@@ -22,7 +22,7 @@ namespace J3Main
         private DataTable m_dtTable1_1 = null; //매입매출일계
         private DataTable m_dtTable1_2 = null; //매입매출일계_비과세
 
-        private double m_TotalPreValance1;
+        private double m_TotalPreBalance1;
 
         /// <summary>
         /// Besides the code, the detail tab also keeps the name and date range that were last used.
@@ -34,11 +34,11 @@ namespace J3Main
         private DataTable m_dtTable2_1 = null; //매입매출상세
         private DataTable m_dtTable2_2 = null; //매입매출상세_비과세
         private int m_custCount2 = 0;
-        private double m_TotalPreValance2;
+        private double m_TotalPreBalance2;
 
         private DataTable m_dtTable3_1 = null; //매입매출집계(담당 or 실적별)
         private DataTable m_dtTable3_2 = null; //매입매출집계(담당 or 실적별)_비과세
-        private double m_TotalPreValance3;
+        private double m_TotalPreBalance3;
 
         private DataTable m_dtTable4 = null; //품목별매입매출비교
 
