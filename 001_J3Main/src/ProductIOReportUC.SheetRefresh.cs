@@ -20,7 +20,7 @@ namespace J3Main
         #region 스프레드 탭
 
         /// <summary>
-        /// 시트2 데이타 조회
+        /// 시트1 데이타 조회
         /// </summary>
         /// <param name="reloadData"></param>
         private void Refresh_Sheet1(bool reloadData = true)
@@ -28,7 +28,7 @@ namespace J3Main
             Cursor = Cursors.Wait;
 
             string sql = string.Empty;
-            string columnsSql = string.Empty;
+            string productSql = string.Empty;
             string sqlCond = string.Empty;
             string baseDay = Options.GetLastBeginMonth(GVar.Db, dtpDate.SelectedDate1) + "-01";
             if (baseDay == "0000-00-01") baseDay = "1900-01-01";
@@ -61,42 +61,42 @@ namespace J3Main
             }
 
             // 제품테이블 쿼리.
-            columnsSql = "SELECT p.code AS keycode, p.code1, p.code2,  p.name, p.norm, p.unit, p.packqty, p.set_yn ";
-            columnsSql += " FROM product_m AS p";
+            productSql = "SELECT p.code AS keycode, p.code1, p.code2,  p.name, p.norm, p.unit, p.packqty, p.set_yn ";
+            productSql += " FROM product_m AS p";
             if ((fbProduct.Text == string.Empty || !(GMod.ConvertToInt(fbProduct.Code) > 0)) && cmbProductCategory.SelectedIndex > 0)
             {
-                columnsSql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
+                productSql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
             }
             if (cmbProductGroup1.SelectedIndex > 0)
             {
-                columnsSql += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
+                productSql += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
             }
             if (cmbProductGroup2.SelectedIndex > 0)
             {
-                columnsSql += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
+                productSql += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
             }
-            columnsSql += " WHERE 1=1 ";
-            columnsSql += " AND p.hidden = 0 ";
+            productSql += " WHERE 1=1 ";
+            productSql += " AND p.hidden = 0 ";
             if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
-                columnsSql += " AND p.code = " + fbProduct.Code;
+                productSql += " AND p.code = " + fbProduct.Code;
             }
             else
             {
                 if (fbProduct.Text != string.Empty)
                 {
-                    columnsSql += " AND p.name LIKE '" + EscapeSqlText(fbProduct.Text) + "'";
+                    productSql += " AND p.name LIKE '" + EscapeSqlText(fbProduct.Text) + "'";
                 }
                 if (cmbProductCategory.SelectedIndex > 0)
                 {
-                    columnsSql += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
+                    productSql += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
                 }
             }
 
             // 진행바
             var win = new WaitDialog(Owner, "자료조회 중입니다. 잠시만 기다려주세요...");
 
-            DataTable dtProduct = GVar.Db.GetDataTable(columnsSql, true, false);
+            DataTable dtProduct = GVar.Db.GetDataTable(productSql, true, false);
             if (dtProduct == null)
             {
                 Cursor = Cursors.Arrow;
@@ -114,13 +114,13 @@ namespace J3Main
             }
 
             // 출력순서.
-            string s = string.Empty;
-            if (buttonIndex == 0) { s = "keycode, scode, dealdate, sect "; }
-            else if (buttonIndex == 1) { s = "inoutDiv, keycode, scode, dealdate, sect "; }
-            else if (buttonIndex == 3) { s = "data_created, dealdate, keycode, scode"; }
-            else if (buttonIndex == 4) { s = "dealdate, data_updated, keycode, scode"; }
+            string sortOrder = string.Empty;
+            if (buttonIndex == 0) { sortOrder = "keycode, scode, dealdate, sect "; }
+            else if (buttonIndex == 1) { sortOrder = "inoutDiv, keycode, scode, dealdate, sect "; }
+            else if (buttonIndex == 3) { sortOrder = "data_created, dealdate, keycode, scode"; }
+            else if (buttonIndex == 4) { sortOrder = "dealdate, data_updated, keycode, scode"; }
 
-            dtInOut.DefaultView.Sort = s;
+            dtInOut.DefaultView.Sort = sortOrder;
             dtInOut = dtInOut.DefaultView.ToTable();
 
             // [전기이월 Datatable] 기초재고 포함
@@ -217,16 +217,16 @@ namespace J3Main
                 dr["inoutDiv"] = e.inoutDiv;
                 dr["data_created"] = e.data_created;
 
-                if (e.slip_type == 11)
+                if (e.slip_type == (int)SaleType.Discard)
                 {
                     dr["remarks"] = "반품(폐기)";
                     dtMain.Rows.Add(dr);
 
-                    DataRow dr2 = dtMain.NewRow();
-                    dr2.ItemArray = (object[])dr.ItemArray.Clone();
-                    dr2["out_qty"] = e.out_qty * -1;
-                    dr2["remarks"] = "폐기";
-                    dtMain.Rows.Add(dr2);
+                    DataRow wasteRow = dtMain.NewRow();
+                    wasteRow.ItemArray = (object[])dr.ItemArray.Clone();
+                    wasteRow["out_qty"] = e.out_qty * -1;
+                    wasteRow["remarks"] = "폐기";
+                    dtMain.Rows.Add(wasteRow);
                 }
                 else
                 {
@@ -242,14 +242,14 @@ namespace J3Main
 
             if (dtMain.Rows.Count > 0)
             {
-                double val = AddPreQtyRow(dtMain);
+                double preQtySum = AddPreQtyRow(dtMain);
                 dataGrid1.ItemsSource = dtMain;
 
                 string groupColumn = "pcode";
                 string[] totalColumns = new string[] { "in_qty", "out_qty" };
                 dataGrid1.AddSubTotalRowSingleIndicate(dtMain, groupColumn, totalColumns, "[소계]", "name");
                 dataGrid1.AddGrandTotalSummaryRow(dtMain, groupColumn, totalColumns, "[합계]", "name");
-                dtMain.Rows[dtMain.Rows.Count - 1]["norm"] = "이월계: " + val.ToString("#,##0");
+                dtMain.Rows[dtMain.Rows.Count - 1]["norm"] = "이월계: " + preQtySum.ToString("#,##0");
                 CalcCurQty(dtMain);
                 MjWpfForms.FloatMsg.Show(Properties.Resources.MSG_VIEW_SUCC);
             }
@@ -350,14 +350,14 @@ namespace J3Main
 
             if(m_dtTable.Rows.Count > 0)
             {
-                double val = AddPreQtyRow(m_dtTable);
+                double preQtySum = AddPreQtyRow(m_dtTable);
                 dataGrid1.ItemsSource = m_dtTable;
 
                 string groupColumn = "pcode";
                 string [] totalColumns = new string[] { "in_qty", "out_qty" };
                 dataGrid1.AddSubTotalRowSingleIndicate(m_dtTable, groupColumn, totalColumns, "[소계]", "name");
                 dataGrid1.AddGrandTotalSummaryRow(m_dtTable, groupColumn, totalColumns, "[합계]", "name");
-                m_dtTable.Rows[m_dtTable.Rows.Count - 1]["norm"] = "이월계: " + val.ToString("#,##0");
+                m_dtTable.Rows[m_dtTable.Rows.Count - 1]["norm"] = "이월계: " + preQtySum.ToString("#,##0");
                 CalcCurQty(m_dtTable);
             }
 

@@ -47,7 +47,7 @@ namespace J3Main
             }
 
             sDateTo = dtpDate.SelectedDate1.ToString("yyyy-MM-dd");
-            sLastMonth = DbObject.Options.GetLastBeginMonth(GVar.Db, (DateTime)this.dtpDate.SelectedDate1);
+            sLastMonth = DbObject.Options.GetLastBeginMonth(GVar.Db, this.dtpDate.SelectedDate1);
             // The carried amount (b) runs from the first day of the opening-balance month through
             // SelectedDate1. It bridges the stored balance to the report range.
             sDateFrom = sLastMonth + "-01";
@@ -64,7 +64,7 @@ namespace J3Main
                 sWHERE = " AND (c.ocode = " + cmbOffice.SelectedValue + ")";
             }
 
-            sWHERE += " AND (c.biztype = " + 2 + " OR c.biztype = " + (int)m_bizMode + ")";
+            sWHERE += " AND (c.biztype = " + (int)BizMode.BOTH + " OR c.biztype = " + (int)m_bizMode + ")";
 
             if (cmbCustomerCategory.SelectedIndex > 0)
             {
@@ -560,19 +560,19 @@ namespace J3Main
                 sModeKey = "SaleSaveUC_" + m_bizMode.ToString();
                 if (drv != null)
                 {
-                    SaleSaveUC SearchPanel = null;
+                    SaleSaveUC saleSavePanel = null;
                     // A panel already open for this biz mode is reused and reloaded with the
                     // slip's midx instead of opening a second one.
-                    SearchPanel = ((MainWindow)App.Current.MainWindow).GetPanelByTagName(sModeKey, true) as SaleSaveUC;
+                    saleSavePanel = ((MainWindow)App.Current.MainWindow).GetPanelByTagName(sModeKey, true) as SaleSaveUC;
 
-                    if (SearchPanel == null)
+                    if (saleSavePanel == null)
                     {
-                        SearchPanel = new SaleSaveUC(m_bizMode, int.Parse(drv["midx"].ToString()));
-                        ((MainWindow)App.Current.MainWindow).MdiChildShow(SearchPanel, false, true);
+                        saleSavePanel = new SaleSaveUC(m_bizMode, int.Parse(drv["midx"].ToString()));
+                        ((MainWindow)App.Current.MainWindow).MdiChildShow(saleSavePanel, false, true);
                     }
                     else
                     {
-                        SearchPanel.RefreshDataTable(int.Parse(drv["midx"].ToString()), -1);
+                        saleSavePanel.RefreshDataTable(int.Parse(drv["midx"].ToString()), -1);
                     }
                 }
             }
@@ -599,13 +599,13 @@ namespace J3Main
                 }
 
                 // 내부의 폼에서 파라미터를 변수에서 받고 그것을 그리드에 뿌림.
-                MdiChildCommon SearchPanel = new SaleManageUC(m_bizMode, sParams) as SaleManageUC;
+                MdiChildCommon saleManagePanel = new SaleManageUC(m_bizMode, sParams);
 
-                if (SearchPanel != null)
+                if (saleManagePanel != null)
                 {
                     MainWindow mainWindow = (MainWindow)App.Current.MainWindow;
-                    mainWindow.MdiChildClose(SearchPanel);
-                    mainWindow.MdiChildShow(SearchPanel, false, true);
+                    mainWindow.MdiChildClose(saleManagePanel);
+                    mainWindow.MdiChildShow(saleManagePanel, false, true);
                 }
             }
         }
