@@ -2,7 +2,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using MjLib.DB;
-using MsgBox = MjLib.MsgBox;
 
 namespace J3Main.DbObject
 {

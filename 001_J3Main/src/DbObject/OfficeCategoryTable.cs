@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using J3Main.Modules;
 using MjLib.DB;
-using MsgBox = MjLib.MsgBox;
 using MjLib;
 
 namespace J3Main.DbObject

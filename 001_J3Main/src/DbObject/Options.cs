@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Data.Common;
-using WPFMessageBox = System.Windows.MessageBox;
-using WPFMessageBoxResult = System.Windows.MessageBoxResult;
-using WPFMessageBoxButton = System.Windows.MessageBoxButton;
 
 using MjLib.DB;
 using J3Main.DbObject;

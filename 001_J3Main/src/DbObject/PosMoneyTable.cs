@@ -6,8 +6,6 @@ using System.Text;
 using MjLib;
 using MjLib.DB;
 using WPFMessageBox = System.Windows.MessageBox;
-using WPFMessageBoxResult = System.Windows.MessageBoxResult;
-using WPFMessageBoxButton = System.Windows.MessageBoxButton;
 using J3Main;
 
 namespace J3Main.DbObject

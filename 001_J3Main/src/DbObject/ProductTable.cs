@@ -9,9 +9,6 @@ using MjLib.DB;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
-using DataTable = System.Data.DataTable;
-using Database = MjLib.DB.Database;
-using DataRow = System.Data.DataRow;
 
 namespace J3Main.DbObject
 {
