@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using MjLib;
 using MjLib.DB;
-using WPFMessageBox = System.Windows.MessageBox;
+using System.Windows;
 using J3Main;
 
 namespace J3Main.DbObject
@@ -208,7 +208,7 @@ namespace J3Main.DbObject
            
             if (m_db.ExecuteNonQuery(sQuery) <= 0)
             {
-                WPFMessageBox.Show(Properties.Resources.MSG_DEL_FAIL);
+                MessageBox.Show(Properties.Resources.MSG_DEL_FAIL);
                 return false;
             }
 

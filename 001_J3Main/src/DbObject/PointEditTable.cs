@@ -5,7 +5,7 @@ using System.Text;
 
 using MjLib;
 using MjLib.DB;
-using WPFMessagebox = System.Windows.MessageBox;
+using System.Windows;
 using J3Main;
 
 namespace J3Main.DbObject
@@ -223,7 +223,7 @@ namespace J3Main.DbObject
             object oPoint = m_db.ExecuteScalar(sQuery);
             if (oPoint == null || oPoint.ToString() == string.Empty)
             {
-                WPFMessagebox.Show(Properties.Resources.MSG_DEL_FAIL);
+                MessageBox.Show(Properties.Resources.MSG_DEL_FAIL);
                 return false;
             }
             dEdit_Pt = double.Parse(oPoint.ToString());
@@ -235,7 +235,7 @@ namespace J3Main.DbObject
 
             if (m_db.ExecuteDeleteN(TABLE_NAME, KeyField, _code) <= 0)
             {
-                WPFMessagebox.Show(Properties.Resources.MSG_DEL_FAIL);
+                MessageBox.Show(Properties.Resources.MSG_DEL_FAIL);
                 return false;
             }
 

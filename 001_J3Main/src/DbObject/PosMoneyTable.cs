@@ -5,7 +5,7 @@ using System.Text;
 
 using MjLib;
 using MjLib.DB;
-using WPFMessageBox = System.Windows.MessageBox;
+using System.Windows;
 using J3Main;
 
 namespace J3Main.DbObject
@@ -117,7 +117,7 @@ namespace J3Main.DbObject
 
             if (m_db.ExecuteDeleteN(this.TableName, KeyField, _code) <= 0)
             {
-                WPFMessageBox.Show(Properties.Resources.MSG_DEL_FAIL);
+                MessageBox.Show(Properties.Resources.MSG_DEL_FAIL);
                 return false;
             }
 
