@@ -143,7 +143,7 @@ namespace J3Main.BaseClasses
                     //현금영수증 인쇄
                     PrintRcptCash(_mKey, _wnd);
                     break;
-                case 3:
+                case ReceiptType.WorkShift:
                     //정산서 인쇄
                     PrintRcptAccounts(_mKey, _wnd);
                     break;
@@ -222,7 +222,7 @@ namespace J3Main.BaseClasses
                         // Cash receipts default to 2 copies when the setting is missing.
                         m_iCopy = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_현금영수증매수", "2"));
                         break;
-                    case 3:
+                    case ReportType.Preview:
                         m_iCopy = 1;
                         break;
                 }

@@ -435,15 +435,15 @@ namespace J3Main.DbObject
                     {
                         drcrCol = "dr_amt";
                         crdrCol = "cr_amt";
-                        slipType1 = 3;
-                        slipType2 = 4;
+                        slipType1 = (int)AccountBookType.Debit;
+                        slipType2 = (int)AccountBookType.Credit;
                     }
                     else
                     {
                         drcrCol = "cr_amt";
                         crdrCol = "dr_amt";
-                        slipType1 = 4;
-                        slipType2 = 3;
+                        slipType1 = (int)AccountBookType.Credit;
+                        slipType2 = (int)AccountBookType.Debit;
                     }
 
                     //grp_no = i 인 상대계정 '10100' 입력금액의 SUM
