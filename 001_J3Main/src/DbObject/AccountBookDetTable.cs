@@ -404,7 +404,7 @@ namespace J3Main.DbObject
 
             double drSum = 0;
             double crSum = 0;
-            int cb = 0;
+            int grpCount = 0;
 
             // Rows are grouped in seq order. A new group starts each time the running debit total
             // equals the running credit total, so each group is one balanced run. For example, dr
@@ -414,17 +414,17 @@ namespace J3Main.DbObject
             {
                 if ( drSum == crSum )
                 {
-                    cb++;
+                    grpCount++;
                 }
 
-                _dr["grp_no"] = cb;
+                _dr["grp_no"] = grpCount;
 
                 drSum += _dr["dr_amt"] == DBNull.Value ? 0 : (double)_dr["dr_amt"];
                 crSum += _dr["cr_amt"] == DBNull.Value ? 0 : (double)_dr["cr_amt"];
             }
 
             //차변과 대변을 비교해서 작은 값을 구함
-            for (int i = 1; i <= cb; i++)
+            for (int i = 1; i <= grpCount; i++)
             {
                 for (int j = 0; j <= 1; j++)
                 {

@@ -91,12 +91,12 @@ namespace J3Main.DbObject
                 return null;
 
             string cmdText = string.Format("SELECT code FROM {0} WHERE {1} = {2}", TABLE_NAME, colName, originCode);
-            object obj = _db.ExecuteScalarObject(cmdText);
+            object code = _db.ExecuteScalarObject(cmdText);
             // No matching row gives null, not an empty string.
-            if (obj == null)
+            if (code == null)
                 return null;
 
-            return obj.ToString();
+            return code.ToString();
         }
 
         public static string GetName(string _code, MjLib.DB.Database _db)

@@ -48,11 +48,11 @@ namespace J3Main.DbObject
         /// <summary>숫자 키 문자열을 SQL에 넣을 수 있는 형태로 변환한다.</summary>
         private static string SqlNumber(string _value)
         {
-            long num;
+            long number;
             // A key arriving as a string becomes either a plain integer or the literal NULL:
             // "00012" becomes 12, and "12x" becomes NULL, which matches no row in an equality
             // comparison.
-            if (long.TryParse(_value, out num)) { return num.ToString(); }
+            if (long.TryParse(_value, out number)) { return number.ToString(); }
             return "NULL";
         }
 
