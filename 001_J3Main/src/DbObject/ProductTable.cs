@@ -1184,8 +1184,7 @@ namespace J3Main.DbObject
         /// <returns></returns>
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow newRow = base.GetNewRow(_dtTable);
-            return newRow;
+            return base.GetNewRow(_dtTable);
         }
 
         /// <summary>

@@ -29,8 +29,7 @@ namespace J3Main.DbObject
         // 새로운 DataRow 를 만든다
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow _drNew = base.GetNewRow(_dtTable);
-            return _drNew;
+            return base.GetNewRow(_dtTable);
         }
 
         #region 처리 함수
@@ -145,8 +144,7 @@ namespace J3Main.DbObject
         // 새로운 DataRow 를 만든다
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow _drNew = base.GetNewRow(_dtTable);
-            return _drNew;
+            return base.GetNewRow(_dtTable);
         }
 
         #region 처리 함수
