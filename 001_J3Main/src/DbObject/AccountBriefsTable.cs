@@ -224,8 +224,7 @@ namespace J3Main.DbObject
         {
             public Window GetFindWindow(object _parms)
             {
-                Window findWnd = new AcntBriefsFindWindow(_parms);
-                return findWnd;
+                return new AcntBriefsFindWindow(_parms);
             }
 
             public BaseClasses.FindWindowParamsBase GetFindParams()

@@ -148,8 +148,7 @@ namespace J3Main.DbObject
         {
             public Window GetFindWindow(object _parms)
             {
-                Window findWnd = new AcntCustomersFindWindow(_parms);
-                return findWnd;
+                return new AcntCustomersFindWindow(_parms);
             }
 
             public BaseClasses.FindWindowParamsBase GetFindParams()

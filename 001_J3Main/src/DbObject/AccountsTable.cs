@@ -259,14 +259,12 @@ namespace J3Main.DbObject
         {
             public Window GetFindWindow(object _parms)
             {
-                Window w = new AcntFindWindow(_parms);
-                return w;
+                return new AcntFindWindow(_parms);
             }
 
             public FindWindowParamsBase GetFindParams()
             {
-                FindWindowParamsBase parm = new AcntFindWindow.Params("");
-                return parm;
+                return new AcntFindWindow.Params("");
             }
 
             public void SetFindedData(out string _code, out string _name, DataRow _dtRow)

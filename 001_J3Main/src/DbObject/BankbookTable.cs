@@ -450,8 +450,7 @@ namespace J3Main.DbObject
         {
             public System.Windows.Window GetFindWindow(object _parms)
             {
-                var window = new BankbookFindWindow(_parms);
-                return window;
+                return new BankbookFindWindow(_parms);
             }
 
             public BaseClasses.FindWindowParamsBase GetFindParams()

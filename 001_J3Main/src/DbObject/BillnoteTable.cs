@@ -607,8 +607,7 @@ namespace J3Main.DbObject
 		{
 			public Window GetFindWindow(object _parms)
 			{
-				Window wnd = new BillnoteFindWindow(_parms);
-				return wnd;
+				return new BillnoteFindWindow(_parms);
 			}
 
 			public FindWindowParamsBase GetFindParams()

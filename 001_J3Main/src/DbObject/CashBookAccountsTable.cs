@@ -222,8 +222,7 @@ namespace J3Main.DbObject
 		{
 			public Window GetFindWindow(object _parms)
 			{
-				Window wnd = new CashBookAccountsFindWindow(_parms);
-				return wnd;
+				return new CashBookAccountsFindWindow(_parms);
 			}
 
 			public FindWindowParamsBase GetFindParams()

@@ -40,8 +40,7 @@ namespace J3Main.DbObject
 		{
 			public Window GetFindWindow(object _parms)
 			{
-				Window wnd = new CashBookSubCodeFindWindow(_parms);
-				return wnd;
+				return new CashBookSubCodeFindWindow(_parms);
 			}
 
 			public FindWindowParamsBase GetFindParams()

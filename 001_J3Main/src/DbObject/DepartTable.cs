@@ -201,8 +201,7 @@ namespace J3Main.DbObject
         {
             public Window GetFindWindow(Object _parms)
             {
-                Window window = new DepartFindWindow(_parms);
-                return window;
+                return new DepartFindWindow(_parms);
             }
 
             public J3Main.BaseClasses.FindWindowParamsBase GetFindParams()

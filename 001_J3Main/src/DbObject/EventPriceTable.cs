@@ -207,8 +207,7 @@ namespace J3Main.DbObject
         {
             public Window GetFindWindow(object _parms)
             {
-                Window pForm = new StoreHousesFindWindow(_parms);
-                return pForm;
+                return new StoreHousesFindWindow(_parms);
             }
 
             public FindWindowParamsBase GetFindParams()

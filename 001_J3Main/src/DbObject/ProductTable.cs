@@ -1644,8 +1644,7 @@ namespace J3Main.DbObject
             /// <returns></returns>
             public Window GetFindWindow(object _parms)
             {
-                Window findWindow = new ProductFindWindow(_parms);
-                return findWindow;
+                return new ProductFindWindow(_parms);
             }
 
             /// <summary>

@@ -512,8 +512,7 @@ namespace J3Main.DbObject
 			/// </summary>
 			public System.Windows.Window GetFindWindow(object _parms)
 			{
-				System.Windows.Window w = new ProjectFindWindow(_parms);
-				return w;
+				return new ProjectFindWindow(_parms);
 			}
 
 			public FindWindowParamsBase GetFindParams()

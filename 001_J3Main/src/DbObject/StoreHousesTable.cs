@@ -444,8 +444,7 @@ namespace J3Main.DbObject
         {
             public System.Windows.Window GetFindWindow(object _parms)
             {
-                System.Windows.Window win = new StoreHousesFindWindow(_parms);
-                return win;
+                return new StoreHousesFindWindow(_parms);
             }
 
             public J3Main.BaseClasses.FindWindowParamsBase GetFindParams()
