@@ -69,8 +69,7 @@ namespace J3Main.BaseClasses
 
             Uri u = new Uri(sUrl);
 
-            BitmapImage bi = new BitmapImage(u);
-            return bi;
+            return new BitmapImage(u);
         }
 
         /// <summary>

@@ -3911,8 +3911,7 @@ namespace J3Main.BaseClasses
 
             try
             {
-                string cutText = System.Text.Encoding.Default.GetString(pText, 0, pText.Length);
-                return cutText;
+                return System.Text.Encoding.Default.GetString(pText, 0, pText.Length);
             }
             catch (Exception)
             {

@@ -3397,8 +3397,7 @@ namespace J3Main.BaseClasses
 			try
 			{
 				// 패딩된 전체 바이트를 string으로 변경
-				string result	= System.Text.Encoding.Default.GetString(padding, 0, padding.Length);
-				return result;
+				return System.Text.Encoding.Default.GetString(padding, 0, padding.Length);
 			}
 			catch (Exception)
 			{

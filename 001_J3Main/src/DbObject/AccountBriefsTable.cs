@@ -189,8 +189,7 @@ namespace J3Main.DbObject
             // Only the account code is text and escaped; the type and number are numbers written
             // unquoted.
             string cmdText = string.Format(@"SELECT brief FROM {0} WHERE account_code = '{1}' AND slip_type = {2} AND seq = {3}", TABLE_NAME, EscapeText(_accountCode), _briefType, _briefNo);
-            string result = _db.ExecuteScalar(cmdText, false);
-            return result;
+            return _db.ExecuteScalar(cmdText, false);
         }
 
         /// <summary>

@@ -566,8 +566,7 @@ namespace J3Main.DbObject
 			string sql = string.Format("SELECT code FROM {0} WHERE code = '{1}'",
 									BASE_TABLE, (_code ?? string.Empty).Replace("\\", "\\\\").Replace("'", "''"));
 
-			string name = _db.ExecuteScalar(sql, false);
-			return name;
+			return _db.ExecuteScalar(sql, false);
 		}
 
         public static FillComboBoxUtil.FillComboBoxData GetFillComboBoxData12()

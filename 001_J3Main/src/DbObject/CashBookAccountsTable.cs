@@ -183,8 +183,7 @@ namespace J3Main.DbObject
 			string sql = string.Format("SELECT name FROM {0} WHERE code = '{1}'",
 									TABLE_NAME, (_code ?? string.Empty).Replace("\\", "\\\\").Replace("'", "''"));
 
-			string name = _db.ExecuteScalar(sql, false);
-			return name;
+			return _db.ExecuteScalar(sql, false);
 		}
 
 		/// <summary>
