@@ -1534,7 +1534,7 @@ namespace J3Main.BaseClasses
                         dwQty_Befor = (double)_PreRows[0]["qty"];
                         if (dwQty_Befor <= 0)
                         {
-                            return (double)0;
+                            return 0;
                         }
                         dwAvgPrice_ = (double)_PreRows[0]["avgprice"];
                         dwJeGoPrice_ = (double)_PreRows[0]["jegoprice"];

@@ -923,7 +923,7 @@ namespace J3Main.DbObject
         public bool WriteUpdatedLog(DataRow _dtRowMst, DataRow _dtRowDet, int _newSeq = -1)
         {
             // 편집 시작후 10초 이내라면 무조건 스킵함 (전표생성 동시 변경하므로...)
-            double timeN = (double)((DateTime)_dtRowDet["data_updated"] - (DateTime)_dtRowDet["data_created"]).TotalSeconds;
+            double timeN = ((DateTime)_dtRowDet["data_updated"] - (DateTime)_dtRowDet["data_created"]).TotalSeconds;
             // Edits saved within 10 seconds of the line's creation are not logged unless the
             // master row is also modified. Example: created at 10:00:00 and saved at 10:00:07 is 7
             // seconds, so nothing is written. Both data_updated and data_created must hold
