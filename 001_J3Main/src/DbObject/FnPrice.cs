@@ -612,8 +612,8 @@ namespace J3Main.DbObject
                 modeTaxCalcType = 0;
             }
 
-            double a;
-            double b;
+            double vatInclAmt;
+            double rawSupl;
 
             _supl = 0;
             _vat = 0;
@@ -626,23 +626,23 @@ namespace J3Main.DbObject
                     _vat = 0;
                     break;
                 case 1:  // TAX_FREE 외세
-                    a = _amount - _dc;
+                    vatInclAmt = _amount - _dc;
                     // Rounding the quotient to 5 decimals first keeps a value that should be whole
                     // but lands just below it from being floored down a unit. 10,500 gives
                     // 9,545.45455, so type 0 yields a supply of 9,545 and VAT of 955.
-                    b = Math.Round((a / 1.1), 5);
+                    rawSupl = Math.Round((vatInclAmt / 1.1), 5);
 
                     switch (GVar.ConfigDB.OptTaxRoundType)
                     {
-                        case 0: _supl = Math.Floor(b); break;
-                        case 1: _supl = Math.Round(b, MidpointRounding.AwayFromZero); break;
-                        case 2: _supl = Math.Ceiling(b); break;
+                        case 0: _supl = Math.Floor(rawSupl); break;
+                        case 1: _supl = Math.Round(rawSupl, MidpointRounding.AwayFromZero); break;
+                        case 2: _supl = Math.Ceiling(rawSupl); break;
                         default: break;
                     }
 
                     // VAT is taken as the remainder, so supply plus VAT always equals amount minus
                     // dc exactly. 11,000 splits into 10,000 and 1,000.
-                    _vat = a - _supl;
+                    _vat = vatInclAmt - _supl;
                     break;
 
                 case 2:  // TAX_ADD 가산세
@@ -661,18 +661,18 @@ namespace J3Main.DbObject
                         // With a discount, the taxed total minus dc is re-split as a VAT-inclusive
                         // amount. Take 10,000 with dc 1,100 under type 0: VAT is first 1,000, then
                         // 9,900 splits into 9,000 and 900.
-                        a = _supl + _vat - _dc;
-                        b = Math.Round((a / 1.1), 5);
+                        vatInclAmt = _supl + _vat - _dc;
+                        rawSupl = Math.Round((vatInclAmt / 1.1), 5);
 
                         switch (GVar.ConfigDB.OptTaxRoundType)
                         {
-                            case 0: _supl = Math.Floor(b); break;
-                            case 1: _supl = Math.Round(b, MidpointRounding.AwayFromZero); break;
-                            case 2: _supl = Math.Ceiling(b); break;
+                            case 0: _supl = Math.Floor(rawSupl); break;
+                            case 1: _supl = Math.Round(rawSupl, MidpointRounding.AwayFromZero); break;
+                            case 2: _supl = Math.Ceiling(rawSupl); break;
                             default: break;
                         }
 
-                        _vat = a - _supl;
+                        _vat = vatInclAmt - _supl;
                     }
 
                     break;
