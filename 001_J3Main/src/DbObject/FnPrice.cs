@@ -609,7 +609,7 @@ namespace J3Main.DbObject
             }
             else
             {
-                modeTaxCalcType = 0;
+                modeTaxCalcType = (int)TaxCalculateType.NO_TAX;
             }
 
             double vatInclAmt;
@@ -620,12 +620,12 @@ namespace J3Main.DbObject
 
             switch (modeTaxCalcType)
             {
-                case 0:  // NO_TAX 면세
-                case 3:  // TAX_FREE_ZERO 영세
+                case (int)TaxCalculateType.NO_TAX:  // 면세
+                case (int)TaxCalculateType.TAX_FREE_ZERO:  // 영세
                     _supl = _amount - _dc;
                     _vat = 0;
                     break;
-                case 1:  // TAX_FREE 외세
+                case (int)TaxCalculateType.TAX_FREE:  // 외세
                     vatInclAmt = _amount - _dc;
                     // Rounding the quotient to 5 decimals first keeps a value that should be whole
                     // but lands just below it from being floored down a unit. 10,500 gives
@@ -645,7 +645,7 @@ namespace J3Main.DbObject
                     _vat = vatInclAmt - _supl;
                     break;
 
-                case 2:  // TAX_ADD 가산세
+                case (int)TaxCalculateType.TAX_ADD:  // 가산세
                     _supl = _amount;
                     switch (GVar.ConfigDB.OptTaxRoundType)
                     {
