@@ -2703,10 +2703,10 @@ namespace J3Main.BaseClasses
                 strSql += " where ";
                 strSql += " a.code = " + _iBackCode;
 
-                DataTable DataB = GVar.Db.GetDataTable(strSql, true, false);
-                if (DataB.Rows.Count > 0)
+                DataTable dtBackShift = GVar.Db.GetDataTable(strSql, true, false);
+                if (dtBackShift.Rows.Count > 0)
                 {
-                    System.Data.DataRow dr3 = DataB.Rows[0];
+                    System.Data.DataRow dr3 = dtBackShift.Rows[0];
                     // Convert.ToDateTime on the text form depends on the current culture reading
                     // back what ToString wrote.
                     dtParam = System.Convert.ToDateTime(dr3["shifttime"].ToString());
@@ -2718,10 +2718,10 @@ namespace J3Main.BaseClasses
             strSql += " where ";
             strSql += " a.code = " + _iCode;
 
-            DataTable Data = GVar.Db.GetDataTable(strSql, true, false);
-            if (Data.Rows.Count > 0)
+            DataTable dtShift = GVar.Db.GetDataTable(strSql, true, false);
+            if (dtShift.Rows.Count > 0)
             {
-                System.Data.DataRow dr3 = Data.Rows[0];
+                System.Data.DataRow dr3 = dtShift.Rows[0];
                 sName = dr3["reguname"].ToString();
 
                 if (_iBackCode == -1)
@@ -3941,12 +3941,12 @@ namespace J3Main.BaseClasses
         {
             // Opens the drawer through its own serial port, and only when the drawer option is
             // enabled.
-            bool bTemp = false;
+            bool bUseDrawer = false;
 
             // bool.Parse accepts only "True" or "False", ignoring case, and throws on anything
             // else.
-            bTemp = bool.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_금전함사용", false.ToString()));
-            if (bTemp == false)
+            bUseDrawer = bool.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_금전함사용", false.ToString()));
+            if (bUseDrawer == false)
             {
                 // _bMsgYn false suppresses only the not-enabled notice. The port-failure message
                 // always shows.

@@ -3115,11 +3115,11 @@ namespace J3Main.BaseClasses
                 // and any further parts are not printed.
                 string[] strAry	        = _data.BankAccountFullInfo.Split(',');
 
-                string strTemp = "*" + strAry[0] + " " + strAry[1];
-                string strTemp1 = strAry[2];
-                _win.Document.AddBorder(_win.Border(x + 1, m_dRCPTBottomY + dItemHeight, 60.0, 8.5, KorPad(strTemp, 60, false), selColor, 12, TextAlignment.Left, false, false, false, true));
+                string strBankLine1 = "*" + strAry[0] + " " + strAry[1];
+                string strBankLine2 = strAry[2];
+                _win.Document.AddBorder(_win.Border(x + 1, m_dRCPTBottomY + dItemHeight, 60.0, 8.5, KorPad(strBankLine1, 60, false), selColor, 12, TextAlignment.Left, false, false, false, true));
                 dItemHeight				= dItemHeight + 4;
-                _win.Document.AddBorder(_win.Border(x + 1, m_dRCPTBottomY + dItemHeight, 60.0, 8.5, KorPad(strTemp1, 60, false), selColor, 12, TextAlignment.Left, false, false, false, true));
+                _win.Document.AddBorder(_win.Border(x + 1, m_dRCPTBottomY + dItemHeight, 60.0, 8.5, KorPad(strBankLine2, 60, false), selColor, 12, TextAlignment.Left, false, false, false, true));
             }
 
             // Four blank text items, each 1 lower than the last, follow the issue-time line.
