@@ -1997,20 +1997,20 @@ namespace J3Main.BaseClasses
             sSplit[25] = CutString(_sText, 1); //CARTIS 사용여부
 
             #region "=-응답여부-="
-            string sTemp;
+            string sResponse;
 
             // Approved only when the result type is not "NE" and both the approval number and the
             // 20-byte field after it are non-empty.
             if (sSplit[2].ToString() != "NE" && sSplit[11].ToString() != "" && sSplit[12].ToString() != "")
             {
-                sTemp = "O";
+                sResponse = "O";
             }
             else
             {
-                sTemp = "X";
+                sResponse = "X";
             }
 
-            m_dbRowVanOut["response"] = sTemp;
+            m_dbRowVanOut["response"] = sResponse;
 
             #endregion
 
@@ -2121,7 +2121,7 @@ namespace J3Main.BaseClasses
 
 
             #region "=-응답여부-="
-            string sTemp;
+            string sResponse;
 
             // Approved only when the receive code is exactly "O" and the approval number is not
             // blank after trimming. On a refusal the dialog shows the two response messages plus a
@@ -2130,11 +2130,11 @@ namespace J3Main.BaseClasses
             // either way.
             if (sSplit[9].ToString() == "O" && sSplit[16].ToString().Trim() != "")
             {
-                sTemp = "O";
+                sResponse = "O";
             }
             else
             {
-                sTemp = "X";
+                sResponse = "X";
 
                 if (sSplit[2].ToString() == "IC" || sSplit[2].ToString() == "MS")
                 {
@@ -2146,7 +2146,7 @@ namespace J3Main.BaseClasses
                 }
             }
 
-            m_dbRowVanOut["response"] = sTemp;
+            m_dbRowVanOut["response"] = sResponse;
             #endregion
 
             #region "=-VanOutData-="
@@ -2499,10 +2499,10 @@ namespace J3Main.BaseClasses
         /// </summary>
         private static string CutString(string _sTextReal, int _iLen)
         {
-            string sTemp = _sTextReal.Substring(m_iLen, _iLen);
+            string sField = _sTextReal.Substring(m_iLen, _iLen);
             m_iLen = m_iLen + _iLen;
 
-            return sTemp;
+            return sField;
         }
 
         /// <summary>
