@@ -2514,7 +2514,6 @@ namespace J3Main.BaseClasses
         /// </summary>
         private static string CutString(Byte[] _sTextReal, int _iLen)
         {
-            string sTemp = "";
             int iCnt = 0;
             Byte[] sByteText = new Byte[_iLen];
 
@@ -2528,9 +2527,7 @@ namespace J3Main.BaseClasses
 
             // Encoding.Default is the machine's ANSI code page on .NET Framework, so the decoded
             // text depends on the till's system locale.
-            sTemp = Encoding.Default.GetString(sByteText);
-
-            return sTemp;
+            return Encoding.Default.GetString(sByteText);
         }
 
         #endregion
