@@ -83,8 +83,8 @@ namespace J3Main.DbObject
             }
             else
             {
-                string strtemp = string.Format("'{0}'", Crypto.GetSHA256Hash(_dtRow["login_passwd"].ToString()));
-                m_db.InsertAppendN(sbInto, strtemp);
+                string quotedPasswdHash = string.Format("'{0}'", Crypto.GetSHA256Hash(_dtRow["login_passwd"].ToString()));
+                m_db.InsertAppendN(sbInto, quotedPasswdHash);
             }
             m_db.InsertAppendN(sbInto, _dtRow["auth_group_code"]);
             m_db.InsertAppendN(sbInto, "NOW()");
