@@ -501,7 +501,7 @@ namespace J3Main.BaseClasses
 
                                     sPname = "";
                                     // Lines with tax_type 0 get a leading "*" before the name.
-                                    if (int.Parse(dr2["tax_type"].ToString()) == 0)
+                                    if (int.Parse(dr2["tax_type"].ToString()) == (int)TaxType.NO_TAX)
                                     {
                                         sPname = "*";
                                     }
@@ -1352,11 +1352,11 @@ namespace J3Main.BaseClasses
             dtRegdate = (DateTime)_nRow["dealdate"];
             // biztype 1 maps to BizMode.SALE and 2 to BizMode.BOTH. Any other value keeps the SALE
             // default set above.
-            if (int.Parse(_nRow["biztype"].ToString()) == 1)
+            if (int.Parse(_nRow["biztype"].ToString()) == (int)BizMode.SALE)
             {
                 biz = BizMode.SALE;
             }
-            else if (int.Parse(_nRow["biztype"].ToString()) == 2)
+            else if (int.Parse(_nRow["biztype"].ToString()) == (int)BizMode.BOTH)
             {
                 biz = BizMode.BOTH;
             }

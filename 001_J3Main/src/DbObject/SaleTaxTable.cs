@@ -244,7 +244,7 @@ namespace J3Main.DbObject
 
             DataRow tRow = dtTax.Rows[0];
 
-            if (int.Parse(tRow["dealtype"].ToString()) == 0 && int.Parse(tRow["approvaltype"].ToString()) != 0) { return false; }
+            if (int.Parse(tRow["dealtype"].ToString()) == (int)DealType.CASH && int.Parse(tRow["approvaltype"].ToString()) != 0) { return false; }
 
             sSql = "";
             sSql += " select ";
@@ -302,7 +302,7 @@ namespace J3Main.DbObject
                 iTax_type = 1;
             }
 
-            if (int.Parse(_nRow_Receive["dealtype"].ToString()) == 0)
+            if (int.Parse(_nRow_Receive["dealtype"].ToString()) == (int)DealType.CASH)
             {
                 iRecved_yn = 2;
             }
