@@ -210,9 +210,7 @@ namespace J3Main.DbObject
 
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow row = base.GetNewRow(_dtTable);
-
-            return row;
+            return base.GetNewRow(_dtTable);
 
         }
 

@@ -204,9 +204,7 @@ namespace J3Main.DbObject
 
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow dtRow = base.GetNewRow(_dtTable);
-
-            return dtRow;
+            return base.GetNewRow(_dtTable);
         }
     }
 }

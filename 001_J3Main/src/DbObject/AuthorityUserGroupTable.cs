@@ -193,9 +193,7 @@ namespace J3Main.DbObject
 
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow newRow = base.GetNewRow(_dtTable);
-
-            return newRow;
+            return base.GetNewRow(_dtTable);
         }
 
         /// <summary>

@@ -333,9 +333,7 @@ namespace J3Main.DbObject
 
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow dr = base.GetNewRow(_dtTable);
-
-            return dr;
+            return base.GetNewRow(_dtTable);
         }
 
         #endregion

@@ -126,9 +126,7 @@ namespace J3Main.DbObject
 
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow drowNew = base.GetNewRow(_dtTable);
-
-            return drowNew;
+            return base.GetNewRow(_dtTable);
         }
 
         /// <summary>

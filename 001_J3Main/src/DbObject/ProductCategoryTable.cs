@@ -332,9 +332,7 @@ namespace J3Main.DbObject
         /// <param name="_dtTable">상품신규테이블</param>
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow row = base.GetNewRow(_dtTable);
-                        
-            return row;
+            return base.GetNewRow(_dtTable);
         }
 
 

@@ -168,9 +168,7 @@ namespace J3Main.DbObject {
 
         public override System.Data.DataRow GetNewRow(System.Data.DataTable _dtTable) {
 
-            DataRow row = base.GetNewRow(_dtTable);
-
-            return row;
+            return base.GetNewRow(_dtTable);
         }
 
 

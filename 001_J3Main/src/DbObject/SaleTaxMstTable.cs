@@ -167,9 +167,7 @@ namespace J3Main.DbObject
 
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow drNew = base.GetNewRow(_dtTable);
-
-            return drNew;
+            return base.GetNewRow(_dtTable);
         }
 
         /// <summary>

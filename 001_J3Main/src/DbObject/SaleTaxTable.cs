@@ -175,9 +175,7 @@ namespace J3Main.DbObject
 
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow drNew = base.GetNewRow(_dtTable);
-
-            return drNew;
+            return base.GetNewRow(_dtTable);
         }
 
         // 코드 자동증가 - 코드최대값 구하기

@@ -370,9 +370,7 @@ namespace J3Main.DbObject
         /// <returns></returns>
         public override System.Data.DataRow GetNewRow(System.Data.DataTable _dtTable)
         {
-            System.Data.DataRow dr = base.GetNewRow(_dtTable);
-
-            return dr;
+            return base.GetNewRow(_dtTable);
         }
         #endregion
 
