@@ -1242,9 +1242,7 @@ namespace J3Main.BaseClasses
             strSql += " m.midx = " + _mkey;
             strSql += " order by d.seq asc";
 
-            System.Data.DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
 
         //매출영수증 매출합계 자료 가져옴
@@ -1306,9 +1304,7 @@ namespace J3Main.BaseClasses
             strSql += " INNER JOIN customers AS c ON a.ccode = c.code)";
             strSql += " INNER JOIN offices AS o ON a.ocode = o.code";
 
-            DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
 
         //매출의 van 결제 정보를 가져온다.
@@ -1330,9 +1326,7 @@ namespace J3Main.BaseClasses
             strSql += " group by a.code, a.sno, a.price, a.vat, a.allot, a.agreeno, b.memno, b.memcom, r.approvaltype ";
             strSql += " order by a.code asc ";
 
-            System.Data.DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
 
         //잔액가져오기
@@ -2273,9 +2267,7 @@ namespace J3Main.BaseClasses
             strSql += " where ";
             strSql += " m.nidx = " + _mkey;
 
-            System.Data.DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
 
         //미수금입금영수증 - 합계 자료 가져옴
@@ -2325,9 +2317,7 @@ namespace J3Main.BaseClasses
             strSql += " INNER JOIN customers AS c ON a.ccode = c.code)";
             strSql += " INNER JOIN offices AS o ON a.ocode = o.code";
 
-            System.Data.DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
 
         #region 프린트 타입
@@ -2345,9 +2335,7 @@ namespace J3Main.BaseClasses
             strSql += " m.nidx = " + m_iReceipt;
             strSql += " order by d.seq ";
 
-            System.Data.DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
         #endregion
 
@@ -2562,9 +2550,7 @@ namespace J3Main.BaseClasses
             strSql += " where ";
             strSql += " a.nidx =  " + _mkey;
 
-            System.Data.DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
 
         //정산서 인쇄
