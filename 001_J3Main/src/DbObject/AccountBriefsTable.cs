@@ -179,9 +179,7 @@ namespace J3Main.DbObject
                 return null;
 
             string cmdText = string.Format(@"select brief from {0} where nidx = {1}", TABLE_NAME, nidx);
-            string name = _db.ExecuteScalar(cmdText, false);
-
-            return name;
+            return _db.ExecuteScalar(cmdText, false);
         }
 
         public static string GetBriefCont(string _accountCode, sbyte _briefType, sbyte _briefNo, MjLib.DB.Database _db)

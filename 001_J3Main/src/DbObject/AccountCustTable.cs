@@ -103,9 +103,7 @@ namespace J3Main.DbObject
         {
             // The code is text, so it is escaped and quoted, unlike the numeric keys elsewhere.
             string cmdText = string.Format(@"select co_name from {0} where code = '{1}'", TABLE_NAME, EscapeText(_code));
-            string name = _db.ExecuteScalar(cmdText, false);
-
-            return name;
+            return _db.ExecuteScalar(cmdText, false);
         }
 
         /// <summary>

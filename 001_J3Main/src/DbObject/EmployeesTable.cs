@@ -575,9 +575,7 @@ namespace J3Main.DbObject
             /// <returns>데이터 검색 윈도우 핸들</returns>
             public Window GetFindWindow(Object _parms)
             {
-                Window fWindow = new EmployeesFindWindow(_parms);
-
-                return fWindow;
+                return new EmployeesFindWindow(_parms);
             }
 
             /// <summary>
