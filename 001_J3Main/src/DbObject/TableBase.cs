@@ -1211,15 +1211,12 @@ namespace J3Main.DbObject
                 return null;
             }
 
-            DataRow resultRow;
             // ShowDialog returns a nullable bool. Closing without a result gives null, which is
             // treated like Cancel.
             if (window.ShowDialog() != true)
                 return null;
 
-            resultRow = findWindow.GetResultRow();
-
-            return resultRow;
+            return findWindow.GetResultRow();
         }
 
         /// <summary>
@@ -1255,13 +1252,10 @@ namespace J3Main.DbObject
                 return null;
             }
 
-            DataTable resultTable;
             if (window.ShowDialog() != true)
                 return null;
 
-            resultTable = findWindow.GetResultTable();
-
-            return resultTable;
+            return findWindow.GetResultTable();
         }
 
         #endregion
