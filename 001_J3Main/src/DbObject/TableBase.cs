@@ -862,11 +862,11 @@ namespace J3Main.DbObject
                 return true;
 
             // Length counts UTF-16 characters, so "한글" counts as 2.
-            int val = _dtRow[_field].ToString().Length;
-            if (val > _maxlength)
+            int length = _dtRow[_field].ToString().Length;
+            if (length > _maxlength)
             {
                 LastInvalidErrCode = InvalidErrorType.OVER_MAXLENGTH;
-                LastInvalidErrMessage = string.Format("[{0}]는 최대 {1}글자까지 입력가능합니다.\n현재 입력된 내용은 {2}글자입니다.", _title, _maxlength, val);
+                LastInvalidErrMessage = string.Format("[{0}]는 최대 {1}글자까지 입력가능합니다.\n현재 입력된 내용은 {2}글자입니다.", _title, _maxlength, length);
                 LastInvalidErrField = _field;
                 return false;
             }
