@@ -296,13 +296,10 @@ namespace J3Main.BaseClasses
 
         private static string GetHexString(string _sHex)
         {
-            string sResult = string.Empty;
             // Parses hex text into one character, e.g. "1B" gives code 27 and "0" gives code 0.
             // Non-hex text throws FormatException.
             int iCode = Convert.ToInt32(_sHex, 16);
-            sResult = char.ConvertFromUtf32(iCode);
-
-            return sResult;
+            return char.ConvertFromUtf32(iCode);
         }
 
         /// <summary>

@@ -387,7 +387,6 @@ namespace J3Main.DbObject
 
         private string GetSaleTaxPname(Database _dbP, int _iMidxP)
         {
-            string sRet = string.Empty;
             string sSql2 = string.Empty;
 
             sSql2 = "";
@@ -404,9 +403,7 @@ namespace J3Main.DbObject
             sSql2 += " a.midx = b.midx ";
             sSql2 += " and a.seq = b.seq ";
 
-            sRet = _dbP.ExecuteScalar(sSql2, false);
-
-            return sRet;
+            return _dbP.ExecuteScalar(sSql2, false);
         }
 
         // 등록번호, 권, 호 설정
