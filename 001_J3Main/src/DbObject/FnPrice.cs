@@ -634,9 +634,9 @@ namespace J3Main.DbObject
 
                     switch (GVar.ConfigDB.OptTaxRoundType)
                     {
-                        case 0: _supl = Math.Floor(rawSupl); break;
-                        case 1: _supl = Math.Round(rawSupl, MidpointRounding.AwayFromZero); break;
-                        case 2: _supl = Math.Ceiling(rawSupl); break;
+                        case (int)ConfigDB.OptionTaxRoundType.DOWN: _supl = Math.Floor(rawSupl); break;
+                        case (int)ConfigDB.OptionTaxRoundType.ROUND: _supl = Math.Round(rawSupl, MidpointRounding.AwayFromZero); break;
+                        case (int)ConfigDB.OptionTaxRoundType.UP: _supl = Math.Ceiling(rawSupl); break;
                         default: break;
                     }
 
@@ -649,9 +649,9 @@ namespace J3Main.DbObject
                     _supl = _amount;
                     switch (GVar.ConfigDB.OptTaxRoundType)
                     {
-                        case 0: _vat = Math.Floor(_amount * 0.1); break;
-                        case 1: _vat = Math.Round(_amount * 0.1, MidpointRounding.AwayFromZero); break;
-                        case 2: _vat = Math.Ceiling(_amount * 0.1); break;
+                        case (int)ConfigDB.OptionTaxRoundType.DOWN: _vat = Math.Floor(_amount * 0.1); break;
+                        case (int)ConfigDB.OptionTaxRoundType.ROUND: _vat = Math.Round(_amount * 0.1, MidpointRounding.AwayFromZero); break;
+                        case (int)ConfigDB.OptionTaxRoundType.UP: _vat = Math.Ceiling(_amount * 0.1); break;
                         default: _vat = 0; break;
                     }
 
@@ -666,9 +666,9 @@ namespace J3Main.DbObject
 
                         switch (GVar.ConfigDB.OptTaxRoundType)
                         {
-                            case 0: _supl = Math.Floor(rawSupl); break;
-                            case 1: _supl = Math.Round(rawSupl, MidpointRounding.AwayFromZero); break;
-                            case 2: _supl = Math.Ceiling(rawSupl); break;
+                            case (int)ConfigDB.OptionTaxRoundType.DOWN: _supl = Math.Floor(rawSupl); break;
+                            case (int)ConfigDB.OptionTaxRoundType.ROUND: _supl = Math.Round(rawSupl, MidpointRounding.AwayFromZero); break;
+                            case (int)ConfigDB.OptionTaxRoundType.UP: _supl = Math.Ceiling(rawSupl); break;
                             default: break;
                         }
 
