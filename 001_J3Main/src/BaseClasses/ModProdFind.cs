@@ -104,9 +104,9 @@ namespace J3Main.BaseClasses
 		private static void SetEnvironment(object _parms)
 		{
 			string sFormID = "ProductFindWindow";
-			m_cfgForm = GMod.GetUserConfig(sFormID, 1);
+			m_cfgForm = GMod.GetUserConfig(sFormID, BizConfigLocation.UserConfig);
 			m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind,
-				GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+				GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
 			m_bSetUseYn = GVar.ConfigDB.AddonProductSet;
 			m_bBoxUseYn = GVar.ConfigDB.AddonBoxManage2;
 			// bool.Parse throws unless the stored text is "True" or "False", ignoring case. A

@@ -121,7 +121,7 @@ namespace J3Main.BaseClasses
             {
                 // Without an explicit layout the config value is used, with "1" as the default.
                 // int.Parse throws if the value is not an integer.
-                m_iReceipt = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증양식", "1"));
+                m_iReceipt = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증양식", "1"));
             }
 
 
@@ -190,7 +190,7 @@ namespace J3Main.BaseClasses
             }
 
             //OPTIONS에서 2줄인쇄여부
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_2줄인쇄", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_2줄인쇄", false.ToString()) == false.ToString())
             {
                 //매출영수증 2줄 인쇄여부
                 m_b2LineYn = false;
@@ -201,9 +201,9 @@ namespace J3Main.BaseClasses
             }
 
             //카드영수증 인쇄수량
-            m_iCopies_CardType01 = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증매수_고객용", "1"));   //고객용
-            m_iCopies_CardType02 = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증매수_가맹점용", "1")); //가맹점용
-            m_iCopies_CardType03 = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증매수_카드사용", "0")); //카드사용
+            m_iCopies_CardType01 = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증매수_고객용", "1"));   //고객용
+            m_iCopies_CardType02 = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증매수_가맹점용", "1")); //가맹점용
+            m_iCopies_CardType03 = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증매수_카드사용", "0")); //카드사용
 
             //출력물수량설정 (POS메인에서 넘어온 수량으로)
             if (m_iCnt == 0)
@@ -211,7 +211,7 @@ namespace J3Main.BaseClasses
                 switch (m_iReceipType)
                 {
                     case 0:
-                        m_iCopy = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_간이영수증매수", "1"));
+                        m_iCopy = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_간이영수증매수", "1"));
                         break;
                     case 1:
                         // A card receipt prints one copy per card slip, so the count is the sum of
@@ -220,7 +220,7 @@ namespace J3Main.BaseClasses
                         break;
                     case 2:
                         // Cash receipts default to 2 copies when the setting is missing.
-                        m_iCopy = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_현금영수증매수", "2"));
+                        m_iCopy = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_현금영수증매수", "2"));
                         break;
                     case ReportType.Preview:
                         m_iCopy = 1;
@@ -231,7 +231,7 @@ namespace J3Main.BaseClasses
                 // passed by the caller is used as given.
                 if (m_bRePrintYN == true)
                 {
-                    if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증재발행1장출력", false.ToString()) == true.ToString())
+                    if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증재발행1장출력", false.ToString()) == true.ToString())
                     {
                         m_iCopy = 1;
                     }
@@ -297,7 +297,7 @@ namespace J3Main.BaseClasses
             dt4 = GetVanData(iKey).Copy();
 
             //Title 정보
-            sTitle = GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증제목", "");
+            sTitle = GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증제목", "");
 
             // The sum query groups by sale, so its first row carries the header values, payments
             // and customer fields for the whole sale.
@@ -620,7 +620,7 @@ namespace J3Main.BaseClasses
                                     }
 
                                     //할인 출력
-                                    if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_할인표시", false.ToString()) == true.ToString())
+                                    if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_할인표시", false.ToString()) == true.ToString())
                                     {
                                         // dc is selected with its sign flipped, so a stored -500
                                         // prints as 500.
@@ -663,7 +663,7 @@ namespace J3Main.BaseClasses
                                         break;
                                     case 10:
                                         //POS번호
-                                        sValue = GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_기기명칭", "");
+                                        sValue = GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_기기명칭", "");
                                         if (sValue != "")
                                         {
                                             sValue = KorPad(dr1["rep_alias"].ToString() + " "
@@ -909,7 +909,7 @@ namespace J3Main.BaseClasses
                                                     // With this option off no copy label is printed, but
                                                     // the counters are still decremented after each
                                                     // copy.
-                                                    if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_카드영수증구분", false.ToString()) == true.ToString())
+                                                    if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_카드영수증구분", false.ToString()) == true.ToString())
                                                     {
                                                         #region 카드전표용(고객용, 가맹점용, 카드사용)
                                                         //카드전표용(고객용, 가맹점용, 카드사용)
@@ -1440,7 +1440,7 @@ namespace J3Main.BaseClasses
             }
 
             //Title 정보
-            sTitle = GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증제목", "");
+            sTitle = GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증제목", "");
 
             // GetMisuSumData returns one row shaped like the sale sum row, so the same rep_col
             // names resolve here.
@@ -1659,7 +1659,7 @@ namespace J3Main.BaseClasses
                                     #endregion
 
                                     //할인 출력
-                                    if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_할인표시", false.ToString()) == true.ToString())
+                                    if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_할인표시", false.ToString()) == true.ToString())
                                     {
                                         if (Double.Parse(dr2["dc"].ToString()) != 0)
                                         {
@@ -1699,7 +1699,7 @@ namespace J3Main.BaseClasses
                                         break;
                                     case 10:
                                         //POS번호
-                                        sValue = GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_기기명칭", "");
+                                        sValue = GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_기기명칭", "");
                                         if (sValue != "")
                                         {
                                             sValue = KorPad(dr1["rep_alias"].ToString() + " "
@@ -1939,7 +1939,7 @@ namespace J3Main.BaseClasses
                                                             ModSerialPrint.PrintDrawText(sValue, false, false, true);
                                                         }
 
-                                                        if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_카드영수증구분", false.ToString()) == true.ToString())
+                                                        if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_카드영수증구분", false.ToString()) == true.ToString())
                                                         {
                                                             #region 카드전표용(고객용, 가맹점용, 카드사용)
                                                             //카드전표용(고객용, 가맹점용, 카드사용)
@@ -2620,22 +2620,22 @@ namespace J3Main.BaseClasses
                 PrnRcpt_1_Head(iKey, iBackCode);
                 // These options hide a section. The section prints when the option is False or
                 // missing.
-                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서품목내역", false.ToString()) == false.ToString())
+                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서품목내역", false.ToString()) == false.ToString())
                 {
                     PrnRcpt_2_Prod(iBackCode);
                 }
 
-                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서결제내역", false.ToString()) == false.ToString())
+                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서결제내역", false.ToString()) == false.ToString())
                 {
                     PrnRcpt_3_Recv(iBackCode);
                 }
 
-                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서시재정보", false.ToString()) == false.ToString())
+                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서시재정보", false.ToString()) == false.ToString())
                 {
                     PrnRcpt_4_SiJe(iBackCode);
                 }
 
-                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서화폐정보", false.ToString()) == false.ToString())
+                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서화폐정보", false.ToString()) == false.ToString())
                 {
                     PrnRcpt_5_Money(iKey, iBackCode);
                 }
@@ -2676,7 +2676,7 @@ namespace J3Main.BaseClasses
             DateTime dtParamNow = DateTime.Now;
 
             // An empty config title falls back to a fixed title.
-            sTitle = GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서제목", "");
+            sTitle = GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서제목", "");
             if (sTitle == "")
             {
                 sTitle = "매출정산 내역서";
@@ -2771,7 +2771,7 @@ namespace J3Main.BaseClasses
             double dNoVatAmt = 0;
 
             //품목 집계표 System
-            iCodeList = System.Convert.ToInt32(GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서품목집계", "0"));
+            iCodeList = System.Convert.ToInt32(GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서품목집계", "0"));
 
             //라인그리기
             if (m_bPrintDriveTypeYn == true)
@@ -2960,7 +2960,7 @@ namespace J3Main.BaseClasses
 
             System.Data.DataTable dt5 = null;
 
-            if (GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서미수금분리", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서미수금분리", false.ToString()) == false.ToString())
             {
                 bMisuGabun = false;
             }
@@ -3931,7 +3931,7 @@ namespace J3Main.BaseClasses
 
             // bool.Parse accepts only "True" or "False", ignoring case, and throws on anything
             // else.
-            bUseDrawer = bool.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_금전함사용", false.ToString()));
+            bUseDrawer = bool.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_금전함사용", false.ToString()));
             if (bUseDrawer == false)
             {
                 // _bMsgYn false suppresses only the not-enabled notice. The port-failure message

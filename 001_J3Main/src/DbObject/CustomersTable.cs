@@ -393,7 +393,7 @@ namespace J3Main.DbObject
             string key = "POS_CCODE_" + GVar.LoginUser.OfficeCode.ToString();
 
             if (GVar.ConfigDB.GetValue("POS_CCODE_SET", false.ToString(), false) == true.ToString())
-                return GMod.GetUserConfig("PosSetUpWindow", 1).GetValue(key, string.Empty);
+                return GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue(key, string.Empty);
 
             return GVar.ConfigDB.GetValue(key, string.Empty, false);
         }

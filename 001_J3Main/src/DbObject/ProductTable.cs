@@ -1513,7 +1513,7 @@ namespace J3Main.DbObject
             // The setting is stored as text and compared with false.ToString(), which is "False";
             // any other stored value applies the price to every office. A missing setting defaults
             // to "False".
-            if (GMod.GetUserConfig("ProductSaveWindow", 1).GetValue("chkAllOffice", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("ProductSaveWindow", BizConfigLocation.UserConfig).GetValue("chkAllOffice", false.ToString()) == false.ToString())
             {
                 isAllOffice = false;
             }
