@@ -2001,7 +2001,7 @@ namespace J3Main.BaseClasses
 
             // Approved only when the result type is not "NE" and both the approval number and the
             // 20-byte field after it are non-empty.
-            if (sSplit[2].ToString() != "NE" && sSplit[11].ToString() != "" && sSplit[12].ToString() != "")
+            if (sSplit[2] != "NE" && sSplit[11] != "" && sSplit[12] != "")
             {
                 sResponse = "O";
             }
@@ -2016,31 +2016,31 @@ namespace J3Main.BaseClasses
 
             #region "=-VanOutData-="
 
-            m_dbRowVanOut["buycom"] = sSplit[15].ToString().Trim();
+            m_dbRowVanOut["buycom"] = sSplit[15].Trim();
             m_dbRowVanOut["buyiino"] = "";
             // The date is stored only when the trimmed field has at least 10 characters, and only
             // its first 10 are kept. A shorter field leaves the row's previous agreedate in place.
-            if(sSplit[10].ToString().Trim().Length > 9)
+            if(sSplit[10].Trim().Length > 9)
             {
-                m_dbRowVanOut["agreedate"] = sSplit[10].ToString().Trim().Substring(0, 10);
+                m_dbRowVanOut["agreedate"] = sSplit[10].Trim().Substring(0, 10);
             }
             
             m_dbRowVanOut["agreeweek"] = "";
             m_dbRowVanOut["unino"] = "";
-            m_dbRowVanOut["agreeno"] = sSplit[11].ToString().Trim();
-            m_dbRowVanOut["outcom"] = sSplit[14].ToString().Trim();
+            m_dbRowVanOut["agreeno"] = sSplit[11].Trim();
+            m_dbRowVanOut["outcom"] = sSplit[14].Trim();
             
-            m_dbRowVanOut["memno"] = sSplit[12].ToString().Trim();
+            m_dbRowVanOut["memno"] = sSplit[12].Trim();
             // Only the result codes "C1" and "D1", in that case, put the two 40-byte message
             // fields into memcom, joined by one space. Every other code stores the card-number
             // field there.
-            if (sSplit[2].ToString().Trim() == "C1" || sSplit[2].ToString().Trim() == "D1")
+            if (sSplit[2].Trim() == "C1" || sSplit[2].Trim() == "D1")
             {
-                m_dbRowVanOut["memcom"] = sSplit[19].ToString().Trim() + " " + sSplit[20].ToString().Trim();
+                m_dbRowVanOut["memcom"] = sSplit[19].Trim() + " " + sSplit[20].Trim();
             }
             else
             {
-                m_dbRowVanOut["memcom"] = sSplit[16].ToString().Trim();
+                m_dbRowVanOut["memcom"] = sSplit[16].Trim();
             }
             m_dbRowVanOut["account"] = "";
             m_dbRowVanOut["tradeno"] = "";
@@ -2054,12 +2054,12 @@ namespace J3Main.BaseClasses
             #region "=-VanInData-="
             // sno and cardno both get the variable-length field 23 with apostrophes removed. No
             // trim is applied, so padding spaces are kept.
-            m_dbRowVanIn["sno"] = sSplit[23].ToString().Replace("'", "");
-            m_dbRowVanIn["cardno"] = sSplit[23].ToString().Replace("'", "");
-            m_dbRowVanIn["agreeno"] = sSplit[11].ToString().Trim();
-            if(sSplit[10].ToString().Trim().Length > 9)
+            m_dbRowVanIn["sno"] = sSplit[23].Replace("'", "");
+            m_dbRowVanIn["cardno"] = sSplit[23].Replace("'", "");
+            m_dbRowVanIn["agreeno"] = sSplit[11].Trim();
+            if(sSplit[10].Trim().Length > 9)
             {
-                m_dbRowVanIn["agreedate"] = sSplit[10].ToString().Trim().Substring(0, 10);
+                m_dbRowVanIn["agreedate"] = sSplit[10].Trim().Substring(0, 10);
             }
             
             m_dbRowVanIn.AcceptChanges();
@@ -2128,7 +2128,7 @@ namespace J3Main.BaseClasses
             // third line. For "IC" and "MS" replies that line is the action message; for any other
             // reply type it is the third response message. The rows are still overwritten below
             // either way.
-            if (sSplit[9].ToString() == "O" && sSplit[16].ToString().Trim() != "")
+            if (sSplit[9] == "O" && sSplit[16].Trim() != "")
             {
                 sResponse = "O";
             }
@@ -2136,13 +2136,13 @@ namespace J3Main.BaseClasses
             {
                 sResponse = "X";
 
-                if (sSplit[2].ToString() == "IC" || sSplit[2].ToString() == "MS")
+                if (sSplit[2] == "IC" || sSplit[2] == "MS")
                 {
-                    MessageBox.Show("다음과 같은 이유로 승인 거절되었습니다.\n\n" + sSplit[14].ToString().Trim() + "\n\n" + sSplit[15].ToString().Trim() + "\n\n" + sSplit[29].ToString().Trim(), "확인");
+                    MessageBox.Show("다음과 같은 이유로 승인 거절되었습니다.\n\n" + sSplit[14].Trim() + "\n\n" + sSplit[15].Trim() + "\n\n" + sSplit[29].Trim(), "확인");
                 }
                 else
                 {
-                    MessageBox.Show("다음과 같은 이유로 승인 거절되었습니다.\n\n" + sSplit[14].ToString().Trim() + "\n\n" + sSplit[15].ToString().Trim() + "\n\n" + sSplit[30].ToString().Trim(), "확인");
+                    MessageBox.Show("다음과 같은 이유로 승인 거절되었습니다.\n\n" + sSplit[14].Trim() + "\n\n" + sSplit[15].Trim() + "\n\n" + sSplit[30].Trim(), "확인");
                 }
             }
 
@@ -2151,15 +2151,15 @@ namespace J3Main.BaseClasses
 
             #region "=-VanOutData-="
 
-            m_dbRowVanOut["buycom"] = sSplit[21].ToString().Trim();
+            m_dbRowVanOut["buycom"] = sSplit[21].Trim();
             m_dbRowVanOut["buyiino"] = "";
-            m_dbRowVanOut["agreedate"] = sSplit[12].ToString().Trim();
+            m_dbRowVanOut["agreedate"] = sSplit[12].Trim();
             m_dbRowVanOut["agreeweek"] = "";
             m_dbRowVanOut["unino"] = "";
-            m_dbRowVanOut["agreeno"] = sSplit[16].ToString().Trim();
-            m_dbRowVanOut["outcom"] = sSplit[20].ToString().Trim();
-            m_dbRowVanOut["memno"] = sSplit[18].ToString().Trim();
-            m_dbRowVanOut["memcom"] = sSplit[22].ToString().Trim();
+            m_dbRowVanOut["agreeno"] = sSplit[16].Trim();
+            m_dbRowVanOut["outcom"] = sSplit[20].Trim();
+            m_dbRowVanOut["memno"] = sSplit[18].Trim();
+            m_dbRowVanOut["memcom"] = sSplit[22].Trim();
             m_dbRowVanOut["account"] = "";
             m_dbRowVanOut["tradeno"] = "";
 
@@ -2167,11 +2167,11 @@ namespace J3Main.BaseClasses
             #endregion
 
             #region "=-VanInData-="
-            m_dbRowVanIn["sno"] = sSplit[33].ToString().Replace("'", "");
-            m_dbRowVanIn["cardno"] = sSplit[33].ToString().Replace("'", "");
+            m_dbRowVanIn["sno"] = sSplit[33].Replace("'", "");
+            m_dbRowVanIn["cardno"] = sSplit[33].Replace("'", "");
 
-            m_dbRowVanIn["agreeno"] = sSplit[16].ToString().Trim();
-            m_dbRowVanIn["agreedate"] = sSplit[12].ToString().Trim();
+            m_dbRowVanIn["agreeno"] = sSplit[16].Trim();
+            m_dbRowVanIn["agreedate"] = sSplit[12].Trim();
             m_dbRowVanIn.AcceptChanges();
             #endregion
 
@@ -2228,7 +2228,7 @@ namespace J3Main.BaseClasses
 
                 // "O" needs the approval number, the approval date-time and the merchant number
                 // all non-empty. The "0000" code alone is not enough.
-                if (sSplit[9].ToString() != "" && sSplit[10].ToString() != "" && sSplit[13].ToString() != "")
+                if (sSplit[9] != "" && sSplit[10] != "" && sSplit[13] != "")
                 {
                     m_dbRowVanOut["response"] = "O";
                 }
@@ -2237,15 +2237,15 @@ namespace J3Main.BaseClasses
                     m_dbRowVanOut["response"] = "X";
                 }
 
-                m_dbRowVanOut["buycom"] = sSplit[14].ToString().Trim();
+                m_dbRowVanOut["buycom"] = sSplit[14].Trim();
                 m_dbRowVanOut["buyiino"] = "";
-                m_dbRowVanOut["agreedate"] = sSplit[10].ToString().Trim();
+                m_dbRowVanOut["agreedate"] = sSplit[10].Trim();
                 m_dbRowVanOut["agreeweek"] = "";
                 m_dbRowVanOut["unino"] = "";
-                m_dbRowVanOut["agreeno"] = sSplit[9].ToString().Trim();
-                m_dbRowVanOut["outcom"] = sSplit[12].ToString().Trim();
-                m_dbRowVanOut["memno"] = sSplit[13].ToString().Trim();
-                m_dbRowVanOut["memcom"] = sSplit[15].ToString().Trim();
+                m_dbRowVanOut["agreeno"] = sSplit[9].Trim();
+                m_dbRowVanOut["outcom"] = sSplit[12].Trim();
+                m_dbRowVanOut["memno"] = sSplit[13].Trim();
+                m_dbRowVanOut["memcom"] = sSplit[15].Trim();
                 m_dbRowVanOut["account"] = "";
                 m_dbRowVanOut["tradeno"] = "";
 
@@ -2254,11 +2254,11 @@ namespace J3Main.BaseClasses
                 #endregion
 
                 #region "=-VanInData-="
-                m_dbRowVanIn["sno"] = sSplit[4].ToString().Replace("'", "");
-                m_dbRowVanIn["cardno"] = sSplit[4].ToString().Replace("'", "");
+                m_dbRowVanIn["sno"] = sSplit[4].Replace("'", "");
+                m_dbRowVanIn["cardno"] = sSplit[4].Replace("'", "");
 
-                m_dbRowVanIn["agreeno"] = sSplit[9].ToString().Trim();
-                m_dbRowVanIn["agreedate"] = sSplit[10].ToString().Trim();
+                m_dbRowVanIn["agreeno"] = sSplit[9].Trim();
+                m_dbRowVanIn["agreedate"] = sSplit[10].Trim();
                 m_dbRowVanIn.AcceptChanges();
                 #endregion
 
@@ -2270,7 +2270,7 @@ namespace J3Main.BaseClasses
                 // bytes in all.
                 sSplit[2] = CutString(_sText, 64).Trim();
 
-                MessageBox.Show("단말기에서 취소를 하였거나\n\n기타 사유로 승인이 취소되었습니다.\n\n" + sSplit[2].ToString(), "확인");
+                MessageBox.Show("단말기에서 취소를 하였거나\n\n기타 사유로 승인이 취소되었습니다.\n\n" + sSplit[2], "확인");
 
                 bResult = false;
             }
@@ -2321,7 +2321,7 @@ namespace J3Main.BaseClasses
                 m_dbRowVanOut["response"] = "";
 
                 // "O" needs both the approval number and the approval date non-empty.
-                if (sSplit[9].ToString() != "" && sSplit[10].ToString() != "")
+                if (sSplit[9] != "" && sSplit[10] != "")
                 {
                     m_dbRowVanOut["response"] = "O";
                 }
@@ -2330,16 +2330,16 @@ namespace J3Main.BaseClasses
                     m_dbRowVanOut["response"] = "X";
                 }
 
-                m_dbRowVanOut["buycom"] = sSplit[14].ToString().Trim();
+                m_dbRowVanOut["buycom"] = sSplit[14].Trim();
                 m_dbRowVanOut["buyiino"] = "";
 
-                m_dbRowVanOut["agreedate"] = sSplit[10].ToString().Trim();
+                m_dbRowVanOut["agreedate"] = sSplit[10].Trim();
                 m_dbRowVanOut["agreeweek"] = "";
                 m_dbRowVanOut["unino"] = "";
-                m_dbRowVanOut["agreeno"] = sSplit[9].ToString().Trim();
-                m_dbRowVanOut["outcom"] = sSplit[12].ToString().Trim();
-                m_dbRowVanOut["memno"] = sSplit[13].ToString().Trim();
-                m_dbRowVanOut["memcom"] = sSplit[15].ToString().Trim();
+                m_dbRowVanOut["agreeno"] = sSplit[9].Trim();
+                m_dbRowVanOut["outcom"] = sSplit[12].Trim();
+                m_dbRowVanOut["memno"] = sSplit[13].Trim();
+                m_dbRowVanOut["memcom"] = sSplit[15].Trim();
                 m_dbRowVanOut["account"] = "";
                 m_dbRowVanOut["tradeno"] = "";
 
@@ -2348,11 +2348,11 @@ namespace J3Main.BaseClasses
                 #endregion
 
                 #region "=-VanInData-="
-                m_dbRowVanIn["sno"] = sSplit[4].ToString().Replace("'", "");
-                m_dbRowVanIn["cardno"] = sSplit[4].ToString().Replace("'", "");
+                m_dbRowVanIn["sno"] = sSplit[4].Replace("'", "");
+                m_dbRowVanIn["cardno"] = sSplit[4].Replace("'", "");
 
-                m_dbRowVanIn["agreeno"] = sSplit[9].ToString().Trim();
-                m_dbRowVanIn["agreedate"] = sSplit[10].ToString().Trim();
+                m_dbRowVanIn["agreeno"] = sSplit[9].Trim();
+                m_dbRowVanIn["agreedate"] = sSplit[10].Trim();
                 m_dbRowVanIn.AcceptChanges();
                 #endregion
 
@@ -2400,8 +2400,8 @@ namespace J3Main.BaseClasses
             // other type, including the cash codes, takes the second branch.
             if (sSplit[0] == "D1" || sSplit[0] == "D2")
             {
-                m_dbRowVanOut["agreeno"] = sSplit[7].ToString().Trim();
-                m_dbRowVanOut["memno"] = sSplit[12].ToString().Trim();
+                m_dbRowVanOut["agreeno"] = sSplit[7].Trim();
+                m_dbRowVanOut["memno"] = sSplit[12].Trim();
                 m_dbRowVanOut["account"] = "";
                 m_dbRowVanOut["tradeno"] = "";
 
@@ -2419,32 +2419,32 @@ namespace J3Main.BaseClasses
 
                 #region "=-VanOutData-="
 
-                m_dbRowVanOut["buycom"] = sSplit[9].ToString().Trim();
+                m_dbRowVanOut["buycom"] = sSplit[9].Trim();
                 m_dbRowVanOut["buyiino"] = "";
 
-                m_dbRowVanOut["agreedate"] = sSplit[4].ToString().Trim();
+                m_dbRowVanOut["agreedate"] = sSplit[4].Trim();
                 m_dbRowVanOut["agreeweek"] = "";
                 m_dbRowVanOut["unino"] = "";
-                m_dbRowVanOut["outcom"] = sSplit[10].ToString().Trim();
-                m_dbRowVanOut["memcom"] = sSplit[11].ToString().Trim();
+                m_dbRowVanOut["outcom"] = sSplit[10].Trim();
+                m_dbRowVanOut["memcom"] = sSplit[11].Trim();
                 #endregion
 
                 #region "=-VanInData-="
-                m_dbRowVanIn["agreeno"] = sSplit[7].ToString().Trim();
+                m_dbRowVanIn["agreeno"] = sSplit[7].Trim();
                 // Field 4 must be twelve digits in yyMMddHHmmss, or ParseExact throws
                 // FormatException. Only the date part is kept here, as yyyy-MM-dd, while
                 // m_dbRowVanOut keeps the raw twelve digits.
-                m_dbRowVanIn["agreedate"] = DateTime.ParseExact(sSplit[4].ToString().Trim(), "yyMMddHHmmss", CultureInfo.CurrentCulture).ToString("yyyy-MM-dd");
+                m_dbRowVanIn["agreedate"] = DateTime.ParseExact(sSplit[4].Trim(), "yyMMddHHmmss", CultureInfo.CurrentCulture).ToString("yyyy-MM-dd");
 
-                m_dbRowVanIn["cardno"] = sSplit[13].ToString().Replace("'", "");
-                m_dbRowVanIn["sno"] = sSplit[13].ToString().Replace("'", "");
+                m_dbRowVanIn["cardno"] = sSplit[13].Replace("'", "");
+                m_dbRowVanIn["sno"] = sSplit[13].Replace("'", "");
                 #endregion
             }
             else
             {
                 // Cash replies leave m_dbRowVanIn's agreeno and agreedate as they were, and clear
                 // memno instead of filling it.
-                m_dbRowVanOut["agreeno"] = sSplit[7].ToString().Trim();
+                m_dbRowVanOut["agreeno"] = sSplit[7].Trim();
                 m_dbRowVanOut["memno"] = "";
                 m_dbRowVanOut["account"] = "";
 
@@ -2461,19 +2461,19 @@ namespace J3Main.BaseClasses
 
                 #region "=-VanOutData-="
 
-                m_dbRowVanOut["buycom"] = sSplit[9].ToString().Trim();
+                m_dbRowVanOut["buycom"] = sSplit[9].Trim();
                 m_dbRowVanOut["buyiino"] = "";
 
-                m_dbRowVanOut["agreedate"] = sSplit[4].ToString().Trim();
+                m_dbRowVanOut["agreedate"] = sSplit[4].Trim();
                 m_dbRowVanOut["agreeweek"] = "";
                 m_dbRowVanOut["unino"] = "";
-                m_dbRowVanOut["outcom"] = sSplit[10].ToString().Trim();
-                m_dbRowVanOut["memcom"] = sSplit[11].ToString().Trim();
+                m_dbRowVanOut["outcom"] = sSplit[10].Trim();
+                m_dbRowVanOut["memcom"] = sSplit[11].Trim();
                 #endregion
 
                 #region "=-VanInData-="
-                m_dbRowVanIn["cardno"] = sSplit[13].ToString().Replace("'", "");
-                m_dbRowVanIn["sno"] = sSplit[13].ToString().Replace("'", "");
+                m_dbRowVanIn["cardno"] = sSplit[13].Replace("'", "");
+                m_dbRowVanIn["sno"] = sSplit[13].Replace("'", "");
                 #endregion
             }
 
