@@ -906,8 +906,8 @@ namespace J3Main.BaseClasses
 
 
             inTable.AcceptChanges();
-            // -1 means no price found yet. dTempAmt carries across outflow rows, and the branch at
-            // 948 uses it only when it is positive.
+            // -1 means no price found yet. dTempAmt carries across outflow rows, and the layer loop
+            // below uses it for a layer with no quantity left only when it is positive.
             dTempAmt = -1;
             
             // 당일 판매의 원가를 0으로 초기화한다.
