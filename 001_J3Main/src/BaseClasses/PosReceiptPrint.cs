@@ -121,7 +121,7 @@ namespace J3Main.BaseClasses
             {
                 // Without an explicit layout the config value is used, with "1" as the default.
                 // int.Parse throws if the value is not an integer.
-                m_iReceipt = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증양식", "1"));
+                m_iReceipt = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증양식", "1"));
             }
 
 
@@ -143,7 +143,7 @@ namespace J3Main.BaseClasses
                     //현금영수증 인쇄
                     PrintRcptCash(_mKey, _wnd);
                     break;
-                case 3:
+                case ReceiptType.WorkShift:
                     //정산서 인쇄
                     PrintRcptAccounts(_mKey, _wnd);
                     break;
@@ -190,7 +190,7 @@ namespace J3Main.BaseClasses
             }
 
             //OPTIONS에서 2줄인쇄여부
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_2줄인쇄", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_2줄인쇄", false.ToString()) == false.ToString())
             {
                 //매출영수증 2줄 인쇄여부
                 m_b2LineYn = false;
@@ -201,9 +201,9 @@ namespace J3Main.BaseClasses
             }
 
             //카드영수증 인쇄수량
-            m_iCopies_CardType01 = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증매수_고객용", "1"));   //고객용
-            m_iCopies_CardType02 = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증매수_가맹점용", "1")); //가맹점용
-            m_iCopies_CardType03 = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증매수_카드사용", "0")); //카드사용
+            m_iCopies_CardType01 = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증매수_고객용", "1"));   //고객용
+            m_iCopies_CardType02 = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증매수_가맹점용", "1")); //가맹점용
+            m_iCopies_CardType03 = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증매수_카드사용", "0")); //카드사용
 
             //출력물수량설정 (POS메인에서 넘어온 수량으로)
             if (m_iCnt == 0)
@@ -211,7 +211,7 @@ namespace J3Main.BaseClasses
                 switch (m_iReceipType)
                 {
                     case 0:
-                        m_iCopy = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_간이영수증매수", "1"));
+                        m_iCopy = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_간이영수증매수", "1"));
                         break;
                     case 1:
                         // A card receipt prints one copy per card slip, so the count is the sum of
@@ -220,9 +220,9 @@ namespace J3Main.BaseClasses
                         break;
                     case 2:
                         // Cash receipts default to 2 copies when the setting is missing.
-                        m_iCopy = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_현금영수증매수", "2"));
+                        m_iCopy = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_현금영수증매수", "2"));
                         break;
-                    case 3:
+                    case ReportType.Preview:
                         m_iCopy = 1;
                         break;
                 }
@@ -231,7 +231,7 @@ namespace J3Main.BaseClasses
                 // passed by the caller is used as given.
                 if (m_bRePrintYN == true)
                 {
-                    if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증재발행1장출력", false.ToString()) == true.ToString())
+                    if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증재발행1장출력", false.ToString()) == true.ToString())
                     {
                         m_iCopy = 1;
                     }
@@ -297,7 +297,7 @@ namespace J3Main.BaseClasses
             dt4 = GetVanData(iKey).Copy();
 
             //Title 정보
-            sTitle = GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증제목", "");
+            sTitle = GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증제목", "");
 
             // The sum query groups by sale, so its first row carries the header values, payments
             // and customer fields for the whole sale.
@@ -501,7 +501,7 @@ namespace J3Main.BaseClasses
 
                                     sPname = "";
                                     // Lines with tax_type 0 get a leading "*" before the name.
-                                    if (int.Parse(dr2["tax_type"].ToString()) == 0)
+                                    if (int.Parse(dr2["tax_type"].ToString()) == (int)TaxType.NO_TAX)
                                     {
                                         sPname = "*";
                                     }
@@ -620,7 +620,7 @@ namespace J3Main.BaseClasses
                                     }
 
                                     //할인 출력
-                                    if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_할인표시", false.ToString()) == true.ToString())
+                                    if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_할인표시", false.ToString()) == true.ToString())
                                     {
                                         // dc is selected with its sign flipped, so a stored -500
                                         // prints as 500.
@@ -663,7 +663,7 @@ namespace J3Main.BaseClasses
                                         break;
                                     case 10:
                                         //POS번호
-                                        sValue = GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_기기명칭", "");
+                                        sValue = GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_기기명칭", "");
                                         if (sValue != "")
                                         {
                                             sValue = KorPad(dr1["rep_alias"].ToString() + " "
@@ -909,7 +909,7 @@ namespace J3Main.BaseClasses
                                                     // With this option off no copy label is printed, but
                                                     // the counters are still decremented after each
                                                     // copy.
-                                                    if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_카드영수증구분", false.ToString()) == true.ToString())
+                                                    if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_카드영수증구분", false.ToString()) == true.ToString())
                                                     {
                                                         #region 카드전표용(고객용, 가맹점용, 카드사용)
                                                         //카드전표용(고객용, 가맹점용, 카드사용)
@@ -1242,9 +1242,7 @@ namespace J3Main.BaseClasses
             strSql += " m.midx = " + _mkey;
             strSql += " order by d.seq asc";
 
-            System.Data.DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
 
         //매출영수증 매출합계 자료 가져옴
@@ -1306,9 +1304,7 @@ namespace J3Main.BaseClasses
             strSql += " INNER JOIN customers AS c ON a.ccode = c.code)";
             strSql += " INNER JOIN offices AS o ON a.ocode = o.code";
 
-            DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
 
         //매출의 van 결제 정보를 가져온다.
@@ -1330,9 +1326,7 @@ namespace J3Main.BaseClasses
             strSql += " group by a.code, a.sno, a.price, a.vat, a.allot, a.agreeno, b.memno, b.memcom, r.approvaltype ";
             strSql += " order by a.code asc ";
 
-            System.Data.DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
 
         //잔액가져오기
@@ -1352,11 +1346,11 @@ namespace J3Main.BaseClasses
             dtRegdate = (DateTime)_nRow["dealdate"];
             // biztype 1 maps to BizMode.SALE and 2 to BizMode.BOTH. Any other value keeps the SALE
             // default set above.
-            if (int.Parse(_nRow["biztype"].ToString()) == 1)
+            if (int.Parse(_nRow["biztype"].ToString()) == (int)BizMode.SALE)
             {
                 biz = BizMode.SALE;
             }
-            else if (int.Parse(_nRow["biztype"].ToString()) == 2)
+            else if (int.Parse(_nRow["biztype"].ToString()) == (int)BizMode.BOTH)
             {
                 biz = BizMode.BOTH;
             }
@@ -1446,7 +1440,7 @@ namespace J3Main.BaseClasses
             }
 
             //Title 정보
-            sTitle = GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증제목", "");
+            sTitle = GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증제목", "");
 
             // GetMisuSumData returns one row shaped like the sale sum row, so the same rep_col
             // names resolve here.
@@ -1665,7 +1659,7 @@ namespace J3Main.BaseClasses
                                     #endregion
 
                                     //할인 출력
-                                    if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_할인표시", false.ToString()) == true.ToString())
+                                    if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_할인표시", false.ToString()) == true.ToString())
                                     {
                                         if (Double.Parse(dr2["dc"].ToString()) != 0)
                                         {
@@ -1705,7 +1699,7 @@ namespace J3Main.BaseClasses
                                         break;
                                     case 10:
                                         //POS번호
-                                        sValue = GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_기기명칭", "");
+                                        sValue = GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_기기명칭", "");
                                         if (sValue != "")
                                         {
                                             sValue = KorPad(dr1["rep_alias"].ToString() + " "
@@ -1945,7 +1939,7 @@ namespace J3Main.BaseClasses
                                                             ModSerialPrint.PrintDrawText(sValue, false, false, true);
                                                         }
 
-                                                        if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_카드영수증구분", false.ToString()) == true.ToString())
+                                                        if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_카드영수증구분", false.ToString()) == true.ToString())
                                                         {
                                                             #region 카드전표용(고객용, 가맹점용, 카드사용)
                                                             //카드전표용(고객용, 가맹점용, 카드사용)
@@ -2273,9 +2267,7 @@ namespace J3Main.BaseClasses
             strSql += " where ";
             strSql += " m.nidx = " + _mkey;
 
-            System.Data.DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
 
         //미수금입금영수증 - 합계 자료 가져옴
@@ -2325,9 +2317,7 @@ namespace J3Main.BaseClasses
             strSql += " INNER JOIN customers AS c ON a.ccode = c.code)";
             strSql += " INNER JOIN offices AS o ON a.ocode = o.code";
 
-            System.Data.DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
 
         #region 프린트 타입
@@ -2345,9 +2335,7 @@ namespace J3Main.BaseClasses
             strSql += " m.nidx = " + m_iReceipt;
             strSql += " order by d.seq ";
 
-            System.Data.DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
         #endregion
 
@@ -2562,9 +2550,7 @@ namespace J3Main.BaseClasses
             strSql += " where ";
             strSql += " a.nidx =  " + _mkey;
 
-            System.Data.DataTable posDataSet = GVar.Db.GetDataTable(strSql, true, false);
-
-            return posDataSet;
+            return GVar.Db.GetDataTable(strSql, true, false);
         }
 
         //정산서 인쇄
@@ -2634,22 +2620,22 @@ namespace J3Main.BaseClasses
                 PrnRcpt_1_Head(iKey, iBackCode);
                 // These options hide a section. The section prints when the option is False or
                 // missing.
-                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서품목내역", false.ToString()) == false.ToString())
+                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서품목내역", false.ToString()) == false.ToString())
                 {
                     PrnRcpt_2_Prod(iBackCode);
                 }
 
-                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서결제내역", false.ToString()) == false.ToString())
+                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서결제내역", false.ToString()) == false.ToString())
                 {
                     PrnRcpt_3_Recv(iBackCode);
                 }
 
-                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서시재정보", false.ToString()) == false.ToString())
+                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서시재정보", false.ToString()) == false.ToString())
                 {
                     PrnRcpt_4_SiJe(iBackCode);
                 }
 
-                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서화폐정보", false.ToString()) == false.ToString())
+                if (GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서화폐정보", false.ToString()) == false.ToString())
                 {
                     PrnRcpt_5_Money(iKey, iBackCode);
                 }
@@ -2690,7 +2676,7 @@ namespace J3Main.BaseClasses
             DateTime dtParamNow = DateTime.Now;
 
             // An empty config title falls back to a fixed title.
-            sTitle = GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서제목", "");
+            sTitle = GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서제목", "");
             if (sTitle == "")
             {
                 sTitle = "매출정산 내역서";
@@ -2703,10 +2689,10 @@ namespace J3Main.BaseClasses
                 strSql += " where ";
                 strSql += " a.code = " + _iBackCode;
 
-                DataTable DataB = GVar.Db.GetDataTable(strSql, true, false);
-                if (DataB.Rows.Count > 0)
+                DataTable dtBackShift = GVar.Db.GetDataTable(strSql, true, false);
+                if (dtBackShift.Rows.Count > 0)
                 {
-                    System.Data.DataRow dr3 = DataB.Rows[0];
+                    System.Data.DataRow dr3 = dtBackShift.Rows[0];
                     // Convert.ToDateTime on the text form depends on the current culture reading
                     // back what ToString wrote.
                     dtParam = System.Convert.ToDateTime(dr3["shifttime"].ToString());
@@ -2718,10 +2704,10 @@ namespace J3Main.BaseClasses
             strSql += " where ";
             strSql += " a.code = " + _iCode;
 
-            DataTable Data = GVar.Db.GetDataTable(strSql, true, false);
-            if (Data.Rows.Count > 0)
+            DataTable dtShift = GVar.Db.GetDataTable(strSql, true, false);
+            if (dtShift.Rows.Count > 0)
             {
-                System.Data.DataRow dr3 = Data.Rows[0];
+                System.Data.DataRow dr3 = dtShift.Rows[0];
                 sName = dr3["reguname"].ToString();
 
                 if (_iBackCode == -1)
@@ -2785,7 +2771,7 @@ namespace J3Main.BaseClasses
             double dNoVatAmt = 0;
 
             //품목 집계표 System
-            iCodeList = System.Convert.ToInt32(GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서품목집계", "0"));
+            iCodeList = System.Convert.ToInt32(GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서품목집계", "0"));
 
             //라인그리기
             if (m_bPrintDriveTypeYn == true)
@@ -2974,7 +2960,7 @@ namespace J3Main.BaseClasses
 
             System.Data.DataTable dt5 = null;
 
-            if (GMod.GetUserConfig("PosChgCashierSetUpWindow", 1).GetValue("POS_정산서미수금분리", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosChgCashierSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_정산서미수금분리", false.ToString()) == false.ToString())
             {
                 bMisuGabun = false;
             }
@@ -3911,8 +3897,7 @@ namespace J3Main.BaseClasses
 
             try
             {
-                string cutText = System.Text.Encoding.Default.GetString(pText, 0, pText.Length);
-                return cutText;
+                return System.Text.Encoding.Default.GetString(pText, 0, pText.Length);
             }
             catch (Exception)
             {
@@ -3942,12 +3927,12 @@ namespace J3Main.BaseClasses
         {
             // Opens the drawer through its own serial port, and only when the drawer option is
             // enabled.
-            bool bTemp = false;
+            bool bUseDrawer = false;
 
             // bool.Parse accepts only "True" or "False", ignoring case, and throws on anything
             // else.
-            bTemp = bool.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_금전함사용", false.ToString()));
-            if (bTemp == false)
+            bUseDrawer = bool.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_금전함사용", false.ToString()));
+            if (bUseDrawer == false)
             {
                 // _bMsgYn false suppresses only the not-enabled notice. The port-failure message
                 // always shows.

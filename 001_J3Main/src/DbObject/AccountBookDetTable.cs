@@ -404,7 +404,7 @@ namespace J3Main.DbObject
 
             double drSum = 0;
             double crSum = 0;
-            int cb = 0;
+            int grpCount = 0;
 
             // Rows are grouped in seq order. A new group starts each time the running debit total
             // equals the running credit total, so each group is one balanced run. For example, dr
@@ -414,17 +414,17 @@ namespace J3Main.DbObject
             {
                 if ( drSum == crSum )
                 {
-                    cb++;
+                    grpCount++;
                 }
 
-                _dr["grp_no"] = cb;
+                _dr["grp_no"] = grpCount;
 
                 drSum += _dr["dr_amt"] == DBNull.Value ? 0 : (double)_dr["dr_amt"];
                 crSum += _dr["cr_amt"] == DBNull.Value ? 0 : (double)_dr["cr_amt"];
             }
 
             //차변과 대변을 비교해서 작은 값을 구함
-            for (int i = 1; i <= cb; i++)
+            for (int i = 1; i <= grpCount; i++)
             {
                 for (int j = 0; j <= 1; j++)
                 {
@@ -435,15 +435,15 @@ namespace J3Main.DbObject
                     {
                         drcrCol = "dr_amt";
                         crdrCol = "cr_amt";
-                        slipType1 = 3;
-                        slipType2 = 4;
+                        slipType1 = (int)AccountBookType.Debit;
+                        slipType2 = (int)AccountBookType.Credit;
                     }
                     else
                     {
                         drcrCol = "cr_amt";
                         crdrCol = "dr_amt";
-                        slipType1 = 4;
-                        slipType2 = 3;
+                        slipType1 = (int)AccountBookType.Credit;
+                        slipType2 = (int)AccountBookType.Debit;
                     }
 
                     //grp_no = i 인 상대계정 '10100' 입력금액의 SUM

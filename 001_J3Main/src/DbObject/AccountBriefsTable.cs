@@ -179,9 +179,7 @@ namespace J3Main.DbObject
                 return null;
 
             string cmdText = string.Format(@"select brief from {0} where nidx = {1}", TABLE_NAME, nidx);
-            string name = _db.ExecuteScalar(cmdText, false);
-
-            return name;
+            return _db.ExecuteScalar(cmdText, false);
         }
 
         public static string GetBriefCont(string _accountCode, sbyte _briefType, sbyte _briefNo, MjLib.DB.Database _db)
@@ -189,8 +187,7 @@ namespace J3Main.DbObject
             // Only the account code is text and escaped; the type and number are numbers written
             // unquoted.
             string cmdText = string.Format(@"SELECT brief FROM {0} WHERE account_code = '{1}' AND slip_type = {2} AND seq = {3}", TABLE_NAME, EscapeText(_accountCode), _briefType, _briefNo);
-            string result = _db.ExecuteScalar(cmdText, false);
-            return result;
+            return _db.ExecuteScalar(cmdText, false);
         }
 
         /// <summary>
@@ -224,8 +221,7 @@ namespace J3Main.DbObject
         {
             public Window GetFindWindow(object _parms)
             {
-                Window findWnd = new AcntBriefsFindWindow(_parms);
-                return findWnd;
+                return new AcntBriefsFindWindow(_parms);
             }
 
             public BaseClasses.FindWindowParamsBase GetFindParams()

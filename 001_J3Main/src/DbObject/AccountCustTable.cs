@@ -91,21 +91,19 @@ namespace J3Main.DbObject
                 return null;
 
             string cmdText = string.Format("SELECT code FROM {0} WHERE {1} = {2}", TABLE_NAME, colName, originCode);
-            object obj = _db.ExecuteScalarObject(cmdText);
+            object code = _db.ExecuteScalarObject(cmdText);
             // No matching row gives null, not an empty string.
-            if (obj == null)
+            if (code == null)
                 return null;
 
-            return obj.ToString();
+            return code.ToString();
         }
 
         public static string GetName(string _code, MjLib.DB.Database _db)
         {
             // The code is text, so it is escaped and quoted, unlike the numeric keys elsewhere.
             string cmdText = string.Format(@"select co_name from {0} where code = '{1}'", TABLE_NAME, EscapeText(_code));
-            string name = _db.ExecuteScalar(cmdText, false);
-
-            return name;
+            return _db.ExecuteScalar(cmdText, false);
         }
 
         /// <summary>
@@ -148,8 +146,7 @@ namespace J3Main.DbObject
         {
             public Window GetFindWindow(object _parms)
             {
-                Window findWnd = new AcntCustomersFindWindow(_parms);
-                return findWnd;
+                return new AcntCustomersFindWindow(_parms);
             }
 
             public BaseClasses.FindWindowParamsBase GetFindParams()

@@ -188,9 +188,7 @@ namespace J3Main.DbObject
 
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow dtRow = base.GetNewRow(_dtTable);
-
-            return dtRow;
+            return base.GetNewRow(_dtTable);
         }
 
         public static string GetName(string _code, Database _db)
@@ -259,14 +257,12 @@ namespace J3Main.DbObject
         {
             public Window GetFindWindow(object _parms)
             {
-                Window w = new AcntFindWindow(_parms);
-                return w;
+                return new AcntFindWindow(_parms);
             }
 
             public FindWindowParamsBase GetFindParams()
             {
-                FindWindowParamsBase parm = new AcntFindWindow.Params("");
-                return parm;
+                return new AcntFindWindow.Params("");
             }
 
             public void SetFindedData(out string _code, out string _name, DataRow _dtRow)

@@ -149,8 +149,7 @@ namespace J3Main.DbObject
 
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow dtRow = base.GetNewRow(_dtTable);
-            return dtRow;
+            return base.GetNewRow(_dtTable);
         }
 
         #region static func
@@ -202,8 +201,7 @@ namespace J3Main.DbObject
         {
             public Window GetFindWindow(Object _parms)
             {
-                Window window = new DepartFindWindow(_parms);
-                return window;
+                return new DepartFindWindow(_parms);
             }
 
             public J3Main.BaseClasses.FindWindowParamsBase GetFindParams()

@@ -83,8 +83,8 @@ namespace J3Main.DbObject
             }
             else
             {
-                string strtemp = string.Format("'{0}'", Crypto.GetSHA256Hash(_dtRow["login_passwd"].ToString()));
-                m_db.InsertAppendN(sbInto, strtemp);
+                string quotedPasswdHash = string.Format("'{0}'", Crypto.GetSHA256Hash(_dtRow["login_passwd"].ToString()));
+                m_db.InsertAppendN(sbInto, quotedPasswdHash);
             }
             m_db.InsertAppendN(sbInto, _dtRow["auth_group_code"]);
             m_db.InsertAppendN(sbInto, "NOW()");
@@ -575,9 +575,7 @@ namespace J3Main.DbObject
             /// <returns>데이터 검색 윈도우 핸들</returns>
             public Window GetFindWindow(Object _parms)
             {
-                Window fWindow = new EmployeesFindWindow(_parms);
-
-                return fWindow;
+                return new EmployeesFindWindow(_parms);
             }
 
             /// <summary>

@@ -609,49 +609,49 @@ namespace J3Main.DbObject
             }
             else
             {
-                modeTaxCalcType = 0;
+                modeTaxCalcType = (int)TaxCalculateType.NO_TAX;
             }
 
-            double a;
-            double b;
+            double vatInclAmt;
+            double rawSupl;
 
             _supl = 0;
             _vat = 0;
 
             switch (modeTaxCalcType)
             {
-                case 0:  // NO_TAX 면세
-                case 3:  // TAX_FREE_ZERO 영세
+                case (int)TaxCalculateType.NO_TAX:  // 면세
+                case (int)TaxCalculateType.TAX_FREE_ZERO:  // 영세
                     _supl = _amount - _dc;
                     _vat = 0;
                     break;
-                case 1:  // TAX_FREE 외세
-                    a = _amount - _dc;
+                case (int)TaxCalculateType.TAX_FREE:  // 외세
+                    vatInclAmt = _amount - _dc;
                     // Rounding the quotient to 5 decimals first keeps a value that should be whole
                     // but lands just below it from being floored down a unit. 10,500 gives
                     // 9,545.45455, so type 0 yields a supply of 9,545 and VAT of 955.
-                    b = Math.Round((a / 1.1), 5);
+                    rawSupl = Math.Round((vatInclAmt / 1.1), 5);
 
                     switch (GVar.ConfigDB.OptTaxRoundType)
                     {
-                        case 0: _supl = Math.Floor(b); break;
-                        case 1: _supl = Math.Round(b, MidpointRounding.AwayFromZero); break;
-                        case 2: _supl = Math.Ceiling(b); break;
+                        case (int)ConfigDB.OptionTaxRoundType.DOWN: _supl = Math.Floor(rawSupl); break;
+                        case (int)ConfigDB.OptionTaxRoundType.ROUND: _supl = Math.Round(rawSupl, MidpointRounding.AwayFromZero); break;
+                        case (int)ConfigDB.OptionTaxRoundType.UP: _supl = Math.Ceiling(rawSupl); break;
                         default: break;
                     }
 
                     // VAT is taken as the remainder, so supply plus VAT always equals amount minus
                     // dc exactly. 11,000 splits into 10,000 and 1,000.
-                    _vat = a - _supl;
+                    _vat = vatInclAmt - _supl;
                     break;
 
-                case 2:  // TAX_ADD 가산세
+                case (int)TaxCalculateType.TAX_ADD:  // 가산세
                     _supl = _amount;
                     switch (GVar.ConfigDB.OptTaxRoundType)
                     {
-                        case 0: _vat = Math.Floor(_amount * 0.1); break;
-                        case 1: _vat = Math.Round(_amount * 0.1, MidpointRounding.AwayFromZero); break;
-                        case 2: _vat = Math.Ceiling(_amount * 0.1); break;
+                        case (int)ConfigDB.OptionTaxRoundType.DOWN: _vat = Math.Floor(_amount * 0.1); break;
+                        case (int)ConfigDB.OptionTaxRoundType.ROUND: _vat = Math.Round(_amount * 0.1, MidpointRounding.AwayFromZero); break;
+                        case (int)ConfigDB.OptionTaxRoundType.UP: _vat = Math.Ceiling(_amount * 0.1); break;
                         default: _vat = 0; break;
                     }
 
@@ -661,18 +661,18 @@ namespace J3Main.DbObject
                         // With a discount, the taxed total minus dc is re-split as a VAT-inclusive
                         // amount. Take 10,000 with dc 1,100 under type 0: VAT is first 1,000, then
                         // 9,900 splits into 9,000 and 900.
-                        a = _supl + _vat - _dc;
-                        b = Math.Round((a / 1.1), 5);
+                        vatInclAmt = _supl + _vat - _dc;
+                        rawSupl = Math.Round((vatInclAmt / 1.1), 5);
 
                         switch (GVar.ConfigDB.OptTaxRoundType)
                         {
-                            case 0: _supl = Math.Floor(b); break;
-                            case 1: _supl = Math.Round(b, MidpointRounding.AwayFromZero); break;
-                            case 2: _supl = Math.Ceiling(b); break;
+                            case (int)ConfigDB.OptionTaxRoundType.DOWN: _supl = Math.Floor(rawSupl); break;
+                            case (int)ConfigDB.OptionTaxRoundType.ROUND: _supl = Math.Round(rawSupl, MidpointRounding.AwayFromZero); break;
+                            case (int)ConfigDB.OptionTaxRoundType.UP: _supl = Math.Ceiling(rawSupl); break;
                             default: break;
                         }
 
-                        _vat = a - _supl;
+                        _vat = vatInclAmt - _supl;
                     }
 
                     break;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using J3Main.Modules;
 using MjLib.DB;
-using MsgBox = MjLib.MsgBox;
 using MjLib;
 
 namespace J3Main.DbObject
@@ -189,8 +188,7 @@ namespace J3Main.DbObject
         }
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow dtRow = base.GetNewRow(_dtTable);
-            return dtRow;
+            return base.GetNewRow(_dtTable);
         }
         public static string GetName(string _code, Database _db)
         {

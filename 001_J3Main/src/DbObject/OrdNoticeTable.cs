@@ -5,9 +5,7 @@ using System.Linq;
 using System.Text;
 using MjLib;
 using MjLib.DB;
-using WPFMessageBox = System.Windows.MessageBox;
-using WPFMessageBoxResult = System.Windows.MessageBoxResult;
-using WPFMessageBoxButton = System.Windows.MessageBoxButton;
+using System.Windows;
 using J3Main;
 
 namespace J3Main.DbObject
@@ -210,7 +208,7 @@ namespace J3Main.DbObject
            
             if (m_db.ExecuteNonQuery(sQuery) <= 0)
             {
-                WPFMessageBox.Show(Properties.Resources.MSG_DEL_FAIL);
+                MessageBox.Show(Properties.Resources.MSG_DEL_FAIL);
                 return false;
             }
 
@@ -252,9 +250,7 @@ namespace J3Main.DbObject
 
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow dr = base.GetNewRow(_dtTable);
-
-            return dr;
+            return base.GetNewRow(_dtTable);
         }
 
         #endregion

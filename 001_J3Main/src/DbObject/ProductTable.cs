@@ -9,9 +9,6 @@ using MjLib.DB;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
-using DataTable = System.Data.DataTable;
-using Database = MjLib.DB.Database;
-using DataRow = System.Data.DataRow;
 
 namespace J3Main.DbObject
 {
@@ -1187,8 +1184,7 @@ namespace J3Main.DbObject
         /// <returns></returns>
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow newRow = base.GetNewRow(_dtTable);
-            return newRow;
+            return base.GetNewRow(_dtTable);
         }
 
         /// <summary>
@@ -1517,7 +1513,7 @@ namespace J3Main.DbObject
             // The setting is stored as text and compared with false.ToString(), which is "False";
             // any other stored value applies the price to every office. A missing setting defaults
             // to "False".
-            if (GMod.GetUserConfig("ProductSaveWindow", 1).GetValue("chkAllOffice", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("ProductSaveWindow", BizConfigLocation.UserConfig).GetValue("chkAllOffice", false.ToString()) == false.ToString())
             {
                 isAllOffice = false;
             }
@@ -1648,8 +1644,7 @@ namespace J3Main.DbObject
             /// <returns></returns>
             public Window GetFindWindow(object _parms)
             {
-                Window findWindow = new ProductFindWindow(_parms);
-                return findWindow;
+                return new ProductFindWindow(_parms);
             }
 
             /// <summary>

@@ -48,11 +48,11 @@ namespace J3Main.DbObject
         /// <summary>숫자 키 문자열을 SQL에 넣을 수 있는 형태로 변환한다.</summary>
         private static string SqlNumber(string _value)
         {
-            long num;
+            long number;
             // A key arriving as a string becomes either a plain integer or the literal NULL:
             // "00012" becomes 12, and "12x" becomes NULL, which matches no row in an equality
             // comparison.
-            if (long.TryParse(_value, out num)) { return num.ToString(); }
+            if (long.TryParse(_value, out number)) { return number.ToString(); }
             return "NULL";
         }
 
@@ -923,7 +923,7 @@ namespace J3Main.DbObject
         public bool WriteUpdatedLog(DataRow _dtRowMst, DataRow _dtRowDet, int _newSeq = -1)
         {
             // 편집 시작후 10초 이내라면 무조건 스킵함 (전표생성 동시 변경하므로...)
-            double timeN = (double)((DateTime)_dtRowDet["data_updated"] - (DateTime)_dtRowDet["data_created"]).TotalSeconds;
+            double timeN = ((DateTime)_dtRowDet["data_updated"] - (DateTime)_dtRowDet["data_created"]).TotalSeconds;
             // Edits saved within 10 seconds of the line's creation are not logged unless the
             // master row is also modified. Example: created at 10:00:00 and saved at 10:00:07 is 7
             // seconds, so nothing is written. Both data_updated and data_created must hold

@@ -175,9 +175,7 @@ namespace J3Main.DbObject
 
         public override DataRow GetNewRow(DataTable _dtTable)
         {
-            DataRow drNew = base.GetNewRow(_dtTable);
-
-            return drNew;
+            return base.GetNewRow(_dtTable);
         }
 
         // 코드 자동증가 - 코드최대값 구하기
@@ -244,7 +242,7 @@ namespace J3Main.DbObject
 
             DataRow tRow = dtTax.Rows[0];
 
-            if (int.Parse(tRow["dealtype"].ToString()) == 0 && int.Parse(tRow["approvaltype"].ToString()) != 0) { return false; }
+            if (int.Parse(tRow["dealtype"].ToString()) == (int)DealType.CASH && int.Parse(tRow["approvaltype"].ToString()) != 0) { return false; }
 
             sSql = "";
             sSql += " select ";
@@ -302,7 +300,7 @@ namespace J3Main.DbObject
                 iTax_type = 1;
             }
 
-            if (int.Parse(_nRow_Receive["dealtype"].ToString()) == 0)
+            if (int.Parse(_nRow_Receive["dealtype"].ToString()) == (int)DealType.CASH)
             {
                 iRecved_yn = 2;
             }
@@ -389,7 +387,6 @@ namespace J3Main.DbObject
 
         private string GetSaleTaxPname(Database _dbP, int _iMidxP)
         {
-            string sRet = string.Empty;
             string sSql2 = string.Empty;
 
             sSql2 = "";
@@ -406,9 +403,7 @@ namespace J3Main.DbObject
             sSql2 += " a.midx = b.midx ";
             sSql2 += " and a.seq = b.seq ";
 
-            sRet = _dbP.ExecuteScalar(sSql2, false);
-
-            return sRet;
+            return _dbP.ExecuteScalar(sSql2, false);
         }
 
         // 등록번호, 권, 호 설정

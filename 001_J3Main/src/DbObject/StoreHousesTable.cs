@@ -370,9 +370,7 @@ namespace J3Main.DbObject
         /// <returns></returns>
         public override System.Data.DataRow GetNewRow(System.Data.DataTable _dtTable)
         {
-            System.Data.DataRow dr = base.GetNewRow(_dtTable);
-
-            return dr;
+            return base.GetNewRow(_dtTable);
         }
         #endregion
 
@@ -444,8 +442,7 @@ namespace J3Main.DbObject
         {
             public System.Windows.Window GetFindWindow(object _parms)
             {
-                System.Windows.Window win = new StoreHousesFindWindow(_parms);
-                return win;
+                return new StoreHousesFindWindow(_parms);
             }
 
             public J3Main.BaseClasses.FindWindowParamsBase GetFindParams()

@@ -862,11 +862,11 @@ namespace J3Main.DbObject
                 return true;
 
             // Length counts UTF-16 characters, so "한글" counts as 2.
-            int val = _dtRow[_field].ToString().Length;
-            if (val > _maxlength)
+            int length = _dtRow[_field].ToString().Length;
+            if (length > _maxlength)
             {
                 LastInvalidErrCode = InvalidErrorType.OVER_MAXLENGTH;
-                LastInvalidErrMessage = string.Format("[{0}]는 최대 {1}글자까지 입력가능합니다.\n현재 입력된 내용은 {2}글자입니다.", _title, _maxlength, val);
+                LastInvalidErrMessage = string.Format("[{0}]는 최대 {1}글자까지 입력가능합니다.\n현재 입력된 내용은 {2}글자입니다.", _title, _maxlength, length);
                 LastInvalidErrField = _field;
                 return false;
             }
@@ -1211,15 +1211,12 @@ namespace J3Main.DbObject
                 return null;
             }
 
-            DataRow resultRow;
             // ShowDialog returns a nullable bool. Closing without a result gives null, which is
             // treated like Cancel.
             if (window.ShowDialog() != true)
                 return null;
 
-            resultRow = findWindow.GetResultRow();
-
-            return resultRow;
+            return findWindow.GetResultRow();
         }
 
         /// <summary>
@@ -1255,13 +1252,10 @@ namespace J3Main.DbObject
                 return null;
             }
 
-            DataTable resultTable;
             if (window.ShowDialog() != true)
                 return null;
 
-            resultTable = findWindow.GetResultTable();
-
-            return resultTable;
+            return findWindow.GetResultTable();
         }
 
         #endregion
