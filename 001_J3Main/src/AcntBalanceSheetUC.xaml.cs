@@ -27,7 +27,7 @@ namespace J3Main
         {
             InitializeComponent();
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             // The grid settings are keyed by the form config's ID, so the form config has to load
             // first.
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());

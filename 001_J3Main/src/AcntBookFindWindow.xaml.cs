@@ -36,7 +36,7 @@ namespace J3Main
             ResultMasterIdx = -1;
 
             // 양식 설정
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             // The grid settings are keyed by the form config's ID, so the form config must be
             // loaded first.
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());

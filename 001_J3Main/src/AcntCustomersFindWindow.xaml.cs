@@ -44,11 +44,11 @@ namespace J3Main
 
             var winName = this.GetType().Name;
             m_dbObject = new AccountCustTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(winName, 1);
+            m_cfgForm = GMod.GetUserConfig(winName, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
             // The search setup keeps its own config entry, keyed by this form's ID plus
             // "_FindSetup", so its recent settings are stored apart from the form's.
-            m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+            m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
 
             // The alias "a" must match the alias of account_cust in GetSqlSelect and the "a."
             // prefix of the fields registered in InitControls.

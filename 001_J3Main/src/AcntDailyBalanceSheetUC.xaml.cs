@@ -32,7 +32,7 @@ namespace J3Main
         {
             InitializeComponent();
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 

@@ -26,7 +26,7 @@ namespace J3Main
         {
             InitializeComponent();
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             // Grid layout settings are stored under the form configuration's ID.
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }

@@ -80,7 +80,7 @@ namespace J3Main
 
             m_dbObject = new AccountYearlyCustTable(GVar.Db);
 
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);                      //폼환경설정
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);                      //폼환경설정
             // The grid settings are keyed by the form settings ID, so the form settings must be
             // loaded first.
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());                  //그리드환경설정

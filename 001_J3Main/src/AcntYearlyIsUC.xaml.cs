@@ -30,7 +30,7 @@ namespace J3Main
 
             // The grid layout config is keyed by the form config's id, so both belong to this user
             // and screen.
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 

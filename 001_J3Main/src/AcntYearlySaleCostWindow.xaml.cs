@@ -76,7 +76,7 @@ namespace J3Main
 
             m_dbObject = new AccountYearlySaleCostTable(GVar.Db);
 
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
         }
         #endregion //Constructor ==============================================================================
 

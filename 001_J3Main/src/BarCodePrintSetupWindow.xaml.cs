@@ -25,9 +25,9 @@ namespace J3Main
             InitializeComponent();
 
             // Settings for this window are keyed by the class name.
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             // This is read only for the printer type used by this window.
-            m_cfgForm_uc = GMod.GetUserConfig("BarCodePrintManageUC", 1);
+            m_cfgForm_uc = GMod.GetUserConfig("BarCodePrintManageUC", BizConfigLocation.UserConfig);
         }
 
         /// <summary>

@@ -46,12 +46,12 @@ namespace J3Main
 			m_dbObject = new J3Main.DbObject.BillnoteTable(GVar.Db);
 			
 			// 사용자 설정관리 (Config)
-			m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+			m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
 
 			// 사용자 그리드 설정관리 (Config)
 			m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
-			m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+			m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
 		}
 		#endregion
 

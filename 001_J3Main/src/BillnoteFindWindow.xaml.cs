@@ -55,11 +55,11 @@ namespace J3Main {
             string programID = this.GetType().Name;
             // The config key is the class name, so renaming the class detaches saved form and grid
             // settings. The grid config is keyed by the form config's ID.
-            this.m_cfgForm = GMod.GetUserConfig(programID, 1);
+            this.m_cfgForm = GMod.GetUserConfig(programID, BizConfigLocation.UserConfig);
             this.m_cfgGrid = GMod.GetUserGridConfig( this.m_cfgForm.GetID() );
 
             // ** 공용 컨트롤 ***********************
-            this.m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+            this.m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
 
             // ** Helper ***********************
             this.m_helper = new FindWindowHelper(this, dataGrid1, "어음", m_dbObject, m_FindSetupWindow, m_cfgForm, "a");

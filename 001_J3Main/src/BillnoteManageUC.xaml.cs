@@ -34,10 +34,10 @@ namespace J3Main
         {
             InitializeComponent();
             m_dbObject = new DbObject.BillnoteTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
             m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind,
-                                GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+                                GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
         }
 
         private void MdiChildCommon_Loaded(object sender, RoutedEventArgs e)

@@ -35,7 +35,7 @@ namespace J3Main
 
             m_dbObject = new BillnoteTable(GVar.Db);
             
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
 
             this.Code = "-1";
             

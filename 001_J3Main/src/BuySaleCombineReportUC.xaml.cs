@@ -60,7 +60,7 @@ namespace J3Main
         {
             InitializeComponent();
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
 
             // The grid settings are keyed by the form settings' ID, so the form settings must be
             // loaded first.

@@ -37,7 +37,7 @@ namespace J3Main
         public BuySaleTypeReportUC(BizMode _bizmode)
         {
             InitializeComponent();
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
             m_bizMode = _bizmode;
             // Purchase mode renames the detail grid's money columns; sales mode keeps the headers

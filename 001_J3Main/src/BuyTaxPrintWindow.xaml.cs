@@ -29,7 +29,7 @@ namespace J3Main
       InitializeComponent();
 
       m_dbObject = new DbObject.SaleTaxTable(GVar.Db);
-      m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+      m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
     }
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {

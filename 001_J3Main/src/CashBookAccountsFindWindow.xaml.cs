@@ -68,11 +68,11 @@ namespace J3Main
 
       string winNm = GetType().Name;
       m_dbObject = new DbObject.CashBookAccountsTable(GVar.Db);
-      m_cfgForm = GMod.GetUserConfig(winNm, 1);
+      m_cfgForm = GMod.GetUserConfig(winNm, BizConfigLocation.UserConfig);
       // The grid and search-setup settings are keyed by the form's config ID, so the form config
       // has to be created first.
       m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
-      m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+      m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
       // The "a" alias must match the table alias in GetSqlSelect and in the fields added to the
       // search setup.
       m_helper = new FindWindowHelper(this, dataGrid1, "경비 계정", m_dbObject, m_FindSetupWindow, m_cfgForm

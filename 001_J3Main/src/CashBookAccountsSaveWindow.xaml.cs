@@ -29,7 +29,7 @@ namespace J3Main {
 
 			m_saveMode = _saveMode;
 			m_dbObject = new DbObject.CashBookAccountsTable(GVar.Db);
-			m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+			m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
 			// In ADDNEW this "-1" is still passed to LoadDataTable. The new row is later read as
 			// Rows[0], so this lookup is expected to return no rows.
 			Code = "-1";

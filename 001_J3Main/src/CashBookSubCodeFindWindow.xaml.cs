@@ -55,12 +55,12 @@ namespace J3Main
             string windowName = this.GetType().Name;
             m_dbObject = new CashBookSubCodeTable(GVar.Db);
 
-            m_cfgForm = GMod.GetUserConfig(windowName, 1);
+            m_cfgForm = GMod.GetUserConfig(windowName, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             m_FindSetupWindow = new MjWpfForms.FindSetupWindow(
                 GVar.Db.DataBaseKind,
-                GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+                GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
 
             m_helper = new FindWindowHelper(
                 this,

@@ -44,9 +44,9 @@ namespace J3Main
             InitializeComponent();
 
             m_parms = (_parms as Params) ?? new Params();
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
-            m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+            m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
             m_helper = new FindWindowHelper(this, dataGrid1, "신용카드", new CreditCardTable(GVar.Db), m_FindSetupWindow, m_cfgForm, "a");
         }
 

@@ -44,11 +44,11 @@ namespace J3Main {
         public CustPriceConditionUC() {
             InitializeComponent();
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             // Grid layouts are stored under this screen's configuration ID.
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
-            m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID(), 1) );
+            m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID(), BizConfigLocation.UserConfig) );
         }
 
         private void Window_Loaded( object sender, RoutedEventArgs e ) {

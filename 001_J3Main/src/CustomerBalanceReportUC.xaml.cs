@@ -71,7 +71,7 @@ namespace J3Main
             }
             // The grid configuration is keyed by the form configuration's ID, so the form
             // configuration must be loaded first.
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 

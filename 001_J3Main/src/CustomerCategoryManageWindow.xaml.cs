@@ -36,7 +36,7 @@ namespace J3Main
             InitializeComponent();
 
             m_dbObject = new CustomerCategoryTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
             cmbCate.SelectedIndex = _cateIndex;
         }

@@ -48,7 +48,7 @@ namespace J3Main
             // The table name given by the caller goes into the FROM clause of LoadDataTable.
             m_dbObject.TableName = _tableName;
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
 
             // "-1" is a numeric placeholder. LoadDataTable then queries code = -1 and gets the
             // table's columns with no matching row, so ADDNEW can append a blank row. An EDIT

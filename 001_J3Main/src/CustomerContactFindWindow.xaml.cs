@@ -80,13 +80,13 @@ namespace J3Main
 
             m_dbObject = new CustomerContactTable(GVar.Db);
             
-            m_cfgForm = GMod.GetUserConfig(formId, 1);
+            m_cfgForm = GMod.GetUserConfig(formId, BizConfigLocation.UserConfig);
             // The grid configuration is keyed by the form configuration's ID, so m_cfgForm has to
             // exist first. The find setup uses the same ID plus "_FindSetup".
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID()); // 그리드 레이아웃 셋팅
 
             // 찾기설정폼 초기화
-            m_FindSetupWindow = new MjWpfForms.FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+            m_FindSetupWindow = new MjWpfForms.FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
            // 초기값 설정
             m_helper = new FindWindowHelper(
                            this                // IFindWindow

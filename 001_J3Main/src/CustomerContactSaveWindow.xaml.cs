@@ -34,7 +34,7 @@ namespace J3Main
 
             m_saveMode = _saveMode;
             m_dbObject = new CustomerContactTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_textBoxes = new TextBox[] { txtName, txtDeptNm, txtTitle, txtDuty, txtTelno, txtHpno, txtFaxno, txtEmail, txtTaxHpno, txtTaxEmail };
             Seq = "-1";
         }

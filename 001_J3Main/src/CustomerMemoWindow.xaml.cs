@@ -26,7 +26,7 @@ namespace J3Main
         public CustomerMemoWindow(int ccode, string cname)
         {
             InitializeComponent();
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             if (ccode > 0)
             {
                 this.fbCustomers.SetTextCode(ccode, cname);

@@ -36,7 +36,7 @@ namespace J3Main {
             InitializeComponent();
             m_saveMode = _saveMode;
             m_dbObject = new PointEditTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
 
             // Placeholders until the caller sets Code. Nidx stays "-1" unless an insert succeeds.
             Code = "-1";

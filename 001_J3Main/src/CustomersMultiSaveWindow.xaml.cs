@@ -88,7 +88,7 @@ namespace J3Main
 
             this.m_dbObject = new CustomersTable(GVar.Db);
 
-            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             this.m_cfgGrid = GMod.GetUserGridConfig(this.m_cfgForm.GetID());
 
             this.Code = "-1";
@@ -96,7 +96,7 @@ namespace J3Main
             // Reads the settings saved under the customer management screen's name. This dialog
             // then uses the same VAT default as that screen.
             System.Type oType = System.Type.GetType("J3Main.CustomersManageUC");
-            this.m_cfgForm2 = GMod.GetUserConfig(oType.Name, 1);
+            this.m_cfgForm2 = GMod.GetUserConfig(oType.Name, BizConfigLocation.UserConfig);
         }
 
         #endregion

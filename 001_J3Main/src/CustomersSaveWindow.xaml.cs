@@ -43,7 +43,7 @@ namespace J3Main
             IsShowContinue = _isShowContinue;
             BizType = BizMode.BOTH;
             m_dbObject = new CustomersTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             Code = "-1";
         }
 
@@ -93,7 +93,7 @@ namespace J3Main
             row["comp_name"] = _compName ?? string.Empty;
             row["biztype"] = (BizType == BizMode.BUY || BizType == BizMode.SALE) ? (int)BizType : (int)BizMode.BOTH;
             row["ocode"] = (Ocode > 0) ? Ocode : GVar.LoginUser.OfficeCode;
-            row["vattype"] = VatTypeOfOption(GMod.GetUserConfig("CustomersManageUC", 1).GetValue("거래처관리설정_VAT구분", "1"));
+            row["vattype"] = VatTypeOfOption(GMod.GetUserConfig("CustomersManageUC", BizConfigLocation.UserConfig).GetValue("거래처관리설정_VAT구분", "1"));
             row.AcceptChanges();
         }
 

@@ -34,7 +34,7 @@ namespace J3Main
             m_ocode = _ocode;
             m_dbObject = new DepartTable(GVar.Db);
             m_dbObject.TableName = _tableName;
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             Code = "-1";
         }
 

@@ -92,7 +92,7 @@ namespace J3Main
         public EmployeesImportUC()
         {
             InitializeComponent();
-            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             this.m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
             this.m_dbObject = new EmployeesTable(GVar.Db);
         }

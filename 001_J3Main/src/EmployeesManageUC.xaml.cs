@@ -29,12 +29,12 @@ namespace J3Main
             InitializeComponent();
 
             m_dbObject = new EmployeesTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             // The search settings are stored under the form's config ID followed by "_FindSetup".
             m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID()
-                + "_FindSetup", 1));
+                + "_FindSetup", BizConfigLocation.UserConfig));
         }
 
         private void MdiChildCommon_Loaded(object sender, RoutedEventArgs e)

@@ -35,7 +35,7 @@ namespace J3Main
             m_saveMode = _saveMode;
             IsShowContinue = _isShowContinue;
             m_dbObject = new EmployeesTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             Code = "-1";
         }
 

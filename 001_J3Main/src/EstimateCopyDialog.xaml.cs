@@ -51,7 +51,7 @@ namespace J3Main
 			m_custCodeTo = m_custCodeFrom;
 			m_custNameTo = m_custNameFrom;
 
-			m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+			m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
 		}
 
 		#region 이벤트--------------------------------------------------------------------

@@ -31,7 +31,7 @@ namespace J3Main
 
 			m_masterRow = _mastRow;
 
-			m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+			m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
 		}
 
 		#region 이벤트--------------------------------------------------------------------

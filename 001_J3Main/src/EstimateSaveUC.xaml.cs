@@ -60,7 +60,7 @@ namespace J3Main
 
             m_dbMst = new EstimateMstTable(GVar.Db);
             m_dbDet = new EstimateDetTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 

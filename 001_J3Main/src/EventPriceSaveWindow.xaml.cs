@@ -30,7 +30,7 @@ namespace J3Main
             InitializeComponent();
             m_saveMode = _saveMode;
             m_dbObject = new EventPriceTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             Nidx = "-1";
             m_ocode = -1;
             m_bCloseYn = false;

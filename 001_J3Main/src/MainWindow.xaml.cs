@@ -50,7 +50,7 @@ namespace J3Main
 				AccessKeyManager.AccessKeyPressedEvent,
 				new AccessKeyPressedEventHandler(OnAccessKeyPressed));
 			// Per-user settings for this window are keyed by the class name "MainWindow".
-			m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+			m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
 		}
 
 		private static void OnAccessKeyPressed(object sender, AccessKeyPressedEventArgs e)
@@ -1054,7 +1054,7 @@ namespace J3Main
 		/// </summary>
 		private void RefreshLogin()
 		{
-			m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+			m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
 			RefreshStatus();
 			ShowAllMenuItems(this.mainMenu.Items);
 			InitAppMenu();

@@ -57,7 +57,7 @@ namespace J3Main
                 m_TableName2 = " sale_d";
             }
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
         #endregion

@@ -39,7 +39,7 @@ namespace J3Main
         {
             InitializeComponent();
             m_MultPriceType = _MultPriceType;
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             M_DefMType = false;
             M_iDefMType = 0;
         }

@@ -41,7 +41,7 @@ namespace J3Main
 
             // The form settings are keyed by the type name, and the grid settings by the form
             // settings' ID.
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
             M_BizMode = _bizmode;
         }

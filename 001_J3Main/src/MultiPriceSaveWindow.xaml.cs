@@ -44,7 +44,7 @@ namespace J3Main
             m_dbObject_Sale = new MultpriceTable(GVar.Db);
 
             //환경설정
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             // The grid configuration hangs off the form configuration's ID, so the form
             // configuration must be loaded first. Both are needed by Window_Loaded and
             // Window_Closing.

@@ -27,11 +27,11 @@ namespace J3Main
 		public OfficeXProductUC()
 		{
 			this.InitializeComponent();
-			m_cfgForm = GMod.GetUserConfig( this.GetType().Name, 1 );
+			m_cfgForm = GMod.GetUserConfig( this.GetType().Name, BizConfigLocation.UserConfig);
 			m_cfgGrid = GMod.GetUserGridConfig( m_cfgForm.GetID() );
 
 			m_dbObject = new J3Main.DbObject.ProductTable(GVar.Db);
-			m_FindSetupWindow = new MjWpfForms.FindSetupWindow( GVar.Db.DataBaseKind, GMod.GetUserConfig( m_cfgForm.GetID() + "_FindSetup", 1 ) );
+			m_FindSetupWindow = new MjWpfForms.FindSetupWindow( GVar.Db.DataBaseKind, GMod.GetUserConfig( m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig) );
 		}
 
 		private void MdiChildCommon_Loaded( object sender, RoutedEventArgs e )

@@ -46,11 +46,11 @@ namespace J3Main
 
             string name = GetType().Name;
             m_dbObject = new OfficesTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(name, 1);
+            m_cfgForm = GMod.GetUserConfig(name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
             // Find settings are saved under this form's config ID with "_FindSetup" added, apart
             // from the form and grid settings.
-            m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+            m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
             // dataGrid1 must already exist here, so InitializeComponent has to run first.
             m_helper = new FindWindowHelper(this, dataGrid1, "사업장", m_dbObject, m_FindSetupWindow, m_cfgForm);
         }

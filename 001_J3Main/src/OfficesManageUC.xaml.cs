@@ -40,12 +40,12 @@ namespace J3Main
 
             m_dbObject = new OfficesTable(GVar.Db);
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             // Search settings are stored under the form's config ID plus "_FindSetup", separately
             // from the form settings.
-            m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+            m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -40,7 +40,7 @@ namespace J3Main
             // comp_sn is listed in SkipValidations of the table object that IsValid later queries
             // through IsValidInput.
             m_dbObject.SkipValidations = new string[] { "comp_sn" };
-            m_cfgForm  = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm  = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             // Window_Loaded loads the row for Code, so callers editing an office must set it
             // before the window loads. "-1" is the value used for a new entry.
             Code = "-1";

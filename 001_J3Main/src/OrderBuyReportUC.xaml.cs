@@ -41,7 +41,7 @@ namespace J3Main
         {
             InitializeComponent();
 
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             // Grid settings are looked up by the form configuration's id, so the form config must
             // be loaded first.
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());

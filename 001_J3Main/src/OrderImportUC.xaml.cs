@@ -69,7 +69,7 @@ namespace J3Main
 
             // The config names include the mode, so purchase and sales imports keep separate
             // settings and grid layouts.
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode.ToString(), 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name + "_" + _bizMode.ToString(), BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID() + "_" + _bizMode.ToString());
 
             m_bizMode = _bizMode;

@@ -65,7 +65,7 @@ namespace J3Main
 
             m_dbObject.SkipValidations = new string[] { "comp_sn" };  //회사명은 자동이므로 FK 확인 안함
 
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
 
             // -1 is the value for a new notice. In EDIT mode the caller sets Nidx before Loaded,
             // because RefreshData reads Rows[0].

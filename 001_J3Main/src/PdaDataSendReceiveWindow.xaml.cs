@@ -124,7 +124,7 @@ namespace J3Main
                 Directory.CreateDirectory(pda_RollbackPath);
             }
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             m_helper = new J3Main.BaseClasses.OptionWindowHelper(m_cfgForm);

@@ -37,7 +37,7 @@ namespace J3Main
         public PdaRegistWindow(RAPI _rapi)
         {
             this.InitializeComponent();
-            this.m_cfgForm = GMod.GetUserConfig(base.GetType().Name, 1);
+            this.m_cfgForm = GMod.GetUserConfig(base.GetType().Name, BizConfigLocation.UserConfig);
             this.m_cfgGrid = GMod.GetUserGridConfig(this.m_cfgForm.GetID());
             this.m_rapi = _rapi;
         }

@@ -29,7 +29,7 @@ namespace J3Main
             InitializeComponent();
 
             // 폼 환경 초기화
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
 
             // This order fixes the index stored under POS_정산서품목집계, so reordering it changes the
             // meaning of saved settings.

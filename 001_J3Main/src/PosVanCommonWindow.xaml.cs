@@ -61,7 +61,7 @@ namespace J3Main {
             m_iInitCnt = 0;
 
             m_CashPayType = _CashPayType;
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             this.ResultMasterIdx = -1;
             this.m_iCcode = -1;
             // The caller must set m_VanType and m_dtTable before showing the window. Left at ETC,

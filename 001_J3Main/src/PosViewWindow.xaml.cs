@@ -43,7 +43,7 @@ namespace J3Main
         {
             InitializeComponent();
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             // Captures the design size before any resize; ChangeSize scales against it, so a
@@ -160,7 +160,7 @@ namespace J3Main
         public void InitFormConfig()
         {
             //할인항목 
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_할인필드사용", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_할인필드사용", false.ToString()) == false.ToString())
             {
                 // Settings are compared as strings, so only the exact text of false.ToString()
                 // hides the column. Any other stored value shows it.
@@ -178,10 +178,10 @@ namespace J3Main
             }
 
             //미수금숨김
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_미수금숨김", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_미수금숨김", false.ToString()) == false.ToString())
             {
                 //미수금 미표시
-                if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_고객표시화면미수금표시", false.ToString()) == false.ToString())
+                if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_고객표시화면미수금표시", false.ToString()) == false.ToString())
                 {
                     // The balance rows are shown only when the hide option is off and the display
                     // option is on. Otherwise the total is enlarged to fill the space.

@@ -143,7 +143,7 @@ namespace J3Main
             this.m_dbMst = new SaleMstTable(GVar.Db, BizMode.SALE);
             this.m_dbDet = new SaleDetTable(GVar.Db, BizMode.SALE);
 
-            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             this.m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             m_sBaseCcode = "";
@@ -165,7 +165,7 @@ namespace J3Main
             }
 
             //고객화면띄우기 처리
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_고객표시화면띄우기", false.ToString()) == true.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_고객표시화면띄우기", false.ToString()) == true.ToString())
             {
                 PosViewDisPlay();
             }
@@ -277,7 +277,7 @@ namespace J3Main
                     //환경설정에 저장
                     if (sBaseCcode != "")
                     {
-                        GMod.GetUserConfig("PosSetUpWindow", 1).SetValue("POS_CCODE_" + GVar.LoginUser.OfficeCode.ToString(), sBaseCcode);
+                        GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).SetValue("POS_CCODE_" + GVar.LoginUser.OfficeCode.ToString(), sBaseCcode);
                         GVar.ConfigDB.SetValue("POS_CCODE_" + GVar.LoginUser.OfficeCode.ToString(), sBaseCcode);
                     }
                 }
@@ -320,7 +320,7 @@ namespace J3Main
             m_bSplitPrice = false;
 
             //재고
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_재고보기", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_재고보기", false.ToString()) == false.ToString())
             {
                 this.txtStock.Visibility = Visibility.Hidden;
                 this.txtStockBack.Visibility = Visibility.Visible;
@@ -332,7 +332,7 @@ namespace J3Main
             }
 
             //합계
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_합계보기", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_합계보기", false.ToString()) == false.ToString())
             {
                 this.dataview.ShowTotalSummary = false;
             }
@@ -342,7 +342,7 @@ namespace J3Main
             }
 
             //미수금
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_미수금숨김", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_미수금숨김", false.ToString()) == false.ToString())
             {
                 this.txtBalance.Visibility = Visibility.Visible;
                 this.txtBalnLast.Visibility = Visibility.Visible;
@@ -370,7 +370,7 @@ namespace J3Main
             }
 
             //할인필드 사용 유무
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_할인필드사용", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_할인필드사용", false.ToString()) == false.ToString())
             {
                 m_DcFieldUse = false;
                 this.dataGrid.Columns.GetColumnByFieldName("dc").Visible = false;
@@ -384,10 +384,10 @@ namespace J3Main
             }
 
             //POS종료시처리
-            m_iPosCloseType = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_종료시처리", "1").ToString());
+            m_iPosCloseType = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_종료시처리", "1").ToString());
 
             //세액재계산
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_세액재계산", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_세액재계산", false.ToString()) == false.ToString())
             {
                 this.labVatType.Visibility = Visibility.Hidden;
                 this.cmbVattype.Visibility = Visibility.Hidden;
@@ -403,7 +403,7 @@ namespace J3Main
             }
 
             //>>할인기능숨김==============
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_할인기능숨김", false.ToString()) == true.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_할인기능숨김", false.ToString()) == true.ToString())
             {
                 btnDCPct_M_Piece.IsEnabled = false;
                 btnDCPct_P_Piece.IsEnabled = false;
@@ -807,7 +807,7 @@ namespace J3Main
             this.cmbVattype.IsEnabled = !m_bRecved;
             this.txtRemarks.IsEnabled = !m_bRecved;
 
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_할인기능숨김", false.ToString()) == true.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_할인기능숨김", false.ToString()) == true.ToString())
             {
                 this.btnDCPct_M_Piece.IsEnabled = false;
                 this.btnDCPct_P_Piece.IsEnabled = false;
@@ -856,7 +856,7 @@ namespace J3Main
                 else
                 {
                     //그전고객이 POSBASE고객이 아닐경우 고객유지 옵션확인 후 처리
-                    if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_고객유지", false.ToString()) == true.ToString())    //고객유지
+                    if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_고객유지", false.ToString()) == true.ToString())    //고객유지
                     {
                         this.fbCustomer.SetTextCode(m_sCurrentCcode, GVar.Db.ExecuteScalar("SELECT comp_alias FROM customers WHERE code = " + int.Parse(m_sCurrentCcode), false));
                     }
@@ -1390,7 +1390,7 @@ namespace J3Main
                     double dQnt = 1;
 
                     //POS동일상품한건처리
-                    if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_동일상품한건처리", false.ToString()) == true.ToString())
+                    if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_동일상품한건처리", false.ToString()) == true.ToString())
                     {
                         if (m_dtTableDet.Rows.Count > 0)
                         {
@@ -1510,7 +1510,7 @@ namespace J3Main
             drSaleDet["tot_amt"] = dTotAmt;
 
             //바로저장사용
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_바로저장사용", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_바로저장사용", false.ToString()) == false.ToString())
             {
                 if (MasterIndex != -1)
                 {
@@ -1641,7 +1641,7 @@ namespace J3Main
                 // saved slip needs no save here because its edits were written as they happened.
                 if (m_dtTableDet != null && this.m_dtTableDet.Rows.Count > 0)
                 {
-                    if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_신규등록시묻지않기", false.ToString()) == false.ToString())
+                    if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_신규등록시묻지않기", false.ToString()) == false.ToString())
                     {
                         if (MsgBox.ShowYesNo("정말 신규등록을 하시겠습니까?\n\n신규등록이란 현재 입력된 내용을 저장 후\n\n새 매출을 입력할 수 있도록 하는 기능입니다.", "전표 삭제") == MessageBoxResult.No)
                         {
@@ -1731,7 +1731,7 @@ namespace J3Main
             if (m_dtTableDet != null && m_dtTableDet.Rows.Count > 0)
             {
                 //POS고객변경시단가재계산
-                if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_고객변경시단가재계산", false.ToString()) == true.ToString() && m_bRecved)
+                if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_고객변경시단가재계산", false.ToString()) == true.ToString() && m_bRecved)
                 {
                     MsgBox.ShowInformation("고객변경시 단가재계산이 적용되어 있습니다.\n\n해당자료는 입금이 완료된 자료이기 때문에\n\n고객이 변경되지 않습니다.\n\n고객을 변경하실려면 환경설정에서 고객변경시 단가재계산\n\n체크를 해제하신 후 다시 시도하여 주십시오.", "확인");
                     if (this.m_sCurrentCcode != "")
@@ -1773,7 +1773,7 @@ namespace J3Main
 
                 }
 
-                if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_고객변경시경고메시지생략", false.ToString()) == false.ToString())
+                if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_고객변경시경고메시지생략", false.ToString()) == false.ToString())
                 {
                     if (MsgBox.ShowYesNo("거래처를 변경하시면 현재 그리드의\n\n거래내역 모두 해당거래처로 이동됩니다.\n\n그래도 변경 하시겠습니까?", "거래처변경") == MessageBoxResult.No)
                     {
@@ -1837,7 +1837,7 @@ namespace J3Main
             }
 
             //POS고객변경시단가재계산 - 해제
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_고객변경시단가재계산", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_고객변경시단가재계산", false.ToString()) == false.ToString())
             {
                 //처음 시작하는 고객 일경우
                 if (this.MasterIndex != -1)
@@ -2824,7 +2824,7 @@ namespace J3Main
                 return;
             }
 
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_삭제시묻지않기", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_삭제시묻지않기", false.ToString()) == false.ToString())
             {
                 if (MsgBox.ShowYesNo("선택된 자료를 정말로 삭제 하시겠습니까?\n\n※[POS설정]에서 이 메시지를 생략할 수 있습니다.", "전표 삭제") == MessageBoxResult.No)
                 {
@@ -2868,7 +2868,7 @@ namespace J3Main
                 return;
             }
 
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_삭제시묻지않기", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_삭제시묻지않기", false.ToString()) == false.ToString())
             {
                 if (MsgBox.ShowYesNo("전체자료를 정말로 삭제 하시겠습니까?\n\n※[POS설정]에서 이 메시지를 생략할 수 있습니다.", "전표 삭제") == MessageBoxResult.No)
                 {
@@ -3122,7 +3122,7 @@ namespace J3Main
                     txtInput.Focus();
                     PosViewSync(1);
 
-                    iRtn = int.Parse(GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_영수증양식", "1"));
+                    iRtn = int.Parse(GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_영수증양식", "1"));
 
                     // After an all-return or a resale, a receipt is printed right away: for an
                     // all-return, the reloaded slip; for a resale, the slip at
@@ -3427,7 +3427,7 @@ namespace J3Main
             }
 
             //POS동일상품한건처리
-            if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_동일상품한건처리", false.ToString()) == true.ToString())
+            if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_동일상품한건처리", false.ToString()) == true.ToString())
             {
                 if (m_dtTableDet.Rows.Count > 0)
                 {
@@ -3729,7 +3729,7 @@ namespace J3Main
             //특별단가 저장
             if (GVar.ConfigDB.OptUseSpecialPrice)
             {
-                if (GMod.GetUserConfig("PosSetUpWindow", 1).GetValue("POS_특별단가저장묻지않기", false.ToString()) == false.ToString())
+                if (GMod.GetUserConfig("PosSetUpWindow", BizConfigLocation.UserConfig).GetValue("POS_특별단가저장묻지않기", false.ToString()) == false.ToString())
                 {
                     string sMsg = "입력하신 단가를 특별단가로 관리하겠습니까?\n\n특별단가로 관리할 경우, 앞으로 해당 거래처와 상품에 대해\n입력된 단가가 자동으로 입력됩니다.";
                     if (MsgBox.ShowYesNo(sMsg, "특별단가", true) == MessageBoxResult.Yes)
@@ -4678,7 +4678,7 @@ namespace J3Main
         private void sHotKeyDown(int _iHotKey)
         {
             //단축키 숨김
-            if (GMod.GetUserConfig("PosHotKeyWindow", 1).GetValue("POS_단축키사용여부", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosHotKeyWindow", BizConfigLocation.UserConfig).GetValue("POS_단축키사용여부", false.ToString()) == false.ToString())
             {
                 return;
             }
@@ -4726,7 +4726,7 @@ namespace J3Main
         private void LoadHotKey()
         {
             //단축키 숨김
-            if (GMod.GetUserConfig("PosHotKeyWindow", 1).GetValue("POS_단축키사용여부", false.ToString()) == false.ToString())
+            if (GMod.GetUserConfig("PosHotKeyWindow", BizConfigLocation.UserConfig).GetValue("POS_단축키사용여부", false.ToString()) == false.ToString())
             {
                 return;
             }

@@ -38,7 +38,7 @@ namespace J3Main
 
             InitializeComponent();
 
-            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             this.m_cfgGrid = GMod.GetUserGridConfig(this.m_cfgForm.GetID());
             this.InitControls();
         }

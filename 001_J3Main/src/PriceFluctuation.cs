@@ -43,7 +43,7 @@ namespace J3Main
             if (DesignerProperties.GetIsInDesignMode(this)) return;
             InitializeComponent();
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             InitControls();

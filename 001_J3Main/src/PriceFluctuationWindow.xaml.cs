@@ -39,7 +39,7 @@ namespace J3Main {
         
         public PriceFluctuationWindow(BizMode _bizmode, int _pcode, int _ccode, int _formMode = 0) {
             InitializeComponent();
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
             m_BizMode = _bizmode;
             pcode = _pcode;
@@ -101,7 +101,7 @@ namespace J3Main {
             this.dtpDate.SelectedDate2 = System.DateTime.Now;
             // The default period runs from one year before today up to today.
             this.dtpDate.SelectedDate1 = this.dtpDate.SelectedDate2.AddDays(-365);
-            m_cfgForm_PriceFluctuation = GMod.GetUserConfig("PriceFluctuation", 1);
+            m_cfgForm_PriceFluctuation = GMod.GetUserConfig("PriceFluctuation", BizConfigLocation.UserConfig);
             // bool.Parse accepts only True/False text, so a saved value in any other form throws
             // here.
             this.chkAllOffice.IsChecked = bool.Parse(m_cfgForm_PriceFluctuation.GetValue("단가변동표_전체거래처보기", false.ToString()));

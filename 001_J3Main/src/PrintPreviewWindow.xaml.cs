@@ -48,7 +48,7 @@ namespace J3Main
         {
             InitializeComponent();
 
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
 
             // The default queue's full name is captured here. Callers can replace m_PrintName
             // before printing to pick another queue.

@@ -52,7 +52,7 @@ namespace J3Main
             m_dbObject_ProductBoru = new ProductTable(GVar.Db);
             m_dbObject_ProductBox = new ProductTable(GVar.Db);
             // Options are stored under this window's type name.
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             // The caller is expected to set Code before showing the window. This value is parsed
             // with long.TryParse when the data loads.
             Code = "-1";

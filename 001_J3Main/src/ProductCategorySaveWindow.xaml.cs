@@ -29,7 +29,7 @@ namespace J3Main
 
             m_saveMode = _saveMode;
             m_dbObject = new ProductCategoryTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             Code = "-1";
         }
 

@@ -64,9 +64,9 @@ namespace J3Main
             m_parms = (_parms as Params) ?? new Params();
 
             // 상품조회(ModProdFind)와 같은 구성정보를 쓴다.
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
-            m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+            m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind, GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
             m_helper = new FindWindowHelper(this, dataGrid1, "상품", new ProductTable(GVar.Db), m_FindSetupWindow, m_cfgForm, "a");
         }
 

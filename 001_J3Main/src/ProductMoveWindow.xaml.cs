@@ -41,7 +41,7 @@ namespace J3Main
 
             m_dbObject = new ProductTable(GVar.Db);
 
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
         }
 

@@ -29,7 +29,7 @@ namespace J3Main
             InitializeComponent();
 
             //初期化
-            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
 
         }
 

@@ -50,7 +50,7 @@ namespace J3Main
 		{
 			InitializeComponent();
 
-			m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);  // 설정값 초기화
+			m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);  // 설정값 초기화
 			m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
 			m_bizMode = _bizmode;

@@ -76,14 +76,14 @@ namespace J3Main
             string sname = this.GetType().Name;
             m_dbObject = new ProjectTable(GVar.Db);
 
-            m_cfgForm = GMod.GetUserConfig(sname, 1);
+            m_cfgForm = GMod.GetUserConfig(sname, BizConfigLocation.UserConfig);
             // The grid settings are keyed by the form config ID, so renaming the class moves both
             // config entries.
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             // The search setup keeps its own config under the form ID plus "_FindSetup".
             m_FindSetupWindow = new FindSetupWindow(GVar.Db.DataBaseKind,
-                GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+                GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
 
             m_helper = new FindWindowHelper(this, dataGrid1, "프로젝트", m_dbObject, m_FindSetupWindow, m_cfgForm);
 

@@ -66,7 +66,7 @@ namespace J3Main
 		{
 			InitializeComponent();
 
-			m_cfgForm   = GMod.GetUserConfig(GetType().Name, 1);
+			m_cfgForm   = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
 			m_cfgGrid   = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
 			m_bizMode = _bizMode;

@@ -18,7 +18,7 @@ namespace J3Main
 
             m_windowName = _windowName;
 
-            m_cfgForm = GMod.GetUserConfig(_windowName, 1);
+            m_cfgForm = GMod.GetUserConfig(_windowName, BizConfigLocation.UserConfig);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -14,7 +14,7 @@ namespace J3Main
         {
             InitializeComponent();
 
-            m_cfgForm = GMod.GetUserConfig(_windowName, 1);
+            m_cfgForm = GMod.GetUserConfig(_windowName, BizConfigLocation.UserConfig);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

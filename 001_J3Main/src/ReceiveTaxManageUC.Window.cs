@@ -90,7 +90,7 @@ namespace J3Main
             InitializeComponent();
 
             m_dbObject = new SaleTaxTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
 
             ConnectEvents();
         }

@@ -27,7 +27,7 @@ namespace J3Main
             InitializeComponent();
             
             // 설정파일 읽기
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
         }
 
         #region [이벤트 처리]

@@ -46,7 +46,7 @@ namespace J3Main
         {
             InitializeComponent();
             m_dbObject = new RecvPayTable( GVar.Db );
-            m_cfgForm = GMod.GetUserConfig( GetType().Name + _bizMode, 1 );
+            m_cfgForm = GMod.GetUserConfig( GetType().Name + _bizMode, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig( m_cfgForm.GetID() );
             m_BizMode = _bizMode;
             switch(m_BizMode)

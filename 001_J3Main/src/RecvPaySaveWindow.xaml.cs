@@ -177,7 +177,7 @@ namespace J3Main
           break;
       }
       m_dbObject = new RecvPayTable(GVar.Db);
-      m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+      m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
       m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
       // -1 stands for a new entry. For edit mode, Nidx must be set before Loaded, which loads the

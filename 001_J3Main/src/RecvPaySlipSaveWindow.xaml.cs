@@ -51,7 +51,7 @@ namespace J3Main {
             this.m_fOldBuy = 0.0;
             this.m_saveMode = _saveMode;
             this.m_dbObject = new DbObject.RecvPayTable(GVar.Db);
-            this.m_cfgForm = GMod.GetUserConfig(base.GetType().Name, 1);
+            this.m_cfgForm = GMod.GetUserConfig(base.GetType().Name, BizConfigLocation.UserConfig);
             this.MainTable = "receive";
             this.Nidx = "-1";
             this.m_sCcode = "";

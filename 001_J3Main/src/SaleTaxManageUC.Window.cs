@@ -93,7 +93,7 @@ namespace J3Main
             InitializeComponent();
 
             m_dbObject = new SaleTaxTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_bProjectView = GVar.ConfigDB.AddonProjectManage;
         }
 

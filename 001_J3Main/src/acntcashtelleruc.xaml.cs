@@ -28,7 +28,7 @@ namespace J3Main
 
 			// 설정정보 DB에서 폼과 폼내의 spread에 대해 사용자에 따른
 			// 폼의 크기정보, 색상정보를 불러옴
-			m_cfgForm = GMod.GetUserConfig(this.GetType().Name , 1);
+			m_cfgForm = GMod.GetUserConfig(this.GetType().Name , BizConfigLocation.UserConfig);
 			m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 		}
 		private void Window_Loaded(object sender, RoutedEventArgs e)

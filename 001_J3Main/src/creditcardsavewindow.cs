@@ -19,7 +19,7 @@ namespace J3Main
             this.m_saveMode = _saveMode;
 
             this.m_dbObject = new J3Main.DbObject.CreditCardTable(GVar.Db);
-            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, 1);
+            this.m_cfgForm = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
 
             Code = "-1";
         }

@@ -82,11 +82,11 @@ namespace J3Main
             m_dbObject                      = new MultpriceTable(GVar.Db);
             m_dbObject_Product              = new ProductTable(GVar.Db);
             
-            m_cfgForm                       = GMod.GetUserConfig(this.GetType().Name, 1);
+            m_cfgForm                       = GMod.GetUserConfig(this.GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid                       = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             m_FindSetupWindow               = new FindSetupWindow(GVar.Db.DataBaseKind, // 검색설정
-                                              GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", 1));
+                                              GMod.GetUserConfig(m_cfgForm.GetID() + "_FindSetup", BizConfigLocation.UserConfig));
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace J3Main
         {
             this.InitializeComponent();
 
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             m_cfgGrid = GMod.GetUserGridConfig(m_cfgForm.GetID());
 
             // Assignments live in DBS\PosHotKey.dat under the application folder, one line per

@@ -49,7 +49,7 @@ namespace J3Main
             InitializeComponent();
 
             m_dbObject = new ProductCategoryTable(GVar.Db);
-            m_cfgForm = GMod.GetUserConfig(GetType().Name, 1);
+            m_cfgForm = GMod.GetUserConfig(GetType().Name, BizConfigLocation.UserConfig);
             
         }
 
@@ -340,11 +340,11 @@ namespace J3Main
             strSql += " AND p.code <> 1  ";
 
             //숨기기 조건
-            if (int.Parse(GMod.GetUserConfig("ProductManageUC", 1).GetValue("cmbHideData", "1")) > 0)
+            if (int.Parse(GMod.GetUserConfig("ProductManageUC", BizConfigLocation.UserConfig).GetValue("cmbHideData", "1")) > 0)
             {
                 // cmbHideData 0 adds no hidden filter. 1 gives 1-1=0, so "hidden = False". 2 gives
                 // 2-1=1, so "hidden = True". Any value above 1 also yields True.
-                strSql += string.Format(" AND p.hidden = {0}", Convert.ToBoolean(int.Parse(GMod.GetUserConfig("ProductManageUC", 1).GetValue("cmbHideData", "1")) - 1));
+                strSql += string.Format(" AND p.hidden = {0}", Convert.ToBoolean(int.Parse(GMod.GetUserConfig("ProductManageUC", BizConfigLocation.UserConfig).GetValue("cmbHideData", "1")) - 1));
             }
 
             //사업장별 상품 숨기기
@@ -723,9 +723,9 @@ namespace J3Main
             strSql += " AND p.code <> 1  ";
 
             //숨기기 조건
-            if (int.Parse(GMod.GetUserConfig("ProductManageUC", 1).GetValue("cmbHideData", "1")) > 0)
+            if (int.Parse(GMod.GetUserConfig("ProductManageUC", BizConfigLocation.UserConfig).GetValue("cmbHideData", "1")) > 0)
             {
-                strSql += string.Format(" AND p.hidden = {0}", Convert.ToBoolean(int.Parse(GMod.GetUserConfig("ProductManageUC", 1).GetValue("cmbHideData", "1")) - 1));
+                strSql += string.Format(" AND p.hidden = {0}", Convert.ToBoolean(int.Parse(GMod.GetUserConfig("ProductManageUC", BizConfigLocation.UserConfig).GetValue("cmbHideData", "1")) - 1));
             }
 
             //사업장별 상품 숨기기
