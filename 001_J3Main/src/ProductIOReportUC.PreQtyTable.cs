@@ -270,7 +270,7 @@ namespace J3Main
             }
 
             strQuery += " AND t.pcode <> 1 ";
-            strQuery = strQuery + " AND s.slip_type <> " + 11;
+            strQuery = strQuery + " AND s.slip_type <> " + (int)SaleType.Discard;
             strQuery += " GROUP BY t.pcode, s.scode ";
 
             if (GetPreQtySQL_Dt == null)
@@ -390,7 +390,7 @@ namespace J3Main
                 strQuery += " WHERE 1 <> 1 ";
             }
 
-            strQuery = strQuery + " AND s.slip_type <> " + 11;
+            strQuery = strQuery + " AND s.slip_type <> " + (int)SaleType.Discard;
             if (cmbProductGroup1.SelectedIndex > 0)
             {
                 strQuery = strQuery + " AND pc2.code = " + cmbProductGroup1.SelectedValue;
@@ -554,7 +554,7 @@ namespace J3Main
                 }
             }
             strQuery += " AND t.pcode <> 1 ";
-            strQuery = strQuery + " AND s.slip_type <> " + 11;
+            strQuery = strQuery + " AND s.slip_type <> " + (int)SaleType.Discard;
             strQuery += " GROUP BY t.pcode, s.scode ";
 
             if (GetPreQtySQL_Dt == null)
