@@ -651,11 +651,11 @@ namespace J3Main {
             // Any exception from parsing or from Kicc_Ic_Parsing deletes the request row and
             // closes with false.
             try {
-                JObject obj = JObject.Parse(sRecv);
+                JObject recvJson = JObject.Parse(sRecv);
 
                 showMessage("응답전문 수신 완료", 1);
 
-                Kicc_Ic_Parsing(obj);
+                Kicc_Ic_Parsing(recvJson);
             } catch (Newtonsoft.Json.JsonReaderException jre) {
                 DbDeleteVanIn();
                 MessageBox.Show("EASYCARD 프로그램과 통신중 오류가 발생하였습니다.\n\n" + jre.Message, "확인");
