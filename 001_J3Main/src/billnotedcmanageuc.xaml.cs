@@ -693,7 +693,7 @@ namespace J3Main
         private void txtDcRate_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             if (txtDcRate.Value != 0)
-                m_cfgForm.SetValue("txtDcRate", double.Parse(txtDcRate.Text.ToString()).ToString());  //값을 변경한다 
+                m_cfgForm.SetValue("txtDcRate", double.Parse(txtDcRate.Text).ToString());  //값을 변경한다 
         }
 
         private void rdoTake_Click(object sender, System.Windows.RoutedEventArgs e)
