@@ -420,14 +420,14 @@ namespace J3Main
             for(int iRow = 0; iRow < m_TargetTables.GetLength(0); iRow++)
             {
                 var Item = new OffLineTableInfo();
-                Item.sTableName = m_TargetTables[iRow, 0].ToString();
-                Item.sKeyName = m_TargetTables[iRow, 1].ToString();
-                Item.sTitleName = m_TargetTables[iRow, 2].ToString();
-                Item.sUpdateColumnName = m_TargetTables[iRow, 3].ToString();
-                Item.sBigo = m_TargetTables[iRow, 4].ToString();
+                Item.sTableName = m_TargetTables[iRow, 0];
+                Item.sKeyName = m_TargetTables[iRow, 1];
+                Item.sTitleName = m_TargetTables[iRow, 2];
+                Item.sUpdateColumnName = m_TargetTables[iRow, 3];
+                Item.sBigo = m_TargetTables[iRow, 4];
                 // Columns 5 and 6 must be "true" or "false", otherwise bool.Parse throws.
-                Item.bPKeyTypeNum = bool.Parse(m_TargetTables[iRow, 5].ToString());
-                Item.bAutoIncrementKey = bool.Parse(m_TargetTables[iRow, 6].ToString());
+                Item.bPKeyTypeNum = bool.Parse(m_TargetTables[iRow, 5]);
+                Item.bAutoIncrementKey = bool.Parse(m_TargetTables[iRow, 6]);
                 if (Item.sTableName == "stock_current" && GVar.OffLineSyncSetInfo.CurrntStockEx == true)
                 {
                     continue;
