@@ -652,10 +652,10 @@ namespace J3Main
             else
             {
                 _data = _dealnum.Substring(6, 4);
-                int num = int.Parse(_data) + 1;
+                int nextDailyNo = int.Parse(_data) + 1;
 
 
-                _data = num.ToString("D4");
+                _data = nextDailyNo.ToString("D4");
 
                 _dealnum = _date.ToString("yyMMdd");
 
