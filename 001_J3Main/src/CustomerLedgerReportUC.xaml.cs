@@ -392,7 +392,7 @@ namespace J3Main
                 #endregion
 
                 #region Sheet1 전표년월과 거래처별로 건수를 조회
-                Refresh_Sheet1(_sWHERE, _sDateFrom, (parm != string.Empty) ? true : false, parm);
+                Refresh_Sheet1(_sWHERE, _sDateFrom, parm != string.Empty, parm);
                 if (parm != string.Empty)
                 {
                     dataGrid1.Columns["amount"].Visible = false;

@@ -174,7 +174,7 @@ namespace J3Main
             }
             // The stored value is compared case-sensitively with "True". The "false" default, or
             // any other text, leaves the box unchecked.
-            chkPriceChange.IsChecked = GVar.ConfigDB.GetValue("PDA단가수정가능", "false") == "True" ? true : false;
+            chkPriceChange.IsChecked = GVar.ConfigDB.GetValue("PDA단가수정가능", "false") == "True";
 
             //Customer Send
             customerSend = new RadioButton[3] { optCusSendAll, optCusSendCharge, optCusSendSelf };

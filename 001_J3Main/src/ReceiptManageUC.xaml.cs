@@ -1365,7 +1365,7 @@ namespace J3Main
 					bool? sresult = swindw.ShowDialog();
 					if (sresult == true)
 					{
-						bool bprntand = (bool)rdoPrnStand.IsChecked ? true : false;
+						bool bprntand = (bool)rdoPrnStand.IsChecked;
 						ReceiptPublish(bprntand, true);
 						return;
 					}

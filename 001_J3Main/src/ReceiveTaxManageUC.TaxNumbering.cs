@@ -146,9 +146,9 @@ namespace J3Main
                 }
                 else
                     this.chkAutoSn.IsChecked = true;
-                this.txtTaxSn.IsEnabled = !(chkAutoSn.IsChecked == true && chkAutoSn.IsChecked != null);
-                this.txtBookNo.IsEnabled = !(chkAutoSn.IsChecked == true && chkAutoSn.IsChecked != null);
-                this.txtIsueNo.IsEnabled = !(chkAutoSn.IsChecked == true && chkAutoSn.IsChecked != null);
+                this.txtTaxSn.IsEnabled = chkAutoSn.IsChecked != true;
+                this.txtBookNo.IsEnabled = chkAutoSn.IsChecked != true;
+                this.txtIsueNo.IsEnabled = chkAutoSn.IsChecked != true;
 
                 rdf_1.Height = (GridLength)cvt.ConvertFromString("0");
                 rdf_2.Height = (GridLength)cvt.ConvertFromString("1*");
@@ -168,9 +168,9 @@ namespace J3Main
                 this.rdoPrnType_Product.IsEnabled = true;
                 this.rdoPrnType_Dealnum.IsEnabled = true;
                 this.chkAutoSn.Visibility = Visibility.Visible;
-                this.txtTaxSn.IsEnabled = !(chkAutoSn.IsChecked == true && chkAutoSn.IsChecked != null);
-                this.txtBookNo.IsEnabled = !(chkAutoSn.IsChecked == true && chkAutoSn.IsChecked != null);
-                this.txtIsueNo.IsEnabled = !(chkAutoSn.IsChecked == true && chkAutoSn.IsChecked != null);
+                this.txtTaxSn.IsEnabled = chkAutoSn.IsChecked != true;
+                this.txtBookNo.IsEnabled = chkAutoSn.IsChecked != true;
+                this.txtIsueNo.IsEnabled = chkAutoSn.IsChecked != true;
 
                 this.btnDel.IsEnabled = false;
                 this.cmbOffice.IsEnabled = false;

@@ -649,7 +649,7 @@ namespace J3Main
                 win_popEtaxMailSel.Owner = this.Owner;
                 win_popEtaxMailSel.Code = _iCurCcode.ToString();
                 var dialogResult = win_popEtaxMailSel.ShowDialog();
-                bool bActiveDialog = dialogResult == true ? true : false;
+                bool bActiveDialog = dialogResult == true;
                 if (bActiveDialog)
                 {
                     if (win_popEtaxMailSel.R_bMastYn == true)

@@ -85,19 +85,19 @@ namespace J3Main
                     chkSkip.Content = "특별단가 적용시 확인 메시지 생략";
                     // Only the exact string "True" checks the box; a missing key or any other
                     // value leaves it unchecked. Tag keeps the loaded state for comparison on OK.
-                    chkSkip.IsChecked = GVar.ConfigPC.GetValue("특별단가MSGSKIP", "False") == "True" ? true : false;
+                    chkSkip.IsChecked = GVar.ConfigPC.GetValue("특별단가MSGSKIP", "False") == "True";
                     chkSkip.Tag = chkSkip.IsChecked;
                     break;
                 case SkipType.SPECIAL_DC:
                     lblTitle.Content = "특별할인";
                     chkSkip.Content = "특별할인 적용시 확인 메시지 생략";
-                    chkSkip.IsChecked = GVar.ConfigPC.GetValue("특별할인MSGSKIP", "False") == "True" ? true : false;
+                    chkSkip.IsChecked = GVar.ConfigPC.GetValue("특별할인MSGSKIP", "False") == "True";
                     chkSkip.Tag = chkSkip.IsChecked;
                     break;
                 case SkipType.EVENT_PRICE:
                     lblTitle.Content = "행사단가";
                     chkSkip.Content = "행사단가 적용시 확인 메시지 생략";
-                    chkSkip.IsChecked = GVar.ConfigPC.GetValue("행사단가MSGSKIP", "False") == "True" ? true : false;
+                    chkSkip.IsChecked = GVar.ConfigPC.GetValue("행사단가MSGSKIP", "False") == "True";
                     chkSkip.Tag = chkSkip.IsChecked;
                     break;
             }

@@ -1504,14 +1504,14 @@ namespace J3Main
         {
             m_dtTable.Rows[_Row]["data_updater"] = GVar.LoginUser.UserCode;
 
-            return m_dbObject_Product.UpdateRow_MutiPrice(m_dtTable.Rows[_Row], false) ? true : false;
+            return m_dbObject_Product.UpdateRow_MutiPrice(m_dtTable.Rows[_Row], false);
         }
 
         private bool DbUpdate_Product_nRow(DataRow _nRow)
         {
             _nRow["data_updater"] = GVar.LoginUser.UserCode;
 
-            return m_dbObject_Product.UpdateRow_MutiPrice(_nRow, false) ? true : false;
+            return m_dbObject_Product.UpdateRow_MutiPrice(_nRow, false);
         }
 
         //일괄삭제버튼(붉은색 칼럼 삭제)
