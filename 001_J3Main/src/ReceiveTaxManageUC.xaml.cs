@@ -960,9 +960,6 @@ namespace J3Main
 		/// </summary>
 		DataTable GetEtaxChangeTable(DataTable _mDtTable)
 		{
-			// 원본 Master Table 구조체(전표단위) --------------------------------------------------------
-
-
 			for (int i = 0; i < _mDtTable.Rows.Count; i++)
 			{
 				// Row 단위별로 리턴건이 1 건씩이다 ------------------------------------------------------------------------
