@@ -35,11 +35,11 @@ namespace J3Main
             try
             {
                 tabMain.SelectedIndex = 0;
-                if (TaskIsRunning("MJPDAL3", "가져오기")) return;
                 if (!RapiConnect())
                 {
                     return;
                 }
+                if (TaskIsRunning("MJPDAL3", "가져오기")) return;
 
                 PdaRegistWindow pdaWin = new PdaRegistWindow(rapi);
                 mDeviePath = pdaWin.GetDevicePath();

@@ -524,12 +524,12 @@ namespace J3Main
                 return;
             }
             tabMain.SelectedIndex = 0;
-            if (TaskIsRunning("MJPDAL3", "내보내기") == true)
+            if (!RapiConnect())
             {
                 return;
             }
 
-            if (!RapiConnect())
+            if (TaskIsRunning("MJPDAL3", "내보내기") == true)
             {
                 return;
             }
