@@ -232,8 +232,8 @@ namespace J3Main
         }
 
         /// <summary>
-        /// Assigned as CallerHandler in btnAdd_Click; it forwards each saved code to
-        /// RefreshSheetRow.
+        /// Assigned as CallerHandler in btnAdd_Click; it forwards each code saved with 계속 입력
+        /// to RefreshSheetRow. The last save, which closes the window, is shown by btnAdd_Click.
         /// </summary>
         private void SaveWindowHandler(string _code, SaveMode _saveMode)
         {

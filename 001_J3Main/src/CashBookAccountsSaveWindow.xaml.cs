@@ -212,8 +212,8 @@ namespace J3Main {
 			}
 
 			MjWpfForms.FloatMsg.Show(J3Main.Properties.Resources.MSG_SAVE_SUCC, Owner);
-			// 업데이트 처리할 때 부모창에 알림
-			if (CallerHandler != null) {
+			// 계속 입력할 때 부모창에 알림 (닫을 때는 DialogResult로 호출창이 반영한다)
+			if (CallerHandler != null && chkContinueSave.IsChecked == true) {
 				// The handler runs before ContinueAddNew resets Code to "-1", so the caller
 				// receives the code of the row just saved.
 				CallerHandler(Code, this.m_saveMode);
