@@ -768,6 +768,12 @@ namespace J3Main
 				        // 결제 및 회수
 				        sql += " SELECT ccode, SUM(amount + dc + usepoint) * -1 AS sumval FROM " + payTableName;
 				        sql += " WHERE amount + dc + usepoint <> 0";
+
+				        if (_lastmon != "0000-00")
+				        {
+					        sql += " AND dealdate >= '" + _sDateFrom + "'";
+				        }
+
 				        sql += " GROUP BY ccode";
 
 				        DataTable tb2 = GVar.Db.GetDataTable(sql);
