@@ -907,6 +907,8 @@ namespace J3Main
                 sql += " FROM stock_begin AS a";
                 sql += " INNER JOIN product_m AS p ON ( a.pcode = p.code AND p.set_yn = 0 )";
 				sql += " WHERE qty <> 0";
+				// 최종 기초년월(없으면 0)의 기초재고만
+				sql += " AND a.yyyymm = " + _lastmon.Replace("-", "");
 				sql += " AND pcode > 0";
 
                 if (bExcute_pCode)
@@ -921,6 +923,7 @@ namespace J3Main
                 sql += " INNER JOIN buy_d AS d ON (m.midx = d.midx))";
                 sql += " INNER JOIN product_m AS p ON ( d.pcode = p.code AND p.set_yn = 0 )";
 				sql += " WHERE d.qty <> 0";
+				if (_lastmon != "0000-00") sql += " AND m.dealdate >= '" + _sDateFrom + "'";
 				sql += " AND d.pcode > 0";
 
                 if (bExcute_pCode)
@@ -989,6 +992,7 @@ namespace J3Main
                 sql += " INNER JOIN sale_d AS d ON (m.midx = d.midx))";
                 sql += " INNER JOIN product_m AS p ON ( d.pcode = p.code AND p.set_yn = 0 )";
 				sql += " WHERE d.qty <> 0";
+				if (_lastmon != "0000-00") sql += " AND m.dealdate >= '" + _sDateFrom + "'";
 				sql += " AND d.pcode > 0";
                 // Estimates do not move stock.
                 sql += " AND d.slip_type <> " + (int)SlipType.ESTIMATE; // 견적서는 재고처리에서 제외
