@@ -174,16 +174,21 @@ namespace J3Main
 			DataTable dtMast = GVar.Db.GetEmptyDataTable(tbMast.TableName);
 			DataRow dtRowMast = tbMast.GetNewRow(dtMast);
 
-			// The master is inserted first because every detail row needs its midx.
-			int mastIdx = DataCopyMaster(tbMast, dtRowMast, dtRowCust);
-			if(mastIdx == -1)
+			// The master is inserted first because every detail row needs its midx. Both go in one
+			// transaction, so a detail row that fails leaves no part of the copy behind.
+			int mastIdx = -1;
+			if(GVar.Db.RunInTransaction(() =>
 			{
-				return -1;
-			}
+				mastIdx = DataCopyMaster(tbMast, dtRowMast, dtRowCust);
+				if(mastIdx == -1)
+				{
+					return false;
+				}
 
-			TableBase tbDet = new EstimateDetTable(GVar.Db);
+				TableBase tbDet = new EstimateDetTable(GVar.Db);
 
-			if(DataCopyDetail(mastIdx, dtRowMast, tbDet) == false)
+				return DataCopyDetail(mastIdx, dtRowMast, tbDet);
+			}) == false)
 			{
 				return -1;
 			}
