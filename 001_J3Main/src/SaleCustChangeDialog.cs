@@ -47,14 +47,14 @@ namespace J3Main
             InitializeComponent();
 
             // Works on a private one-row copy of the master. Setting ccode and the other fields
-            // below never touches the caller's row, and RejectChanges on failure only resets this
-            // copy.
+            // below never touches the caller's row, and putting the values back on failure only
+            // resets this copy.
             m_mastTable = _mastRow.Table.Clone();
             m_mastTable.ImportRow(_mastRow);
             m_mastRow = m_mastTable.Rows[0];
 
             // The detail table is the caller's own. Price recalculation and charge_code changes
-            // land in it directly, and btnOK_Click rejects them if the move fails.
+            // land in it directly, and btnOK_Click puts its values back if the move fails.
             m_detTable = _detTable;
             m_bizMode = _bizMode;
             m_parmIsSelectAll = _isSelectAll;
@@ -101,11 +101,21 @@ namespace J3Main
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
             // On failure the in-memory edits are undone, so the next attempt starts again from the
-            // loaded customer and prices.
+            // loaded customer and prices. The tables accept each row they save, which RejectChanges
+            // cannot undo, so every row takes back the values read here (its save is rolled back).
+            object[] mstValues = m_mastRow.ItemArray;
+            object[][] detValues = m_detTable.Rows.Cast<DataRow>().Select(row => row.ItemArray).ToArray();
             if (DoMove() == false)
             {
                 m_mastTable.RejectChanges();
                 m_detTable.RejectChanges();
+                m_mastRow.ItemArray = mstValues;
+                for (int i = 0; i < detValues.Length; i++)
+                {
+                    m_detTable.Rows[i].ItemArray = detValues[i];
+                }
+                m_mastTable.AcceptChanges();
+                m_detTable.AcceptChanges();
                 return;
             }
             this.DialogResult = true;
@@ -179,7 +189,7 @@ namespace J3Main
                 return false;
             }
 
-            // Compared against the copy's ccode, which RejectChanges restores after a failed
+            // Compared against the copy's ccode, which btnOK_Click restores after a failed
             // attempt.
             if (fbCustomer.GetCodeToInt() == (int)m_mastRow["ccode"]) // 로우에 원래있던 값과 비교
             {
@@ -294,29 +304,29 @@ namespace J3Main
             // details once its midx is replaced with the saved one.
             var mstTable = m_mastTable.Copy();
             var mstRow = mstTable.Rows[0];
-            int midx = DataMoveMaster(saveMode, dbMst, inRowMst);
-            if (midx == -1)
+            // The master and its lines are saved in one transaction, so a line that fails leaves
+            // the slips as they were.
+            int midx = -1;
+            if (GVar.Db.RunInTransaction(() =>
+            {
+                midx = DataMoveMaster(saveMode, dbMst, inRowMst);
+                if (midx == -1)
+                {
+                    return false;
+                }
+
+                mstRow["midx"] = midx;
+
+                if (m_parmIsSelectAll)
+                {
+                    // Select-all updates the existing lines; a single slip gets new lines under the
+                    // new midx.
+                    return UpdateDetails(midx, mstRow, dbDet, m_detTable, preRow);
+                }
+                return InsertDetails(midx, mstRow, dbDet, m_detTable, preRow);
+            }) == false)
             {
                 return -1;
-            }
-
-            mstRow["midx"] = midx;
-
-            if (m_parmIsSelectAll)
-            {
-                // Select-all updates the existing lines; a single slip gets new lines under the
-                // new midx.
-                if (UpdateDetails(midx, mstRow, dbDet, m_detTable, preRow) == false)
-                {
-                    return -1;
-                }
-            }
-            else
-            {
-                if (InsertDetails(midx, mstRow, dbDet, m_detTable, preRow) == false)
-                {
-                    return -1;
-                }
             }
             #endregion
 
@@ -348,7 +358,7 @@ namespace J3Main
             // 판매전표 테이블에 데이터 입력/수정
             if (_saveMode == SaveMode.ADDNEW)
             {
-                // Only a new master is inserted inside a transaction.
+                // Both saves run inside DataMoveMain's transaction, which the insert's own joins.
                 if (_dbMst.InsertRow(_dtRowMst, useTransaction: true) == false)
                 {
                     return -1;
@@ -459,8 +469,8 @@ namespace J3Main
 
             for (int i = 0; i < _dtTableSrcDet.Rows.Count; i++)
             {
-                // The caller's rows are edited in place; on failure btnOK_Click rejects these
-                // changes.
+                // The caller's rows are edited in place; on failure btnOK_Click puts their values
+                // back.
                 DataRow inRow = _dtTableSrcDet.Rows[i];
 
                 // 다음 값들은 변경된 거래처 기준으로 변경
