@@ -462,35 +462,40 @@ namespace J3Main
                 return false;
             }
 
-            // 수금 테이블의 거래처의 미수금/선수금 잔액 처리
-            if (Before_Customers_Update(ccode, total, BizMode.SALE) == false)
+            // The balances and both offset rows change in one transaction, so a step that fails
+            // leaves all of them as they were.
+            if (GVar.Db.RunInTransaction(() =>
             {
-                return false;
-            }
+                // 수금 테이블의 거래처의 미수금/선수금 잔액 처리
+                if (Before_Customers_Update(ccode, total, BizMode.SALE) == false)
+                {
+                    return false;
+                }
 
-            // 상계데이터 삭제
-            if (m_dbObject.DeleteRow_Biz(nidx, false, BizMode.SALE, true) == false)
-            {
-                return false;
-            }
+                // 상계데이터 삭제
+                if (m_dbObject.DeleteRow_Biz(nidx, false, BizMode.SALE, true) == false)
+                {
+                    return false;
+                }
 
-            // 지출 테이블의 거래처의 미수금/선수금 잔액 처리
-            if (Before_Customers_Update(ccode, total, BizMode.BUY) == false)
-            {
-                return false;
-            }
+                // 지출 테이블의 거래처의 미수금/선수금 잔액 처리
+                if (Before_Customers_Update(ccode, total, BizMode.BUY) == false)
+                {
+                    return false;
+                }
 
-            // 지출상계키 가져오기
-            int key = SearchKey(ccode, dealdate.ToString("yyyy-MM-dd") , "payment");
+                // 지출상계키 가져오기
+                int key = SearchKey(ccode, dealdate.ToString("yyyy-MM-dd") , "payment");
 
-            if (key == -1)
-            {
-                MessageBox.Show("지출상계키를 가져오는 오류가 발생하였습니다.", "확인");
-                return false;
-            };
+                if (key == -1)
+                {
+                    MessageBox.Show("지출상계키를 가져오는 오류가 발생하였습니다.", "확인");
+                    return false;
+                };
 
-            // 상계데이터 삭제
-            if (m_dbObject.DeleteRow_Biz(key.ToString(), false, BizMode.BUY, false) == false)
+                // 상계데이터 삭제
+                return m_dbObject.DeleteRow_Biz(key.ToString(), false, BizMode.BUY, false);
+            }) == false)
             {
                 return false;
             }
