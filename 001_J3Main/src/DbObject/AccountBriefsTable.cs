@@ -231,8 +231,8 @@ namespace J3Main.DbObject
 
             public void SetFindedData(out string _code, out string _name, DataRow _dtRow)
             {
-                // The find result gives seq as the code, not the nidx key.
-                _code = _dtRow["seq"].ToString();
+                // The find result gives the nidx key as the code, matching GetNameByCode.
+                _code = _dtRow[PKEY].ToString();
                 _name = _dtRow["brief"].ToString();
             }
 
