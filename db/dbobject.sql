@@ -551,6 +551,12 @@ CREATE TABLE IF NOT EXISTS sale_d_set (
   midx INT NOT NULL, seq INT NOT NULL, pcode INT NOT NULL, qty DOUBLE NOT NULL DEFAULT 0,
   PRIMARY KEY (midx, seq, pcode)
 );
+-- Bought set components and the sets' make-up, which the stock on a date reads (StockCurrentTable.GetStock).
+CREATE TABLE IF NOT EXISTS buy_d_set LIKE sale_d_set;
+CREATE TABLE IF NOT EXISTS product_set (
+  parent_pcode INT NOT NULL, child_pcode INT NOT NULL, child_seq INT NOT NULL DEFAULT 0, child_qty DOUBLE NOT NULL DEFAULT 0,
+  PRIMARY KEY (parent_pcode, child_pcode)
+);
 
 -- Receipt layouts and their lines (PosReceiptSetUpWindow through ReceiptTable).
 CREATE TABLE IF NOT EXISTS receipt_m (

@@ -382,8 +382,6 @@ namespace J3Main.DbObject
                 {
                     query += _ProdSearchQuery;
                     query += " AND p.code = pd.pcode AND pd.ocode = " + _OCode;
-                    if (_ProdSearchTable != string.Empty)
-                        query += _ProdSearchTable;
                 }
             }
             query += " GROUP BY t.pcode";
@@ -406,9 +404,6 @@ namespace J3Main.DbObject
 
             if (_ProdCateCode2 != string.Empty)
                 query += ", product_category as pc";
-
-            if (_ProdSearchTable != string.Empty)
-                query += _ProdSearchTable;
 
             // Sales use where2, so discarded slips and rows excluded by _AddWhere do not reduce
             // stock.
@@ -452,8 +447,6 @@ namespace J3Main.DbObject
                 {
                     query += _ProdSearchQuery;
                     query += " AND p.code = pd.pcode AND pd.ocode = " + _OCode;
-                    if (_ProdSearchTable != string.Empty)
-                        query += _ProdSearchTable;
                 }
             }
             query += " GROUP BY e.pcode";
@@ -537,8 +530,6 @@ namespace J3Main.DbObject
                 {
                     query += _ProdSearchQuery;
                     query += " AND p.code = pd.pcode AND pd.ocode = " + _OCode;
-                    if (_ProdSearchTable != string.Empty)
-                        query += _ProdSearchTable;
                 }
             }
             query += " GROUP BY e.pcode";
@@ -586,8 +577,6 @@ namespace J3Main.DbObject
                 {
                     query += _ProdSearchQuery;
                     query += " AND p.code = pd.pcode AND pd.ocode = " + _OCode;
-                    if (_ProdSearchTable != string.Empty)
-                        query += _ProdSearchTable;
                 }
             }
             query += " GROUP BY t.pcode";

@@ -1,7 +1,9 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Text.RegularExpressions;
 using J3Main.DbObject;
+using MjLib.DB;
 using Xunit;
 
 namespace J3Main.Tests.DbObjectTests
@@ -264,6 +266,50 @@ namespace J3Main.Tests.DbObjectTests
             Assert.True(new OrdNoticeTable(GVar.Db).UpdateRow(lead, true));
             Assert.Equal(1, Count("ordnotice", "ocode = 2 AND title = '휴무 안내' AND noticegroup = 1"));
             Assert.Equal(1, Count("ordnotice", "ocode = 3 AND title = '휴무 안내' AND noticegroup = 1"));
+        }
+    }
+
+    /// <summary>
+    /// The stock on a date that StockCurrentTable rebuilds from the opening stock and the slips, in
+    /// a database of its own (the table cases above expect no purchases).
+    /// </summary>
+    [Collection("GVar")]
+    public class StockCurrentTableTests : IClassFixture<DbObjectFixture>
+    {
+        /// <summary>The database as the stock queries reach it: their Access dates (#yyyy-MM-dd#) read as quoted dates.</summary>
+        sealed class AccessDates : DbMySQL
+        {
+            protected override string EngineSql(string sql) => Regex.Replace(sql, @"#(\d{4}-\d{2}-\d{2})#", "'$1'");
+        }
+
+        static double StockOn(DateTime date, int pcode, string searchQuery, string searchTable)
+        {
+            var db = new AccessDates();
+            Assert.True(db.OpenDB(TestDb.Host, DbObjectFixture.Name, TestDb.User, TestDb.Passwd));
+            try
+            {
+                DataTable stock = StockCurrentTable.GetStock(db, date, 1, 1, pcode, "", searchQuery, searchTable);
+                return Convert.ToDouble(stock.Select("pcode = " + pcode)[0]["cur_qty"]);
+            }
+            finally
+            {
+                db.CloseDB(false);
+            }
+        }
+
+        [Fact]
+        public void StockOnADateCountsEachSaleOnceWithAnExtraSearchTable()
+        {
+            GVar.Db.ExecuteNonQuery("INSERT IGNORE INTO storehouses (code) VALUES (1), (2)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO product_m (code) VALUES (801); INSERT INTO product_d (pcode, ocode) VALUES (801, 1); INSERT INTO product_loadplace (pcode, ocode, scode) VALUES (801, 1, 1)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO stock_begin (yyyymm, pcode, ocode, scode, qty) VALUES (0, 801, 1, 1, 10)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO buy_m (midx, dealdate, ocode) VALUES (8001, '2024-01-05', 1); INSERT INTO buy_d (midx, seq, pcode, qty, scode) VALUES (8001, 1, 801, 5, 1)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_m (midx, dealdate, ocode) VALUES (8101, '2024-01-10', 1); INSERT INTO sale_d (midx, seq, pcode, qty, scode) VALUES (8101, 1, 801, 3, 1)");
+
+            // Opening 10, bought 5, sold 3: searched through the product's storage place, and
+            // with an extra table that no search fragment uses.
+            Assert.Equal(12, StockOn(new DateTime(2024, 2, 1), 801, " AND pd.hidden = 0 AND pl.pcode = pd.pcode AND pl.ocode = pd.ocode AND pl.scode = 1", ", product_loadplace AS pl"));
+            Assert.Equal(12, StockOn(new DateTime(2024, 2, 1), 801, "", ", storehouses AS sh"));
         }
     }
 }
