@@ -343,9 +343,9 @@ namespace J3Main.DbObject
             query += " SELECT t.pcode, SUM(t.qty) AS cur_qty";
             query += " FROM ((((buy_m AS m";
             query += " INNER JOIN buy_d AS d ON ( m.midx = d.midx))";
-            query += " INNER JOIN buy_d_set AS t ON ( d.midx = t.midx))";
+            query += " INNER JOIN buy_d_set AS t ON ( d.midx = t.midx AND d.seq = t.seq))";
             query += " INNER JOIN product_m AS p ON (p.code = t.pcode))";
-            query += " INNER JOIN product_set AS ps ON (d.pcode = ps.parent_pcode))";
+            query += " INNER JOIN product_set AS ps ON (d.pcode = ps.parent_pcode AND t.pcode = ps.child_pcode))";
             
             if (isSearch)
             {
@@ -541,9 +541,9 @@ namespace J3Main.DbObject
             query += " SELECT t.pcode, SUM(t.qty)*-1 AS cur_qty";
             query += " FROM ((((sale_m AS m";
             query += " INNER JOIN sale_d AS d ON ( m.midx = d.midx))";
-            query += " INNER JOIN sale_d_set AS t ON ( d.midx = t.midx))";
+            query += " INNER JOIN sale_d_set AS t ON ( d.midx = t.midx AND d.seq = t.seq))";
             query += " INNER JOIN product_m AS p ON (p.code = t.pcode))";
-            query += " INNER JOIN product_set AS ps ON (d.pcode = ps.parent_pcode))";
+            query += " INNER JOIN product_set AS ps ON (d.pcode = ps.parent_pcode AND t.pcode = ps.child_pcode))";
 
             if (isSearch)
             {

@@ -311,5 +311,19 @@ namespace J3Main.Tests.DbObjectTests
             Assert.Equal(12, StockOn(new DateTime(2024, 2, 1), 801, " AND pd.hidden = 0 AND pl.pcode = pd.pcode AND pl.ocode = pd.ocode AND pl.scode = 1", ", product_loadplace AS pl"));
             Assert.Equal(12, StockOn(new DateTime(2024, 2, 1), 801, "", ", storehouses AS sh"));
         }
+
+        [Fact]
+        public void StockOnADateCountsEachSetComponentOnce()
+        {
+            // Set 813 is two of 811 and one of 812. Bought: one set line (4 of 811) and 1 of 811
+            // alone; sold: two set lines on one slip, each with 2 of 811.
+            GVar.Db.ExecuteNonQuery("INSERT INTO product_m (code, set_yn) VALUES (811, 0), (812, 0), (813, 1); INSERT INTO product_set (parent_pcode, child_pcode, child_qty) VALUES (813, 811, 2), (813, 812, 1)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO buy_m (midx, dealdate, ocode) VALUES (8011, '2024-01-05', 1); INSERT INTO buy_d (midx, seq, pcode, qty, scode) VALUES (8011, 1, 813, 2, 1), (8011, 2, 811, 1, 1)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO buy_d_set (midx, seq, pcode, qty) VALUES (8011, 1, 811, 4), (8011, 1, 812, 2)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_m (midx, dealdate, ocode) VALUES (8111, '2024-01-10', 1); INSERT INTO sale_d (midx, seq, pcode, qty, scode) VALUES (8111, 1, 813, 1, 1), (8111, 2, 813, 1, 1)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_d_set (midx, seq, pcode, qty) VALUES (8111, 1, 811, 2), (8111, 1, 812, 1), (8111, 2, 811, 2), (8111, 2, 812, 1)");
+
+            Assert.Equal(1 + 4 - 4, StockOn(new DateTime(2024, 2, 1), 811, "", ""));
+        }
     }
 }
