@@ -127,9 +127,9 @@ namespace J3Main
         {
             string result = string.Empty;
             // sWHERE collects employee, product, slip and search filters that reference sd, p, pc
-            // and m. rWHERE keeps only the caller's customer-level filters. It is used wherever
-            // those tables are not joined: subquery a, the payments table and the light sale
-            // joins.
+            // and m. rWHERE keeps only the customer-level filters: the caller's and the chosen
+            // customer. It is used wherever those tables are not joined: subquery a, the payments
+            // table and the light sale joins.
             string sWHERE = _sWHERE;
             string rWHERE = _sWHERE;
 
@@ -152,6 +152,7 @@ namespace J3Main
             if (fbCustomersBuy.Code != string.Empty)
             {
                 sWHERE += " AND c.code = " + fbCustomersBuy.Code;
+                rWHERE += " AND c.code = " + fbCustomersBuy.Code;
                 if (fbProject.Code != string.Empty)
                 {
                     sWHERE += " AND sd.gcode = " + fbProject.Code;
