@@ -277,10 +277,10 @@ namespace J3Main
             // 기초미수금 완료
             // 기간내거래처별합계
             result += " LEFT JOIN(";
-            // Seller mode with an employee: b is built over "WHERE 1=0", so it has no rows. The
-            // LEFT JOIN yields NULL, which reads as 0, and nothing is carried from before the
-            // range. This matches basebaln being 0.
-            if (CmbUserType.SelectedIndex == 1 && fbEmployees.Code != string.Empty)
+            // Seller or entrant mode with an employee: b is built over "WHERE 1=0", so it has no
+            // rows. The LEFT JOIN yields NULL, which reads as 0, and nothing is carried from
+            // before the range. This matches basebaln being 0.
+            if (CmbUserType.SelectedIndex != 0 && fbEmployees.Code != string.Empty)
             {
                 result += " SELECT m.ccode, SUM(sd.tot_amt) as sumval";
                 result += " FROM " + m_TableName_M + " as m";
