@@ -413,7 +413,7 @@ namespace J3Main
                         if (cmbOffice.SelectedIndex > 0)
                             strSQL += " AND pd.ocode = " + cmbOffice.SelectedValue + " )";
                         else
-                            strSQL += "))";
+                            strSQL += ")";
                     }
 
 					if (!strSQLBase.Contains("product_category"))
