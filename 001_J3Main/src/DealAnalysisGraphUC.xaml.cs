@@ -206,7 +206,9 @@ namespace J3Main
             {
                 if (fbProduct.Text != string.Empty) strPCGetBracketR += "((";
 
-                if (cmbProductCategory.SelectedIndex > 0) strPCGetBracketR += "(";
+                // Without product text the category join brings in product_m too, which needs its
+                // own parenthesis.
+                if (cmbProductCategory.SelectedIndex > 0) strPCGetBracketR += fbProduct.Text != string.Empty ? "(" : "((";
 
                 strPCGetBracketL = ")";
                 strPCGetBracketStr = "(";
