@@ -318,7 +318,8 @@ namespace J3Main
                 m_dtTableDet.Dispose();
             }
             
-            m_dtTableDet = GVar.Db.GetDataTable(sqlQuery, true, false);
+            m_dtTableDet = GVar.Db.GetDataTable(sqlQuery, new[] { GVar.Db.CreateDbParameter("@from", dtpDate.SelectedDate1.Date),
+                GVar.Db.CreateDbParameter("@to", dtpDate.SelectedDate2.Date) }, false);
             dataGrid1.ItemsSource = m_dtTableDet;  // 그리드 출력
 
             RefreshDataCount();
@@ -356,6 +357,7 @@ namespace J3Main
             query += " INNER JOIN customers as c ON (m.ccode = c.code)";
 
             query += " WHERE d.slip_type = " + (int)SlipType.WASTE;
+            query += " AND m.dealdate BETWEEN @from AND @to";
 
             return query;
 
