@@ -131,14 +131,14 @@ public partial class BuySaleTypeReportUC : MdiChildCommon
     {
         if (e.RemovedItems.Count == 0) return;
 
-        if (cmbSumType4.SelectedIndex == 0 || cmbSumType4.SelectedIndex == 1) // 업체, 상품
+        if (cmbSumType4.SelectedIndex == 0 || cmbSumType4.SelectedIndex == 1) // 집계, 업체별
         {
             dataGrid4.Columns["prod_name"].Visible = false;
             dataGrid4.Columns["norm"].Visible = false;
             dataGrid4.Columns["unit"].Visible = false;
             dataGrid4.Columns["dealdate"].Visible = false;
         }
-        else if (cmbSumType4.SelectedIndex == 2 || cmbSumType4.SelectedIndex == 5) // 업체상품별, 상품업체별
+        else if (cmbSumType4.SelectedIndex == 2 || cmbSumType4.SelectedIndex == 5) // 상품별, 업체/상품별
         {
             dataGrid4.Columns["prod_name"].Visible = true;
             dataGrid4.Columns["prod_name"].VisibleIndex = 3;
