@@ -149,7 +149,14 @@ namespace J3Main
                 }
             }
 
-            if (fbCustomersBuy.Code != string.Empty)
+            // A multi-selection takes precedence over the single customer code, as on the other
+            // sheets; ResultMutiCode carries its own " in (...)".
+            if (fbCustomersBuy.ResultMutiCode != "" && fbCustomersBuy.ResultMutiCode != null)
+            {
+                sWHERE += " AND c.code" + fbCustomersBuy.ResultMutiCode;
+                rWHERE += " AND c.code" + fbCustomersBuy.ResultMutiCode;
+            }
+            else if (fbCustomersBuy.Code != string.Empty)
             {
                 sWHERE += " AND c.code = " + fbCustomersBuy.Code;
                 rWHERE += " AND c.code = " + fbCustomersBuy.Code;
@@ -184,9 +191,14 @@ namespace J3Main
 
 
 
-            // A non-numeric code, or one of 0 or below, counts as no product, so the name match
-            // and the VAT filter apply instead.
-            if (GMod.ConvertToInt(fbProduct.Code) > 0)
+            // A multi-selection takes precedence over the single product code. A non-numeric
+            // code, or one of 0 or below, counts as no product, so the name match and the VAT
+            // filter apply instead.
+            if (fbProduct.ResultMutiCode != "" && fbProduct.ResultMutiCode != null)
+            {
+                sWHERE += " AND sd.pcode" + fbProduct.ResultMutiCode;
+            }
+            else if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 sWHERE += " AND sd.pcode = " + fbProduct.Code;
             }
@@ -420,7 +432,11 @@ namespace J3Main
             result += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", dtpDate.Text1, dtpDate.Text2);
             result += _sWHERE;
 
-            if (GMod.ConvertToInt(fbProduct.Code) > 0)
+            if (fbProduct.ResultMutiCode != "" && fbProduct.ResultMutiCode != null)
+            {
+                result += " AND sd.pcode" + fbProduct.ResultMutiCode;
+            }
+            else if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 result += " AND sd.pcode = " + fbProduct.Code;
             }
@@ -479,7 +495,11 @@ namespace J3Main
                 result += " AND (" + searchManageBox.GetSQL() + ")";
             }
 
-            if (fbCustomersBuy.Code != string.Empty)
+            if (fbCustomersBuy.ResultMutiCode != "" && fbCustomersBuy.ResultMutiCode != null)
+            {
+                result += " AND c.code" + fbCustomersBuy.ResultMutiCode;
+            }
+            else if (fbCustomersBuy.Code != string.Empty)
             {
                 result += " AND c.code = " + fbCustomersBuy.Code;
                 if (fbProject.Code != string.Empty)
