@@ -281,7 +281,7 @@ namespace J3Main
             // follow the same manager as the period rows.
             if (CmbUserType.SelectedIndex == 0 && fbEmployees.Code != string.Empty)
             {
-                result += " AND " + sCharge + " = '" + fbEmployees.Code + "'";
+                result += " AND " + sCharge + " = " + fbEmployees.Code;
             }
 
             result += " ORDER BY cc.name, c.cust_cate_code, c.comp_alias, c.code) as a";
