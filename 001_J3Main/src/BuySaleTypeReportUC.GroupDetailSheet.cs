@@ -46,10 +46,10 @@ namespace J3Main
                 }
             }
 
-            sDateTo = dtpDate.SelectedDate1.ToString("yyyy-MM-dd");
+            sDateTo = dtpDate.SelectedDate1.AddDays(-1).ToString("yyyy-MM-dd");
             sLastMonth = DbObject.Options.GetLastBeginMonth(GVar.Db, this.dtpDate.SelectedDate1);
             // The carried amount (b) runs from the first day of the opening-balance month through
-            // SelectedDate1. It bridges the stored balance to the report range.
+            // the day before SelectedDate1. It bridges the stored balance to the report range.
             sDateFrom = sLastMonth + "-01";
 
             // A "0000-00" month would give the day "0000-00-01". The month part is set to 01 so
