@@ -250,7 +250,7 @@ namespace J3Main
             }
 
             result = " SELECT a.cust_cate_code as group_code, a.cust_name as group_name, a.code, a.comp_alias as cust_name";
-            result += ", IIF(ISNULL(a.basebaln + b.sumval), 0, a.basebaln + b.sumval) as prev_price";
+            result += ", IIF(ISNULL(a.basebaln), 0, a.basebaln) + IIF(ISNULL(b.sumval), 0, b.sumval) as prev_price";
             result += ", IIF(ISNULL(c.sumval), 0, c.sumval) as sale_price, IIF(ISNULL(d.sumval), 0, d.sumval) as recv_price, IIF(ISNULL(c.sumdc), 0, c.sumdc) as dc_price";
             result += ", IIF(ISNULL(c.daysumdc), 0, c.daysumdc) + IIF(ISNULL(d.daysumdc), 0, d.daysumdc) as daydc_price, IIF(ISNULL(c.daysumval), 0, c.daysumval) as daysale_price, IIF(ISNULL(d.daysumval), 0, d.daysumval) as dayrecv_price";
             result += ", IIF(ISNULL(a.basebaln), 0, a.basebaln) + IIF(ISNULL(b.sumval), 0, b.sumval)";
