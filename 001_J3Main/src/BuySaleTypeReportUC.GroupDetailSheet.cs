@@ -422,8 +422,8 @@ namespace J3Main
             result += " SUM( IF(m.dealdate = #" + dtpDate.SelectedDate2.ToString("yyyy-MM-dd") + "#, sd.tot_amt + sd.dc, 0)) as daysale_price, ";
             result += " SUM( IF(m.dealdate = #" + dtpDate.SelectedDate2.ToString("yyyy-MM-dd") + "#, sd.dc, 0)) as daydc_price ";
 
-            result += " FROM ((((((sale_m as m";
-            result += " INNER JOIN sale_d as sd ON (m.midx = sd.midx))";
+            result += " FROM ((((((" + m_TableName_M + " as m";
+            result += " INNER JOIN " + m_TableName_D + " as sd ON (m.midx = sd.midx))";
             result += " INNER JOIN customers as c ON (c.code = m.ccode))";
             result += " INNER JOIN customer_category as cc ON (c.cust_cate_code = cc.code))";
             result += " INNER JOIN product_m as p ON (sd.pcode = p.code))";
