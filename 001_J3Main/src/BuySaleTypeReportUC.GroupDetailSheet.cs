@@ -46,10 +46,10 @@ namespace J3Main
                 }
             }
 
-            sDateTo = dtpDate.SelectedDate1.ToString("yyyy-MM-dd");
+            sDateTo = dtpDate.SelectedDate1.AddDays(-1).ToString("yyyy-MM-dd");
             sLastMonth = DbObject.Options.GetLastBeginMonth(GVar.Db, this.dtpDate.SelectedDate1);
             // The carried amount (b) runs from the first day of the opening-balance month through
-            // SelectedDate1. It bridges the stored balance to the report range.
+            // the day before SelectedDate1. It bridges the stored balance to the report range.
             sDateFrom = sLastMonth + "-01";
 
             // A "0000-00" month would give the day "0000-00-01". The month part is set to 01 so
@@ -127,9 +127,9 @@ namespace J3Main
         {
             string result = string.Empty;
             // sWHERE collects employee, product, slip and search filters that reference sd, p, pc
-            // and m. rWHERE keeps only the caller's customer-level filters. It is used wherever
-            // those tables are not joined: subquery a, the payments table and the light sale
-            // joins.
+            // and m. rWHERE keeps only the customer-level filters: the caller's and the chosen
+            // customer. It is used wherever those tables are not joined: subquery a, the payments
+            // table and the light sale joins.
             string sWHERE = _sWHERE;
             string rWHERE = _sWHERE;
 
@@ -149,9 +149,17 @@ namespace J3Main
                 }
             }
 
-            if (fbCustomersBuy.Code != string.Empty)
+            // A multi-selection takes precedence over the single customer code, as on the other
+            // sheets; ResultMutiCode carries its own " in (...)".
+            if (fbCustomersBuy.ResultMutiCode != "" && fbCustomersBuy.ResultMutiCode != null)
+            {
+                sWHERE += " AND c.code" + fbCustomersBuy.ResultMutiCode;
+                rWHERE += " AND c.code" + fbCustomersBuy.ResultMutiCode;
+            }
+            else if (fbCustomersBuy.Code != string.Empty)
             {
                 sWHERE += " AND c.code = " + fbCustomersBuy.Code;
+                rWHERE += " AND c.code = " + fbCustomersBuy.Code;
                 if (fbProject.Code != string.Empty)
                 {
                     sWHERE += " AND sd.gcode = " + fbProject.Code;
@@ -183,9 +191,14 @@ namespace J3Main
 
 
 
-            // A non-numeric code, or one of 0 or below, counts as no product, so the name match
-            // and the VAT filter apply instead.
-            if (GMod.ConvertToInt(fbProduct.Code) > 0)
+            // A multi-selection takes precedence over the single product code. A non-numeric
+            // code, or one of 0 or below, counts as no product, so the name match and the VAT
+            // filter apply instead.
+            if (fbProduct.ResultMutiCode != "" && fbProduct.ResultMutiCode != null)
+            {
+                sWHERE += " AND sd.pcode" + fbProduct.ResultMutiCode;
+            }
+            else if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 sWHERE += " AND sd.pcode = " + fbProduct.Code;
             }
@@ -237,7 +250,7 @@ namespace J3Main
             }
 
             result = " SELECT a.cust_cate_code as group_code, a.cust_name as group_name, a.code, a.comp_alias as cust_name";
-            result += ", IIF(ISNULL(a.basebaln + b.sumval), 0, a.basebaln + b.sumval) as prev_price";
+            result += ", IIF(ISNULL(a.basebaln), 0, a.basebaln) + IIF(ISNULL(b.sumval), 0, b.sumval) as prev_price";
             result += ", IIF(ISNULL(c.sumval), 0, c.sumval) as sale_price, IIF(ISNULL(d.sumval), 0, d.sumval) as recv_price, IIF(ISNULL(c.sumdc), 0, c.sumdc) as dc_price";
             result += ", IIF(ISNULL(c.daysumdc), 0, c.daysumdc) + IIF(ISNULL(d.daysumdc), 0, d.daysumdc) as daydc_price, IIF(ISNULL(c.daysumval), 0, c.daysumval) as daysale_price, IIF(ISNULL(d.daysumval), 0, d.daysumval) as dayrecv_price";
             result += ", IIF(ISNULL(a.basebaln), 0, a.basebaln) + IIF(ISNULL(b.sumval), 0, b.sumval)";
@@ -268,7 +281,7 @@ namespace J3Main
             // follow the same manager as the period rows.
             if (CmbUserType.SelectedIndex == 0 && fbEmployees.Code != string.Empty)
             {
-                result += " AND " + sCharge + " = '" + fbEmployees.Code + "'";
+                result += " AND " + sCharge + " = " + fbEmployees.Code;
             }
 
             result += " ORDER BY cc.name, c.cust_cate_code, c.comp_alias, c.code) as a";
@@ -276,10 +289,10 @@ namespace J3Main
             // 기초미수금 완료
             // 기간내거래처별합계
             result += " LEFT JOIN(";
-            // Seller mode with an employee: b is built over "WHERE 1=0", so it has no rows. The
-            // LEFT JOIN yields NULL, which reads as 0, and nothing is carried from before the
-            // range. This matches basebaln being 0.
-            if (CmbUserType.SelectedIndex == 1 && fbEmployees.Code != string.Empty)
+            // Seller or entrant mode with an employee: b is built over "WHERE 1=0", so it has no
+            // rows. The LEFT JOIN yields NULL, which reads as 0, and nothing is carried from
+            // before the range. This matches basebaln being 0.
+            if (CmbUserType.SelectedIndex != 0 && fbEmployees.Code != string.Empty)
             {
                 result += " SELECT m.ccode, SUM(sd.tot_amt) as sumval";
                 result += " FROM " + m_TableName_M + " as m";
@@ -409,8 +422,8 @@ namespace J3Main
             result += " SUM( IF(m.dealdate = #" + dtpDate.SelectedDate2.ToString("yyyy-MM-dd") + "#, sd.tot_amt + sd.dc, 0)) as daysale_price, ";
             result += " SUM( IF(m.dealdate = #" + dtpDate.SelectedDate2.ToString("yyyy-MM-dd") + "#, sd.dc, 0)) as daydc_price ";
 
-            result += " FROM ((((((sale_m as m";
-            result += " INNER JOIN sale_d as sd ON (m.midx = sd.midx))";
+            result += " FROM ((((((" + m_TableName_M + " as m";
+            result += " INNER JOIN " + m_TableName_D + " as sd ON (m.midx = sd.midx))";
             result += " INNER JOIN customers as c ON (c.code = m.ccode))";
             result += " INNER JOIN customer_category as cc ON (c.cust_cate_code = cc.code))";
             result += " INNER JOIN product_m as p ON (sd.pcode = p.code))";
@@ -419,7 +432,11 @@ namespace J3Main
             result += string.Format(" WHERE m.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", dtpDate.Text1, dtpDate.Text2);
             result += _sWHERE;
 
-            if (GMod.ConvertToInt(fbProduct.Code) > 0)
+            if (fbProduct.ResultMutiCode != "" && fbProduct.ResultMutiCode != null)
+            {
+                result += " AND sd.pcode" + fbProduct.ResultMutiCode;
+            }
+            else if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 result += " AND sd.pcode = " + fbProduct.Code;
             }
@@ -478,7 +495,11 @@ namespace J3Main
                 result += " AND (" + searchManageBox.GetSQL() + ")";
             }
 
-            if (fbCustomersBuy.Code != string.Empty)
+            if (fbCustomersBuy.ResultMutiCode != "" && fbCustomersBuy.ResultMutiCode != null)
+            {
+                result += " AND c.code" + fbCustomersBuy.ResultMutiCode;
+            }
+            else if (fbCustomersBuy.Code != string.Empty)
             {
                 result += " AND c.code = " + fbCustomersBuy.Code;
                 if (fbProject.Code != string.Empty)
