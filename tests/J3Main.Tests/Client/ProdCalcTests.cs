@@ -17,7 +17,7 @@ namespace J3Main.Tests.Client
     [Collection("GVar")]
     public class ProdCalcTests : IClassFixture<DbObjectFixture>, IDisposable
     {
-        sealed class AccessDates : DbMySQL
+        internal sealed class AccessDates : DbMySQL
         {
             protected override string EngineSql(string sql) => Regex.Replace(sql, @"#(\d{4}-\d{2}-\d{2})#", "'$1'");
         }

@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Text.RegularExpressions;
 using J3Main.DbObject;
-using MjLib.DB;
 using Xunit;
 
 namespace J3Main.Tests.DbObjectTests
@@ -276,15 +274,10 @@ namespace J3Main.Tests.DbObjectTests
     [Collection("GVar")]
     public class StockCurrentTableTests : IClassFixture<DbObjectFixture>
     {
-        /// <summary>The database as the stock queries reach it: their Access dates (#yyyy-MM-dd#) read as quoted dates.</summary>
-        sealed class AccessDates : DbMySQL
-        {
-            protected override string EngineSql(string sql) => Regex.Replace(sql, @"#(\d{4}-\d{2}-\d{2})#", "'$1'");
-        }
-
         static double StockOn(DateTime date, int pcode, string searchQuery, string searchTable)
         {
-            var db = new AccessDates();
+            // The stock queries write Access dates (#yyyy-MM-dd#), which this database reads as quoted dates.
+            var db = new Client.ProdCalcTests.AccessDates();
             Assert.True(db.OpenDB(TestDb.Host, DbObjectFixture.Name, TestDb.User, TestDb.Passwd));
             try
             {
