@@ -275,15 +275,14 @@ namespace J3Main {
 				}
 
 				// 지출, 수입 두 건을 한 트랜잭션으로 저장 (하나라도 실패하면 둘 다 남기지 않는다)
-				bool bSaveSucc = GVar.Db.RunInTransaction(() => {
+				if (GVar.Db.RunInTransaction(() => {
 					for (int i=0; i<2; i++) {
 						if (dbCashBook.InsertRow(dtTable.Rows[i]) == false) {
 							return false;
 						}
 					}
 					return true;
-				});
-				if (bSaveSucc == false) {
+				}) == false) {
 					return false;
 				}
 			}
