@@ -350,7 +350,7 @@ namespace J3Main
 
             this.Cursor = System.Windows.Input.Cursors.Wait;
 
-            if (!ProcessDc())
+            if (!GVar.Db.RunInTransaction(ProcessDc))
                 MjWpfForms.FloatMsg.Show("할인입금처리시 오류가 발생하였습니다!", this);
             else
             {
@@ -388,7 +388,7 @@ namespace J3Main
 
             this.Cursor = System.Windows.Input.Cursors.Wait;
 
-            if (!ProcessDc_Cancel())
+            if (!GVar.Db.RunInTransaction(ProcessDc_Cancel))
                 MjWpfForms.FloatMsg.Show("할인입금취소시 오류가 발생하였습니다!", this);
             else
             {
@@ -508,7 +508,7 @@ namespace J3Main
                     r = true;
                     if (chkKyungBi.IsChecked == true && memo != "")
                     {
-                        GVar.Db.ExecuteNonQuery(memo);
+                        if (GVar.Db.ExecuteNonQuery(memo) <= 0) return false;
                     }
                 }
                 else
@@ -559,7 +559,7 @@ namespace J3Main
                     r = true;
                     if (chkKyungBi.IsChecked == true && memo != "")
                     {
-                        GVar.Db.ExecuteNonQuery(memo);
+                        if (GVar.Db.ExecuteNonQuery(memo) < 0) return false;
                     }
                 }
                 else
