@@ -1483,7 +1483,8 @@ namespace J3Main
         #endregion
         #region -입금처리
         /// <summary>
-        /// The negative sale is rolled back only for sales. A receivable payment (receivetype 1)
+        /// The return is rolled back only for sales: the reversals already inserted and the
+        /// negative slip are taken back in one transaction. A receivable payment (receivetype 1)
         /// has no negative slip to delete.
         /// </summary>
         private bool MinusReceive()
@@ -1495,13 +1496,33 @@ namespace J3Main
                     MessageBox.Show("입금처리를 실패하여, 진행중인 전체반품을 원위치시킵니다." + "\n" + "\n" +
                       "확인버튼 클릭후 잠시만 기다려 주십시오", "확인");
                     
-                    if (!RollBackSale((int)m_dtTable_M_SaleMst.Rows[0]["midx"]))//오류뜰 경우
+                    int iMidx = (int)m_dtTable_M_SaleMst.Rows[0]["midx"];
+                    if (!GVar.Db.RunInTransaction(() => RollBackRecv(iMidx) && RollBackSale(iMidx)))//오류뜰 경우
                     {
                         MessageBox.Show("롤백도중 오류가 발행했습니다." + "\n" + "\n"
                                           + "매출전표등록창에서 해당건을 직접삭제바랍니다.", "확인");
                     }
                 }
                 return false;
+            }
+            return true;
+        }
+        /// <summary>
+        /// Takes back the reversals RecvMinus has inserted on the negative slip _midx: the
+        /// original's ret_pair_nidx is cleared, and the reversal is deleted with its balance,
+        /// points and account entry. A card already cancelled at the VAN stays cancelled there.
+        /// </summary>
+        private bool RollBackRecv(int _midx)
+        {
+            DataTable dt = GVar.Db.GetDataTable("select * from receive where dealidx = " + _midx);
+            if (dt == null) { return false; }
+
+            for (int i = 0; i < dt.Rows.Count; i++)
+            {
+                DataRow dr = dt.Rows[i];
+
+                if (GVar.Db.ExecuteNonQuery("update receive set ret_pair_nidx = 0 where nidx = " + dr["ret_pair_nidx"]) < 0) { return false; }
+                if (!RecvPaySaveWindow.DeleteEntry(dr, dr["nidx"].ToString(), BizMode.SALE)) { return false; }
             }
             return true;
         }
@@ -1578,7 +1599,7 @@ namespace J3Main
                 // inserted. Rows handled earlier in the loop have already been inserted.
                 if (!bVanOk) { return false; }
                 //결제 수단 등록 
-                if (!RecvMinusMst((int)dr["nidx"], _bCancel_flag)) { return false; }
+                if (!GVar.Db.RunInTransaction(() => RecvMinusMst((int)dr["nidx"], _bCancel_flag))) { return false; }
             }
             return true;
         }
