@@ -896,7 +896,7 @@ namespace J3Main.DbObject
             sql += " AND ocode = " + GVar.LoginUser.OfficeCode;
             sql += " AND dealtype = " + (int)DealType.SETOFF;
 
-            return int.Parse(GVar.Db.ExecuteScalar(sql, false));
+            return GMod.ConvertToInt(GVar.Db.ExecuteScalar(sql, false));
         }
 
         /// <summary>

@@ -229,6 +229,27 @@ namespace J3Main.Tests.DbObjectTests
         }
 
         [Fact]
+        public void SetOffCodeIsZeroWhenTheCustomerHasNoSetOffThatDay()
+        {
+            GVar.Db.ExecuteNonQuery("INSERT INTO payment (nidx, ocode, dealdate, ccode, dealtype) VALUES (501, 1, '2024-05-02', 21, 4)");
+            // GetSetOffCode writes an Access date (#yyyy-MM-dd#), which this database reads as a quoted date.
+            var saved = GVar.Db;
+            var db = new Client.ProdCalcTests.AccessDates();
+            Assert.True(db.OpenDB(TestDb.Host, DbObjectFixture.Name, TestDb.User, TestDb.Passwd));
+            GVar.Db = db;
+            try
+            {
+                Assert.Equal(501, RecvPayTable.GetSetOffCode(new DateTime(2024, 5, 2), 21, BizMode.BUY));
+                Assert.Equal(0, RecvPayTable.GetSetOffCode(new DateTime(2024, 5, 2), 22, BizMode.BUY));
+            }
+            finally
+            {
+                db.CloseDB(false);
+                GVar.Db = saved;
+            }
+        }
+
+        [Fact]
         public void ReceiptLayoutLineIsSavedUnderTheLayoutItBelongsTo()
         {
             var table = new ReceiptTable(GVar.Db);
