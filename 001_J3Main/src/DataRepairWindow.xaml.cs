@@ -503,7 +503,7 @@ namespace J3Main
 			        sql += " WHERE ((" + fieldArr[i] + " > -0.00001 AND " + fieldArr[i] + " < 0)";
 			        sql += " OR (" + fieldArr[i] + " > 0 AND " + fieldArr[i] + " < 0.00001))";
 
-			        if (date_fieldArr[i] != string.Empty)
+			        if (date_fieldArr[i] != string.Empty && _lastmon != "0000-00")
 			        {
 				        if (date_fieldArr[i] == "yyyymm")
 				        {
