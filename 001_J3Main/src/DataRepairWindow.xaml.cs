@@ -480,7 +480,7 @@ namespace J3Main
 		        // Index 0 is stock_begin and is bounded by the begin month. Indexes 1 and 2 are
 		        // bounded by sDateFrom. Indexes 4 and 5 also filter on yyyymm but get "0", so
 		        // every month passes.
-		        if(i == 0)			    			yyyymmArr[i] = _lastmon;
+		        if(i == 0)			    			yyyymmArr[i] = _lastmon.Replace("-", "");
 		        else if (i == 1 || i == 2)	yyyymmArr[i] = _sDateFrom;
 		        else						                yyyymmArr[i] = "0";
 	        }
@@ -572,10 +572,10 @@ namespace J3Main
 				        // 조건절에 날짜필드가 있으면 년월이나 날짜도 넣어준다.
 				        if (date_fieldArr[i] != string.Empty && _lastmon != "0000-00" )
 				        {
-					        // In the UPDATE the bound is quoted and is added only when a begin
-					        // month exists. With "0000-00" every matching row in the table is
-					        // zeroed.
-					        sql += " AND " + date_fieldArr[i] + " >= '" + yyyymmArr[i] + "'";
+					        // In the UPDATE the date is quoted, yyyymm is not, and the bound is added
+					        // only when a begin month exists. With "0000-00" every matching row in
+					        // the table is zeroed.
+					        sql += " AND " + date_fieldArr[i] + (date_fieldArr[i] == "yyyymm" ? " >= " + yyyymmArr[i] : " >= '" + yyyymmArr[i] + "'");
 				        }
 
 				        // 0에 가까운 건을 0으로 만들고
