@@ -1087,6 +1087,11 @@ namespace J3Main
                                 {
                                     AddLog("[!] 재고량 복구중 오류발생");
                                 }
+                                else
+                                {
+                                    // The new row joins dt1, so the loop below writes its real quantity.
+                                    dt1.Rows.Add(drt["pcode"], drt["ocode"], drt["scode"], 0, GVar.Db.ExecuteScalar("SELECT code1 FROM product_m WHERE code = @pcode", new[] { GVar.Db.CreateDbParameter("@pcode", drt["pcode"]) }));
+                                }
                             }
                         }
                     }
