@@ -1600,9 +1600,20 @@ namespace J3Main
                     prod_cate_name = dataGridExcel.GetCellValue(i, dataGridExcel.Columns[cmbProd_cate_name.SelectedIndex]).ToString();
                 }
 
-                // A product counts as found only when it has a product_d row for the login office.
-                // Otherwise this row goes to the new-product branch.
+                // A product found in product_m without a product_d row for the login office gets
+                // that row, its prices 0 as a new product's; only a product not found goes to the
+                // new-product branch.
                 DataRow prow = GVar.Db.GetDataRow(strSql);
+                if (prow == null && pcode > 0)
+                {
+                    if (GVar.Db.ExecuteNonQuery("INSERT INTO product_d (pcode, ocode, buyprice, saleprice, baseprice, data_updater) VALUES (@pcode, @ocode, 0, 0, 0, @user)",
+                        new[] { GVar.Db.CreateDbParameter("@pcode", pcode), GVar.Db.CreateDbParameter("@ocode", GVar.LoginUser.OfficeCode), GVar.Db.CreateDbParameter("@user", GVar.LoginUser.UserCode) }) <= 0)
+                    {
+                        pd.Close();
+                        return false;
+                    }
+                    prow = GVar.Db.GetDataRow(strSql);
+                }
                 if (prow != null && pcode != 0)
                 {
                     pname = prow["name"].ToString();
