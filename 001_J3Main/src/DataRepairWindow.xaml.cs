@@ -480,7 +480,7 @@ namespace J3Main
 		        // Index 0 is stock_begin and is bounded by the begin month. Indexes 1 and 2 are
 		        // bounded by sDateFrom. Indexes 4 and 5 also filter on yyyymm but get "0", so
 		        // every month passes.
-		        if(i == 0)			    			yyyymmArr[i] = _lastmon;
+		        if(i == 0)			    			yyyymmArr[i] = _lastmon.Replace("-", "");
 		        else if (i == 1 || i == 2)	yyyymmArr[i] = _sDateFrom;
 		        else						                yyyymmArr[i] = "0";
 	        }
@@ -503,7 +503,7 @@ namespace J3Main
 			        sql += " WHERE ((" + fieldArr[i] + " > -0.00001 AND " + fieldArr[i] + " < 0)";
 			        sql += " OR (" + fieldArr[i] + " > 0 AND " + fieldArr[i] + " < 0.00001))";
 
-			        if (date_fieldArr[i] != string.Empty)
+			        if (date_fieldArr[i] != string.Empty && _lastmon != "0000-00")
 			        {
 				        if (date_fieldArr[i] == "yyyymm")
 				        {
@@ -572,10 +572,10 @@ namespace J3Main
 				        // 조건절에 날짜필드가 있으면 년월이나 날짜도 넣어준다.
 				        if (date_fieldArr[i] != string.Empty && _lastmon != "0000-00" )
 				        {
-					        // In the UPDATE the bound is quoted and is added only when a begin
-					        // month exists. With "0000-00" every matching row in the table is
-					        // zeroed.
-					        sql += " AND " + date_fieldArr[i] + " >= '" + yyyymmArr[i] + "'";
+					        // In the UPDATE the date is quoted, yyyymm is not, and the bound is added
+					        // only when a begin month exists. With "0000-00" every matching row in
+					        // the table is zeroed.
+					        sql += " AND " + date_fieldArr[i] + (date_fieldArr[i] == "yyyymm" ? " >= " + yyyymmArr[i] : " >= '" + yyyymmArr[i] + "'");
 				        }
 
 				        // 0에 가까운 건을 0으로 만들고
@@ -1086,6 +1086,11 @@ namespace J3Main
                                 if (GVar.Db.ExecuteNonQuery(sql) <= 0)
                                 {
                                     AddLog("[!] 재고량 복구중 오류발생");
+                                }
+                                else
+                                {
+                                    // The new row joins dt1, so the loop below writes its real quantity.
+                                    dt1.Rows.Add(drt["pcode"], drt["ocode"], drt["scode"], 0, GVar.Db.ExecuteScalar("SELECT code1 FROM product_m WHERE code = @pcode", new[] { GVar.Db.CreateDbParameter("@pcode", drt["pcode"]) }));
                                 }
                             }
                         }
