@@ -435,20 +435,20 @@ namespace J3Main
                     dataChart1.Diagram.Series[0].ArgumentDataMember = "name";
                     break;
                 case 8:
-                    // This variant starts from customers with LEFT JOINs and does not use
-                    // strSQLBase. None of the product or category joins are added.
+                    // This variant starts from customers with a LEFT JOIN on the deal lines that
+                    // strSQLBase and strWhere select, so a customer with no such line keeps its
+                    // row. Only the customer's own filters stay outside the subquery.
                     if (chkShowNoDealCust.IsChecked == true)
                     {
-                        strSQL = strSQL + " s.ccode, c.comp_alias, " + strSqlSelectCateDesc;
-                        strSQL += " FROM customers AS c ";
-                        if (m_bizMode == BizMode.BUY)
-                            strSQL += " LEFT JOIN buy_m AS s ON (c.code = s.ccode) LEFT JOIN buy_d AS d ON (";
-                        else
-                            strSQL += " LEFT JOIN sale_m AS s ON (c.code = s.ccode) LEFT JOIN sale_d AS d ON (";
-
-                        strSQL += " s.midx = d.midx) ";
-                        strSQL += strWhere;
-                        strSQL += " GROUP BY s.ccode, c.comp_alias ORDER BY c.comp_alias, s.ccode";
+                        strSQL = strSQL + " c.code AS ccode, c.comp_alias, " + strSqlSelectCateDesc;
+                        strSQL += " FROM customers AS c LEFT JOIN (SELECT s.ccode, d.qty, d.tot_amt" + strSQLBase + strWhere + ") AS d ON (c.code = d.ccode) WHERE 1=1";
+                        if (fbCustomersBuy.Code != string.Empty)
+                            strSQL += " AND c.code = " + fbCustomersBuy.Code;
+                        if (fbEmployees.Code != string.Empty && CmbUserType.SelectedIndex == 0)
+                            strSQL += " AND c.charge_code = " + fbEmployees.Code;
+                        if (chkShowHideCust.IsChecked == true)
+                            strSQL += " AND c.hidden = 0";
+                        strSQL += " GROUP BY c.code, c.comp_alias ORDER BY c.comp_alias, c.code";
                     }
                     else
                     {
