@@ -470,7 +470,7 @@ namespace J3Main
                 case 10:
                     string strGroupBy = string.Empty;
                     // Index 0 groups by the customer's assigned staff member. Otherwise it groups
-                    // by the document's charge_code. There is no ORDER BY here.
+                    // by the detail line's charge_code, as the filter does. There is no ORDER BY here.
                     if (CmbUserType.SelectedIndex == 0)
                     {
                         strSQL = strSQL + " c.charge_code, u.name, " + strSqlSelectCateDesc;
@@ -481,11 +481,11 @@ namespace J3Main
                     }
                     else
                     {
-                        strSQL = strSQL + " s.charge_code, u.name, " + strSqlSelectCateDesc;
+                        strSQL = strSQL + " d.charge_code, u.name, " + strSqlSelectCateDesc;
                         strSQL += strSQLBase;
-                        strSQL += " INNER JOIN employees AS u ON (s.charge_code = u.code)";
+                        strSQL += " INNER JOIN employees AS u ON (d.charge_code = u.code)";
 
-                        strGroupBy = " GROUP BY s.charge_code, u.name";
+                        strGroupBy = " GROUP BY d.charge_code, u.name";
                     }
 
                     strSQL = strSQL + strWhere + strGroupBy;
