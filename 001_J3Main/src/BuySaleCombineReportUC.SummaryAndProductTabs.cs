@@ -218,7 +218,7 @@ namespace J3Main
 
             sSQL = " SELECT a.ccode, IIF(ISNULL(SUM(a.buy_price)), 0, SUM(a.buy_price)) as buy_price, IIF(ISNULL(SUM(a.pay_price)), 0, SUM(a.pay_price))" +
                    " as pay_price";
-            sSQL += ", IIF(ISNULL(SUM(a.sale_price)), 0, SUM(a.sale_price)) as sale_price, IIF(ISNULL(SUM(a.recv_price)), 0, SUM(a.recv_price)) as recv_price, '' as type, a.dealdate FROM (";
+            sSQL += ", IIF(ISNULL(SUM(a.sale_price)), 0, SUM(a.sale_price)) as sale_price, IIF(ISNULL(SUM(a.recv_price)), 0, SUM(a.recv_price)) as recv_price, '' as type, MAX(a.dealdate) as dealdate FROM (";
 
             sSQL += " SELECT s.ccode";
             if (checkbox2.IsChecked == true)
@@ -361,7 +361,7 @@ namespace J3Main
             }
             sSQL += " GROUP BY s.ccode, s.dealdate";
             sSQL += " ) AS a";
-            sSQL += " GROUP BY a.ccode, a.dealdate";
+            sSQL += " GROUP BY a.ccode";
             sSQL += " ORDER BY ccode";
             return sSQL;
         }
