@@ -279,9 +279,10 @@ namespace J3Main
                     _dr["ceo_name"] = _table.Rows[j]["ceo_name"];
                     _dr["type"] = "[전기이월]";
 
-                    // m_dtTable2_2 is walked in step with this table by customer code, and m only
-                    // advances on a match. Both must be sorted in the same code order, or later
-                    // customers get no carry-forward.
+                    // m_dtTable2_2 can hold customers this sheet leaves out (hidden ones, other
+                    // categories), so m is set to this customer's row, looked up by code.
+                    for (int k = 0; m_dtTable2_2 != null && k < m_dtTable2_2.Rows.Count; k++)
+                        if (m_dtTable2_2.Rows[k]["code"].ToString() == _dr["code"].ToString()) m = k;
                     if (m_dtTable2_2 != null && m_dtTable2_2.Rows.Count > 0 && m < m_dtTable2_2.Rows.Count)
                     {
                         if (m_dtTable2_2.Rows[m]["code"].ToString() == _dr["code"].ToString())
@@ -469,8 +470,10 @@ namespace J3Main
             dataGrid3.BeginDataUpdate();
             for (int j = 0; j < _iRowCount; j++)
             {
-                // Here m advances on every row, match or not, so m_dtTable3_2 must hold one row
-                // per customer in the same order as this table.
+                // m_dtTable3_2 can hold customers this sheet leaves out (hidden ones, other
+                // categories or managers), so m is set to this customer's row, looked up by code.
+                for (int k = 0; m_dtTable3_2 != null && k < m_dtTable3_2.Rows.Count; k++)
+                    if (m_dtTable3_2.Rows[k]["code"].ToString() == _table.Rows[j]["code"].ToString()) m = k;
                 if (m_dtTable3_2 != null && m_dtTable3_2.Rows.Count > 0 && m < m_dtTable3_2.Rows.Count)
                 {
                     if (m_dtTable3_2.Rows[m]["code"].ToString() == _table.Rows[j]["code"].ToString())
@@ -527,8 +530,6 @@ namespace J3Main
                         _iRowCount--;
                     }
                 }
-                // m is still incremented after a removal, so it keeps pointing at the
-                // carry-forward row that belongs to the next original row.
                 m++;
             }
             dataGrid3.EndDataUpdate();
