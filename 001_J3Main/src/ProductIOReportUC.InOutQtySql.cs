@@ -466,68 +466,6 @@ namespace J3Main
                     }
                     sql += " AND s.qty < 0";
 
-                    sql += " UNION ALL";
-                    sql += " SELECT s.pcode, s.scode, 0 AS in_qty, s.qty AS out_qty, m.dealdate, s.price, IF(s.cost_amt = -1, s.price, s.cost_amt) AS cost_amt, s.remarks, c.comp_alias as comp_alias, 1 As inoutDiv";
-                    if (buttonIndex == 2)
-                    {
-                        sql += ", m.data_created";
-                    }
-                    else
-                    {
-                        sql += ", 6 AS sect";
-                    }
-
-                    sql += " FROM sale_m as m";
-                    sql += " INNER JOIN sale_d as s on (m.midx = s.midx)";
-                    sql += " INNER JOIN product_m as p on (s.pcode = p.code)";
-                    sql += " INNER JOIN customers as c on (m.ccode = c.code)";
-                    if (GMod.ConvertToInt(this.fbProduct.Code) <= 0 && this.cmbProductCategory.SelectedIndex > 0)
-                    {
-                        sql += " INNER JOIN product_category AS pc ON (p.prod_cate_code = pc.code)";
-                    }
-                    if (this.cmbProductGroup1.SelectedIndex > 0)
-                    {
-                        sql += " INNER JOIN product_category2 as pc2 on (p.prod_cate_code2 = pc2.code)";
-                    }
-                    if (this.cmbProductGroup2.SelectedIndex > 0)
-                    {
-                        sql += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
-                    }
-                    sql += " WHERE m.dealdate BETWEEN '" + this.dtpDate.Text1 + "' AND '" + this.dtpDate.Text2 + "'";
-                    sql += " AND p.set_yn = 1";
-                    if (this.cmbOffice.SelectedIndex > 0)
-                    {
-                        sql += " AND m.ocode = " + this.cmbOffice.SelectedValue.ToString();
-                    }
-                    if (this.cmbStoreHouses.SelectedIndex > 0)
-                    {
-                        sql += " AND s.scode = " + this.cmbStoreHouses.SelectedValue.ToString();
-                    }
-                    sql += " AND p.stock_mng_yn = true";
-                    if (GMod.ConvertToInt(this.fbProduct.Code) > 0)
-                    {
-                        sql += " AND p.code = " + this.fbProduct.Code;
-                    }
-                    else
-                    {
-                        if (this.fbProduct.Text != string.Empty)
-                        {
-                            sql += " AND p.name LIKE '" + EscapeSqlText(this.fbProduct.Text) + "'";
-                        }
-                        if (this.cmbProductCategory.SelectedIndex > 0)
-                        {
-                            sql += " AND pc.code2 LIKE '" + this.cmbProductCategory.SelectedValue + "%'";
-                        }
-                    }
-                    if (this.cmbProductGroup1.SelectedIndex > 0)
-                    {
-                        sql += " AND pc2.code = " + this.cmbProductGroup1.SelectedValue;
-                    }
-                    if (this.cmbProductGroup2.SelectedIndex > 0)
-                    {
-                        sql += " AND pc3.code = " + this.cmbProductGroup2.SelectedValue;
-                    }
-
                     //세트출력 추가해줌.
                     sql += " UNION ALL";
                     sql += " SELECT ds.pcode, s.scode, 0 AS in_qty, ds.qty AS out_qty, m.dealdate, s.price, IF(s.cost_amt = -1, s.price, s.cost_amt) AS cost_amt, s.remarks, CONCAT('세트: ', s.pname, ' (', s.qty, ')') as comp_alias, 1 As inoutDiv";
@@ -558,6 +496,18 @@ namespace J3Main
                         sql += " INNER JOIN product_category3 as pc3 on (p.prod_cate_code3 = pc3.code)";
                     }
                     sql += " WHERE m.dealdate BETWEEN '" + this.dtpDate.Text1 + "' AND '" + this.dtpDate.Text2 + "'";
+                    if (this.cmbCustomerCategory.SelectedIndex > 0)
+                    {
+                        sql += " AND c.cust_cate_code = " + this.cmbCustomerCategory.SelectedValue;
+                    }
+                    if (this.cmbCustomerCategory2.SelectedIndex > 0)
+                    {
+                        sql += " AND c.cust_cate2_code = " + this.cmbCustomerCategory2.SelectedValue;
+                    }
+                    if (this.cmbCustomerCategory3.SelectedIndex > 0)
+                    {
+                        sql += " AND c.cust_cate3_code = " + this.cmbCustomerCategory3.SelectedValue;
+                    }
                     if (this.cmbOffice.SelectedIndex > 0)
                     {
                         sql += " AND m.ocode = " + this.cmbOffice.SelectedValue.ToString();
