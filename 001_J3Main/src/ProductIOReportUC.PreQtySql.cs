@@ -120,7 +120,6 @@ namespace J3Main
                 if (fbProduct.Text != string.Empty) { sSQL += " AND p.name LIKE '" + (fbProduct.Text ?? string.Empty).Replace("'", "''") + "'"; }
                 if (cmbProductCategory.SelectedIndex > 0) { sSQL += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'"; }
             }
-            if (fbCustomersBuy.Code != "" && fbCustomersBuy.Code !=null) { sSQL += " AND m.ccode = " + fbCustomersBuy.Code;}
             sSQL += " GROUP BY s.pcode, s.scode_o ";
 
             sSQL += " ) AS b on (p.code = b.pcode) ";

@@ -103,8 +103,6 @@ namespace J3Main
                 if (cmbProductCategory.SelectedIndex > 0)
                     strSQL += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
             }
-            if ((fbCustomersBuy.Code != "" && fbCustomersBuy.Code != null))
-                strSQL += " AND m.ccode = " + fbCustomersBuy.Code;
 
             strSQL += " GROUP BY s.pcode, s.scode_i ";
 
@@ -156,8 +154,6 @@ namespace J3Main
                 if (cmbProductCategory.SelectedIndex > 0)
                     strSQL += " AND pc.code2 LIKE '" + cmbProductCategory.SelectedValue + "%'";
             }
-            if ((fbCustomersBuy.Code != "" && fbCustomersBuy.Code != null))
-                strSQL += " AND m.ccode = " + fbCustomersBuy.Code;
 
 
             strSQL += " GROUP BY s.pcode, s.scode_o ";
