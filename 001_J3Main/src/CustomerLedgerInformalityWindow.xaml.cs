@@ -435,7 +435,7 @@ namespace J3Main {
             sSQL += string.Format(" WHERE a.dealdate BETWEEN #{0:yyyy-MM-dd}# AND #{1:yyyy-MM-dd}#", dtpDate.Text1, dtpDate.Text2);
             sSQL += _sWHERE;
             sSQL += " GROUP BY FORMAT(a.dealdate, 'yyyy-mm-dd'), a.ccode";
-            sSQL += ", a.remarks, '" + sPayment + "' & '(' & b.name & ')', a.amount, a.dealdate";
+            sSQL += ", a.remarks, '" + sPayment + "' & '(' & b.name & ')', a.amount, a.dealdate, a.nidx";
             sSQL += " ORDER BY dealdate, code";
             return sSQL;
         }
