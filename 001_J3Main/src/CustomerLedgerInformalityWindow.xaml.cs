@@ -365,6 +365,13 @@ namespace J3Main {
 
             sSQL = " SELECT a.code, SUM(a.sumtot) as sumtot FROM (";
             
+            // The begin balance of the last closed month, from whose first day the sums below run.
+            sSQL += " SELECT b.ccode as code, b." + m_sFieldName2 + " as sumtot";
+            sSQL += " FROM customer_begin_balance as b";
+            sSQL += " INNER JOIN customers as c on (b.ccode = c.code)";
+            sSQL += " WHERE b.yyyymm = " + DbObject.Options.GetLastBeginMonth(GVar.Db, dtpDate.SelectedDate1).Replace("-", "");
+            sSQL += _sWHERE;
+            sSQL += " UNION ALL";
             sSQL += " SELECT a.ccode as code, SUM(b.tot_amt) as sumtot";
             sSQL += " FROM (" + m_TableName_M + " as a";
             sSQL += " INNER JOIN " + m_TableName_D + " as b on (a.midx = b.midx))";
@@ -375,8 +382,8 @@ namespace J3Main {
 
             // 신버전 현황.매입현황 또는 매출현황용 입출금(receive, payment) 정보 표시 위해서.
             sSQL += " UNION ALL";
-            // Payment amounts, discounts and used points are negated, so the outer sum gives deals
-            // minus payments for the brought-forward window.
+            // Payment amounts, discounts and used points are negated, so the outer sum gives the
+            // begin balance plus deals minus payments for the brought-forward window.
             sSQL += " SELECT a.ccode as code, SUM(a.amount + a.dc + a.usepoint) * -1 as sumtot";
             sSQL += " FROM " + m_TableName2 + " as a";
             sSQL += " INNER JOIN customers as c on (a.ccode = c.code)";
@@ -384,7 +391,7 @@ namespace J3Main {
             sSQL += _sWHERE;
             sSQL += " GROUP BY a.ccode";
             sSQL += ") AS a";
-            // Adds the deal part and the payment part into one row per partner.
+            // Adds the begin balance, the deal part and the payment part into one row per partner.
             sSQL += " GROUP BY a.code";
 
             try {
