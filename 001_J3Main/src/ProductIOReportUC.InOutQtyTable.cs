@@ -772,7 +772,7 @@ namespace J3Main
                     sSQL += " INNER JOIN sale_d as s on (m.midx = s.midx))";
                     sSQL += " INNER JOIN sale_d_set as ds on (s.midx = ds.midx AND s.seq = ds.seq))";
                     sSQL += " INNER JOIN product_m as p on (s.pcode = p.code))";
-                    sSQL += " INNER JOIN product_d as d on (ds.pcode = d.pcode )) ";
+                    sSQL += " INNER JOIN product_d as d on (ds.pcode = d.pcode AND d.ocode = m.ocode)) ";
                     sSQL += " INNER JOIN customers as c on (m.ccode = c.code)";
 
                     //상품분류
