@@ -251,6 +251,11 @@ namespace J3Main
                 strQuery += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
             }
 
+            if (cmbStoreHouses.SelectedIndex > 0)
+            {
+                strQuery += " AND s.scode = " + cmbStoreHouses.SelectedValue.ToString();
+            }
+
             if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 strQuery += " AND t.pcode = " + fbProduct.Code;
@@ -535,6 +540,11 @@ namespace J3Main
             if (cmbOffice.SelectedIndex > 0)
             {
                 strQuery += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
+            }
+
+            if (cmbStoreHouses.SelectedIndex > 0)
+            {
+                strQuery += " AND s.scode = " + cmbStoreHouses.SelectedValue.ToString();
             }
 
             if (GMod.ConvertToInt(fbProduct.Code) > 0)
