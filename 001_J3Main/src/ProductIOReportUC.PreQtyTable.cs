@@ -577,7 +577,7 @@ namespace J3Main
                 GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, tmpDt);
             }
 
-            return GetGroupBySum(GetPreQtySQL_Dt, new string[] { "pre_qty" }, new string[] { "pcode", "scode"}, true);
+            return GetGroupBySum(GetPreQtySQL_Dt, new string[] { "pre_qty" }, new string[] { "pcode" }, true);
         }
 
         private DataTable GetGroupBySum(DataTable dt, string[] sumColumnNames, string[] groupByColumnNames, bool reAllColumn)
