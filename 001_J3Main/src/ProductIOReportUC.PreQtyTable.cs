@@ -251,6 +251,11 @@ namespace J3Main
                 strQuery += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
             }
 
+            if (cmbStoreHouses.SelectedIndex > 0)
+            {
+                strQuery += " AND s.scode = " + cmbStoreHouses.SelectedValue.ToString();
+            }
+
             if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 strQuery += " AND t.pcode = " + fbProduct.Code;
@@ -537,6 +542,11 @@ namespace J3Main
                 strQuery += " AND m.ocode = " + cmbOffice.SelectedValue.ToString();
             }
 
+            if (cmbStoreHouses.SelectedIndex > 0)
+            {
+                strQuery += " AND s.scode = " + cmbStoreHouses.SelectedValue.ToString();
+            }
+
             if (GMod.ConvertToInt(fbProduct.Code) > 0)
             {
                 strQuery += " AND t.pcode = " + fbProduct.Code;
@@ -567,7 +577,7 @@ namespace J3Main
                 GetPreQtySQL_Dt = Union(GetPreQtySQL_Dt, tmpDt);
             }
 
-            return GetGroupBySum(GetPreQtySQL_Dt, new string[] { "pre_qty" }, new string[] { "pcode", "scode"}, true);
+            return GetGroupBySum(GetPreQtySQL_Dt, new string[] { "pre_qty" }, new string[] { "pcode" }, true);
         }
 
         private DataTable GetGroupBySum(DataTable dt, string[] sumColumnNames, string[] groupByColumnNames, bool reAllColumn)
