@@ -192,18 +192,22 @@ namespace J3Main
 
             // A slip is made only for delivery type index 0 with the checkbox on; otherwise both
             // slip indices stay 0. ExportToSale runs before OrderDelivery so that its master and
-            // detail indices are passed along with the delivery.
-            if (chkExportToSale.IsChecked.Value && ControlsUtil.GetRadioButtonCheckedIndex(m_rdoOutTypes) == 0)
+            // detail indices are passed along with the delivery. Both run in one transaction, so a
+            // failure of either leaves no slip behind for a retry to add to; the dialog then stays
+            // open and DialogResult is not set.
+            if (!GVar.Db.RunInTransaction(() =>
             {
-                if (!ExportToSale(out saleMstIndex, out saleDetIndex))
-                    return;
-            }
+                if (chkExportToSale.IsChecked.Value && ControlsUtil.GetRadioButtonCheckedIndex(m_rdoOutTypes) == 0)
+                {
+                    if (!ExportToSale(out saleMstIndex, out saleDetIndex))
+                        return false;
+                }
 
-            // The checked radio index is cast to OrderProceedType, so the radio order must match
-            // its values.
-            SubDetailSeq = m_dbOrderDet.OrderDelivery(m_dtRowDet, (double)txtOutQty.Value, (OrderProceedType)ControlsUtil.GetRadioButtonCheckedIndex(m_rdoOutTypes), dtpDate.DateTime, string.Empty, saleMstIndex, saleDetIndex);
-            // On failure the dialog stays open and DialogResult is not set.
-            if (SubDetailSeq <= 0)
+                // The checked radio index is cast to OrderProceedType, so the radio order must match
+                // its values.
+                SubDetailSeq = m_dbOrderDet.OrderDelivery(m_dtRowDet, (double)txtOutQty.Value, (OrderProceedType)ControlsUtil.GetRadioButtonCheckedIndex(m_rdoOutTypes), dtpDate.DateTime, string.Empty, saleMstIndex, saleDetIndex);
+                return SubDetailSeq > 0;
+            }))
                 return;
 
             DialogResult = true;
