@@ -425,62 +425,69 @@ namespace J3Main
 
 			sQry = string.Empty;	// 쿼리 조합용 //
 
-			sQry = " delete from sale_tax_d ";
-			sQry = sQry + " where midx = " + _iMidx;
-
-			// Detail, master and receive must each affect at least one row. sale_d may affect
-			// none. If a step fails, the method returns with the earlier statements already
-			// executed.
-			if (GVar.Db.ExecuteNonQuery(sQry) <= 0)
+			// Detail, master and receive must each affect at least one row; sale_d may affect
+			// none. The four statements run in one transaction, so a step that fails leaves the
+			// invoice and its links as they were.
+			if (GVar.Db.RunInTransaction(() =>
 			{
-				return false;
-			}
-			else
-			{
-				bResult = true;
-			}
+				sQry = " delete from sale_tax_d ";
+				sQry = sQry + " where midx = " + _iMidx;
 
-			sQry = string.Empty;	// 쿼리 조합용 //
+				if (GVar.Db.ExecuteNonQuery(sQry) <= 0)
+				{
+					return false;
+				}
+				else
+				{
+					bResult = true;
+				}
 
-			sQry = " delete from sale_tax_m ";
-			sQry = sQry + " where midx = " + _iMidx;
+				sQry = string.Empty;	// 쿼리 조합용 //
 
-			if (GVar.Db.ExecuteNonQuery(sQry) <= 0)
-			{
-				return false;
-			}
-			else
-			{
-				bResult = true;
-			}
+				sQry = " delete from sale_tax_m ";
+				sQry = sQry + " where midx = " + _iMidx;
+
+				if (GVar.Db.ExecuteNonQuery(sQry) <= 0)
+				{
+					return false;
+				}
+				else
+				{
+					bResult = true;
+				}
 
 			
-			sQry = string.Empty;	// 쿼리 조합용 //
+				sQry = string.Empty;	// 쿼리 조합용 //
 
-			sQry = " update receive set taxno = null ";
-			sQry = sQry + " where taxno = " + _iMidx;
+				sQry = " update receive set taxno = null ";
+				sQry = sQry + " where taxno = " + _iMidx;
 
-			if (GVar.Db.ExecuteNonQuery(sQry) <= 0)
+				if (GVar.Db.ExecuteNonQuery(sQry) <= 0)
+				{
+					return false;
+				}
+				else
+				{
+					bResult = true;
+				}
+
+				sQry = string.Empty;	// 쿼리 조합용 //
+
+				sQry = " update sale_d set taxno = null ";
+				sQry = sQry + " where taxno = " + _iMidx;
+
+				if (GVar.Db.ExecuteNonQuery(sQry) < 0)
+				{
+					return false;
+				}
+				else
+				{
+					bResult = true;
+				}
+				return true;
+			}) == false)
 			{
 				return false;
-			}
-			else
-			{
-				bResult = true;
-			}
-
-			sQry = string.Empty;	// 쿼리 조합용 //
-
-			sQry = " update sale_d set taxno = null ";
-			sQry = sQry + " where taxno = " + _iMidx;
-
-			if (GVar.Db.ExecuteNonQuery(sQry) < 0)
-			{
-				return false;
-			}
-			else
-			{
-				bResult = true;
 			}
 
 			SendDataChangedMsg();
