@@ -286,103 +286,180 @@ namespace J3Main
 
             MjWpfForms.ProgressDialog pd = new MjWpfForms.ProgressDialog();
             pd.Show(Owner, "계산서파일생성중", dataGrid1_Select.SelectedItems.Count);
-            foreach (DataRowView rowv in dataGrid1_Select.SelectedItems)
+            // The invoices and the lines' invoice numbers are written in one transaction: a step that
+            // fails rolls back every invoice of this run, and none is left for the caller to take back.
+            bReturn = GVar.Db.RunInTransaction(() =>
             {
-                pd.Increase();
-                Thread.Sleep(1);
+                foreach (DataRowView rowv in dataGrid1_Select.SelectedItems)
+                {
+                    pd.Increase();
+                    Thread.Sleep(1);
 
-                if (rowv.Row["gcode"].ToString() != "")
-                {
-                    sTemp = rowv.Row["code"].ToString() + "||" + rowv.Row["gcode"].ToString();
-                }
-                else
-                {
-                    sTemp = rowv.Row["code"].ToString();
-                }
-                // 거래번호별: one invoice per sale.
-                if (rdoGrid_Dealnum.IsChecked == true)
-                {
-                    sTemp += "||" + rowv.Row["midx"].ToString();
-                }
+                    if (rowv.Row["gcode"].ToString() != "")
+                    {
+                        sTemp = rowv.Row["code"].ToString() + "||" + rowv.Row["gcode"].ToString();
+                    }
+                    else
+                    {
+                        sTemp = rowv.Row["code"].ToString();
+                    }
+                    // 거래번호별: one invoice per sale.
+                    if (rdoGrid_Dealnum.IsChecked == true)
+                    {
+                        sTemp += "||" + rowv.Row["midx"].ToString();
+                    }
                 
-                int iCate = int.Parse(rowv.Row["code"].ToString());
-                DateTime dDealdate = DateTime.Parse(rowv.Row["dealdate"].ToString());
-                string sZMonth = dDealdate.ToString("yyyyMM");
-                string sCardDesc = rowv.Row["tax_name"].ToString();
-                string sHap_ZTax = rowv.Row["tax_yn"].ToString();
+                    int iCate = int.Parse(rowv.Row["code"].ToString());
+                    DateTime dDealdate = DateTime.Parse(rowv.Row["dealdate"].ToString());
+                    string sZMonth = dDealdate.ToString("yyyyMM");
+                    string sCardDesc = rowv.Row["tax_name"].ToString();
+                    string sHap_ZTax = rowv.Row["tax_yn"].ToString();
 
-                dQty = double.Parse(rowv.Row["qty"].ToString());
-                dPrice = double.Parse(rowv.Row["price"].ToString());
-                dSum = double.Parse(rowv.Row["sup_amt"].ToString());
-                dVat = double.Parse(rowv.Row["vat"].ToString());
-                dTot = double.Parse(rowv.Row["tot_amt"].ToString());
+                    dQty = double.Parse(rowv.Row["qty"].ToString());
+                    dPrice = double.Parse(rowv.Row["price"].ToString());
+                    dSum = double.Parse(rowv.Row["sup_amt"].ToString());
+                    dVat = double.Parse(rowv.Row["vat"].ToString());
+                    dTot = double.Parse(rowv.Row["tot_amt"].ToString());
 
-                if (sTemp != sKey || iCate != iCateKey || sZMonth != sMonth || sCardDesc != sCardType)
-                {
-                    sKey = sTemp;
-                    iCateKey = iCate;
-                    sMonth = sZMonth;
-                    sCardType = sCardDesc;
-
-                    iSeq = 0;
-
-                    if (!(bool)chkAutoSn.IsChecked)
+                    if (sTemp != sKey || iCate != iCateKey || sZMonth != sMonth || sCardDesc != sCardType)
                     {
-                        if (iCateKey != -1)
+                        sKey = sTemp;
+                        iCateKey = iCate;
+                        sMonth = sZMonth;
+                        sCardType = sCardDesc;
+
+                        iSeq = 0;
+
+                        if (!(bool)chkAutoSn.IsChecked)
                         {
-                            SetStartSerial();
-                        }
-                    }
-                    else
-                    {
-                        SetStartSerial();
-                    }
-
-                    long lTaxSn;
-                    long lBookNo;
-                    long lIsueNo;
-                    if (!long.TryParse(txtTaxSn.Text, out lTaxSn)
-                        || !long.TryParse(txtBookNo.Text, out lBookNo)
-                        || !long.TryParse(txtIsueNo.Text, out lIsueNo))
-                    {
-                        pd.Close();
-                        return false;
-                    }
-
-                    sSql = "INSERT INTO sale_tax_m ( ocode, taxsn, bookno1, bookno2, immd_yn, tax_type, ccode, writedate, ";
-                    sSql += "issue_dttime, blank, remarks, recved_yn, card_yn, etax_appv_no, etax_srvc_no, cng_reason, ";
-                    sSql += "data_created, data_creator,data_updater) VALUES (";
-                    sSql += m_sOcode;
-                    sSql += ", " + lTaxSn;
-                    sSql += ", " + lBookNo;
-                    sSql += ", " + lIsueNo;
-                    sSql += ", " + 0;
-                    sSql += ", " + sHap_ZTax;
-                    sSql += ", " + iCateKey;
-                    if (m_bWritedate_yn)
-                    {
-                        sSql += ", '" + m_dWritedate.ToString("yyyy-MM-dd") + "'";
-                    }
-                    else
-                    {
-                        if (DateTime.Today.ToString("yyyyMM") == DateTime.Parse(rowv.Row["dealdate"].ToString()).ToString("yyyyMM"))
-                        {
-                            sSql += ", '" + DateTime.Today.ToString("yyyy-MM-dd") + "'";
+                            if (iCateKey != -1)
+                            {
+                                SetStartSerial();
+                            }
                         }
                         else
                         {
-                            sSql += ", '" + DateTimeUtil.LastDayOfMonthToString(DateTime.Parse(rowv.Row["dealdate"].ToString())) + "'";
+                            SetStartSerial();
                         }
+
+                        long lTaxSn;
+                        long lBookNo;
+                        long lIsueNo;
+                        if (!long.TryParse(txtTaxSn.Text, out lTaxSn)
+                            || !long.TryParse(txtBookNo.Text, out lBookNo)
+                            || !long.TryParse(txtIsueNo.Text, out lIsueNo))
+                        {
+                            return false;
+                        }
+
+                        sSql = "INSERT INTO sale_tax_m ( ocode, taxsn, bookno1, bookno2, immd_yn, tax_type, ccode, writedate, ";
+                        sSql += "issue_dttime, blank, remarks, recved_yn, card_yn, etax_appv_no, etax_srvc_no, cng_reason, ";
+                        sSql += "data_created, data_creator,data_updater) VALUES (";
+                        sSql += m_sOcode;
+                        sSql += ", " + lTaxSn;
+                        sSql += ", " + lBookNo;
+                        sSql += ", " + lIsueNo;
+                        sSql += ", " + 0;
+                        sSql += ", " + sHap_ZTax;
+                        sSql += ", " + iCateKey;
+                        if (m_bWritedate_yn)
+                        {
+                            sSql += ", '" + m_dWritedate.ToString("yyyy-MM-dd") + "'";
+                        }
+                        else
+                        {
+                            if (DateTime.Today.ToString("yyyyMM") == DateTime.Parse(rowv.Row["dealdate"].ToString()).ToString("yyyyMM"))
+                            {
+                                sSql += ", '" + DateTime.Today.ToString("yyyy-MM-dd") + "'";
+                            }
+                            else
+                            {
+                                sSql += ", '" + DateTimeUtil.LastDayOfMonthToString(DateTime.Parse(rowv.Row["dealdate"].ToString())) + "'";
+                            }
                         
+                        }
+                        sSql += ", NOW()";
+                        sSql += ", " + 0;
+                        sSql += ", '" + EscapeSql(rowv.Row["remarks"].ToString()) + "'";
+                        sSql += ", " + m_iRecveid_yn;
+                        sSql += ", " + m_iCard_yn;
+                        sSql += ", ''";
+                        sSql += ", ''";
+                        sSql += ", ''";
+                        sSql += ", NOW()";
+                        sSql += ", " + GVar.LoginUser.UserCode;
+                        sSql += ", " + GVar.LoginUser.UserCode;
+                        sSql += " )";
+
+                        if (GVar.Db.ExecuteNonQuery(sSql) <= 0)
+                        {
+                            return false;
+                        }
+
+                        iLastKey = m_dbObject.GetLastID();
+
+                        m_sPrnno += string.Format(",{0}", iLastKey);
+
+                        bReturn = true;
                     }
-                    sSql += ", NOW()";
-                    sSql += ", " + 0;
-                    sSql += ", '" + EscapeSql(rowv.Row["remarks"].ToString()) + "'";
-                    sSql += ", " + m_iRecveid_yn;
-                    sSql += ", " + m_iCard_yn;
-                    sSql += ", ''";
-                    sSql += ", ''";
-                    sSql += ", ''";
+                    else if (iLastKey != 0 && rowv.Row["remarks"].ToString() != "")
+                    {
+                        sSql = string.Empty;
+                        sSql = "update sale_tax_m set";
+                        sSql += " remarks = '" + EscapeSql(rowv.Row["remarks"].ToString()) + "'";
+                        sSql += " where ";
+                        sSql += " midx = " + iLastKey;
+                        GVar.Db.ExecuteNonQuery(sSql);
+                    }
+
+                    iSeq++;
+
+                    sSql = string.Empty;
+
+                    sSql = "INSERT INTO sale_tax_d ( midx, seq, dealdate, pname, pnorm, unit, ";
+                    sSql += "qty, price, sup_amt, vat, remarks, ";
+                    sSql += "data_created, data_creator,data_updater) VALUES (";
+                    sSql += " " + iLastKey;
+                    sSql += ", " + iSeq;
+
+                    if (m_bDealdate_yn)
+                    {
+                        sSql += ", '" + m_dDealdate.ToString("yyyy-MM-dd") + "'";
+                    }
+                    else
+                    {
+                        if (m_bPrnSum)
+                        {
+                            if (DateTime.Today.ToString("yyyyMM") == DateTime.Parse(rowv.Row["dealdate"].ToString()).ToString("yyyyMM"))
+                            {
+                                sSql += ", '" + DateTime.Today.ToString("yyyy-MM-dd") + "'";
+                            }
+                            else
+                            {
+                                sSql += ", '" + DateTimeUtil.LastDayOfMonthToString(DateTime.Parse(rowv.Row["dealdate"].ToString())) + "'";
+                            }
+                        }
+                        else
+                        {
+                            sSql += ", '" + DateTime.Parse(rowv.Row["dealdate"].ToString()).ToString("yyyy-MM-dd") + "'";
+                        }
+                    }
+
+                    sSql += ", '" + EscapeSql(rowv.Row["pname"].ToString()) + "'";
+                    sSql += ", '" + EscapeSql(rowv.Row["pnorm"].ToString()) + "'";
+                    sSql += ", '" + EscapeSql(rowv.Row["unit"].ToString()) + "'";
+                    sSql += ", " + dQty;
+                    sSql += ", " + dPrice;
+                    sSql += ", " + dSum;
+                    sSql += ", " + dVat;
+                    if (m_bProjectView)
+                    {
+                        sSql += ", '" + EscapeSql(rowv.Row["const_name"].ToString()) + "'";
+                    }
+                    else
+                    {
+                        sSql += ", '" + EscapeSql(rowv.Row["remarks_det"].ToString()) + "'";
+                    }
                     sSql += ", NOW()";
                     sSql += ", " + GVar.LoginUser.UserCode;
                     sSql += ", " + GVar.LoginUser.UserCode;
@@ -390,99 +467,31 @@ namespace J3Main
 
                     if (GVar.Db.ExecuteNonQuery(sSql) <= 0)
                     {
-                        pd.Close();
                         return false;
                     }
 
-                    iLastKey = m_dbObject.GetLastID();
+                    bReturn = true;
 
-                    m_sPrnno += string.Format(",{0}", iLastKey);
+                    if (!SalePrn_Check_New(rowv, iLastKey))
+                    {
+                        bReturn = false;
+                        break;
+                    }
+
+                    sSqlCommon += string.Format(",{0}", rowv.Row["mkey"].ToString());
 
                     bReturn = true;
                 }
-                else if (iLastKey != 0 && rowv.Row["remarks"].ToString() != "")
-                {
-                    sSql = string.Empty;
-                    sSql = "update sale_tax_m set";
-                    sSql += " remarks = '" + EscapeSql(rowv.Row["remarks"].ToString()) + "'";
-                    sSql += " where ";
-                    sSql += " midx = " + iLastKey;
-                    GVar.Db.ExecuteNonQuery(sSql);
-                }
-
-                iSeq++;
-
-                sSql = string.Empty;
-
-                sSql = "INSERT INTO sale_tax_d ( midx, seq, dealdate, pname, pnorm, unit, ";
-                sSql += "qty, price, sup_amt, vat, remarks, ";
-                sSql += "data_created, data_creator,data_updater) VALUES (";
-                sSql += " " + iLastKey;
-                sSql += ", " + iSeq;
-
-                if (m_bDealdate_yn)
-                {
-                    sSql += ", '" + m_dDealdate.ToString("yyyy-MM-dd") + "'";
-                }
-                else
-                {
-                    if (m_bPrnSum)
-                    {
-                        if (DateTime.Today.ToString("yyyyMM") == DateTime.Parse(rowv.Row["dealdate"].ToString()).ToString("yyyyMM"))
-                        {
-                            sSql += ", '" + DateTime.Today.ToString("yyyy-MM-dd") + "'";
-                        }
-                        else
-                        {
-                            sSql += ", '" + DateTimeUtil.LastDayOfMonthToString(DateTime.Parse(rowv.Row["dealdate"].ToString())) + "'";
-                        }
-                    }
-                    else
-                    {
-                        sSql += ", '" + DateTime.Parse(rowv.Row["dealdate"].ToString()).ToString("yyyy-MM-dd") + "'";
-                    }
-                }
-
-                sSql += ", '" + EscapeSql(rowv.Row["pname"].ToString()) + "'";
-                sSql += ", '" + EscapeSql(rowv.Row["pnorm"].ToString()) + "'";
-                sSql += ", '" + EscapeSql(rowv.Row["unit"].ToString()) + "'";
-                sSql += ", " + dQty;
-                sSql += ", " + dPrice;
-                sSql += ", " + dSum;
-                sSql += ", " + dVat;
-                if (m_bProjectView)
-                {
-                    sSql += ", '" + EscapeSql(rowv.Row["const_name"].ToString()) + "'";
-                }
-                else
-                {
-                    sSql += ", '" + EscapeSql(rowv.Row["remarks_det"].ToString()) + "'";
-                }
-                sSql += ", NOW()";
-                sSql += ", " + GVar.LoginUser.UserCode;
-                sSql += ", " + GVar.LoginUser.UserCode;
-                sSql += " )";
-
-                if (GVar.Db.ExecuteNonQuery(sSql) <= 0)
-                {
-                    pd.Close();
-                    return false;
-                }
-
-                bReturn = true;
-
-                if (!SalePrn_Check_New(rowv, iLastKey))
-                {
-                    bReturn = false;
-                    break;
-                }
-
-                sSqlCommon += string.Format(",{0}", rowv.Row["mkey"].ToString());
-
-                bReturn = true;
-            }
+                return bReturn;
+            });
 
             pd.Close();
+
+            if (!bReturn)
+            {
+                m_sPrnno = string.Empty;
+                return false;
+            }
 
             if (bDelLine && sSqlCommon != string.Empty)
             {
