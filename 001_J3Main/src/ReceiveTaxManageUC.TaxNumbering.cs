@@ -309,163 +309,171 @@ namespace J3Main
 
             var dlg = new ProgressDialog();
             dlg.Show(this.Owner, "계산서파일생성중", dataGrid1_Select.SelectedItems.Count);
-            foreach (DataRowView rowView in dataGrid1_Select.SelectedItems)
+            // The invoices and the receipts' and sales' invoice numbers are written in one transaction:
+            // a step that fails rolls back every invoice of this run, and none is left to take back.
+            bFunc = GVar.Db.RunInTransaction(() =>
             {
-                dlg.Increase();
-                Thread.Sleep(1);
-                sCode = rowView.Row["code"].ToString();
-                iCode = int.Parse(rowView.Row["code"].ToString());
-                DateTime dtmDealDate = DateTime.Parse(rowView.Row["dealdate"].ToString());
-                sDealMonth = dtmDealDate.ToString("yyyyMM");
-                sTaxname = rowView.Row["tax_name"].ToString(); //전합명랑
-                sTax_yn = rowView.Row["tax_yn"].ToString(); //과세여부
-
-                dQty = double.Parse(rowView.Row["qty"].ToString()); //수량
-                dPrice = double.Parse(rowView.Row["price"].ToString()); //단가
-                dSupamt = double.Parse(rowView.Row["sup_amt"].ToString()); //공급가액
-                dVat = double.Parse(rowView.Row["vat"].ToString()); //세액
-                double dTotal = double.Parse(rowView.Row["tot_amt"].ToString()); //합계
-
-                if (sCode != sPrevCode || iCode != iPrevCode || sDealMonth != sPrevDealMonth || sTaxname != sPrevTaxname)
+                foreach (DataRowView rowView in dataGrid1_Select.SelectedItems)
                 {
-                    sPrevCode = sCode;
-                    iPrevCode = iCode;
-                    sPrevDealMonth = sDealMonth;
-                    sPrevTaxname = sTaxname;
-                    receiveSeq = 0;
-                    if (this.chkAutoSn.IsChecked == false)
-                    {
-                        if (iCode != -1)
-                            SetStartSerial();
-                    }
-                    else
-                        SetStartSerial();
-                    
+                    dlg.Increase();
+                    Thread.Sleep(1);
+                    sCode = rowView.Row["code"].ToString();
+                    iCode = int.Parse(rowView.Row["code"].ToString());
+                    DateTime dtmDealDate = DateTime.Parse(rowView.Row["dealdate"].ToString());
+                    sDealMonth = dtmDealDate.ToString("yyyyMM");
+                    sTaxname = rowView.Row["tax_name"].ToString(); //전합명랑
+                    sTax_yn = rowView.Row["tax_yn"].ToString(); //과세여부
 
-                    #region 세금계산서MASTER 저장
-                    long lTaxSn, lBookNo, lIsueNo;
-                    if (!long.TryParse(txtTaxSn.Text, out lTaxSn)
-                        || !long.TryParse(txtBookNo.Text, out lBookNo)
-                        || !long.TryParse(txtIsueNo.Text, out lIsueNo))
-                    {
-                        dlg.Close();
-                        return false;
-                    }
+                    dQty = double.Parse(rowView.Row["qty"].ToString()); //수량
+                    dPrice = double.Parse(rowView.Row["price"].ToString()); //단가
+                    dSupamt = double.Parse(rowView.Row["sup_amt"].ToString()); //공급가액
+                    dVat = double.Parse(rowView.Row["vat"].ToString()); //세액
+                    double dTotal = double.Parse(rowView.Row["tot_amt"].ToString()); //합계
 
-                    sQuery = "INSERT INTO sale_tax_m ( ocode, taxsn, bookno1, bookno2, immd_yn, tax_type, ccode, writedate, ";
-                    sQuery += "issue_dttime, blank, remarks, recved_yn, card_yn, etax_appv_no, etax_srvc_no, cng_reason, ";
-                    sQuery += "data_created, data_creator,data_updater) VALUES (";
-                    sQuery += m_sOcode;
-                    sQuery += ", " + lTaxSn;
-                    sQuery += ", " + lBookNo;
-                    sQuery += ", " + lIsueNo;
-                    sQuery += ", " + "2";
-                    sQuery += ", " + sTax_yn;
-                    sQuery += ", " + iCode;
-                    if (m_bWritedate_yn)
+                    if (sCode != sPrevCode || iCode != iPrevCode || sDealMonth != sPrevDealMonth || sTaxname != sPrevTaxname)
                     {
-                        sQuery += ", '" + m_dWritedate.ToString("yyyy-MM-dd") + "'";
-                    }
-                    else
-                    {
-                        if (DateTime.Today.ToString("yyyyMM") == DateTime.Parse(rowView.Row["dealdate"].ToString()).ToString("yyyyMM"))
-                            sQuery += ", '" + DateTime.Today.ToString("yyyy-MM-dd") + "'";
+                        sPrevCode = sCode;
+                        iPrevCode = iCode;
+                        sPrevDealMonth = sDealMonth;
+                        sPrevTaxname = sTaxname;
+                        receiveSeq = 0;
+                        if (this.chkAutoSn.IsChecked == false)
+                        {
+                            if (iCode != -1)
+                                SetStartSerial();
+                        }
                         else
-                            sQuery += ", '" + DateTimeUtil.LastDayOfMonthToString(DateTime.Parse(rowView.Row["dealdate"].ToString())) + "'";
-                    }
-                    sQuery += ", NOW()";
+                            SetStartSerial();
                     
-                    sQuery += ", " + 0;
-                    sQuery += ", '" + SqlText(rowView.Row["remarks"].ToString()) + "'";
-                    sQuery += ", " + m_iRecveid_yn;
-                    sQuery += ", " + m_iCard_yn; //카드사용분
-                    sQuery += ", ''"; //전자세금계산서 승인번호
-                    sQuery += ", ''"; //전자세금계산서 서비스관리번호
-                    sQuery += ", ''"; //수정사유코드
+
+                        #region 세금계산서MASTER 저장
+                        long lTaxSn, lBookNo, lIsueNo;
+                        if (!long.TryParse(txtTaxSn.Text, out lTaxSn)
+                            || !long.TryParse(txtBookNo.Text, out lBookNo)
+                            || !long.TryParse(txtIsueNo.Text, out lIsueNo))
+                        {
+                            return false;
+                        }
+
+                        sQuery = "INSERT INTO sale_tax_m ( ocode, taxsn, bookno1, bookno2, immd_yn, tax_type, ccode, writedate, ";
+                        sQuery += "issue_dttime, blank, remarks, recved_yn, card_yn, etax_appv_no, etax_srvc_no, cng_reason, ";
+                        sQuery += "data_created, data_creator,data_updater) VALUES (";
+                        sQuery += m_sOcode;
+                        sQuery += ", " + lTaxSn;
+                        sQuery += ", " + lBookNo;
+                        sQuery += ", " + lIsueNo;
+                        sQuery += ", " + "2";
+                        sQuery += ", " + sTax_yn;
+                        sQuery += ", " + iCode;
+                        if (m_bWritedate_yn)
+                        {
+                            sQuery += ", '" + m_dWritedate.ToString("yyyy-MM-dd") + "'";
+                        }
+                        else
+                        {
+                            if (DateTime.Today.ToString("yyyyMM") == DateTime.Parse(rowView.Row["dealdate"].ToString()).ToString("yyyyMM"))
+                                sQuery += ", '" + DateTime.Today.ToString("yyyy-MM-dd") + "'";
+                            else
+                                sQuery += ", '" + DateTimeUtil.LastDayOfMonthToString(DateTime.Parse(rowView.Row["dealdate"].ToString())) + "'";
+                        }
+                        sQuery += ", NOW()";
+                    
+                        sQuery += ", " + 0;
+                        sQuery += ", '" + SqlText(rowView.Row["remarks"].ToString()) + "'";
+                        sQuery += ", " + m_iRecveid_yn;
+                        sQuery += ", " + m_iCard_yn; //카드사용분
+                        sQuery += ", ''"; //전자세금계산서 승인번호
+                        sQuery += ", ''"; //전자세금계산서 서비스관리번호
+                        sQuery += ", ''"; //수정사유코드
+                        sQuery += ", NOW()";
+                        sQuery += ", " + GVar.LoginUser.UserCode;
+                        sQuery += ", " + GVar.LoginUser.UserCode;
+                        sQuery += " )";
+
+                        if (GVar.Db.ExecuteNonQuery(sQuery) <= 0)
+                        {
+                            return false;
+                        }
+                        
+
+                        midx = m_dbObject.GetLastID();
+                        m_sPrnno += string.Format(",{0}", midx);
+                        #endregion
+                        bFunc = true;
+                    }else if (midx != 0 && rowView.Row["remarks"].ToString() !="")
+                    {
+                        sQuery = string.Empty;
+                        sQuery = "update sale_tax_m set";
+                        sQuery += " remarks = '" + SqlText(rowView.Row["remarks"].ToString()) + "'";
+                        sQuery += " where ";
+                        sQuery += " midx = " + midx;
+                        GVar.Db.ExecuteNonQuery(sQuery);
+                    }
+
+                    #region 세금계산서DETAIL 저장
+                    receiveSeq++;
+
+                    sQuery = string.Empty;
+                    sQuery = "INSERT INTO sale_tax_d ( midx, seq, dealdate, pname, pnorm, unit, ";
+                    sQuery += "qty, price, sup_amt, vat, remarks, ";
+                    sQuery += "data_created, data_creator,data_updater) VALUES (";
+                    sQuery += " " + midx;
+                    sQuery += ", " + receiveSeq;
+                    if (m_bDealdate_yn)
+                    {
+                        sQuery += ", '" + m_dDealdate.ToString("yyyy-MM-dd") + "'";
+                    }
+                    else
+                    {
+                        if (m_bPrnSum)
+                        {
+                            if (DateTime.Today.ToString("yyyyMM") == DateTime.Parse(rowView.Row["dealdate"].ToString()).ToString("yyyyMM"))
+                                sQuery += ", '" + DateTime.Today.ToString("yyyy-MM-dd") + "'";
+                            else
+                                sQuery += ", '" + DateTimeUtil.LastDayOfMonthToString(DateTime.Parse(rowView.Row["dealdate"].ToString())) + "'";
+                        }
+                        else
+                            sQuery += ", '" + DateTime.Parse(rowView.Row["dealdate"].ToString()).ToString("yyyy-MM-dd") + "'";
+                    }
+                    sQuery += ", '" + SqlText(rowView.Row["pname"].ToString()) + "'";
+                    sQuery += ", '" + SqlText(rowView.Row["pnorm"].ToString()) + "'";
+                    sQuery += ", '" + SqlText(rowView.Row["unit"].ToString()) + "'";
+                    sQuery += ", " + dQty;
+                    sQuery += ", " + dPrice;
+                    sQuery += ", " + dSupamt;
+                    sQuery += ", " + dVat;
+                    sQuery += ", '" + SqlText(rowView.Row["remarks_det"].ToString()) + "'";
                     sQuery += ", NOW()";
                     sQuery += ", " + GVar.LoginUser.UserCode;
                     sQuery += ", " + GVar.LoginUser.UserCode;
                     sQuery += " )";
-
                     if (GVar.Db.ExecuteNonQuery(sQuery) <= 0)
                     {
-                        dlg.Close();
                         return false;
                     }
-                        
-
-                    midx = m_dbObject.GetLastID();
-                    m_sPrnno += string.Format(",{0}", midx);
-                    #endregion
-                    bFunc = true;
-                }else if (midx != 0 && rowView.Row["remarks"].ToString() !="")
-                {
-                    sQuery = string.Empty;
-                    sQuery = "update sale_tax_m set";
-                    sQuery += " remarks = '" + SqlText(rowView.Row["remarks"].ToString()) + "'";
-                    sQuery += " where ";
-                    sQuery += " midx = " + midx;
-                    GVar.Db.ExecuteNonQuery(sQuery);
-                }
-
-                #region 세금계산서DETAIL 저장
-                receiveSeq++;
-
-                sQuery = string.Empty;
-                sQuery = "INSERT INTO sale_tax_d ( midx, seq, dealdate, pname, pnorm, unit, ";
-                sQuery += "qty, price, sup_amt, vat, remarks, ";
-                sQuery += "data_created, data_creator,data_updater) VALUES (";
-                sQuery += " " + midx;
-                sQuery += ", " + receiveSeq;
-                if (m_bDealdate_yn)
-                {
-                    sQuery += ", '" + m_dDealdate.ToString("yyyy-MM-dd") + "'";
-                }
-                else
-                {
-                    if (m_bPrnSum)
-                    {
-                        if (DateTime.Today.ToString("yyyyMM") == DateTime.Parse(rowView.Row["dealdate"].ToString()).ToString("yyyyMM"))
-                            sQuery += ", '" + DateTime.Today.ToString("yyyy-MM-dd") + "'";
-                        else
-                            sQuery += ", '" + DateTimeUtil.LastDayOfMonthToString(DateTime.Parse(rowView.Row["dealdate"].ToString())) + "'";
-                    }
-                    else
-                        sQuery += ", '" + DateTime.Parse(rowView.Row["dealdate"].ToString()).ToString("yyyy-MM-dd") + "'";
-                }
-                sQuery += ", '" + SqlText(rowView.Row["pname"].ToString()) + "'";
-                sQuery += ", '" + SqlText(rowView.Row["pnorm"].ToString()) + "'";
-                sQuery += ", '" + SqlText(rowView.Row["unit"].ToString()) + "'";
-                sQuery += ", " + dQty;
-                sQuery += ", " + dPrice;
-                sQuery += ", " + dSupamt;
-                sQuery += ", " + dVat;
-                sQuery += ", '" + SqlText(rowView.Row["remarks_det"].ToString()) + "'";
-                sQuery += ", NOW()";
-                sQuery += ", " + GVar.LoginUser.UserCode;
-                sQuery += ", " + GVar.LoginUser.UserCode;
-                sQuery += " )";
-                if (GVar.Db.ExecuteNonQuery(sQuery) <= 0)
-                {
-                    dlg.Close();
-                    return false;
-                }
                     
-                #endregion
+                    #endregion
 
-                bFunc = true;
-                // 매출번호 넣어자싱
-                if (!Receive_Check(rowView, midx))
-                {
-                    bFunc = false;
-                    break;
+                    bFunc = true;
+                    // 매출번호 넣어자싱
+                    if (!Receive_Check(rowView, midx))
+                    {
+                        bFunc = false;
+                        break;
+                    }
+
+                    sSelIdx += string.Format(",{0}", rowView.Row["mkey"].ToString());
+
+                    bFunc = true;
                 }
-
-                sSelIdx += string.Format(",{0}", rowView.Row["mkey"].ToString());
-
-                bFunc = true;
-            }
+                return bFunc;
+            });
             dlg.Close();
+            if (!bFunc)
+            {
+                m_sPrnno = string.Empty;
+                return false;
+            }
             if (bDelLine)
             {
                 if (sSelIdx != string.Empty)

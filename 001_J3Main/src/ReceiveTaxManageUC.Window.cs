@@ -208,7 +208,7 @@ namespace J3Main
             Cursor = Cursors.Arrow;
             if (!bMade)
             {
-                UnTempPrnTaxNO();
+                if (m_sPrnno != "") UnTempPrnTaxNO();
                 FloatMsg.Show("발행도중 오류가 발생하였습니다!", this);
                 return;
             }
