@@ -578,3 +578,23 @@ CREATE TABLE IF NOT EXISTS receipt_d (
   data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0,
   PRIMARY KEY (nidx, seq)
 );
+
+-- Sales tax invoices and their lines (SaleTaxTable: the lines and the book/number of a new invoice).
+CREATE TABLE IF NOT EXISTS sale_tax_m (
+  midx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ocode INT NOT NULL DEFAULT 1,
+  taxsn INT NOT NULL DEFAULT 0, bookno1 INT NOT NULL DEFAULT 0, bookno2 INT NOT NULL DEFAULT 0,
+  immd_yn TINYINT NOT NULL DEFAULT 0,
+  tax_type TINYINT NOT NULL DEFAULT 1,
+  ccode INT NOT NULL DEFAULT 0,
+  writedate DATE NOT NULL,
+  issue_dttime DATETIME NULL,
+  blank INT NOT NULL DEFAULT 0,
+  remarks VARCHAR(100) NOT NULL DEFAULT '',
+  recved_yn TINYINT NOT NULL DEFAULT 0, card_yn TINYINT NOT NULL DEFAULT 0,
+  etax_appv_no VARCHAR(30) NOT NULL DEFAULT '', etax_srvc_no VARCHAR(30) NOT NULL DEFAULT '', cng_reason VARCHAR(100) NOT NULL DEFAULT '',
+  accountbook_code INT NULL,
+  data_created DATETIME NULL, data_creator INT NOT NULL DEFAULT 0,
+  data_updated TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP, data_updater INT NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS sale_tax_d LIKE buy_tax_d;

@@ -93,8 +93,8 @@ namespace J3Main.DbObject
 
         public bool InsertRow_Det(System.Data.DataRow _dtRow, bool _isCheckedValidity = false)
         {
-            // validation
-            if (!_isCheckedValidity && !IsValidInput(SaveMode.ADDNEW, _dtRow))
+            // validation (the master's checks, such as midx being new in sale_tax_m, don't apply to a line)
+            if (!_isCheckedValidity && !base.IsValidInput(SaveMode.ADDNEW, _dtRow))
                 return false;
 
             // INSERT
