@@ -178,12 +178,12 @@ namespace J3Main.DbObject
             return base.GetNewRow(_dtTable);
         }
 
-        // 코드 자동증가 - 코드최대값 구하기
+        // 코드 자동증가 - 코드최대값 구하기: padded with zeros to _sCipher digits; one with more digits
+        // (1000 for 3) comes back whole, which the callers take as a full book.
         public string GetNextCode(string _sSQL, string _sField, int _sCipher)
         {
             string sSql = string.Empty;
-            sSql = @" select string(" + _sCipher + "-len(IIF(ISNULL(max(" + _sField + ")), 0, max(" + _sField + ")) + 1),'0') ";
-            sSql += " & clng(IIF(ISNULL(max(" + _sField + ")), 0, max(" + _sField + ")) + 1) as maxnum";
+            sSql = @" select Format(IIF(ISNULL(max(" + _sField + ")), 0, max(" + _sField + ")) + 1, '" + new string('0', _sCipher) + "') as maxnum";
             sSql += " from " + MAST_TABLE_NAME + " where ";
             sSql += _sSQL;
 
@@ -430,7 +430,7 @@ namespace J3Main.DbObject
                 _sBookNo1 = sRetS;
             }
             
-            sRetS = this.GetNextCode(sSql2, "bookno2", 3).ToString();
+            sRetS = this.GetNextCode(sSql2 + " and bookno1 = " + int.Parse(_sBookNo1), "bookno2", 3).ToString();
             if (sRetS.Length > 3)
             {
                 _sBookNo1 = (int.Parse(_sBookNo1) + 1).ToString().PadLeft(3, '0');
