@@ -470,6 +470,13 @@ namespace J3Main.DbObject
                 if (sTaxNo != "")
                 {
                     sSql = "";
+                    sSql += " delete from sale_tax_d ";
+                    sSql += " where ";
+                    sSql += " midx = " + sTaxNo;
+
+                    _db.ExecuteNonQuery(sSql);
+
+                    sSql = "";
                     sSql += " delete from sale_tax_m ";
                     sSql += " where ";
                     sSql += " midx = " + sTaxNo;

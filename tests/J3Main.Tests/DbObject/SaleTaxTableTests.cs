@@ -10,8 +10,8 @@ using Xunit;
 namespace J3Main.Tests.DbObjectTests
 {
     /// <summary>
-    /// The sales tax invoices through SaleTaxTable: a line saved under its invoice, and the book (권)
-    /// and number (호) that a new invoice gets.
+    /// The sales tax invoices through SaleTaxTable: a line saved under its invoice, a POS sale's invoice
+    /// taken back, and the book (권) and number (호) that a new invoice gets.
     /// </summary>
     [Collection("GVar")]
     public class SaleTaxTableTests : IClassFixture<DbObjectFixture>
@@ -51,6 +51,17 @@ namespace J3Main.Tests.DbObjectTests
 
             Assert.True(table.InsertRow_Det(line));
             Assert.Equal(1, GVar.Db.GetRowCount("sale_tax_d", "midx = 5 AND seq = 1 AND pname = '사과'"));
+        }
+
+        [Fact]
+        public void CancelledPosSaleTakesItsInvoiceLinesWithTheInvoice()
+        {
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_d (midx, seq, pcode, taxno) VALUES (301, 1, 5, 20009), (301, 2, 6, 20009)");
+            GVar.Db.ExecuteNonQuery("INSERT INTO sale_tax_m (midx, ocode, writedate) VALUES (20009, 1, '2024-04-02'); INSERT INTO sale_tax_d (midx, seq, pname) VALUES (20009, 1, '사과 외 1건')");
+
+            Assert.True(new SaleTaxTable(GVar.Db).PosDelTax(GVar.Db, 301));
+            Assert.Equal(0, GVar.Db.GetRowCount("sale_tax_m", "midx = 20009") + GVar.Db.GetRowCount("sale_tax_d", "midx = 20009"));
+            Assert.Equal(2, GVar.Db.GetRowCount("sale_d", "midx = 301 AND taxno IS NULL"));
         }
 
         [Fact]
