@@ -87,11 +87,11 @@ namespace J3Main.Tests.DbObjectTests
                 };
 
                 // Office 2's book 001 holds numbers 1 to 999 in 2024: the next invoice opens book 002.
-                Assert.Equal(999, db.ExecuteNonQuery("INSERT INTO sale_tax_m (ocode, taxsn, bookno1, bookno2, writedate) SELECT 2, seq, 1, seq, '2024-05-01' FROM seq_1_to_999"));
+                Assert.Equal(999, db.ExecuteNonQuery("INSERT INTO sale_tax_m (midx, ocode, taxsn, bookno1, bookno2, writedate) SELECT 40000 + seq, 2, seq, 1, seq, '2024-05-01' FROM seq_1_to_999"));
                 Assert.Equal("001000 002-001", next());
 
                 // Once book 002 holds 1 to 5, the next is its number 6.
-                Assert.Equal(5, db.ExecuteNonQuery("INSERT INTO sale_tax_m (ocode, taxsn, bookno1, bookno2, writedate) SELECT 2, 999 + seq, 2, seq, '2024-06-01' FROM seq_1_to_5"));
+                Assert.Equal(5, db.ExecuteNonQuery("INSERT INTO sale_tax_m (midx, ocode, taxsn, bookno1, bookno2, writedate) SELECT 41000 + seq, 2, 999 + seq, 2, seq, '2024-06-01' FROM seq_1_to_5"));
                 Assert.Equal("001005 002-006", next());
             }
             finally
