@@ -181,9 +181,10 @@ namespace J3Main.DbObject
             if (tax == null) return false;
 
             string lines = (m_bizMode == BizMode.BUY) ? "buy_d" : (tax["immd_yn"].ToString() == "2") ? "receive" : "sale_d";
-            if (m_db.ExecuteDeleteN(TABLE_DET_NAME, KeyField, _midx) <= 0) return false;
-            if (m_db.ExecuteDeleteN(TABLE_NAME, KeyField, _midx) <= 0) return false;
-            if (m_db.ExecuteNonQuery("UPDATE " + lines + " SET taxno = NULL WHERE taxno = @taxno", new[] { m_db.CreateDbParameter("@taxno", _midx) }) < 0) return false;
+            // The lines, the invoice and the freed taxno stand or fall together.
+            if (!m_db.RunInTransaction(() => m_db.ExecuteDeleteN(TABLE_DET_NAME, KeyField, _midx) > 0
+                && m_db.ExecuteDeleteN(TABLE_NAME, KeyField, _midx) > 0
+                && m_db.ExecuteNonQuery("UPDATE " + lines + " SET taxno = NULL WHERE taxno = @taxno", new[] { m_db.CreateDbParameter("@taxno", _midx) }) >= 0)) return false;
 
             string voucher = tax["accountbook_code"].ToString();
             _isVoucherLeft = (voucher != "") && !new AccountBookCreate(m_db).DeleteMaster(int.Parse(voucher));
