@@ -1514,14 +1514,14 @@ namespace J3Main
         /// </summary>
         private bool RollBackRecv(int _midx)
         {
-            DataTable dt = GVar.Db.GetDataTable("select * from receive where dealidx = " + _midx);
+            DataTable dt = GVar.Db.GetDataTable("select * from receive where dealidx = @midx", new[] { GVar.Db.CreateDbParameter("@midx", _midx) });
             if (dt == null) { return false; }
 
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 DataRow dr = dt.Rows[i];
 
-                if (GVar.Db.ExecuteNonQuery("update receive set ret_pair_nidx = 0 where nidx = " + dr["ret_pair_nidx"]) < 0) { return false; }
+                if (GVar.Db.ExecuteNonQuery("update receive set ret_pair_nidx = 0 where nidx = @nidx", new[] { GVar.Db.CreateDbParameter("@nidx", dr["ret_pair_nidx"]) }) < 0) { return false; }
                 if (!RecvPaySaveWindow.DeleteEntry(dr, dr["nidx"].ToString(), BizMode.SALE)) { return false; }
             }
             return true;

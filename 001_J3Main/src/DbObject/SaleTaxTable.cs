@@ -469,12 +469,7 @@ namespace J3Main.DbObject
 
                 if (sTaxNo != "")
                 {
-                    sSql = "";
-                    sSql += " delete from sale_tax_d ";
-                    sSql += " where ";
-                    sSql += " midx = " + sTaxNo;
-
-                    _db.ExecuteNonQuery(sSql);
+                    _db.ExecuteNonQuery("delete from sale_tax_d where midx = @midx", new[] { _db.CreateDbParameter("@midx", tRow["taxno"]) });
 
                     sSql = "";
                     sSql += " delete from sale_tax_m ";
