@@ -609,11 +609,7 @@ namespace J3Main
 					row["ceo_name"] = _table.Rows[i]["ceo_name"];
 					row["type"] = "[전기이월]";
 
-					// m_dtTable1_2 can hold customers this sheet leaves out (hidden ones, other
-					// categories, none with deals when those are hidden), so customkey is set to
-					// this customer's row, looked up by code.
-					for (int k = 0; m_dtTable1_2 != null && k < m_dtTable1_2.Rows.Count; k++)
-						if (m_dtTable1_2.Rows[k]["code"].ToString() == row["code"].ToString()) customkey = k;
+					customkey = PreBalanceRowIndex(m_dtTable1_2, row["code"], customkey);
 					if (m_dtTable1_2 != null && m_dtTable1_2.Rows.Count > 0 && customkey < m_dtTable1_2.Rows.Count && m_dtTable1_2.Rows[customkey]["code"].ToString() == row["code"].ToString())
 					{
 						row["remainAmount"] = double.Parse(m_dtTable1_2.Rows[customkey]["sumtot"].ToString());

@@ -279,10 +279,7 @@ namespace J3Main
                     _dr["ceo_name"] = _table.Rows[j]["ceo_name"];
                     _dr["type"] = "[전기이월]";
 
-                    // m_dtTable2_2 can hold customers this sheet leaves out (hidden ones, other
-                    // categories), so m is set to this customer's row, looked up by code.
-                    for (int k = 0; m_dtTable2_2 != null && k < m_dtTable2_2.Rows.Count; k++)
-                        if (m_dtTable2_2.Rows[k]["code"].ToString() == _dr["code"].ToString()) m = k;
+                    m = PreBalanceRowIndex(m_dtTable2_2, _dr["code"], m);
                     if (m_dtTable2_2 != null && m_dtTable2_2.Rows.Count > 0 && m < m_dtTable2_2.Rows.Count)
                     {
                         if (m_dtTable2_2.Rows[m]["code"].ToString() == _dr["code"].ToString())
@@ -470,10 +467,7 @@ namespace J3Main
             dataGrid3.BeginDataUpdate();
             for (int j = 0; j < _iRowCount; j++)
             {
-                // m_dtTable3_2 can hold customers this sheet leaves out (hidden ones, other
-                // categories or managers), so m is set to this customer's row, looked up by code.
-                for (int k = 0; m_dtTable3_2 != null && k < m_dtTable3_2.Rows.Count; k++)
-                    if (m_dtTable3_2.Rows[k]["code"].ToString() == _table.Rows[j]["code"].ToString()) m = k;
+                m = PreBalanceRowIndex(m_dtTable3_2, _table.Rows[j]["code"], m);
                 if (m_dtTable3_2 != null && m_dtTable3_2.Rows.Count > 0 && m < m_dtTable3_2.Rows.Count)
                 {
                     if (m_dtTable3_2.Rows[m]["code"].ToString() == _table.Rows[j]["code"].ToString())
@@ -535,6 +529,18 @@ namespace J3Main
             dataGrid3.EndDataUpdate();
         }
         #endregion
+
+        /// <summary>
+        /// The row of customer _code in a carried-balance table, or _index where it has none. The table
+        /// can hold customers a sheet leaves out (hidden ones, other categories or managers, none with
+        /// deals when those are hidden), so the row is looked up by code, not walked in step.
+        /// </summary>
+        private static int PreBalanceRowIndex(System.Data.DataTable _table, object _code, int _index)
+        {
+            for (int k = 0; _table != null && k < _table.Rows.Count; k++)
+                if (_table.Rows[k]["code"].ToString() == _code.ToString()) return k;
+            return _index;
+        }
 
         private void dataGrid3_CustomColumnSort(object sender, DevExpress.Xpf.Grid.CustomColumnSortEventArgs e)
         {
